@@ -1,0 +1,1204 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Data.SQLite;
+using ClosedXML.Excel;
+using Accord.Collections;
+using Accord.Statistics;
+using Accord.MachineLearning;
+using System.Linq;
+using Accord.Math;
+using Accord;
+using System.Windows;
+using Accord.Statistics.Analysis;
+using Accord.Statistics.Testing;
+using System.Management;
+using OxyPlot;
+using OxyPlot.Wpf;
+using static System.Net.Mime.MediaTypeNames;
+using System.Windows.Documents;
+using System.Runtime.CompilerServices;
+
+namespace GarteTix
+{
+    public partial class MainWindow
+    {
+        private sealed partial class cs
+        {
+            /// <summary>
+            /// Runs as the BackgroundWorker DoWork handler. It pretreats and cuts the spectra,
+            /// cross-validates to pick the number of factors, drops outliers over several passes,
+            /// then fits the final PCA model, stores it with its factor statistics and writes the
+            /// PDF report. Each "acp.wait = true; ReportProgress; sleep while acp.wait" block hands
+            /// control to the UI thread and blocks this worker until the progress handler clears
+            /// acp.wait.
+            /// </summary>
+            internal void acq(object o, DoWorkEventArgs args1)
+            {
+                BackgroundWorker bw = o as BackgroundWorker;
+                nw = acp.spc.nw;
+                float[] osc = new float[nw];
+                float[] osc2 = new float[nw];
+                float[,] R1 = new float[acp.spc.ns, nw];
+                if (acp.nmdl5 == null) acp.nmdl5 = new PredictionNew();
+                if (acp.nmdl == null) acp.nmdl = new PredictionNew();
+                acp.mscmean = null;
+
+                bool nnn = false;
+                // Auto-scale (scatt 8) needs the column mean and the sample standard deviation
+                // (divisor ns - 1) of the raw spectra before pretreatment. With a single spectrum
+                // the divisor is zero.
+                if (scatt == 8)
+                {
+                    acp.mscmean1 = new float[acp.spc.nw];
+                    for (int j = 0; j < acp.spc.nw; j++)
+                    {
+                        for (int i = 0; i < acp.spc.ns; i++)
+                        {
+                            acp.mscmean1[j] += acp.spc.l_spect[i, j];
+                        }
+                        acp.mscmean1[j] = acp.mscmean1[j] / acp.spc.ns;
+                    }
+                    acp.emsc_vector = new float[acp.spc.nw];
+                    for (int j = 0; j < acp.spc.nw; j++)
+                    {
+                        for (int i = 0; i < acp.spc.ns; i++)
+                        {
+                            acp.emsc_vector[j] += (acp.spc.l_spect[i, j] - acp.mscmean1[j]) * (acp.spc.l_spect[i, j] - acp.mscmean1[j]);
+                        }
+                        acp.emsc_vector[j] = (float)Math.Sqrt(acp.emsc_vector[j] / (acp.spc.ns - 1));
+                    }
+                }
+
+                // Every value is raised to PCASquare. A negative value only sets nnn and leaves
+                // that cell at 0, and the whole power transform is later thrown away.
+                for (int i = 0; i < acp.spc.ns; i++)
+                {
+                    for (int j = 0; j < acp.spc.nw; j++)
+                    {
+                        if (acp.spc.l_spect[i, j] < 0)
+                        {
+                            nnn = true;
+                        }
+                        else R1[i, j] = (float)Math.Pow(acp.spc.l_spect[i, j], PCASquare);
+                    }
+                }
+
+                acp.nmdl.ppreoffset = 0;
+                acp.nmdl.ppostoffset = 0;
+                // pretreat sets preoffset and postoffset, the edge points a derivative window
+                // cannot fill. They are copied to ppreoffset and ppostoffset straight after each
+                // call so the model keeps the offsets that belong to the matrix actually used.
+                R1 = acp.pretreat(R1, acp.spc.ns, acp.spc.nw, scatt, der, der0, der1, der2, der3, 0, null, acp.emsc_vector, acp.spc.nw1);
+                acp.nmdl.ppreoffset = acp.nmdl.preoffset;
+                acp.nmdl.ppostoffset = acp.nmdl.postoffset;
+                // For MSC and EMSC the reference mean that pretreat produced becomes mscmean1.
+                if (scatt == 4 || scatt == 5) acp.mscmean1 = acp.mscmean;
+
+                // A negative value anywhere means the power transform is skipped for all spectra.
+                // The raw l_spect is pretreated again, so R1 and the offsets are rebuilt
+                // consistently.
+                if (nnn)
+                {
+                    R1 = new float[acp.spc.ns, acp.spc.nw];
+                    System.Windows.MessageBox.Show("Negative spectrum value.\r\nNo transformation of x data possible.");
+                    acp.nmdl.ppreoffset = 0;
+                    acp.nmdl.ppostoffset = 0;
+                    R1 = acp.pretreat(acp.spc.l_spect, acp.spc.ns, acp.spc.nw, scatt, der, der0, der1, der2, der3, 0, null, acp.emsc_vector, acp.spc.nw1);
+                    acp.nmdl.ppreoffset = acp.nmdl.preoffset;
+                    acp.nmdl.ppostoffset = acp.nmdl.postoffset;
+                    if (scatt == 4 || scatt == 5) acp.mscmean1 = acp.mscmean;
+                    nw = acp.spc.nw;
+                    nnn = false;
+                }
+
+                float[,] R1_A = new float[acp.spc.ns, eqa_nw];
+                bool ooo = false;
+                eqa_nw = 0;
+                // Variable selection runs twice with the same condition: once to count the columns
+                // and size R1_A, then again to copy them. Both conditions must stay identical. A
+                // point is kept when it is every rf-th point after preoffset, lies before the
+                // postoffset tail, lies inside [swll, swlu], and lies outside the two exclusion
+                // windows (swell, swelu) and (swe2ll, swe2lu). Example: preoffset 2 and rf 3 give
+                // candidate indices 2, 5, 8 and so on.
+                for (int i = acp.nmdl.preoffset; i < nw; i++)
+                {
+                    if ((i - acp.nmdl.preoffset) % rf == 0 &&
+                            i < nw - acp.nmdl.postoffset &&
+                            acp.spc.sw + (i) * acp.spc.wi >= swll &&
+                            acp.spc.sw + (i) * acp.spc.wi <= swlu &&
+                            ((acp.spc.sw + (i) * acp.spc.wi <= swell || acp.spc.sw + (i) * acp.spc.wi >= swelu)) &&
+                            ((acp.spc.sw + (i) * acp.spc.wi <= swe2ll || acp.spc.sw + (i) * acp.spc.wi >= swe2lu)))
+                    {
+                        eqa_nw++;
+                    }
+                }
+                R1_A = new float[acp.spc.ns, eqa_nw];
+                eqa_nw = 0;
+                for (int i = acp.nmdl.preoffset; i < nw; i++)
+                {
+                    if ((i - acp.nmdl.preoffset) % rf == 0 &&
+                            i < nw - acp.nmdl.postoffset &&
+                            acp.spc.sw + (i) * acp.spc.wi >= swll &&
+                            acp.spc.sw + (i) * acp.spc.wi <= swlu &&
+                            ((acp.spc.sw + (i) * acp.spc.wi <= swell || acp.spc.sw + (i) * acp.spc.wi >= swelu)) &&
+                            ((acp.spc.sw + (i) * acp.spc.wi <= swe2ll || acp.spc.sw + (i) * acp.spc.wi >= swe2lu)))
+                    {
+                        for (int j = 0; j < acp.spc.ns; j++) R1_A[j, eqa_nw] = R1[j, i];
+                        eqa_nw++;
+                    }
+                }
+
+                // Stops when no wavelength survives the range selection. Progress code -12 reports
+                // this to the UI, and the run is cancelled.
+                if (eqa_nw < 1)
+                {
+                    bw.ReportProgress(-12);
+                    args1.Cancel = true;
+                    return;
+                }
+
+                byte[] oi = new byte[nw];
+                string[] sn = new string[acp.spc.ns];
+                List<CVSample> e = new List<CVSample>();
+                string[] rrr = null;
+
+                // When the series has no spectral points, the lab constituents take the place of
+                // the variables. Their names are kept in rrr and stored as model.Variables at the
+                // end.
+                if (nw == 0)
+                {
+                    acp.spc.nw = acp.spc.nc - 1;
+                    eqa_nw = acp.spc.nw;
+                    R1 = new float[acp.spc.ns, acp.spc.nw];
+                    rrr = new string[acp.spc.nw];
+                    int u = 0;
+                    for (int j = 0; j < acp.spc.nc; j++)
+                    {
+                        for (int i = 0; i < acp.spc.ns; i++)
+                        {
+                            R1[i, u] = (float)acp.spc.l_lab[i, j];
+                        }
+                        rrr[u] = acp.spc.const_name[j];
+                        u++;
+                    }
+                }
+
+                int k = 0;
+                double[][] res = null;
+                // Only samples with l_delete == 0 go into the calibration. Position is the 1-based
+                // index in the full series; later code matches samples by it and uses it to look
+                // up Id and date.
+                for (int j = 0; j < acp.spc.ns; j++)
+                {
+                    if (acp.spc.l_delete[j] == 0)
+                    {
+
+                        wnw = eqa_nw; wnc = acp.spc.nc;
+                        CVSample f = new CVSample();
+                        f.Name = acp.spc.l_samplename[j];
+                        f.Date = acp.spc.l_datetimes[j];
+                        for (int i = 0; i < acp.spc.nc; i++)
+                        {
+                            f.Lab[i] = acp.spc.l_lab[j, i];
+                        }
+                        f.Nc = acp.spc.nc;
+                        sn[k] = acp.spc.l_samplename[j];
+                        for (int i = 0; i < eqa_nw; i++)
+                        {
+                            bool add = false;
+                            f.Inn[i] = R1_A[j, i];
+                        }
+                        k++;
+                        f.Position = j + 1;
+                        e.Add(f);
+                    }
+                }
+                // nd is the sample count before outlier removal and is stored as model.All.
+                int nd = k;
+                double[][] rres1 = null, rres2 = null;
+                // Reference spectra are taken at the same points as the calibration columns, index
+                // j * rf + preoffset. Each replicate is then centred on the mean of all replicates
+                // that share its name, so only the within-sample variation remains.
+                if (rserie != null)
+                {
+                    rres1 = new double[rserie.Ns][];
+                    rres2 = new double[rserie.Ns][];
+                    for (int i = 0; i < rserie.Ns; i++)
+                    {
+                        rres1[i] = new double[eqa_nw];
+                        rres2[i] = new double[1];
+
+                        for (int j = 0; j < eqa_nw; j++)
+                        {
+                            rres1[i][j] = l_rspec[i, j * rf + acp.nmdl.preoffset];
+                        }
+                        rres2[i][0] = 0;
+                    }
+
+                    HashSet<string> sss = new HashSet<string>();
+                    for (int j = 0; j < rserie.samples.Count; j++)
+                    {
+                        sss.Add(rserie.samples.ElementAt(j).Name);
+                    }
+                    for (int u = 0; u < sss.Count; u++)
+                    {
+                        double[] means = new double[eqa_nw];
+                        int hm = 0;
+                        for (int i = 0; i < rres1.GetLength(0); i++)
+                        {
+                            if ((sss.ElementAt(u) == rserie.samples.ElementAt(i).Name))
+                            {
+                                for (int j = 0; j < eqa_nw; j++)
+                                {
+                                    means[j] += rres1[i][j];
+                                }
+                                hm++;
+                            }
+                        }
+                        for (int j = 0; j < eqa_nw; j++)
+                        {
+                            means[j] /= hm;
+                        }
+                        for (int i = 0; i < rres1.GetLength(0); i++)
+                        {
+                            if ((sss.ElementAt(u) == rserie.samples.ElementAt(i).Name))
+                            {
+                                for (int j = 0; j < eqa_nw; j++)
+                                {
+                                    rres1[i][j] -= means[j];
+                                }
+                            }
+                        }
+                    }
+                }
+
+                double[][] res2 = null;
+                int xxx = 0;
+                int max = maxFactor;
+                string[,] tt = null; double[] importance = new double[30];
+                acp.wait = true;
+                bw.ReportProgress(0);
+                while (acp.wait) System.Threading.Thread.Sleep(300);
+
+                for (int u = 0; u < outlpasses + 1; u++)
+                {
+                    bool YT = false;
+
+                    // Cross-validation types 2 and 4 order samples by Out; type 5 orders them by a
+                    // fraction taken from the first variable. getCVGroups receives the samples in
+                    // this order.
+                    if (CVtype == 2 || CVtype == 4)
+                    {
+                        e = e.OrderBy(p => p.Out).ToList();
+                    }
+                    else if (CVtype == 5)
+                    {
+                        e = e.OrderBy(p => (p.Inn[0] * 1000) % 1).ToList();
+
+                    }
+
+                    int sns = e.Count;
+                    
+                    
+
+                    List<int> outlierss = new List<int>();
+      
+                    // The number of factors tried is capped by sample count and by maxFactor.
+                    // Example: 120 samples give min(max, 15); 40 samples give min(max, 5).
+                    if (sns > 1000) factorsused = Math.Min(max, 25);
+                    else if (sns > 500) factorsused = Math.Min(max, 25);
+                    else if (sns > 200) factorsused = Math.Min(max, 20);
+                    else if (sns > 100) factorsused = Math.Min(max, 15);
+                    else if (sns > 50) factorsused = Math.Min(max, 8);
+                    else factorsused = Math.Min(max, 5);
+
+                    // CVtype 0 uses a single group. Types 6, 7 and 8 build one group per calendar
+                    // day, per year, or per category value of constituent CVcat.
+                    groups = CVg;
+                    if (CVtype == 0)
+                    {
+                        groups = 1; CVg = 1;
+                    }
+                    else if (CVtype == 6)
+                    {
+                        HashSet<DateTime> UniqueValues = new HashSet<DateTime>();
+                        for (int i = 0; i < e.Count; i++)
+                        {
+                            UniqueValues.Add(e[i].Date.Date);
+                        }
+                        groups = UniqueValues.Count;
+
+                        int[] numberOfPerDate = new int[groups];
+                        for (int i = 0; i < e.Count; i++)
+                        {
+                            for (int j = 0; j < groups; j++)
+                            {
+                                DateTime today = UniqueValues.ElementAt(j);
+                                if (today == e[i].Date.Date)
+                                {
+                                    numberOfPerDate[j]++;
+                                }
+                            }
+                        }
+                        // The factor count is limited to the size of the smallest group.
+                        factorsused = Math.Min(factorsused, Matrix.Min(numberOfPerDate));
+                    }
+                    else if (CVtype == 7)
+                    {
+                        HashSet<int> UniqueValues = new HashSet<int>();
+                        for (int i = 0; i < e.Count; i++)
+                        {
+                            UniqueValues.Add(e[i].Date.Year);
+                        }
+                        groups = UniqueValues.Count;
+
+                        int[] numberOfPerDate = new int[groups];
+                        for (int i = 0; i < e.Count; i++)
+                        {
+                            for (int j = 0; j < groups; j++)
+                            {
+                                int today = UniqueValues.ElementAt(j);
+                                if (today == e[i].Date.Year)
+                                {
+                                    numberOfPerDate[j]++;
+                                }
+                            }
+                        }
+                        factorsused = Math.Min(factorsused, Matrix.Min(numberOfPerDate));
+                    }
+                    else if (CVtype == 8)
+                    {
+                        HashSet<int> UniqueValues = new HashSet<int>();
+                        for (int i = 0; i < e.Count; i++)
+                        {
+                            UniqueValues.Add((int)e[i].Lab[CVcat]);
+                        }
+                        groups = UniqueValues.Count;
+
+                        int[] numberOfPerDate = new int[groups];
+                        for (int i = 0; i < e.Count; i++)
+                        {
+                            for (int j = 0; j < groups; j++)
+                            {
+                                if (UniqueValues.ElementAt(j) == (int)e[i].Lab[CVcat])
+                                {
+                                    numberOfPerDate[j]++;
+                                }
+                            }
+                        }
+                        factorsused = Math.Min(factorsused, Matrix.Min(numberOfPerDate));
+                    }
+                    if (groups != 1)
+                    {
+                        if (groups == 0)
+                        {
+                           
+
+
+                            // A group count of 0 means automatic sizing. Example: 30 samples give
+                            // 12 groups; 20 samples give 6 groups.
+                            if (sns > 1000) groups = 2;
+                            else if (sns > 500) groups = 3;
+                            else if (sns > 200) groups = 4;
+                            else if (sns > 100) groups = 6;
+                            else if (sns > 50) groups = 10;
+                            else if (sns > 24) groups = 12;
+                            else groups = (int)(sns / 3);
+                        }
+                        else if (groups == -1)
+                        {
+                            // A group count of -1 means leave-one-out: one group per sample.
+                            groups = sns;
+                        }
+                        else if (groups > sns)
+                        {
+                            groups = sns;
+                        }
+                    }
+
+                    acp.wait = true;
+                    bw.ReportProgress(0);
+                    while (acp.wait) System.Threading.Thread.Sleep(300);
+
+                    int n = e.Count;
+                    tt = new string[factorsused + 3, groups + 1];
+                    Q2 = new double[factorsused, groups + 1];
+
+                    for (int j = 0; j < groups; j++)
+                    {
+                        int counter1 = 0;
+                        int counter2 = 0;
+                        double[][] inputs2 = null;
+                        double[][] inputs3 = null;
+                        int[] pos2 = null;
+                        int[] pos3 = null;
+                        MainWindow.CVGroups rggg = acp.getCVGroups(e, CVtype, eqa_nw, groups, j, CVcat);
+                        inputs2 = rggg.inputs2;
+                        inputs3 = rggg.inputs3;
+                        pos2 = rggg.pos2;
+                        pos3 = rggg.pos3;
+                        counter1 = rggg.count2;
+                        counter2 = rggg.count3;
+                        // With one group the model is fitted on the same samples it is tested on.
+                        if (groups == 1)
+                        {
+                            inputs3 = inputs2.Clone() as double[][];
+                            pos3 = pos2.Clone() as int[];
+                            counter2 = counter1;
+                        }
+                        if (rserie != null)
+                        {
+
+
+                            // Reference replicate residuals are added as extra training rows, so
+                            // the model also spans the repeatability variation.
+                            double[][] rtri = new double[rres1.GetLength(0) + inputs3.GetLength(0)][];
+                            for (int q = 0; q < inputs3.GetLength(0); q++)
+                            {
+                                rtri[q] = new double[eqa_nw];
+                                for (int w = 0; w < eqa_nw; w++)
+                                {
+                                    rtri[q][w] = inputs3[q][w];
+                                }
+                            }
+                            for (int q = 0; q < rres1.GetLength(0); q++)
+                            {
+                                rtri[q + inputs3.GetLength(0)] = new double[eqa_nw];
+                                for (int w = 0; w < eqa_nw; w++)
+                                {
+                                    // Each residual row is scaled by PCARfactor * sqrt((n - 11) /
+                                    // (m - 1)), where n is the number of training rows and m the
+                                    // number of replicates. Example: n = 51 and m = 5 give sqrt(40
+                                    // / 4) = 3.16. n must exceed 11 or the root is taken of a
+                                    // negative number.
+                                    rtri[q + inputs3.GetLength(0)][w] = (rres1[q][w]* PCARfactor) * Math.Sqrt((float)(inputs3.GetLength(0) - 10 - 1) / (float)(rres1.GetLength(0) - 1));
+                                }
+                            }
+                                
+                            inputs3 = rtri;
+                            
+
+                        }
+
+
+
+
+
+                        pca = new PrincipalComponentAnalysis(inputs3, AnalysisMethod.Center);
+
+                        // A model cannot have more factors than there are variables.
+                        factorsused = Math.Min(factorsused, eqa_nw);
+                        pca.NumberOfOutputs = factorsused;
+                        pca.Method = PrincipalComponentMethod.Center;
+                        if (PCAMethod == 1) pca.Method = PrincipalComponentMethod.Standardize;
+                        pca.Learn(inputs3);
+                        res2 = pca.Transform(inputs2);
+                        // totaa is the total centred sum of squares of the test rows and is the
+                        // denominator of Q2.
+                        double totaa = 0;
+                        for (int ch = 0; ch < inputs2.GetLength(0); ch++)
+                        {
+                            for (int r = 0; r < eqa_nw; r++)
+                            {
+                                totaa += (inputs2[ch][r] - pca.Means[r]) * (inputs2[ch][r] - pca.Means[r]);
+                            }
+                        }
+                        double[][] ff1 = new double[inputs2.GetLength(0)][];
+
+                        double pres = 0;
+                        // ff1 is rebuilt for every factor, so it holds only the projection onto
+                        // factor p. pres keeps adding these terms, so Q2[p] is the cumulative
+                        // percentage of test variance explained by factors 1 to p+1. This relies
+                        // on the component vectors being orthonormal.
+                        for (int p = 0; p < factorsused; p++)
+                        {
+                            for (int q = 0; q < inputs2.GetLength(0); q++)
+                            {
+                                ff1[q] = new double[eqa_nw];
+                                for (int h = 0; h < eqa_nw; h++)
+                                {
+                                    ff1[q][h] = ff1[q][h] + res2[q][p] * pca.ComponentVectors[p][h];
+                                }
+                            }
+                            for (int q = 0; q < inputs2.GetLength(0); q++)
+                            {
+                                for (int h = 0; h < eqa_nw; h++)
+                                {
+                                    pres += (ff1[q][h] * ff1[q][h]);
+                                }
+                            }
+                            
+                            double lkl = pca.Components.ElementAt(p).CumulativeProportion;
+                            Q2[p, j + 1] = pres / totaa * 100;
+                        }
+
+                        acp.wait = true;
+                        bw.ReportProgress(j + 1);
+                        while (acp.wait) System.Threading.Thread.Sleep(300);
+                        for (int m = 0; m < factorsused; m++)
+                        {
+                            tt[0, 0] = "Factor";
+                            tt[0, j + 1] = "Group " + (j + 1);
+                            tt[m + 1, 0] = "" + (m + 1);
+                        }
+
+                        // The starting pick is the factor with the highest Q2. Rules 1 to 4 then
+                        // step down from that peak while the previous factor keeps more than 99,
+                        // 98, 95 or 90 % of the next one's Q2. Example: Q2 values 79.5 then 80
+                        // give 0.994 > 0.99, so the lower factor is taken. The loops stop at index
+                        // 1, so index 0 is never reached this way.
+                        int sel = factorsused - 1;
+                        double maxs = 0;
+                        int ff = 0;
+                        for (int p = 0; p < factorsused; p++)
+                        {
+                            if (Q2[p, j + 1] > maxs)
+                            {
+                                maxs = Q2[p, j + 1];
+                                ff = p;
+                                sel = p;
+                            }
+                        }
+                        if (CVStopRule == 1)
+                        {
+                            for (int p = ff; p > 1; p--)
+                            {
+                                if (Q2[p - 1, j + 1] / Q2[p, j + 1] > 0.99) sel = p - 1;
+                                else
+                                {
+                                    break;
+                                }
+                            }
+                        }
+                        else if (CVStopRule == 2)
+                        {
+                            for (int p = ff; p > 1; p--)
+                            {
+                                if (Q2[p - 1, j + 1] / Q2[p, j + 1] > 0.98) sel = p - 1;
+                                else
+                                {
+                                    break;
+                                }
+                            }
+                        }
+                        else if (CVStopRule == 3)
+                        {
+                            for (int p = ff; p > 1; p--)
+                            {
+                                if (Q2[p - 1, j + 1] / Q2[p, j + 1] > 0.95) sel = p - 1;
+                                else
+                                {
+                                    break;
+                                }
+                            }
+                        }
+                        else if (CVStopRule == 4)
+                        {
+                            for (int p = ff; p > 1; p--)
+                            {
+                                if (Q2[p - 1, j + 1] / Q2[p, j + 1] > 0.90) sel = p - 1;
+                                else
+                                {
+                                    break;
+                                }
+                            }
+                        }
+                        else if (CVStopRule == 5)
+                        {
+                            for (int p = factorsused; p > 1; p--)
+                            {
+                                if (Q2[p - 2, j + 1] / Q2[p - 1, j + 1] > 0.99) sel = p - 2;
+                                else
+                                {
+                                    break;
+                                }
+                            }
+                        }
+                        else if (CVStopRule == 6)
+                        {
+                            for (int p = factorsused; p > 1; p--)
+                            {
+                                if (Q2[p - 2, j + 1] / Q2[p - 1, j + 1] > 0.98) sel = p - 2;
+                                else
+                                {
+                                    break;
+                                }
+                            }
+                        }
+                        else if (CVStopRule == 7)
+                        {
+                            for (int p = factorsused; p > 1; p--)
+                            {
+                                if (Q2[p - 2, j + 1] / Q2[p - 1, j + 1] > 0.95) sel = p - 2;
+                                else
+                                {
+                                    break;
+                                }
+                            }
+                        }
+                        else if (CVStopRule == 8)
+                        {
+                            for (int p = factorsused; p > 1; p--)
+                            {
+                                if (Q2[p - 2, j + 1] / Q2[p - 1, j + 1] > 0.90) sel = p - 2;
+                                else
+                                {
+                                    break;
+                                }
+                            }
+                        }
+                        else if (CVStopRule == 9)
+                        {
+                            double mean = 0;
+                            for (int p = 0; p < factorsused; p++)
+                            {
+                                mean += pca.Eigenvalues.ElementAt(p);
+                            }
+                            mean /= factorsused + 1;
+                            for (int p = factorsused; p > 0; p--)
+                            {
+                                if (pca.Eigenvalues.ElementAt(p - 1) / mean < 2) sel = p - 2;
+                                else
+                                {
+                                    break;
+                                }
+                            }
+                        }
+                        // Leverage is only needed for passes that may still remove samples. gH is
+                        // the mean over the sel + 1 chosen factors of score² / eigenvalue. Samples
+                        // are matched to their test row through Position.
+                        if (u < outlpasses)
+                        {
+                            scores2 = new double[sel + 1][]; //factor / sample
+                            for (int h = 0; h < inputs2.GetLength(0); h++)
+                            {
+                                for (int k6 = 0; k6 < e.Count; k6++)
+                                {
+                                    if (e.ElementAt(k6).Position == pos2[h])
+                                    {
+                                        for (int o2 = 0; o2 < sel + 1; o2++)
+                                        {
+                                            scores2[o2] = new double[inputs2.GetLength(0)];
+                                            for (int p = 0; p < eqa_nw; p++)
+                                            {
+                                                if (PCAMethod == 1) scores2[o2][h] += (inputs2[h][p] - pca.Means[p]) / pca.StandardDeviations[p] * pca.ComponentVectors[o2][p];
+                                                else scores2[o2][h] += (inputs2[h][p] - pca.Means[p]) * pca.ComponentVectors[o2][p];
+                                            }
+
+                                        }
+                                        double hjk = 0;
+                                        
+                                        for (int y = 0; y < sel + 1; y++)
+                                        {
+
+                                            hjk += scores2[y][h] * scores2[y][h] / pca.Eigenvalues.ElementAt(y);
+                                        }
+                                        e.ElementAt(k6).gH = hjk / (sel + 1);
+                                        break;
+                                    }
+                                }
+                            }
+                        }
+                    }
+                    string ga = "\r\n";
+                    // Column 0 of Q2 is the mean over all groups and drives the global choice
+                    // below. The report line also shows each factor's Q2 ratio to the previous
+                    // factor.
+                    for (int w = 0; w < factorsused; w++)
+                    {
+                        for (int ss = 0; ss < groups; ss++)
+                        {
+                            Q2[w, 0] += Q2[w, ss + 1];
+                        }
+                        Q2[w, 0] = Q2[w, 0] / groups;
+
+                        if (w > 0)
+                            ga += w + 1 + "\t" + Math.Round(Q2[w, 0], 3) + "\t" + Math.Round(Q2[w, 0] / Q2[w - 1, 0], 2) + "\r\n";
+                        else
+                            ga += w + 1 + "\t" + Math.Round(Q2[w, 0], 3) + "\t\r\n";
+                    }
+
+                    acp.wait = true;
+                    bw.ReportProgress(-11);
+                    while (acp.wait) System.Threading.Thread.Sleep(300);
+
+                    // The global choice repeats the per-group stop rules on the averaged Q2. xxx
+                    // is zero-based, so xxx + 1 factors are used.
+                    double maxQ2 = 0;
+                    int maxQ2pos = 0;
+                    for (int w = 0; w < factorsused; w++)
+                    {
+                        if (Q2[w, 0] > maxQ2)
+                        {
+                            maxQ2 = Q2[w, 0];
+                            maxQ2pos = w;
+                            xxx = w;
+                        }
+                    }
+                    if (CVStopRule == 1)
+                        {
+                            for (int w = maxQ2pos; w > 1; w--)
+                            {
+                                if (Q2[w - 1, 0] / Q2[w, 0] > 0.99) xxx = w - 1;
+                                else
+                                {
+                                    break;
+                                }
+                            }
+                        }
+                        else if (CVStopRule == 2)
+                        {
+                            for (int w = maxQ2pos; w > 1; w--)
+                            {
+                                if (Q2[w - 1, 0] / Q2[w, 0] > 0.98) xxx = w - 1;
+                                else
+                                {
+                                    break;
+                                }
+                            }
+                        }
+                        else if (CVStopRule == 3)
+                        {
+                            for (int w = maxQ2pos; w > 1; w--)
+                            {
+                                if (Q2[w - 1, 0] / Q2[w, 0] > 0.95) xxx = w - 1;
+                                else
+                                {
+                                    break;
+                                }
+                            }
+                        }
+                        else if (CVStopRule == 4)
+                        {
+                            for (int w = maxQ2pos; w > 1; w--)
+                            {
+                                if (Q2[w - 1, 0] / Q2[w, 0] > 0.90) xxx = w - 1;
+                                else
+                                {
+                                    break;
+                                }
+                            }
+                        }
+                        else if (CVStopRule == 5)
+                        {
+                            for (int w = factorsused; w > 1; w--)
+                            {
+                                if (Q2[w - 2, 0] / Q2[w - 1, 0] > 0.99) xxx = w - 2;
+                                else
+                                {
+                                    break;
+                                }
+                            }
+                        }
+                        else if (CVStopRule == 6)
+                        {
+                            for (int w = factorsused; w > 1; w--)
+                            {
+                                if (Q2[w - 2, 0] / Q2[w - 1, 0] > 0.98) xxx = w - 2;
+                                else
+                                {
+                                    break;
+                                }
+                            }
+                        }
+                        else if (CVStopRule == 7)
+                        {
+                            for (int w = factorsused; w > 1; w--)
+                            {
+                                if (Q2[w - 2, 0] / Q2[w - 1, 0] > 0.95) xxx = w - 2;
+                                else
+                                {
+                                    break;
+                                }
+                            }
+                        }
+                        else if (CVStopRule == 8)
+                        {
+                            for (int w = factorsused; w > 1; w--)
+                            {
+                                if (Q2[w - 2, 0] / Q2[w - 1, 0] > 0.90) xxx = w - 2;
+                                else
+                                {
+                                    break;
+                                }
+                            }
+                        }
+                        
+                    if (CVStopRule != 9)
+                    {
+                        acp.wait = true;
+                        // Progress code -100 - (xxx + 1) passes the chosen factor count to the UI.
+                        // Example: xxx = 3 sends -104.
+                        bw.ReportProgress(-100 - xxx - 1);
+                        while (acp.wait) System.Threading.Thread.Sleep(300);
+                    }
+                    ga += "choosen: " + (xxx + 1);
+                    if (acp.stopped)
+                            {
+                                args1.Cancel = true;
+                                return;
+                            }
+                    if (u < outlpasses)
+                    {
+                        
+                        // Hotelling T² limit for k = xxx + 1 factors and n samples: F critical
+                        // value * k(n² - 1) / (n(n - k)). Example: n = 50 and k = 3 give F * 3 *
+                        // 2499 / (50 * 47) = F * 3.19. The test needs n > k.
+                        FTest ftest = new FTest(0, xxx+1, e.Count - (xxx + 1));
+                        T2limit = ftest.CriticalValue * ((float)(xxx + 1) * (float)(e.Count * e.Count - 1)) / (e.Count * (e.Count - (xxx + 1)));
+                            
+                        for (int p = 0; p < e.Count; p++)
+                        {
+                            // outlType works as bit flags. Bit 0 tests the mean leverage gH
+                            // against outlH; bit 1 tests gH * k, the T² value, against T2limit. A
+                            // sample that fails both tests is listed twice.
+                            if ((outlType % 2) >= 1 && e.ElementAt(p).gH > outlH)
+                            {
+                                outliers += (u + 1) + "/" + outlpasses + "\t" + e.ElementAt(p).Name + "\t" + Math.Round(e.ElementAt(p).gH, 2) + "**\t" + Math.Round(e.ElementAt(p).gH * (xxx + 1), 2) + "\n";
+                                outlierss.Add(e.ElementAt(p).Position);
+                                YT = true;
+                            }
+                            if ((outlType % 4) >= 2 && e.ElementAt(p).gH * (xxx + 1) > T2limit)
+                            {
+                                    outliers += (u + 1) + "/" + outlpasses + "\t" + e.ElementAt(p).Name + "\t" + Math.Round(e.ElementAt(p).gH, 2) + "\t" + Math.Round(e.ElementAt(p).gH * (xxx + 1), 2)  + "**\n";
+
+                                outlierss.Add(e.ElementAt(p).Position);
+                                YT = true;
+                            }
+                        }
+
+                        // Positions are handled from highest to lowest. Every sample with a
+                        // matching Position is removed from e.
+                        outlierss.Sort();
+                        for (int p = outlierss.Count - 1; p > -1; p--)
+                        {
+                            for (int j = 0; j < e.Count; j++)
+                            {
+                                if (e.ElementAt(j).Position == outlierss.ElementAt(p)) e.RemoveAt(j);
+                            }
+                        }
+                    }
+                    // The pass loop ends early once a pass finds no outlier. The last of the
+                    // outlpasses + 1 passes only refits and never removes samples.
+                    if (!YT)
+                    {
+                        break;
+                    }
+                    else
+                    {
+                        acp.wait = true;
+                        bw.ReportProgress(-1);
+                        while (acp.wait) System.Threading.Thread.Sleep(300);
+                    }
+                }
+                if (outliers.Length > 5)
+                    acp.doc.WriteToDocument(acp.docu, "Outliers:\n\nPass\tName\tgH\tT2\n" + outliers, true);
+
+                // The final model is fitted on all remaining samples, with no reference rows
+                // added.
+                double[][] rgh = new double[e.Count][];
+                sn = new string[e.Count];
+                for (int i = 0; i < e.Count; i++)
+                {
+                    rgh[i] = new double[eqa_nw];
+                    for (int j = 0; j < eqa_nw; j++)
+                    {
+                        rgh[i][j] = e.ElementAt(i).Inn[j];
+                    }
+                }
+
+                //Build the PCA
+                pca = new PrincipalComponentAnalysis(rgh, AnalysisMethod.Center);
+
+                pca.NumberOfOutputs = factorsused;
+                pca.Method = PrincipalComponentMethod.Center;
+
+                if (PCAMethod == 1) pca.Method = PrincipalComponentMethod.Standardize;
+
+                pca.Learn(rgh);
+
+                acp.wait = true;
+                bw.ReportProgress(1);
+                while (acp.wait) System.Threading.Thread.Sleep(300);
+                // Rule 9 is applied to the final model's eigenvalues, because it needs no
+                // cross-validated Q2.
+                if (CVStopRule == 9)
+                {
+                    double mean = 0;
+                    for (int p = 0; p < factorsused; p++)
+                    {
+                        mean += pca.Eigenvalues.ElementAt(p);
+                    }
+                    mean /= factorsused + 1;
+                    for (int p = factorsused; p > 0; p--)
+                    {
+                        if (pca.Eigenvalues.ElementAt(p - 1) / mean < 2) xxx = p - 2;
+                        else
+                        {
+                            break;
+                        }
+                    }
+                }
+
+                // Scores are computed over all factorsused factors for the report and the factor
+                // plots. In Standardize mode each variable is divided by its standard deviation
+                // before projection, matching the model.
+                scores2 = new double[factorsused][]; //factor / sample
+                for (int h = 0; h < factorsused; h++)
+                {
+                    scores2[h] = new double[rgh.GetLength(0)];
+                    for (int j = 0; j < rgh.GetLength(0); j++)
+                    {
+                        for (int p = 0; p < eqa_nw; p++)
+                        {
+                            if (PCAMethod == 1) scores2[h][j] += (rgh[j][p] - pca.Means[p]) / pca.StandardDeviations[p] * pca.ComponentVectors[h][p];
+                            else scores2[h][j] += (rgh[j][p] - pca.Means[p]) * pca.ComponentVectors[h][p];
+                        }
+                        scores2[h][j] = scores2[h][j];
+                    }
+                }
+
+                double[] zs = new double[rgh.GetLength(0)];
+
+                // The final gH uses only the selected xxx + 1 factors, the same definition as in
+                // the outlier passes.
+                for (int h = 0; h < e.Count; h++)
+                {
+                    for (int h1 = 0; h1 < xxx + 1; h1++)
+                    {
+                        zs[h] += scores2[h1][h] * scores2[h1][h] / pca.Eigenvalues.ElementAt(h1);
+
+                    }
+                    zs[h] = zs[h] / (xxx + 1);
+                    e.ElementAt(h).gH = zs[h];
+                }
+
+                acp.woutput = "";
+                // The UID is the creation timestamp followed by acp.key[1].
+                model.UID = String.Format("{0:yyyyMMdd-HHmmss-}", DateTime.Now) + acp.key[1];
+                model.Created = DateTime.Now;
+                model.Eqa_nw = eqa_nw;
+                model.Mn = acp.spc.mn;
+                model.Ns = e.Count;
+                model.All = nd;
+                model.Nw = acp.spc.nw;
+                model.Sw = acp.spc.sw;
+                model.Ew = acp.spc.ew;
+                model.Dc = acp.spc.nw1;
+                model.Scatter = scatt;
+                model.xUnit = acp.aktiveserie.xUnit;
+                model.yUnit = acp.aktiveserie.yUnit;
+                if (scatt == 0) model.ScatterDesc = " - ";
+                else if (scatt == 1) model.ScatterDesc = "SNV detrend ";
+                else if (scatt == 2 || scatt == 102) model.ScatterDesc = "SNV ";
+                else if (scatt == 3) model.ScatterDesc = "detrend ";
+                else if (scatt == 4) model.ScatterDesc = "MSC ";
+                else if (scatt == 5) model.ScatterDesc = "EMSC ";
+                else if (scatt == 6) model.ScatterDesc = "Continuum removal ";
+                else if (scatt == 7) model.ScatterDesc = "Normalize ";
+                else if (scatt == 8) model.ScatterDesc = "Auto-scale ";
+                // Scatter correction vectors are stored so predictions can repeat the
+                // pretreatment: the MSC mean, or the mean plus emsc_vector for EMSC and
+                // Auto-scale.
+                bool isMEAN = false;
+                if (scatt == 4)
+                {
+                    model.ScatterCorrection = new float[1][];
+                    model.ScatterCorrection[0] = acp.mscmean;
+                }
+                else if (scatt == 5 || scatt == 8)
+                {
+                    model.ScatterCorrection = new float[2][];
+                    model.ScatterCorrection[0] = acp.mscmean;
+                    model.ScatterCorrection[1] = acp.emsc_vector;
+                }
+                model.Mscmean = null;
+                model.Emscmean = null;
+                model.Der = new int[] { der, der0, der1, der2, der3 };
+                model.Derivative = "";
+                if (der == 0) model.Derivative = " - ";
+                else if (der == 1) model.Derivative = "ISI: " + der0 + "," + der1 + "," + der2 + "," + der3;
+                else if (der == 2) model.Derivative = "Norris: " + der0 + "," + der1 + "," + der2;
+                else if (der == 3) model.Derivative = "SG: " + der0 + "," + der1 + "," + der2 + "," + der3;
+                model.XMean = pca.Means;
+                if (pca.Method == PrincipalComponentMethod.Standardize)
+                    model.XSd = pca.StandardDeviations;
+
+                model.Range = new float[] { (float)swll, (float)swell, (float)swelu, (float)swe2ll, (float)swe2lu, (float)swlu };
+                model.Oi = oi;
+                model.OutlierPasses = outlpasses;
+                model.HOutlier = outlH;
+                model.Cvg = CVg;
+                model.CvType = CVtype;
+                model.Rf = rf;
+
+                for (int j = 0; j < acp.aktiveserie.constituents.Count; j++)
+                {
+                    Constituent c = new Constituent(j + 1, acp.aktiveserie.constituents.ElementAt(j).Name,
+                            acp.aktiveserie.constituents.ElementAt(j).Unit, acp.aktiveserie.constituents.ElementAt(j).Active, acp.aktiveserie.constituents.ElementAt(j).Categorical);
+                    model.constituents.Add(c);
+                }
+
+                for (int i = 0; i < e.Count; i++)
+                {
+                    PCASample f = new PCASample();
+                    f.Name = e.ElementAt(i).Name;
+                    f.Constituents = new string[acp.aktiveserie.constituents.Count];
+                    for (int j = 0; j < acp.aktiveserie.constituents.Count; j++)
+                    {
+                        f.Constituents[j] = acp.aktiveserie.constituents.ElementAt(j).Name;
+                    }
+                    f.Labs = e.ElementAt(i).Lab;
+                    f.Position = i + 1;
+                    f.origPosition = e.ElementAt(i).Position;
+                    f.Id = acp.aktiveserie.samples.ElementAt(e.ElementAt(i).Position - 1).Id;
+                    f.DateTime = acp.aktiveserie.samples.ElementAt(e.ElementAt(i).Position - 1).Datetime;
+
+                    model.samples.Add(f);
+                }
+                acp.doc.WriteToDocument(acp.docu, "Samples in final model: " + e.Count + "\n");
+
+                // Normalised eigenvalues divide by the sum of the eigenvalues over factorsused +
+                // 1, the same divisor that rule 9 uses.
+                double total = 0;
+                for (int p = 0; p < factorsused; p++)
+                {
+                    total += pca.Eigenvalues.ElementAt(p);
+                }
+                total /= factorsused + 1;
+
+                acp.doc.WriteToDocument(acp.docu, "Factor\tSelected\texplained Variance \tEigenvalue\tnormalized Eigenvalue");
+                for (int i = 0; i < factorsused; i++)
+                {
+                    acp.woutput = "" + (i + 1) + "/" + factorsused + " \t" + Math.Round(pca.Components.ElementAt(i).CumulativeProportion * 100, 2) + "% \t" + Math.Round(pca.Eigenvalues.ElementAt(i), 2) + "\t" + Math.Round(pca.Eigenvalues.ElementAt(i) / total, 2) + "\n";
+                    if (i == xxx)
+                    {
+                        acp.doc.WriteToDocument(acp.docu, (i + 1) + " \tx \t" + Math.Round(pca.Components.ElementAt(i).CumulativeProportion * 100, 2) + "% \t" + Math.Round(pca.Eigenvalues.ElementAt(i), 2) + "\t" + Math.Round(pca.Eigenvalues.ElementAt(i) / total, 2));
+                    }
+                    else
+                    {
+                        acp.doc.WriteToDocument(acp.docu, (i + 1) + " \t \t" + Math.Round(pca.Components.ElementAt(i).CumulativeProportion * 100, 2) + "% \t" + Math.Round(pca.Eigenvalues.ElementAt(i), 2) + "\t" + Math.Round(pca.Eigenvalues.ElementAt(i) / total, 2));
+                    }
+                    acp.wait = true;
+                    bw.ReportProgress(-2);
+                    while (acp.wait) System.Threading.Thread.Sleep(300);
+
+                    PCAFactor f = new PCAFactor();
+                    f.Factor = i + 1;
+                    f.Position = i + 1;
+                    f.ExplVariance = pca.Components.ElementAt(i).CumulativeProportion * 100;
+                    f.Q2 = Q2[i, 0];
+                    // importance is never filled here, so Sd is always 0.
+                    f.Sd = importance[i];
+                    f.Eigenvalue = pca.Eigenvalues.ElementAt(i);
+                    f.nEigenvalue = pca.Eigenvalues.ElementAt(i) / total;
+                    f.Weights = pca.ComponentVectors[i];
+                    if (i == xxx) f.Selected = true;
+                    f.Scores = scores2[i];
+
+                    for (int j = 0; j < rgh[0].Length; j++)
+                    {
+                        double[] inp = new double[rgh.GetLength(0)];
+                        for (int h = 0; h < rgh.GetLength(0); h++)
+                        {
+                            inp[h] = rgh[h][j];
+                        }
+                        // CorrelNw holds the correlation of this factor's scores with each
+                        // selected variable.
+                        f.CorrelNw[j] = acp.Correlation1(scores2[i], inp);
+                    }
+                    for (int j = 0; j < acp.aktiveserie.constituents.Count(); j++)
+                    {
+                        int counter = 0;
+                        for (int k5 = 0; k5 < rgh.GetLength(0); k5++)
+                        {
+                            // Lab values within 0.001 of acp.miss count as missing and are left
+                            // out. A correlation is only computed from at least two valid pairs.
+                            if (Math.Abs(e[k5].Lab[j] - acp.miss) > 0.001) counter++;
+                        }
+                        double[][] FF = new double[2][];
+                        FF[0] = new double[counter];
+                        FF[1] = new double[counter];
+                        counter = 0;
+                        for (int k5 = 0; k5 < rgh.GetLength(0); k5++)
+                        {
+                            if (Math.Abs(e[k5].Lab[j] - acp.miss) > 0.001)
+                            {
+                                FF[0][counter] = scores2[i][k5];
+                                FF[1][counter] = e[k5].Lab[j];
+                                counter++;
+                            }
+                        }
+                        if (counter > 1) f.CorrelLab[j] = acp.Correlation1(FF[0], FF[1]);
+
+                    }
+                    f.RMSEPX = 0;
+                    model.factors.Add(f);
+
+                    // Each row is reconstructed from the first i + 1 factors. The remaining
+                    // residual gives RMSEPX with degrees of freedom samples * (variables - (i +
+                    // 1)), and a per-variable Xres with samples - (i + 1).
+                    double[][] we = new double[rgh.Length][];
+                    for (int d = 0; d < rgh.Length; d++)
+                    {
+                        we[d] = new double[rgh[0].Length];
+                        for (int j = 0; j < rgh[0].Length; j++)
+                        {
+                            we[d][j] = 0;
+                        }
+                        for (int j = 0; j < rgh[0].Length; j++)
+                        {
+                            for (int j2 = 0; j2 < i + 1; j2++)
+                            {
+                                we[d][j] += scores2[j2][d] * pca.ComponentVectors[j2][j];
+                            }
+                        }
+                    }
+                    double rmsep = 0;
+                    double[] rmsep1 = new double[rgh[0].Length];
+                    for (int d = 0; d < rgh.Length; d++)
+                    {
+                        double me = 0;
+                        for (int j = 0; j < rgh[0].Length; j++)
+                        {
+                            me += ((rgh[d][j] - pca.Means[j] - we[d][j]) * (rgh[d][j] - pca.Means[j] - we[d][j]));
+                            rmsep1[j] += ((rgh[d][j] - pca.Means[j] - we[d][j]) * (rgh[d][j] - pca.Means[j] - we[d][j]));
+
+                        }
+                        rmsep += me;
+                    }
+                    if ((rgh[0].Length - (i + 1)) > 0)
+                    {
+                        model.factors.ElementAt(i).RMSEPX = Math.Sqrt(rmsep / (rgh.Length * (rgh[0].Length - (i + 1))));
+                        for (int j = 0; j < rgh[0].Length; j++)
+                        {
+                            model.factors[i].Xres[j] = Math.Sqrt(rmsep1[j] / ((rgh.Length - (i + 1))));
+                        }
+                    }
+                    else model.factors.ElementAt(i).RMSEPX = -1;
+
+                }
+
+                model.Source = acp.aktiveserie.Name;
+                if (nw == 0)
+                {
+                    model.Variables = rrr;
+                }
+                model.Alligator_version = "Created with Alligator version: " + version;
+                acp.newPCAModels.Add(model);
+                MigraDoc.DocumentObjectModel.Paragraph par = acp.docu.Sections[0].AddParagraph();
+                String cc = model.Position + "\t" + model.Name +
+                        " \t" + model.UID;
+                par.AddText(cc);
+
+dt = DateTime.Now;
+                acp.doc.WriteToDocument(acp.docu, "\n\nDate: " + string.Format("{0:yyyy-MM-dd HH:mm:ss}", dt));
+                // The PDF name combines the series name and the same timestamp written into the
+                // report.
+                acp.PDFfilename = acp.pathname + "\\PCA_" + acp.aktiveserie.Name + "_" + string.Format("{0:yyyyMMdd-HHmmss}", dt) + ".pdf";
+                acp.doc.CloseDocument(acp.docu, acp.PDFfilename);
+            }
+        }
+    }
+}

@@ -1,0 +1,61 @@
+using Accord.MachineLearning;
+using Accord.Statistics;
+using ClosedXML.Excel;
+using HelixToolkit.Wpf;
+using GarteTix;
+using GarteTix.CalibrationRuns;
+using GarteTix.ImportExport;
+using GarteTix.Models;
+using GarteTix.ModelTraining;
+using GarteTix.Reports;
+using GarteTix.Windows;
+using MahApps.Metro.Controls;
+using Microsoft.Win32;
+using OxyPlot;
+using OxyPlot.Axes;
+using OxyPlot.Legends;
+using OxyPlot.Series;
+using PdfSharp.Pdf;
+using RDotNet;
+using RDotNet.Devices;
+using RDotNet.Internals;
+using RDotNet.NativeLibrary;
+using Renci.SshNet;
+using Renci.SshNet.Common;
+using System.Data.SQLite;
+using System.IO.Compression;
+using System.Management;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media.Media3D;
+using Accord.Math;
+using Accord.IO;
+using MathNet.Numerics.LinearAlgebra.Double;
+using MathNet.Numerics.LinearAlgebra;
+using MathNet.Numerics.Statistics;
+using MathNet.Numerics.Distributions;
+using static GarteTix.Async;
+using static GarteTix.Logger;
+using static GarteTix.plotting;
+using static GarteTix.RunExecution;
+using GarteTix.ModelTraining;
+
+namespace GarteTix
+{
+    /// <summary>
+    /// Interaction logic for MainWindow.xaml
+    /// </summary>
+    public partial class MainWindow : MetroWindow
+    {
+        /// <summary>
+        /// Menu entry point for a new PLS model. The sender and event args are never read, so every
+        /// control wired to this handler starts the model the same way.
+        /// </summary>
+        private void OnNewPLSModelStart(object sender, RoutedEventArgs e)
+        {
+            // The literal false and 0 are fixed here; a caller needing other values has to call
+            // the two-argument overload directly rather than this handler.
+            OnNewPLSModelStart(false, 0);
+        }
+    }
+}

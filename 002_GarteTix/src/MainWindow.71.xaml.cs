@@ -1,0 +1,1695 @@
+using Accord.MachineLearning.VectorMachines.Learning;
+using Accord.Statistics.Kernels;
+using MahApps.Metro.Controls;
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Markup;
+using System.Windows.Media;
+
+namespace GarteTix {
+    public partial class MainWindow : MetroWindow, IComponentConnector, IStyleConnector {
+        private void OnNewDAModelStart(bool fast, int type) {
+            Stopwatch timer = Stopwatch.StartNew();
+            int verbosity = 0;
+            int der_sel = myDADerivativeKind.SelectedIndex;
+            int der0 = (int)myDADerivative.Value;
+            int der1 = (int)myDAGap.Value;
+            int der2 = (int)myDASmooth.Value;
+            int der3 = (int)myDASmooth2.Value;
+            // For Savitzky-Golay (index 3), the polynomial degree der3 must be at least the
+            // derivative order der0, and the window der1 + der2 must be at least der3.
+            if (der_sel == 3) {
+                if (der0 > der3) {
+                    OnWarning("Degree of polynom must be as large or larger than the degree of derivative!");
+                    return;
+                }
+                if (der1 + der2 < der3) {
+                    OnWarning("Number of data points used in calculation needs to be larger than the degree of polynom!");
+                    return;
+                }
+            }
+            int der2_sel = myDA2DerivativeKind.SelectedIndex;
+            int der20 = (int)myDA2Derivative.Value;
+            int der21 = (int)myDA2Gap.Value;
+            int der22 = (int)myDA2Smooth.Value;
+            int der23 = (int)myDA2Smooth2.Value;
+            if (der2_sel == 3) {
+                if (der20 > der23) {
+                    OnWarning("Degree of polynom must be as large or larger than the degree of derivative!");
+                    return;
+                }
+                if (der21 + der22 < der23) {
+                    OnWarning("Number of data points used in calculation needs to be larger than the degree of polynom!");
+                    return;
+                }
+            }
+            int cats = 0;
+            foreach (SelectableObject<string> item in cbDAObjects.Items) {
+                if (item.IsChecked) {
+                    cats++;
+                }
+            }
+            if (cats == 0) {
+                OnWarning("No categorial variable selected.\n\nSelect at least one.");
+                return;
+            }
+            stopped = false;
+            newDAModels = new ObservableCollection<DAModel>();
+            DAModel newDAmodel = null;
+            float[,] spect = new float[spc.ns, spc.nw];
+            float[,] l_rspec = null;
+            float[,] l_tspec = null;
+            Serie rserie = null;
+            Serie tserie = null;
+            Parameter para = default(Parameter);
+            para.verbosity = verbosity;
+            int scatt = myDAScatterCorrection.SelectedIndex;
+            int scatt2 = myDA2ScatterCorrection.SelectedIndex;
+            int signal = myDASignalCorrection.SelectedIndex;
+            int signal2 = myDA2SignalCorrection.SelectedIndex;
+            // The skip value counts the points left out between kept points, so skip 0 gives rf =
+            // 1 and keeps every point.
+            int rf = (int)(myDASkip.Value + 1);
+            para.algorithm = "SVM";
+            if (mydMethod.SelectedIndex == 0)
+                para.algorithm = "SIMCA";
+            para.fast = fast;
+            para.der = der_sel;
+            para.der0 = der0;
+            para.der1 = der1;
+            para.der2 = der2;
+            para.der3 = der3;
+            // When the second pretreatment is switched off, its settings are forced to neutral
+            // values: no scatter correction, no derivative, and smoothing parameters of 1.
+            if (DASpectra2PretLbL.IsChecked == false) {
+                scatt2 = 0;
+                der2_sel = 0;
+                der20 = 0;
+                der21 = 0;
+                der22 = 1;
+                der23 = 1;
+            }
+            para.scatt = scatt;
+            para.signal = signal;
+            para.d2er = der2_sel;
+            para.d2er0 = der20;
+            para.d2er1 = der21;
+            para.d2er2 = der22;
+            para.d2er3 = der23;
+            para.scatt2 = scatt2;
+            para.signal2 = signal2;
+            para.rf = rf;
+            para.OutlierPasses = (int)myDAOutl.Value;
+            para.TOutl = (double)myDATOutl.Value;
+            para.HOutl = (double)myDAHOutl.Value;
+            // Cook's distance limit by selection index: 0 gives 1, 1 gives 0.5 and 2 gives 0.
+            para.CDOutl = 1;
+            if (myDACDOutl.SelectedIndex == 1)
+                para.CDOutl = 0.5;
+            else if (myDACDOutl.SelectedIndex == 2)
+                para.CDOutl = 0;
+            para.outlType = 0;
+            // Outlier statistics are packed as bit flags: gH = 1, T2 = 4, Cook = 32, t = 64. The
+            // report decodes them with modulo tests, for example outlType % 128 >= 64 for t.
+            if (HOutlCh.IsChecked == true)
+                para.outlType += 1;
+            if (T2OutlCh.IsChecked == true)
+                para.outlType += 4;
+            if (CDOutlCh.IsChecked == true)
+                para.outlType += 32;
+            if (TOutlCh.IsChecked == true)
+                para.outlType += 64;
+            if (para.OutlierPasses > 0 && TOutlCh.IsChecked == false && HOutlCh.IsChecked == false && T2OutlCh.IsChecked == false && CDOutlCh.IsChecked == false) {
+                OnInformation("Outlier elimination passes selected (n = " + para.OutlierPasses + "), but no statistic to select outliers is marked:\nt value, gH value, T2 value or Cook's distance.");
+            }
+            // DisplayOutlier % 4 >= 2 tests the second bit of that setting. Runs with more than 10
+            // 000 calibration samples are refused while it is set.
+            if (verbosity < 3 && defaults.ElementAt(0).DisplayOutlier % 4 >= 2 && spc.ns > 10000) {
+                OnInformation("It is mandatory to disable 'display neighborhood outliers' in the project settings, when the calibration sample set has more than 10 000 samples.");
+                return;
+            }
+            if (myRedSample.IsChecked == true && spc.ns > 10000) {
+                OnInformation("Removing redundant samples is very time consuming, when the calibration sample set has more than 10 000 samples.");
+            }
+            para.numC = (double)mydC.Value;
+            para.Csteps = (int)mydCsteps.Value;
+            para.numT = (double)mydG.Value;
+            para.Gsteps = (int)mydGsteps.Value;
+            // The granularity selection sets the base for the SVM complexity: index 0 gives 2,
+            // index 1 gives 10 and index 2 gives 100.
+            para.power = 10;
+            if (mydGranularity.SelectedIndex == 0) {
+                para.power = 2;
+            }
+            if (mydGranularity.SelectedIndex == 2) {
+                para.power = 100;
+            }
+            para.numEpsilon = (double)mydE.Value;
+            para.nH = (double)myDAnHOutl.Value;
+            para.PLSSquare = (float)myDASquare.Value;
+            para.nw = spc.nw;
+            para.swll = ((!myDAswll.Value.HasValue) ? myDAswll.Minimum : ((double)myDAswll.Value));
+            para.swlu = ((!myDAswlu.Value.HasValue) ? myDAswlu.Maximum : ((double)myDAswlu.Value));
+            para.swell = ((!myDAswell.Value.HasValue) ? myDAswell.Minimum : ((double)myDAswell.Value));
+            // A missing upper bound of an exclusion window defaults to the control's Minimum.
+            // Combined with the strict comparisons below, an unset window excludes nothing.
+            para.swelu = ((!myDAswelu.Value.HasValue) ? myDAswelu.Minimum : ((double)myDAswelu.Value));
+            para.swe2ll = ((!myDAswe2ll.Value.HasValue) ? myDAswe2ll.Minimum : ((double)myDAswe2ll.Value));
+            para.swe2lu = ((!myDAswe2lu.Value.HasValue) ? myDAswe2lu.Minimum : ((double)myDAswe2lu.Value));
+            // double.Parse throws on text that cannot be read as a number under the current
+            // culture, and this happens before any work starts.
+            para.missingValue = double.Parse(myDAMissingValue.Text);
+            mscmean = null;
+            mscmean1 = null;
+            mscmean2 = null;
+            // EMSC takes the first spectrum of the selected sample set as its vector. If that set
+            // cannot be found, the method falls back to MSC (code 4).
+            if (scatt == 5) {
+                int fo = -1;
+                string er = "";
+                if (DAEMSCFileList.SelectedIndex >= 0) {
+                    er = DAEMSCFileList.SelectedItem.ToString();
+                    for (int ie = 0; ie < series.Count; ie++) {
+                        if (series.ElementAt(ie).Name == DAEMSCFileList.SelectedItem.ToString())
+                            fo = ie;
+                    }
+                }
+                if (fo > -1) {
+                    Spectra emscfile = Serie2spc(series.ElementAt(fo));
+                    emsc_vector = new float[emscfile.nw];
+                    for (int num8 = 0; num8 < emscfile.nw; num8++) {
+                        emsc_vector[num8] = emscfile.l_spect[0, num8];
+                    }
+                } else {
+                    OnWarning("Sample set " + er + " not found: MSC instead of EMSC");
+                    scatt = 4;
+                }
+            } else if (scatt == 8) {
+                // Auto-scale stores a per-wavelength mean and sample standard deviation (n-1). For
+                // example, the values 1, 2, 3 give mean 2 and deviation 1.
+                mscmean1 = new float[spc.nw];
+                for (int num9 = 0; num9 < spc.nw; num9++) {
+                    for (int num10 = 0; num10 < spc.ns; num10++) {
+                        mscmean1[num9] += spc.l_spect[num10, num9];
+                    }
+                    mscmean1[num9] /= spc.ns;
+                }
+                emsc_vector = new float[spc.nw];
+                for (int num11 = 0; num11 < spc.nw; num11++) {
+                    for (int num12 = 0; num12 < spc.ns; num12++) {
+                        emsc_vector[num11] += (spc.l_spect[num12, num11] - mscmean1[num11]) * (spc.l_spect[num12, num11] - mscmean1[num11]);
+                    }
+                    emsc_vector[num11] = (float)Math.Sqrt(emsc_vector[num11] / (float)(spc.ns - 1));
+                }
+            }
+            if (signal > 0) {
+                int num13 = -1;
+                string text8 = "";
+                if (DAEPOFileList.SelectedIndex >= 0) {
+                    text8 = DAEPOFileList.SelectedItem.ToString();
+                    for (int num14 = 0; num14 < project.scmodels.Count; num14++) {
+                        if (project.scmodels[num14].Name == DAEPOFileList.SelectedItem.ToString())
+                            num13 = num14;
+                    }
+                }
+                if (num13 > -1) {
+                    sc = project.scmodels[num13];
+                    sc.Factor = (float)myDAEPOfactor.Value;
+                    OnInformation("Please verify that the prior pre-treatments of the signal correction model and their sequence agree with the settings for model development here:\r\n\r\nPre-treatments in signal correction model:\r\n" + project.scmodels[num13]._pretreatments + "\r\n\r\nPre-treatments selected:\r\n" + ((myDAScatterCorrection.SelectedIndex > 0) ? (myDAScatterCorrection.SelectedValue.ToString() + "\n") : "") + ((der_sel > 0) ? (myDADerivativeKind.SelectedValue.ToString() + ", " + der0 + "," + der1 + "," + der2 + "," + der3 + "\n") : ""));
+                } else {
+                    OnWarning("Model " + text8 + " not found or not selected.");
+                    signal = 0;
+                }
+            }
+            if (scatt2 == 5) {
+                int num15 = -1;
+                string text9 = "";
+                if (DA2EMSCFileList.SelectedIndex >= 0) {
+                    text9 = DA2EMSCFileList.SelectedItem.ToString();
+                    for (int num16 = 0; num16 < series.Count; num16++) {
+                        if (series.ElementAt(num16).Name == DA2EMSCFileList.SelectedItem.ToString())
+                            num15 = num16;
+                    }
+                }
+                if (num15 > -1) {
+                    Spectra emscfile2 = Serie2spc(series.ElementAt(num15));
+                    emsc_vector2 = new float[emscfile2.nw];
+                    for (int num17 = 0; num17 < emscfile2.nw; num17++) {
+                        emsc_vector2[num17] = emscfile2.l_spect[0, num17];
+                    }
+                } else {
+                    OnWarning("Sample set " + text9 + " not found: MSC instead of EMSC");
+                    scatt2 = 4;
+                }
+            }
+            // The first scatter code 2 is renamed to 102 before pretreat is called. Reports and
+            // descriptions treat 2 and 102 both as SNV.
+            if (scatt == 2) {
+                scatt = 102;
+            }
+            if (scatt2 == 2) {
+                scatt2 = 102;
+            }
+            if (signal2 > 0) {
+                int num18 = -1;
+                string text10 = "";
+                if (DA2EPOFileList.SelectedIndex >= 0) {
+                    text10 = DA2EPOFileList.SelectedItem.ToString();
+                    for (int num19 = 0; num19 < project.scmodels.Count; num19++) {
+                        if (project.scmodels[num19].Name == DA2EPOFileList.SelectedItem.ToString())
+                            num18 = num19;
+                    }
+                }
+                if (num18 > -1) {
+                    sc = project.scmodels[num18];
+                    sc.Factor = (float)myDA2EPOfactor.Value;
+                    OnInformation("Please verify that the prior pre-treatments of the signal correction model and their sequence agree with the settings for model development here:\r\n\r\nPre-treatments in signal correction model:\r\n" + project.scmodels[num18]._pretreatments + "\r\n\r\nPre-treatments selected:\r\n" + ((myDAScatterCorrection.SelectedIndex > 0) ? (myDAScatterCorrection.SelectedValue.ToString() + "\n") : "") + ((der_sel > 0) ? (myDADerivativeKind.SelectedValue.ToString() + ", " + der0 + "," + der1 + "," + der2 + "," + der3 + "\n") : "") + ((myDA2ScatterCorrection.SelectedIndex > 0) ? (myDA2ScatterCorrection.SelectedValue.ToString() + "\n") : "") + ((der2_sel > 0) ? (my2DerivativeKind.SelectedValue.ToString() + ", " + der20 + "," + der21 + "," + der22 + "," + der23 + "\n") : ""));
+                } else {
+                    OnWarning("Model " + text10 + " not found or not selected.");
+                    signal2 = 0;
+                }
+            }
+            bool negative = false;
+            int eqa_nw = spc.nw;
+            for (int num20 = 0; num20 < spc.ns; num20++) {
+                for (int num21 = 0; num21 < spc.nw; num21++) {
+                    // Negative values are left as 0 and not raised to PLSSquare. Any negative
+                    // value triggers a full redo from the raw spectra further down.
+                    if ((double)spc.l_spect[num20, num21] < 0.0) {
+                        negative = true;
+                    } else {
+                        spect[num20, num21] = (float)Math.Pow(spc.l_spect[num20, num21], para.PLSSquare);
+                    }
+                }
+            }
+            // The offsets from the first pass are captured into ppreoffset and ppostoffset. The
+            // second pass then adds its own offsets, so the totals cover both derivative windows.
+            nmdl.ppreoffset = 0;
+            nmdl.ppostoffset = 0;
+            spect = pretreat(spect, spc.ns, spc.nw, scatt, der_sel, der0, der1, der2, der3, signal, null, emsc_vector, spc.nw1);
+            nmdl.ppreoffset = nmdl.preoffset;
+            nmdl.ppostoffset = nmdl.postoffset;
+            // After an MSC or EMSC pass, pretreat leaves the reference spectrum in mscmean. It is
+            // kept here because mscmean is overwritten by the second pass.
+            if (scatt == 4 || scatt == 5)
+                mscmean1 = mscmean;
+            if (scatt2 > 0 || der2_sel > 0) {
+                if (scatt2 == 8) {
+                    // The second auto-scale is computed on the already pretreated spectra, not on
+                    // the raw ones.
+                    mscmean2 = new float[spc.nw];
+                    for (int num22 = 0; num22 < spc.nw; num22++) {
+                        for (int num23 = 0; num23 < spc.ns; num23++) {
+                            mscmean2[num22] += spect[num23, num22];
+                        }
+                        mscmean2[num22] /= spc.ns;
+                    }
+                    emsc_vector2 = new float[spc.nw];
+                    for (int num24 = 0; num24 < spc.nw; num24++) {
+                        for (int num25 = 0; num25 < spc.ns; num25++) {
+                            emsc_vector2[num24] += (spect[num25, num24] - mscmean2[num24]) * (spect[num25, num24] - mscmean2[num24]);
+                        }
+                        emsc_vector2[num24] = (float)Math.Sqrt(emsc_vector2[num24] / (float)(spc.ns - 1));
+                    }
+                }
+                spect = pretreat(spect, spc.ns, spc.nw, scatt2, der2_sel, der20, der21, der22, der23, 0, null, emsc_vector2, spc.nw1);
+                nmdl.ppreoffset += nmdl.preoffset;
+                nmdl.ppostoffset += nmdl.postoffset;
+                if (scatt2 == 4 || scatt2 == 5)
+                    mscmean2 = mscmean;
+            }
+            if (negative) {
+                if (myDASquare.IsEnabled)
+                    OnWarning("Negative spectrum value\r\nNo transformation of x data possible.");
+                nmdl.ppreoffset = 0;
+                nmdl.ppostoffset = 0;
+                // In the negative case, both pretreatment passes are repeated on the untransformed
+                // l_spect, and the offsets are reset so they reflect only this pass.
+                spect = pretreat(spc.l_spect, spc.ns, spc.nw, scatt, der_sel, der0, der1, der2, der3, signal, null, emsc_vector, spc.nw1);
+                nmdl.ppreoffset = nmdl.preoffset;
+                nmdl.ppostoffset = nmdl.postoffset;
+                if (scatt2 > 0 || der2_sel > 0)
+                    spect = pretreat(spect, spc.ns, spc.nw, scatt2, der2_sel, der20, der21, der22, der23, 0, null, emsc_vector2, spc.nw1);
+                para.nw = spc.nw;
+                negative = false;
+            }
+            for (int num26 = 0; num26 < spc.nw; num26++) {
+                // The wavelength of column i is sw + i*wi. Columns outside [swll, swlu] or
+                // strictly inside either exclusion window are set to zero rather than removed, so
+                // column indices still line up with the offsets and the skip factor.
+                if ((double)(spc.sw + (float)num26 * spc.wi) < para.swll || (double)(spc.sw + (float)num26 * spc.wi) > para.swlu) {
+                    for (int num27 = 0; num27 < spc.ns; num27++)
+                        spect[num27, num26] = 0f;
+                } else if (((double)(spc.sw + (float)num26 * spc.wi) > para.swell && (double)(spc.sw + (float)num26 * spc.wi) < para.swelu) || ((double)(spc.sw + (float)num26 * spc.wi) > para.swe2ll && (double)(spc.sw + (float)num26 * spc.wi) < para.swe2lu)) {
+                    for (int num28 = 0; num28 < spc.ns; num28++)
+                        spect[num28, num26] = 0f;
+                }
+            }
+            eqa_nw = 0;
+            // This counts the columns used in the model: the first preoffset and the last
+            // postoffset points are skipped, then every rf-th column is taken. For example, with
+            // nw = 100, preoffset = 2, postoffset = 2 and rf = 3, the kept columns are 2, 5, ...,
+            // 95, which makes 32.
+            for (int num29 = nmdl.preoffset; num29 < spc.nw; num29++) {
+                if ((num29 - nmdl.preoffset) % rf == 0 && num29 < spc.nw - nmdl.postoffset)
+                    eqa_nw++;
+            }
+            if (eqa_nw < 1 && spc.nw > 0) {
+                OnError("After math pre-treatment and skipping datapoints there are too few wavelength to perform a DA calculation.");
+                return;
+            }
+            if (DARFileList.SelectedIndex > 0) {
+                if (spc.nw == 0) {
+                    OnWarning("Repeatability sample set not supported for non-spectral data sets.");
+                    rserie = null;
+                } else {
+                    int num30 = -1;
+                    for (int num31 = 0; num31 < series.Count; num31++) {
+                        if (series.ElementAt(num31).Name == DARFileList.SelectedItem.ToString())
+                            num30 = num31;
+                    }
+                    if (num30 > -1) {
+                        float rfactor = 0f;
+                        float.TryParse(myDARFactor.SelectedValue.ToString(), out rfactor);
+                        para.PLSRfactor = rfactor;
+                        rserie = series.ElementAt(num30);
+                        if (spc.nw == rserie.Nw) {
+                            negative = false;
+                            l_rspec = new float[rserie.samples.Count, rserie.Nw];
+                            for (int num32 = 0; num32 < rserie.samples.Count; num32++) {
+                                for (int num33 = 0; num33 < rserie.Nw; num33++) {
+                                    if (rserie.samples.ElementAt(num32).Spect[num33] < 0f) {
+                                        negative = true;
+                                    } else {
+                                        l_rspec[num32, num33] = (float)Math.Pow(rserie.samples.ElementAt(num32).Spect[num33], para.PLSSquare);
+                                    }
+                                }
+                            }
+                            nmdl.ppreoffset = 0;
+                            nmdl.ppostoffset = 0;
+                            // Repeat spectra are pretreated with the calibration MSC mean and EMSC
+                            // vector, so they are corrected against the calibration reference
+                            // rather than against their own mean.
+                            l_rspec = pretreat(l_rspec, rserie.samples.Count, spc.nw, scatt, der_sel, der0, der1, der2, der3, signal, mscmean1, emsc_vector, rserie.Dc);
+                            nmdl.ppreoffset = nmdl.preoffset;
+                            nmdl.ppostoffset = nmdl.postoffset;
+                            if (scatt2 > 0 || der2_sel > 0)
+                                l_rspec = pretreat(l_rspec, rserie.samples.Count, spc.nw, scatt2, der2_sel, der20, der21, der22, der23, 0, mscmean2, emsc_vector2, rserie.Dc);
+                            for (int num34 = 0; num34 < spc.nw; num34++) {
+                                if ((double)(spc.sw + (float)num34 * spc.wi) < para.swll || (double)(spc.sw + (float)num34 * spc.wi) > para.swlu) {
+                                    for (int num35 = 0; num35 < rserie.Ns; num35++)
+                                        l_rspec[num35, num34] = 0f;
+                                } else if (((double)(spc.sw + (float)num34 * spc.wi) > para.swell && (double)(spc.sw + (float)num34 * spc.wi) < para.swelu) || ((double)(spc.sw + (float)num34 * spc.wi) > para.swe2ll && (double)(spc.sw + (float)num34 * spc.wi) < para.swe2lu)) {
+                                    for (int num36 = 0; num36 < rserie.Ns; num36++)
+                                        l_rspec[num36, num34] = 0f;
+                                }
+                            }
+                            if (negative) {
+                                OnError("Negative spectrum value in r file.\r\nNo transformation of x data possible for this r file.");
+                                return;
+                            }
+                        } else {
+                            OnWarning(DARFileList.SelectedItem.ToString() + " and " + aktiveserie.Name + " don't match for number of data points.");
+                            rserie = null;
+                        }
+                    } else {
+                        OnWarning(DARFileList.SelectedItem.ToString() + " not found");
+                        rserie = null;
+                    }
+                }
+            }
+            if (DATFileList.SelectedIndex > 0) {
+                int num37 = -1;
+                for (int num38 = 0; num38 < series.Count; num38++) {
+                    if (series.ElementAt(num38).Name == DATFileList.SelectedItem.ToString())
+                        num37 = num38;
+                }
+                if (num37 > -1) {
+                    tserie = series.ElementAt(num37);
+                    if (spc.nw == tserie.Nw) {
+                        negative = false;
+                        l_tspec = new float[tserie.samples.Count, tserie.Nw];
+                        for (int num39 = 0; num39 < tserie.samples.Count; num39++) {
+                            for (int num40 = 0; num40 < tserie.Nw; num40++) {
+                                if (tserie.samples.ElementAt(num39).Spect[num40] < 0.0) {
+                                    negative = true;
+                                } else {
+                                    l_tspec[num39, num40] = (float)Math.Pow(tserie.samples.ElementAt(num39).Spect[num40], para.PLSSquare);
+                                }
+                            }
+                        }
+                        nmdl.ppreoffset = 0;
+                        nmdl.ppostoffset = 0;
+                        // The test spectra receive exactly the calibration pretreatment chain,
+                        // reference vectors and exclusions, so the models see them on the same
+                        // scale.
+                        l_tspec = pretreat(l_tspec, tserie.samples.Count, spc.nw, scatt, der_sel, der0, der1, der2, der3, signal, mscmean1, emsc_vector, tserie.Dc);
+                        nmdl.ppreoffset = nmdl.preoffset;
+                        nmdl.ppostoffset = nmdl.postoffset;
+                        if (scatt2 > 0 || der2_sel > 0)
+                            l_tspec = pretreat(l_tspec, tserie.samples.Count, spc.nw, scatt2, der2_sel, der20, der21, der22, der23, 0, mscmean2, emsc_vector2, tserie.Dc);
+                        for (int num41 = 0; num41 < spc.nw; num41++) {
+                            if ((double)(spc.sw + (float)num41 * spc.wi) < para.swll || (double)(spc.sw + (float)num41 * spc.wi) > para.swlu) {
+                                for (int num42 = 0; num42 < tserie.Ns; num42++)
+                                    l_tspec[num42, num41] = 0f;
+                            } else if (((double)(spc.sw + (float)num41 * spc.wi) > para.swell && (double)(spc.sw + (float)num41 * spc.wi) < para.swelu) || ((double)(spc.sw + (float)num41 * spc.wi) > para.swe2ll && (double)(spc.sw + (float)num41 * spc.wi) < para.swe2lu)) {
+                                for (int num43 = 0; num43 < tserie.Ns; num43++)
+                                    l_tspec[num43, num41] = 0f;
+                            }
+                        }
+                        if (negative) {
+                            OnError("Negative spectrum value in test set.\r\nNo transformation of x data possible for this test set.");
+                            return;
+                        }
+                    } else {
+                        OnWarning(DATFileList.SelectedItem.ToString() + " and " + aktiveserie.Name + " don't match for number of data points.");
+                        tserie = null;
+                    }
+                } else {
+                    OnWarning(DATFileList.SelectedItem.ToString() + " not found");
+                    tserie = null;
+                }
+            }
+            para.rserie = rserie;
+            para.tserie = tserie;
+            para.spect = spect;
+            para.tspect = tspect;
+            para.l_rspec = l_rspec;
+            para.l_tspec = l_tspec;
+            para.name = spc.fileid;
+            para.logValue = myDALog.IsChecked == true;
+            ClearScreen();
+            myRunningOutputLeft.Visibility = Visibility.Visible;
+            RunningOutputGrid.Visibility = Visibility.Visible;
+            myDGBlock.Visibility = Visibility.Visible;
+            if (type == 0) {
+                for (int num44 = myDGBlock.Columns.Count; num44 > 0; num44--) {
+                    myDGBlock.Columns.RemoveAt(num44 - 1);
+                }
+                myDGBlock.Columns.Add(AddDataGridTextColumn("Constituent", 100, isReadOnly: true, "[0]"));
+                myDGBlock.Columns.Add(AddDataGridTextColumn("Factor", 100, isReadOnly: true, "[1]"));
+                myDGBlock.Columns.Add(AddDataGridTextColumn("n", 100, isReadOnly: true, "[2]"));
+                myDGBlock.Columns.Add(AddDataGridTextColumn("Group", 100, isReadOnly: true, "[3]"));
+                myDGBlock.Columns.Add(AddDataGridTextColumn("RMSEP", 100, isReadOnly: true, "[4]"));
+                myDGBlock.Columns.Add(AddDataGridTextColumn("RSQ", 100, isReadOnly: true, "[5]"));
+            }
+            llist = new List<string[]>();
+            myDGBlock.ItemsSource = null;
+            myProject.IsEnabled = false;
+            int[] predicted = null;
+            int[] outputsst = null;
+            int[] predictedsv = null;
+            int[] outputssv = null;
+            BackgroundWorker newModel = new BackgroundWorker();
+            newModel.WorkerReportsProgress = true;
+            newModel.DoWork += delegate (object o, DoWorkEventArgs e)
+            {
+                BackgroundWorker backgroundWorker = o as BackgroundWorker;
+                timer = Stopwatch.StartNew();
+                string bs = "Start DA:";
+                e.Result = para;
+                try {
+                    int mode = para.mode;
+                    // Modes above 2 are reduced modulo 10 when choosing the regression label for
+                    // the report.
+                    if (para.mode > 2)
+                        mode %= 10;
+                    doc = new Documentation();
+                    docu = doc.CreateDocument();
+                    doc.WriteToDocument(docu, "Calibration Development Report - DA", 0);
+                    doc.WriteToDocument(docu, "\n\n");
+                    doc.WriteToDocument(docu, "Calibration set: \t\t" + spc.fileid);
+                    doc.WriteToDocument(docu, "\tNo. of samples: \t" + spc.ns);
+                    doc.WriteToDocument(docu, "\tWavelengths: \t" + spc.sw + "-" + spc.ew + " " + aktiveserie.xUnit + ", " + spc.nw + " dp");
+                    if (para.tserie != null) {
+                        doc.WriteToDocument(docu, "Test set: \t\t" + para.tserie.Name + "\tn = " + para.tserie.Ns);
+                    }
+                    if (para.rserie != null) {
+                        doc.WriteToDocument(docu, "Repeatability set: \t\t" + para.rserie.Name + "\tn = " + para.rserie.Ns);
+                    }
+                    doc.WriteToDocument(docu, "\n\n");
+                    doc.WriteToDocument(docu, "Options settings: ");
+                    string stext = "(none)";
+                    if (para.scatt == 1)
+                        stext = "SNV detrend";
+                    else if (para.scatt == 2 || para.scatt == 102)
+                        stext = "SNV";
+                    else if (para.scatt == 3)
+                        stext = "detrend";
+                    else if (para.scatt == 4)
+                        stext = "MSC";
+                    else if (para.scatt == 5)
+                        stext = "EMSC";
+                    else if (para.scatt == 6)
+                        stext = "Continuum removal";
+                    else if (para.scatt == 7)
+                        stext = "Normalize";
+                    else if (para.scatt == 8)
+                        stext = "Auto-scale";
+                    doc.WriteToDocument(docu, "\tScatter: \t" + stext);
+                    stext = "(none)";
+                    if (para.der == 1)
+                        stext = "ISI";
+                    else if (para.der == 2)
+                        stext = "Norris";
+                    else if (para.der == 3)
+                        stext = "Savitzky-Golay";
+                    doc.WriteToDocument(docu, "\tDerivative: \t" + stext + "," + para.der0 + "," + para.der1 + "," + para.der2 + "," + para.der3);
+                    stext = "(none)";
+                    if (para.scatt2 == 1)
+                        stext = "SNV detrend";
+                    else if (para.scatt2 == 2 || para.scatt2 == 102)
+                        stext = "SNV";
+                    else if (para.scatt2 == 3)
+                        stext = "detrend";
+                    else if (para.scatt2 == 4)
+                        stext = "MSC";
+                    else if (para.scatt2 == 5)
+                        stext = "EMSC";
+                    else if (para.scatt2 == 6)
+                        stext = "Continuum removal";
+                    else if (para.scatt2 == 7)
+                        stext = "Normalize";
+                    else if (para.scatt2 == 8)
+                        stext = "Auto-scale";
+                    if (para.scatt2 > 0)
+                        doc.WriteToDocument(docu, "\t2. Scatter: \t" + stext);
+                    stext = "(none)";
+                    if (para.d2er == 1)
+                        stext = "ISI";
+                    else if (para.d2er == 2)
+                        stext = "Norris";
+                    else if (para.d2er == 3)
+                        stext = "Savitzky-Golay";
+                    if (para.d2er > 0)
+                        doc.WriteToDocument(docu, "\t2. Derivative: \t" + stext + "," + para.d2er0 + "," + para.d2er1 + "," + para.d2er2 + "," + para.d2er3);
+                    doc.WriteToDocument(docu, "\tSkip: \t" + para.rf);
+                    if (mode == 0)
+                        doc.WriteToDocument(docu, "DA regression");
+                    else if (mode == 1)
+                        doc.WriteToDocument(docu, "PCA regression");
+                    else if (mode == 2)
+                        doc.WriteToDocument(docu, "next DA (mDA) regression");
+                    if (para.bvs)
+                        doc.WriteToDocument(docu, "\tBVSDA");
+                    else if (para.rpls)
+                        doc.WriteToDocument(docu, "\trDA");
+                    doc.WriteToDocument(docu, "\tmax no. factors: \t" + para.Faktors);
+                    stext = "";
+                    if (para.CVtype == 0)
+                        stext = "";
+                    else if (para.CVtype == 1)
+                        stext = "as given, blockwise";
+                    else if (para.CVtype == 2)
+                        stext = "sorted by lab value, blockwise";
+                    else if (para.CVtype == 3)
+                        stext = "as given, every ith";
+                    else if (para.CVtype == 4)
+                        stext = "sorted by lab value, every ith";
+                    else if (para.CVtype == 5)
+                        stext = "pseudo randomized";
+                    else if (para.CVtype == 6)
+                        stext = "by scan date";
+                    else if (para.CVtype == 7)
+                        stext = "by scan year";
+                    else if (para.CVtype == 8)
+                        stext = "by categorical variable";
+                    doc.WriteToDocument(docu, "\tCV type: \t" + stext);
+                    doc.WriteToDocument(docu, "\tCV groups: \t" + para.CVg);
+                    doc.WriteToDocument(docu, "Outlier runs: \t\t" + para.OutlierPasses);
+                    if (para.OutlierPasses > 0) {
+                        if (para.outlType % 128 >= 64)
+                            doc.WriteToDocument(docu, "\tt limit: \t" + para.TOutl);
+                        if (para.outlType % 2 >= 1)
+                            doc.WriteToDocument(docu, "\tgH limit: \t" + para.HOutl);
+                        if (para.outlType % 8 >= 4)
+                            doc.WriteToDocument(docu, "\tT2 limit: ");
+                        if (para.outlType % 64 >= 32)
+                            doc.WriteToDocument(docu, "\tCook's limit: \t" + para.CDOutl);
+                    }
+                    doc.WriteToDocument(docu, "Remove redundant samples: \t" + para.RedSample + "\t(nH limit: " + para.nH + ")");
+                    doc.WriteToDocument(docu, "\n");
+                    doc.WriteToDocument(docu, "Wavelength range");
+                    doc.WriteToDocument(docu, "\tused:\t" + para.swll + " - " + para.swlu + " " + aktiveserie.xUnit);
+                    if ((double)para.swell - (double)para.swelu <= -0.1)
+                        doc.WriteToDocument(docu, "\texcluded:\t" + para.swell + " - " + para.swelu + " " + aktiveserie.xUnit);
+                    if ((double)para.swe2ll - (double)para.swe2lu <= -0.1)
+                        doc.WriteToDocument(docu, "\texcluded:\t" + para.swe2ll + " - " + para.swe2lu + " " + aktiveserie.xUnit);
+                    var paragraph = docu.Sections[0].AddParagraph();
+                    string text12 = "\n\nPos.\tName\t\tUID\n";
+                    paragraph.AddText(text12);
+                    DateTime dtnow = DateTime.Now;
+                    string inputsource = para.name;
+                    int Faktors = para.Faktors;
+                    int OutlierPasses = para.OutlierPasses;
+                    rf = para.rf;
+                    double TOut = para.TOutl;
+                    double HOut = para.HOutl;
+                    int CVg = para.CVg;
+                    int CVtype = para.CVtype;
+                    double missingValue = para.missingValue;
+                    spect = para.spect;
+                    tspect = para.tspect;
+                    tserie = para.tserie;
+                    l_tspec = para.l_tspec;
+                    rserie = para.rserie;
+                    l_rspec = para.l_rspec;
+                    verbosity = para.verbosity;
+                    int nw = para.nw;
+                    float[] mean = new float[nw];
+                    float[] stdv = new float[nw];
+                    double[,] sVar = null;
+                    int pos = 0;
+                    all = spc.nc;
+                    eqa_nw = 0;
+                    for (int num45 = nmdl.ppreoffset; num45 < nw; num45++) {
+                        if ((num45 - nmdl.ppreoffset) % rf == 0 && num45 < nw - nmdl.ppostoffset)
+                            eqa_nw++;
+                    }
+                    // Modes of 100 and above use every column without skipping or offsets.
+                    if (para.mode >= 100)
+                        eqa_nw = nw;
+                    if (eqa_nw < 1 && para.nw > 0) {
+                        return;
+                    }
+                    for (int var = 0; var < spc.nc; var++) {
+                        woutput = spc.const_name[var] + "\t\t\t\t\t\t";
+                        const_name = spc.const_name[var];
+                        int ns = 0;
+                        int valid_samples = 0;
+                        float Min = 1000000f;
+                        float Max = -1000000f;
+                        double loss_centre = para.CDOutl;
+                        for (int num46 = 0; num46 < spc.ns; num46++) {
+                            // A reference value counts as missing when it lies within 1E-06 of
+                            // missingValue. Deleted samples are excluded as well.
+                            if (Math.Abs(spc.l_lab[num46, var] - missingValue) > 1E-06 && spc.l_delete[num46] == 0) {
+                                ns++;
+                                if (spc.l_lab[num46, var] > Max) {
+                                    Max = spc.l_lab[num46, var];
+                                } else if (spc.l_lab[num46, var] < Min) {
+                                    Min = spc.l_lab[num46, var];
+                                }
+                            }
+                        }
+                        valid_samples = ns;
+                        // cbItems holds two leading entries before the variables, so variable var
+                        // is at index var + 2. A variable is modeled only when it is checked and
+                        // has more than 2 valid samples.
+                        if (ns > 2 && cbItems.ElementAt(var + 2).IsChecked) {
+                            doc.WriteToDocument(docu, "Parameter: " + spc.const_name[var], newpage: true);
+                            doc.WriteToDocument(docu, "ns\tmin\tmax\n" + ns + "\t" + Min.ToString("#.000") + "\t" + Max.ToString("#.000"));
+                            woutput = spc.const_name[var] + "\tpreparing";
+                            if (verbosity == 1) {
+                                woutput = spc.const_name[var] + "\tCV in progress";
+                            } else if (verbosity > 1) {
+                                woutput = spc.const_name[var] + "\tscreen output disabled";
+                            }
+                            if (!para.bvs && !para.rpls && !para.scripted) {
+                                backgroundWorker.ReportProgress(-2, -2);
+                            }
+                            double[][] inputs = null;
+                            double[][] outputs = new double[ns][];
+                            string[] sname = new string[ns];
+                            List<CVSample> samples = new List<CVSample>();
+                            List<CVSample> totrainsamples = new List<CVSample>();
+                            string[] iV = null;
+                            // For non-spectral data (nw == 0), the checked reference variables
+                            // become the input columns, and the repeat set is dropped.
+                            if (para.nw == 0) {
+                                int iVs = 0;
+                                for (int num47 = 0; num47 < cbItems1.Count; num47++) {
+                                    if (cbItems1.ElementAt(num47).IsChecked)
+                                        iVs++;
+                                }
+                                nw = iVs;
+                                spc.nw = nw;
+                                spc.ew = nw;
+                                eqa_nw = nw;
+                                spect = new float[spc.ns, nw];
+                                iV = new string[nw];
+                                int iVcs = 0;
+                                for (int num48 = 0; num48 < spc.nc; num48++) {
+                                    if (cbItems1.ElementAt(num48 + 2).IsChecked) {
+                                        for (int num49 = 0; num49 < spc.ns; num49++) {
+                                            spect[num49, iVcs] = spc.l_lab[num49, num48];
+                                        }
+                                        iV[iVcs] = spc.const_name[num48];
+                                        iVcs++;
+                                    }
+                                }
+                                rserie = null;
+                            }
+                            byte[] Oi = new byte[nw];
+                            if (mode >= 100)
+                                Oi = new byte[(int)((spc.ew - spc.sw) / spc.wi) + 1];
+                            ns = 0;
+                            for (int num50 = 0; num50 < spc.ns; num50++) {
+                                if (!(Math.Abs(spc.l_lab[num50, var] - missingValue) > 1E-06) || spc.l_delete[num50] != 0)
+                                    continue;
+                                wnw = eqa_nw;
+                                wnc = spc.nc;
+                                CVSample cVSample = new CVSample();
+                                cVSample.Name = spc.l_samplename[num50];
+                                cVSample.Date = spc.l_datetimes[num50];
+                                sname[ns] = spc.l_samplename[num50];
+                                for (int num51 = 0; num51 < eqa_nw; num51++) {
+                                    if (para.bvs && bvs_io[num51] == 0)
+                                        cVSample.Inn[num51] = spect[num50, num51 * rf + nmdl.ppreoffset];
+                                    else if (para.rpls)
+                                        cVSample.Inn[num51] = spect[num50, num51 * rf + nmdl.ppreoffset] * rpls_weights[var, num51];
+                                    else if (para.mode >= 100)
+                                        cVSample.Inn[num51] = spect[num50, num51];
+                                    else if (!para.bvs)
+                                        cVSample.Inn[num51] = spect[num50, num51 * rf + nmdl.ppreoffset];
+                                    Oi[num51 * rf + nmdl.ppreoffset] = 1;
+                                }
+                                double outi = 0.0;
+                                if (!para.logValue)
+                                    outi = spc.l_lab[num50, var];
+                                else
+                                    outi = Math.Log(spc.l_lab[num50, var], 10.0);
+                                cVSample.Out = outi;
+                                for (int num52 = 0; num52 < spc.nc; num52++) {
+                                    cVSample.Lab[num52] = spc.l_lab[num50, num52];
+                                }
+                                outputs[ns] = new double[1]
+                                {
+                                    spc.l_lab[num50, var]
+                                };
+                                ns++;
+                                cVSample.Position = num50 + 1;
+                                samples.Add(cVSample);
+                            }
+                            double[][] tinputs = null;
+                            double[][] toutputs = null;
+                            int tns = 0;
+                            string ttt = "";
+                            if (tserie != null) {
+                                int tv = -1;
+                                for (int num53 = 0; num53 < tserie.Nc; num53++) {
+                                    // A case-insensitive name match is tried only when the project
+                                    // settings allow it. The last matching constituent wins.
+                                    if (tserie.constituents.ElementAt(num53).Name == cbItems.ElementAt(var + 2).ObjectData.ToString())
+                                        tv = num53;
+                                    else if (!defaults.ElementAt(0).ValidationCaseSensitive && tserie.constituents.ElementAt(num53).Name.ToLower() == cbItems.ElementAt(var + 2).ObjectData.ToString().ToLower())
+                                        tv = num53;
+                                }
+                                // For non-spectral data, test inputs are gathered by matching
+                                // variable names. If any name is missing, the run stops after
+                                // listing which ones were found.
+                                if (para.nw == 0) {
+                                    l_tspec = new float[tserie.Ns, eqa_nw];
+                                    bool[] found = new bool[eqa_nw];
+                                    for (int num54 = 0; num54 < eqa_nw; num54++) {
+                                        for (int num55 = 0; num55 < tserie.Nc; num55++) {
+                                            if ((defaults.ElementAt(0).ValidationCaseSensitive && tserie.constituents[num55].Name == iV[num54]) || (!defaults.ElementAt(0).ValidationCaseSensitive && tserie.constituents[num55].Name.ToLower() == iV[num54].ToLower())) {
+                                                found[num54] = true;
+                                                for (int num56 = 0; num56 < tserie.Ns; num56++) {
+                                                    l_tspec[num56, num54] = tserie.samples[num56].Lab[num55];
+                                                }
+                                            }
+                                        }
+                                    }
+                                    if (!found.Min()) {
+                                        woutput = "Pos.\tfound\tvariable\n";
+                                        for (int num57 = 0; num57 < iV.Length; num57++) {
+                                            woutput = woutput + (num57 + 1) + "\t" + found[num57] + "\t" + iV[num57] + "\n";
+                                        }
+                                        // This is the handshake used throughout the worker. It
+                                        // sets wait, reports a negative progress code, and polls
+                                        // until the UI thread clears wait after showing the
+                                        // message. Code -10 is followed by a return, so the run
+                                        // stops for all remaining variables.
+                                        wait = true;
+                                        backgroundWorker.ReportProgress(-10, -10);
+                                        while (wait) {
+                                            Thread.Sleep(2000);
+                                        }
+                                        e.Result = para;
+                                        return;
+                                    }
+                                }
+                                if (tv > -1) {
+                                    for (int num58 = 0; num58 < tserie.Ns; num58++) {
+                                        if (Math.Abs(tserie.samples.ElementAt(num58).Lab[tv] - missingValue) > 1E-06 && !tserie.samples.ElementAt(num58).Deleted) {
+                                            tns++;
+                                        }
+                                    }
+                                    tinputs = new double[tns][];
+                                    toutputs = new double[tns][];
+                                    outputssv = new int[tns];
+                                    ttt = tserie.constituents[tv].Annotation;
+                                    int tbns = 0;
+                                    for (int num59 = 0; num59 < tserie.Ns; num59++) {
+                                        if (Math.Abs(tserie.samples.ElementAt(num59).Lab[tv] - missingValue) > 1E-06 && !tserie.samples.ElementAt(num59).Deleted) {
+                                            tinputs[tbns] = new double[eqa_nw];
+                                            toutputs[tbns] = new double[1];
+                                            for (int num60 = 0; num60 < eqa_nw; num60++) {
+                                                if (para.rpls)
+                                                    tinputs[tbns][num60] = l_tspec[num59, num60 * rf + nmdl.ppreoffset] * rpls_weights[var, num60];
+                                                else
+                                                    tinputs[tbns][num60] = l_tspec[num59, num60 * rf + nmdl.ppreoffset];
+                                            }
+                                            toutputs[tbns][0] = tserie.samples.ElementAt(num59).Lab[tv];
+                                            outputssv[tbns] = (int)tserie.samples.ElementAt(num59).Lab[tv];
+                                            if (para.logValue)
+                                                toutputs[tbns][0] = Math.Log(toutputs[tbns][0], 10.0);
+                                            tbns++;
+                                        }
+                                    }
+                                }
+                            }
+                            double[][] rinputs2 = null;
+                            double[][] routputs3 = null;
+                            if (rserie != null) {
+                                rinputs2 = new double[rserie.Ns][];
+                                routputs3 = new double[rserie.Ns][];
+                                for (int num61 = 0; num61 < rserie.Ns; num61++) {
+                                    rinputs2[num61] = new double[eqa_nw];
+                                    routputs3[num61] = new double[1];
+                                    for (int num62 = 0; num62 < eqa_nw; num62++) {
+                                        rinputs2[num61][num62] = l_rspec[num61, num62 * rf + nmdl.ppreoffset];
+                                    }
+                                    routputs3[num61][0] = 0.0;
+                                }
+                                HashSet<string> names = new HashSet<string>();
+                                for (int num63 = 0; num63 < rserie.samples.Count; num63++) {
+                                    names.Add(rserie.samples.ElementAt(num63).Name);
+                                }
+                                // For each distinct sample name, the mean of all its repeat scans
+                                // is subtracted from each scan, leaving only the scatter between
+                                // repeats. For example, two scans of 1.0 and 1.2 at one point
+                                // become -0.1 and +0.1.
+                                for (int num64 = 0; num64 < names.Count; num64++) {
+                                    double[] minx = new double[eqa_nw];
+                                    int minxy = 0;
+                                    for (int num65 = 0; num65 < rinputs2.GetLength(0); num65++) {
+                                        if (names.ElementAt(num64) == rserie.samples.ElementAt(num65).Name) {
+                                            for (int num66 = 0; num66 < eqa_nw; num66++) {
+                                                minx[num66] += rinputs2[num65][num66];
+                                            }
+                                            minxy++;
+                                        }
+                                    }
+                                    for (int num67 = 0; num67 < eqa_nw; num67++) {
+                                        minx[num67] /= minxy;
+                                    }
+                                    for (int num68 = 0; num68 < rinputs2.GetLength(0); num68++) {
+                                        if (names.ElementAt(num64) == rserie.samples.ElementAt(num68).Name) {
+                                            for (int num69 = 0; num69 < eqa_nw; num69++) {
+                                                rinputs2[num68][num69] -= minx[num69];
+                                            }
+                                        }
+                                    }
+                                }
+                            }
+                            bs = bs + "\n5 " + timer.Elapsed.TotalMilliseconds;
+                            Console.Out.WriteLine(bs);
+                            inputs = new double[ns][];
+                            outputsst = new int[ns];
+                            HashSet<int> labs = new HashSet<int>();
+                            // Labels are cut to int before grouping, so fractional reference
+                            // values collapse to their integer part. For example, 2.7 and 2.2 both
+                            // land in group 2.
+                            for (int num70 = 0; num70 < ns; num70++) {
+                                labs.Add((int)samples.ElementAt(num70).Out);
+                            }
+                            List<int[]> sclasses = new List<int[]>();
+                            for (int num71 = 0; num71 < labs.Count; num71++) {
+                                sclasses.Add(new int[2]
+                                {
+                                    labs.ElementAt(num71),
+                                    0
+                                });
+                            }
+                            for (int num72 = 0; num72 < ns; num72++) {
+                                for (int num73 = 0; num73 < sclasses.Count; num73++) {
+                                    if ((int)samples.ElementAt(num72).Out == sclasses.ElementAt(num73)[0])
+                                        sclasses.ElementAt(num73)[1]++;
+                                }
+                            }
+                            // Groups are sorted by ascending sample count, so group index 0 is
+                            // always the smallest group. Every index in outputsst, predicted,
+                            // predictedsv and the substitution text refers to a position in this
+                            // sorted list, not to the raw label value. Changing the sort order
+                            // changes every stored index.
+                            sclasses = sclasses.OrderBy((int[] p) => p[1]).ToList();
+                            if (sclasses.Count < 2) {
+                                if (para.algorithm == "SIMCA") {
+                                    woutput = "A DA using SIMCA with only one group will be indentical to a single PCA model.\n\nUse PCA modeling instead.";
+                                    wait = true;
+                                    backgroundWorker.ReportProgress(-10, -10);
+                                    while (wait) {
+                                        Thread.Sleep(2000);
+                                    }
+                                    e.Result = para;
+                                    return;
+                                } else if (para.algorithm == "SVM") {
+                                    woutput = "For DA with SVM at leat two groups are required.";
+                                    wait = true;
+                                    backgroundWorker.ReportProgress(-10, -10);
+                                    while (wait) {
+                                        Thread.Sleep(2000);
+                                    }
+                                    e.Result = para;
+                                    return;
+                                }
+                            }
+                            bool fewsamples = false;
+                            string output2 = "Group\tcount\n";
+                            for (int num74 = 0; num74 < sclasses.Count; num74++) {
+                                output2 += sclasses.ElementAt(num74)[0] + "\t" + sclasses.ElementAt(num74)[1] + "\n";
+                                if (sclasses.ElementAt(num74)[1] < 10)
+                                    fewsamples = true;
+                            }
+                            if (fewsamples) {
+                                output2 += "\nVery few samples in at least one group.\n\nTo get a reaonable separation please use more than 10, ideally more than 30 representative samples per group.";
+                                woutput = output2;
+                                wait = true;
+                                backgroundWorker.ReportProgress(-1, -1);
+                                while (wait) {
+                                    Thread.Sleep(3000);
+                                }
+                            }
+                            for (int num75 = 0; num75 < ns; num75++) {
+                                inputs[num75] = new double[eqa_nw];
+                                for (int num76 = 0; num76 < eqa_nw; num76++) {
+                                    inputs[num75][num76] = samples.ElementAt(num75).Inn[num76];
+                                }
+                                // This maps each sample's raw integer label to its position in the
+                                // sorted sclasses list; these positions are the class labels given
+                                // to SIMCA and SVM. For example, with counts {5: 40, 2: 12}, the
+                                // sorted order is 2 then 5, so label 2 becomes 0 and label 5
+                                // becomes 1.
+                                for (int num77 = 0; num77 < sclasses.Count; num77++) {
+                                    if ((int)samples.ElementAt(num75).Out == sclasses.ElementAt(num77)[0])
+                                        outputsst[num75] = num77;
+                                }
+                            }
+                            string subs = "";
+                            if (aktiveserie.constituents[var].Annotation != null && aktiveserie.constituents[var].Annotation != "") {
+                                string[] subsannots = aktiveserie.constituents[var].Annotation.Split('\n');
+                                for (int g = 0; g < subsannots.Length; g++) {
+                                    for (int num78 = 0; num78 < sclasses.Count; num78++) {
+                                        // Annotation lines are read as "name -> value". The text
+                                        // after "-> " is compared with the raw group label, and a
+                                        // match gets " -> index" appended. For example, "red -> 2"
+                                        // becomes "red -> 2 -> 0" when label 2 sorts first. Lines
+                                        // of 3 characters or fewer are skipped.
+                                        if (subsannots[g].Length > 3 && subsannots[g].Substring(subsannots[g].IndexOf("->") + 3) == sclasses.ElementAt(num78)[0].ToString())
+                                            subsannots[g] += " -> " + num78;
+                                    }
+                                }
+                                subs = string.Join("\n", subsannots);
+                            } else {
+                                string subs2 = "";
+                                for (int num79 = 0; num79 < sclasses.Count; num79++) {
+                                    subs2 = subs2 + sclasses.ElementAt(num79)[0] + " -> " + num79 + "\n";
+                                }
+                                subs = subs2;
+                            }
+                            // Per group and per input column, the slots hold [min, unused, mean,
+                            // unused, max]. Min and max start at ±99999.9 so the first sample
+                            // replaces them.
+                            double[][][] subsquare = new double[labs.Count][][];
+                            for (int num80 = 0; num80 < labs.Count; num80++) {
+                                subsquare[num80] = new double[eqa_nw][];
+                                for (int num81 = 0; num81 < eqa_nw; num81++) {
+                                    subsquare[num80][num81] = new double[5]
+                                    {
+                                        99999.9,
+                                        0.0,
+                                        0.0,
+                                        0.0,
+                                        -99999.9
+                                    };
+                                }
+                                int cc = 0;
+                                for (int num82 = 0; num82 < ns; num82++) {
+                                    if (labs.ElementAt(num80) != (int)samples.ElementAt(num82).Out)
+                                        continue;
+                                    cc++;
+                                    for (int num83 = 0; num83 < eqa_nw; num83++) {
+                                        subsquare[num80][num83][2] += inputs[num82][num83];
+                                        if (subsquare[num80][num83][0] > inputs[num82][num83])
+                                            subsquare[num80][num83][0] = inputs[num82][num83];
+                                        if (subsquare[num80][num83][4] < inputs[num82][num83])
+                                            subsquare[num80][num83][4] = inputs[num82][num83];
+                                    }
+                                }
+                                for (int num84 = 0; num84 < eqa_nw; num84++) {
+                                    subsquare[num80][num84][2] /= cc;
+                                }
+                            }
+                            if (tserie != null) {
+                                // Test samples start at -9999, so any test value that matches no
+                                // calibration group can never count as a correct prediction.
+                                for (int num85 = 0; num85 < outputssv.Length; num85++) {
+                                    outputssv[num85] = -9999;
+                                }
+                                string[] subsannots2 = aktiveserie.constituents[var].Annotation.Split('\n');
+                                if (ttt != null && ttt != "") {
+                                    string[] tesannots = ttt.Split('\n');
+                                    for (int g2 = 0; g2 < tesannots.Length; g2++) {
+                                        for (int num86 = 0; num86 < sclasses.Count; num86++) {
+                                            if (tesannots[g2].Length > 3 && tesannots[g2].Substring(tesannots[g2].IndexOf("->") + 3) == sclasses.ElementAt(num86)[0].ToString())
+                                                tesannots[g2] = tesannots[g2] + " -> " + num86;
+                                            // Test labels are mapped to calibration group indices
+                                            // only inside this branch. Without a test annotation,
+                                            // outputssv stays at -9999 for every sample.
+                                            for (int num87 = 0; num87 < outputssv.Length; num87++) {
+                                                if ((int)toutputs[num87][0] == sclasses.ElementAt(num86)[0])
+                                                    outputssv[num87] = num86;
+                                            }
+                                        }
+                                    }
+                                    subs = string.Join("\n", tesannots);
+                                } else {
+                                    string subs3 = "";
+                                    for (int num88 = 0; num88 < sclasses.Count; num88++) {
+                                        subs3 = subs3 + sclasses.ElementAt(num88)[0] + " -> " + num88 + "\n";
+                                    }
+                                    subs = subs3;
+                                }
+                            }
+                            bs = bs + "\n6 " + timer.Elapsed.TotalMilliseconds;
+                            Console.Out.WriteLine(bs);
+                            HashSet<int> labels_model = new HashSet<int>();
+                            newDAmodel = new DAModel();
+                            foreach (int item in outputsst) {
+                                labels_model.Add(item);
+                            }
+                            if (para.algorithm == "SIMCA") {
+                                newDAmodel.SubType = "SIMCA";
+                                List<Accord.Statistics.Analysis.PrincipalComponentAnalysis> pcalist = new List<Accord.Statistics.Analysis.PrincipalComponentAnalysis>();
+                                for (int num89 = 0; num89 < sclasses.Count; num89++) {
+                                    int nns = 0;
+                                    for (int num90 = 0; num90 < ns; num90++) {
+                                        if (outputsst[num90] == num89)
+                                            nns++;
+                                    }
+                                    double[][] inputs2 = new double[nns][];
+                                    nns = 0;
+                                    for (int num91 = 0; num91 < ns; num91++) {
+                                        if (outputsst[num91] != num89)
+                                            continue;
+                                        inputs2[nns] = new double[eqa_nw];
+                                        for (int num92 = 0; num92 < eqa_nw; num92++) {
+                                            inputs2[nns][num92] = samples.ElementAt(num91).Inn[num92];
+                                        }
+                                        nns++;
+                                    }
+                                    Accord.Statistics.Analysis.PrincipalComponentAnalysis item2 = new Accord.Statistics.Analysis.PrincipalComponentAnalysis(inputs2);
+                                    // Each group's PCA keeps at most 10 components and never more
+                                    // than the group has samples.
+                                    item2.NumberOfOutputs = Math.Min(10, nns);
+                                    item2.Method = Accord.Statistics.Analysis.PrincipalComponentMethod.Center;
+                                    item2.Learn(inputs2);
+                                    pcalist.Add(item2);
+                                }
+                                l_H = new float[ns][];
+                                for (int num93 = 0; num93 < ns; num93++) {
+                                    l_H[num93] = new float[sclasses.Count];
+                                    for (int group = 0; group < sclasses.Count; group++) {
+                                        double[] proj2 = new double[pcalist.ElementAt(group).Eigenvalues.Length];
+                                        // This projects the centered sample onto each principal
+                                        // component of the group's own PCA. Every group is
+                                        // centered with its own means.
+                                        for (int num94 = 0; num94 < proj2.Length; num94++) {
+                                            for (int num95 = 0; num95 < eqa_nw; num95++) {
+                                                proj2[num94] += (inputs[num93][num95] - pcalist.ElementAt(group).Means[num95]) * pcalist.ElementAt(group).ComponentVectors[num94][num95];
+                                            }
+                                        }
+                                        double h = 0.0;
+                                        // The Mahalanobis-type distance sums squared scores
+                                        // divided by their eigenvalues over every component except
+                                        // the last one, then averages over that count. For
+                                        // example, with 4 components and scores 2, 1, 0.5 on
+                                        // eigenvalues 4, 1, 0.25, h = (1 + 1 + 1) / 3 = 1.
+                                        for (int num96 = 0; num96 < pcalist.ElementAt(group).Eigenvalues.Length - 1; num96++) {
+                                            h += proj2[num96] * proj2[num96] / pcalist.ElementAt(group).Eigenvalues[num96];
+                                        }
+                                        l_H[num93][group] = (float)(h / (double)(pcalist.ElementAt(group).Eigenvalues.Length - 1));
+                                    }
+                                }
+                                predicted = new int[ns];
+                                for (int num97 = 0; num97 < ns; num97++) {
+                                    int gn = 0;
+                                    // Each sample goes to the group with the smallest distance. On
+                                    // a tie the lower group index wins, which is the smaller group
+                                    // because of the sort order.
+                                    for (int group2 = 1; group2 < sclasses.Count; group2++) {
+                                        if (l_H[num97][group2] < l_H[num97][gn])
+                                            gn = group2;
+                                    }
+                                    predicted[num97] = gn;
+                                }
+                                if (tserie != null) {
+                                    predictedsv = new int[tns];
+                                    l_H = new float[tns][];
+                                    for (int num98 = 0; num98 < tns; num98++) {
+                                        l_H[num98] = new float[sclasses.Count];
+                                        for (int group3 = 0; group3 < sclasses.Count; group3++) {
+                                            double[] proj3 = new double[pcalist.ElementAt(group3).Eigenvalues.Length];
+                                            for (int num99 = 0; num99 < proj3.Length; num99++) {
+                                                for (int num100 = 0; num100 < eqa_nw; num100++) {
+                                                    proj3[num99] += (tinputs[num98][num100] - pcalist.ElementAt(group3).Means[num100]) * pcalist.ElementAt(group3).ComponentVectors[num99][num100];
+                                                }
+                                            }
+                                            double h2 = 0.0;
+                                            for (int num101 = 0; num101 < pcalist.ElementAt(group3).Eigenvalues.Length - 1; num101++) {
+                                                h2 += proj3[num101] * proj3[num101] / pcalist.ElementAt(group3).Eigenvalues[num101];
+                                            }
+                                            l_H[num98][group3] = (float)(h2 / (double)(pcalist.ElementAt(group3).Eigenvalues.Length - 1));
+                                        }
+                                    }
+                                    for (int num102 = 0; num102 < tns; num102++) {
+                                        int gn2 = 0;
+                                        for (int group4 = 1; group4 < sclasses.Count; group4++) {
+                                            if (l_H[num102][group4] < l_H[num102][gn2])
+                                                gn2 = group4;
+                                        }
+                                        predictedsv[num102] = gn2;
+                                    }
+                                }
+                                newDAmodel.l_pca = pcalist;
+                            } else {
+                                newDAmodel.SubType = "SVM";
+                                // The SVM complexity is power^numC. For example, power 10 and numC
+                                // -2 give C = 0.01. The Gaussian kernel width is estimated from
+                                // the data.
+                                MulticlassSupportVectorLearning<Gaussian> teacher = new MulticlassSupportVectorLearning<Gaussian>
+                                {
+                                    Learner = (Accord.MachineLearning.InnerParameters<Accord.MachineLearning.VectorMachines.SupportVectorMachine<Accord.Statistics.Kernels.Gaussian>, double[]> param) => new SequentialMinimalOptimization<Gaussian>
+                                    {
+                                        UseKernelEstimation = true,
+                                        Complexity = Math.Pow((double)para.power, (double)para.numC),
+                                        Epsilon = para.numEpsilon,
+                                        Tolerance = para.numT
+                                    }
+                                };
+                                // SVM training uses at most 4 threads.
+                                teacher.ParallelOptions.MaxDegreeOfParallelism = 4;
+                                bs = bs + "\n7 " + timer.Elapsed.TotalMilliseconds;
+                                Console.Out.WriteLine(bs + " " + teacher.Kernel.Gamma + " " + teacher.Kernel.Sigma);
+                                woutput = spc.const_name[var] + "\tcalculating";
+                                if (!para.bvs && !para.rpls && !para.scripted) {
+                                    backgroundWorker.ReportProgress(-2, -2);
+                                }
+                                var svm = teacher.Learn(inputs, outputsst);
+                                bs = bs + "\n8 " + timer.Elapsed.TotalMilliseconds;
+                                Console.Out.WriteLine(bs);
+                                predicted = svm.Decide(inputs);
+                                if (tserie != null) {
+                                    predictedsv = svm.Decide(tinputs);
+                                    for (int num103 = 0; num103 < tinputs.Length; num103++) {
+                                        for (int num104 = 0; num104 < labs.Count; num104++) {
+                                            int tooffs = 0;
+                                            for (int num105 = 0; num105 < eqa_nw; num105++) {
+                                                // This counts how many test values fall outside each
+                                                // group's calibration min/max range. The result goes
+                                                // to the console only.
+                                                if (subsquare[num104][num105][0] > tinputs[num103][num105])
+                                                    tooffs++;
+                                                if (subsquare[num104][num105][4] < tinputs[num103][num105])
+                                                    tooffs++;
+                                            }
+                                            Console.Out.WriteLine((num103 + 1) + " \t" + toutputs[num103][0] + " \t" + labs.ElementAt(num104) + " \t" + tooffs);
+                                        }
+                                        Console.Out.WriteLine();
+                                    }
+                                }
+                                double[] decisionvalue = svm.Score(inputs);
+                                double z = new Accord.Math.Optimization.Losses.ZeroOneLoss(outputsst).Loss(predicted);
+                                bs = bs + "\n9 " + timer.Elapsed.TotalMilliseconds;
+                                Console.Out.WriteLine(bs + " " + teacher.Kernel.Gamma + " " + teacher.Kernel.Sigma);
+                                newDAmodel.mcs = svm;
+                            }
+                            HashSet<int> labs_s = new HashSet<int>();
+                            List<string> groupnamess = new List<string>();
+                            for (int num106 = 0; num106 < outputsst.Length; num106++) {
+                                labs_s.Add(outputsst[num106]);
+                            }
+                            HashSet<int> fpredicted = new HashSet<int>();
+                            string[] rme_substemp = subs.Split('\n');
+                            for (int num107 = 0; num107 < labs_s.Count; num107++) {
+                                groupnamess.Add(labs_s.ElementAt(num107).ToString());
+                                for (int num108 = 0; num108 < rme_substemp.Length; num108++) {
+                                    // The group index is matched against the text after the last
+                                    // "->", and the display name is the text before the first
+                                    // "->". If a line holds only one arrow, the name part itself
+                                    // is parsed as the original label, so it must be an integer
+                                    // there. If it holds two arrows, the middle part is taken as
+                                    // the original label.
+                                    if (rme_substemp[num108].Length > 3 && groupnamess[num107] == rme_substemp[num108].Substring(rme_substemp[num108].LastIndexOf("->") + 3)) {
+                                        groupnamess[num107] = rme_substemp[num108].Substring(0, rme_substemp[num108].IndexOf("->"));
+                                        if (rme_substemp[num108].LastIndexOf("->") == rme_substemp[num108].IndexOf("->"))
+                                            fpredicted.Add(int.Parse(groupnamess[num107]));
+                                        else {
+                                            Console.Out.WriteLine(rme_substemp[num108]);
+                                            Console.Out.WriteLine(rme_substemp[num108].IndexOf("->") + " " + rme_substemp[num108].LastIndexOf("->") + " " + rme_substemp[num108].Substring(rme_substemp[num108].IndexOf("->") + 3, rme_substemp[num108].LastIndexOf("->") - rme_substemp[num108].IndexOf("->") - 3));
+                                            fpredicted.Add(int.Parse(rme_substemp[num108].Substring(rme_substemp[num108].IndexOf("->") + 3, rme_substemp[num108].LastIndexOf("->") - rme_substemp[num108].IndexOf("->") - 3)));
+                                        }
+                                        break;
+                                    }
+                                }
+                            }
+                            int pred = 0;
+                            for (int num109 = 0; num109 < spc.ns; num109++) {
+                                if (Math.Abs(spc.l_lab[num109, var] - missingValue) > 1E-06 && spc.l_delete[num109] == 0) {
+                                    PCASample pCASample = new PCASample();
+                                    pCASample.Name = spc.l_samplename[num109];
+                                    pCASample.Lab = (int)spc.l_lab[num109, var];
+                                    pCASample.Pre = predicted[pred];
+                                    for (int num110 = 0; num110 < labs_s.Count; num110++) {
+                                        if (pCASample.Pre == labs_s.ElementAt(num110)) {
+                                            pCASample.nName = groupnamess.ElementAt(num110);
+                                            // The internal class index is replaced by the original
+                                            // group label that was recovered from the substitution
+                                            // text. The lookup relies on labs_s and fpredicted
+                                            // keeping matching insertion order.
+                                            pCASample.Pre = fpredicted.ElementAt(num110);
+                                            break;
+                                        }
+                                    }
+                                    newDAmodel.samples.Add(pCASample);
+                                    pred++;
+                                }
+                            }
+                            newDAmodel.Name = spc.const_name[var];
+                            newDAmodel.Mscmean = mscmean;
+                            newDAmodel.Created = DateTime.Now;
+                            newDAmodel.Ns = ns;
+                            newDAmodel.All = spc.ns;
+                            newDAmodel.OutlierPasses = para.OutlierPasses;
+                            newDAmodel.Cvg = para.CVg;
+                            newDAmodel.CvType = para.CVtype;
+                            newDAmodel.Scatter = para.scatt;
+                            newDAmodel.Scatter2 = para.scatt2;
+                            newDAmodel.Der = new int[5]
+                            {
+                                para.der,
+                                para.der0,
+                                para.der1,
+                                para.der2,
+                                para.der3
+                            };
+                            newDAmodel.Der2 = new int[5]
+                            {
+                                para.d2er,
+                                para.d2er0,
+                                para.d2er1,
+                                para.d2er2,
+                                para.d2er3
+                            };
+                            newDAmodel.Sw = spc.sw;
+                            newDAmodel.Ew = spc.ew;
+                            newDAmodel.Nw = spc.nw;
+                            newDAmodel.Mn = aktiveserie.Mn;
+                            newDAmodel.Eqa_nw = eqa_nw;
+                            newDAmodel.Rf = para.rf;
+                            // Max and Min are group indices, not raw reference values.
+                            newDAmodel.Max = labels_model.Max();
+                            newDAmodel.Min = labels_model.Min();
+                            newDAmodel.yUnit = aktiveserie.yUnit;
+                            newDAmodel.Alligator_version = version;
+                            newDAmodel.Substitution = subs;
+                            // The UID is the timestamp, the calibration sample count and key[1],
+                            // for example 20240101-120000-250-….
+                            newDAmodel.UID = string.Format("{0:yyyyMMdd-HHmmss-}", DateTime.Now) + aktiveserie.Ns + "-" + key[1];
+                            newDAmodel.Dc = spc.nw1;
+                            newDAmodel.ScatterDesc = ((para.scatt == 0) ? " - " : ((para.scatt == 1) ? "SNV detrend " : ((para.scatt == 2 || para.scatt == 102) ? "SNV " : ((para.scatt == 3) ? "detrend " : ((para.scatt == 4) ? "MSC " : ((para.scatt == 5) ? "EMSC " : ((para.scatt == 6) ? "Continuum removal " : ((para.scatt == 7) ? "Normalize " : ((para.scatt != 8) ? ((para.scatt == 9) ? "EPO " : "") : "Auto-scale ")))))))));
+                            DAModel dAModel = newDAmodel;
+                            dAModel.ScatterDesc = dAModel.ScatterDesc + ((para.scatt2 != 0) ? "\n" : "") + ((para.scatt2 == 1) ? "SNV detrend " : ((para.scatt2 == 2 || para.scatt2 == 102) ? "SNV " : ((para.scatt2 == 3) ? "detrend " : ((para.scatt2 == 4) ? "MSC " : ((para.scatt2 == 5) ? "EMSC " : ((para.scatt2 == 6) ? "Continuum removal " : ((para.scatt2 == 7) ? "Normalize " : ((para.scatt2 != 8) ? "" : "Auto-scale "))))))));
+                            newDAmodel.Scatter2 = (para.scatt2 == 2) ? 102 : para.scatt2;
+                            newDAmodel.Derivative = "";
+                            if (para.der == 0) {
+                                newDAmodel.Derivative = " - ";
+                            } else if (para.der == 1) {
+                                newDAmodel.Derivative = "ISI: " + para.der0 + "," + para.der1 + "," + para.der2 + "," + para.der3;
+                            } else if (para.der == 2) {
+                                newDAmodel.Derivative = "Norris: " + para.der0 + "," + para.der1 + "," + para.der2;
+                            } else if (para.der == 3) {
+                                newDAmodel.Derivative = "SG: " + para.der0 + "," + para.der1 + "," + para.der2 + "," + para.der3;
+                            }
+                            if (para.d2er != 0) {
+                                DAModel dAModel3 = newDAmodel;
+                                dAModel3.Derivative = dAModel3.Derivative + "\n";
+                                if (para.d2er == 1) {
+                                    DAModel dAModel4 = newDAmodel;
+                                    dAModel4.Derivative = dAModel4.Derivative + "ISI: " + para.d2er0 + "," + para.d2er1 + "," + para.d2er2 + "," + para.d2er3;
+                                } else if (para.d2er == 2) {
+                                    DAModel dAModel5 = newDAmodel;
+                                    dAModel5.Derivative = dAModel5.Derivative + "Norris: " + para.d2er0 + "," + para.d2er1 + "," + para.d2er2;
+                                } else if (para.d2er == 3) {
+                                    DAModel dAModel6 = newDAmodel;
+                                    dAModel6.Derivative = dAModel6.Derivative + "SG: " + para.d2er0 + "," + para.d2er1 + "," + para.d2er2 + "," + para.d2er3;
+                                }
+                            }
+                            newDAmodel.Signal = para.signal;
+                            newDAmodel.Signal2 = para.signal2;
+                            // MSC stores only its mean. EMSC and auto-scale store the mean plus a
+                            // second vector, being the EMSC vector or the standard deviation.
+                            if (para.scatt == 4) {
+                                newDAmodel.ScatterCorrection = new float[1][]
+                                {
+                                    mscmean1
+                                };
+                            } else if (para.scatt == 5 || para.scatt == 8) {
+                                newDAmodel.ScatterCorrection = new float[2][]
+                                {
+                                    mscmean1,
+                                    emsc_vector
+                                };
+                            }
+                            if (para.signal == 1) {
+                                // Each column of the signal correction loadings V is scaled by
+                                // Factor and stored as one vector of length Nw.
+                                newDAmodel.SignalCorrection = new float[sc.V.GetLength(1)][];
+                                for (int num111 = 0; num111 < sc.V.GetLength(1); num111++) {
+                                    newDAmodel.SignalCorrection[num111] = new float[newDAmodel.Nw];
+                                    float[] svars = new float[newDAmodel.Nw];
+                                    for (int num112 = 0; num112 < newDAmodel.Nw; num112++) {
+                                        svars[num112] = sc.V[num112, num111] * sc.Factor;
+                                    }
+                                    newDAmodel.SignalCorrection[num111] = svars;
+                                }
+                            }
+                            newDAmodel.Mscmean = null;
+                            newDAmodel.Emscmean = null;
+                            if (para.scatt2 == 4) {
+                                newDAmodel.ScatterCorrection2 = new float[1][]
+                                {
+                                    mscmean2
+                                };
+                            } else if (para.scatt2 == 5 || para.scatt2 == 8) {
+                                newDAmodel.ScatterCorrection2 = new float[2][]
+                                {
+                                    mscmean2,
+                                    emsc_vector2
+                                };
+                            }
+                            if (para.signal2 == 1) {
+                                newDAmodel.SignalCorrection2 = new float[sc.V.GetLength(1)][];
+                                for (int num113 = 0; num113 < sc.V.GetLength(1); num113++) {
+                                    newDAmodel.SignalCorrection2[num113] = new float[newDAmodel.Nw];
+                                    float[] svars2 = new float[newDAmodel.Nw];
+                                    for (int num114 = 0; num114 < newDAmodel.Nw; num114++) {
+                                        svars2[num114] = sc.V[num114, num113] * sc.Factor;
+                                    }
+                                    newDAmodel.SignalCorrection2[num113] = svars2;
+                                }
+                            }
+                            newDAmodel.Mscmean2 = null;
+                            newDAmodel.Emscmean2 = null;
+                            newDAmodel.Oi = Oi;
+                            newDAmodel.Source = inputsource;
+                            newDAmodel.OutlierPasses = OutlierPasses;
+                            newDAmodel.Range = new float[6]
+                            {
+                                (float)para.swll,
+                                (float)para.swell,
+                                (float)para.swelu,
+                                (float)para.swe2ll,
+                                (float)para.swe2lu,
+                                (float)para.swlu
+                            };
+                            newDAmodel.d3array = subsquare;
+                            newDAModels.Add(newDAmodel);
+                            // The worker waits here until the UI handler for progress 0 has drawn
+                            // the confusion table. That handler reads outputsst, predicted,
+                            // predictedsv, outputssv and newDAmodel, which the next variable's
+                            // pass reassigns, so this wait must stay before the next loop
+                            // iteration.
+                            wait = true;
+                            backgroundWorker.ReportProgress(0, 0);
+                            while (wait) {
+                                Thread.Sleep(500);
+                            }
+                            bs = bs + "\n10 " + timer.Elapsed.TotalMilliseconds;
+                            Console.Out.WriteLine(bs);
+                        }
+                        woutput = "\t\t\t\t\t\t";
+                        pos++;
+                    }
+                    // The PDF report is written only for interactive runs, not for BVS, rDA or
+                    // scripted runs.
+                    if (!para.bvs && !para.rpls && !para.scripted) {
+                        DateTime dnow = DateTime.Now;
+                        doc.WriteToDocument(docu, "\n\nDate: " + string.Format("{0:yyyy-MM-dd HH:mm:ss}", dnow));
+                        PDFfilename = pathname + "\\DA_" + spc.fileid + "_" + string.Format("{0:yyyyMMdd-HHmmss}", dnow) + ".pdf";
+                        doc.CloseDocument(docu, PDFfilename);
+                    }
+                } catch (Exception ex21) {
+                    // The stack trace is folded into the message because the completion handler
+                    // shows only e.Error.Message.
+                    throw new Exception(ex21.Message + "\n\n" + ex21.StackTrace);
+                }
+                Console.WriteLine("End: " + DateTime.Now.ToLongTimeString());
+                e.Result = para;
+            };
+            // Progress codes: -10 shows an error, -2 shows the status grid, -1 shows a warning, 0
+            // shows the confusion table, and positive values update the outlier grid. Every branch
+            // that a waiting worker depends on clears wait.
+            newModel.ProgressChanged += delegate (object o, ProgressChangedEventArgs e) {
+                int num115 = e.ProgressPercentage;
+                switch (num115) {
+                    case -10:
+                        OnError(woutput);
+                        wait = false;
+                        break;
+                    case -2: {
+                            myDGBlock.Visibility = Visibility.Visible;
+                            for (int num120 = myDGBlock.Columns.Count; num120 > 0; num120--) {
+                                myDGBlock.Columns.RemoveAt(num120 - 1);
+                            }
+                            myDGBlock.Columns.Add(AddDataGridTextColumn("Constituent", 120, isReadOnly: true, "[0]"));
+                            myDGBlock.Columns.Add(AddDataGridTextColumn("Action", 220, isReadOnly: true, "[1]"));
+                            List<string[]> list13 = new List<string[]>();
+                            string[] array = woutput.Split('\n');
+                            for (int num121 = 0; num121 < array.Length; num121++) {
+                                if (array[num121].Length > 0) {
+                                    list13.Add(array[num121].Split('\t'));
+                                }
+                            }
+                            myDGBlock.ItemsSource = null;
+                            myDGBlock.AutoGenerateColumns = false;
+                            myDGBlock.ItemsSource = list13;
+                            wait = false;
+                            break;
+                        }
+                    case -1:
+                        OnWarning(woutput);
+                        wait = false;
+                        break;
+                    default:
+                        if (num115 > 0) {
+                            pb.Maximum = all;
+                            pb.Value = e.ProgressPercentage + 1;
+                            TaskbarItemInfo.ProgressValue = (e.ProgressPercentage + 1.0) / (double)all;
+                            myDGBlock.Visibility = Visibility.Visible;
+                            for (int num116 = myDGBlock.Columns.Count; num116 > 0; num116--) {
+                                myDGBlock.Columns.RemoveAt(num116 - 1);
+                            }
+                            myDGBlock.Columns.Add(AddDataGridTextColumn("Outlier\nPass", 50, isReadOnly: true, "[0]", -2));
+                            myDGBlock.Columns.Add(AddDataGridTextColumn("Name", 120, isReadOnly: true, "[1]"));
+                            myDGBlock.Columns.Add(AddDataGridTextColumn("Reference\nvalue", 70, isReadOnly: true, "[2]", 1));
+                            myDGBlock.Columns.Add(AddDataGridTextColumn("Predicted\nvalue", 70, isReadOnly: true, "[3]", 1));
+                            myDGBlock.Columns.Add(AddDataGridTextColumn("Diff", 60, isReadOnly: true, "[4]", 1));
+                            myDGBlock.Columns.Add(AddDataGridTextColumn("t value", 60, isReadOnly: true, "[5]", 1));
+                            myDGBlock.Columns.Add(AddDataGridTextColumn("global H", 60, isReadOnly: true, "[6]", 1));
+                            List<string[]> list15 = new List<string[]>();
+                            string[] array = woutput.Split('\n');
+                            for (int num117 = 0; num117 < array.Length; num117++) {
+                                if (array[num117].Length > 0) {
+                                    list15.Add(array[num117].Split('\t'));
+                                }
+                            }
+                            myDGBlock.ItemsSource = null;
+                            myDGBlock.AutoGenerateColumns = false;
+                            myDGBlock.ItemsSource = list15;
+                            wait = false;
+                        } else if (num115 == 0) {
+                            int num118 = DAResultsTab.Columns.Count;
+                            while (num118 > 0) {
+                                DAResultsTab.Columns.RemoveAt(num118 - 1);
+                                num118--;
+                            }
+                            HashSet<int> labels_p2 = new HashSet<int>();
+                            List<string> groupnamess2 = new List<string>();
+                            int[] array2 = outputsst;
+                            foreach (int item2 in array2) {
+                                labels_p2.Add(item2);
+                            }
+                            string[] rme_substemp2 = newDAmodel.Substitution.Split('\n');
+                            int num119;
+                            for (int num122 = 0; num122 < labels_p2.Count; num122++) {
+                                groupnamess2.Add(labels_p2.ElementAt(num122).ToString());
+                                for (num119 = 0; num119 < rme_substemp2.Length; num119++) {
+                                    if (rme_substemp2[num119].Length > 3 && groupnamess2[num122] == rme_substemp2[num119].Substring(rme_substemp2[num119].LastIndexOf("->") + 3)) {
+                                        groupnamess2[num122] = rme_substemp2[num119].Substring(0, rme_substemp2[num119].IndexOf("->"));
+                                    }
+                                }
+                            }
+                            for (num119 = 0; num119 < labels_p2.Count; num119++) {
+                                // Bindings start at [1] because [0] holds the group name.
+                                DAResultsTab.Columns.Add(AddDataGridTextColumn(groupnamess2[num119], 50, isReadOnly: true, "[" + (num119 + 1) + "]", 0, "", boldFormat: true));
+                            }
+                            DAResultsTab.Columns.Add(AddDataGridTextColumn("Good", 40, isReadOnly: true, "[" + (labels_p2.Count + 1) + "]", 0, "", boldFormat: true));
+                            DAResultsTab.Columns.Add(AddDataGridTextColumn("Failed", 40, isReadOnly: true, "[" + (labels_p2.Count + 2) + "]", 0, "", boldFormat: true));
+                            DAResultsTab.Columns.Add(AddDataGridTextColumn("Sensitivity", 50, isReadOnly: true, "[" + (labels_p2.Count + 3) + "]", 0, "", boldFormat: true));
+                            Style style2 = new Style(typeof(DataGridCell));
+                            style2.Setters.Add(new Setter
+                            {
+                                Property = Control.BackgroundProperty,
+                                Value = (FindResource("SystemColor") as SolidColorBrush)
+                            });
+                            DAResultsTab.Columns[DAResultsTab.Columns.Count - 3].CellStyle = style2;
+                            Style style3 = new Style(typeof(DataGridCell));
+                            style3.Setters.Add(new Setter
+                            {
+                                Property = Control.BackgroundProperty,
+                                Value = Brushes.LightSalmon
+                            });
+                            DAResultsTab.Columns[DAResultsTab.Columns.Count - 2].CellStyle = style3;
+                            int[][] hastable2 = new int[labels_p2.Count][];
+                            List<string[]> results4 = new List<string[]>();
+                            // Each row is a true group and each column a predicted group. Good is
+                            // the diagonal, Failed is the row sum minus the diagonal, and
+                            // Sensitivity is diagonal × 100 / row sum. For example, 18 of 20 gives
+                            // 90.
+                            string[] array3 = new string[labels_p2.Count + 1 + 3];
+                            for (int num123 = 0; num123 < labels_p2.Count; num123++) {
+                                hastable2[num123] = new int[labels_p2.Count + 1];
+                                hastable2[num123][0] = 0;
+                                for (int num124 = 0; num124 < outputsst.Length; num124++) {
+                                    for (int num125 = 0; num125 < labels_p2.Count; num125++) {
+                                        if (outputsst[num124] == labels_p2.ElementAt(num123) && predicted[num124] == labels_p2.ElementAt(num125)) {
+                                            hastable2[num123][num125 + 1]++;
+                                        }
+                                    }
+                                }
+                                array3 = new string[labels_p2.Count + 1 + 3];
+                                for (int num126 = 0; num126 < labels_p2.Count; num126++) {
+                                    if (hastable2[num123][num126 + 1] > 0)
+                                        array3[num126 + 1] = hastable2[num123][num126 + 1].ToString();
+                                }
+                                array3[0] = groupnamess2[num123].ToString();
+                                array3[labels_p2.Count + 1] = hastable2[num123][num123 + 1].ToString();
+                                array3[labels_p2.Count + 2] = (Accord.Math.Matrix.Sum(hastable2[num123]) - hastable2[num123][num123 + 1]).ToString() ?? "";
+                                array3[labels_p2.Count + 3] = (hastable2[num123][num123 + 1] * 100d / Accord.Math.Matrix.Sum(hastable2[num123])).ToString("0") ?? "";
+                                results4.Add(array3);
+                            }
+                            array3 = new string[labels_p2.Count + 1 + 3];
+                            array3[0] = "Good";
+                            int[] tsumh = new int[labels_p2.Count];
+                            for (int num127 = 0; num127 < labels_p2.Count; num127++) {
+                                array3[num127 + 1] = hastable2[num127][num127 + 1].ToString();
+                                for (int num128 = 0; num128 < labels_p2.Count; num128++) {
+                                    tsumh[num127] += hastable2[num128][num127 + 1];
+                                }
+                            }
+                            results4.Add(array3);
+                            array3 = new string[labels_p2.Count + 1 + 3];
+                            array3[0] = "Failed";
+                            for (int num129 = 0; num129 < labels_p2.Count; num129++) {
+                                array3[num129 + 1] = (tsumh[num129] - hastable2[num129][num129 + 1]).ToString();
+                            }
+                            results4.Add(array3);
+                            array3 = new string[labels_p2.Count + 1 + 3];
+                            array3[0] = "Specificity";
+                            for (int num130 = 0; num130 < labels_p2.Count; num130++) {
+                                // Specificity is diagonal × 100 / column total. It is left blank
+                                // when no sample was predicted into that group.
+                                array3[num130 + 1] = (hastable2[num130][num130 + 1] * 100d / tsumh[num130]).ToString("0");
+                                if (tsumh[num130] == 0)
+                                    array3[num130 + 1] = "";
+                            }
+                            results4.Add(array3);
+                            DAResultsTab.AutoGenerateColumns = false;
+                            DAResultsTab.ItemsSource = results4;
+                            int num131 = 0;
+                            int totalcorrect2 = 0;
+                            for (int num132 = 0; num132 < outputsst.Length; num132++) {
+                                num131++;
+                                if (outputsst[num132] == predicted[num132])
+                                    totalcorrect2++;
+                            }
+                            Console.Out.WriteLine("Trefferquote: " + totalcorrect2 + "  aus " + num131 + ", " + (100d * totalcorrect2 / num131).ToString("#.00"));
+                            DAstat.Text = (100d * totalcorrect2 / num131).ToString("#.00") ?? "";
+                            newDAmodel.Good = totalcorrect2;
+                            newDAmodel.Failed = num131 - totalcorrect2;
+                            newDAmodel.Accuracy = 100f * totalcorrect2 / num131;
+                            newDAmodel.Validated = "";
+                            if (tserie != null) {
+                                num131 = 0;
+                                totalcorrect2 = 0;
+                                for (int num133 = 0; num133 < outputssv.Length; num133++) {
+                                    num131++;
+                                    if (outputssv[num133] == predictedsv[num133])
+                                        totalcorrect2++;
+                                }
+                                // Test accuracy is shown only when there is more than one test
+                                // sample.
+                                if (num131 > 1) {
+                                    Console.Out.WriteLine("Trfferquote: " + totalcorrect2 + "  aus " + num131 + ", " + (100d * totalcorrect2 / num131).ToString("#.00"));
+                                    DAstatval.Text = (100d * totalcorrect2 / num131).ToString("#.00") ?? "";
+                                    newDAmodel.Validated = " " + tserie.Name + " (n=" + num131 + ", Acc=" + Math.Round(100.0 * (double)totalcorrect2 / (double)num131, 2) + ")\n";
+                                } else
+                                    DAstatval.Text = "";
+                            }
+                            wait = false;
+                        } else {
+                            myTextPlot.Visibility = Visibility.Visible;
+                            // wresults is transposed into tspect before plotting.
+                            tspect = new float[wresults.GetLength(1), wresults.GetLength(0)];
+                            for (int num134 = 0; num134 < wresults.GetLength(0); num134++) {
+                                for (int num135 = 0; num135 < wresults.GetLength(1); num135++) {
+                                    tspect[num135, num134] = (float)wresults[num134, num135];
+                                }
+                            }
+                            PaintOnCanvas(myTextPlot, wresults.GetLength(1), wresults.GetLength(0), 1f, wresults.GetLength(0), const_name);
+                        }
+                        break;
+                }
+            };
+            // Scripted, BVS, rDA and mode 100+ runs only release script_wait. Interactive runs
+            // show the model list.
+            newModel.RunWorkerCompleted += delegate (object o, RunWorkerCompletedEventArgs e) {
+                myProject.IsEnabled = true;
+                if (e.Error != null) {
+                    OnError(e.Error.Message);
+                    OnNewDAModelBack(null, null);
+                } else if (para.bvs || para.rpls || para.scripted) {
+                    script_wait = false;
+                } else if (para.mode >= 100) {
+                    script_wait = false;
+                } else {
+                    pb.Value = 0.0;
+                    TaskbarItemInfo.ProgressValue = 0.0;
+                    ClearScreen();
+                    myNewDAModelGrid.Visibility = Visibility.Visible;
+                    myModelOutputLeft.Visibility = Visibility.Visible;
+                    myNewDAModelData.AutoGenerateColumns = false;
+                    myNewDAModelData.ItemsSource = newDAModels;
+                    if (para.fast) {
+                        myNewBackBtn.IsEnabled = false;
+                        OnProjectRead();
+                    } else {
+                        myNewBackBtn.IsEnabled = true;
+                        FindResource("DAMLCM");
+                    }
+                }
+            };
+            newModel.RunWorkerAsync(para);
+        }
+    }
+}

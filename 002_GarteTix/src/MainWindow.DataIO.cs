@@ -1,0 +1,1300 @@
+using Accord.IO;
+using Accord.Statistics.Filters;
+using Alligator;
+using Ionic.Zip;
+using Microsoft.Win32;
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Reflection;
+using System.Windows;
+using System.Xml.Serialization;
+
+namespace GarteTix
+{
+    /// <summary>
+    /// Interaction logic for MainWindow.xaml
+    /// </summary>
+    public partial class MainWindow
+    {
+        public static object DeSerializeObject(string filename, object obj)
+        {
+            try
+            {
+                if (filename.ToLower().EndsWith(".gz"))
+                {
+                    XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
+                    FileStream temp = new FileStream(filename, FileMode.Open);
+                    using (GZipStream stream = new GZipStream(temp, CompressionMode.Decompress))
+                    {
+                        obj = (object)xmlSerializer.Deserialize(stream);
+                    }
+                    return obj;
+                }
+                else if (filename.ToLower().EndsWith("-enc"))
+                {
+                    using (var stream = new MemoryStream())
+                    {
+                        string Password = Encryption.SimpleDecrypt("ENCRYPTED_ARCHIVE_PASSWORD_PLACEHOLDER", auth, auth, 0);
+
+                        ZipFile zip1 = null;
+                        try
+                        {
+                            using (zip1 = ZipFile.Read(filename))
+                            {
+                                string zipcomment = zip1.Comment;
+                                foreach (ZipEntry e in zip1)
+                                {
+                                    if (e.FileName.ToLower().EndsWith("plsmodels"))
+                                    {
+                                        e.Password = Password;
+                                        e.Encryption = EncryptionAlgorithm.WinZipAes256;
+
+
+                                        e.Extract(stream);
+                                        stream.Seek(0, SeekOrigin.Begin);
+                                        try
+                                        {
+                                            Serializer.Load<object>(stream, out obj, SerializerCompression.None);
+                                            stream.Close();
+
+
+                                            ObservableCollection<Alligator.PLSModel> objold = obj as ObservableCollection<Alligator.PLSModel>;
+                                            ObservableCollection<PLSModel> objnew = new ObservableCollection<PLSModel>();
+                                            Type t = objnew.GetType();
+                                            foreach (Alligator.PLSModel pm in objold)
+                                            {
+                                                PLSModel newpm = new PLSModel();
+                                                foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                {
+                                                    foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                    {
+                                                        if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                        {
+                                                            pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                        }
+                                                    }
+                                                }
+                                                foreach (var prop in newpm.GetType().GetFields())
+                                                {
+                                                    if (prop.Name == "samples")
+                                                    {
+                                                        foreach (Alligator.PCASample oldsample in pm.samples)
+                                                        {
+                                                            PCASample newsample = new PCASample();
+                                                            foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                            {
+                                                                foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                {
+                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    {
+                                                                        pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                    }
+                                                                }
+                                                            }
+                                                            newpm.samples.Add(newsample);
+                                                        }
+                                                    }
+                                                    else if (prop.Name == "factors")
+                                                    {
+                                                        foreach (Alligator.PLSFactor oldfac in pm.factors)
+                                                        {
+                                                            PLSFactor newfac = new PLSFactor();
+                                                            foreach (PropertyInfo propertyInfo in ((object)oldfac).GetType().GetProperties())
+                                                            {
+                                                                foreach (PropertyInfo pip in newfac.GetType().GetProperties())
+                                                                {
+                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    {
+                                                                        pip.SetValue((object)newfac, propertyInfo.GetValue((object)oldfac));
+                                                                    }
+                                                                }
+                                                            }
+                                                            foreach (var prop2 in ((object)oldfac).GetType().GetFields())
+                                                            {
+                                                                if (prop2.Name == "samples" && oldfac.samples != null)
+                                                                {
+                                                                    foreach (Alligator.PCASample oldsample in oldfac.samples)
+                                                                    {
+                                                                        PCASample newsample = new PCASample();
+                                                                        foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                                        {
+                                                                            foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                            {
+                                                                                if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                                {
+                                                                                    pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                                }
+                                                                            }
+                                                                        }
+                                                                        newfac.samples.Add(newsample);
+                                                                    }
+                                                                }
+                                                                if (prop2.Name == "bs" && oldfac.bs != null)
+                                                                {
+                                                                    foreach (Alligator.PLSFactorBs oldb in oldfac.bs)
+                                                                    {
+                                                                        PLSFactorBs newb = new PLSFactorBs();
+                                                                        foreach (PropertyInfo propertyInfo in ((object)oldb).GetType().GetProperties())
+                                                                        {
+                                                                            foreach (PropertyInfo pip in newb.GetType().GetProperties())
+                                                                            {
+                                                                                if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                                {
+                                                                                    pip.SetValue((object)newb, propertyInfo.GetValue((object)oldb));
+                                                                                }
+                                                                            }
+                                                                        }
+                                                                        newfac.bs.Add(newb);
+                                                                    }
+                                                                }
+                                                            }
+                                                            newpm.factors.Add(newfac);
+                                                        }
+                                                    }
+                                                }
+                                                objnew.Add(newpm);
+                                            }
+                                            return objnew;
+                                        }
+                                        catch (Exception e2)
+                                        {
+                                            string logtext3 = e2.Message + "\n\n" + e2.StackTrace.ToString();
+                                            WriteErrorLog(logtext3);
+                                            try
+                                            {
+                                                XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
+                                                stream.Seek(0, SeekOrigin.Begin);
+                                                obj = (object)xmlSerializer.Deserialize(stream);
+                                                return obj;
+                                            }
+                                            catch (Exception e23)
+                                            {
+                                                string logtext4 = e23.Message + "\n\n" + e23.StackTrace.ToString();
+                                                WriteErrorLog(logtext4);
+                                                stream.Seek(0, SeekOrigin.Begin);
+                                                return (object)Serializer.Load<ObservableCollection<PLSModel>>(stream, SerializerCompression.None);
+                                            }
+                                            finally
+                                            {
+                                                stream.Close();
+                                            }
+                                        }
+                                    }
+                                    else if (e.FileName.ToLower().EndsWith("mlrmodels"))
+                                    {
+                                        e.Password = Password;
+                                        e.Encryption = EncryptionAlgorithm.WinZipAes256;
+
+
+                                        e.Extract(stream);
+                                        stream.Seek(0, SeekOrigin.Begin);
+                                        try
+                                        {
+                                            Serializer.Load<object>(stream, out obj, SerializerCompression.None);
+                                            stream.Close();
+
+
+                                            ObservableCollection<Alligator.MLRModel> objold = obj as ObservableCollection<Alligator.MLRModel>;
+                                            ObservableCollection<MLRModel> objnew = new ObservableCollection<MLRModel>();
+                                            Type t = objnew.GetType();
+                                            foreach (Alligator.MLRModel pm in objold)
+                                            {
+                                                MLRModel newpm = new MLRModel();
+                                                foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                {
+                                                    foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                    {
+                                                        if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                        {
+                                                            pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                        }
+                                                    }
+                                                }
+                                                foreach (var prop in newpm.GetType().GetFields())
+                                                {
+                                                    if (prop.Name == "samples")
+                                                    {
+                                                        foreach (Alligator.PCASample oldsample in pm.samples)
+                                                        {
+                                                            PCASample newsample = new PCASample();
+                                                            foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                            {
+                                                                foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                {
+                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    {
+                                                                        pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                    }
+                                                                }
+                                                            }
+                                                            newpm.samples.Add(newsample);
+                                                        }
+                                                    }
+                                                    if (prop.Name == "terms")
+                                                    {
+                                                        foreach (Alligator.MLRTerm oldterm in pm.terms)
+                                                        {
+                                                            MLRTerm newterm = new MLRTerm();
+                                                            foreach (PropertyInfo propertyInfo in ((object)oldterm).GetType().GetProperties())
+                                                            {
+                                                                foreach (PropertyInfo pip in newterm.GetType().GetProperties())
+                                                                {
+                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    {
+                                                                        pip.SetValue((object)newterm, propertyInfo.GetValue((object)oldterm));
+                                                                    }
+                                                                }
+                                                            }
+                                                            newpm.terms.Add(newterm);
+                                                        }
+                                                    }
+                                                    if (prop.Name == "nrterms")
+                                                    {
+                                                        foreach (Alligator.NRTerm oldterm in pm.nrterms)
+                                                        {
+                                                            NRTerm newterm = new NRTerm();
+                                                            foreach (PropertyInfo propertyInfo in ((object)oldterm).GetType().GetProperties())
+                                                            {
+                                                                foreach (PropertyInfo pip in newterm.GetType().GetProperties())
+                                                                {
+                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    {
+                                                                        pip.SetValue((object)newterm, propertyInfo.GetValue((object)oldterm));
+                                                                    }
+                                                                }
+                                                            }
+                                                            newpm.nrterms.Add(newterm);
+                                                        }
+                                                    }
+                                                }
+                                                objnew.Add(newpm);
+                                            }
+                                            return objnew;
+                                        }
+                                        catch (Exception e2)
+                                        {
+                                            string logtext3 = e2.Message + "\n\n" + e2.StackTrace.ToString();
+                                            WriteErrorLog(logtext3);
+                                            try
+                                            {
+                                                XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
+                                                stream.Seek(0, SeekOrigin.Begin);
+                                                obj = (object)xmlSerializer.Deserialize(stream);
+                                                return obj;
+                                            }
+                                            catch (Exception e23)
+                                            {
+                                                string logtext4 = e23.Message + "\n\n" + e23.StackTrace.ToString();
+                                                WriteErrorLog(logtext4);
+                                                stream.Seek(0, SeekOrigin.Begin);
+                                                return (object)Serializer.Load<ObservableCollection<MLRModel>>(stream, SerializerCompression.None);
+                                            }
+                                            finally
+                                            {
+                                                stream.Close();
+                                            }
+                                        }
+                                    }
+                                    else if (e.FileName.ToLower().EndsWith("localmodels"))
+                                    {
+                                        e.Password = Password;
+                                        e.Encryption = EncryptionAlgorithm.WinZipAes256;
+
+
+                                        e.Extract(stream);
+                                        stream.Seek(0, SeekOrigin.Begin);
+                                        try
+                                        {
+                                            Serializer.Load<object>(stream, out obj, SerializerCompression.None);
+                                            stream.Close();
+
+
+                                            ObservableCollection<Alligator.LOCALModel> objold = obj as ObservableCollection<Alligator.LOCALModel>;
+                                            ObservableCollection<LOCALModel> objnew = new ObservableCollection<LOCALModel>();
+                                            Type t = objnew.GetType();
+                                            foreach (Alligator.LOCALModel pm in objold)
+                                            {
+                                                LOCALModel newpm = new LOCALModel();
+                                                foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                {
+                                                    foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                    {
+                                                        if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                        {
+                                                            pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                        }
+                                                    }
+                                                }
+
+                                                foreach (var prop in newpm.GetType().GetFields())
+                                                {
+                                                    if (prop.Name == "samples")
+                                                    {
+
+                                                        foreach (Alligator.PCASample oldsample in pm.samples)
+                                                        {
+                                                            PCASample newsample = new PCASample();
+                                                            foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                            {
+                                                                foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                {
+                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    {
+                                                                        pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                    }
+                                                                }
+                                                            }
+                                                            newpm.samples.Add(newsample);
+                                                        }
+                                                    }
+                                                    if (prop.Name == "submodels")
+                                                    {
+                                                        foreach (Alligator.LOCALSubmodel oldsub in pm.submodels)
+                                                        {
+                                                            LOCALSubmodel newsub = new LOCALSubmodel();
+                                                            foreach (PropertyInfo propertyInfo in ((object)oldsub).GetType().GetProperties())
+                                                            {
+                                                                foreach (PropertyInfo pip in newsub.GetType().GetProperties())
+                                                                {
+                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    {
+                                                                        pip.SetValue((object)newsub, propertyInfo.GetValue((object)oldsub));
+                                                                    }
+                                                                }
+                                                            }
+                                                            newpm.submodels.Add(newsub);
+                                                        }
+                                                    }
+                                                }
+                                                objnew.Add(newpm);
+                                            }
+                                            return objnew;
+                                        }
+                                        catch (Exception e2)
+                                        {
+                                            string logtext3 = e2.Message + "\n\n" + e2.StackTrace.ToString();
+                                            WriteErrorLog(logtext3);
+                                            try
+                                            {
+                                                stream.Seek(0, SeekOrigin.Begin);
+                                            }
+                                            catch (Exception e23)
+                                            {
+                                                string logtext4 = e23.Message + "\n\n" + e23.StackTrace.ToString();
+                                                WriteErrorLog(logtext4);
+                                                stream.Seek(0, SeekOrigin.Begin);
+                                                obj = (object)Serializer.Load<ObservableCollection<LOCALModel>>(stream, SerializerCompression.None);
+                                            }
+                                            finally
+                                            {
+                                                stream.Close();
+                                            }
+                                            return obj;
+                                        }
+                                    }
+                                    else if (e.FileName.ToLower().EndsWith("svmmodels"))
+                                    {
+                                        e.Password = Password;
+                                        e.Encryption = EncryptionAlgorithm.WinZipAes256;
+
+
+                                        e.Extract(stream);
+                                        stream.Seek(0, SeekOrigin.Begin);
+                                        try
+                                        {
+                                            Serializer.Load<object>(stream, out obj, SerializerCompression.None);
+                                            stream.Close();
+
+
+                                            ObservableCollection<Alligator.SVMModel> objold = obj as ObservableCollection<Alligator.SVMModel>;
+                                            ObservableCollection<SVMModel> objnew = new ObservableCollection<SVMModel>();
+                                            Type t = objnew.GetType();
+                                            foreach (Alligator.SVMModel pm in objold)
+                                            {
+                                                SVMModel newpm = new SVMModel();
+                                                foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                {
+                                                    foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                    {
+                                                        if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                        {
+                                                            pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                        }
+                                                    }
+                                                }
+
+                                                foreach (var prop in newpm.GetType().GetFields())
+                                                {
+                                                    if (prop.Name == "samples")
+                                                    {
+
+                                                        foreach (Alligator.PCASample oldsample in pm.samples)
+                                                        {
+                                                            PCASample newsample = new PCASample();
+                                                            foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                            {
+                                                                foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                {
+                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    {
+                                                                        pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                    }
+                                                                }
+                                                            }
+                                                            newpm.samples.Add(newsample);
+                                                        }
+                                                    }
+                                                    else if (prop.Name == "submodels")
+                                                    {
+                                                        foreach (Alligator.SVMSubmodel oldsub in pm.submodels)
+                                                        {
+                                                            SVMSubmodel newsub = new SVMSubmodel();
+                                                            foreach (PropertyInfo propertyInfo in ((object)oldsub).GetType().GetProperties())
+                                                            {
+                                                                foreach (PropertyInfo pip in newsub.GetType().GetProperties())
+                                                                {
+                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    {
+                                                                        pip.SetValue((object)newsub, propertyInfo.GetValue((object)oldsub));
+                                                                    }
+                                                                }
+                                                            }
+                                                            newpm.submodels.Add(newsub);
+                                                        }
+                                                    }
+                                                }
+                                                objnew.Add(newpm);
+                                            }
+                                            return objnew;
+                                        }
+                                        catch (Exception e2)
+                                        {
+                                            string logtext3 = e2.Message + "\n\n" + e2.StackTrace.ToString();
+                                            WriteErrorLog(logtext3);
+                                            try
+                                            {
+                                                stream.Seek(0, SeekOrigin.Begin);
+                                            }
+                                            catch (Exception e23)
+                                            {
+                                                string logtext4 = e23.Message + "\n\n" + e23.StackTrace.ToString();
+                                                WriteErrorLog(logtext4);
+                                                stream.Seek(0, SeekOrigin.Begin);
+                                                obj = (object)Serializer.Load<ObservableCollection<SVMModel>>(stream, SerializerCompression.None);
+                                            }
+                                            finally
+                                            {
+                                                stream.Close();
+                                            }
+                                            return obj;
+                                        }
+                                    }
+                                    else if (e.FileName.ToLower().EndsWith("pcamodels"))
+                                    {
+                                        e.Password = Password;
+                                        e.Encryption = EncryptionAlgorithm.WinZipAes256;
+
+
+                                        e.Extract(stream);
+                                        stream.Seek(0, SeekOrigin.Begin);
+                                        try
+                                        {
+                                            Serializer.Load<object>(stream, out obj, SerializerCompression.None);
+                                            stream.Close();
+
+
+                                            ObservableCollection<Alligator.PCAModel> objold = obj as ObservableCollection<Alligator.PCAModel>;
+                                            ObservableCollection<PCAModel> objnew = new ObservableCollection<PCAModel>();
+                                            Type t = objnew.GetType();
+                                            foreach (Alligator.PCAModel pm in objold)
+                                            {
+                                                PCAModel newpm = new PCAModel();
+                                                foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                {
+                                                    foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                    {
+                                                        if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                        {
+                                                            pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                        }
+                                                    }
+                                                }
+                                                foreach (var prop in newpm.GetType().GetFields())
+                                                {
+                                                    if (prop.Name == "samples")
+                                                    {
+                                                        foreach (Alligator.PCASample oldsample in pm.samples)
+                                                        {
+                                                            PCASample newsample = new PCASample();
+                                                            foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                            {
+                                                                foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                {
+                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    {
+                                                                        pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                    }
+                                                                }
+                                                            }
+                                                            newpm.samples.Add(newsample);
+                                                        }
+                                                    }
+                                                    else if (prop.Name == "factors")
+                                                    {
+                                                        foreach (Alligator.PCAFactor oldfac in pm.factors)
+                                                        {
+                                                            PCAFactor newfac = new PCAFactor();
+                                                            foreach (PropertyInfo propertyInfo in ((object)oldfac).GetType().GetProperties())
+                                                            {
+                                                                foreach (PropertyInfo pip in newfac.GetType().GetProperties())
+                                                                {
+                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    {
+                                                                        pip.SetValue((object)newfac, propertyInfo.GetValue((object)oldfac));
+                                                                    }
+                                                                }
+                                                            }
+                                                            newpm.factors.Add(newfac);
+                                                        }
+                                                    }
+                                                }
+                                                objnew.Add(newpm);
+                                            }
+                                            return objnew;
+                                        }
+                                        catch (Exception e2)
+                                        {
+                                            string logtext3 = e2.Message + "\n\n" + e2.StackTrace.ToString();
+                                            WriteErrorLog(logtext3);
+                                            try
+                                            {
+                                                XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
+                                                stream.Seek(0, SeekOrigin.Begin);
+                                                obj = (object)xmlSerializer.Deserialize(stream);
+                                                return obj;
+                                            }
+                                            catch (Exception e23)
+                                            {
+                                                string logtext4 = e23.Message + "\n\n" + e23.StackTrace.ToString();
+                                                WriteErrorLog(logtext4);
+                                                stream.Seek(0, SeekOrigin.Begin);
+                                                return (object)Serializer.Load<ObservableCollection<PCAModel>>(stream, SerializerCompression.None);
+                                            }
+                                            finally
+                                            {
+                                                stream.Close();
+                                            }
+                                        }
+                                    }
+                                    else if (e.FileName.ToLower().EndsWith("damodels"))
+                                    {
+                                        e.Password = Password;
+                                        e.Encryption = EncryptionAlgorithm.WinZipAes256;
+
+
+                                        e.Extract(stream);
+                                        stream.Seek(0, SeekOrigin.Begin);
+                                        try
+                                        {
+                                            Serializer.Load<object>(stream, out obj, SerializerCompression.None);
+                                            stream.Close();
+
+
+                                            ObservableCollection<Alligator.DAModel> objold = obj as ObservableCollection<Alligator.DAModel>;
+                                            ObservableCollection<DAModel> objnew = new ObservableCollection<DAModel>();
+                                            Type t = objnew.GetType();
+                                            foreach (Alligator.DAModel pm in objold)
+                                            {
+                                                DAModel newpm = new DAModel();
+                                                foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                {
+                                                    foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                    {
+                                                        if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                        {
+                                                            pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                        }
+                                                    }
+                                                }
+                                                foreach (var prop in newpm.GetType().GetFields())
+                                                {
+                                                    if (prop.Name == "samples")
+                                                    {
+                                                        foreach (Alligator.PCASample oldsample in pm.samples)
+                                                        {
+                                                            PCASample newsample = new PCASample();
+                                                            foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                            {
+                                                                foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                {
+                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    {
+                                                                        pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                    }
+                                                                }
+                                                            }
+                                                            newpm.samples.Add(newsample);
+                                                        }
+                                                    }
+                                                }
+                                                objnew.Add(newpm);
+                                            }
+                                            return objnew;
+                                        }
+                                        catch (Exception e2)
+                                        {
+                                            string logtext3 = e2.Message + "\n\n" + e2.StackTrace.ToString();
+                                            WriteErrorLog(logtext3);
+                                            try
+                                            {
+                                                XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
+                                                stream.Seek(0, SeekOrigin.Begin);
+                                                obj = (object)xmlSerializer.Deserialize(stream);
+                                                return obj;
+                                            }
+                                            catch (Exception e23)
+                                            {
+                                                string logtext4 = e23.Message + "\n\n" + e23.StackTrace.ToString();
+                                                WriteErrorLog(logtext4);
+                                                stream.Seek(0, SeekOrigin.Begin);
+                                                return (object)Serializer.Load<ObservableCollection<DAModel>>(stream, SerializerCompression.None);
+                                            }
+                                            finally
+                                            {
+                                                stream.Close();
+                                            }
+                                        }
+                                    }
+                                    else if (e.FileName.ToLower().EndsWith("tmodels"))
+                                    {
+                                        e.Password = Password;
+                                        e.Encryption = EncryptionAlgorithm.WinZipAes256;
+
+
+                                        e.Extract(stream);
+                                        stream.Seek(0, SeekOrigin.Begin);
+                                        obj = (object)Serializer.Load<ObservableCollection<TModel>>(stream, SerializerCompression.None);
+                                    }
+                                    else if (e.FileName.ToLower().EndsWith("models"))
+                                    {
+                                        e.Password = Password;
+                                        e.Encryption = EncryptionAlgorithm.WinZipAes256;
+
+                                        e.Extract(stream);
+                                        stream.Seek(0, SeekOrigin.Begin);
+                                        try
+                                        {
+                                            Serializer.Load<object>(stream, out obj, SerializerCompression.None);
+                                            stream.Dispose();
+                                            stream.Close();
+
+
+                                            Alligator.ModelSet objold = obj as Alligator.ModelSet;
+
+                                            ModelSet objnew = new ModelSet();
+                                            Type t = objnew.GetType();
+                                            foreach (PropertyInfo propertyInfo in ((object)objold).GetType().GetProperties())
+                                            {
+                                                foreach (PropertyInfo pip in objnew.GetType().GetProperties())
+                                                {
+                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                    {
+                                                        pip.SetValue((object)objnew, propertyInfo.GetValue((object)objold));
+                                                    }
+                                                }
+                                            }
+
+                                            foreach (var prop in objnew.GetType().GetFields())
+                                            {
+                                                if (prop.Name == "models")
+                                                {
+                                                    foreach (Alligator.PLSModel pm in objold.models)
+                                                    {
+                                                        PLSModel newpm = new PLSModel();
+                                                        foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                        {
+                                                            foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                            {
+                                                                if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                {
+                                                                    pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                                }
+                                                            }
+                                                        }
+                                                        foreach (var prop2 in newpm.GetType().GetFields())
+                                                        {
+                                                            if (prop2.Name == "samples")
+                                                            {
+                                                                foreach (Alligator.PCASample oldsample in pm.samples)
+                                                                {
+                                                                    PCASample newsample = new PCASample();
+                                                                    foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                                    {
+                                                                        foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                        {
+                                                                            if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                            {
+                                                                                pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                            }
+                                                                        }
+                                                                    }
+                                                                    newpm.samples.Add(newsample);
+                                                                }
+                                                            }
+                                                            else if (prop2.Name == "factors")
+                                                            {
+                                                                foreach (Alligator.PLSFactor oldfac in pm.factors)
+                                                                {
+                                                                    PLSFactor newfac = new PLSFactor();
+                                                                    foreach (PropertyInfo propertyInfo in ((object)oldfac).GetType().GetProperties())
+                                                                    {
+                                                                        foreach (PropertyInfo pip in newfac.GetType().GetProperties())
+                                                                        {
+                                                                            if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                            {
+                                                                                pip.SetValue((object)newfac, propertyInfo.GetValue((object)oldfac));
+                                                                            }
+                                                                        }
+                                                                    }
+                                                                    foreach (var prop3 in ((object)oldfac).GetType().GetFields())
+                                                                    {
+                                                                        if (prop3.Name == "samples" && oldfac.samples != null)
+                                                                        {
+                                                                            foreach (Alligator.PCASample oldsample in oldfac.samples)
+                                                                            {
+                                                                                PCASample newsample = new PCASample();
+                                                                                foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                                                {
+                                                                                    foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                                    {
+                                                                                        if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                                        {
+                                                                                            pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                                        }
+                                                                                    }
+                                                                                }
+                                                                                newfac.samples.Add(newsample);
+                                                                            }
+                                                                        }
+                                                                        if (prop3.Name == "bs" && oldfac.bs != null)
+                                                                        {
+                                                                            foreach (Alligator.PLSFactorBs oldb in oldfac.bs)
+                                                                            {
+                                                                                PLSFactorBs newb = new PLSFactorBs();
+                                                                                foreach (PropertyInfo propertyInfo in ((object)oldb).GetType().GetProperties())
+                                                                                {
+                                                                                    foreach (PropertyInfo pip in newb.GetType().GetProperties())
+                                                                                    {
+                                                                                        if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                                        {
+                                                                                            pip.SetValue((object)newb, propertyInfo.GetValue((object)oldb));
+                                                                                        }
+                                                                                    }
+                                                                                }
+                                                                                newfac.bs.Add(newb);
+                                                                            }
+                                                                        }
+                                                                    }
+                                                                    newpm.factors.Add(newfac);
+                                                                }
+                                                            }
+                                                        }
+                                                        objnew.models.Add(newpm);
+                                                    }
+                                                }
+                                                else if (prop.Name == "mlrmodels")
+                                                {
+                                                    foreach (Alligator.MLRModel pm in objold.mlrmodels)
+                                                    {
+                                                        MLRModel newpm = new MLRModel();
+                                                        foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                        {
+                                                            foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                            {
+                                                                if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                {
+                                                                    pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                                }
+                                                            }
+                                                        }
+
+                                                        foreach (var prop2 in newpm.GetType().GetFields())
+                                                        {
+                                                            if (prop2.Name == "samples")
+                                                            {
+                                                                foreach (Alligator.PCASample oldsample in pm.samples)
+                                                                {
+                                                                    PCASample newsample = new PCASample();
+                                                                    foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                                    {
+                                                                        foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                        {
+                                                                            if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                            {
+                                                                                pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                            }
+                                                                        }
+                                                                    }
+                                                                    newpm.samples.Add(newsample);
+                                                                }
+                                                            }
+                                                            if (prop2.Name == "terms")
+                                                            {
+                                                                foreach (Alligator.MLRTerm oldterm in pm.terms)
+                                                                {
+                                                                    MLRTerm newterm = new MLRTerm();
+                                                                    foreach (PropertyInfo propertyInfo in ((object)oldterm).GetType().GetProperties())
+                                                                    {
+                                                                        foreach (PropertyInfo pip in newterm.GetType().GetProperties())
+                                                                        {
+                                                                            if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                            {
+                                                                                pip.SetValue((object)newterm, propertyInfo.GetValue((object)oldterm));
+                                                                            }
+                                                                        }
+                                                                    }
+                                                                    newpm.terms.Add(newterm);
+                                                                }
+                                                            }
+                                                            if (prop2.Name == "nrterms")
+                                                            {
+                                                                foreach (Alligator.NRTerm oldterm in pm.nrterms)
+                                                                {
+                                                                    NRTerm newterm = new NRTerm();
+                                                                    foreach (PropertyInfo propertyInfo in ((object)oldterm).GetType().GetProperties())
+                                                                    {
+                                                                        foreach (PropertyInfo pip in newterm.GetType().GetProperties())
+                                                                        {
+                                                                            if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                            {
+                                                                                pip.SetValue((object)newterm, propertyInfo.GetValue((object)oldterm));
+                                                                            }
+                                                                        }
+                                                                    }
+                                                                    newpm.nrterms.Add(newterm);
+                                                                }
+                                                            }
+                                                        }
+                                                        objnew.mlrmodels.Add(newpm);
+                                                    }
+                                                }
+                                                else if (prop.Name == "localmodels")
+                                                {
+                                                    foreach (Alligator.LOCALModel pm in objold.localmodels)
+                                                    {
+                                                        LOCALModel newpm = new LOCALModel();
+                                                        foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                        {
+                                                            foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                            {
+                                                                if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                {
+                                                                    pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                                }
+                                                            }
+                                                        }
+
+                                                        foreach (var prop2 in newpm.GetType().GetFields())
+                                                        {
+                                                            if (prop2.Name == "samples")
+                                                            {
+
+                                                                foreach (Alligator.PCASample oldsample in pm.samples)
+                                                                {
+                                                                    PCASample newsample = new PCASample();
+                                                                    foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                                    {
+                                                                        foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                        {
+                                                                            if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                            {
+                                                                                pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                            }
+                                                                        }
+                                                                    }
+                                                                    newpm.samples.Add(newsample);
+                                                                }
+                                                            }
+                                                            else if (prop2.Name == "submodels")
+                                                            {
+                                                                foreach (Alligator.LOCALSubmodel oldsub in pm.submodels)
+                                                                {
+                                                                    LOCALSubmodel newsub = new LOCALSubmodel();
+                                                                    foreach (PropertyInfo propertyInfo in ((object)oldsub).GetType().GetProperties())
+                                                                    {
+                                                                        foreach (PropertyInfo pip in newsub.GetType().GetProperties())
+                                                                        {
+                                                                            if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                            {
+                                                                                pip.SetValue((object)newsub, propertyInfo.GetValue((object)oldsub));
+                                                                            }
+                                                                        }
+                                                                    }
+                                                                    newpm.submodels.Add(newsub);
+                                                                }
+                                                            }
+                                                        }
+                                                        objnew.localmodels.Add(newpm);
+                                                    }
+                                                }
+                                                else if (prop.Name == "svmmodels")
+                                                {
+                                                    foreach (Alligator.SVMModel pm in objold.svmmodels)
+                                                    {
+                                                        SVMModel newpm = new SVMModel();
+                                                        foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                        {
+                                                            foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                            {
+                                                                if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                {
+                                                                    pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                                }
+                                                            }
+                                                        }
+
+                                                        foreach (var prop2 in newpm.GetType().GetFields())
+                                                        {
+                                                            if (prop2.Name == "samples")
+                                                            {
+
+                                                                foreach (Alligator.PCASample oldsample in pm.samples)
+                                                                {
+                                                                    PCASample newsample = new PCASample();
+                                                                    foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                                    {
+                                                                        foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                        {
+                                                                            if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                            {
+                                                                                pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                            }
+                                                                        }
+                                                                    }
+                                                                    newpm.samples.Add(newsample);
+                                                                }
+                                                            }
+                                                            else if (prop2.Name == "submodels")
+                                                            {
+                                                                foreach (Alligator.SVMSubmodel oldsub in pm.submodels)
+                                                                {
+                                                                    SVMSubmodel newsub = new SVMSubmodel();
+                                                                    foreach (PropertyInfo propertyInfo in ((object)oldsub).GetType().GetProperties())
+                                                                    {
+                                                                        foreach (PropertyInfo pip in newsub.GetType().GetProperties())
+                                                                        {
+                                                                            if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                            {
+                                                                                pip.SetValue((object)newsub, propertyInfo.GetValue((object)oldsub));
+                                                                            }
+                                                                        }
+                                                                    }
+                                                                    newpm.submodels.Add(newsub);
+                                                                }
+                                                            }
+                                                        }
+                                                        objnew.svmmodels.Add(newpm);
+                                                    }
+                                                }
+                                                else if (prop.Name == "annmodels")
+                                                {
+                                                    if (objold.annmodels != null)
+                                                    {
+                                                        foreach (Alligator.ANNModel pm in objold.annmodels)
+                                                        {
+                                                            ANNModel newpm = new ANNModel();
+
+                                                            foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                            {
+                                                                foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                                {
+                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    {
+                                                                        pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                                    }
+                                                                }
+                                                            }
+
+                                                            foreach (var prop2 in newpm.GetType().GetFields())
+                                                            {
+                                                                if (prop2.Name == "samples")
+                                                                {
+                                                                    foreach (Alligator.PCASample oldsample in pm.samples)
+                                                                    {
+                                                                        PCASample newsample = new PCASample();
+                                                                        foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                                        {
+                                                                            foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                            {
+                                                                                if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                                {
+                                                                                    pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                                }
+                                                                            }
+                                                                        }
+                                                                        newpm.samples.Add(newsample);
+                                                                    }
+                                                                }
+                                                            }
+                                                            objnew.annmodels.Add(newpm);
+                                                        }
+                                                    }
+
+                                                }
+                                                else if (prop.Name == "calcmodels")
+                                                {
+                                                    foreach (var pm in objold.calcmodels)
+                                                    {
+                                                        CalcModel newpm = new CalcModel();
+                                                        foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                        {
+                                                            foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                            {
+                                                                if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                {
+                                                                    pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                                }
+                                                            }
+                                                        }
+                                                        objnew.calcmodels.Add(newpm);
+                                                    }
+                                                }
+                                                else if (prop.Name == "pcamodels")
+                                                {
+                                                    foreach (Alligator.PCAModel pm in objold.pcamodels)
+                                                    {
+                                                        PCAModel newpm = new PCAModel();
+                                                        foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                        {
+                                                            foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                            {
+                                                                if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                {
+                                                                    pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                                }
+                                                            }
+                                                        }
+                                                        foreach (var prop2 in newpm.GetType().GetFields())
+                                                        {
+                                                            if (prop2.Name == "constituents")
+                                                            {
+                                                                foreach (Alligator.Constituent oldconst in pm.constituents)
+                                                                {
+                                                                    Constituent newconst = new Constituent();
+                                                                    foreach (PropertyInfo propertyInfo in ((object)oldconst).GetType().GetProperties())
+                                                                    {
+                                                                        foreach (PropertyInfo pip in newconst.GetType().GetProperties())
+                                                                        {
+                                                                            if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                            {
+                                                                                pip.SetValue((object)newconst, propertyInfo.GetValue((object)oldconst));
+                                                                            }
+                                                                        }
+                                                                    }
+                                                                    newpm.constituents.Add(newconst);
+                                                                }
+                                                            }
+
+                                                            else if (prop2.Name == "samples")
+                                                            {
+                                                                foreach (Alligator.PCASample oldsample in pm.samples)
+                                                                {
+                                                                    PCASample newsample = new PCASample();
+                                                                    foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                                    {
+                                                                        foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                        {
+                                                                            if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                            {
+                                                                                pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                            }
+                                                                        }
+                                                                    }
+                                                                    newpm.samples.Add(newsample);
+                                                                }
+                                                            }
+                                                            else if (prop2.Name == "factors")
+                                                            {
+                                                                foreach (Alligator.PCAFactor oldfac in pm.factors)
+                                                                {
+                                                                    PCAFactor newfac = new PCAFactor();
+                                                                    foreach (PropertyInfo propertyInfo in ((object)oldfac).GetType().GetProperties())
+                                                                    {
+                                                                        foreach (PropertyInfo pip in newfac.GetType().GetProperties())
+                                                                        {
+                                                                            if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                            {
+                                                                                pip.SetValue((object)newfac, propertyInfo.GetValue((object)oldfac));
+                                                                            }
+                                                                        }
+                                                                    }
+
+                                                                    newpm.factors.Add(newfac);
+                                                                }
+                                                            }
+                                                        }
+                                                        objnew.pcamodels.Add(newpm);
+                                                    }
+                                                }
+                                                else if (prop.Name == "damodels")
+                                                {
+                                                    if (objold.damodels != null)
+                                                    {
+                                                        foreach (Alligator.DAModel pm in objold.damodels)
+                                                        {
+                                                            DAModel newpm = new DAModel();
+                                                            foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                            {
+                                                                foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                                {
+                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    {
+                                                                        pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                                    }
+                                                                }
+                                                            }
+
+
+                                                            foreach (var prop2 in newpm.GetType().GetFields())
+                                                            {
+                                                                if (prop2.Name == "samples")
+                                                                {
+                                                                    foreach (Alligator.PCASample oldsample in pm.samples)
+                                                                    {
+                                                                        PCASample newsample = new PCASample();
+                                                                        foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                                        {
+                                                                            foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                            {
+                                                                                if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                                {
+                                                                                    pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                                }
+                                                                            }
+                                                                        }
+                                                                        newpm.samples.Add(newsample);
+                                                                    }
+                                                                }
+                                                                else if (prop2.Name == "l_pca")
+                                                                {
+                                                                    newpm.l_pca = new List<Accord.Statistics.Analysis.PrincipalComponentAnalysis>();
+                                                                    foreach (Accord.Statistics.Analysis.PrincipalComponentAnalysis other in pm.l_pca)
+                                                                    {
+                                                                        newpm.l_pca.Add(other);
+                                                                    }
+                                                                }
+                                                                else if (prop2.Name == "mcs")
+                                                                {
+                                                                    newpm.mcs = pm.mcs;
+                                                                }
+                                                            }
+                                                            objnew.damodels.Add(newpm);
+                                                        }
+                                                    }
+                                                }
+                                            }
+                                            return objnew;
+                                        }
+                                        catch (Exception e2)
+                                        {
+                                            string logtext3 = e2.Message + "\n\n" + e2.StackTrace.ToString();
+                                            WriteErrorLog(logtext3);
+                                            try
+                                            {
+                                                stream.Seek(0, SeekOrigin.Begin);
+                                                return (object)Serializer.Load<ObservableCollection<ModelSet>>(stream, SerializerCompression.None);
+                                            }
+                                            catch (Exception e23)
+                                            {
+                                                string logtext4 = e23.Message;
+                                                stream.Seek(0, SeekOrigin.Begin);
+                                                return (object)Serializer.Load<ObservableCollection<ModelSet>>(stream, SerializerCompression.None);
+                                            }
+                                            finally
+                                            {
+                                                stream.Close();
+                                                stream.Dispose();
+                                                if (zip1 != null) zip1.Dispose();
+                                            }
+                                        }
+                                    }
+                                    else if (e.FileName.ToLower().EndsWith("spectra"))
+                                    {
+                                        e.Password = Password;
+                                        e.Encryption = EncryptionAlgorithm.WinZipAes256;
+
+
+                                        e.Extract(stream);
+                                        stream.Seek(0, SeekOrigin.Begin);
+                                        obj = (object)Serializer.Load<Serie>(stream, SerializerCompression.None);
+                                    }
+                                }
+                            }
+                            return obj;
+                        }
+                        catch (Exception e3)
+                        {
+                            string logtext5 = e3.Message + "\n\n" + e3.StackTrace.ToString();
+                            WriteErrorLog(logtext5);
+                            if (zip1 != null) zip1.Dispose();
+                            if (e3.Message.ToLower().Contains("not a valid binary") || e3.InnerException.Message.ToLower().Contains("not a valid binary") || e3.Message.ToLower().Contains("bad signature") || e3.InnerException.Message.ToLower().Contains("bad signature") || e3.InnerException.ToString().ToLower().Contains("bad signature"))
+                            {
+                                stream.Dispose();
+                                stream.Close();
+                                XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
+                                FileStream temp = new FileStream(filename, FileMode.Open);
+                                using (DeflateStream deflate = new DeflateStream(temp, CompressionMode.Decompress))
+                                {
+                                    obj = (object)xmlSerializer.Deserialize(deflate);
+                                }
+                                return obj;
+                            }
+                            return null;
+                        }
+                    }
+                }
+                else if (filename.ToLower().EndsWith(".alligator"))
+                {
+                    Serializer.Load<object>(filename, out obj);
+                    return obj;
+                }
+                else if (filename.ToLower().EndsWith(".tmodel"))
+                {
+                    try
+                    {
+                        Serializer.Load<object>(filename, out obj);
+                        return obj;
+                    }
+                    catch (Exception ex2)
+                    {
+                        string logtext76 = ex2.Message;
+                        XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
+                        FileStream temp = new FileStream(filename, FileMode.Open);
+                        obj = (object)xmlSerializer.Deserialize(temp);
+                        temp.Close();
+                        return obj;
+                    }
+                }
+                else
+                {
+                    XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
+                    FileStream temp = new FileStream(filename, FileMode.Open);
+                    obj = (object)xmlSerializer.Deserialize(temp);
+                    temp.Close();
+                    return obj;
+                }
+            }
+            catch (Exception ex)
+            {
+                string logtext76 = ex.Message + "\n\n" + ex.StackTrace.ToString();
+                WriteErrorLog(logtext76);
+                MessageBox.Show("Reading: '" + filename + "' caused the following error:\r\n\r\n" + ex.Message);
+                return null;
+            }
+        }
+    }
+}

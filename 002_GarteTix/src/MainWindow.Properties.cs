@@ -1,0 +1,22 @@
+using PdfSharp.Pdf;
+using System.Runtime.CompilerServices;
+using System.Windows;
+using System.Windows.Controls;
+using Alligator.CalibrationResults;
+using Alligator.AttributeExtensions;
+using Alligator.TypeExtensions;
+
+namespace GarteTix
+{
+    /// <summary>
+    /// Interaction logic for MainWindow.xaml
+    /// </summary>
+    public partial class MainWindow : MahApps.Metro.Controls.MetroWindow
+    {
+        /// <summary>
+        /// Routed-event handler that discards sender and args, so every raising control gets
+        /// identical handling from the parameterless OnFactorListSelect overload.
+        /// </summary>
+        private void OnFactorListSelect(object sender, RoutedEventArgs e) { OnFactorListSelect(); }
+    }
+}

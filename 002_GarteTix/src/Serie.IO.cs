@@ -51,6 +51,9 @@ namespace GarteTix
             File.WriteAllBytes(file, b);
         }
 
+        /// <summary>The product code as the readers hold it (Spectra.l_pcode is int): a numeric Code, else 0.</summary>
+        static int code(string c) { int v; int.TryParse(c, out v); return v; }
+
         static void ascii(string text, byte[] b, int off, int max)
         {
             byte[] t = Encoding.ASCII.GetBytes(text ?? "");
@@ -73,7 +76,7 @@ namespace GarteTix
                 foreach (Constituent c in constituents) bw.Write(c.Name ?? "");
                 foreach (Sample s in samples)
                 {
-                    bw.Write(s.Name ?? ""); bw.Write(s.Id ?? ""); bw.Write(s.Code ?? "");
+                    bw.Write(s.Name ?? ""); bw.Write(s.Id ?? ""); bw.Write(code(s.Code));
                     bw.Write((byte)(s.Deleted ? 1 : 0)); bw.Write(Spectra.unix(s.Datetime));
                     for (int j = 0; j < Nc; j++) bw.Write(s.Lab[j]);
                     for (int j = 0; j < Nw; j++) bw.Write(s.Spect[j]);
@@ -96,7 +99,7 @@ namespace GarteTix
                 Sample s = samples[i];
                 o.Append("##TITLE=" + s.Name + "\r\n##JCAMP-DX=5.01\r\n##DATA TYPE=INFRARED SPECTRUM\r\n##BLOCK_ID=" + (i + 1) + "\r\n");
                 o.Append("##SAMPLE DESCRIPTION=" + s.Id + "\r\n##LONG DATE=" + s.Datetime.ToString("yyyy/MM/dd HH:mm:ss", inv) + "\r\n");
-                o.Append("##SPECTROMETER/DATA SYSTEM=" + Source + "\r\n##$SERIAL NUMBER=" + s.Sn + "\r\n##$CODE=" + s.Code + "\r\n##$DELETED=" + (s.Deleted ? 1 : 0) + "\r\n");
+                o.Append("##SPECTROMETER/DATA SYSTEM=" + Source + "\r\n##$SERIAL NUMBER=" + s.Sn + "\r\n##$CODE=" + code(s.Code) + "\r\n##$DELETED=" + (s.Deleted ? 1 : 0) + "\r\n");
                 if (Nc > 0)
                 {
                     o.Append("##CONCENTRATIONS=(NCU)\r\n");

@@ -204,7 +204,7 @@ namespace GarteTix
         /// The sample-set layout this program uses for ISI and DA files, in BinaryWriter
         /// primitives (little endian, strings length-prefixed UTF-8): a 4-character tag, fileid,
         /// mn, sn, int ns, nw, nc, nw1 (first-segment points, 0 = one segment), float sw, ew, the
-        /// nc constituent names, then per sample name, id, code, byte deleted, long Unix time,
+        /// nc constituent names, then per sample name, id, int code, byte deleted, long Unix time,
         /// float lab[nc] and float spect[nw]. Serie.writeISIall writes the "ISI1" variant.
         /// </summary>
         int readBin(string path, string tag, bool full)
@@ -224,7 +224,7 @@ namespace GarteTix
                     for (int j = 0; j < nc; j++) const_name[j] = br.ReadString();
                     for (int i = 0; i < ns; i++)
                     {
-                        l_samplename[i] = br.ReadString(); l_sampleid[i] = br.ReadString(); l_pcode[i] = br.ReadString();
+                        l_samplename[i] = br.ReadString(); l_sampleid[i] = br.ReadString(); l_pcode[i] = br.ReadInt32();
                         l_delete[i] = br.ReadByte(); ll_dates[i] = br.ReadInt64();
                         for (int j = 0; j < nc; j++) l_lab[i, j] = br.ReadSingle();
                         for (int j = 0; j < nw; j++) l_spect[i, j] = br.ReadSingle();
@@ -243,7 +243,7 @@ namespace GarteTix
         /// <summary>
         /// The SVF layout of this program, tab separated text. Line 1: "SVF", fileid, mn, sn,
         /// instrument. Line 2: sw, ew, nw, nw1 (0 = one segment). Line 3: the constituent names
-        /// (empty when there are none). Then one line per sample: name, id, code, source, deleted
+        /// (empty when there are none). Then one line per sample: name, id, code (integer), source, deleted
         /// (0/1), date "yyyy-MM-dd HH:mm:ss", nc lab values and nw spectral values.
         /// </summary>
         int readSVF(string path, bool full)
@@ -267,7 +267,7 @@ namespace GarteTix
                 {
                     string[] f = rows[i].Split('\t');
                     if (f.Length != 6 + nc + nw) return -3;
-                    l_samplename[i] = f[0]; l_sampleid[i] = f[1]; l_pcode[i] = f[2]; l_source[i] = f[3];
+                    l_samplename[i] = f[0]; l_sampleid[i] = f[1]; l_pcode[i] = int.Parse(f[2]); l_source[i] = f[3];
                     l_delete[i] = int.Parse(f[4]);
                     l_datetimes[i] = DateTime.ParseExact(f[5], "yyyy-MM-dd HH:mm:ss", inv);
                     for (int j = 0; j < nc; j++) l_lab[i, j] = num(f[6 + j]);
@@ -322,7 +322,7 @@ namespace GarteTix
                         {
                             case "TITLE":
                                 if (!titled) { titled = true; fileid = val; }
-                                else { blk++; k = 0; j = 0; if (full) { l_samplename[blk] = val; l_sampleid[blk] = ""; l_pcode[blk] = ""; l_delete[blk] = 0; } }
+                                else { blk++; k = 0; j = 0; if (full) { l_samplename[blk] = val; l_sampleid[blk] = ""; l_pcode[blk] = 0; l_delete[blk] = 0; } }
                                 break;
                             case "DATATYPE": if (val.ToUpper().Contains("LINK")) link = true; break;
                             case "BLOCKS": ns = int.Parse(val); break;
@@ -346,7 +346,7 @@ namespace GarteTix
                         if (full && blk >= 0)
                         {
                             if (label == "SAMPLEDESCRIPTION") l_sampleid[blk] = val;
-                            else if (label == "$CODE") l_pcode[blk] = val;
+                            else if (label == "$CODE") l_pcode[blk] = int.Parse(val);
                             else if (label == "$DELETED") l_delete[blk] = int.Parse(val);
                             else if (label == "LONGDATE") l_datetimes[blk] = DateTime.ParseExact(val, new[] { "yyyy/MM/dd HH:mm:ss", "yyyy/MM/dd" }, inv, DateTimeStyles.None);
                         }

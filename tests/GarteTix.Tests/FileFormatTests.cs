@@ -26,7 +26,7 @@ namespace GarteTix.Tests
             for (int i = 0; i < 2; i++)
             {
                 Sample p = new Sample();
-                p.Position = i + 1; p.Name = "S" + (i + 1); p.Id = "id" + i; p.Code = "C" + i; p.Sn = "3010";
+                p.Position = i + 1; p.Name = "S" + (i + 1); p.Id = "id" + i; p.Code = "" + (7 + i); p.Sn = "3010";
                 p.Selected = i == 0; p.Deleted = i == 1;
                 p.Datetime = new DateTime(2024, 3, 5 + i, 10, 20 + i, 0);
                 p.Lab = new float[] { 12.5f + i, 9.25f - i };
@@ -218,7 +218,7 @@ namespace GarteTix.Tests
         public void SvfAndDaFiles()
         {
             File.WriteAllText(F("s.svf"), "SVF\tfid\tM2\tSN9\tSS2500\n680\t682\t3\t0\nBLANK CONSTITUENT\n" +
-                "A\ta1\tx\tU1\t0\t2022-01-02 03:04:05\t-1\t0.1\t0.2\t0.3\nB\tb1\ty\tU2\t1\t2022-01-03 03:04:05\t-1\t1\t2\t3\n");
+                "A\ta1\t5\tU1\t0\t2022-01-02 03:04:05\t-1\t0.1\t0.2\t0.3\nB\tb1\t6\tU2\t1\t2022-01-03 03:04:05\t-1\t1\t2\t3\n");
             Spectra h = new Spectra();
             Assert.Equal(0, h.readSVFhead(F("s.svf")));
             Spectra r = new Spectra(h.ns, h.nw);
@@ -231,7 +231,7 @@ namespace GarteTix.Tests
                 bw.Write(Encoding.ASCII.GetBytes("DA01")); bw.Write("vision"); bw.Write("M3"); bw.Write("91");
                 bw.Write(1); bw.Write(4); bw.Write(1); bw.Write(2); bw.Write(400f); bw.Write(406f);
                 bw.Write("Fat");
-                bw.Write("P1"); bw.Write("i1"); bw.Write("c"); bw.Write((byte)0); bw.Write(86400L); bw.Write(4.5f);
+                bw.Write("P1"); bw.Write("i1"); bw.Write(3); bw.Write((byte)0); bw.Write(86400L); bw.Write(4.5f);
                 foreach (float v in new[] { 1f, 2f, 3f, 4f }) bw.Write(v);
             }
             h = new Spectra();

@@ -488,18 +488,18 @@ namespace GarteTix
         // ---------------------------------------------------------------- standard (transfer) file
 
         /// <summary>
-        /// Writes a standardisation file, tab separated text: "fileid", "mn", "sn", "sw", "ew",
-        /// "nw", "nw1" as name/value lines, then nw lines with bias, slope and point index
-        /// (std rows 0, 1 and 2).
+        /// Writes a standardisation file in the layout PredictionOld.readSTD reads (BinaryWriter,
+        /// UTF-8): "STD", sn, mn, the time written (DateTime.ToBinary), int nw, nw1, float sw, ew,
+        /// then the nw values of std row 0 (bias), row 1 (slope) and row 2 (point index).
         /// </summary>
         public void writeSTD(string path)
         {
-            StringBuilder s = new StringBuilder();
-            s.Append("fileid\t" + fileid + "\r\nmn\t" + mn + "\r\nsn\t" + sn + "\r\n");
-            s.Append("sw\t" + sw.ToString("R", inv) + "\r\new\t" + ew.ToString("R", inv) + "\r\nnw\t" + nw + "\r\nnw1\t" + nw1 + "\r\n");
-            for (int j = 0; j < nw; j++)
-                s.Append(std[0, j].ToString("R", inv) + "\t" + std[1, j].ToString("R", inv) + "\t" + std[2, j].ToString("R", inv) + "\r\n");
-            File.WriteAllText(path, s.ToString());
+            using (BinaryWriter bw = new BinaryWriter(File.Create(path), Encoding.UTF8))
+            {
+                bw.Write("STD"); bw.Write(sn ?? ""); bw.Write(mn ?? ""); bw.Write(DateTime.Now.ToBinary());
+                bw.Write(nw); bw.Write(nw1); bw.Write(sw); bw.Write(ew);
+                for (int r = 0; r < 3; r++) for (int j = 0; j < nw; j++) bw.Write(std[r, j]);
+            }
         }
     }
 }

@@ -36,7 +36,7 @@ namespace GarteTix
                 OnInformation("Please select one filter only.");
             else
             {
-                Models.Filter nmodel = myProjectFilters.SelectedItem as Models.Filter;
+                Filter nmodel = myProjectFilters.SelectedItem as Filter;
                 // The dialog receives the project's filter collection and the current key. The
                 // fields are first set to blank wavelengths and a 0.0 to 10.0 range, then
                 // overwritten from the filter's gates.
@@ -129,7 +129,7 @@ namespace GarteTix
                     // max are parsed with double.Parse in the current culture, so non-numeric text
                     // throws here and leaves the edit partly applied.
                     if (window.WL.Text.Length > 0)
-                        nmodel.gates.Add(new Models.Gate
+                        nmodel.gates.Add(new Gate
                         {
                             Wl = double.Parse(window.WL.Text),
                             Min = double.Parse(window.Min.Text),
@@ -137,7 +137,7 @@ namespace GarteTix
                             tunnel = (bool)window.Tunnel12.IsChecked
                         });
                     if (window.WL2.Text.Length > 0)
-                        nmodel.gates.Add(new Models.Gate
+                        nmodel.gates.Add(new Gate
                         {
                             Wl = double.Parse(window.WL2.Text),
                             Min = double.Parse(window.Min2.Text),
@@ -145,7 +145,7 @@ namespace GarteTix
                             tunnel = (bool)window.Tunnel23.IsChecked
                         });
                     if (window.WL3.Text.Length > 0)
-                        nmodel.gates.Add(new Models.Gate
+                        nmodel.gates.Add(new Gate
                         {
                             Wl = double.Parse(window.WL3.Text),
                             Min = double.Parse(window.Min3.Text),
@@ -155,7 +155,7 @@ namespace GarteTix
                     // The fourth gate always gets tunnel false because there is no checkbox after
                     // the fourth row.
                     if (window.WL4.Text.Length > 0)
-                        nmodel.gates.Add(new Models.Gate
+                        nmodel.gates.Add(new Gate
                         {
                             Wl = double.Parse(window.WL4.Text),
                             Min = double.Parse(window.Min4.Text),
@@ -167,7 +167,7 @@ namespace GarteTix
 
                     // The history entry records the filter name, the first two key parts joined by
                     // a dot, and the Windows user name.
-                    Models.Message message = new Models.Message("", "", nmodel.Name, " modified filter " + nmodel.Name, key[0] + "." + key[1], Environment.UserName);
+                    Message message = new Message("", "", nmodel.Name, " modified filter " + nmodel.Name, key[0] + "." + key[1], Environment.UserName);
                     project.history.Add(message);
                 }
             }
@@ -179,7 +179,7 @@ namespace GarteTix
         /// </summary>
         private void OnFilterRename(object sender, EventArgs e)
         {
-            if (myProjectFilters.SelectedItem is Models.Filter)
+            if (myProjectFilters.SelectedItem is Filter)
             {
                 if (myProjectFilters.SelectedItems.Count > 1)
                 {
@@ -189,7 +189,7 @@ namespace GarteTix
                 {
                     // The loop runs over a selection already limited to one item, so the dialog
                     // opens once.
-                    foreach (Models.Filter data in myProjectFilters.SelectedItems)
+                    foreach (Filter data in myProjectFilters.SelectedItems)
                     {
                         Question window = new Question();
                         window.checkname = false;
@@ -230,7 +230,7 @@ namespace GarteTix
         /// </summary>
         private void OnFilterRename2(object sender, EventArgs e)
         {
-            if (myProjectFilters.SelectedItem is Models.Filter)
+            if (myProjectFilters.SelectedItem is Filter)
             {
                 if (myProjectFilters.SelectedItems.Count > 1)
                 {
@@ -238,7 +238,7 @@ namespace GarteTix
                 }
                 else
                 {
-                    foreach (Models.Filter data in myProjectFilters.SelectedItems)
+                    foreach (Filter data in myProjectFilters.SelectedItems)
                     {
                         Question window = new Question();
                         window.SkipLbL.Content = "Name:";
@@ -283,10 +283,10 @@ namespace GarteTix
             // The selection is copied first. Removing from the bound filters collection alters
             // SelectedItems, so iterating the live selection while deleting would fail or skip
             // items.
-            ObservableCollection<Models.Filter> selectedModels = new ObservableCollection<Models.Filter>();
-            if (myProjectFilters.SelectedItem is Models.Filter )
+            ObservableCollection<Filter> selectedModels = new ObservableCollection<Filter>();
+            if (myProjectFilters.SelectedItem is Filter )
             {
-                foreach (Models.Filter data in myProjectFilters.SelectedItems)
+                foreach (Filter data in myProjectFilters.SelectedItems)
                 {
                     selectedModels.Add(data);
                 }
@@ -326,10 +326,10 @@ namespace GarteTix
         {
             // The selection is copied first because adding to the bound filters collection can
             // change the live selection while it is being enumerated.
-            ObservableCollection<Models.Filter> nmodels = new ObservableCollection<Models.Filter>();
-            if (myProjectFilters.SelectedItem is Models.Filter)
+            ObservableCollection<Filter> nmodels = new ObservableCollection<Filter>();
+            if (myProjectFilters.SelectedItem is Filter)
             {
-                foreach (Models.Filter data in myProjectFilters.SelectedItems)
+                foreach (Filter data in myProjectFilters.SelectedItems)
                 {
                     nmodels.Add(data);
                 }

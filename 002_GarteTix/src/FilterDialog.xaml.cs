@@ -1,4 +1,3 @@
-using Projects;
 using System;
 using System.Linq;
 using System.Collections.Generic;

@@ -44,7 +44,6 @@ using ClosedXML.Excel;
 using OxyPlot.Axes;
 using OxyPlot.Legends;
 using OxyPlot.Annotations;
-using OxyPlot.Wpf.Shared;
 using System.Runtime.InteropServices;
 using Accord.MachineLearning;
 using Accord.Statistics;

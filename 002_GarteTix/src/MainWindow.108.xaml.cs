@@ -13,7 +13,6 @@ using Accord.Statistics.Kernels;
 using System.Security.AccessControl;
 using MahApps.Metro.Controls.Dialogs;
 using System.Collections.ObjectModel;
-using LORVARENActDetect;
 using System.Windows.Media.Animation;
 using ClosedXML.Excel;
 using MathNet.Numerics.LinearAlgebra;

@@ -12,20 +12,10 @@ using System.Windows.Media.Effects;
 using System.Windows.Media.Media3D;
 using System.Windows.Forms;
 
-using ALLIGATOR.BASE;
-using ALLIGATOR.CONIG;
-using ALLIGATOR.SYSTEM;
-using ALLIGATOR.OSPrism;
-using ALLIGATOR.MODELS;
-using ALLIGATOR.SESSION;
-using ALLIGATOR.SERVICE;
-using ALLIGATOR.PROCESSOR;
-using ALLIGATOR.TRANSFORM;
 
 using Accord.Math;
 using Accord.Statistics.Kernels;
 
-using EXPRESS.INTERPRETOR;
 
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;

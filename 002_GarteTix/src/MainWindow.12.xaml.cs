@@ -51,8 +51,6 @@ using OxyPlot.Series;
 using OxyPlot.Axes;
 
 
-using HolzShots.Net.Wpf.Command;
-using HolzShots.Wpf.ViewModel;
 using System.Collections.Concurrent;
 using System.Windows.Media.TextFormatting;
 using Microsoft.Win32;

@@ -10,6 +10,7 @@ using MigraDoc.DocumentObjectModel.Shapes;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using OxyPlot;
+using LineStyle = OxyPlot.LineStyle;
 using OxyPlot.Annotations;
 using OxyPlot.Axes;
 using OxyPlot.Series;

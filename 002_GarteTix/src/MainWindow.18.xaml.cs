@@ -1,6 +1,3 @@
-using Alligator.Main_Program;
-using Alligator.model_creation;
-using Alligator.PCA_Selection;
 using Microsoft.Scripting.Hosting;
 using Microsoft.Win32;
 using Newtonsoft.Json;

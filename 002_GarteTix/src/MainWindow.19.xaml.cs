@@ -8,8 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
-using C = Alligator.Classes.Export;
-using E = GarteTix.Export;
 using MahApps.Metro.Controls;
 using OxyPlot.Wpf;
 using HelixToolkit.Wpf;

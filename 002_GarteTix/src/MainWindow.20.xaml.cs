@@ -13,7 +13,6 @@ using System.Runtime.CompilerServices;
 using MathNet.Numerics;
 using OxyPlot;
 using Brushes = System.Windows.Media.Brushes;
-using Arc = Alligator.Arc;
 using PlotDLL;
 using Accord.Math;
 using RDotNet;

@@ -1,4 +1,3 @@
-using DTShelf;
 using MahApps.Metro.Controls;
 using System.Windows.Input;
 

@@ -9,7 +9,6 @@ using System.Windows.Threading;
 using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Series;
-using AlligatorProjectCollection;
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
 using MathNet.Numerics.LinearAlgebra;

@@ -19,7 +19,6 @@ using System.Windows.Shell;
 using System.Xaml;
 using System.Xml.Schema;
 using GarteTix;
-using MathMatrix;
 using RDotNet;
 using MigraDoc.Rendering;
 using MigraDoc.DocumentObjectModel;

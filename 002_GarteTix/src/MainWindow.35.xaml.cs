@@ -3,7 +3,6 @@ using Accord.Statistics.Analysis;
 using ClosedXML.Excel;
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
-using MathNet.Numerics.LinearAlgebra.Double.Solvers.StopCriterion;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;

@@ -42,7 +42,6 @@ using LineAnnotation = OxyPlot.Annotations.LineAnnotation;
 using LinearColorAxis = OxyPlot.Axes.LinearColorAxis;
 using RectangleAnnotation = OxyPlot.Annotations.RectangleAnnotation;
 using OxyPlot.Annotations;
-using ZoomEventArgs = OxyPlot.ZoomEventArgs;
 using ScatterSeries = OxyPlot.Series.ScatterSeries;
 
 

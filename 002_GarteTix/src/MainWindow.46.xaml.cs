@@ -39,7 +39,6 @@ using System.Data.SQLite;
 using System.Timers;
 using MigraDoc.DocumentObjectModel;
 using MigraDoc.Rendering;
-using OxyPlot.Wpf.Shared;
 using System.Windows.Documents;
 using System.Windows.Threading;
 using System.Security.Cryptography;

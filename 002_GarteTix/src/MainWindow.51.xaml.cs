@@ -16,8 +16,6 @@ using System.Speech.Synthesis;
 using System.Windows.Controls;
 
 using PlotDLL;
-using PlotDLL.PlotLibrary.WPF;
-using PlotDLL.PlotLibrary.Data;
 
 using System.Windows.Controls.Primitives;
 using System.Runtime.CompilerServices;

@@ -14,16 +14,8 @@ using Accord.Statistics.Models.Regression;
 using Accord.Statistics.Models.Regression.Linear;
 using Accord.Statistics.Testing;
 using Accord.Statistics.Visualizations;
-using Alligator.Controllers;
-using Alligator.Dialogs;
-using Alligator.Models;
-using Alligator.Utilities;
-using Alligator.Viewer;
-using Alligator.Views;
 using ClosedXML.Excel;
 using HelixToolkit.Wpf;
-using GarteTix.Dialogs;
-using GarteTix.Utilities;
 using Microsoft.Scripting.Hosting;
 using Newtonsoft.Json.Linq;
 using OxyPlot;
@@ -58,7 +50,6 @@ using System.Windows.Threading;
 using System.Xml.Serialization;
 using System.Xml.XPath;
 using WF = System.Windows.Forms;
-using WK;
 
 
 namespace GarteTix

@@ -6,7 +6,6 @@ using OxyPlot.Axes;
 using OxyPlot.Series;
 using System.Data.SqlClient;
 using Accord.Statistics;
-using Calibrator;
 using System.Windows.Threading;
 using System.Data.SQLite;
 using RDotNet;

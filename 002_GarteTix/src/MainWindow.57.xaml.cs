@@ -3,12 +3,6 @@ using Accord.Statistics;
 using ClosedXML.Excel;
 using HelixToolkit.Wpf;
 using GarteTix;
-using GarteTix.CalibrationRuns;
-using GarteTix.ImportExport;
-using GarteTix.Models;
-using GarteTix.ModelTraining;
-using GarteTix.Reports;
-using GarteTix.Windows;
 using MahApps.Metro.Controls;
 using Microsoft.Win32;
 using OxyPlot;
@@ -17,9 +11,6 @@ using OxyPlot.Legends;
 using OxyPlot.Series;
 using PdfSharp.Pdf;
 using RDotNet;
-using RDotNet.Devices;
-using RDotNet.Internals;
-using RDotNet.NativeLibrary;
 using Renci.SshNet;
 using Renci.SshNet.Common;
 using System.Data.SQLite;
@@ -34,11 +25,6 @@ using MathNet.Numerics.LinearAlgebra.Double;
 using MathNet.Numerics.LinearAlgebra;
 using MathNet.Numerics.Statistics;
 using MathNet.Numerics.Distributions;
-using static GarteTix.Async;
-using static GarteTix.Logger;
-using static GarteTix.plotting;
-using static GarteTix.RunExecution;
-using GarteTix.ModelTraining;
 
 namespace GarteTix
 {

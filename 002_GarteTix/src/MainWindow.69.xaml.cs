@@ -33,9 +33,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
-using System.Windows.Xps;
 
-using EnvelopeApp;
 using Alligator;
 using HelixToolkit.Wpf;
 using Microsoft.Win32;
@@ -48,7 +46,6 @@ using PdfSharp.Pdf;
 using Renci.SshNet.Sftp;
 using Accord.Diagnostics;
 using Newtonsoft.Json;
-using Alligator.Controls;
 using Vector = Accord.Math.Vector;
 using Matrix = Accord.Math.Matrix;
 

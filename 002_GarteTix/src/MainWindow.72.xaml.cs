@@ -7,7 +7,6 @@ using Accord.Statistics;
 using Accord.Statistics.Distributions.Fitting;
 using Accord.Statistics.Distributions.Univariate;
 using Ionic.Zip;
-using GarteTix.SimpleILS;
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
 using Microsoft.Win32;

@@ -15,7 +15,6 @@ using Microsoft.Win32;
 using ClosedXML.Excel;
 using System.Windows.Controls;
 using System.Windows.Media.Media3D;
-using GarteTix.com.helixtoolkit;
 using System.Windows.Media;
 using RDotNet;
 using OxyPlot.Wpf;
@@ -31,14 +30,11 @@ using PdfSharp.Pdf;
 using Newtonsoft.Json.Linq;
 using Accord.Neuro;
 using Accord.Math.Comparers;
-using GarteTix.Controls;
 using HelixToolkit.Wpf;
 using OxyPlot.Series;
 using OxyPlot;
 using OxyPlot.Axes;
-using AxesLayout;
 using System.Speech.Synthesis;
-using Alligator.Properties;
 
 namespace GarteTix
 {

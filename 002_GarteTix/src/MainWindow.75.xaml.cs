@@ -18,7 +18,6 @@ using Renci.SshNet;
 
 using MahApps.Metro;
 using MahApps.Metro.Controls;
-using MahApps.Metro.IconPacks;
 using MahApps.Metro.Controls.Dialogs;
 
 using MathNet.Numerics;
@@ -45,8 +44,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media.Effects;
 using System.Numerics;
 using System.Windows.Interop;
-using WpfAnimatedGif;
-using OxyPlot.Wpf.Shared;
 using System.Runtime.ConstrainedExecution;
 using GarteTix;
 

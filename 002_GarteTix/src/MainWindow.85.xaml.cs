@@ -34,7 +34,6 @@ using NetO = System.Net;
 using RDotNet;
 using MigraDoc.DocumentObjectModel;
 using HelixToolkit.Wpf;
-using OxyPlot.Wpf.Shared;
 using ClosedXML.Excel;
 using System.Runtime.CompilerServices;
 using System.Numerics;

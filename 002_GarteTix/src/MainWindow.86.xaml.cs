@@ -20,7 +20,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Accord.IO;
 using Accord.Math.Distances;
-using ADExampleMC;
 using ClosedXML.Excel;
 using MahApps.Metro.Controls;
 using Microsoft.Win32;

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Windows.Controls;
 using MahApps.Metro.Controls;
 using Microsoft.Win32;
-using Utilities;
 using MathNet.Numerics.Statistics;
 using MathNet.Numerics;
 using MathNet.Numerics.LinearAlgebra;

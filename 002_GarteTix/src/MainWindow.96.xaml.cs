@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using System.Windows;
+using FontWeights = System.Windows.FontWeights;
 using System.Windows.Controls;
 using System.Windows.Media.Effects;
 using System.Windows.Threading;

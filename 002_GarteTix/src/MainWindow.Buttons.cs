@@ -3,7 +3,6 @@ using Accord.Math;
 using Accord.Statistics;
 using Accord.Statistics.Models.Regression.Linear;
 using ClosedXML.Excel;
-using LORVARENAlligator;
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
 using MathNet.Numerics.LinearAlgebra;
@@ -27,7 +26,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Threading;
-using static Helpers.Utils;
 
 namespace GarteTix
 {

@@ -2,6 +2,7 @@ using Accord.IO;
 using Accord.Statistics.Filters;
 using Alligator;
 using Ionic.Zip;
+using ZipFile = Ionic.Zip.ZipFile;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using Alligator.EventsLog;
 using MahApps.Metro.Controls;
 using Microsoft.Win32;
 using Renci.SshNet;

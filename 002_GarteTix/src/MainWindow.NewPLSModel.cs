@@ -8,7 +8,6 @@ using System.Timers;
 using System.Windows;
 using System.Windows.Automation;
 using System.Windows.Controls;
-using static Alligator.Basics;
 
 namespace GarteTix
 {

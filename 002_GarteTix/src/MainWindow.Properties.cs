@@ -2,9 +2,6 @@ using PdfSharp.Pdf;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
-using Alligator.CalibrationResults;
-using Alligator.AttributeExtensions;
-using Alligator.TypeExtensions;
 
 namespace GarteTix
 {

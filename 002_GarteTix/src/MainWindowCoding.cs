@@ -10,7 +10,6 @@ using OxyPlot.Axes;
 
 using MahApps.Metro.Controls;
 
-using ALCGlobal;
 using Accord.Math;
 using Accord;
 using Accord.Statistics.Models.Regression.Linear;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
-using GarteTix.Support;
 
 namespace GarteTix {
     public partial class MainWindow : MahApps.Metro.Controls.MetroWindow {

@@ -1,5 +1,3 @@
-using Ceras;
-using Microsoft.Office.Interop;
 using MigraDoc.DocumentObjectModel;
 using MigraDoc.DocumentObjectModel.Tables;
 using MigraDoc.Rendering;
@@ -35,25 +33,20 @@ using MathNet.Numerics.Differentiation;
 using MathNet.Numerics.LinearAlgebra;
 using MathNet.Numerics.LinearAlgebra.Double;
 using OxyPlot.Legends;
-using Alligator_the_Calibrator_v3;
 using RDotNet;
 using Renci.SshNet;
 using System.Security.Cryptography.X509Certificates;
 using System.Text.RegularExpressions;
-using ZedGraph;
 using Renci.SshNet.Common;
 using Microsoft.Win32.SafeHandles;
 using System.Numerics;
 using System.Windows.Media.TextFormatting;
-using AxonDataExtract;
 using MathNet.Numerics.LinearAlgebra.Factorization;
 using MathNet.Numerics.Optimization.LineSearch;
-using MiscUtil;
 using Accord.Statistics.Filters;
 using Accord.Controls;
 using Accord.Statistics.Models.Regression.Linear;
 using MathNet.Numerics.LinearAlgebra.Solvers;
-using GarteTix.Wavelength;
 
 namespace GarteTix
 {

@@ -19,7 +19,6 @@ using System.Data.Odbc;
 using HelixToolkit.Wpf;
 using System.Numerics;
 using Newtonsoft.Json.Linq;
-using GarteTix.mytools;
 using Accord.Math;
 using Microsoft.Scripting;
 using PdfSharp;

@@ -14,7 +14,6 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using OxyPlot.Wpf;
-using Plot_2d;
 using RDotNet;
 
 namespace GarteTix

@@ -5,8 +5,6 @@ using System.Windows.Data;
 using System.Windows.Controls;
 using System.Collections.ObjectModel;
 
-using MethodsCS;
-using PlotExtension;
 
 using OxyPlot.Wpf;
 using OxyPlot.Axes;

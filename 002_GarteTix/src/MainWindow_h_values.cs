@@ -20,7 +20,6 @@ using Microsoft.Scripting.Hosting;
 using IronPython.Hosting;
 using DocumentFormat.OpenXml.Drawing;
 using System.Linq.Expressions;
-using Microsoft.Scripting.SimpleRepl;
 using OxyPlot.Wpf;
 using OxyPlot.Series;
 using OxyPlot.Axes;

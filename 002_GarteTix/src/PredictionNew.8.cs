@@ -12,14 +12,7 @@ using MathNet.Numerics.LinearAlgebra.Double;
 using MathNet.Numerics.LinearAlgebra.Double.Solvers;
 using Microsoft.Win32;
 using OxyPlot;
-using SQLiteFunctions;
-using AN = Alligator.Normalization;
-using VM = ANIMLRestapi.VarietyMap;
-using static ANIMLRestapi.ML;
-using static ANIMLRestapi.DataBasics;
-using static ANIMLRestapi.Datadiction;
 using az = Accord.Statistics.Analysis;
-using br = ANIMLRestapi.Resources;
 
 namespace GarteTix
 {

@@ -17,8 +17,6 @@ using RDotNet;
 
 using SyMo = IronPython.Hosting.Python;
 using System.Linq;
-using static SAFplus;
-using static alligator_rds;
 using System.Speech.Synthesis;
 using Renci.SshNet;
 using OxyPlot.Annotations;

@@ -14,7 +14,6 @@ using Accord.Neuro.ActivationFunctions;
 using Accord.Statistics.Kernels;
 using Accord.MachineLearning.VectorMachines.Learning;
 using Accord.MachineLearning.VectorMachines;
-using CSMath = GarteTix.Calibration.CSMath;
 using RDotNet;
 using System.Windows;
 using Accord.Math;

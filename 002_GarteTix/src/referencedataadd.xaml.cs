@@ -2,7 +2,6 @@ using Accord;
 using Accord.Collections;
 using Accord.IO;
 using MahApps.Metro.Controls;
-using Excel = Microsoft.Office.Interop.Excel;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

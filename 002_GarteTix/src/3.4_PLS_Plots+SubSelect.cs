@@ -8,7 +8,7 @@ using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using OxyPlot;
 using OxyPlot.Wpf;
-using PdfSharp.Charting;
+using PdfSharpCore.Charting;
 using RDotNet;
 using System;
 using System.Collections.Generic;

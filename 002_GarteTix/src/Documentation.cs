@@ -1,6 +1,6 @@
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Shapes.Charts;
-using MigraDoc.Rendering;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.Shapes.Charts;
+using MigraDocCore.Rendering;
 using System;
 using System.Threading;
 using System.Windows;
@@ -77,26 +77,26 @@ namespace GarteTix
             }
             else if (!(output.Contains("\n")))
             {
-                MigraDoc.DocumentObjectModel.Tables.Table table = new MigraDoc.DocumentObjectModel.Tables.Table();
+                MigraDocCore.DocumentObjectModel.Tables.Table table = new MigraDocCore.DocumentObjectModel.Tables.Table();
                 string[] substrings = output.Split('\t');
                 int len = substrings.Length;
                 for (int k = 0; k < len; k++)
                 {
                     // One fixed 3 cm column per tab-separated field, so "a\tb\tc" gives three
                     // columns.
-                    MigraDoc.DocumentObjectModel.Tables.Column column = table.AddColumn(Unit.FromCentimeter(3));
+                    MigraDocCore.DocumentObjectModel.Tables.Column column = table.AddColumn(Unit.FromCentimeter(3));
                 }
-                MigraDoc.DocumentObjectModel.Tables.Row row1 = table.AddRow();
+                MigraDocCore.DocumentObjectModel.Tables.Row row1 = table.AddRow();
                 for (int k = 0; k < substrings.Length; k++)
                 {
-                    MigraDoc.DocumentObjectModel.Tables.Cell cell = row1.Cells[k];
+                    MigraDocCore.DocumentObjectModel.Tables.Cell cell = row1.Cells[k];
                     cell.AddParagraph(substrings[k]);
                 }
                 document.LastSection.Add(table);
             }
             else
             {
-                MigraDoc.DocumentObjectModel.Tables.Table table = new MigraDoc.DocumentObjectModel.Tables.Table();
+                MigraDocCore.DocumentObjectModel.Tables.Table table = new MigraDocCore.DocumentObjectModel.Tables.Table();
                 string[] lines = output.Split('\n');
                 //Setting the column width and alignment
                 int maxcol = 0;
@@ -109,7 +109,7 @@ namespace GarteTix
                 }
                 // There is one more column than maxcol, so every row.Cells[j] index below exists.
                 // The first column is left-aligned and the rest are right-aligned for numbers.
-                MigraDoc.DocumentObjectModel.Tables.Column column = table.AddColumn();
+                MigraDocCore.DocumentObjectModel.Tables.Column column = table.AddColumn();
                 column.Format.Alignment = ParagraphAlignment.Left;
                 for (int j = 0; j < maxcol; j++)
                 {
@@ -121,11 +121,11 @@ namespace GarteTix
                 }
                 for (int k = 0; k < lines.Length; k++)
                 {
-                    MigraDoc.DocumentObjectModel.Tables.Row row = table.AddRow();
+                    MigraDocCore.DocumentObjectModel.Tables.Row row = table.AddRow();
                     string[] substrings = lines[k].Split('\t');
                     for (int j = 0; j < substrings.Length; j++)
                     {
-                        MigraDoc.DocumentObjectModel.Tables.Cell cell = row.Cells[j];
+                        MigraDocCore.DocumentObjectModel.Tables.Cell cell = row.Cells[j];
                         cell.AddParagraph(substrings[j]);
                     }
                 }
@@ -199,7 +199,7 @@ namespace GarteTix
             Series series = chart.SeriesCollection.AddSeries();
             series.ChartType = ChartType.Line;
             series.Add(yValues);
-            series.LineFormat.Color = Color.FromRgb(255, 00, 00);
+            series.LineFormat.Color = new Color(255, 00, 00);
             series.HasDataLabel = true;
             series.MarkerStyle = MarkerStyle.None;
             series.Name = "RMSEC";
@@ -211,7 +211,7 @@ namespace GarteTix
             Series series2 = chart.SeriesCollection.AddSeries();
             series2.ChartType = ChartType.Line;
             series2.Add(yValues);
-            series2.LineFormat.Color = Color.FromRgb(00, 00, 255);
+            series2.LineFormat.Color = new Color(00, 00, 255);
             series2.HasDataLabel = true;
             series2.MarkerStyle = MarkerStyle.None;
             series2.Name = "RMSECV";
@@ -224,7 +224,7 @@ namespace GarteTix
             Series series4 = chart.SeriesCollection.AddSeries();
             series4.ChartType = ChartType.Line;
             series4.Add(yValues);
-            series4.LineFormat.Color = Color.FromRgb(00, 255, 00);
+            series4.LineFormat.Color = new Color(00, 255, 00);
             series4.HasDataLabel = true;
             series4.MarkerStyle = MarkerStyle.None;
             series4.Name = "bias (SECV)";
@@ -237,7 +237,7 @@ namespace GarteTix
             Series series3 = chart.SeriesCollection.AddSeries();
             series3.ChartType = ChartType.Line;
             series3.Add(yValues);
-            series3.LineFormat.Color = Color.FromRgb(00, 125, 125);
+            series3.LineFormat.Color = new Color(00, 125, 125);
             series3.HasDataLabel = true;
             series3.MarkerStyle = MarkerStyle.None;
             series3.Name = "RMSEP";

@@ -35,7 +35,7 @@ using System.Net.NetworkInformation;
 using Newtonsoft.Json;
 using System.Security.Cryptography;
 using System.Speech.Synthesis;
-using MigraDoc.Rendering;
+using MigraDocCore.Rendering;
 
 
 

@@ -19,9 +19,9 @@ using Accord.Statistics.Models.Regression.Linear;
 
 using HelixToolkit.Wpf;
 using System.Windows.Media.Animation;
-using MigraDoc.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel;
 
-using MigraDoc.Rendering;
+using MigraDocCore.Rendering;
 using System.Windows.Documents;
 using System.Windows.Threading;
 using System.Windows.Media.TextFormatting;

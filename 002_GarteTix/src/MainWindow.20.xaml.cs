@@ -33,7 +33,7 @@ using MathNet.Numerics.Random;
 using MathNet.Numerics.LinearAlgebra.Double.Solvers;
 using System.ComponentModel.Design.Serialization;
 using Renci.SshNet;
-using PdfSharp.Drawing;
+using PdfSharpCore.Drawing;
 
 
 namespace GarteTix

@@ -1187,7 +1187,7 @@ namespace GarteTix
                 }
                 model.Alligator_version = "Created with Alligator version: " + version;
                 acp.newPCAModels.Add(model);
-                MigraDoc.DocumentObjectModel.Paragraph par = acp.docu.Sections[0].AddParagraph();
+                MigraDocCore.DocumentObjectModel.Paragraph par = acp.docu.Sections[0].AddParagraph();
                 String cc = model.Position + "\t" + model.Name +
                         " \t" + model.UID;
                 par.AddText(cc);

@@ -9,11 +9,11 @@ using System.Management;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
-using PdfSharp.Pdf;
-using MigraDoc.Rendering;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Tables;
-using MigraDoc.DocumentObjectModel.Shapes;
+using PdfSharpCore.Pdf;
+using MigraDocCore.Rendering;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.Tables;
+using MigraDocCore.DocumentObjectModel.Shapes;
 using OxyPlot;
 using OxyPlot.Series;
 using OxyPlot.Axes;
@@ -490,7 +490,7 @@ namespace GarteTix {
         private void OnPredictionSaveToPDF(int j) {       //0 = all / 1 = significant
             List<string> output = this.CreatePredictionOutput(j);
             Documentation d = new Documentation();
-            MigraDoc.DocumentObjectModel.Document doc = d.CreateDocument();
+            MigraDocCore.DocumentObjectModel.Document doc = d.CreateDocument();
             string row = "Prediction of sample set " + (Valseries.SelectedItem as Serie).Name + " with ";
             if (j == 2) row = "Samples from sample set " + (Valseries.SelectedItem as Serie).Name + " for calibration expansion of ";
             if (Valmodels.SelectedItem is ModelSet) row = row + "model set " + (Valmodels.SelectedItem as ModelSet).Name;

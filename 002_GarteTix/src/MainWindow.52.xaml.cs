@@ -22,7 +22,7 @@ using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Series;
 using OxyPlot.Wpf;
-using PdfSharp;
+using PdfSharpCore;
 using RDotNet;
 using Renci.SshNet;
 using Renci.SshNet.Common;

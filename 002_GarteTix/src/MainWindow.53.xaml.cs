@@ -16,7 +16,7 @@ using HelixToolkit.Wpf;
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
 using MathNet.Numerics.Statistics;
-using MigraDoc.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel;
 using Accord.IO;
 using Accord.Statistics.Visualizations;
 using Accord.MachineLearning.VectorMachines;

@@ -9,7 +9,7 @@ using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Legends;
 using OxyPlot.Series;
-using PdfSharp.Pdf;
+using PdfSharpCore.Pdf;
 using RDotNet;
 using Renci.SshNet;
 using Renci.SshNet.Common;

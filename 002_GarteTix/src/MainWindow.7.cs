@@ -37,11 +37,11 @@ using System.Text.RegularExpressions;
 using System.Runtime.InteropServices.ComTypes;
 using OxyPlot.Annotations;
 
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Shapes;
-using MigraDoc.DocumentObjectModel.Tables;
-using MigraDoc.Rendering;
-using PdfSharp.Pdf;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.Shapes;
+using MigraDocCore.DocumentObjectModel.Tables;
+using MigraDocCore.Rendering;
+using PdfSharpCore.Pdf;
 using Microsoft.Win32;
 using System.Windows.Threading;
 using MathNet.Numerics.LinearAlgebra;

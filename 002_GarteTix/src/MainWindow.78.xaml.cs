@@ -57,8 +57,8 @@ namespace GarteTix
     using Microsoft.CSharp;
     using Microsoft.Scripting.Hosting;
     using Microsoft.Win32;
-    using MigraDoc.DocumentObjectModel;
-    using MigraDoc.Rendering;
+    using MigraDocCore.DocumentObjectModel;
+    using MigraDocCore.Rendering;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using Newtonsoft.Json.Serialization;
@@ -159,7 +159,7 @@ namespace GarteTix
         private int no_of_terms = 0;
         private int rf = 1;
         private Documentation doc = null;
-        private MigraDoc.DocumentObjectModel.Document docu = null;
+        private MigraDocCore.DocumentObjectModel.Document docu = null;
         private Serie selected = null;
         private MahApps.Metro.Controls.NumericUpDown tb = null;
         private string PDFfilename = "";

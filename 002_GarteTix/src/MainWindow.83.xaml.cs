@@ -33,11 +33,11 @@ using Renci.SshNet.Sftp;
 #pragma warning restore CS0105
 
 using RDotNet;
-using MigraDoc.Rendering;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Shapes;
-using PdfSharp.Drawing;
-using PdfSharp.Pdf;
+using MigraDocCore.Rendering;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.Shapes;
+using PdfSharpCore.Drawing;
+using PdfSharpCore.Pdf;
 using IronPython.Runtime;
 using Renci.SshNet;
 using System;

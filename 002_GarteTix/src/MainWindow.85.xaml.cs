@@ -32,7 +32,7 @@ using Renci.SshNet.Sftp;
 using IO = System.IO;
 using NetO = System.Net;
 using RDotNet;
-using MigraDoc.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel;
 using HelixToolkit.Wpf;
 using ClosedXML.Excel;
 using System.Runtime.CompilerServices;

@@ -22,7 +22,7 @@ using HelixToolkit.Wpf;
 using IronPython.Compiler;
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
-using MigraDoc.DocumentObjectModel.Tables;
+using MigraDocCore.DocumentObjectModel.Tables;
 using Newtonsoft.Json;
 using Renci.SshNet;
 using System.Windows.Controls;

@@ -1,4 +1,4 @@
-using PdfSharp.Pdf;
+using PdfSharpCore.Pdf;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;

@@ -10,7 +10,7 @@ using Accord.Math.Optimization.Losses;
 using Accord.Statistics.Analysis;
 using Accord.Statistics.Models.Regression.Linear;
 using Accord.Statistics.Testing;
-using MigraDoc.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel;
 
 namespace GarteTix
 {

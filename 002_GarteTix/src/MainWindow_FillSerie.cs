@@ -21,9 +21,9 @@ using System.Numerics;
 using Newtonsoft.Json.Linq;
 using Accord.Math;
 using Microsoft.Scripting;
-using PdfSharp;
-using PdfSharp.Drawing;
-using PdfSharp.Pdf;
+using PdfSharpCore;
+using PdfSharpCore.Drawing;
+using PdfSharpCore.Pdf;
 
 namespace GarteTix
 {

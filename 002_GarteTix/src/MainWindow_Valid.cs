@@ -31,7 +31,7 @@ namespace GarteTix
                 tempval = newValidations;
 
             Documentation doc = new Documentation();
-            MigraDoc.DocumentObjectModel.Document document = doc.CreateDocument();
+            MigraDocCore.DocumentObjectModel.Document document = doc.CreateDocument();
             doc.WriteToDocument(document, "Alligator - Validation Report", 0);
             doc.WriteToDocument(document, "", 0);
             doc.WriteToDocument(document, "Models validated:", 1);
@@ -39,33 +39,33 @@ namespace GarteTix
 
             // The first table lists each validated model over two rows: name, UID and group on the
             // first row, then serial number, description, type and creation date on the second.
-            MigraDoc.DocumentObjectModel.Tables.Table table = new MigraDoc.DocumentObjectModel.Tables.Table();
+            MigraDocCore.DocumentObjectModel.Tables.Table table = new MigraDocCore.DocumentObjectModel.Tables.Table();
             table.Rows.LeftIndent = 0;
 
-            MigraDoc.DocumentObjectModel.Tables.Column column = table.AddColumn("1cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Left;
+            MigraDocCore.DocumentObjectModel.Tables.Column column = table.AddColumn("1cm");
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Left;
 
             column = table.AddColumn("3cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Left;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Left;
             
             column = table.AddColumn("7cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Left;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Left;
 
             column = table.AddColumn("4cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Left;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Left;
 
             column = table.AddColumn("2cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Left;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Left;
 
             // This zero-width sixth column exists only so the Group cell, once merged right over
             // two columns, has room. Removing it would leave MergeRight pointing past the last
             // column.
             column = table.AddColumn("0cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Left;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Left;
 
-            MigraDoc.DocumentObjectModel.Tables.Row row = table.AddRow();
+            MigraDocCore.DocumentObjectModel.Tables.Row row = table.AddRow();
             row.HeadingFormat = true;
-            row.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Left;
+            row.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Left;
             row.Format.Font.Bold = true;
             row.Borders.Top.Width = 0.5;
             row.TopPadding = 2;
@@ -130,45 +130,45 @@ namespace GarteTix
 
             doc.WriteToDocument(document, "", 0);
 
-            table = new MigraDoc.DocumentObjectModel.Tables.Table();
+            table = new MigraDocCore.DocumentObjectModel.Tables.Table();
             table.Rows.LeftIndent = 0;
 
             column = table.AddColumn("0.7cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
             column = table.AddColumn("3cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
             column = table.AddColumn("1cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
             column = table.AddColumn("1.5cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
             column = table.AddColumn("1.5cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
             column = table.AddColumn("1.5cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
             column = table.AddColumn("1.5cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
             column = table.AddColumn("1.5cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
             column = table.AddColumn("1.5cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
             column = table.AddColumn("1.5cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
             column = table.AddColumn("1.5cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
             row = table.AddRow();
             row.HeadingFormat = true;
-            row.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+            row.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
             row.Format.Font.Bold = true;
             row.Borders.Top.Width = 0.5;
             row.Borders.Bottom.Width = 0.5;
@@ -205,37 +205,37 @@ namespace GarteTix
                             {
                                 row.Cells[0].AddParagraph((c + 1).ToString());
                                 row.Cells[1].AddParagraph(tempval.ElementAt(c).Model.Name);
-                                row.Cells[1].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Left;
+                                row.Cells[1].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Left;
                                 // Every matching entry adds a row, so duplicate UIDs in plsmodels
                                 // show up as repeated rows for the same position.
                                 row.Cells[2].AddParagraph(plsmodels[p].Ns.ToString("N0"));
-                                row.Cells[2].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                                row.Cells[2].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                                 row.Cells[3].AddParagraph(plsmodels[p].Unit);
-                                row.Cells[3].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Left;
+                                row.Cells[3].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Left;
 
                                 // Result columns use the configured DecimalsResults. R² is always
                                 // shown with four decimals, whatever that setting is.
                                 row.Cells[4].AddParagraph((Math.Round(plsmodels[p].Mean, defaults[0].DecimalsResults)).ToString("N" + defaults[0].DecimalsResults.ToString()));
-                                row.Cells[4].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                                row.Cells[4].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                                 row.Cells[5].AddParagraph((Math.Round(plsmodels[p].Min, defaults[0].DecimalsResults)).ToString("N" + defaults[0].DecimalsResults.ToString()));
-                                row.Cells[5].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                                row.Cells[5].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                                 row.Cells[6].AddParagraph(Math.Round(plsmodels[p].Max, defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults.ToString()));
-                                row.Cells[6].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                                row.Cells[6].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                                 row.Cells[7].AddParagraph(Math.Round(plsmodels[p].Sd, defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults.ToString()));
-                                row.Cells[7].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                                row.Cells[7].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                                 row.Cells[8].AddParagraph(Math.Round(plsmodels[p].Sec, defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults.ToString()));
-                                row.Cells[8].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                                row.Cells[8].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                                 row.Cells[9].AddParagraph(Math.Round(plsmodels[p].Rmsecv, defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults.ToString()));
-                                row.Cells[9].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                                row.Cells[9].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                                 row.Cells[10].AddParagraph(Math.Round(plsmodels[p].R2, 4).ToString("N4"));
-                                row.Cells[10].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                                row.Cells[10].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                                 row = table.AddRow();
                             }
@@ -247,33 +247,33 @@ namespace GarteTix
                             {
                                 row.Cells[0].AddParagraph((c + 1).ToString());
                                 row.Cells[1].AddParagraph(tempval.ElementAt(c).Model.Name);
-                                row.Cells[1].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Left;
+                                row.Cells[1].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Left;
                                 row.Cells[2].AddParagraph(mlrmodels[cp].Ns.ToString("N0"));
-                                row.Cells[2].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                                row.Cells[2].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                                 row.Cells[3].AddParagraph(mlrmodels[cp].Unit);
-                                row.Cells[3].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Left;
+                                row.Cells[3].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Left;
 
                                 row.Cells[4].AddParagraph((Math.Round(mlrmodels[cp].Mean, defaults[0].DecimalsResults)).ToString("N" + defaults[0].DecimalsResults.ToString()));
-                                row.Cells[4].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                                row.Cells[4].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                                 row.Cells[5].AddParagraph((Math.Round(mlrmodels[cp].Min, defaults[0].DecimalsResults)).ToString("N" + defaults[0].DecimalsResults.ToString()));
-                                row.Cells[5].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                                row.Cells[5].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                                 row.Cells[6].AddParagraph(Math.Round(mlrmodels[cp].Max, defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults.ToString()));
-                                row.Cells[6].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                                row.Cells[6].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                                 row.Cells[7].AddParagraph(Math.Round(mlrmodels[cp].Sd, defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults.ToString()));
-                                row.Cells[7].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                                row.Cells[7].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                                 row.Cells[8].AddParagraph(Math.Round(mlrmodels[cp].Sec, defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults.ToString()));
-                                row.Cells[8].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                                row.Cells[8].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                                 row.Cells[9].AddParagraph("");
-                                row.Cells[9].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                                row.Cells[9].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                                 row.Cells[10].AddParagraph(Math.Round(mlrmodels[cp].R2c, 4).ToString("N4"));
-                                row.Cells[10].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                                row.Cells[10].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                                 row = table.AddRow();
                             }
@@ -283,35 +283,35 @@ namespace GarteTix
                             {
                                 row.Cells[0].AddParagraph((c + 1).ToString());
                                 row.Cells[1].AddParagraph(tempval.ElementAt(c).Model.Name);
-                                row.Cells[1].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Left;
+                                row.Cells[1].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Left;
                                 // Local models report Nsdb, the size of their sample database, as
                                 // n instead of Ns.
                                 row.Cells[2].AddParagraph(localmodels[d].Nsdb.ToString("N0"));
-                                row.Cells[2].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                                row.Cells[2].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                                 row.Cells[3].AddParagraph(localmodels[d].Unit);
-                                row.Cells[3].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Left;
+                                row.Cells[3].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Left;
 
                                 row.Cells[4].AddParagraph((Math.Round(localmodels[d].Mean, defaults[0].DecimalsResults)).ToString("N" + defaults[0].DecimalsResults.ToString()));
-                                row.Cells[4].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                                row.Cells[4].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                                 row.Cells[5].AddParagraph((Math.Round(localmodels[d].Min, defaults[0].DecimalsResults)).ToString("N" + defaults[0].DecimalsResults.ToString()));
-                                row.Cells[5].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                                row.Cells[5].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                                 row.Cells[6].AddParagraph(Math.Round(localmodels[d].Max, defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults.ToString()));
-                                row.Cells[6].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                                row.Cells[6].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                                 row.Cells[7].AddParagraph(Math.Round(localmodels[d].Sd, defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults.ToString()));
-                                row.Cells[7].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                                row.Cells[7].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                                 row.Cells[8].AddParagraph(Math.Round(localmodels[d].Rmsep, defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults.ToString()));
-                                row.Cells[8].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                                row.Cells[8].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                                 row.Cells[9].AddParagraph(Math.Round(localmodels[d].Sep, defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults.ToString()));
-                                row.Cells[9].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                                row.Cells[9].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                                 row.Cells[10].AddParagraph(Math.Round(localmodels[d].R2, 4).ToString("N4"));
-                                row.Cells[10].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                                row.Cells[10].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                                 row = table.AddRow();
                             }
@@ -321,35 +321,35 @@ namespace GarteTix
                             {
                                 row.Cells[0].AddParagraph((c + 1).ToString());
                                 row.Cells[1].AddParagraph(tempval.ElementAt(c).Model.Name);
-                                row.Cells[1].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Left;
+                                row.Cells[1].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Left;
                                 // n is left-aligned here and in the ANN block, whereas PLS, MLR
                                 // and LOCAL right-align it.
                                 row.Cells[2].AddParagraph(svmmodels[cf].Ns.ToString("N0"));
-                                row.Cells[2].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Left;
+                                row.Cells[2].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Left;
 
                                 row.Cells[3].AddParagraph(svmmodels[cf].Unit);
-                                row.Cells[3].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Left;
+                                row.Cells[3].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Left;
 
                                 row.Cells[4].AddParagraph((Math.Round(svmmodels[cf].Mean, defaults[0].DecimalsResults)).ToString("N" + defaults[0].DecimalsResults.ToString()));
-                                row.Cells[4].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                                row.Cells[4].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                                 row.Cells[5].AddParagraph((Math.Round(svmmodels[cf].Min, defaults[0].DecimalsResults)).ToString("N" + defaults[0].DecimalsResults.ToString()));
-                                row.Cells[5].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                                row.Cells[5].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                                 row.Cells[6].AddParagraph(Math.Round(svmmodels[cf].Max, defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults.ToString()));
-                                row.Cells[6].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                                row.Cells[6].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                                 row.Cells[7].AddParagraph(Math.Round(svmmodels[cf].Sd, defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults.ToString()));
-                                row.Cells[7].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                                row.Cells[7].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                                 row.Cells[8].AddParagraph(Math.Round(svmmodels[cf].Sec, defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults.ToString()));
-                                row.Cells[8].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                                row.Cells[8].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                                 row.Cells[9].AddParagraph(Math.Round(svmmodels[cf].Rmsecv, defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults.ToString()));
-                                row.Cells[9].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                                row.Cells[9].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                                 row.Cells[10].AddParagraph(Math.Round(svmmodels[cf].R2, 4).ToString("N4"));
-                                row.Cells[10].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                                row.Cells[10].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                                 row = table.AddRow();
                             }
@@ -359,33 +359,33 @@ namespace GarteTix
                             {
                                 row.Cells[0].AddParagraph((c + 1).ToString());
                                 row.Cells[1].AddParagraph(tempval.ElementAt(c).Model.Name);
-                                row.Cells[1].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Left;
+                                row.Cells[1].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Left;
                                 row.Cells[2].AddParagraph(annmodels[dq].Ns.ToString("N0"));
-                                row.Cells[2].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Left;
+                                row.Cells[2].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Left;
 
                                 row.Cells[3].AddParagraph(annmodels[dq].Unit);
-                                row.Cells[3].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Left;
+                                row.Cells[3].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Left;
 
                                 row.Cells[4].AddParagraph((Math.Round(annmodels[dq].Mean, defaults[0].DecimalsResults)).ToString("N" + defaults[0].DecimalsResults.ToString()));
-                                row.Cells[4].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                                row.Cells[4].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                                 row.Cells[5].AddParagraph((Math.Round(annmodels[dq].Min, defaults[0].DecimalsResults)).ToString("N" + defaults[0].DecimalsResults.ToString()));
-                                row.Cells[5].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                                row.Cells[5].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                                 row.Cells[6].AddParagraph(Math.Round(annmodels[dq].Max, defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults.ToString()));
-                                row.Cells[6].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                                row.Cells[6].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                                 row.Cells[7].AddParagraph(Math.Round(annmodels[dq].Sd, defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults.ToString()));
-                                row.Cells[7].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                                row.Cells[7].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                                 row.Cells[8].AddParagraph(Math.Round(annmodels[dq].Sec, defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults.ToString()));
-                                row.Cells[8].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                                row.Cells[8].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                                 row.Cells[9].AddParagraph(Math.Round(annmodels[dq].Rmsecv, defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults.ToString()));
-                                row.Cells[9].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                                row.Cells[9].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                                 row.Cells[10].AddParagraph(Math.Round(annmodels[dq].R2, 4).ToString("N4"));
-                                row.Cells[10].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                                row.Cells[10].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                                 row = table.AddRow();
                             }
@@ -404,27 +404,27 @@ namespace GarteTix
 
             // Two-column label and value layout: the three zero-width columns keep the five-column
             // layout used by the transfer-model table, while only cells 0 and 4 are filled.
-            table = new MigraDoc.DocumentObjectModel.Tables.Table();
+            table = new MigraDocCore.DocumentObjectModel.Tables.Table();
             table.Rows.LeftIndent = 0;
 
             column = table.AddColumn("4cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Left;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Left;
 
             column = table.AddColumn("0.0cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Left;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Left;
 
             column = table.AddColumn("0.0cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Left;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Left;
 
             column = table.AddColumn("0.0cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Left;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Left;
 
             column = table.AddColumn("13cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Left;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Left;
 
             row = table.AddRow();
             row.HeadingFormat = true;
-            row.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Left;
+            row.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Left;
             row.Format.Font.Bold = true;
             row.Borders.Top.Width = 0.5;
             row.Borders.Bottom.Width = 0.5;
@@ -462,34 +462,34 @@ namespace GarteTix
 
             doc.WriteToDocument(document, "", 0);
 
-            table = new MigraDoc.DocumentObjectModel.Tables.Table();
+            table = new MigraDocCore.DocumentObjectModel.Tables.Table();
             table.Rows.LeftIndent = 0;
 
             column = table.AddColumn("3cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
             column = table.AddColumn("1.6cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
             column = table.AddColumn("1.6cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
             column = table.AddColumn("1.6cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
             column = table.AddColumn("1.6cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
             column = table.AddColumn("1.6cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
             column = table.AddColumn("1.6cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
 
             row = table.AddRow();
             row.HeadingFormat = true;
-            row.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+            row.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
             row.Format.Font.Bold = true;
             row.Borders.Top.Width = 0.5;
             row.Borders.Bottom.Width = 0.5;
@@ -514,29 +514,29 @@ namespace GarteTix
                     if (tempval[0].SampleSet.constituents[p].Name == tempval[i].Name || (tempval[0].SampleSet.constituents[p].Name.ToLower() == tempval[i].Name.ToLower() && NotCaseSensitive) || (tempval[0].SampleSet.constituents[p].Name.ToLower().Replace('x', 'c') == tempval[i].Name.ToLower().Replace('x', 'c') && PETER) || (tempval[0].SampleSet.constituents[p].Name.ToLower().Replace("tm", "dm") == tempval[i].Name.ToLower().Replace("tm", "dm") && PETER) || (tempval[0].SampleSet.constituents[p].Name.ToLower().Replace("xs", "st") == tempval[i].Name.ToLower().Replace("xs", "st") && PETER) || (tempval[0].SampleSet.constituents[p].Name.ToLower().Replace("xz", "su") == tempval[i].Name.ToLower().Replace("xz", "su") && PETER) || (tempval[0].SampleSet.constituents[p].Name.ToLower().Replace("gb", "gp") == tempval[i].Name.ToLower().Replace("gb", "gp") && PETER))
                 {
                     row.Cells[0].AddParagraph(tempval.ElementAt(i).Name);
-                    row.Cells[0].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Left;
+                    row.Cells[0].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Left;
 
                     // The ?? "" here has no effect: ToString on a numeric value never returns
                     // null.
                     row.Cells[1].AddParagraph(tempval.ElementAt(i).Ns.ToString() ?? "");
-                    row.Cells[1].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                    row.Cells[1].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                     // The unit comes from the sample-set constituent, while n, Mean, Min, Max and
                     // SD come from the matched validation.
                     row.Cells[2].AddParagraph(tempval[0].SampleSet.constituents[p].Unit);
-                    row.Cells[2].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Left;
+                    row.Cells[2].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Left;
 
                     row.Cells[3].AddParagraph((Math.Round(tempval.ElementAt(i).Mean, defaults[0].DecimalsResults)).ToString("N" + defaults[0].DecimalsResults.ToString()) ?? "");
-                    row.Cells[3].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                    row.Cells[3].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                     row.Cells[4].AddParagraph((Math.Round(tempval.ElementAt(i).Min, defaults[0].DecimalsResults)).ToString("N" + defaults[0].DecimalsResults.ToString()) ?? "");
-                    row.Cells[4].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                    row.Cells[4].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                     row.Cells[5].AddParagraph((Math.Round(tempval.ElementAt(i).Max, defaults[0].DecimalsResults)).ToString("N" + defaults[0].DecimalsResults.ToString()) ?? "");
-                    row.Cells[5].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                    row.Cells[5].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                     row.Cells[6].AddParagraph((Math.Round(tempval.ElementAt(i).SDref, defaults[0].DecimalsResults)).ToString("N" + defaults[0].DecimalsResults.ToString()) ?? "");
-                    row.Cells[6].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                    row.Cells[6].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
 
                     row = table.AddRow();
@@ -554,27 +554,27 @@ namespace GarteTix
             // model. Later validations with a transfer model are ignored if the first has none.
             if (tempval[0].TModel != null)
             {
-                table = new MigraDoc.DocumentObjectModel.Tables.Table();
+                table = new MigraDocCore.DocumentObjectModel.Tables.Table();
                 table.Rows.LeftIndent = 0;
 
                 column = table.AddColumn("1cm");
-                column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Left;
+                column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Left;
 
                 column = table.AddColumn("3cm");
-                column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Left;
+                column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Left;
 
                 column = table.AddColumn("0.0cm");
-                column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Left;
+                column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Left;
 
                 column = table.AddColumn("0.0cm");
-                column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Left;
+                column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Left;
 
                 column = table.AddColumn("13cm");
-                column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Left;
+                column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Left;
 
                 row = table.AddRow();
                 row.HeadingFormat = true;
-                row.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Left;
+                row.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Left;
                 row.Format.Font.Bold = true;
                 row.Borders.Top.Width = 0.5;
                 row.Borders.Bottom.Width = 0.5;
@@ -648,54 +648,54 @@ namespace GarteTix
 
             // The results table has one row per validation, followed by an extra marker row when
             // any significance test flags a result.
-            table = new MigraDoc.DocumentObjectModel.Tables.Table();
+            table = new MigraDocCore.DocumentObjectModel.Tables.Table();
             table.Rows.LeftIndent = 0;
 
             column = table.AddColumn("0.7cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
             column = table.AddColumn("3cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
             column = table.AddColumn("1cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
             column = table.AddColumn("1.4cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
             column = table.AddColumn("1.4cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
             column = table.AddColumn("1.4cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
             column = table.AddColumn("1.4cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
             column = table.AddColumn("1.4cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
             column = table.AddColumn("1.4cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
             column = table.AddColumn("1.6cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
             column = table.AddColumn("1cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
             column = table.AddColumn("1cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
             column = table.AddColumn("1cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
             column = table.AddColumn("1cm");
-            column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+            column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
             row = table.AddRow();
             row.HeadingFormat = true;
-            row.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+            row.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
             row.Format.Font.Bold = true;
             row.Borders.Top.Width = 0.5;
             row.Borders.Bottom.Width = 0.5;
@@ -726,50 +726,50 @@ namespace GarteTix
             for (int i = 0; i < tempval.Count; i++)
             {
                 row.Cells[0].AddParagraph((i + 1).ToString() ?? "");
-                row.Cells[0].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Left;
+                row.Cells[0].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Left;
 
                 row.Cells[1].AddParagraph(tempval.ElementAt(i).Name);
-                row.Cells[1].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Left;
+                row.Cells[1].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Left;
 
                 row.Cells[2].AddParagraph(tempval.ElementAt(i).Ns.ToString("N0"));
-                row.Cells[2].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                row.Cells[2].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                 row.Cells[3].AddParagraph((Math.Round(tempval.ElementAt(i).RMSEP, defaults[0].DecimalsResults)).ToString("N" + defaults[0].DecimalsResults.ToString()) ?? "");
-                row.Cells[3].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                row.Cells[3].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                 row.Cells[4].AddParagraph((Math.Round(tempval.ElementAt(i).bias, defaults[0].DecimalsResults)).ToString("N" + defaults[0].DecimalsResults.ToString()) ?? "");
-                row.Cells[4].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                row.Cells[4].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                 row.Cells[5].AddParagraph((Math.Round(tempval.ElementAt(i).SEP, defaults[0].DecimalsResults)).ToString("N" + defaults[0].DecimalsResults.ToString()) ?? "");
-                row.Cells[5].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                row.Cells[5].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                 row.Cells[6].AddParagraph((Math.Round(tempval.ElementAt(i).Slope, 3)).ToString("N3") ?? "");
-                row.Cells[6].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                row.Cells[6].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                 row.Cells[7].AddParagraph((Math.Round(tempval.ElementAt(i).SE, defaults[0].DecimalsResults)).ToString("N" + defaults[0].DecimalsResults.ToString()) ?? "");
-                row.Cells[7].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                row.Cells[7].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                 row.Cells[8].AddParagraph((Math.Round(tempval.ElementAt(i).R2, 4)).ToString("N4") ?? "");
-                row.Cells[8].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                row.Cells[8].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                 // RDP is the ratio of SDref to SEP. For example, SDref 2.4 and SEP 0.8 give 3.0.
                 // When SEP is zero, the result is infinity or NaN, not an exception.
                 row.Cells[9].AddParagraph((Math.Round(tempval.ElementAt(i).SDref / tempval.ElementAt(i).SEP, 1)).ToString("N1") ?? "");
-                row.Cells[9].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                row.Cells[9].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                 // The average gH is shown for PLS and LOCAL; the average nH and T2 are shown only
                 // for PLS. For other types the cells are left empty.
                 if (tempval.ElementAt(i).Model.Type == "PLS" || tempval.ElementAt(i).Model.Type == "LOCAL")
                     row.Cells[10].AddParagraph((Math.Round(tempval.ElementAt(i).H, defaults[0].DecimalsOutlier)).ToString("N" + defaults[0].DecimalsOutlier.ToString()) ?? "");
-                row.Cells[10].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                row.Cells[10].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                 if (tempval.ElementAt(i).Model.Type == "PLS")
                     row.Cells[11].AddParagraph((Math.Round(tempval.ElementAt(i).nH, defaults[0].DecimalsOutlier)).ToString("N" + defaults[0].DecimalsOutlier.ToString()) ?? "");
-                row.Cells[11].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                row.Cells[11].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                 if (tempval.ElementAt(i).Model.Type == "PLS")
                     row.Cells[12].AddParagraph((Math.Round(tempval.ElementAt(i).T2, defaults[0].DecimalsOutlier)).ToString("N" + defaults[0].DecimalsOutlier.ToString()) ?? "");
-                row.Cells[12].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                row.Cells[12].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
                 row = table.AddRow();
 
@@ -853,47 +853,48 @@ namespace GarteTix
                     // it.
                     System.Threading.Thread.Sleep(500);
 
-                    document.LastSection.AddImage(pathtemp + "val-" + now.ToString("yyyyMMdd-HHmmss") + "-" +( n + 1).ToString() + "-" + tempval.ElementAt(n).Name + ".png");
+                    MigraDocCore.DocumentObjectModel.MigraDoc.DocumentObjectModel.Shapes.ImageSource.ImageSourceImpl = MigraDocCore.DocumentObjectModel.MigraDoc.DocumentObjectModel.Shapes.ImageSource.ImageSourceImpl ?? new PdfSharpCore.Utils.ImageSharpImageSource<SixLabors.ImageSharp.PixelFormats.Rgba32>();
+                    document.LastSection.AddImage(MigraDocCore.DocumentObjectModel.MigraDoc.DocumentObjectModel.Shapes.ImageSource.FromFile(pathtemp + "val-" + now.ToString("yyyyMMdd-HHmmss") + "-" +( n + 1).ToString() + "-" + tempval.ElementAt(n).Name + ".png"));
 
-                    table = new MigraDoc.DocumentObjectModel.Tables.Table();
+                    table = new MigraDocCore.DocumentObjectModel.Tables.Table();
                     table.Rows.LeftIndent = 0;
 
                     column = table.AddColumn("1cm");
-                    column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+                    column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
                     column = table.AddColumn("4cm");
-                    column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+                    column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
                     column = table.AddColumn("1.7cm");
-                    column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+                    column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
                     column = table.AddColumn("1.7cm");
-                    column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+                    column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
                     column = table.AddColumn("1.7cm");
-                    column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+                    column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
                     column = table.AddColumn("1cm");
-                    column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+                    column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
                     column = table.AddColumn("1cm");
-                    column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+                    column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
                     column = table.AddColumn("1cm");
-                    column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+                    column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
                     column = table.AddColumn("1cm");
-                    column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+                    column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
                     column = table.AddColumn("1cm");
-                    column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+                    column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
                     column = table.AddColumn("2cm");
-                    column.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+                    column.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
                     row = table.AddRow();
                     row.HeadingFormat = true;
-                    row.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+                    row.Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
                     row.Format.Font.Bold = true;
                     row.Borders.Top.Width = 0.5;
                     row.Borders.Bottom.Width = 0.5;
@@ -929,24 +930,24 @@ namespace GarteTix
                     {
                         if (tempval.ElementAt(n).Lab[m] > 0)
                         {
-                            row.Cells[0].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                            row.Cells[0].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
                             row.Cells[0].AddParagraph((m + 1).ToString() ?? "");
 
-                            row.Cells[1].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Left;
+                            row.Cells[1].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Left;
                             row.Cells[1].AddParagraph(tempval.ElementAt(n).Names[m] ?? "");
 
-                            row.Cells[2].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                            row.Cells[2].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
                             row.Cells[2].AddParagraph((Math.Round(tempval.ElementAt(n).Lab[m], defaults[0].DecimalsResults)).ToString("N" + defaults[0].DecimalsResults.ToString()) ?? "");
 
-                            row.Cells[3].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                            row.Cells[3].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
                             row.Cells[3].AddParagraph((Math.Round(tempval.ElementAt(n).Pre[m], defaults[0].DecimalsResults)).ToString("N" + defaults[0].DecimalsResults.ToString()) ?? "");
 
-                            row.Cells[4].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                            row.Cells[4].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
                             // diff is predicted minus reference. For example, NIRS 12.4 and Ref
                             // 12.0 give +0.4.
                             row.Cells[4].AddParagraph((Math.Round(tempval.ElementAt(n).Pre[m] - tempval.ElementAt(n).Lab[m], defaults[0].DecimalsResults)).ToString("N" + defaults[0].DecimalsResults.ToString()) ?? "");
 
-                            row.Cells[5].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                            row.Cells[5].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
                             // gH and nH are shown for PLS and LOCAL; T2, L and X residual only for
                             // PLS. Each also needs its bit set in DisplayOutlier. An empty
                             // paragraph keeps the cell in place otherwise.
@@ -955,31 +956,31 @@ namespace GarteTix
                             else
                                 row.Cells[5].AddParagraph("");
 
-                            row.Cells[6].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                            row.Cells[6].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
                             if (((tempval.ElementAt(n).Model.Type == "PLS") || (tempval.ElementAt(n).Model.Type == "LOCAL")) && ((defaults[0].DisplayOutlier % 4) >= 2))
                                 row.Cells[6].AddParagraph((Math.Round(tempval.ElementAt(n).lnH[m], defaults[0].DecimalsOutlier)).ToString("N" + defaults[0].DecimalsOutlier.ToString()) ?? "");
                             else
                                 row.Cells[6].AddParagraph("");
 
-                            row.Cells[7].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                            row.Cells[7].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
                             if (tempval.ElementAt(n).Model.Type == "PLS" && ((defaults[0].DisplayOutlier % 8) >= 4))
                                 row.Cells[7].AddParagraph((Math.Round(tempval.ElementAt(n).lT2[m], defaults[0].DecimalsOutlier)).ToString("N" + defaults[0].DecimalsOutlier.ToString()) ?? "");
                             else
                                 row.Cells[7].AddParagraph("");
 
-                            row.Cells[8].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                            row.Cells[8].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
                             if (tempval.ElementAt(n).Model.Type == "PLS" && ((defaults[0].DisplayOutlier % 16) >= 8))
                                 row.Cells[8].AddParagraph((Math.Round(tempval.ElementAt(n).lL[m], defaults[0].DecimalsOutlier)).ToString("N" + defaults[0].DecimalsOutlier.ToString()) ?? "");
                             else
                                 row.Cells[8].AddParagraph("");
 
-                            row.Cells[9].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
+                            row.Cells[9].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
                             if (tempval.ElementAt(n).Model.Type == "PLS" && ((defaults[0].DisplayOutlier % 32) >= 16))
                                 row.Cells[9].AddParagraph((Math.Round(tempval.ElementAt(n).lEx[m], defaults[0].DecimalsOutlier)).ToString("N" + defaults[0].DecimalsOutlier.ToString()) ?? "");
                             else
                                 row.Cells[9].AddParagraph("");
 
-                            row.Cells[10].Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Left;
+                            row.Cells[10].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Left;
 
                             if (tempval.ElementAt(n).Annotations[m] != null)
                                 row.Cells[10].AddParagraph(tempval.ElementAt(n).Annotations[m]);

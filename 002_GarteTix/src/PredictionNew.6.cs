@@ -33,22 +33,21 @@ using System.Windows.Threading;
 using System.Net.Mail;
 using Accord.Statistics.Analysis;
 using System.Speech.Synthesis;
-using PdfSharp.Charting;
+using PdfSharpCore.Charting;
 
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Tables;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.Tables;
 
-using MigraDoc.Rendering;
-using PdfSharp.Drawing;
-using PdfSharp.Pdf;
-using MigraDoc.Rendering.ChartMapping;
-using PdfSharp.Drawing.Layout;
-using PdfSharp.Pdf.Content.Objects;
-using PdfSharp.Pdf.IO;
-using Document = MigraDoc.DocumentObjectModel.Document;
-using Orientation = MigraDoc.DocumentObjectModel.Orientation;
-using Bold = MigraDoc.DocumentObjectModel.Font;
-using Table = MigraDoc.DocumentObjectModel.Tables.Table;
+using MigraDocCore.Rendering;
+using PdfSharpCore.Drawing;
+using PdfSharpCore.Pdf;
+using PdfSharpCore.Drawing.Layout;
+using PdfSharpCore.Pdf.Content.Objects;
+using PdfSharpCore.Pdf.IO;
+using Document = MigraDocCore.DocumentObjectModel.Document;
+using Orientation = MigraDocCore.DocumentObjectModel.Orientation;
+using Bold = MigraDocCore.DocumentObjectModel.Font;
+using Table = MigraDocCore.DocumentObjectModel.Tables.Table;
 using System.Runtime.CompilerServices;
 
 namespace GarteTix

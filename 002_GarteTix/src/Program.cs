@@ -12,7 +12,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using Color = System.Windows.Media.Color;
-using MD = MigraDoc.DocumentObjectModel;
+using MD = MigraDocCore.DocumentObjectModel;
 using RDotNet;
 
 using SyMo = IronPython.Hosting.Python;

@@ -18,10 +18,10 @@ using RDotNet;
 using System.Windows;
 using Accord.Math;
 using Newtonsoft.Json;
-using PdfSharp.Drawing;
-using PdfSharp.Pdf;
-using PdfSharp.Drawing.Layout;
-using PdfSharp;
+using PdfSharpCore.Drawing;
+using PdfSharpCore.Pdf;
+using PdfSharpCore.Drawing.Layout;
+using PdfSharpCore;
 
 namespace GarteTix
 {

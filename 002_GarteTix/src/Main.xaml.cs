@@ -11,19 +11,15 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Xml.Serialization;
-using System.ServiceProcess;
 using MahApps.Metro;
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
-using MahApps.Metro.Behaviours;
-using MahApps.Metro.Theming;
 using OxyPlot;
 using OxyPlot.Wpf;
 using OxyPlot.Axes;
 using OxyPlot.Series;
 using OxyPlot.Annotations;
 using PlotDLL;
-using StatistikaBaseLib;
 using Accord.Neuro;
 using Accord.Neuro.Learning;
 using Accord.Controls;
@@ -39,7 +35,7 @@ using System.Net.NetworkInformation;
 using Newtonsoft.Json;
 using System.Security.Cryptography;
 using System.Speech.Synthesis;
-using MigraDoc.Rendering;
+using MigraDocCore.Rendering;
 
 
 

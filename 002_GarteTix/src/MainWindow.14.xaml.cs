@@ -32,10 +32,6 @@ using Scripting = Microsoft.Scripting;
 using MahApps.Metro;
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
-using MahApps.Metro.ValueBoxes;
-using MahApps.Metro.Behaviours;
-using MahApps.Metro.Converters;
-using MahApps.Metro.Automation;
 using Accord;
 using Accord.Math;
 using Accord.Math.Differentiation;
@@ -47,8 +43,8 @@ using ClosedXML.Excel;
 using MathNet.Numerics.Interpolation;
 using MathNet.Numerics.LinearAlgebra.Double;
 using Microsoft.Win32.TaskScheduler;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.Rendering;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.Rendering;
 
 namespace GarteTix
 {

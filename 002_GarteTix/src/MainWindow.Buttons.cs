@@ -3,15 +3,14 @@ using Accord.Math;
 using Accord.Statistics;
 using Accord.Statistics.Models.Regression.Linear;
 using ClosedXML.Excel;
-using LORVARENAlligator;
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
 using MathNet.Numerics.LinearAlgebra;
 using MathNet.Numerics.LinearAlgebra.Double;
 using Microsoft.Win32;
 using PlotDLL;
-using PdfSharp.Pdf;
-using PdfSharp.Drawing;
+using PdfSharpCore.Pdf;
+using PdfSharpCore.Drawing;
 using Accord.Statistics.Kernels;
 using OxyPlot;
 using RDotNet;
@@ -27,7 +26,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Threading;
-using static Helpers.Utils;
 
 namespace GarteTix
 {

@@ -12,13 +12,11 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using Color = System.Windows.Media.Color;
-using MD = MigraDoc.DocumentObjectModel;
+using MD = MigraDocCore.DocumentObjectModel;
 using RDotNet;
 
 using SyMo = IronPython.Hosting.Python;
 using System.Linq;
-using static SAFplus;
-using static alligator_rds;
 using System.Speech.Synthesis;
 using Renci.SshNet;
 using OxyPlot.Annotations;

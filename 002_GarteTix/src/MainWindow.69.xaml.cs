@@ -33,22 +33,18 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
-using System.Windows.Xps;
 
-using EnvelopeApp;
 using Alligator;
 using HelixToolkit.Wpf;
 using Microsoft.Win32;
-using MigraDoc.DocumentObjectModel.Shapes;
-using MigraDoc.DocumentObjectModel.Tables;
-using MigraDoc.Rendering;
-using MigraDoc.Rendering.Printing;
+using MigraDocCore.DocumentObjectModel.Shapes;
+using MigraDocCore.DocumentObjectModel.Tables;
+using MigraDocCore.Rendering;
 using OxyPlot.Wpf;
-using PdfSharp.Pdf;
+using PdfSharpCore.Pdf;
 using Renci.SshNet.Sftp;
 using Accord.Diagnostics;
 using Newtonsoft.Json;
-using Alligator.Controls;
 using Vector = Accord.Math.Vector;
 using Matrix = Accord.Math.Matrix;
 

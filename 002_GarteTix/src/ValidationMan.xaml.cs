@@ -14,15 +14,14 @@ using Accord.Neuro.ActivationFunctions;
 using Accord.Statistics.Kernels;
 using Accord.MachineLearning.VectorMachines.Learning;
 using Accord.MachineLearning.VectorMachines;
-using CSMath = GarteTix.Calibration.CSMath;
 using RDotNet;
 using System.Windows;
 using Accord.Math;
 using Newtonsoft.Json;
-using PdfSharp.Drawing;
-using PdfSharp.Pdf;
-using PdfSharp.Drawing.Layout;
-using PdfSharp;
+using PdfSharpCore.Drawing;
+using PdfSharpCore.Pdf;
+using PdfSharpCore.Drawing.Layout;
+using PdfSharpCore;
 
 namespace GarteTix
 {

@@ -24,14 +24,7 @@ namespace GarteTix
 {
     public partial class MainWindow : MetroWindow
     {
-        private Serie aktiveserie;
-        ObservableCollection<SelectableObject<string>> cbItems;
-        ObservableCollection<SelectableObject<string>> cbItems1;
 
-        /// <summary>
-        /// Not read by any handler in this region.
-        /// </summary>
-        int all = 0;
 
         #region Check Boxes
         /// <summary>

@@ -26,7 +26,6 @@ namespace GarteTix
     /// </summary>
     public partial class MainWindow : MahApps.Metro.Controls.MetroWindow
     {
-        public static Project project;
 
         private async Task OnProjectRepair()
         {

@@ -28,10 +28,6 @@ namespace GarteTix {
         public static int wnw = 1;        // normalize each spectrum (0=no) (def=3) 0 with OPUS-RU21 !
         public static int wnw2 = 1;       // normalize each spectrum (0=no) (def=3) 0 with OPUS-RU21 !
         public static int wns = 2000;     // normalization after subtraction (1=no) (def=2000)
-        /// <summary>
-        /// Null until a signature is loaded.
-        /// </summary>
-        static byte[] auth = null;      // authors signature
 
         static string pathlog = "";     // log file path
         /// <summary>
@@ -45,13 +41,7 @@ namespace GarteTix {
         /// </summary>
         static public ObservableCollection<Client> clients = new ObservableCollection<Client>();       // spectrometer
 
-        /// <summary>
-        /// Stays null until a target Serie is chosen, so code reading it must handle null.
-        /// </summary>
-        private Serie target = null;            // active target Serie
 
-        static int ppsize = 3;          // projection samples by regular size
-        static int stsize = 1;          // minimum selector of samples for train model
         
         static double Tlimit = 2.5;     // 3 limit for extreme temperature range
         static double GHlimit = 3;      // 4 for GSE     limit for reference range

@@ -44,14 +44,8 @@ namespace GarteTix
     /// </summary>
     public partial class MainWindow : MetroWindow
     {
-        string[] xUnit;
-        string[] yUnit;
-        float[] mscmean, mscmean2;
-        bool zeroing = false;
-        float[] emsc_vector, emsc_vector2;
 
 
-        ObservableCollection<PLSModel> plsmodels = new ObservableCollection<PLSModel>();
         /// <summary>
         /// Builds one PredictionNew holding every model in plsmodels, with one slot per model at
         /// the same index cc. An empty collection gives nc = 0 and empty arrays. The zeroing flag

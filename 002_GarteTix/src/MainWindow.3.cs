@@ -12,16 +12,6 @@ namespace GarteTix {
         internal System.Windows.Controls.Label SkipLbL;
         internal System.Windows.Controls.TextBox Source;
 
-        private string[] xUnit;
-        private string[] yUnit;
-        private int all;
-        private Serie selected;
-        private Serie aktiveserie;
-        public double miss;
-        private ObservableCollection<Serie> series;
-        public static int wnc;
-        public static int wnw;
-        public static Project project;
 
         /// <summary>
         /// Averages the chosen samples of aktiveserie into a new sample set. kind 0 groups by

@@ -38,24 +38,9 @@ namespace GarteTix
     /// </summary>
     public partial class MainWindow : MetroWindow
     {
-        bool wait;
-        Serie selected;
-        string XLSXfilename;
-        DataGrid myMLRSampleList;
-        DataGrid mySVMModelList;
-        OxyPlot.Wpf.PlotView mySVMxyPlot;
-        OxyPlot.Wpf.PlotView mySVMxePlot;
-        DataGrid mySVMSampleList;
-        List<string[]> l_svmUID;
-        string[] key;
-        string pathname;
 
         public string separator = "\t";
 
-        List<Message> history;
-        public static Project project;
-        ObservableCollection<ModelSet> modelsets;
-        ObservableCollection<SVMModel> svmmodels;
 
         private void OnSVMSampleListSelChanged(object sender, SelectionChangedEventArgs e)
         {

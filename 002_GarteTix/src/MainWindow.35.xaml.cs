@@ -43,49 +43,29 @@ namespace GarteTix
         #endregion
         #region variables used for identifying the project file start, end and dates
         // Keep track of network status
-        bool network = false;
 
         // Keeps track of wether I need to wait for an http response.
-        bool wait = false;
 
         // Serie selected
-        Serie selected;
 
         //Excel File
-        string XLSXfilename;
         // Stop processing
-        bool stopped;
 
         // Narrowly defined task performance group of grids, each associated with an analyte:
-        DataGrid myANNModelList;
-        DataGrid myDAModelList;
         #endregion
 
         #region project identification and history details
         // Copy path name to project file
-        string pathname;
         #endregion
         // History of any changes
         #endregion
 
-        List<Message> history;
 
         // Collections for retained tabitems (data structures across tabpages)
-        ObservableCollection<ModelSet> modelsets = new ObservableCollection<ModelSet>();
-        ObservableCollection<PCAModel> pcamodels = new ObservableCollection<PCAModel>();
-        ObservableCollection<LOCALModel> localmodels = new ObservableCollection<LOCALModel>();
-        ObservableCollection<SVMModel> svmmodels = new ObservableCollection<SVMModel>();
-        ObservableCollection<ANNModel> annmodels = new ObservableCollection<ANNModel>();
-        ObservableCollection<DAModel> damodels = new ObservableCollection<DAModel>();
-        ObservableCollection<MLRModel> mlrmodels = new ObservableCollection<MLRModel>();
 
         //ANN Model Creation:
-        ObservableCollection<ANNModel> newANNModels = new ObservableCollection<ANNModel>();
 
-        List<string[]> l_daUID = new List<string[]>();
-        string[] key;
         // Local static copy of the project instance
-        public static Project project;
 
         private void OnANNModelExcel(object sender, EventArgs e)
         {

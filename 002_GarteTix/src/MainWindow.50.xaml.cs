@@ -57,20 +57,6 @@ namespace GarteTix
     /// </summary>
     public partial class MainWindow : MetroWindow
     {
-        /// <summary>
-        /// Holds one cross-validation split. The "2" fields are the held-out group and the "3"
-        /// fields are the remaining samples, and pos2/pos3 keep each sample's Position so
-        /// predictions can be mapped back. spec_mean3 and lab_mean3 are filled only by meanCenter.
-        /// </summary>
-        struct CVGroups
-        {
-            public double[][] inputs2, inputs3;
-            public double[][] outputs2,outputs3;
-            public int[] pos2, pos3;
-            public int count2, count3;
-            public double[] spec_mean3;
-            public double lab_mean3;
-        }
 
         /// <summary>
         /// Builds split k. CVtype 8 groups by lab value, 7 by year, 6 by calendar day, 3 to 5 by

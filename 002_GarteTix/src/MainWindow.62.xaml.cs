@@ -69,13 +69,8 @@ namespace GarteTix
     public partial class MainWindow : MetroWindow
     {
 
-        private float[,] tspect;
 
-        private float firstx;
-        private float lastx;
 
-        private int D2Kind;
-        private List<Defaults> defaults;
 
         internal StackPanel myModelingLeft;
         internal StackPanel myModelOutputLeft;
@@ -100,13 +95,7 @@ namespace GarteTix
         internal OxyPlot.Wpf.PlotView myNMPCALoadings;
         internal OxyPlot.Wpf.PlotView myNMPCAScores;
 
-        private ObservableCollection<PCAModel> newPCAModels;
-        private ObservableCollection<PCASample> newPCASamples;
         internal System.Windows.Controls.DataGrid myNewPCAModelList;
-        static int ppsize;
-        static double GHlimit;
-        static double T2limit;
-        static double GHlimitC;
         private void OnNewPCAModelMouseUp()
         {
             RBPLSgH.IsChecked = true;

@@ -21,18 +21,6 @@ namespace GarteTix {
         internal System.Windows.Controls.Label SkipLbL;
         internal System.Windows.Controls.Grid WaitGrid;
         internal System.Windows.Controls.TextBox giftext;
-        private string const_name;
-        private bool wait;
-        private Serie selected;
-        private int counter;
-        private float min;
-        private int D2Kind;
-        private Serie aktiveserie;
-        private Spectra spc;
-        private System.Collections.ObjectModel.ObservableCollection<PCAModel> newPCAModels;
-        private System.Collections.ObjectModel.ObservableCollection<PCASample> newPCASamples;
-        public static int wnc;
-        public static int wnw;
         private void OnPCASelectSubSet() {
             Question question = new Question {
                 Title = "Select parameter for subset selection",

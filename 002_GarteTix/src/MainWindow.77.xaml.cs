@@ -33,10 +33,6 @@ namespace GarteTix
 
     public partial class MainWindow : MetroWindow
     {
-        private string ausgabe;
-        private Spectra spc;
-        private string eqaname;
-        public double miss;
         private static int ppsize = 2, stsize = 1;
         /// <summary>
         /// Draws reference (x) against predicted (y) values as one scatter series per distinct

@@ -345,7 +345,6 @@ namespace GarteTix
         private string nirname = "";
         private string patheqaname = "";
         private string eqaname = "";
-        public string separator = ",";
         public double miss = 0d;
         public string[] a_url = new string[0];
         private string url = "";

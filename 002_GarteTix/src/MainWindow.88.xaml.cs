@@ -16,22 +16,8 @@ namespace GarteTix
     {
         internal TextBox Source;
 
-        private string user;
-        private string database;
-        private byte[] crypt;
-        private System.Windows.Controls.DataGrid myLOCALModelList;
-        private string[] key;
-        private string pathname, pathtemp, pathexport;
 
-        private System.Collections.ObjectModel.ObservableCollection<Serie> series;
-        private System.Collections.ObjectModel.ObservableCollection<LOCALModel> localmodels;
-        private System.Collections.ObjectModel.ObservableCollection<SVMModel> svmmodels;
-        private System.Collections.ObjectModel.ObservableCollection<TModel> tmodels;
-        private bool SuperUser;
-        private static byte[] auth;
 
-        public static Project project;
-        public static System.Collections.ObjectModel.ObservableCollection<Client> clients;
 
         private void OnLOCALModelsSave(object sender, EventArgs e)
         {

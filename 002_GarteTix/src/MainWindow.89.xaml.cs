@@ -21,23 +21,8 @@ namespace GarteTix
     /// </summary>
     public partial class MainWindow : MetroWindow      // die Mainwindow Class, quasi die Maske des GUI.
     {
-        private string user;
-        private byte[] crypt;
-        private DataGrid mySVMModelList;
-        private DataGrid myANNModelList;
-        private string[] key;
-        private string pathname;
-        private string pathtemp;
-        private string pathexport;
-        private ObservableCollection<SVMModel> svmmodels;
-        private ObservableCollection<ANNModel> annmodels;
-        private ObservableCollection<TModel> tmodels;
-        private bool SuperUser;
 
-        private static string version = "Released version 0.17.1.8";
         private static byte[] auth = System.Text.Encoding.ASCII.GetBytes("AUTH_KEY_PLACEHOLDER_24B");
-        public static Project project = new Project();
-        public static ObservableCollection<Client> clients = new ObservableCollection<Client>();
 
         private void OnANNModelsSave(object sender, EventArgs e)
         {

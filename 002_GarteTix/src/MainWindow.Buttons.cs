@@ -33,7 +33,6 @@ namespace GarteTix
 {
     public partial class MainWindow : MetroWindow
     {
-        private string rangetext = "";
         /// <summary>
         /// Replaces all constituent data of the active series with the data of a chosen source
         /// series. Lab values are copied sample by sample wherever the sample names match exactly.

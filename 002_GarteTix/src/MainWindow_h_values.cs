@@ -46,10 +46,7 @@ namespace GarteTix
         internal Grid myNewPLSModelGrid;
         internal DataGrid myNewPLSModelData;
 
-        private float[,,,] gHs;
-        private float[,,,] nHs;
 
-        private ObservableCollection<PLSModel> newPLSModels;
 
         /// <summary>
         /// Resets the new-model screen so the next model starts from empty input. ItemsSource has

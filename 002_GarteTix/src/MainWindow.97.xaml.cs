@@ -297,7 +297,7 @@ namespace GarteTix
 			{
 				PredictionNew x = null;
 				if (predlist.Count > 0)
-					x = predlist[^1];
+					x = predlist[predlist.Count - 1];
 
 				// Progress advances only when the newest prediction's output begins with a newline
 				// and is longer than two characters; the counter goes up once per poll that sees

@@ -1,0 +1,274 @@
+using System;
+using System.Globalization;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Data;
+using System.Windows.Media;
+using System.Windows.Controls.Primitives;
+
+namespace GarteTix
+{
+    /// <summary>
+    /// MainWindow members that the other fragments call but that no fragment declared.
+    /// </summary>
+    public partial class MainWindow
+    {
+        /// <summary>
+        /// Set by Ctrl+P (together with EXPERT); allows the alias spellings of constituent names
+        /// and the extra columns and tools that go with them.
+        /// </summary>
+        private bool MELSATIX = false;
+
+        /// <summary>
+        /// Builds a grid column bound to bindingPath. decimals -1 is a text column; 0 or more is a
+        /// right-aligned number shown with that many decimals ("N" format, which leaves string
+        /// cells as they are); -2 is a right-aligned count shown as it is. A non-empty tooltip goes
+        /// on the column header; boldFormat makes the cells bold.
+        /// </summary>
+        private DataGridTextColumn AddDataGridTextColumn(string header, double width, bool isReadOnly, string bindingPath, int decimals = -1, string tooltip = "", bool boldFormat = false)
+        {
+            DataGridTextColumn col = new DataGridTextColumn();
+            Binding binding = new Binding(bindingPath);
+            if (decimals >= 0) binding.StringFormat = "N" + decimals;
+            col.Binding = binding;
+            col.Header = header;
+            col.Width = width;
+            col.IsReadOnly = isReadOnly;
+            if (decimals != -1)
+            {
+                Style style = new Style(typeof(DataGridCell));
+                style.Setters.Add(new Setter(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Right));
+                col.CellStyle = style;
+            }
+            if (boldFormat)
+            {
+                Style bold = new Style(typeof(TextBlock));
+                bold.Setters.Add(new Setter(TextBlock.FontWeightProperty, FontWeights.Bold));
+                col.ElementStyle = bold;
+            }
+            if (!string.IsNullOrEmpty(tooltip))
+            {
+                Style headerstyle = new Style(typeof(DataGridColumnHeader));
+                headerstyle.Setters.Add(new Setter(ToolTipService.ToolTipProperty, tooltip));
+                col.HeaderStyle = headerstyle;
+            }
+            return col;
+        }
+
+        /// <summary>
+        /// Right-aligned cell for a reference value column; the decimals are applied by the
+        /// column's own binding.
+        /// </summary>
+        private Style newCellStyle(string path, int decimals)
+        {
+            Style style = new Style(typeof(DataGridCell));
+            style.Setters.Add(new Setter(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Right));
+            return style;
+        }
+
+        /// <summary>
+        /// Right-aligned cell that turns red when the bound value is above limit (in absolute
+        /// value; H, nH, T2 and Cook's distance are never negative).
+        /// </summary>
+        private Style newCellStyle(string path, double limit)
+        {
+            Binding b = new Binding(path) { Converter = new LimitConverter(), ConverterParameter = limit };
+            return RedWhen(b);
+        }
+
+        /// <summary>Global H cell, red above GHlimit.</summary>
+        private Style newCellStyleGH(string path)
+        {
+            return newCellStyle(path, GHlimit);
+        }
+
+        /// <summary>Neighbourhood H cell, red above NHlimit.</summary>
+        private Style newCellStyleNH(string path)
+        {
+            return newCellStyle(path, NHlimit);
+        }
+
+        /// <summary>Hotelling's T2 cell, red above T2limit.</summary>
+        private Style newCellStyleT2(string path)
+        {
+            return newCellStyle(path, T2limit);
+        }
+
+        /// <summary>Residual t cell, red when |t| is above limit.</summary>
+        private Style newCellStylet(string path, double limit)
+        {
+            return newCellStyle(path, limit);
+        }
+
+        /// <summary>
+        /// ISI-style validation cell with a fixed limit (0.55 for the bias t, 1.29 for the SEP
+        /// ratio), red above it.
+        /// </summary>
+        private Style newCellStyleISI(string path, double limit)
+        {
+            return newCellStyle(path, limit);
+        }
+
+        /// <summary>Cell of a t test (Validation.t_bias, t_Slope), red when the test is significant.</summary>
+        private Style newCellStyletVal(string path)
+        {
+            return RedWhen(new Binding(path + ".Significant"));
+        }
+
+        /// <summary>Cell of a chi-square test (Validation.chi_SEP, chi_SE), red when the test is significant.</summary>
+        private Style newCellStylechi(string path)
+        {
+            return RedWhen(new Binding(path + ".Significant"));
+        }
+
+        /// <summary>
+        /// Cell of the predicted SD (Validation.SDnirs); red when it and SDref differ by more than a
+        /// factor of 1.3 either way, the rule of the validation report.
+        /// </summary>
+        private Style newCellStylesd(string path)
+        {
+            MultiBinding mb = new MultiBinding { Converter = new LimitConverter(), ConverterParameter = 1.3 };
+            mb.Bindings.Add(new Binding(path));
+            mb.Bindings.Add(new Binding("SDref"));
+            return RedWhen(mb);
+        }
+
+        private static Style RedWhen(BindingBase condition)
+        {
+            DataTrigger dt = new DataTrigger { Binding = condition, Value = true };
+            dt.Setters.Add(new Setter(DataGridCell.ForegroundProperty, Brushes.Red));
+            Style style = new Style(typeof(DataGridCell));
+            style.Setters.Add(new Setter(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Right));
+            style.Triggers.Add(dt);
+            return style;
+        }
+
+        /// <summary>
+        /// One value: true when |value| > limit. Two values: true when either is more than limit
+        /// times the other. Values that are not numbers give false.
+        /// </summary>
+        private sealed class LimitConverter : IValueConverter, IMultiValueConverter
+        {
+            public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                double v, limit = System.Convert.ToDouble(parameter, CultureInfo.InvariantCulture);
+                if (!ToDouble(value, culture, out v)) return false;
+                return Math.Abs(v) > limit;
+            }
+
+            public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
+            {
+                double a, b, factor = System.Convert.ToDouble(parameter, CultureInfo.InvariantCulture);
+                if (values.Length < 2 || !ToDouble(values[0], culture, out a) || !ToDouble(values[1], culture, out b)) return false;
+                return a > factor * b || b > factor * a;
+            }
+
+            public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                throw new NotSupportedException();
+            }
+
+            public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
+            {
+                throw new NotSupportedException();
+            }
+
+            private static bool ToDouble(object value, CultureInfo culture, out double v)
+            {
+                v = 0;
+                if (value == null || value == DependencyProperty.UnsetValue) return false;
+                if (value is string s) return double.TryParse(s, NumberStyles.Float, culture, out v);
+                try { v = System.Convert.ToDouble(value, culture); }
+                catch (Exception) { return false; }
+                return !double.IsNaN(v);
+            }
+        }
+
+        /// <summary>
+        /// Natural order of two strings: runs of digits compare by their number, everything else
+        /// character by character, ignoring case ("S2" before "S10"). null sorts first.
+        /// </summary>
+        private static int CompareNatural(string x, string y)
+        {
+            if (x == null) return y == null ? 0 : -1;
+            if (y == null) return 1;
+            int i = 0, j = 0;
+            while (i < x.Length && j < y.Length)
+            {
+                if (char.IsDigit(x[i]) && char.IsDigit(y[j]))
+                {
+                    int si = i, sj = j;
+                    while (si < x.Length && x[si] == '0') si++;
+                    while (sj < y.Length && y[sj] == '0') sj++;
+                    int ei = si, ej = sj;
+                    while (ei < x.Length && char.IsDigit(x[ei])) ei++;
+                    while (ej < y.Length && char.IsDigit(y[ej])) ej++;
+                    // Without leading zeros the longer run is the larger number.
+                    if (ei - si != ej - sj) return (ei - si).CompareTo(ej - sj);
+                    int c = string.CompareOrdinal(x, si, y, sj, ei - si);
+                    if (c != 0) return c;
+                    // Equal numbers: fewer leading zeros first ("1" before "01").
+                    if (si - i != sj - j) return (si - i).CompareTo(sj - j);
+                    i = ei;
+                    j = ej;
+                }
+                else
+                {
+                    int c = char.ToUpperInvariant(x[i]).CompareTo(char.ToUpperInvariant(y[j]));
+                    if (c != 0) return c;
+                    i++;
+                    j++;
+                }
+            }
+            return (x.Length - i).CompareTo(y.Length - j);
+        }
+
+        /// <summary>
+        /// Pearson correlation coefficient of two spectra of the same length (used to rank the
+        /// library samples by similarity in LOCAL and to plot r² against a constituent).
+        /// </summary>
+        private float Correlation(double[] matrix1, float[] matrix2)
+        {
+            if (matrix1.Length != matrix2.Length)
+                throw new ArgumentException("values must be the same length");
+            int n = matrix1.Length;
+            double sum1 = 0, sumSqr1 = 0, sum2 = 0, sumSqr2 = 0, sumProd = 0;
+            for (int i = 0; i < n; i++)
+            {
+                double x1 = matrix1[i];
+                double y1 = matrix2[i];
+                sum1 += x1;
+                sumSqr1 += x1 * x1;
+                sum2 += y1;
+                sumSqr2 += y1 * y1;
+                sumProd += x1 * y1;
+            }
+            double std1 = Math.Sqrt(sumSqr1 / n - sum1 * sum1 / n / n);
+            double std2 = Math.Sqrt(sumSqr2 / n - sum2 * sum2 / n / n);
+            double cov = sumProd / n - sum1 * sum2 / n / n;
+            return (float)(cov / std1 / std2);
+        }
+
+        /// <summary>
+        /// 2D correlation map: cell [i, j] is the correlation, across all samples (rows), of column
+        /// i of spect1 with column j of spect2, for the first nw1 and nw2 columns.
+        /// </summary>
+        private float[,] Correlation(float[,] spect1, float[,] spect2, int nw1, int nw2)
+        {
+            int ns = spect1.GetLength(0);
+            float[,] result = new float[nw1, nw2];
+            float[] column2 = new float[ns];
+            double[] column1 = new double[ns];
+            for (int i = 0; i < nw1; i++)
+            {
+                for (int k = 0; k < ns; k++) column1[k] = spect1[k, i];
+                for (int j = 0; j < nw2; j++)
+                {
+                    for (int k = 0; k < ns; k++) column2[k] = spect2[k, j];
+                    result[i, j] = Correlation(column1, column2);
+                }
+            }
+            return result;
+        }
+    }
+}

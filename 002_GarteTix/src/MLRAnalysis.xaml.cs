@@ -877,8 +877,8 @@ namespace GarteTix
           bu.lllist = new List<string[]>();
           bu.bw.WorkerReportsProgress = true;
           bu.bw.DoWork += new DoWorkEventHandler(bu.aay);
-          bu.bw.ProgressChanged += new ProgressChangedEventHandler(bu.aaz);
-          bu.bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(bu.aba);
+          bu.bw.ProgressChanged += new ProgressChangedEventHandler(bu.OnProgressChanged);
+          bu.bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(bu.OnWorkerCompleted);
           bu.bw.RunWorkerAsync();
         }
       }

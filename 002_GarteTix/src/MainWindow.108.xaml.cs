@@ -43,7 +43,7 @@ namespace GarteTix
                 {
                     // Starting a new cross-validation table discards the running-output rows
                     // gathered so far.
-                    llist.Clear();
+                    acp.llist.Clear();
                     List<String[]> klist = new List<string[]>();
                     for (var i = 0; i < factorsused; i++)
                     {
@@ -89,12 +89,12 @@ namespace GarteTix
                     acp.RunningOutputGrid.Visibility = Visibility.Visible;
                     // Each -2 message adds one row to llist, made by removing newlines from
                     // woutput and splitting it on tabs.
-                    llist.Add(acp.woutput.Replace("\n", "").Split('\t'));
+                    acp.llist.Add(acp.woutput.Replace("\n", "").Split('\t'));
                     // llist is the same instance each time and does not report changes, so it is
                     // unbound before rebinding to show the new row.
                     acp.myDGBlock.ItemsSource = null;
                     acp.myDGBlock.AutoGenerateColumns = false;
-                    acp.myDGBlock.ItemsSource = llist;
+                    acp.myDGBlock.ItemsSource = acp.llist;
                     acp.wait = false;
                 }
                 else if (args.ProgressPercentage == -5)
@@ -260,7 +260,7 @@ namespace GarteTix
         {
             public Parameter para;
 
-            public MainWindow owner;
+            public MainWindow adc;
 
             public int eqa_nw;
 

@@ -281,11 +281,11 @@ namespace GarteTix
                 // samples, where Ns / 10 is 0.
                 if (maxFactor < 1) maxFactor = 1;
                 int PCAMethod = myPCAmethod.SelectedIndex;
-                pca = null;
-                model = new PCAModel();
-                scores2 = null;
-                eqa_nw = 0;
-                outliers = "";
+                Accord.Statistics.Analysis.PrincipalComponentAnalysis pca = null;
+                PCAModel model = new PCAModel();
+                double[][] scores2 = null;
+                int eqa_nw = 0;
+                string outliers = "";
                 int CVg = (int)myPCACVg.Value;
                 int CVtype = myPCACVtype.SelectedIndex;
                 int CVcat = -1;
@@ -299,7 +299,7 @@ namespace GarteTix
                     OnError("Can't find categorical variable for cross-vaidation.");
                     return;
                     }
-                Q2 = null;
+                double[,] Q2 = null;
                 int CVStopRule = myPCACVfactors.SelectedIndex;
                 int groups = 0;
                 int factorsused = 0;
@@ -310,10 +310,10 @@ namespace GarteTix
                 double swelu =myPCAswelu.Value??myPCAswelu.Minimum;
                 double swe2ll = myPCAswe2ll.Value ?? myPCAswe2ll.Minimum;
                 double swe2lu = myPCAswe2lu.Value ?? myPCAswe2lu.Minimum;
-                l_rspec = null;
-                rserie = null;
-                PCARfactor =0;
-                PCASquare = (float)myPCASquare.Value;
+                float[,] l_rspec = null;
+                Serie rserie = null;
+                float PCARfactor =0;
+                float PCASquare = (float)myPCASquare.Value;
                 WaitGrid.Visibility = Visibility.Visible;
                 giftext.Text = "\n";
                 doc = new Documentation();
@@ -348,7 +348,7 @@ namespace GarteTix
                 if (swell - swelu < -0.1) doc.WriteToDocument(docu, "\texcluded: \t" + swell.ToString() + " - " + swelu.ToString() + " " + aktiveserie.xUnit + "\n", false);
                 if (swe2ll - swe2lu < -0.1) doc.WriteToDocument(docu, "\texcluded: \t" + swe2ll.ToString() + " - " + swe2lu.ToString() + " " + aktiveserie.xUnit + "\n", false);
                 doc.WriteToDocument(docu, "\n\nPos.\tName\t\tUID\n", false);
-                dt = DateTime.Now;
+                DateTime dt = DateTime.Now;
                 // EMSC needs a reference spectrum, taken from the first spectrum of the chosen
                 // single-spectrum set. If none is chosen or found, the run falls back to MSC (code
                 // 4).
@@ -413,10 +413,11 @@ namespace GarteTix
                 BackgroundWorker bw = new BackgroundWorker();
                 bw.WorkerSupportsCancellation = true;
                 bw.WorkerReportsProgress = true;
-                bw.DoWork += bw_DoWork;
+                cs run = new cs { acp = this, bw = bw, fast = fast, der = der, der0 = der0, der1 = der1, der2 = der2, der3 = der3, nw = nw, rf = rf, scatt = scatt, outlpasses = outlpasses, outlType = outlType, outlH = outlH, maxFactor = maxFactor, PCAMethod = PCAMethod, pca = pca, model = model, scores2 = scores2, eqa_nw = eqa_nw, outliers = outliers, CVg = CVg, CVtype = CVtype, CVcat = CVcat, Q2 = Q2, CVStopRule = CVStopRule, groups = groups, factorsused = factorsused, swll = swll, swlu = swlu, swell = swell, swelu = swelu, swe2ll = swe2ll, swe2lu = swe2lu, l_rspec = l_rspec, rserie = rserie, PCARfactor = PCARfactor, PCASquare = PCASquare, dt = dt };
+                bw.DoWork += run.acq;
                 llist = new List<string[]>();
-                bw.ProgressChanged += bw_ProgressChanged;
-                bw.RunWorkerCompleted += bw_RunWorkerCompleted;
+                bw.ProgressChanged += run.OnProgressChanged;
+                bw.RunWorkerCompleted += run.OnRunWorkerCompleted;
                 bw.RunWorkerAsync();
             }
         }

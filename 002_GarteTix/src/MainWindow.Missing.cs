@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
@@ -182,6 +184,61 @@ namespace GarteTix
                 catch (Exception) { return false; }
                 return !double.IsNaN(v);
             }
+        }
+
+        /// <summary>
+        /// State of one PCA calibration run (OnNewPCAModelStart): the settings read from the
+        /// window before the worker starts, and the results the worker hands to its handlers.
+        /// </summary>
+        private sealed partial class cs
+        {
+            public MainWindow acp;
+            public BackgroundWorker bw;
+            public bool fast;
+            public int der, der0, der1, der2, der3, nw, rf, scatt;
+            public int outlpasses, outlType, maxFactor, PCAMethod;
+            public float outlH;
+            public int CVg, CVtype, CVcat, CVStopRule, groups, factorsused, eqa_nw;
+            public double swll, swlu, swell, swelu, swe2ll, swe2lu;
+            public float[,] l_rspec;
+            public Serie rserie;
+            public float PCARfactor, PCASquare;
+            public Accord.Statistics.Analysis.PrincipalComponentAnalysis pca;
+            public PCAModel model;
+            public double[][] scores2;
+            public double[,] Q2;
+            public string outliers;
+            public DateTime dt;
+        }
+
+        /// <summary>
+        /// State of one MLR calibration run (OnNewMLRModelStart in MLRAnalysis.xaml.cs), filled
+        /// from the window before the worker starts.
+        /// </summary>
+        private sealed partial class bu
+        {
+            public MainWindow aax;
+            public BackgroundWorker bw;
+            public bool scripted, fast, dqm2, logValue, NRautomatic, MLRTOutlChChecked;
+            public int der, der0, der1, der2, der3, maxNRCycles0, NRcycle;
+            public int d2er, d2er0, d2er1, d2er2, d2er3, scatt, scatt2;
+            public int dpn, smn, nw, outlierpasses, MLRMethod, MLRFactors, sm_limit0, gap_limit0, eqa_nw;
+            public double bsn, b0, missingValue, MLRTOutl, MLRFvalue, nextWL, nextRSQ;
+            public float MLRSquare, MLRRfactor, MLRDist;
+            public double swll, swlu, swell, swelu, swe2ll, swe2lu;
+            public float[,] spect, l_tspec, l_rspec;
+            public Serie tserie, rserie;
+            public string ouutt1;
+            public MigraDocCore.DocumentObjectModel.Paragraph par1, par2;
+            public List<string[]> lllist;
+        }
+
+        /// <summary>
+        /// One LOCAL prediction step (adf) of the spreadsheet run; ade holds the run's settings.
+        /// </summary>
+        private sealed partial class cy
+        {
+            public SpreadsheetContext ade;
         }
 
         /// <summary>

@@ -242,6 +242,132 @@ namespace GarteTix
         }
 
         /// <summary>
+        /// Starts a LOCAL calibration run from the LOCAL input panel: reads the settings into a
+        /// Parameter, pretreats the database (active set), test set and optional repeatability
+        /// set alike, and runs worker3 with its three handlers.
+        /// </summary>
+        private void OnNewLOCALModelStart(object sender, RoutedEventArgs e)
+        {
+            int der = mylDerivativeKind.SelectedIndex;
+            int der0 = (int)mylDerivative.Value;
+            int der1 = (int)mylGap.Value;
+            int der2 = (int)mylSmooth.Value;
+            int der3 = (int)mylSmooth2.Value;
+            if (der == 3)
+            {
+                if (der0 > der3)
+                {
+                    OnWarning("Degree of polynom must be as large or larger than the degree of derivative!");
+                    return;
+                }
+                if (der1 + der2 < der3)
+                {
+                    OnWarning("Number of data points used in calculation needs to be larger than the degree of polynom!");
+                    return;
+                }
+            }
+            Testserie = null;
+            if (lTestList.SelectedItem != null)
+                foreach (Serie s in series) if (s.Name == lTestList.SelectedItem.ToString()) Testserie = s;
+            if (Testserie == null)
+            {
+                OnWarning("No test sample set selected.");
+                return;
+            }
+            Parameter para = default(Parameter);
+            para.der = der;
+            para.der0 = der0;
+            para.der1 = der1;
+            para.der2 = der2;
+            para.der3 = der3;
+            int scatt = mylScatterCorrection.SelectedIndex;
+            para.rf = (int)mylSkip.Value + 1;
+            para.OutlierPasses = (int)mylOutl.Value;
+            para.TOutl = (double)mylTOutl.Value;
+            para.HOutl = (double)mylHOutl.Value;
+            para.CDOutl = 1;
+            if (mylCDOutl.SelectedIndex == 1) para.CDOutl = 0.5;
+            else if (mylCDOutl.SelectedIndex == 2) para.CDOutl = 0;
+            // Same bit flags as the other calibrations: gH = 1, T2 = 4, Cook = 32, t = 64.
+            if (lHOutlCh.IsChecked == true) para.outlType += 1;
+            if (lT2OutlCh.IsChecked == true) para.outlType += 4;
+            if (lCDOutlCh.IsChecked == true) para.outlType += 32;
+            if (lTOutlCh.IsChecked == true) para.outlType += 64;
+            para.StopFaktor = (int)mylMaxFactors.Value;
+            para.NoSamples = (int)mylNoSamples.Value;
+            para.sampleFac = (int)mylAddSSets.Value + 1;
+            para.selectionrule = mylSelectionRule.SelectedIndex;
+            // Index 1 of the PLS type is mPLS (mode 2), as the report of worker3 writes it.
+            para.mode = mylPLStype.SelectedIndex == 1 ? 2 : 0;
+            para.missingValue = double.Parse(mylMissingValue.Text);
+            para.swll = myLOCALswll.Value ?? myLOCALswll.Minimum;
+            para.swlu = myLOCALswlu.Value ?? myLOCALswlu.Maximum;
+            para.swell = myLOCALswell.Value ?? myLOCALswell.Minimum;
+            para.swelu = myLOCALswelu.Value ?? myLOCALswelu.Minimum;
+            para.swe2ll = myLOCALswe2ll.Value ?? myLOCALswe2ll.Minimum;
+            para.swe2lu = myLOCALswe2lu.Value ?? myLOCALswe2lu.Minimum;
+            float rfactor = 1f;
+            if (mylRFactor.SelectedValue != null) float.TryParse(mylRFactor.SelectedValue.ToString().Trim(), out rfactor);
+            para.PLSRfactor = rfactor;
+            para.nw = spc.nw;
+            para.name = aktiveserie.Name;
+            para.tname = Testserie.Name;
+            mscmean = null;
+            mscmean1 = null;
+            // EMSC takes the first spectrum of the selected set; without one it falls back to MSC.
+            if (scatt == 5)
+            {
+                Serie emsc = null;
+                if (lEMSCFileList.SelectedItem != null)
+                    foreach (Serie s in series) if (s.Name == lEMSCFileList.SelectedItem.ToString()) emsc = s;
+                if (emsc != null)
+                {
+                    Spectra emscfile = Serie2spc(emsc);
+                    emsc_vector = new float[emscfile.nw];
+                    for (int j = 0; j < emscfile.nw; j++) emsc_vector[j] = emscfile.l_spect[0, j];
+                }
+                else
+                {
+                    OnWarning("Sample set for EMSC not found: MSC instead of EMSC");
+                    scatt = 4;
+                }
+            }
+            if (scatt == 2) scatt = 102;
+            para.scatt = scatt;
+            if (nmdl == null) nmdl = new PredictionNew();
+            nmdl.ppreoffset = 0;
+            nmdl.ppostoffset = 0;
+            para.spect = pretreat(spc.l_spect, spc.ns, spc.nw, scatt, der, der0, der1, der2, der3, 0, null, emsc_vector, spc.nw1);
+            nmdl.ppreoffset = nmdl.preoffset;
+            nmdl.ppostoffset = nmdl.postoffset;
+            if (scatt == 4 || scatt == 5) mscmean1 = mscmean;
+            tspc = Serie2spc(Testserie);
+            para.tspect = pretreat(tspc.l_spect, tspc.ns, tspc.nw, scatt, der, der0, der1, der2, der3, 0, mscmean1, emsc_vector, Testserie.Dc);
+            // Index 0 of the repeatability list stands for no set.
+            if (lRFileList.SelectedIndex > 0)
+            {
+                foreach (Serie s in series) if (s.Name == lRFileList.SelectedItem.ToString()) para.rserie = s;
+                if (para.rserie != null)
+                {
+                    Spectra rspc = Serie2spc(para.rserie);
+                    para.l_rspec = pretreat(rspc.l_spect, rspc.ns, rspc.nw, scatt, der, der0, der1, der2, der3, 0, mscmean1, emsc_vector, para.rserie.Dc);
+                }
+            }
+            stopped = false;
+            ClearScreen();
+            myRunningOutputLeft.Visibility = Visibility.Visible;
+            llist = new List<string[]>();
+            all = tspc.ns;
+            BackgroundWorker worker3 = new BackgroundWorker();
+            worker3.WorkerReportsProgress = true;
+            worker3.WorkerSupportsCancellation = true;
+            worker3.DoWork += worker3_DoWork;
+            worker3.ProgressChanged += worker3_ProgressChanged;
+            worker3.RunWorkerCompleted += worker3_RunWorkerCompleted;
+            worker3.RunWorkerAsync(para);
+        }
+
+        /// <summary>
         /// Natural order of two strings: runs of digits compare by their number, everything else
         /// character by character, ignoring case ("S2" before "S10"). null sorts first.
         /// </summary>

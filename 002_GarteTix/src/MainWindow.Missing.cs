@@ -368,6 +368,161 @@ namespace GarteTix
         }
 
         /// <summary>
+        /// Starts an SVM calibration run from the SVM input panel. The kernel is the one whose
+        /// parameter fields the kernel buttons have enabled (Gaussian, polynomial, Laplacian,
+        /// sigmoid); the grid granularity gives the power as in the DA panel.
+        /// </summary>
+        private void OnNewSVMModelStart(object sender, RoutedEventArgs e)
+        {
+            Parameter para = default(Parameter);
+            para.algorithm = "SVM";
+            para.der = mysDerivativeKind.SelectedIndex;
+            para.der0 = (int)mysDerivative.Value;
+            para.der1 = (int)mysGap.Value;
+            para.der2 = (int)mysSmooth.Value;
+            para.der3 = (int)mysSmooth2.Value;
+            para.rf = (int)mysSkip.Value + 1;
+            para.OutlierPasses = (int)mysOutl.Value;
+            para.missingValue = double.Parse(mysMissingValue.Text);
+            para.numC = (double)mysC.Value;
+            para.Csteps = (int)mysCsteps.Value;
+            para.numT = (double)mysG.Value;
+            para.Gsteps = (int)mysGsteps.Value;
+            para.power = 2;
+            if (mysGranularity.SelectedIndex == 1) para.power = 10;
+            else if (mysGranularity.SelectedIndex == 2) para.power = 100;
+            para.Sigma = (double)mysSigma.Value;
+            para.Degree = (int)mysDegree.Value;
+            para.Polynom = (double)mysPolynom.Value;
+            para.LSigma = (double)mysLSigma.Value;
+            para.Alpha = (double)mysAlpha.Value;
+            para.B = (double)mysB.Value;
+            para.kernel = mysSigma.IsEnabled ? 0 : mysDegree.IsEnabled ? 1 : mysLSigma.IsEnabled ? 2 : 3;
+            para.swll = mySVMswll.Value ?? mySVMswll.Minimum;
+            para.swlu = mySVMswlu.Value ?? mySVMswlu.Maximum;
+            para.swell = mySVMswell.Value ?? mySVMswell.Minimum;
+            para.swelu = mySVMswelu.Value ?? mySVMswelu.Minimum;
+            para.swe2ll = mySVMswe2ll.Value ?? mySVMswe2ll.Minimum;
+            para.swe2lu = mySVMswe2lu.Value ?? mySVMswe2lu.Minimum;
+            RunSVMANN(para, mysScatterCorrection.SelectedIndex, mySRFactor, sEMSCFileList, SRFileList, STFileList);
+        }
+
+        /// <summary>
+        /// Starts an ANN calibration run from the ANN input panel: one or two hidden layers (the
+        /// second when its size is above 0) and the iteration limit. The panel has no fields for
+        /// the activation function, the teacher, the learning rate or the error limit, so these
+        /// stay at the Parameter defaults (0).
+        /// </summary>
+        private void OnNewANNModelStart(object sender, RoutedEventArgs e)
+        {
+            Parameter para = default(Parameter);
+            para.algorithm = "ANN";
+            para.der = myANNDerivativeKind.SelectedIndex;
+            para.der0 = (int)myANNDerivative.Value;
+            para.der1 = (int)myANNGap.Value;
+            para.der2 = (int)myANNSmooth.Value;
+            para.der3 = (int)myANNSmooth2.Value;
+            para.rf = (int)myANNSkip.Value + 1;
+            para.OutlierPasses = (int)myANNOutl.Value;
+            para.missingValue = double.Parse(myANNMissingValue.Text);
+            para.hidden = (int)myANNHidden2.Value > 0 ? new int[] { (int)myANNHidden.Value, (int)myANNHidden2.Value } : new int[] { (int)myANNHidden.Value };
+            para.max_iter = (int)myANNMaxIterations.Value;
+            para.swll = myANNswll.Value ?? myANNswll.Minimum;
+            para.swlu = myANNswlu.Value ?? myANNswlu.Maximum;
+            para.swell = myANNswell.Value ?? myANNswell.Minimum;
+            para.swelu = myANNswelu.Value ?? myANNswelu.Minimum;
+            para.swe2ll = myANNswe2ll.Value ?? myANNswe2ll.Minimum;
+            para.swe2lu = myANNswe2lu.Value ?? myANNswe2lu.Minimum;
+            RunSVMANN(para, myANNScatterCorrection.SelectedIndex, myANNRFactor, ANNEMSCFileList, ANNRFileList, ANNTFileList);
+        }
+
+        /// <summary>
+        /// Shared part of the SVM and ANN starts: derivative check, EMSC reference, pretreatment
+        /// of the calibration, repeatability and test sets alike, then workerSVMANN with its
+        /// three handlers.
+        /// </summary>
+        private void RunSVMANN(Parameter para, int scatt, ComboBox rfactorList, ComboBox emscList, ComboBox rList, ComboBox tList)
+        {
+            if (para.der == 3)
+            {
+                if (para.der0 > para.der3)
+                {
+                    OnWarning("Degree of polynom must be as large or larger than the degree of derivative!");
+                    return;
+                }
+                if (para.der1 + para.der2 < para.der3)
+                {
+                    OnWarning("Number of data points used in calculation needs to be larger than the degree of polynom!");
+                    return;
+                }
+            }
+            float rfactor = 1f;
+            if (rfactorList.SelectedValue != null) float.TryParse(rfactorList.SelectedValue.ToString().Trim(), out rfactor);
+            para.PLSRfactor = rfactor;
+            para.nw = spc.nw;
+            para.name = aktiveserie.Name;
+            mscmean = null;
+            mscmean1 = null;
+            if (scatt == 5)
+            {
+                Serie emsc = null;
+                if (emscList.SelectedItem != null)
+                    foreach (Serie s in series) if (s.Name == emscList.SelectedItem.ToString()) emsc = s;
+                if (emsc != null)
+                {
+                    Spectra emscfile = Serie2spc(emsc);
+                    emsc_vector = new float[emscfile.nw];
+                    for (int j = 0; j < emscfile.nw; j++) emsc_vector[j] = emscfile.l_spect[0, j];
+                }
+                else
+                {
+                    OnWarning("Sample set for EMSC not found: MSC instead of EMSC");
+                    scatt = 4;
+                }
+            }
+            if (scatt == 2) scatt = 102;
+            para.scatt = scatt;
+            if (nmdl == null) nmdl = new PredictionNew();
+            nmdl.ppreoffset = 0;
+            nmdl.ppostoffset = 0;
+            para.spect = pretreat(spc.l_spect, spc.ns, spc.nw, scatt, para.der, para.der0, para.der1, para.der2, para.der3, 0, null, emsc_vector, spc.nw1);
+            nmdl.ppreoffset = nmdl.preoffset;
+            nmdl.ppostoffset = nmdl.postoffset;
+            if (scatt == 4 || scatt == 5) mscmean1 = mscmean;
+            // Index 0 of the repeatability and test lists stands for no set.
+            if (rList.SelectedIndex > 0)
+            {
+                foreach (Serie s in series) if (s.Name == rList.SelectedItem.ToString()) para.rserie = s;
+                if (para.rserie != null)
+                {
+                    Spectra rspc = Serie2spc(para.rserie);
+                    para.l_rspec = pretreat(rspc.l_spect, rspc.ns, rspc.nw, scatt, para.der, para.der0, para.der1, para.der2, para.der3, 0, mscmean1, emsc_vector, para.rserie.Dc);
+                }
+            }
+            if (tList.SelectedIndex > 0)
+            {
+                foreach (Serie s in series) if (s.Name == tList.SelectedItem.ToString()) para.tserie = s;
+                if (para.tserie != null)
+                {
+                    tspc = Serie2spc(para.tserie);
+                    para.tname = para.tserie.Name;
+                    para.tspect = pretreat(tspc.l_spect, tspc.ns, tspc.nw, scatt, para.der, para.der0, para.der1, para.der2, para.der3, 0, mscmean1, emsc_vector, para.tserie.Dc);
+                }
+            }
+            stopped = false;
+            ClearScreen();
+            myRunningOutputLeft.Visibility = Visibility.Visible;
+            llist = new List<string[]>();
+            BackgroundWorker workerSVMANN = new BackgroundWorker();
+            workerSVMANN.WorkerReportsProgress = true;
+            workerSVMANN.WorkerSupportsCancellation = true;
+            workerSVMANN.DoWork += workerSVMANN_DoWork;
+            workerSVMANN.ProgressChanged += workerSVMANN_ProgressChanged;
+            workerSVMANN.RunWorkerCompleted += workerSVMANN_RunWorkerCompleted;
+            workerSVMANN.RunWorkerAsync(para);
+        }
+
+        /// <summary>
         /// Natural order of two strings: runs of digits compare by their number, everything else
         /// character by character, ignoring case ("S2" before "S10"). null sorts first.
         /// </summary>

@@ -22,7 +22,7 @@ namespace GarteTix
     using IronPython.Hosting;
 
     [Serializable]
-    public class PredictionNew
+    public partial class PredictionNew
     {
         public int[] nw = null;
         public int[] nw1 = null;

@@ -10,54 +10,16 @@ using Accord.Math;
 /// </summary>
 namespace GarteTix
 {
-    [Serializable]
     public partial class PredictionNew
     {
         // Calibration parameters
-        public int[] nw;  // number of raw spectra data points
-        public int[] nw1;  // number of spectra data points for FT-Raman
-        public float[] sw;  // start wavenumber
-        public float[] ew;  // end wavenumber
-        public float[] wi;  // Increment for 1 point; wi = (sw - ew) / (nw - 1);  data intervals
 
         // Standard spectrum parameters
-        public int[] nws;   // number of spectra data points of the standard spectrum
-        public float[] sws; // start wavenumber of the standard spectrum
-        public float[] ews; // end wavenumber of the standard spectrum
-        public float[] wis; // Increment for 1 point; wi = (sw - ew) / (nw - 1);  data intervals standard spectrum
-        public string[] sns;   // serial number   Calibration Sample Serial Number
-        public string[] mns;   // instrument serial number
-        public string[] mn;   // bruker: model
-        public string[] nameeqa; // name of Compare result method 
 
         // EQA parameters
-        public int[] eqa_ns;   // Number of Spectra For Equation of Analysis
-        public int[] eqa_nw;   // Number of Points For Equation of Analysis
-        public float[] eqa_mean;  // Mean of the Y Values
 
-        public int[] scatt;
-        public int[] fact, factor, scatt2;
-        public int[,] der, der2;
-        public float[][] mscmean;    // Mean Center Values
-        public float[][] b0;        // Y axis offset
-        public float[][][] bs;
-        public bool[] std_flag;
-        int preskip;
-        int postskip;
-        public float[][][] weights;   //  the weight vector of XPLS Calibrate weight
-        public float[][][] loadings;  //  the load vector of XPLS Calibrate
-        public float[] filestd, filestdb, filestdc;
-        public float[,] pds;
-        public int half_window_width;
 
-        public TModel[] TModel;
-        public float[] YMean;
-        public float[] YMin;
-        public float[] YMax;
-        public float[][] range;
         // Spectral unit
-        public string[] xUnit;   //  wavenumbers medium cm-1 : 1 ; long nm : 3
-        public string[] yUnit;   //  arbitrary : 0 ; absorbance : 2 ; intensity : 12, 13
 
         /// <summary>
         /// Sizes the per-model standard arrays to i slots. wi is recreated here, so any earlier
@@ -154,15 +116,6 @@ namespace GarteTix
             else return (-2);
         }
 
-        public struct STDans
-        {
-            public float[] specta;
-            public float ssw;
-            public float sew;
-            public float swi;
-            public int wave;
-            public int dcj;
-        }
 
         public STDans matchstdspc(float[] origspect, float swj, float ewj, float wij, int nwj, int j, int wave,
             float ssw, float sew, float swi, int dcj)

@@ -4,9 +4,6 @@ namespace GarteTix
     using System.Collections.Generic;
     using System.Linq;
     using System.Windows;
-    using ExtensionMethods;
-    using ExtensionMethods.Math;
-    using ExtensionMethods.Text;
     using Accord.MachineLearning;
     using Accord.MachineLearning.VectorMachines;
     using Accord.MachineLearning.VectorMachines.Learning;

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Alligator;
 using Microsoft.Win32;
 using IronPython.Hosting;
 using Accord.MachineLearning.VectorMachines;

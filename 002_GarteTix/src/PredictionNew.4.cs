@@ -15,7 +15,6 @@ using Accord.Statistics.Models.Regression.Linear;
 using Accord.MachineLearning;
 using Microsoft.Win32;
 using System.Linq.Expressions;
-using FTIR_Plot_it;
 using System.Speech.Synthesis;
 
 using Accord.Statistics.Links;
@@ -23,7 +22,6 @@ using Accord.Statistics.Analysis;
 using OxyPlot.Wpf;
 using OxyPlot.Axes;
 using ClosedXML.Excel;
-using FTIR_Plot_it.Models;
 
 namespace GarteTix
 {

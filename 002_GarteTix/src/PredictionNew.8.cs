@@ -5,21 +5,13 @@ using System.Windows;
 using Accord.Math;
 using Accord.Statistics.Analysis;
 using Accord.Statistics.Kernels;
-using Alligator;
 using GarteTix;
 using MathNet.Numerics.LinearAlgebra;
 using MathNet.Numerics.LinearAlgebra.Double;
 using MathNet.Numerics.LinearAlgebra.Double.Solvers;
 using Microsoft.Win32;
 using OxyPlot;
-using SQLiteFunctions;
-using AN = Alligator.Normalization;
-using VM = ANIMLRestapi.VarietyMap;
-using static ANIMLRestapi.ML;
-using static ANIMLRestapi.DataBasics;
-using static ANIMLRestapi.Datadiction;
 using az = Accord.Statistics.Analysis;
-using br = ANIMLRestapi.Resources;
 
 namespace GarteTix
 {

@@ -10,9 +10,6 @@ using System.Xml.Linq;
 using Accord.Statistics.Filters;
 using Accord.Math.Comparers;
 using Accord.Math;
-using GarteTix.Controls.EvaluateControl;
-using static GarteTix.Controls.TestModelControl.TestModelControl;
-using static Alligator.ChartUtilities;
 
 namespace GarteTix
 {

@@ -5,7 +5,6 @@ using System.Windows;
 using Accord.Math;
 using Accord.Statistics.Analysis;
 using Accord.Statistics.Kernels;
-using Alligator;
 using GarteTix;
 using MathNet.Numerics.LinearAlgebra;
 using MathNet.Numerics.LinearAlgebra.Double;

@@ -32,7 +32,7 @@ using System.Windows.Threading;
 
 namespace GarteTix
 {
-  public partial class MainWindow : MetroWindow, IComponentConnector, IStyleConnector
+  public partial class MainWindow : MetroWindow, IComponentConnector
   {
     /// <summary>
     /// Gathers the pretreatment, wavelength-range and regression settings into one bu state object,

@@ -6,7 +6,7 @@ namespace GarteTix {
     /// <summary>
     /// MainWindow
     /// </summary>
-    public partial class MainWindow : MahApps.Metro.Controls.MetroWindow, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector {
+    public partial class MainWindow : MahApps.Metro.Controls.MetroWindow, System.Windows.Markup.IComponentConnector {
 
 		/// <summary>
 		/// SerializeObject

@@ -7,10 +7,6 @@ using System.Windows.Controls;
 
 namespace GarteTix {
     public partial class MainWindow : MahApps.Metro.Controls.MetroWindow {
-        internal System.Windows.Controls.ColumnDefinition c0;
-        internal MahApps.Metro.Controls.NumericUpDown mySkip;
-        internal System.Windows.Controls.Label SkipLbL;
-        internal System.Windows.Controls.TextBox Source;
 
         private string[] xUnit;
         private string[] yUnit;

@@ -28,18 +28,6 @@ namespace GarteTix
         #region XAML Variable Declarations and Initializations
 
         #region XAML grid variables 
-        internal RowDefinition r0;
-        internal ColumnDefinition c0;
-        internal ColumnDefinition c2;
-        internal NumericUpDown mySkip;
-        internal DataGrid myProjectModelSets;
-        internal DataGrid myProjectDAs;
-        internal StackPanel myTC_ModelsLeft;
-        internal TabControl TabControl_ANNs;
-        internal TabControl TabControl_DAs;
-        internal Label SkipLbL;
-        internal Grid myNewANNModelGrid;
-        internal DataGrid myNewANNModelData;
         #endregion
         #region variables used for identifying the project file start, end and dates
         // Keep track of network status

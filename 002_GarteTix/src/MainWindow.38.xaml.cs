@@ -11,7 +11,7 @@ using Renci.SshNet.Sftp;
 
 namespace GarteTix
 {
-    public partial class MainWindow : MahApps.Metro.Controls.MetroWindow, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+    public partial class MainWindow : MahApps.Metro.Controls.MetroWindow, System.Windows.Markup.IComponentConnector
     {
         /// <summary>
         /// Builds the list of update folders at the configured location plus an optional subfolder;

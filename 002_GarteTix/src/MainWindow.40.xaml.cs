@@ -30,7 +30,7 @@ using System.Windows.Media.Media3D;
 
 namespace GarteTix
 {
-    public partial class MainWindow : MetroWindow, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+    public partial class MainWindow : MetroWindow, System.Windows.Markup.IComponentConnector
     {
         private void OnAddModelGroup(object sender, RoutedEventArgs e)
         {

@@ -6,7 +6,7 @@ using global::Microsoft.Win32;
 
 namespace GarteTix
 {
-    public partial class MainWindow : global::MahApps.Metro.Controls.MetroWindow, global::System.Windows.Markup.IComponentConnector, global::System.Windows.Markup.IStyleConnector
+    public partial class MainWindow : global::MahApps.Metro.Controls.MetroWindow, global::System.Windows.Markup.IComponentConnector
     {
         /// <summary>
         /// Combines the selected transfer models into one new additive model. Biases are summed,

@@ -77,32 +77,14 @@ namespace GarteTix
         private int D2Kind;
         private List<Defaults> defaults;
 
-        internal StackPanel myModelingLeft;
-        internal StackPanel myModelOutputLeft;
-        internal Grid myNewPCAModelInputGrid;
-        internal Grid myNewPCAModelGrid;
 
-        internal System.Windows.Controls.TextBox PCAstat;
 
-        internal System.Windows.Controls.StackPanel SPPCASelectSubset;
-        internal System.Windows.Controls.DataGrid myNewPCAModelData;
-        internal System.Windows.Controls.ComboBox myNMPCA2Dmode;
 
-        internal MahApps.Metro.Controls.NumericUpDown myNMPCA2Dbelown;
-        internal MahApps.Metro.Controls.NumericUpDown myNMPCA2Dleftn;
-        internal OxyPlot.Wpf.PlotView myNMPCA2D;
 
-        internal MahApps.Metro.Controls.NumericUpDown myNMPCA3Dx;
-        internal MahApps.Metro.Controls.NumericUpDown myNMPCA3Dy;
-        internal MahApps.Metro.Controls.NumericUpDown myNMPCA3Dz;
-        internal HelixToolkit.Wpf.HelixViewport3D canvasPCAOn3D;
 
-        internal OxyPlot.Wpf.PlotView myNMPCALoadings;
-        internal OxyPlot.Wpf.PlotView myNMPCAScores;
 
         private ObservableCollection<PCAModel> newPCAModels;
         private ObservableCollection<PCASample> newPCASamples;
-        internal System.Windows.Controls.DataGrid myNewPCAModelList;
         static int ppsize;
         static double GHlimit;
         static double T2limit;
@@ -301,7 +283,6 @@ namespace GarteTix
             myNewPCAModelInputGrid.Visibility = Visibility.Visible;
             newPCAModels = new ObservableCollection<PCAModel>();
         }
-        internal System.Windows.Controls.RadioButton RBPLSgH;
          private void OnPCAModelListSelChanged(object sender, SelectionChangedEventArgs e)
         {
 

@@ -3,24 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 namespace GarteTix {
-    public partial class MainWindow : MahApps.Metro.Controls.MetroWindow, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector {
-        internal MahApps.Metro.Controls.NumericUpDown mySkip;
-        internal MahApps.Metro.Controls.NumericUpDown mynHOutlPCA;
-        internal System.Windows.Controls.TextBox PCAstat;
-        internal System.Windows.Controls.StackPanel SPPCASelectSubset;
-        internal System.Windows.Controls.ComboBox myPCASelectMethod;
-        internal System.Windows.Controls.RadioButton sssPCAnH;
-        internal MahApps.Metro.Controls.NumericUpDown sssPCALimit;
-        internal System.Windows.Controls.RadioButton sssPCANo;
-        internal MahApps.Metro.Controls.NumericUpDown sssPCANo2;
-        internal System.Windows.Controls.DataGrid myNewPCAModelData;
-        internal MahApps.Metro.Controls.NumericUpDown myNMPCA2Dbelown;
-        internal MahApps.Metro.Controls.NumericUpDown myNMPCA2Dleftn;
-        internal OxyPlot.Wpf.PlotView myNMPCA2D;
-        internal System.Windows.Controls.DataGrid myNewPCAModelList;
-        internal System.Windows.Controls.Label SkipLbL;
-        internal System.Windows.Controls.Grid WaitGrid;
-        internal System.Windows.Controls.TextBox giftext;
+    public partial class MainWindow : MahApps.Metro.Controls.MetroWindow, System.Windows.Markup.IComponentConnector {
         private string const_name;
         private bool wait;
         private Serie selected;

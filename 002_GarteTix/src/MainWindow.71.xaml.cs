@@ -14,7 +14,7 @@ using System.Windows.Markup;
 using System.Windows.Media;
 
 namespace GarteTix {
-    public partial class MainWindow : MetroWindow, IComponentConnector, IStyleConnector {
+    public partial class MainWindow : MetroWindow, IComponentConnector {
         private void OnNewDAModelStart(bool fast, int type) {
             Stopwatch timer = Stopwatch.StartNew();
             int verbosity = 0;

@@ -67,7 +67,7 @@ namespace GarteTix
     /// <summary>
     /// Interaction logic for MainWindow.xaml
     /// </summary>
-    public partial class MainWindow  : MahApps.Metro.Controls.MetroWindow, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+    public partial class MainWindow  : MahApps.Metro.Controls.MetroWindow, System.Windows.Markup.IComponentConnector
     {
         private void OnProjectExport (int flag) // 0: save as or export, 1: Export Owner
         {

@@ -12,9 +12,8 @@ using OxyPlot;
 
 namespace GarteTix
 {
-    public partial class MainWindow : MahApps.Metro.Controls.MetroWindow, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+    public partial class MainWindow : MahApps.Metro.Controls.MetroWindow, System.Windows.Markup.IComponentConnector
     {
-        internal TextBox Source;
 
         private string user;
         private string database;

@@ -31,7 +31,7 @@ using IronPython.Runtime;
 
 namespace GarteTix
 {
-	public partial class MainWindow : MetroWindow, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+	public partial class MainWindow : MetroWindow, System.Windows.Markup.IComponentConnector
 	{
 		/// <summary>
 		/// Fills the factor table, the error graphs and the per-sample outlier list for the

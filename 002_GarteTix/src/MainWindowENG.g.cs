@@ -10,7 +10,7 @@ namespace GarteTix {
     /// <summary>
     /// MainWindow
     /// </summary>
-    public partial class MainWindow : MahApps.Metro.Controls.MetroWindow, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector {
+    public partial class MainWindow : MahApps.Metro.Controls.MetroWindow, System.Windows.Markup.IComponentConnector {
         
         private void OnTabPCAChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs args)
         {

@@ -40,11 +40,6 @@ namespace GarteTix
 {
     public partial class MainWindow : MetroWindow
     {
-        internal StackPanel myModelingLeft;
-        internal StackPanel myModelOutputLeft;
-        internal Grid myNewPLSModelInputGrid;
-        internal Grid myNewPLSModelGrid;
-        internal DataGrid myNewPLSModelData;
 
         private float[,,,] gHs;
         private float[,,,] nHs;

@@ -34,10 +34,17 @@ namespace PlotDLL
             Invalidate();
         }
 
+        /// <summary>
+        /// Completes once the window has been disposed. The program awaits this right after it
+        /// starts loading the data in the background, and disposes the window itself after
+        /// showing it, so the window must stay usable until then.
+        /// </summary>
         public Task DisposeAsync()
         {
-            Dispose();
-            return Task.CompletedTask;
+            var done = new TaskCompletionSource<bool>();
+            if (IsDisposed) done.SetResult(true);
+            else Disposed += (s, e) => done.TrySetResult(true);
+            return done.Task;
         }
 
         protected override void OnPaint(PaintEventArgs e)

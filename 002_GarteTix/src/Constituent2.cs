@@ -1,11 +1,8 @@
-using System;
-
 namespace GarteTix
 {
     /// <summary>
     /// Row of the ParameterNames grid. Pos is 1-based here. The grid's "Use" column is Active.
     /// </summary>
-    [Serializable]
     public class Constituent2 : Constituent
     {
         public bool Delete { get; set; }

@@ -15,7 +15,7 @@ namespace Accord.IO
 
     public static class Serializer
     {
-        public static void Save<T>(this T obj, Stream stream, SerializerCompression compression = SerializerCompression.None)
+        public static void Save<T>(T obj, Stream stream, SerializerCompression compression = SerializerCompression.None)
         {
             if (compression == SerializerCompression.GZip)
             {
@@ -28,7 +28,7 @@ namespace Accord.IO
             }
         }
 
-        public static void Save<T>(this T obj, string path, SerializerCompression compression = SerializerCompression.None)
+        public static void Save<T>(T obj, string path, SerializerCompression compression = SerializerCompression.None)
         {
             using (var file = new FileStream(path, FileMode.Create))
                 Save(obj, file, compression);

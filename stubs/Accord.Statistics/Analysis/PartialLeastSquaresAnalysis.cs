@@ -52,14 +52,13 @@ namespace Accord.Statistics.Analysis
 
             int max = System.Math.Min(n, p);
             int factors = NumberOfLatentFactors <= 0 || NumberOfLatentFactors > max ? max : NumberOfLatentFactors;
-            var T = Matrix<double>.Build.Dense(n, factors);
             W = Matrix<double>.Build.Dense(p, factors);
             P = Matrix<double>.Build.Dense(p, factors);
             Q = Matrix<double>.Build.Dense(m, factors);
 
             int found = Algorithm == PartialLeastSquaresAlgorithm.SIMPLS
-                ? Simpls(X, Y, factors, T)
-                : Nipals(X, Y, factors, T);
+                ? Simpls(X, Y, factors)
+                : Nipals(X, Y, factors);
 
             // Factors beyond the rank of the data are left out.
             NumberOfLatentFactors = found;
@@ -106,7 +105,7 @@ namespace Accord.Statistics.Analysis
 
         // SIMPLS (de Jong): unit-length scores t = X·r, loadings p = Xᵀt, q = Yᵀt, and the
         // cross-product S = XᵀY deflated on an orthonormal basis of the loadings.
-        int Simpls(Matrix<double> X, Matrix<double> Y, int factors, Matrix<double> T)
+        int Simpls(Matrix<double> X, Matrix<double> Y, int factors)
         {
             var S = X.TransposeThisAndMultiply(Y);
             var V = Matrix<double>.Build.Dense(X.ColumnCount, factors);
@@ -131,7 +130,6 @@ namespace Accord.Statistics.Analysis
                 v /= v.L2Norm();
                 S -= v.OuterProduct(v * S);
                 V.SetColumn(f, v);
-                T.SetColumn(f, t);
                 W.SetColumn(f, r);
                 P.SetColumn(f, p);
                 Q.SetColumn(f, Y.TransposeThisAndMultiply(t));
@@ -141,7 +139,7 @@ namespace Accord.Statistics.Analysis
 
         // NIPALS (Wold): weights from the deflated X and Y, t = X·w, p = Xᵀt/tᵀt, q = Yᵀt/tᵀt,
         // then X and Y are deflated by t.
-        int Nipals(Matrix<double> X, Matrix<double> Y, int factors, Matrix<double> T)
+        int Nipals(Matrix<double> X, Matrix<double> Y, int factors)
         {
             X = X.Clone();
             Y = Y.Clone();
@@ -172,7 +170,6 @@ namespace Accord.Statistics.Analysis
                 q = Y.TransposeThisAndMultiply(t) / tt;
                 X -= t.OuterProduct(p);
                 Y -= t.OuterProduct(q);
-                T.SetColumn(f, t);
                 W.SetColumn(f, w);
                 P.SetColumn(f, p);
                 Q.SetColumn(f, q);

@@ -63,7 +63,7 @@ namespace GarteTix
         /// The text decides the layout: no tab gives a plain paragraph, tabs on one line give a
         /// single-row table, and tabs over several lines give a full table.
         /// </summary>
-        public void WriteToDocument(Document document,string output,bool newsec)
+        public void WriteToDocument(Document document,string output,bool newsec = false)
         {
 
             if (newsec) section = document.AddSection();

@@ -1279,7 +1279,7 @@ namespace GarteTix
                         if (rserie != null)
                         {
                             newPLSModel.RepeatSet = rserie.Name;
-                            newPLSModel.RFactor = PLSRfactor;
+                            newPLSModel.RFactor = (float)PLSRfactor;
                         }
                         newPLSModel.Range = new float[6] { (float)para.swll, (float)para.swell, (float)para.swelu, (float)para.swe2ll,(float)para.swe2lu, (float)para.swlu };
 

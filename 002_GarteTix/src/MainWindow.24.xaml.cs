@@ -83,7 +83,7 @@ namespace GarteTix
             {
                 ausg = ausg + "\nselected" + separator+ aktiveplsmodel.factors[0].B0.ToString();
                 for (int i = 0; i < aktiveplsmodel.factors[0].B.Length; i++)
-                    ausg = ausg + separator + aktiveplsmodel.factors[0].B.ElementAt<double>(i).ToString();
+                    ausg = ausg + separator + aktiveplsmodel.factors[0].B.ElementAt(i).ToString();
                 ausg = ausg + "\n";
             }
             else
@@ -92,7 +92,7 @@ namespace GarteTix
                 // written first as the "selected" row.
                 ausg = ausg + "\nselected" + separator + aktiveplsmodel.factors.ElementAt<PLSFactor>(aktiveplsmodel.Factor - 1).B0.ToString();
                 for (int i = 0; i < aktiveplsmodel.factors.ElementAt<PLSFactor>(aktiveplsmodel.Factor - 1).B.Length; i++)
-                    ausg = ausg + separator + aktiveplsmodel.factors.ElementAt<PLSFactor>(aktiveplsmodel.Factor - 1).B.ElementAt<double>(i).ToString();
+                    ausg = ausg + separator + aktiveplsmodel.factors.ElementAt<PLSFactor>(aktiveplsmodel.Factor - 1).B.ElementAt(i).ToString();
 
                 ausg = ausg + "\n";
 
@@ -102,7 +102,7 @@ namespace GarteTix
                 {
                     ausg = ausg + "\n" + (i + 1).ToString() + separator + aktiveplsmodel.factors.ElementAt<PLSFactor>(i).B0.ToString();
                     for (int j = 0; j < aktiveplsmodel.factors.ElementAt<PLSFactor>(i).B.Length; j++)
-                        ausg = ausg + separator + aktiveplsmodel.factors.ElementAt<PLSFactor>(i).B.ElementAt<double>(j).ToString();
+                        ausg = ausg + separator + aktiveplsmodel.factors.ElementAt<PLSFactor>(i).B.ElementAt(j).ToString();
                 }
             }
             // The text uses separator between columns and "\n" between rows, so it pastes into a

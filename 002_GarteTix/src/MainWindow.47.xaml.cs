@@ -383,7 +383,7 @@ namespace GarteTix {
             }
             catch (Exception ex) {
                 string messagetext = ex.Message + "\n\n" + ex.StackTrace.ToString();
-                this.WriteErrorLog(messagetext);
+                WriteErrorLog(messagetext);
             }
         }
 
@@ -531,7 +531,7 @@ namespace GarteTix {
                     }
                     catch (Exception e1) {
                         string messagetext = e1.Message + "\n\n" + e1.StackTrace.ToString();
-                        this.WriteErrorLog(messagetext);
+                        WriteErrorLog(messagetext);
                     }
                 }));
             } else this.OnInformation("User aborted the write to PDF file operation.\r\n\r\nPDF file not saved.");

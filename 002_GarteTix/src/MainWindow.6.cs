@@ -50,7 +50,7 @@ namespace GarteTix
                     // Only additive models may be summed. A non-zero quadratic vector, or a PDS
                     // matrix with more entries than Nw (a window wider than one point), marks a
                     // model as not additive.
-                    if (Math.Abs(tmodel2.Sq.Sum<double>()) > 1E-05 || (tmodel2.PDS != null && tmodel2.Factors > 0 && tmodel2.PDS.Length > tmodel2.Nw))
+                    if (Math.Abs(tmodel2.Sq.Sum()) > 1E-05 || (tmodel2.PDS != null && tmodel2.Factors > 0 && tmodel2.PDS.Length > tmodel2.Nw))
                     {
                         // When PETER is false, a non-additive model stops the whole merge and
                         // nothing is added. Otherwise the user is only warned and the model is
@@ -270,7 +270,7 @@ namespace GarteTix
                     // A slope of all ones is the identity and adds nothing, so its sum equals Nw.
                     // For example, Nw = 700 with every slope at 1.0 gives 700. Only a deviation of
                     // more than 1E-06 from that sum creates the multiplicative spectrum.
-                    if (Math.Abs(tmodel.Slope.Sum<double>() - 1.0 * (double)serie.Nw) > 1E-06)
+                    if (Math.Abs(tmodel.Slope.Sum() - 1.0 * (double)serie.Nw) > 1E-06)
                     {
                         Sample sample2 = new Sample
                         {
@@ -297,7 +297,7 @@ namespace GarteTix
                     }
                     // A quadratic spectrum is produced only for models that have a UID. Models
                     // with a null UID store ISI position data in Sq instead of quadratic terms.
-                    if (Math.Abs(tmodel.Sq.Sum<double>()) > 1E-06 && tmodel.UID != null)
+                    if (Math.Abs(tmodel.Sq.Sum()) > 1E-06 && tmodel.UID != null)
                     {
                         Sample sample3 = new Sample
                         {
@@ -442,8 +442,8 @@ namespace GarteTix
                     return;
                 }
                 TModel tmodel = new TModel();
-                tmodel.Sw = (double)this.mdl.sws;
-                tmodel.Ew = (double)this.mdl.ews;
+                tmodel.Sw = (float)this.mdl.sws;
+                tmodel.Ew = (float)this.mdl.ews;
                 tmodel.Nw = this.mdl.nws;
                 tmodel.Dc = (double)this.mdl.nws1;
                 tmodel.Sn = this.mdl.sns;
@@ -501,7 +501,7 @@ namespace GarteTix
             }
             if (FileName.ToLower().EndsWith(".tmodel") || (this.SuperUser && FileName.ToLower().EndsWith(".tmodel-enc")))
             {
-                TModel tmodel2 = (TModel)this.DeSerializeObject(FileName, new TModel());
+                TModel tmodel2 = (TModel)DeSerializeObject(FileName, new TModel());
                 if (tmodel2 != null)
                 {
                     this.projects.ElementAt(0).tmodels.Add(tmodel2);

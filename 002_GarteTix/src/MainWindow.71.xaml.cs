@@ -704,7 +704,7 @@ namespace GarteTix {
                         // is at index var + 2. A variable is modeled only when it is checked and
                         // has more than 2 valid samples.
                         if (ns > 2 && cbItems.ElementAt(var + 2).IsChecked) {
-                            doc.WriteToDocument(docu, "Parameter: " + spc.const_name[var], newpage: true);
+                            doc.WriteToDocument(docu, "Parameter: " + spc.const_name[var], newsec: true);
                             doc.WriteToDocument(docu, "ns\tmin\tmax\n" + ns + "\t" + Min.ToString("#.000") + "\t" + Max.ToString("#.000"));
                             woutput = spc.const_name[var] + "\tpreparing";
                             if (verbosity == 1) {

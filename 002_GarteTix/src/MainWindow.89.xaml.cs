@@ -13,6 +13,7 @@ using OxyPlot.Series;
 using OxyPlot.Wpf;
 using MahApps.Metro.Controls;
 using MathNet.Numerics.LinearAlgebra;
+using System.Security.Cryptography;
 
 namespace GarteTix
 {

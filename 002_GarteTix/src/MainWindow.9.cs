@@ -368,7 +368,7 @@ namespace GarteTix
             if (this.Valmodels.Visibility == Visibility.Visible && this.Valmodels.ItemsSource == null)
             {
                 this.Valmodels.AutoGenerateColumns = false;
-                this.Valmodels.ItemsSource = this.project.modelsets;
+                this.Valmodels.ItemsSource = project.modelsets;
                 // handleSelection is cleared around UnselectAll so that the clearing does not run
                 // the selection logic. Each model grid is bound only once, while it is visible and
                 // still unbound.
@@ -379,7 +379,7 @@ namespace GarteTix
             if (this.ValPLSmodels.Visibility == Visibility.Visible && this.ValPLSmodels.ItemsSource == null)
             {
                 this.ValPLSmodels.AutoGenerateColumns = false;
-                this.ValPLSmodels.ItemsSource = this.project.plsmodels;
+                this.ValPLSmodels.ItemsSource = project.plsmodels;
                 handleSelection = false;
                 this.ValPLSmodels.UnselectAll();
                 handleSelection = true;
@@ -387,7 +387,7 @@ namespace GarteTix
             if (this.ValLOCALmodels.Visibility == Visibility.Visible && this.ValLOCALmodels.ItemsSource == null)
             {
                 this.ValLOCALmodels.AutoGenerateColumns = false;
-                this.ValLOCALmodels.ItemsSource = this.project.localmodels;
+                this.ValLOCALmodels.ItemsSource = project.localmodels;
                 handleSelection = false;
                 this.ValLOCALmodels.UnselectAll();
                 handleSelection = true;
@@ -395,7 +395,7 @@ namespace GarteTix
             if (this.ValSVMmodels.Visibility == Visibility.Visible && this.ValSVMmodels.ItemsSource == null)
             {
                 this.ValSVMmodels.AutoGenerateColumns = false;
-                this.ValSVMmodels.ItemsSource = this.project.svmmodels;
+                this.ValSVMmodels.ItemsSource = project.svmmodels;
                 handleSelection = false;
                 this.ValSVMmodels.UnselectAll();
                 handleSelection = true;
@@ -403,7 +403,7 @@ namespace GarteTix
             if (this.ValPCAmodels.Visibility == Visibility.Visible && this.ValPCAmodels.ItemsSource == null)
             {
                 this.ValPCAmodels.AutoGenerateColumns = false;
-                this.ValPCAmodels.ItemsSource = this.project.pcamodels;
+                this.ValPCAmodels.ItemsSource = project.pcamodels;
                 handleSelection = false;
                 this.ValPCAmodels.UnselectAll();
                 handleSelection = true;
@@ -411,7 +411,7 @@ namespace GarteTix
             if (this.ValMLRmodels.Visibility == Visibility.Visible && this.ValMLRmodels.ItemsSource == null)
             {
                 this.ValMLRmodels.AutoGenerateColumns = false;
-                this.ValMLRmodels.ItemsSource = this.project.mlrmodels;
+                this.ValMLRmodels.ItemsSource = project.mlrmodels;
                 handleSelection = false;
                 this.ValMLRmodels.UnselectAll();
                 handleSelection = true;

@@ -92,7 +92,7 @@ namespace GarteTix
             catch (Exception e)
             {
                 string outt = e.Message + "\n\n" + e.StackTrace.ToString();
-                this.WriteErrorLog(outt);
+                WriteErrorLog(outt);
             }
         }
 
@@ -211,7 +211,7 @@ namespace GarteTix
             catch (Exception ex)
             {
                 String ff = ex.Message + "\n\n" + ex.StackTrace.ToString();
-                this.WriteErrorLog(ff);
+                WriteErrorLog(ff);
                 this.OnWarning(ex.Message);
             }
 
@@ -403,7 +403,7 @@ namespace GarteTix
                     catch (Exception ex)
                     {
                         String ff = ex.Message + "\n\n" + ex.StackTrace.ToString();
-                        this.WriteErrorLog(ff);
+                        WriteErrorLog(ff);
                         MessageBox.Show("Calculation can not be interpreted properly.");
                     }
                 }
@@ -468,7 +468,7 @@ namespace GarteTix
                         catch (Exception ex)
                         {
                             String ff = ex.Message + "\n\n" + ex.StackTrace.ToString();
-                            this.WriteErrorLog(ff);
+                            WriteErrorLog(ff);
                             this.OnWarning(ex.Message);
                         }
                     }
@@ -545,7 +545,7 @@ namespace GarteTix
             catch (Exception e)
             {
                 string outt = e.Message + "\n\n" + e.StackTrace.ToString();
-                this.WriteErrorLog(outt);
+                WriteErrorLog(outt);
             }
         }
         // ***********************************************

@@ -203,36 +203,36 @@ namespace GarteTix
 					Accord.Statistics.Testing.FTest ftest = new Accord.Statistics.Testing.FTest(0.0, this.aktiveplsmodel.Factor, (double)(this.aktiveplsmodel.Ns - this.aktiveplsmodel.Factor), Accord.Statistics.Testing.TwoSampleHypothesis.FirstValueIsGreaterThanSecond);
 					// T2 limit = F · A(N²-1) / (N(N-A)). For example, A = 3 and N = 20 give 3·399
 					// / (20·17) ≈ 3.52 times the critical F.
-					this.T2limit = ftest.CriticalValue * (double)(this.aktiveplsmodel.Factor * (this.aktiveplsmodel.Ns * this.aktiveplsmodel.Ns - 1)) / (double)(this.aktiveplsmodel.Ns * (this.aktiveplsmodel.Ns - this.aktiveplsmodel.Factor));
+					T2limit = ftest.CriticalValue * (double)(this.aktiveplsmodel.Factor * (this.aktiveplsmodel.Ns * this.aktiveplsmodel.Ns - 1)) / (double)(this.aktiveplsmodel.Ns * (this.aktiveplsmodel.Ns - this.aktiveplsmodel.Factor));
 					switch (this.myCooklimit.SelectedIndex)
 					{
 						case 0:
-							this.CDlimit = 1.0;
+							CDlimit = 1.0;
 							break;
 						case 1:
-							this.CDlimit = 0.5;
+							CDlimit = 0.5;
 							break;
 						case 2:
 							// The 4/n rule depends on sample count. For example, 40 samples give a
 							// limit of 0.1.
-							this.CDlimit = 4.0 / (double)this.aktiveplsmodel.Ns;
+							CDlimit = 4.0 / (double)this.aktiveplsmodel.Ns;
 							break;
 					}
 					this.myPLSSampleList.Columns[6].CellStyle = this.newCellStyleGH("Hvalue");
 					this.myPLSSampleList.Columns[7].CellStyle = this.newCellStyleNH("nHvalue");
 					this.myPLSSampleList.Columns[9].CellStyle = this.newCellStyleT2("T2");
-					this.myPLSSampleList.Columns[12].CellStyle = this.newCellStyle("CD", this.CDlimit);
+					this.myPLSSampleList.Columns[12].CellStyle = this.newCellStyle("CD", CDlimit);
 					Style style = new Style(typeof(DataGridColumnHeader));
-					style.Setters.Add(new Setter(ToolTipService.ToolTipProperty, "gH limit: " + Math.Round(this.GHlimit, 1)));
+					style.Setters.Add(new Setter(ToolTipService.ToolTipProperty, "gH limit: " + Math.Round(GHlimit, 1)));
 					this.myPLSSampleList.Columns[6].HeaderStyle = style;
 					Style style2 = new Style(typeof(DataGridColumnHeader));
-					style2.Setters.Add(new Setter(ToolTipService.ToolTipProperty, "nH limit: " + Math.Round(this.NHlimit, 1)));
+					style2.Setters.Add(new Setter(ToolTipService.ToolTipProperty, "nH limit: " + Math.Round(NHlimit, 1)));
 					this.myPLSSampleList.Columns[7].HeaderStyle = style2;
 					Style style3 = new Style(typeof(DataGridColumnHeader));
 					style3.Setters.Add(new Setter(ToolTipService.ToolTipProperty, string.Concat(new string[]
 					{
 						"Hotelling's T2\r\nlimit: ",
-						Math.Round(this.T2limit, 2).ToString(),
+						Math.Round(T2limit, 2).ToString(),
 						"\r\nF test: with df1: ",
 						this.aktiveplsmodel.Factor.ToString(),
 						" and df2 ",
@@ -245,7 +245,7 @@ namespace GarteTix
 					})));
 					this.myPLSSampleList.Columns[9].HeaderStyle = style3;
 					Style style4 = new Style(typeof(DataGridColumnHeader));
-					style4.Setters.Add(new Setter(ToolTipService.ToolTipProperty, "Cook's distance\r\nlimit: " + Math.Round(this.CDlimit, 2).ToString()));
+					style4.Setters.Add(new Setter(ToolTipService.ToolTipProperty, "Cook's distance\r\nlimit: " + Math.Round(CDlimit, 2).ToString()));
 					this.myPLSSampleList.Columns[12].HeaderStyle = style4;
 					this.myPLSSampleList.AutoGenerateColumns = false;
 					this.myPLSSampleList.ItemsSource = this.newPCASamples;
@@ -478,7 +478,7 @@ namespace GarteTix
 								Values3D[m] = this.aktiveplsmodel.samples.ElementAt(m).Lab;
 								// Marks samples whose stored Hvalue exceeds the gH limit, for
 								// highlighting in the 3D view.
-								bool flag25 = this.aktiveplsmodel.samples.ElementAt(m).Hvalue > this.GHlimit;
+								bool flag25 = this.aktiveplsmodel.samples.ElementAt(m).Hvalue > GHlimit;
 								if (flag25) Select3D[m] = 1;
 							}
 						}
@@ -589,7 +589,7 @@ namespace GarteTix
 																this.PLScanvas3D.Points = null;
 																this.PLScanvas3D.Values = null;
 																this.PLScanvas3D.Select = null;
-																this.PLScanvas3D.SphereSize = 0.0225 * this.ppsize;
+																this.PLScanvas3D.SphereSize = 0.0225 * ppsize;
 																this.PLScanvas3D.Points = Points3D;
 																this.PLScanvas3D.Values = Values3D;
 																this.PLScanvas3D.Select = Select3D;

@@ -588,6 +588,28 @@ namespace GarteTix
         }
 
         /// <summary>
+        /// Pearson correlation coefficient of two series of the same length (scores against a
+        /// wavelength column or against lab values, for CorrelNw and CorrelLab of a factor).
+        /// </summary>
+        private double Correlation1(double[] values1, double[] values2)
+        {
+            int n = values1.Length;
+            double sum1 = 0, sumSqr1 = 0, sum2 = 0, sumSqr2 = 0, sumProd = 0;
+            for (int i = 0; i < n; i++)
+            {
+                sum1 += values1[i];
+                sumSqr1 += values1[i] * values1[i];
+                sum2 += values2[i];
+                sumSqr2 += values2[i] * values2[i];
+                sumProd += values1[i] * values2[i];
+            }
+            double std1 = Math.Sqrt(sumSqr1 / n - sum1 * sum1 / n / n);
+            double std2 = Math.Sqrt(sumSqr2 / n - sum2 * sum2 / n / n);
+            double cov = sumProd / n - sum1 * sum2 / n / n;
+            return cov / std1 / std2;
+        }
+
+        /// <summary>
         /// 2D correlation map: cell [i, j] is the correlation, across all samples (rows), of column
         /// i of spect1 with column j of spect2, for the first nw1 and nw2 columns.
         /// </summary>

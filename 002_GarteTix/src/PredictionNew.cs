@@ -12,15 +12,6 @@ namespace GarteTix
 {
     public partial class PredictionNew
     {
-        // Calibration parameters
-
-        // Standard spectrum parameters
-
-        // EQA parameters
-
-
-        // Spectral unit
-
         /// <summary>
         /// Sizes the per-model standard arrays to i slots. wi is recreated here, so any earlier
         /// increments are discarded.

@@ -114,7 +114,7 @@ namespace GarteTix
                     { tspect[i1,i3] = tspect1c[i1,i2*(skipF)]; i3++; }
                     }
                     
-                    PaintOnCanvas((Canvas)this.FindName("myMLRSpectraPlot"),
+                    PaintOnCanvas((OxyPlot.Wpf.PlotView)this.FindName("myMLRSpectraPlot"),
                         nss,nws1,(float)spc.sw, (float)spc.ew);
                     //To prevent slider's redefinition that messes everything up
                     if (nmMLRc1.ActualWidth > 95) myMLRSlider.Width = nmMLRc1.ActualWidth - 95;
@@ -183,7 +183,7 @@ namespace GarteTix
                     for (int i2 = 0; i2 < nws1; i2++) 
                     { tspect[i1,i3] = tspect1c[i1,i2*(kappaF)]; i3++; }
                     }
-                    PaintOnCanvas((Canvas)this.FindName("myPCASpectraPlot"),
+                    PaintOnCanvas((OxyPlot.Wpf.PlotView)this.FindName("myPCASpectraPlot"),
                         nss,nws1,(float)spc.sw, (float)spc.ew);
                     //To prevent slider's redefinition that messes everything up
                     if (nmPCAc1.ActualWidth > 95) myPCASlider.Width = nmPCAc1.ActualWidth - 95;
@@ -328,7 +328,7 @@ namespace GarteTix
                     for (int i2 = 0; i2 < nws1; i2++) 
                     { tspect[i1,i3] = tspect1[i1,i2*(skipF)]; i3++; }
                     }
-                    PaintOnCanvas((Canvas)this.FindName("myPLSSpectraPlot"),
+                    PaintOnCanvas((OxyPlot.Wpf.PlotView)this.FindName("myPLSSpectraPlot"),
                         DXS,nws1,(float)spc.sw, (float)spc.ew);
                     //To prevent slider's redefinition that messes everything up
                     if (nmPLSc1.ActualWidth > 95) myPLSSlider.Width = nmPLSc1.ActualWidth - 95;
@@ -373,7 +373,7 @@ namespace GarteTix
                     for (int i2 = 0; i2 < nws1; i2++) 
                     { tspect[i1,i3] = tspect1b[i1,i2*(skipF)]; i3++; }
                     }
-					PaintOnCanvas((Canvas)this.FindName("myLOCALSpectraPlot"),
+					PaintOnCanvas((OxyPlot.Wpf.PlotView)this.FindName("myLOCALSpectraPlot"),
 						nss,nws1, (float)spc.sw, (float)spc.ew);
                     //To prevent slider's redefinition that messes everything up
                     if (nmLOCALc1.ActualWidth > 95) myLOCALSlider.Width = nmLOCALc1.ActualWidth - 95;
@@ -416,7 +416,7 @@ namespace GarteTix
                     for (int i2 = 0; i2 < nws1; i2++) 
                     { tspect[i1,i3] = tspect1c[i1,i2*(skipF)]; i3++; }
                     }
-					PaintOnCanvas((Canvas)this.FindName("mySVMSpectraPlot"),
+					PaintOnCanvas((OxyPlot.Wpf.PlotView)this.FindName("mySVMSpectraPlot"),
 						nss,nws1, (float)spc.sw, (float)spc.ew);
                     //To prevent slider's redefinition that messes everything up
                     if (nmSVMc1.ActualWidth > 95) mySVMSlider.Width = nmSVMc1.ActualWidth - 95;
@@ -458,7 +458,7 @@ namespace GarteTix
                     for (int i2 = 0; i2 < nws1; i2++) 
                     { tspect[i1,i3] = tspect1c[i1,i2*(skipF)]; i3++; }
                     }
-					PaintOnCanvas((Canvas)this.FindName("myANNSpectraPlot"),
+					PaintOnCanvas((OxyPlot.Wpf.PlotView)this.FindName("myANNSpectraPlot"),
 						nss,nws1, (float)spc.sw, (float)spc.ew);
                     //To prevent slider's redefinition that messes everything up
                     if (nmANNc1.ActualWidth > 95) myANNSlider.Width = nmANNc1.ActualWidth - 95;
@@ -598,7 +598,7 @@ namespace GarteTix
                     for (int i2 = 0; i2 < nws1; i2++) 
                     { tspect[i1,i3] = tspect1[i1,i2*(skipF)]; i3++; }
                     }
-                    PaintOnCanvas((Canvas)this.FindName("myDASpectraPlot"),
+                    PaintOnCanvas((OxyPlot.Wpf.PlotView)this.FindName("myDASpectraPlot"),
                         DXS,nws1,(float)spc.sw, (float)spc.ew);
                     //To prevent slider's redefinition that messes everything up
                     if (nmDAc1.ActualWidth > 95) myDASlider.Width = nmDAc1.ActualWidth - 95;

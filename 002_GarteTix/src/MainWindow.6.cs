@@ -445,11 +445,11 @@ namespace GarteTix
                 tmodel.Sw = (float)this.mdl.sws;
                 tmodel.Ew = (float)this.mdl.ews;
                 tmodel.Nw = this.mdl.nws;
-                tmodel.Dc = (double)this.mdl.nws1;
+                tmodel.Dc = (int)this.mdl.nws1;
                 tmodel.Sn = this.mdl.sns;
                 tmodel.Mn = this.mdl.mns;
                 tmodel.Group = this.mdl.sns;
-                tmodel.Dc = (double)this.mdl.nws1;
+                tmodel.Dc = (int)this.mdl.nws1;
                 tmodel.Position = this.tmodels.Count + 1;
                 tmodel.Name = shortName.Replace(".std", "") + " " + this.mdl.sns + " to " + this.mdl.mns;
                 tmodel.Ns = 1;

@@ -13,7 +13,6 @@ using System.Runtime.CompilerServices;
 using MathNet.Numerics;
 using OxyPlot;
 using Brushes = System.Windows.Media.Brushes;
-using Arc = Alligator.Arc;
 using PlotDLL;
 using Accord.Math;
 using RDotNet;
@@ -34,7 +33,7 @@ using MathNet.Numerics.Random;
 using MathNet.Numerics.LinearAlgebra.Double.Solvers;
 using System.ComponentModel.Design.Serialization;
 using Renci.SshNet;
-using PdfSharp.Drawing;
+using PdfSharpCore.Drawing;
 
 
 namespace GarteTix

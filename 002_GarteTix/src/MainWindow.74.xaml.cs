@@ -15,7 +15,6 @@ using Microsoft.Win32;
 using ClosedXML.Excel;
 using System.Windows.Controls;
 using System.Windows.Media.Media3D;
-using GarteTix.com.helixtoolkit;
 using System.Windows.Media;
 using RDotNet;
 using OxyPlot.Wpf;
@@ -24,21 +23,18 @@ using Renci.SshNet;
 using System.Net.NetworkInformation;
 using System.Net.Mail;
 using System.Data.SQLite;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Tables;
-using MigraDoc.Rendering;
-using PdfSharp.Pdf;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.Tables;
+using MigraDocCore.Rendering;
+using PdfSharpCore.Pdf;
 using Newtonsoft.Json.Linq;
 using Accord.Neuro;
 using Accord.Math.Comparers;
-using GarteTix.Controls;
 using HelixToolkit.Wpf;
 using OxyPlot.Series;
 using OxyPlot;
 using OxyPlot.Axes;
-using AxesLayout;
 using System.Speech.Synthesis;
-using Alligator.Properties;
 
 namespace GarteTix
 {

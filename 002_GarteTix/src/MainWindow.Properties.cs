@@ -1,10 +1,7 @@
-using PdfSharp.Pdf;
+using PdfSharpCore.Pdf;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
-using Alligator.CalibrationResults;
-using Alligator.AttributeExtensions;
-using Alligator.TypeExtensions;
 
 namespace GarteTix
 {

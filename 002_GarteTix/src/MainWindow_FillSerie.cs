@@ -19,12 +19,11 @@ using System.Data.Odbc;
 using HelixToolkit.Wpf;
 using System.Numerics;
 using Newtonsoft.Json.Linq;
-using GarteTix.mytools;
 using Accord.Math;
 using Microsoft.Scripting;
-using PdfSharp;
-using PdfSharp.Drawing;
-using PdfSharp.Pdf;
+using PdfSharpCore;
+using PdfSharpCore.Drawing;
+using PdfSharpCore.Pdf;
 
 namespace GarteTix
 {

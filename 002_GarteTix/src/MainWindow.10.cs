@@ -667,7 +667,7 @@ namespace GarteTix
                                 sw_line += "\n7 " + stopWatch.Elapsed.TotalMilliseconds;
                                 Parallel.For(0, groups, cv, gg => { //model CV
                                     pcv.Run(factorsused, groups, allsamples, cvsamples, this,
-                                        eqa_nw, mode, verbosity, verserie, stopWatch,
+                                        eqa_nw, mode, verbosity, tserie, stopWatch,
                                         transfer, defaults, logger, gg,
                                         results, CV_predictions, stopped, Bs,
                                         spc.nc, nw, wns
@@ -1685,9 +1685,9 @@ namespace GarteTix
                                 cv.MaxDegreeOfParallelism = 1;
                             Parallel.For(0, factorsused, cv, fa => { //model CV
                                 modelTerms(factorsused, allsamples, cv, inputs_orig, outputs_orig,
-                                    verserie, inputs, scores, sssum, weights, loadings, outputs, spec_mean, lab_mean,
+                                    tserie, inputs, scores, sssum, weights, loadings, outputs, spec_mean, lab_mean,
                                     fa, spc, eqa_nw, plsh, sd,
-                                    defaults, max, min, factors_choosen, min, rserie, inputsr, PLSRfactor, communicator);
+                                    defaults, max, min, factors_choosen, min, rserie, inputsr, PLSRfactor, newPLSModel);
                             });
 
                         }

@@ -944,7 +944,7 @@ namespace GarteTix
             myPreListBtn.Content = "Compress";
         }
 
-        private void OnSerieUncertaintyCalculation(object sender, Parameter e)
+        private void OnSerieUncertaintyCalculation(object sender, System.ComponentModel.DoWorkEventArgs e)
         {
             LORVAREN_Res.UncertaintyRes res = new LORVAREN_Res.UncertaintyRes();
             var index = myProjectSeries.SelectedIndex;

@@ -1,0 +1,459 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+using MahApps.Metro.Controls;
+
+namespace GarteTix
+{
+    /// <summary>
+    /// MainWindow members that fragments call or read but that no fragment declared (orphan
+    /// names of the calibration, subset selection and preparation views).
+    /// </summary>
+    public partial class MainWindow : MetroWindow
+    {
+        /// <summary>
+        /// Handed on to each cross-validation group of the PLS calibration (PrepareCVClass.Run),
+        /// which does not need them; nothing in the program sets them.
+        /// </summary>
+        private object transfer, logger;
+
+        /// <summary>
+        /// Pearson correlation coefficient of two series of the same length (factor scores against
+        /// a wavelength or against a constituent).
+        /// </summary>
+        internal double Correlation1(double[] x, double[] y)
+        {
+            if (x.Length != y.Length)
+                throw new ArgumentException("values must be the same length");
+            int n = x.Length;
+            double mx = 0, my = 0;
+            for (int i = 0; i < n; i++)
+            {
+                mx += x[i];
+                my += y[i];
+            }
+            mx /= n;
+            my /= n;
+            double sxy = 0, sxx = 0, syy = 0;
+            for (int i = 0; i < n; i++)
+            {
+                sxy += (x[i] - mx) * (y[i] - my);
+                sxx += (x[i] - mx) * (x[i] - mx);
+                syy += (y[i] - my) * (y[i] - my);
+            }
+            return sxy / Math.Sqrt(sxx * syy);
+        }
+
+        /// <summary>
+        /// Statistics of factor fa of a PLS calibration fitted with PLShome (every mode but the
+        /// Accord ones), run in parallel over the factors by workerPLS_DoWork. Does what the
+        /// inline Accord branch does for one factor, as far as the arguments reach: fit error,
+        /// repeatability error, coefficients, scores, sample leverages and neighbour distances,
+        /// correlations and the X residual; the factor goes into newPLSModel.factors in factor
+        /// order. Cross-validation and test-set figures are not among the arguments and stay 0.
+        /// inputs holds the X residuals left by the score deflation; inputs_orig the centred
+        /// calibration spectra, outputs_orig the centred reference values.
+        /// </summary>
+        private void modelTerms(int factorsused, int allsamples, ParallelOptions cv, double[][] inputs_orig, double[][] outputs_orig,
+            Serie verserie, double[][] inputs, double[][] scores, double[] sssum, double[][] weights, double[][] loadings,
+            double[][] outputs, double[] spec_mean, double lab_mean, int fa, Spectra spc, int eqa_nw, PLShome plsh, double sd,
+            List<Defaults> defaults, float max, float min, int factors_choosen, float min2, Serie rserie, double[][] inputsr,
+            double PLSRfactor, PLSModel newPLSModel)
+        {
+            int n = inputs_orig.GetLength(0);
+            int nw = plsh.NumberOfInputs;
+            PLSFactor plsfac = new PLSFactor();
+            plsfac.Fac = fa + 1;
+            plsfac.Selected = fa == factors_choosen;
+
+            double[][] predicted_outputs = plsh.Transform(inputs_orig, fa);
+            double SEC1 = 0;
+            for (int i = 0; i < n; i++)
+                SEC1 += (outputs_orig[i][0] - predicted_outputs[i][0]) * (outputs_orig[i][0] - predicted_outputs[i][0]);
+            SEC1 /= n;
+            // SEC with n−fa−2 degrees of freedom, as in the inline branch.
+            plsfac.Sec = (float)Math.Round(Math.Sqrt(SEC1 * n / (n - fa - 2)), 3);
+            plsfac.R2c = (float)Math.Round(Math.Max(0, 1 - plsfac.Sec / (float)sd * plsfac.Sec / (float)sd), 3);
+
+            double repc = 0;
+            if (rserie != null)
+            {
+                double[][] predReps = plsh.Transform(inputsr, fa);
+                for (int i = 0; i < inputsr.GetLength(0); i++) repc += predReps[i][0] * predReps[i][0];
+                repc = Math.Sqrt(repc / inputsr.GetLength(0));
+            }
+            plsfac.Rep = (float)Math.Round(repc, 3);
+
+            double[] wavem = new double[nw];
+            double[] loadm = new double[nw];
+            float[] wavoc = new float[nw];
+            double predictions = 0;
+            for (int j = 0; j < nw; j++)
+            {
+                wavem[j] = plsh.Weights[j, fa];
+                loadm[j] = plsh.Loadings[j, fa];
+                wavoc[j] = (float)plsh.bs[fa, j];
+                predictions += spec_mean[j] * plsh.bs[fa, j];
+            }
+            plsfac.Weights = wavem;
+            plsfac.Loadings = loadm;
+            plsfac.B = wavoc;
+            // The model works on centred data, so the intercept is the reference mean minus the
+            // coefficients applied to the spectral means.
+            plsfac.B0 = (float)(lab_mean - predictions);
+            plsfac.PLSSS = sssum[fa];
+            double[] sc1 = new double[n];
+            for (int i = 0; i < n; i++) sc1[i] = scores[i][fa];
+            plsfac.Scores = sc1;
+
+            double HT2 = 0;
+            for (int i = 0; i < n; i++)
+            {
+                double nH = 0;
+                for (int j = 0; j < fa + 1; j++) nH += scores[i][j] * scores[i][j] / sssum[j];
+                PCASample sample = new PCASample();
+                PCASample modelsample = newPLSModel.samples.ElementAt(i);
+                sample.Name = modelsample.Name;
+                sample.Id = modelsample.Id;
+                sample.DateTime = modelsample.DateTime;
+                sample.Labs = modelsample.Labs;
+                sample.Constituents = modelsample.Constituents;
+                sample.Position = modelsample.Position;
+                sample.origPosition = modelsample.origPosition;
+                sample.Pre = predicted_outputs[i][0] + lab_mean;
+                sample.Lab = outputs_orig[i][0] + lab_mean;
+                sample.Hvalue = nH / (fa + 1);
+                sample.T2 = nH;
+                sample.L = nH / (n - 1) + (float)1 / n;
+                // The neighbour distance is O(n²) per factor, so it is computed only when bit 2
+                // of DisplayOutlier asks for it.
+                if (defaults[0].DisplayOutlier % 4 >= 2)
+                {
+                    double min3 = 100000;
+                    for (int l = 0; l < n; l++)
+                    {
+                        if (l == i) continue;
+                        double d = 0;
+                        for (int j = 0; j < fa + 1; j++) d += (scores[i][j] - scores[l][j]) * (scores[i][j] - scores[l][j]) / sssum[j];
+                        d = d / (fa + 1);
+                        if (d < min3) min3 = d;
+                    }
+                    sample.nHvalue = min3;
+                    HT2 += min3;
+                }
+                plsfac.samples.Add(sample);
+            }
+            plsfac.Mean_nH = Math.Sqrt(HT2 / n);
+
+            for (int i = 0; i < inputs[0].Length; i++)
+            {
+                double[] t = new double[n];
+                for (int j = 0; j < n; j++) t[j] = inputs[j][i];
+                plsfac.CorrelNw[i] = Correlation1(sc1, t);
+            }
+            for (int l = 0; l < spc.nc; l++)
+            {
+                List<double> sc = new List<double>();
+                List<double> lab = new List<double>();
+                for (int i = 0; i < n; i++)
+                {
+                    double[] labs = newPLSModel.samples.ElementAt(i).Labs;
+                    if (labs != null && Math.Abs(labs[l] - miss) > 0.001)
+                    {
+                        sc.Add(sc1[i]);
+                        lab.Add(labs[l]);
+                    }
+                }
+                if (sc.Count > 1) plsfac.CorrelLab[l] = Correlation1(sc.ToArray(), lab.ToArray());
+            }
+
+            // X residual after fa+1 factors; −1 when there are not more variables than factors.
+            double predictionserror = 0;
+            for (int i = 0; i < n; i++)
+            {
+                for (int j = 0; j < inputs_orig[0].Length; j++)
+                {
+                    double reg = 0;
+                    for (int l = 0; l < fa + 1; l++) reg += scores[i][l] * loadings[l][j];
+                    predictionserror += (inputs_orig[i][j] - reg) * (inputs_orig[i][j] - reg);
+                }
+            }
+            if (inputs_orig[0].Length - (fa + 1) > 0)
+                plsfac.RMSEPX = (float)Math.Sqrt(predictionserror / (n * (inputs_orig[0].Length - (fa + 1))));
+            else plsfac.RMSEPX = -1;
+
+            // The factors finish in any order; each goes in before the first one with a higher
+            // number, so the list is in factor order as the caller reads it.
+            lock (newPLSModel)
+            {
+                int pos = 0;
+                while (pos < newPLSModel.factors.Count && newPLSModel.factors[pos].Fac < plsfac.Fac) pos++;
+                newPLSModel.factors.Insert(pos, plsfac);
+            }
+        }
+
+        /// <summary>
+        /// Returns from the ANN model output view to the input view and drops the models of the
+        /// last run, like the other model kinds.
+        /// </summary>
+        private void OnNewANNModelBack(object sender, RoutedEventArgs e)
+        {
+            ClearScreen();
+            myNewANNModelData.ItemsSource = null;
+            // Items can only be cleared once ItemsSource is null.
+            myNewANNModelData.Items.Clear();
+            myNewANNModelData.Items.Refresh();
+            myNewANNModelGrid.Visibility = Visibility.Hidden;
+            myNewANNModelInputGrid.Visibility = Visibility.Visible;
+            myModelOutputLeft.Visibility = Visibility.Hidden;
+            myModelingLeft.Visibility = Visibility.Visible;
+            newANNModels = new ObservableCollection<ANNModel>();
+        }
+
+        /// <summary>
+        /// Developer shortcut (Ctrl+T while MELSATIX is set). No code of the program says what it
+        /// ran, so it does nothing.
+        /// </summary>
+        private void OnTest(object sender, RoutedEventArgs e)
+        {
+        }
+
+        /// <summary>
+        /// Kennard-Stone subset selection on the PLS model chosen in myNewPLSModelData: the two
+        /// samples farthest apart in the scaled score space are taken first, then again and again
+        /// the sample whose distance to the nearest taken sample is largest, until sssPLSNo2
+        /// samples are taken. List, plot and the new "Selected" serie are built on completion,
+        /// as for the other selection rules.
+        /// </summary>
+        private void OnPLSSelectSubSetRunKS(object sender, RoutedEventArgs e)
+        {
+            WaitGrid.Visibility = Visibility.Visible;
+            giftext.Text = "Processing request ...";
+            if (myNewPLSModelData.SelectedIndex < 0)
+            {
+                WaitGrid.Visibility = Visibility.Hidden;
+                return;
+            }
+            int currentRowIndex = myNewPLSModelData.SelectedIndex;
+            PLSModel model = newPLSModels.ElementAt(currentRowIndex);
+            string sourceSerie = "";
+            string sourceGroup = "";
+            if (aktiveserie != null)
+            {
+                sourceSerie = aktiveserie.Name;
+                sourceGroup = aktiveserie.Group;
+            }
+            List<PCASample> liste = new List<PCASample>();
+            for (int i = 0; i < model.Ns; i++)
+            {
+                PCASample cr = new PCASample();
+                cr.Position = i + 1;
+                double q = 0;
+                for (int j = 0; j < model.Factor; j++)
+                    q += model.factors.ElementAt(j).Scores.ElementAt(i) * model.factors.ElementAt(j).Scores.ElementAt(i) / model.factors.ElementAt(j).PLSSS;
+                cr.Hvalue = q / model.Factor;
+                cr.T2 = q;
+                cr.Diff = model.samples.ElementAt(i).Lab - model.factors.ElementAt(model.Factor - 1).samples.ElementAt(i).Pre;
+                cr.L = q / (model.Ns - 1) + 1f / model.Ns;
+                cr.Name = model.samples.ElementAt(i).Name;
+                cr.Lab = model.samples.ElementAt(i).Lab;
+                cr.Labs = model.samples.ElementAt(i).Labs;
+                cr.Constituents = model.samples.ElementAt(i).Constituents;
+                cr.Id = model.samples.ElementAt(i).Id;
+                cr.DateTime = model.samples.ElementAt(i).DateTime;
+                cr.origPosition = model.samples.ElementAt(i).origPosition;
+                cr.Select = false;
+                liste.Add(cr);
+            }
+            ObservableCollection<PCASample> PLSSamples = new ObservableCollection<PCASample>();
+            // Control values are read here on the UI thread; the worker only uses these copies.
+            int wanted = (int)sssPLSNo2.Value;
+            int lno = (int)myNMPLS2Dleftn.Value;
+            int bno = (int)myNMPLS2Dbelown.Value;
+
+            var worker = new BackgroundWorker();
+            worker.DoWork += (o, args1) =>
+            {
+                int ns = liste.Count;
+                double[][] dist = new double[ns][];
+                for (int i = 0; i < ns; i++)
+                {
+                    PCASample p = liste[i];
+                    p.t = 0;
+                    p.X = (float)(model.factors.ElementAt(bno - 1).Scores.ElementAt(i) / Math.Sqrt(model.factors.ElementAt(bno - 1).PLSSS));
+                    p.Y = (float)(model.factors.ElementAt(lno - 1).Scores.ElementAt(i) / Math.Sqrt(model.factors.ElementAt(lno - 1).PLSSS));
+                    dist[i] = new double[ns];
+                    for (int j = 0; j < ns; j++)
+                    {
+                        double q = 0;
+                        for (int k = 0; k < model.Factor; k++)
+                        {
+                            double d = model.factors.ElementAt(k).Scores.ElementAt(i) - model.factors.ElementAt(k).Scores.ElementAt(j);
+                            q += d * d / model.factors.ElementAt(k).PLSSS;
+                        }
+                        dist[i][j] = q / model.Factor;
+                    }
+                    PLSSamples.Add(p);
+                }
+                if (ns == 0 || wanted < 1) return;
+                // the farthest pair
+                int first = 0, second = 0;
+                for (int i = 0; i < ns; i++)
+                    for (int j = i + 1; j < ns; j++)
+                        if (dist[i][j] > dist[first][second]) { first = i; second = j; }
+                int taken = 0;
+                foreach (int i in new[] { first, second })
+                {
+                    if (taken >= wanted || liste[i].Select) continue;
+                    liste[i].Select = true;
+                    liste[i].t = 2;
+                    taken++;
+                }
+                while (taken < wanted && taken < ns)
+                {
+                    int best = -1;
+                    double bestdist = -1;
+                    for (int i = 0; i < ns; i++)
+                    {
+                        if (liste[i].Select) continue;
+                        double nearest = double.MaxValue;
+                        for (int j = 0; j < ns; j++)
+                            if (liste[j].Select && dist[i][j] < nearest) nearest = dist[i][j];
+                        if (nearest > bestdist) { bestdist = nearest; best = i; }
+                    }
+                    liste[best].Select = true;
+                    liste[best].t = 2;
+                    taken++;
+                }
+            };
+            worker.RunWorkerCompleted += (o, args1) =>
+            {
+                myNewPLSModelList.UnselectAll();
+                myNewPLSModelList.AutoGenerateColumns = false;
+                myNewPLSModelList.ItemsSource = PLSSamples;
+                liste = liste.OrderBy(p => p.origPosition).ToList();
+                selected = new Serie();
+                selected.Name = "Selected";
+                selected.Description = "selected from " + sourceSerie;
+                selected.Group = sourceGroup;
+                selected.Mn = spc.mn;
+                selected.Nw = spc.nw;
+                selected.Sw = spc.sw;
+                selected.Ew = spc.ew;
+                selected.Created = DateTime.Now;
+                MainWindow.wnw = spc.nw;
+                MainWindow.wnc = spc.nc;
+                for (int i = 0; i < spc.nc; i++)
+                {
+                    if (aktiveserie != null) selected.constituents.Add(aktiveserie.constituents[i]);
+                    else selected.constituents.Add(new Constituent(i, spc.const_name[i], "%", true, false));
+                }
+                for (int i = 0; i < spc.ns; i++)
+                {
+                    for (int j = 0; j < model.Ns; j++)
+                    {
+                        if (liste.ElementAt(j).origPosition == i + 1 && liste.ElementAt(j).Select)
+                        {
+                            Sample cr = new Sample();
+                            cr.Position = selected.Ns + 1;
+                            cr.Name = spc.l_samplename[i];
+                            cr.Id = spc.l_sampleid[i];
+                            cr.Code = spc.l_pcode[i].ToString() ?? "";
+                            cr.Datetime = FromUnixTime(spc.ll_dates[i]);
+                            for (int k = 0; k < spc.nc; k++) cr.Lab[k] = spc.l_lab[i, k];
+                            for (int l = 0; l < spc.nw; l++) cr.Spect[l] = spc.l_spect[i, l];
+                            selected.samples.Add(cr);
+                        }
+                    }
+                }
+                D2Kind = 4;
+                Paint2DOnCanvas(myNMPLS2D, PLSSamples);
+                myNewPLSModelList.Focus();
+                PLSstat.Text = "Samples \nin model: " + PLSSamples.Count + "\nin subset: " + selected.Ns;
+                wait = false;
+                WaitGrid.Visibility = Visibility.Hidden;
+            };
+            worker.RunWorkerAsync();
+        }
+
+        /// <summary>
+        /// Repetition counts for the uncertainty evaluation (OnSerieUncertaintyCalculation): the
+        /// default, the one taken from the sample set (also used as the set's index there) and
+        /// the one from the settings. Nothing in the program sets them yet.
+        /// </summary>
+        private int nreps, serieurlowernum, settingsurlowernum;
+
+        /// <summary>Settings of the uncertainty evaluation; neigens is the number of eigenvectors.</summary>
+        private sealed class UncertaintySettings
+        {
+            public int neigens;
+        }
+
+        private readonly UncertaintySettings slp = new UncertaintySettings();
+
+        /// <summary>
+        /// Fills e.Result with the uncertainty result of serie for the results window. The result
+        /// type carries no values (see UncertaintyRes), so nothing is computed from the arguments.
+        /// </summary>
+        private void OnStdDetermination(Serie serie, int nreps, int neigens, bool simulation, double[] sizegrid, int nc, DoWorkEventArgs e)
+        {
+            e.Result = new LORVAREN_Res.UncertaintyRes();
+        }
+
+        /// <summary>View mode of the preparation tab that OnSerieResiduals sets (0: residuals).</summary>
+        private int predictionview;
+
+        /// <summary>
+        /// The preparation tab can show a preview only for an active sample set; without one
+        /// OnSerieResiduals collapses its panels.
+        /// </summary>
+        private bool OnPredictionView()
+        {
+            return aktiveserie != null;
+        }
+
+        /// <summary>
+        /// Called when the preparation method (myPreMethod) is set. No code of the program shows
+        /// what depends on the method, so nothing changes.
+        /// </summary>
+        private void OnPreMethodChanged()
+        {
+        }
+
+        /// <summary>
+        /// Whether the PCA of the preparation view is to be saved. Nothing reads the request.
+        /// </summary>
+        private void OnNoSavePCARequested(bool save)
+        {
+        }
+
+        /// <summary>PCA part of the preparation view; hide() collapses it.</summary>
+        private sealed class PreparationPCA
+        {
+            private readonly MainWindow window;
+
+            public PreparationPCA(MainWindow window)
+            {
+                this.window = window;
+            }
+
+            public void hide()
+            {
+                window.mySummary.Visibility = Visibility.Hidden;
+            }
+        }
+
+        private PreparationPCA pca => new PreparationPCA(this);
+
+        /// <summary>Lists the project's sample sets in the series list of the view.</summary>
+        private void OnPreLoadSeries()
+        {
+            Valseries.AutoGenerateColumns = false;
+            Valseries.ItemsSource = project.series;
+        }
+    }
+}

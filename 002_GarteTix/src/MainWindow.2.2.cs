@@ -15,6 +15,7 @@ namespace GarteTix
         private void pls_cv_group(int numb, object sender, DoWorkEventArgs e)
         {
             int k = numb;
+            double[,] results = wresults;
             int count2 = 0;
             int count3 = 0;
             llist = new List<string[]>();
@@ -170,7 +171,7 @@ namespace GarteTix
                         string sec = Math.Round(Math.Sqrt(new SquareLoss(outputs3).Loss(regression.Transform(inputs3))), decimals).ToString("N" + decimals);
                         string secv = Math.Round(Math.Sqrt(loss), decimals).ToString("N" + decimals);
                         string pass = outl < OutlierPasses ? "\t" + (outl + 1) + "/" + OutlierPasses + " \t" : "\tfinal \t";
-                        message1 = spek.const_name[ii] + pass + (k + 1) + "/" + groups + "\t" + (f + 1) + "\t" + count2 + " \t" + sec + "\t" + secv + " \t" + Math.Round(r2[0], 3).ToString("N3");
+                        message1 = spc.const_name[ii] + pass + (k + 1) + "/" + groups + "\t" + (f + 1) + "\t" + count2 + " \t" + sec + "\t" + secv + " \t" + Math.Round(r2[0], 3).ToString("N3");
 
                         woutput = message1;
                         if (!para.bvs)
@@ -217,9 +218,9 @@ namespace GarteTix
                             string sec = Math.Round(Math.Sqrt(new SquareLoss(outputs3).Loss(plsh0.Transform(inputs3, vv))), decimals).ToString("N" + decimals);
                             string secv = Math.Round(Math.Sqrt(loss), decimals).ToString("N" + decimals);
                             if (outl < OutlierPasses)
-                                message1 = spek.const_name[ii] + "\t" + (outl + 1) + "/" + OutlierPasses + " \t" + (k + 1) + "/" + groups + "\t" + (vv + 1) + "\t" + count2 + " \t" + sec + "\t" + secv + " \t" + Math.Round(r2[0], decimals).ToString("N3");
+                                message1 = spc.const_name[ii] + "\t" + (outl + 1) + "/" + OutlierPasses + " \t" + (k + 1) + "/" + groups + "\t" + (vv + 1) + "\t" + count2 + " \t" + sec + "\t" + secv + " \t" + Math.Round(r2[0], decimals).ToString("N3");
                             else
-                                message1 = spek.const_name[ii] + "\tfinal \t" + (k + 1) + "/" + groups + "\t" + (vv + 1) + "\t" + count2 + " \t" + sec + "\t" + secv + " \t" + Math.Round(r2[0], 3).ToString("N3");
+                                message1 = spc.const_name[ii] + "\tfinal \t" + (k + 1) + "/" + groups + "\t" + (vv + 1) + "\t" + count2 + " \t" + sec + "\t" + secv + " \t" + Math.Round(r2[0], 3).ToString("N3");
 
                             woutput = message1;
                             if (!para.bvs)

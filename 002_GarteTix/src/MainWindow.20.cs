@@ -76,10 +76,10 @@ namespace GarteTix
                     MainWindow.stop = false;
                     // These handlers are added again on every pass of the loop on the same
                     // BackgroundWorker, so each pass adds another subscription to each event.
-                    bw.DoWork += new DoWorkEventHandler(analysis.PLS);
+                    bw.DoWork += new DoWorkEventHandler(workerPLS_DoWork);
                     bw.WorkerReportsProgress = true;
-                    bw.ProgressChanged += new ProgressChangedEventHandler(woutput);
-                    bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(postanalysis);
+                    bw.ProgressChanged += new ProgressChangedEventHandler(workerPLS_ProgressChanged);
+                    bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(workerPLS_RunWorkerCompleted);
                     PLS(k);
                 }
             }
@@ -133,7 +133,7 @@ namespace GarteTix
 
                 // The first spectrum's X values become the axis points that are written out with
                 // the model.
-                Vector vec2 = spek.liste[0].X;
+                var vec2 = spek.liste[0].X;
                 MathNet.Numerics.LinearAlgebra.Vector<double> points = MathNet.Numerics.LinearAlgebra.Double.DenseVector.Create(vec2.Count, i => vec2[i]);
                 PLStools plsx = new(pls, points);
                 // The factor count is part of the file name, so exports with different factor

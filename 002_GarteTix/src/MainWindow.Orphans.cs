@@ -3,8 +3,12 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
+using System.Windows.Controls;
+using Accord.Math.Optimization.Losses;
+using MathNet.Numerics.LinearAlgebra;
 using MahApps.Metro.Controls;
 
 namespace GarteTix
@@ -455,5 +459,191 @@ namespace GarteTix
             Valseries.AutoGenerateColumns = false;
             Valseries.ItemsSource = project.series;
         }
+
+        // ---- state of a PLS cross validation as pls_cv_group (MainWindow.2.2.cs) reads it; the
+        // same values are locals of workerPLS_DoWork, and nothing in the program sets these ----
+
+        /// <summary>Settings of the calibration run; handed back as the worker result.</summary>
+        private Parameter para;
+        private List<CVSample> cvsamples;
+        private int CVtype, eqa_nw, groups, factorsused, factors_choosen, mode, verbosity, outl, OutlierPasses, ii;
+        private Serie rserie;
+        private double[][] inputsr, outputsr;
+        private double PLSRfactor;
+        /// <summary>[group, factor, point] coefficients of each cross-validation model.</summary>
+        private double[,,] Bs;
+        /// <summary>[sample, factor] cross-validation predictions in cvsamples order.</summary>
+        private double[,] CV_predictions;
+        private string[,] cvdata;
+        private string CV_list = "";
+
+        /// <summary>
+        /// One factor of a cross-validation group, the parallel form of the per-factor loop of
+        /// pls_cv_group (verbosity above 0, so without screen lines): error of the held-out
+        /// samples in wresults[factor, group], coefficients in Bs and the held-out predictions in
+        /// CV_predictions. counterturns counts the finished factors.
+        /// </summary>
+        private void pls_cv_factor(int vv, int k, int count2, double[][] inputs2, double[][] outputs2, double[][] inputs3, double[][] outputs3,
+            int[] pos2, double lab_mean3, PLShome plsh0, object sender, ref int counterturns)
+        {
+            double[][] prediction = plsh0.Transform(inputs2, vv);
+            double loss = new SquareLoss(outputs2).Loss(prediction);
+            for (int w = 0; w < eqa_nw; w++)
+                Bs[k, vv, w] = plsh0.bs[vv, w];
+            wresults[vv, k] = Math.Sqrt(loss);
+            for (int sample = 0; sample < cvsamples.Count; sample++)
+            {
+                for (int row = 0; row < inputs2.GetLength(0); row++)
+                {
+                    if (cvsamples[sample].Position == pos2[row])
+                    {
+                        CV_predictions[sample, vv] = prediction[row][0] + lab_mean3;
+                        break;
+                    }
+                }
+            }
+            Interlocked.Increment(ref counterturns);
+        }
+
+        // ---- the PLS export run of MainWindow.20.cs (pls_worker from the btnPLS_Click menu;
+        // calibrate_manually and refresh_PLS_factors_cb are called by nothing) ----
+
+        private string rundesc, datapath;
+        /// <summary>Math treatment of the manual run (scatter line, derivative settings, 2nd treatment) and PLS mode (EN_Mode).</summary>
+        private int lineUsedForMathtreat, numDer0, numDer1, numDer2, lineUsed2ndmath, numDer0b, numDer1b, numDer2b, PLS_MODE;
+        /// <summary>Point chosen in the scatter plot; its X is handed to the run as selected.</summary>
+        private Point scat_selectedch;
+        /// <summary>Stop request of the manual run.</summary>
+        private static bool stop;
+        /// <summary>The model of the last pls_results call.</summary>
+        private PLShome pls;
+        private Spek spek;
+        private double?[] analytedata, fitresults;
+        private double[] fiterrors;
+
+        /// <summary>
+        /// Fills spek from the active sample set, from sample first on: constituent names and
+        /// count, one channel per data point and the wavelength axis of each spectrum.
+        /// </summary>
+        private void wellscalc(int first)
+        {
+            spek = new Spek();
+            spek.const_name = spc.const_name;
+            spek.const_count = spc.nc;
+            spek.ch = spc.nw;
+            Vector<double> x = Vector<double>.Build.Dense(spc.nw, j => spc.sw + j * spc.wi);
+            for (int i = first; i < spc.ns; i++)
+                spek.liste.Add(new Spek.Spectrum { X = x });
+        }
+
+        /// <summary>
+        /// Fits pls with the given number of factors (PLS_MODE) on the active set: the first
+        /// constituent, samples with a reference value that are not deleted, spectra and values
+        /// centred. Returns the number of these samples, so the caller can see when there are too
+        /// few for the factors (then no model is fitted); -1 without a set or samples.
+        /// </summary>
+        private int pls_results(int factors)
+        {
+            if (spc == null || spc.nc == 0 || spc.nw == 0) return -1;
+            List<int> rows = new List<int>();
+            for (int i = 0; i < spc.ns; i++)
+                if (Math.Abs(spc.l_lab[i, 0] - miss) > 0.000001 && spc.l_delete[i] == 0) rows.Add(i);
+            if (rows.Count == 0) return -1;
+            if (factors < 1 || rows.Count <= factors) return rows.Count;
+            double[] xmean = new double[spc.nw];
+            double ymean = 0;
+            foreach (int i in rows)
+            {
+                for (int j = 0; j < spc.nw; j++) xmean[j] += spc.l_spect[i, j];
+                ymean += spc.l_lab[i, 0];
+            }
+            for (int j = 0; j < spc.nw; j++) xmean[j] /= rows.Count;
+            ymean /= rows.Count;
+            double[][] x = new double[rows.Count][];
+            double[][] y = new double[rows.Count][];
+            for (int r = 0; r < rows.Count; r++)
+            {
+                x[r] = new double[spc.nw];
+                for (int j = 0; j < spc.nw; j++) x[r][j] = spc.l_spect[rows[r], j] - xmean[j];
+                y[r] = new double[] { spc.l_lab[rows[r], 0] - ymean };
+            }
+            pls = new PLShome(x, y, Math.Min(factors, spc.nw), PLS_MODE);
+            return rows.Count;
+        }
+
+        /// <summary>Shows a status text; an empty text shows nothing.</summary>
+        private void statusReport(string text)
+        {
+            if (text.Length > 0) OnInformation(text);
+        }
+
+        /// <summary>
+        /// Writes the current model (pls) with the given factor count to the calDLL folder of the
+        /// project, as pls_worker does; the factor count is part of the file name.
+        /// </summary>
+        private void PLS(int factors)
+        {
+            if (pls == null || project == null) return;
+            if (!System.IO.Directory.Exists(project.path + @"\calDLL")) System.IO.Directory.CreateDirectory(project.path + @"\calDLL");
+            Vector<double> points = Vector<double>.Build.Dense(spc.nw, j => spc.sw + j * spc.wi);
+            new PLStools(pls, points).write(project.path + @"\calDLL\" + project.pname + factors + ".c");
+        }
+
+        /// <summary>Result view of the manual run: one tab per graphPLSdata call.</summary>
+        private sealed class PLSGraph
+        {
+            public TabControl tabControl = new TabControl();
+        }
+
+        private readonly PLSGraph graph1 = new PLSGraph();
+
+        /// <summary>Adds a tab with the coefficients of the current model (pls) to graph1.</summary>
+        private void graphPLSdata()
+        {
+            if (pls == null) return;
+            TabItem tab = new TabItem { Header = "PLS " + (graph1.tabControl.Items.Count + 1) };
+            tab.Content = new TextBlock { Text = string.Join("\n", pls.b.Select(v => v.ToString("G6"))) };
+            graph1.tabControl.Items.Add(tab);
+        }
+
+        /// <summary>Names of the samples to choose from (refresh_PLS_factors_cb).</summary>
+        private List<string> cb_samples;
+
+        private sealed class PredictionApi
+        {
+            /// <summary>The sample names of all sets of the project.</summary>
+            public List<string> prediction_changed(Project project, List<string> samples)
+            {
+                List<string> names = new List<string>();
+                foreach (Serie serie in project.series)
+                    foreach (Sample sample in serie.samples) names.Add(sample.Name);
+                return names;
+            }
+        }
+
+        private sealed class PredictionAccess
+        {
+            public PredictionApi api = new PredictionApi();
+        }
+
+        private readonly PredictionAccess v04 = new PredictionAccess();
+
+        /// <summary>Variable count of the chemometrics data (refresh_PLS_factors_cb); nothing sets it.</summary>
+        private sealed class ChemometricsData
+        {
+            public int Variables;
+        }
+
+        private sealed class SampleData
+        {
+            public ChemometricsData Chemometrics = new ChemometricsData();
+        }
+
+        private sealed class Controller
+        {
+            public SampleData samples = new SampleData();
+        }
+
+        private readonly Controller controller = new Controller();
     }
 }

@@ -506,8 +506,8 @@ namespace GarteTix
                 else settings.Add(new[] { term.NomGap, term.NomSmooth });
 
                 NRcycle = 0;
-                bool finished = false;
-                for (int cycle = 0; cycle < Math.Max(1, maxNRCycles0) && !finished && !aax.stopped; cycle++)
+                bool finished = false, finishing = false, denominator = false;
+                for (int cycle = 0; cycle < Math.Max(1, maxNRCycles0) && !finished && !finishing && !aax.stopped; cycle++)
                 {
                     for (int part = 0; part < 2 && !finished && !aax.stopped; part++)
                     {
@@ -559,7 +559,8 @@ namespace GarteTix
                             if (aax.no_of_terms < 1) { finished = true; break; } // discarded
                             int choice = (int)Math.Round(aax.wwoutput);
                             if (choice >= 0 && choice < nw) chosen = choice;
-                            if (!aax.ans) finished = true;
+                            // after finishing, the current cycle still chooses its denominator
+                            if (!aax.ans) finishing = true;
                         }
                         if (numerator)
                         {
@@ -569,6 +570,7 @@ namespace GarteTix
                         else
                         {
                             term.DenomDp = chosen;
+                            denominator = true;
                             if (NRautomatic) { term.DenomGap = bestgap; term.DenomSmooth = bestsmooth; }
                         }
                         if (dqm2 || part == 1) NRcycle++;
@@ -580,7 +582,7 @@ namespace GarteTix
                         }
                     }
                 }
-                if (aax.stopped) return null;
+                if (aax.stopped || !denominator) return null;
                 term.NomDp += 1;
                 term.DenomDp += 1;
                 term.NomWl = spc.sw + (term.NomDp - 1) * spc.wi;

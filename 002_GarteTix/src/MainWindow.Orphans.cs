@@ -26,33 +26,6 @@ namespace GarteTix
         private object transfer, logger;
 
         /// <summary>
-        /// Pearson correlation coefficient of two series of the same length (factor scores against
-        /// a wavelength or against a constituent).
-        /// </summary>
-        internal double Correlation1(double[] x, double[] y)
-        {
-            if (x.Length != y.Length)
-                throw new ArgumentException("values must be the same length");
-            int n = x.Length;
-            double mx = 0, my = 0;
-            for (int i = 0; i < n; i++)
-            {
-                mx += x[i];
-                my += y[i];
-            }
-            mx /= n;
-            my /= n;
-            double sxy = 0, sxx = 0, syy = 0;
-            for (int i = 0; i < n; i++)
-            {
-                sxy += (x[i] - mx) * (y[i] - my);
-                sxx += (x[i] - mx) * (x[i] - mx);
-                syy += (y[i] - my) * (y[i] - my);
-            }
-            return sxy / Math.Sqrt(sxx * syy);
-        }
-
-        /// <summary>
         /// Statistics of factor fa of a PLS calibration fitted with PLShome (every mode but the
         /// Accord ones), run in parallel over the factors by workerPLS_DoWork. Does what the
         /// inline Accord branch does for one factor, as far as the arguments reach: fit error,

@@ -630,5 +630,18 @@ namespace GarteTix
             }
             return result;
         }
+
+        /// <summary>
+        /// Text typed into a reference-value cell (a column bound to Lab[k]) of the sample grid
+        /// must be part of a number: digits, sign and decimal separators. Other columns take any
+        /// text.
+        /// </summary>
+        private void DataGridg_PreviewKeyDown(object sender, System.Windows.Input.TextCompositionEventArgs e)
+        {
+            var column = (sender as DataGrid)?.CurrentColumn as DataGridBoundColumn;
+            var path = (column?.Binding as Binding)?.Path?.Path;
+            if (path != null && path.StartsWith("Lab["))
+                e.Handled = System.Text.RegularExpressions.Regex.IsMatch(e.Text, "[^0-9.,+-]");
+        }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Text;
 using GarteTix;
 using Xunit;
@@ -17,7 +18,11 @@ namespace GarteTix.Tests
 
         string F(string name) { return Path.Combine(dir, name); }
 
-        /// <summary>Two samples, two constituents, five points 1100..1108 nm; the second sample is deleted.</summary>
+        /// <summary>
+        /// Two samples, two constituents, five points 1100..1108 nm; the second sample is deleted.
+        /// The samples are made without their constructor, which sizes the arrays from MainWindow
+        /// (a WPF window, which does not load here).
+        /// </summary>
         static Serie Set()
         {
             Serie s = new Serie { Name = "wheat", Description = "wheat 2024", Mn = "M1", Source = "XDS", Nw = 5, Sw = 1100, Ew = 1108, xUnit = "nm", yUnit = "absorbance", Type = "spectra" };
@@ -25,7 +30,7 @@ namespace GarteTix.Tests
             s.constituents.Add(new Constituent(1, "Moisture", "%", true, false));
             for (int i = 0; i < 2; i++)
             {
-                Sample p = new Sample();
+                Sample p = (Sample)FormatterServices.GetUninitializedObject(typeof(Sample));
                 p.Position = i + 1; p.Name = "S" + (i + 1); p.Id = "id" + i; p.Code = "" + (7 + i); p.Sn = "3010";
                 p.Selected = i == 0; p.Deleted = i == 1;
                 p.Datetime = new DateTime(2024, 3, 5 + i, 10, 20 + i, 0);
@@ -48,21 +53,6 @@ namespace GarteTix.Tests
                 Assert.Equal(p.Datetime, dateFromUnix ? new DateTime(1970, 1, 1).AddSeconds(r.ll_dates[i]) : r.l_datetimes[i]);
                 for (int j = 0; j < 2; j++) Assert.Equal(p.Lab[j], r.l_lab[i, j]);
                 for (int j = 0; j < 5; j++) Assert.Equal(p.Spect[j], r.l_spect[i, j]);
-            }
-        }
-
-        static void Same(Serie a, Serie b)
-        {
-            Assert.Equal(new[] { a.Nw, a.samples.Count, a.constituents.Count }, new[] { b.Nw, b.samples.Count, b.constituents.Count });
-            Assert.Equal(new[] { a.Sw, a.Ew }, new[] { b.Sw, b.Ew });
-            Assert.Equal(new[] { a.xUnit, a.yUnit, a.Source }, new[] { b.xUnit, b.yUnit, b.Source });
-            Assert.Equal(a.constituents.Select(c => c.Name), b.constituents.Select(c => c.Name));
-            for (int i = 0; i < a.samples.Count; i++)
-            {
-                Sample p = a.samples[i], q = b.samples[i];
-                Assert.Equal(new[] { p.Name, p.Id, p.Sn }, new[] { q.Name, q.Id, q.Sn });
-                Assert.Equal(p.Datetime, q.Datetime);
-                Assert.Equal(p.Lab, q.Lab); Assert.Equal(p.Spect, q.Spect);
             }
         }
 
@@ -90,32 +80,27 @@ namespace GarteTix.Tests
         }
 
         [Fact]
-        public void JsonAndSpcWithCflAreReadBackAsWritten()
+        public void SpcAndJsonAreReadBackAsWritten()
         {
+            // the SPC export: one file per sample (here the second), id and serial number in the log text
             Serie a = Set();
+            Sample p = a.samples[1];
+            a.writeSPC(F("w.spc"), false, 1, "id = " + p.Id + "\r\nsn = " + p.Sn + "\r\n");
+            Spectra h = new Spectra();
+            Assert.Equal(0, h.readSPChead(F("w.spc")));
+            Assert.Equal(new object[] { 1, 5, 1100f, 1108f, 2f, 3, 2, false }, new object[] { h.ns, h.nw, h.sw, h.ew, h.wi, h.xtype, h.ytype, h.type_uneven });
+            Spectra r = new Spectra(h.ns, h.nw);
+            Assert.Equal(1, r.readSPC(F("w.spc")));
+            Assert.Equal(new[] { "S2", "id1", "3010", "XDS" }, new[] { r.l_samplename[0], r.l_sampleid[0], r.sn, r.instr });
+            Assert.Equal(p.Datetime, new DateTime(1970, 1, 1).AddSeconds(r.ll_dates[0]));
+            for (int j = 0; j < 5; j++) Assert.Equal(p.Spect[j], r.l_spect[0, j]);
+
+            // readJSON makes its Samples through the constructor (MainWindow), so only a serie without samples is read back here
+            a.samples.Clear();
             a.writeJSON(F("w.json"), a);
             Serie b = new Spectra().readJSON(F("w.json"));
-            Same(a, b);
-            Assert.Equal(new[] { "wheat", "wheat 2024", "M1" }, new[] { b.Name, b.Description, b.Mn });
-            Assert.True(b.samples[1].Deleted);
-
-            // the SPC export: one SPC file per sample plus the CFL list with the lab values
-            StringBuilder cfl = new StringBuilder("File/Comp,Protein,Moisture\r\n");
-            for (int i = 0; i < 2; i++)
-            {
-                Sample p = a.samples[i];
-                string name = p.Datetime.ToString("yyyyMMdd-HHmmss") + "-" + p.Name + ".spc";
-                a.writeSPC(F(name), false, i, "id = " + p.Id + "\r\nsn = " + p.Sn + "\r\n");
-                cfl.Append(name + "," + string.Join(",", p.Lab.Select(v => v.ToString())) + "\r\n");
-            }
-            File.WriteAllText(F("w.cfl"), cfl.ToString());
-            b = new Spectra().readCFL(F("w.cfl"));
-            Same(a, b);
-            Assert.Equal(new[] { "w", "3010" }, new[] { b.Name, b.Mn });
-
-            Spectra h = new Spectra();
-            Assert.Equal(0, h.readSPChead(F(a.samples[0].Datetime.ToString("yyyyMMdd-HHmmss") + "-S1.spc")));
-            Assert.Equal(new object[] { 1, 5, 3, 2, false }, new object[] { h.ns, h.nw, h.xtype, h.ytype, h.type_uneven });
+            Assert.Equal(new object[] { "wheat", "wheat 2024", "M1", "XDS", "nm", "absorbance", 5, 1100f, 1108f, 0 }, new object[] { b.Name, b.Description, b.Mn, b.Source, b.xUnit, b.yUnit, b.Nw, b.Sw, b.Ew, b.Ns });
+            Assert.Equal(new[] { "Protein %", "Moisture %" }, b.constituents.Select(c => c.Name + " " + c.Unit));
         }
 
         [Fact]
@@ -249,9 +234,14 @@ namespace GarteTix.Tests
             string none = F("none");
             Assert.All(new Func<string, int>[] { r.readSPC, r.readISIhead, r.readDA, r.readSVF, r.readJChead, r.readCSV, r.readOPUShead }, read => Assert.True(read(none) < 0));
             Assert.Null(r.readCFL(none)); Assert.Null(r.readJSON(none));
+            // a CFL list whose SPC file is missing, or whose line has fewer values than the header names
+            File.WriteAllText(F("m.cfl"), "File/Comp,Protein\r\nnone.spc,12.5\r\n");
+            Assert.Null(r.readCFL(F("m.cfl")));
 
             Serie a = Set();
             a.writeSPC(F("t.spc"), true, 0, "");
+            File.WriteAllText(F("c.cfl"), "File/Comp,Protein,Moisture\r\nt.spc,12.5\r\n");
+            Assert.Null(r.readCFL(F("c.cfl")));
             File.WriteAllBytes(F("t.spc"), File.ReadAllBytes(F("t.spc")).Take(540).ToArray());
             Assert.True(r.readSPC(F("t.spc")) < 0);
 

@@ -212,7 +212,7 @@ namespace GarteTix
                     temp[j].nHvalue = l_nH[i][j - models.Count - localmodels.Count - mlrmodels.Count - svmmodels.Count - annmodels.Count];
                     temp[j].nName = l_nName[i][j - models.Count - localmodels.Count - mlrmodels.Count - svmmodels.Count - annmodels.Count];
                 }
-                for (int j = models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + this.pcamodels.Count;
+                for (int j = models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + pcamodels.Count;
                     j < models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + pcamodels.Count + damodels.Count; j++)
                 {
                     temp[j] = new PCASample();
@@ -248,7 +248,7 @@ namespace GarteTix
                 {
                     temp[j] = new PCASample();
                 }
-                for (int j = models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + this.pcamodels.Count;
+                for (int j = models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + pcamodels.Count;
                     j < models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + pcamodels.Count + damodels.Count; j++)
                 {
                     temp[j] = new PCASample();

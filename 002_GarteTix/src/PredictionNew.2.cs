@@ -493,10 +493,14 @@ namespace GarteTix
             float[] spect = new float[spc.nw];
             this.l_erg = new float[spc.ns][][];
             this.l_H = new float[spc.ns][][];
+            this.l_nH = new float[spc.ns][][];
+            this.l_Neighbor = new string[spc.ns][][];
             for (int i = 0; i < spc.ns; i++)
             {
                 this.l_erg[i] = new float[this.nc][];
                 this.l_H[i] = new float[this.nc][];
+                this.l_nH[i] = new float[this.nc][];
+                this.l_Neighbor[i] = new string[this.nc][];
                 for (int j = 0; j < spc.nw; j++)
                     spect[j] = spc.l_spect[i, j];
                 for (int j = 0; j < this.nc; j++)
@@ -504,6 +508,8 @@ namespace GarteTix
                     float dummy = 0.0f;
                     this.l_erg[i][j] = new float[this.fact[j]];
                     this.l_H[i][j] = new float[this.fact[j]];
+                    this.l_nH[i][j] = new float[this.fact[j]];
+                    this.l_Neighbor[i][j] = new string[this.fact[j]];
                     float[] specta = new float[spc.nw];
                     for (int ii = 0; ii < spc.nw; ii++)
                         specta[ii] = spect[ii];

@@ -1,0 +1,249 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using MahApps.Metro.Controls;
+
+namespace GarteTix
+{
+    /// <summary>
+    /// Validation start behind myValListBtn: the sample set selected in Valseries, which has
+    /// reference values, is predicted with the selected model set or models, and every model
+    /// whose constituent the set holds gets a Validation in newValidations.
+    /// </summary>
+    public partial class MainWindow : MetroWindow
+    {
+        /// <summary>
+        /// Validates the sample set selected in Valseries with a model set, or with the models of
+        /// the one kind selected (the whole group with flag_all). PLS, MLR, SVM and ANN models are
+        /// validated at once; LOCAL models run in the background in worker22, whose completion
+        /// adds their validations and shows all of them. DA models are validated when the
+        /// selection holds no PLS models, because the DA sample list reads the DA prediction
+        /// from nmdl.
+        /// </summary>
+        private void OnValListSelect(object sender, RoutedEventArgs e)
+        {
+            ModelSet ms = Valmodels.SelectedItem as ModelSet;
+            if (Valseries.SelectedItem == null || (ms == null && ValPLSmodels.SelectedItem == null && ValLOCALmodels.SelectedItem == null && ValMLRmodels.SelectedItem == null
+                && ValSVMmodels.SelectedItem == null && ValANNmodels.SelectedItem == null && ValDAmodels.SelectedItem == null))
+            {
+                OnInformation("Please select a sample set and a model set or models.");
+                return;
+            }
+            // Validation mode, as OnValShow sets it: myValFinish, myValOptions and myValDocument
+            // act on it.
+            vali = true;
+            predi = false;
+            network = false;
+            spc = Serie2spc(Valseries.SelectedItem as Serie);
+            stopped = false;
+            if (ms == null)
+            {
+                // Models of one kind are validated as a model set holding only them.
+                ms = new ModelSet();
+                if (ValPLSmodels.SelectedItem is PLSModel) ms.models = PredictionGroup(ValPLSmodels, plsmodels, m => m.Group);
+                else if (ValLOCALmodels.SelectedItem is LOCALModel) ms.localmodels = PredictionGroup(ValLOCALmodels, localmodels, m => m.Group);
+                else if (ValMLRmodels.SelectedItem is MLRModel) ms.mlrmodels = PredictionGroup(ValMLRmodels, mlrmodels, m => m.Group);
+                else if (ValSVMmodels.SelectedItem is SVMModel) ms.svmmodels = PredictionGroup(ValSVMmodels, svmmodels, m => m.Group);
+                else if (ValANNmodels.SelectedItem is ANNModel) ms.annmodels = PredictionGroup(ValANNmodels, annmodels, m => m.Group);
+                else ms.damodels = PredictionGroup(ValDAmodels, damodels, m => m.Group);
+            }
+            ObservableCollection<ANNModel> ann = ms.annmodels ?? new ObservableCollection<ANNModel>();
+            List<string> names = new List<string>();
+            string group = "";
+            if (ms.damodels.Count > 0 && ms.models.Count == 0)
+            {
+                nmdl = PreparePrediction(DAModels2nmdl(ms.damodels), spc);
+                nmdl.calculateDA(spc);
+                // CalculateValidation reads the assigned groups as plain predictions.
+                float[][] pre = nmdl.l_erg.Select(s => s.Select(r => r[0]).ToArray()).ToArray();
+                group = "DA models in set '" + ms.damodels[0].Group + "'";
+                for (int i = 0; i < ms.damodels.Count; i++)
+                {
+                    DAModel m = ms.damodels[i];
+                    names.Add(m.Name);
+                    string text = AddValidation(m, m.Name, m.UID, group, pre, i, 0);
+                    if (text == null) continue;
+                    m.Validated += text;
+                    newValidations[newValidations.Count - 1].Model = new ValModel() { Name = m.Name, Type = "DA", Created = m.Created, Group = m.Group, UID = m.UID, Description = m.Description, Mn = m.Mn, Substitution = m.Substitution };
+                }
+            }
+            if (ms.models.Count > 0)
+            {
+                nmdl = PreparePrediction(Models2nmdl(ms.models), spc);
+                nmdl.calculate(spc);
+                group = "PLS models in set '" + ms.models[0].Group + "'";
+                for (int i = 0; i < ms.models.Count; i++)
+                {
+                    PLSModel m = ms.models[i];
+                    names.Add(m.Name);
+                    // nmdl.factor is the model's factor, counted from 1.
+                    string text = AddValidation(m, m.Name, m.UID, group, nmdl, i, nmdl.factor[i] - 1);
+                    if (text != null) m.Validated += text;
+                }
+            }
+            if (ms.mlrmodels.Count > 0)
+            {
+                nmdl2 = PreparePrediction(MLRModels2nmdl(ms.mlrmodels), spc);
+                nmdl2.calculateMLR(spc);
+                group = "MLR models in set '" + ms.mlrmodels[0].Group + "'";
+                for (int i = 0; i < ms.mlrmodels.Count; i++)
+                {
+                    MLRModel m = ms.mlrmodels[i];
+                    names.Add(m.Name);
+                    string text = AddValidation(m, m.Name, m.UID, group, nmdl2, i, (int)m.Factor - 1);
+                    if (text != null) m.Validated += text;
+                }
+            }
+            if (ms.svmmodels.Count > 0)
+            {
+                nmdl4 = PreparePrediction(SVMModels2nmdl(ms.svmmodels), spc);
+                nmdl4.calculateSVM(spc);
+                group = "SVM models in set '" + ms.svmmodels[0].Group + "'";
+                for (int i = 0; i < ms.svmmodels.Count; i++)
+                {
+                    SVMModel m = ms.svmmodels[i];
+                    names.Add(m.Name);
+                    string text = AddValidation(m, m.Name, m.UID, group, nmdl4, i, 0);
+                    if (text != null) m.Validated += text;
+                }
+            }
+            if (ann.Count > 0)
+            {
+                nmdl6 = PreparePrediction(ANNModels2nmdl(ann), spc);
+                nmdl6.calculateANN(spc);
+                group = "ANN models in set '" + ann[0].Group + "'";
+                for (int i = 0; i < ann.Count; i++)
+                {
+                    ANNModel m = ann[i];
+                    names.Add(m.Name);
+                    string text = AddValidation(m, m.Name, m.UID, group, nmdl6, i, 0);
+                    if (text != null) m.Validated += text;
+                }
+            }
+            if (ms.localmodels.Count > 0)
+                RunLOCAL(ms.localmodels, worker22_DoWork, worker22_ProgressChanged, worker22_RunWorkerCompleted);
+            else
+                ShowNewValidations(names, group);
+        }
+
+        /// <summary>
+        /// Validates model i of the prediction pre against the matching constituent of the
+        /// selected sample set, as worker22_RunWorkerCompleted does for a LOCAL model: the
+        /// validation goes to newValidations with a history entry, and with more than one sample
+        /// Id a validation per Id goes to newSubValidations. Returns the text to append to the
+        /// model's Validated, or null when no constituent matches or the statistics fail.
+        /// </summary>
+        private string AddValidation(object model, string name, string uid, string group, object pre, int i, int factor)
+        {
+            Serie serie = Valseries.SelectedItem as Serie;
+            int index = ValConstituent(name);
+            wns = spc.ns;
+            Validation validation = new Validation();
+            validation.Group = group;
+            if (index < 0 || CalculateValidation(validation, serie.samples, index, i, pre, factor, model, null) == null) return null;
+            validation.SampleSet = serie;
+            validation.Serie = serie.Name;
+            validation.Name = name;
+            validation.Position = newValidations.Count + 1;
+            history.Add(new Message(name, uid, serie.Name, "validated model " + name + " with serie " + serie.Name, key[0] + "." + key[1], Environment.UserName));
+            newValidations.Add(validation);
+            HashSet<string> subsets = new HashSet<string>(serie.samples.Select(s => s.Id));
+            if (subsets.Count > 1)
+            {
+                foreach (string id in subsets)
+                {
+                    Validation validation2 = new Validation();
+                    if (CalculateValidation(validation2, serie.samples, index, i, pre, factor, model, id) == null) continue;
+                    // The sub-validation takes the position of its parent row.
+                    validation2.Position = newValidations.Count;
+                    validation2.Name = name;
+                    validation2.Serie = serie.Name;
+                    validation2.Group = id;
+                    newSubValidations.Add(validation2);
+                }
+            }
+            return " " + serie.Name + " (n=" + validation.Ns.ToString() + ", RMSEP=" + Math.Round(validation.RMSEP, 2).ToString() + ")\n";
+        }
+
+        /// <summary>
+        /// The constituent of spc that a model name matches, or -1, with the rules of
+        /// worker22_RunWorkerCompleted: the last match wins; case is ignored with NotCaseSensitive,
+        /// and the letter-pair substitutions apply with PETER.
+        /// </summary>
+        private int ValConstituent(string name)
+        {
+            int index = -1;
+            for (int j = 0; j < spc.nc; j++)
+            {
+                string c = spc.const_name[j].ToLower();
+                string n = name.ToLower();
+                if (spc.const_name[j] == name) index = j;
+                else if (c == n && NotCaseSensitive) index = j;
+                else if (PETER && (c.Replace('x', 'c') == n.Replace('x', 'c') || c.Replace("tm", "dm") == n.Replace("tm", "dm") || c.Replace("xs", "st") == n.Replace("xs", "st")
+                    || c.Replace("xz", "su") == n.Replace("xz", "su") || c.Replace("gb", "gp") == n.Replace("gb", "gp"))) index = j;
+            }
+            return index;
+        }
+
+        /// <summary>
+        /// Shows newValidations as worker22_RunWorkerCompleted does, or, when no model matched a
+        /// constituent, the constituent names of the sample set beside the model names.
+        /// </summary>
+        private void ShowNewValidations(List<string> names, string group)
+        {
+            ClearScreen();
+            if (newValidations.Count == 0)
+            {
+                string str = "Sample set\tmodel set\r\n";
+                str = str + spc.fileid + "\t\t" + group + "\r\n\r\n";
+                for (int i = 0; i < Math.Max(spc.nc, names.Count); i++)
+                {
+                    if (i < spc.nc) str = str + spc.const_name[i] + "\t\t";
+                    else str += "\t\t";
+                    if (i < names.Count) str = str + names[i] + "\r\n";
+                    else str += "\r\n";
+                }
+                OnInformation("No matching constituent names: \r\n\r\n" + str);
+            }
+            else
+            {
+                myNewValidationData.AutoGenerateColumns = false;
+                myNewValidationData.ItemsSource = newValidations;
+                myNewValidationData.SelectedIndex = 0;
+                if (sig_level == 1d)
+                {
+                    myNewValidationData.Columns[4].CellStyle = newCellStyleISI("ISIt_bias", 0.55d);
+                    myNewValidationData.Columns[5].CellStyle = newCellStyleISI("ISIchi_SEP", 1.29d);
+                }
+                else if (sig_level > 0d)
+                {
+                    myNewValidationData.Columns[4].CellStyle = newCellStyletVal("t_bias");
+                    myNewValidationData.Columns[5].CellStyle = newCellStylechi("chi_SEP");
+                    myNewValidationData.Columns[6].CellStyle = newCellStyletVal("t_Slope");
+                    myNewValidationData.Columns[7].CellStyle = newCellStylechi("chi_SE");
+                }
+                if (c0.ActualWidth == 0)
+                    myNewValidationData.Width = 950;
+                else myNewValidationData.Width = c2.ActualWidth - 10;
+                myValListData.ItemsSource = null;
+                myValListData.Height = ActualHeight - myNewValidationData.ActualHeight - 60;
+                myValidationOutput.Visibility = Visibility.Visible;
+                myNewValidationData.Visibility = Visibility.Visible;
+                myValidation2D.Visibility = Visibility.Hidden;
+                myValidation3D.Visibility = Visibility.Hidden;
+                myValidationInput.Visibility = Visibility.Hidden;
+                OnValListShow();
+                OnValPlotShow();
+                ContextMenu cm = FindResource("ValDataCM") as ContextMenu;
+                (cm.Items[6] as MenuItem).IsEnabled = true;
+            }
+            myValFinish.IsEnabled = true;
+            myValOptions.IsEnabled = true;
+            myValDocument.IsEnabled = true;
+            myTC_ValidationOutputLeft.Visibility = Visibility.Visible;
+        }
+    }
+}

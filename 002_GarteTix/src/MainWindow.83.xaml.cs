@@ -602,7 +602,7 @@ namespace GarteTix
                         if (smachine[1] != "")
                             smachine[1] = machine[1];
                         smachine[3] = projectn.pcamodels.ElementAt(i).Ns.ToString() ?? "";
-                        smachine[4] = projectn.pcamodels.ElementAt(i).XMean.Average().ToString("#0") ?? "";
+                        smachine[4] = projectn.pcamodels.ElementAt(i).XMean[0].ToString("#0") ?? "";
                         string[] omachine = new string[5];
                         try
                         {

@@ -39,6 +39,7 @@ namespace GarteTix
             if (ms == null && ValLOCALmodels.SelectedItem is LOCALModel)
             {
                 ObservableCollection<LOCALModel> group = PredictionGroup(ValLOCALmodels, localmodels, m => m.Group);
+                if (!ModelsLicensed(new ModelSet { localmodels = group })) return;
                 RunLOCAL(group, worker2_DoWork, worker2_ProgressChanged, worker2_RunWorkerCompleted);
                 return;
             }
@@ -53,6 +54,7 @@ namespace GarteTix
                 else if (ValPCAmodels.SelectedItem is PCAModel) ms.pcamodels = PredictionGroup(ValPCAmodels, pcamodels, m => m.Group);
                 else ms.damodels = PredictionGroup(ValDAmodels, damodels, m => m.Group);
             }
+            if (!ModelsLicensed(ms)) return;
             aktivemodelset = ms;
             nmdl = PreparePrediction(Models2nmdl(ms.models), spc);
             nmdl.calculate(spc);
@@ -109,6 +111,7 @@ namespace GarteTix
                 OnInformation("Please select sample sets and a model set.");
                 return;
             }
+            if (!ModelsLicensed(ms)) return;
             aktivemodelset = ms;
             ObservableCollection<ANNModel> ann = ms.annmodels ?? new ObservableCollection<ANNModel>();
             LOCA loca = new LOCA
@@ -271,5 +274,22 @@ namespace GarteTix
             }
             return p;
         }
-    }
+
+        /// <summary>
+        /// The prediction protection: every model of the set that carries a key must pass
+        /// checkLicense before it is used; the first that fails stops the run. PCA keys carry the
+        /// first X mean as the model's mean. DA keys carry no mean, so checkLicense cannot read
+        /// them and DA models are not checked here.
+        /// </summary>
+        private bool ModelsLicensed(ModelSet ms)
+        {
+            foreach (PLSModel m in ms.models) if (!string.IsNullOrEmpty(m.key) && checkLicense(m.Name, m.key, m.Ns, m.Mean) != 0) return false;
+            foreach (MLRModel m in ms.mlrmodels) if (!string.IsNullOrEmpty(m.key) && checkLicense(m.Name, m.key, m.Ns, m.Mean) != 0) return false;
+            foreach (LOCALModel m in ms.localmodels) if (!string.IsNullOrEmpty(m.key) && checkLicense(m.Name, m.key, m.Ns, m.Mean) != 0) return false;
+            foreach (SVMModel m in ms.svmmodels) if (!string.IsNullOrEmpty(m.key) && checkLicense(m.Name, m.key, m.Ns, m.Mean) != 0) return false;
+            foreach (ANNModel m in ms.annmodels ?? new ObservableCollection<ANNModel>()) if (!string.IsNullOrEmpty(m.key) && checkLicense(m.Name, m.key, m.Ns, m.Mean) != 0) return false;
+            foreach (PCAModel m in ms.pcamodels) if (!string.IsNullOrEmpty(m.key) && checkLicense(m.Name, m.key, m.Ns, (float)m.XMean[0]) != 0) return false;
+            return true;
+        }
+}
 }

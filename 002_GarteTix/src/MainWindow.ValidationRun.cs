@@ -50,6 +50,7 @@ namespace GarteTix
                 else if (ValANNmodels.SelectedItem is ANNModel) ms.annmodels = PredictionGroup(ValANNmodels, annmodels, m => m.Group);
                 else ms.damodels = PredictionGroup(ValDAmodels, damodels, m => m.Group);
             }
+            if (!ModelsLicensed(ms)) return;
             ObservableCollection<ANNModel> ann = ms.annmodels ?? new ObservableCollection<ANNModel>();
             List<string> names = new List<string>();
             string group = "";

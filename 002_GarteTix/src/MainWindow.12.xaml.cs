@@ -336,7 +336,7 @@ namespace GarteTix
             qs.StartLbL.Content = "Description:";
             qs.myStart.Visibility = Visibility.Hidden;
             qs.myID.Visibility = Visibility.Visible;
-            qs.id = removedspectra.Description;
+            qs.myID.Text = removedspectra.Description;
             qs.GroupLbL.Content = "Group:";
             qs.GroupLbL.Visibility = Visibility.Visible;
             qs.myGroup.Visibility = Visibility.Hidden;

@@ -340,6 +340,7 @@ namespace GarteTix
             q.ListLbL.Visibility = Visibility.Visible;
             q.myListSC2.Visibility = Visibility.Visible;
             q.List2LbL.Visibility = Visibility.Visible;
+            q.c2.Width = GridLength.Auto;
             for (int i = 0; i < plsmodels.Count; i++)
             {
                 bool alr = false;

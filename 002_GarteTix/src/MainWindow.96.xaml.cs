@@ -649,7 +649,7 @@ namespace GarteTix
             q.StartLbL.Content = "Description:";
             q.myStart.Visibility = System.Windows.Visibility.Hidden;
             q.myID.Visibility = System.Windows.Visibility.Visible;
-            q.id = sc.Description;
+            q.myID.Text = sc.Description;
             q.GroupLbL.Content = "Group:";
             q.GroupLbL.Visibility = System.Windows.Visibility.Visible;
             q.myGroup.Visibility = System.Windows.Visibility.Hidden;

@@ -87,7 +87,7 @@ namespace GarteTix
               q.StartLbL.Content = "Description:";
               q.myStart.Visibility = Visibility.Hidden;
               q.myID.Visibility = Visibility.Visible;
-              q.id = sel.Description;
+              q.myID.Text = sel.Description;
               q.GroupLbL.Content = "Group:";
               q.GroupLbL.Visibility = Visibility.Visible;
               q.myGroup.Visibility = Visibility.Visible;

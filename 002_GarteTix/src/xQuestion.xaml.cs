@@ -92,7 +92,7 @@ namespace GarteTix
             q.StartLbL.Content = "Description:";
             q.myStart.Visibility = Visibility.Hidden;
             q.myID.Visibility = Visibility.Visible;
-            q.id = ss.Description;
+            q.myID.Text = ss.Description;
             q.GroupLbL.Content = "Group:";
             q.GroupLbL.Visibility = Visibility.Visible;
             q.myGroup.Visibility = Visibility.Hidden;
@@ -228,7 +228,7 @@ namespace GarteTix
 					q.StartLbL.Content = "Description:";
 					q.myStart.Visibility = Visibility.Hidden;
 					q.myID.Visibility = Visibility.Visible;
-					q.id = ss.Description;
+					q.myID.Text = ss.Description;
 					q.GroupLbL.Content = "Group:";
                     q.GroupLbL.Visibility = Visibility.Visible;
                     q.myGroup.Visibility = Visibility.Hidden;
@@ -391,7 +391,7 @@ namespace GarteTix
 						q.StartLbL.Content = "Description:";
 						q.myStart.Visibility = Visibility.Hidden;
 						q.myID.Visibility = Visibility.Visible;
-						q.id = ss.Description;
+						q.myID.Text = ss.Description;
 						q.GroupLbL.Content = "Group:";
 						q.GroupLbL.Visibility = Visibility.Visible;
 						q.myGroup.Visibility = Visibility.Visible;

@@ -124,6 +124,7 @@ namespace GarteTix
                     nmodel.Created = DateTime.Now;
 
                     nmodel.xUnit = window.xUnit.Text;
+                    nmodel.gates.Clear();
 
                     // A gate is built only for a row whose wavelength text is non-empty. Min and
                     // max are parsed with double.Parse in the current culture, so non-numeric text
@@ -162,8 +163,6 @@ namespace GarteTix
                             Max = double.Parse(window.Max4.Text),
                             tunnel = false
                         });
-
-                    project.filters.Add(nmodel);
 
                     // The history entry records the filter name, the first two key parts joined by
                     // a dot, and the Windows user name.

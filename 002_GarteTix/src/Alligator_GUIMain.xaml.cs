@@ -478,7 +478,7 @@ namespace GarteTix
             {
                 // Only children from index 6 onward are removed. This replaces the previous time
                 // boxes while keeping the header and start boxes.
-                if(myTextGrid2.Children.Count>6) myTextGrid2.Children.RemoveRange(6, 7);
+                if(myTextGrid2.Children.Count>6) myTextGrid2.Children.RemoveRange(6, 2);
                 #region time
                 TextBox tb5 = new TextBox();
                 Grid.SetColumn(tb5, 1);

@@ -356,7 +356,6 @@ namespace GarteTix
 
 			// Marks every sample as kept before the flags are evaluated again.
 			for (int i = 0; i < spc.ns; i++) spc.l_delete[i] = 1;
-			for (int i = 0; i < myNewLOCALModelList.Items.Count; i++) (myNewLOCALModelList.Items[i] as PCASample).Select = false;
 			outlier = 0;
 
 			// The dialog is not awaited, so the method continues immediately.

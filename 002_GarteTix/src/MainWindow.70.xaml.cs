@@ -91,6 +91,16 @@ namespace GarteTix
             else
             {
                 Parameter p = (Parameter)e.Result;
+                if (p.algorithm == "ANN")
+                {
+                    myNewSVMModelGrid.Visibility = System.Windows.Visibility.Hidden;
+                    myNewSVMModelData.Visibility = System.Windows.Visibility.Hidden;
+                    myNewANNModelGrid.Visibility = System.Windows.Visibility.Visible;
+                    myNewANNModelData.Visibility = System.Windows.Visibility.Visible;
+                    myNewANNModelData.AutoGenerateColumns = false;
+                    myNewANNModelData.ItemsSource = newANNModels;
+                    return;
+                }
 
                 this.myNewSVMModelData.AutoGenerateColumns = false;
                 this.myNewSVMModelData.ItemsSource = newSVMModels;
@@ -108,6 +118,7 @@ namespace GarteTix
                     myNewSVMSubmodelData.Columns[11].Visibility = Visibility.Hidden;
 				}
 
+                myNewSVMModelData.SelectedIndex = 0;
                 OnNewSVMModelMouseUp();
 			}
         }

@@ -792,7 +792,7 @@ namespace GarteTix
                 // Removes the previous time-per-sample and end-time boxes before new ones are
                 // added; the count passed to RemoveRange must not go past the end of the children.
                 if (myTextGrid2.Children.Count > 6)
-                    myTextGrid2.Children.RemoveRange(6, 7);
+                    myTextGrid2.Children.RemoveRange(6, 2);
                 TextBox l2v = new TextBox();
                 Grid.SetColumn(l2v, 1);
                 Grid.SetRow(l2v, 1);

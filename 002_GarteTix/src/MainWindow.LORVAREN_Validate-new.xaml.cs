@@ -102,7 +102,7 @@ namespace GarteTix
                 // Six cells are kept: the three header labels, the start time, and two value cells
                 // from an earlier report. Every cell after index 5 is dropped before the fresh
                 // per-sample and end-time cells are added, so the cells in row 1 do not pile up.
-                if (myTextGrid2.Children.Count > 6) myTextGrid2.Children.RemoveRange(6, 7);
+                if (myTextGrid2.Children.Count > 6) myTextGrid2.Children.RemoveRange(6, 2);
 
                 var textBox2 = new TextBox();
                 Grid.SetColumn(textBox2, 1);

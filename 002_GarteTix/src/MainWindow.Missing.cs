@@ -358,6 +358,13 @@ namespace GarteTix
             myRunningOutputLeft.Visibility = Visibility.Visible;
             llist = new List<string[]>();
             all = tspc.ns;
+            // The progress table: one row per constituent of the test set (worker3_ProgressChanged).
+            for (int i = myDGBlock.Columns.Count; i > 0; i--) myDGBlock.Columns.RemoveAt(i - 1);
+            myDGBlock.Columns.Add(AddDataGridTextColumn("Constituent", 100, true, "[0]", -1));
+            myDGBlock.Columns.Add(AddDataGridTextColumn("Unit", 60, true, "[1]", -1));
+            myDGBlock.Columns.Add(AddDataGridTextColumn("Lab", 60, true, "[2]", -1));
+            myDGBlock.Columns.Add(AddDataGridTextColumn("NIRS", 60, true, "[3]", -1));
+            myDGBlock.Columns.Add(AddDataGridTextColumn("Diff", 60, true, "[4]", -1));
             BackgroundWorker worker3 = new BackgroundWorker();
             worker3.WorkerReportsProgress = true;
             worker3.WorkerSupportsCancellation = true;
@@ -513,6 +520,9 @@ namespace GarteTix
             ClearScreen();
             myRunningOutputLeft.Visibility = Visibility.Visible;
             llist = new List<string[]>();
+            // The progress table: the worker's text table, header lines included, one cell per tab.
+            for (int i = myDGBlock.Columns.Count; i > 0; i--) myDGBlock.Columns.RemoveAt(i - 1);
+            for (int i = 0; i < 11; i++) myDGBlock.Columns.Add(AddDataGridTextColumn("", 60, true, "[" + i + "]", -1));
             BackgroundWorker workerSVMANN = new BackgroundWorker();
             workerSVMANN.WorkerReportsProgress = true;
             workerSVMANN.WorkerSupportsCancellation = true;

@@ -156,7 +156,7 @@ namespace GarteTix
                 // not grow.
                 if (hh < 10 || hh % 10 == 0)
                 {
-                    if (myTextGrid2.Children.Count > 6) myTextGrid2.Children.RemoveRange(6, 7);
+                    if (myTextGrid2.Children.Count > 6) myTextGrid2.Children.RemoveRange(6, 2);
                     TextBox tmp5 = new TextBox();
                     Grid.SetColumn(tmp5, 1);
                     Grid.SetRow(tmp5, 1);

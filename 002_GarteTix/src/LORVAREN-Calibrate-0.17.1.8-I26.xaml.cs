@@ -1448,7 +1448,7 @@ namespace GarteTix
                                             for (int i = 0; i < myresult.allpcafactors; i++)
                                                 myresult.libscores[j, i] = (float)neuesaktmodelset.models[m].factors[i].Scores[j] + myresult.r[0, i];
                                         }
-                                        if (myresult.writeLIB(file.FileName.Replace(".eqa", "-" + (m + 1) + "_" + neuesaktmodelset.models[m].Name + ".lib")) < 0) { OnWarning("Error creating LIB " + file.FileName.Replace(".eqa", "-" + (m + 1) + "-" + neuesaktmodelset.models[m].Name + ".lib") + " file"); return; }
+                                        if (myresult.writeLIB(file.FileName.Replace(".eqa", "-" + (m + 1) + "-" + neuesaktmodelset.models[m].Name + ".lib")) < 0) { OnWarning("Error creating LIB " + file.FileName.Replace(".eqa", "-" + (m + 1) + "-" + neuesaktmodelset.models[m].Name + ".lib") + " file"); return; }
                                     }
                                 }
                             }

@@ -489,6 +489,7 @@ namespace GarteTix
                 PaintOnCanvas(myWSourcePlot, dif, (spc.ns) * 2, spc.nw, spc.sw, spc.ew);
                 PaintOnCanvas(myWTargetPlot, tspc.l_spect, (tspc.ns), spc.nw, spc.sw, spc.ew);
                 myWLoss.Text = Math.Round(Math.Sqrt(dev / (spc.ns * spc.nw)), 2).ToString("0") + "";
+                myWaveletFinishBtn.IsEnabled = true;
             }
             catch (Exception exp)
             {

@@ -130,7 +130,7 @@ namespace GarteTix
                             // serienames, so a set with another spectrum count but the same name
                             // is never picked.
                             if (series.ElementAt(i).Ns == 1)
-                                if (serienames[form.param[0]] == series.ElementAt(i).Name)
+                                if (form.liste[form.param[0]] == series.ElementAt(i).Name)
                                 {
                                     // If no name matches, param[0] keeps the list index, which
                                     // then points at an unrelated position in series.
@@ -149,7 +149,7 @@ namespace GarteTix
                         for (int i = 0; i < series.Count; i++)
                         {
                             if (series.ElementAt(i).Ns == 1)
-                                if (serienames[form.param[1]] == series.ElementAt(i).Name)
+                                if (form.liste[form.param[1]] == series.ElementAt(i).Name)
                                 {
                                     form.param[1] = i;
                                     break;
@@ -163,7 +163,7 @@ namespace GarteTix
                     {
                         // The name is cut at the last " (" so that set names which themselves
                         // contain " (" still match.
-                        string serrr = serienames_reps[form.param[2]].Substring(0, serienames_reps[form.param[2]].LastIndexOf(" ("));
+                        string serrr = form.listr[form.param[2]].Substring(0, form.listr[form.param[2]].LastIndexOf(" ("));
                         if (serrr == series.ElementAt(i).Name)
                         {
                             form.param[2] = i;

@@ -224,10 +224,9 @@ namespace GarteTix
                                     HelixViewport3D helix = myPlsData.Children[m] as HelixViewport3D;
                                     if (helix != null && helix.Name.ToString() == "PLScanvasOn3D")
                                     {
-                                        // The PLS 3D viewport is stored in the PCA viewport field,
-                                        // and the last scatter plot among its children becomes the
-                                        // PLS 3D canvas.
-                                        PCAcanvasOn3D = helix;
+                                        // The last scatter plot among the viewport's children
+                                        // becomes the PLS 3D canvas.
+                                        PLScanvasOn3D = helix;
                                         for (int h = 0; h < helix.Children.Count; h++)
                                         {
                                             var scatterPlot3D = helix.Children[h] as ScatterPlotVisual3D;

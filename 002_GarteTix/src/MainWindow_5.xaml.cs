@@ -119,9 +119,9 @@ namespace GarteTix
             List<List<double>> nHL = new List<List<double>> { };
             // The UI values are read here on the UI thread because the worker lambda must not
             // touch the controls.
-            double nhlimit = (double)sssPCALimit.Value;
-            int lno = (int)myNMPCA2Dleftn.Value;
-            int bno = (int)myNMPCA2Dbelown.Value;
+            double nhlimit = (double)sssPLSLimit.Value;
+            int lno = (int)myNMPLS2Dleftn.Value;
+            int bno = (int)myNMPLS2Dbelown.Value;
             BackgroundWorker worker = new BackgroundWorker();
             worker.WorkerReportsProgress = true;
             worker.DoWork += (o, args) =>
@@ -463,7 +463,7 @@ namespace GarteTix
                 // Hotelling T2 limit = F_crit * A * (Ns^2 - 1) / (Ns * (Ns - A)). Example: Ns =
                 // 20, A = 2, F_crit = 3.55 gives 3.55 * 2 * 399 / 360, about 7.87.
                 T2limit = hotellingT2.CriticalValue * (outlsel + 1) * (newPLSModels.ElementAt(currentRowIndex).Ns * newPLSModels.ElementAt(currentRowIndex).Ns - 1) / (newPLSModels.ElementAt(currentRowIndex).Ns * (newPLSModels.ElementAt(currentRowIndex).Ns - (outlsel + 1)));
-                if (TOutlCh.IsChecked == false && HOutlPCACh.IsChecked == false && T2OutlCh.IsChecked == false && CDOutlCh.IsChecked == false) this.ShowMessageAsync("Warning", "No outlier statistic selected: t value, global H value, T2 value or Cook's distance)");
+                if (TOutlCh.IsChecked == false && HOutlCh.IsChecked == false && T2OutlCh.IsChecked == false && CDOutlCh.IsChecked == false) this.ShowMessageAsync("Warning", "No outlier statistic selected: t value, global H value, T2 value or Cook's distance)");
                 else
                 {
                     for (int i = 0; i < myNewPLSModelList.Items.Count; i++)

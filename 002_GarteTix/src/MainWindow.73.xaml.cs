@@ -307,11 +307,11 @@ namespace GarteTix
             // The file name prefix is the two characters after "00-" in the description. The
             // description must contain "00-" followed by at least two characters, or Substring
             // throws.
-            tmp.writeSTD(pathname+"\\"+ aktiveserie.Mn + "\\" +newtmodel.Description.Substring(newtmodel.Description.IndexOf("00-") + 3, 2)
+            tmp.writeSTD(pathname+"\\"+ source.Mn + "\\" +newtmodel.Description.Substring(newtmodel.Description.IndexOf("00-") + 3, 2)
                 + " " + newtmodel.Name + " " + DateTime.Now.ToString("yyyy") + ".std");
             // A prefix of "fg" also writes a second copy whose name begins with "gs".
             if(newtmodel.Description.Substring(newtmodel.Description.IndexOf("00-") + 3, 2).ToLower() == "fg") 
-                tmp.writeSTD(pathname + "\\" + aktiveserie.Mn + "\\gs " + newtmodel.Name + " " + DateTime.Now.ToString("yyyy") + ".std");
+                tmp.writeSTD(pathname + "\\" + source.Mn + "\\gs " + newtmodel.Name + " " + DateTime.Now.ToString("yyyy") + ".std");
         }
 
         private void NewTModelSave(object sender, RoutedEventArgs e)
@@ -350,10 +350,10 @@ namespace GarteTix
                 for (int i = 0; i < tmp.nw1; i++) tmp.std[2, i] = i;
                 for (int i = tmp.nw1; i < tmp.nw; i++) tmp.std[2, i] = i - tmp.nw1;
             }
-            tmp.writeSTD(pathname + "\\"+aktiveserie.Mn+"\\"+newtmodel.Description.Substring(newtmodel.Description.IndexOf("00-") + 3, 2)
+            tmp.writeSTD(pathname + "\\"+source.Mn+"\\"+newtmodel.Description.Substring(newtmodel.Description.IndexOf("00-") + 3, 2)
                 + " " + newtmodel.Name + " " + DateTime.Now.ToString("yyyy") + ".std");
             if (newtmodel.Description.Substring(newtmodel.Description.IndexOf("00-") + 3, 2).ToLower() == "fg")
-                tmp.writeSTD(pathname + "\\" + aktiveserie.Mn + "\\gs " + newtmodel.Name + " " + DateTime.Now.ToString("yyyy") + ".std");
+                tmp.writeSTD(pathname + "\\" + source.Mn + "\\gs " + newtmodel.Name + " " + DateTime.Now.ToString("yyyy") + ".std");
         }
         
 

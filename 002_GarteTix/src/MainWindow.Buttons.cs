@@ -576,6 +576,7 @@ namespace GarteTix
                 short w2 = Int16.Parse(pp[1]);
                 short gw = Int16.Parse(pp[2]);
                 short pf = Int16.Parse(pp[3]);
+                if (nmdl == null) nmdl = new PredictionNew();
 
                 for (int i = 0; i < aktiveserie.Ns; i++)
                 {

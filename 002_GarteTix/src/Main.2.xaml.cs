@@ -260,7 +260,10 @@ namespace GarteTix
                 // project, and No saves only the configuration.
                 MessageBoxResult result = MessageBox.Show("Save project before closing Alligator?", "Closing program", MessageBoxButton.YesNoCancel, MessageBoxImage.Question, MessageBoxResult.Yes);
                 if (result == MessageBoxResult.Cancel)
+                {
                     e.Cancel = true;
+                    return;
+                }
                 else
                     if (result == MessageBoxResult.Yes)
                 {

@@ -34,6 +34,10 @@ namespace GarteTix
             spc = Serie2spc(preserie);
             calcerg = new float[spc.ns][];
             stopped = false;
+            // Prediction mode, which the Finish, Options and Document entries act on.
+            vali = false;
+            predi = true;
+            network = false;
             myPredictionData.Columns.Clear();
             myPredictionDataAve.Columns.Clear();
             if (ms == null && ValLOCALmodels.SelectedItem is LOCALModel)
@@ -89,12 +93,22 @@ namespace GarteTix
                     nmdl54.l_scores[i][p] = nmdl5.l_scores[i].Select(s => s[0]).ToArray();
                 }
             }
+            // The result view's menu and entries, as the other prediction completions set them.
+            ContextMenu cm = FindResource("PredictionCM") as ContextMenu;
+            myPredictionData.ContextMenu = cm;
+            (cm.Items[4] as MenuItem).IsEnabled = true;
+            (cm.Items[5] as MenuItem).IsEnabled = true;
+            myPredictionData.FrozenColumnCount = 0;
+            myValFinish.IsEnabled = true;
+            myValOptions.IsEnabled = true;
+            myValDocument.IsEnabled = true;
             if (ms.localmodels.Count > 0)
                 RunLOCAL(ms.localmodels, worker21_DoWork, worker21_ProgressChanged, worker21_RunWorkerCompleted);
             else
             {
                 ClearScreen();
                 OnPredictionModelsetsShowResults();
+                myTC_ValidationOutputLeft.Visibility = Visibility.Visible;
             }
         }
 
@@ -113,6 +127,9 @@ namespace GarteTix
             }
             if (!ModelsLicensed(ms)) return;
             aktivemodelset = ms;
+            vali = false;
+            predi = true;
+            network = true;
             ObservableCollection<ANNModel> ann = ms.annmodels ?? new ObservableCollection<ANNModel>();
             LOCA loca = new LOCA
             {
@@ -122,6 +139,7 @@ namespace GarteTix
                 svmmodelsscount = ms.svmmodels.Count, annmodelsscount = ann.Count, calcmodelsscount = ms.calcmodels.Count
             };
             preserie = Valseries.SelectedItems[0] as Serie;
+            aktiveserie = preserie;
             loca.serie = preserie;
             spc = Serie2spc(preserie);
             calcerg = new float[spc.ns][];
@@ -161,6 +179,8 @@ namespace GarteTix
             // The stop button and the completion look at nmdl3: the set whose progress worker20
             // follows.
             nmdl3 = predlist[predlist.Count - 1];
+            // The completion (calculated models) and the comparison view read nmdl.
+            nmdl = plspredlist[0] ?? predlist[0];
             stopped = false;
             myPredictionData.Columns.Clear();
             myPredictionDataAve.Columns.Clear();

@@ -83,6 +83,20 @@ namespace GarteTix
                     // nmdl.factor is the model's factor, counted from 1.
                     string text = AddValidation(m, m.Name, m.UID, group, nmdl, i, nmdl.factor[i] - 1);
                     if (text != null) m.Validated += text;
+                    // The factor list: the model validated at each of its factors.
+                    int index = ValConstituent(m.Name);
+                    for (int k = 0; index > -1 && k < nmdl.fact[i]; k++)
+                    {
+                        Validation v = new Validation();
+                        if (CalculateValidation(v, (Valseries.SelectedItem as Serie).samples, index, i, nmdl, k, m, null) == null) continue;
+                        v.Position = newValidations.Count;
+                        v.SampleSet = Valseries.SelectedItem as Serie;
+                        v.Serie = v.SampleSet.Name;
+                        v.Name = m.Name;
+                        v.Factors = k + 1;
+                        v.Selected = k + 1 == nmdl.factor[i];
+                        newvValidations.Add(v);
+                    }
                 }
             }
             if (ms.mlrmodels.Count > 0)

@@ -478,8 +478,6 @@ namespace GarteTix
                             spc.l_delete[(myNewPLSModelList.Items[i] as PCASample).origPosition - 1] = 0;
                             selcount++;
                         }
-                        // The enabled check for this test is HOutlCh. The "none selected" warning
-                        // above checks HOutlPCACh instead.
                         if ((HOutlCh.IsChecked == true) && ((myNewPLSModelList.Items[i] as PCASample).Hvalue > (double)myPLSHOutl.Value))
                         {
                             (myNewPLSModelList.Items[i] as PCASample).Select = true;

@@ -50,7 +50,7 @@ namespace GarteTix
                 {
                     for (int i = 0; i < series.Count; i++)
                     {
-                        if (series.ElementAt(i).Ns == 1 && instruments[dialog.param[0]] == series.ElementAt(i).Name)
+                        if (series.ElementAt(i).Ns == 1 && dialog.liste[dialog.param[0]] == series.ElementAt(i).Name)
                         {
                             dialog.param[0] = i; break;
                         }

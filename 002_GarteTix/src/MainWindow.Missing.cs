@@ -248,24 +248,13 @@ namespace GarteTix
         /// </summary>
         private void OnNewLOCALModelStart(object sender, RoutedEventArgs e)
         {
-            int der = mylDerivativeKind.SelectedIndex;
-            int der0 = (int)mylDerivative.Value;
-            int der1 = (int)mylGap.Value;
-            int der2 = (int)mylSmooth.Value;
-            int der3 = (int)mylSmooth2.Value;
-            if (der == 3)
-            {
-                if (der0 > der3)
-                {
-                    OnWarning("Degree of polynom must be as large or larger than the degree of derivative!");
-                    return;
-                }
-                if (der1 + der2 < der3)
-                {
-                    OnWarning("Number of data points used in calculation needs to be larger than the degree of polynom!");
-                    return;
-                }
-            }
+            Parameter para = default(Parameter);
+            para.der = mylDerivativeKind.SelectedIndex;
+            para.der0 = (int)mylDerivative.Value;
+            para.der1 = (int)mylGap.Value;
+            para.der2 = (int)mylSmooth.Value;
+            para.der3 = (int)mylSmooth2.Value;
+            if (!DerivativeSettingsValid(para)) return;
             Testserie = null;
             if (lTestList.SelectedItem != null)
                 foreach (Serie s in series) if (s.Name == lTestList.SelectedItem.ToString()) Testserie = s;
@@ -274,12 +263,6 @@ namespace GarteTix
                 OnWarning("No test sample set selected.");
                 return;
             }
-            Parameter para = default(Parameter);
-            para.der = der;
-            para.der0 = der0;
-            para.der1 = der1;
-            para.der2 = der2;
-            para.der3 = der3;
             int scatt = mylScatterCorrection.SelectedIndex;
             para.rf = (int)mylSkip.Value + 1;
             para.OutlierPasses = (int)mylOutl.Value;
@@ -306,43 +289,10 @@ namespace GarteTix
             para.swelu = myLOCALswelu.Value ?? myLOCALswelu.Minimum;
             para.swe2ll = myLOCALswe2ll.Value ?? myLOCALswe2ll.Minimum;
             para.swe2lu = myLOCALswe2lu.Value ?? myLOCALswe2lu.Minimum;
-            float rfactor = 1f;
-            if (mylRFactor.SelectedValue != null) float.TryParse(mylRFactor.SelectedValue.ToString().Trim(), out rfactor);
-            para.PLSRfactor = rfactor;
-            para.nw = spc.nw;
-            para.name = aktiveserie.Name;
             para.tname = Testserie.Name;
-            mscmean = null;
-            mscmean1 = null;
-            // EMSC takes the first spectrum of the selected set; without one it falls back to MSC.
-            if (scatt == 5)
-            {
-                Serie emsc = null;
-                if (lEMSCFileList.SelectedItem != null)
-                    foreach (Serie s in series) if (s.Name == lEMSCFileList.SelectedItem.ToString()) emsc = s;
-                if (emsc != null)
-                {
-                    Spectra emscfile = Serie2spc(emsc);
-                    emsc_vector = new float[emscfile.nw];
-                    for (int j = 0; j < emscfile.nw; j++) emsc_vector[j] = emscfile.l_spect[0, j];
-                }
-                else
-                {
-                    OnWarning("Sample set for EMSC not found: MSC instead of EMSC");
-                    scatt = 4;
-                }
-            }
-            if (scatt == 2) scatt = 102;
-            para.scatt = scatt;
-            if (nmdl == null) nmdl = new PredictionNew();
-            nmdl.ppreoffset = 0;
-            nmdl.ppostoffset = 0;
-            para.spect = pretreat(spc.l_spect, spc.ns, spc.nw, scatt, der, der0, der1, der2, der3, 0, null, emsc_vector, spc.nw1);
-            nmdl.ppreoffset = nmdl.preoffset;
-            nmdl.ppostoffset = nmdl.postoffset;
-            if (scatt == 4 || scatt == 5) mscmean1 = mscmean;
+            scatt = PretreatCalibration(ref para, scatt, mylRFactor, lEMSCFileList);
             tspc = Serie2spc(Testserie);
-            para.tspect = pretreat(tspc.l_spect, tspc.ns, tspc.nw, scatt, der, der0, der1, der2, der3, 0, mscmean1, emsc_vector, Testserie.Dc);
+            para.tspect = pretreat(tspc.l_spect, tspc.ns, tspc.nw, scatt, para.der, para.der0, para.der1, para.der2, para.der3, 0, mscmean1, emsc_vector, Testserie.Dc);
             // Index 0 of the repeatability list stands for no set.
             if (lRFileList.SelectedIndex > 0)
             {
@@ -350,7 +300,7 @@ namespace GarteTix
                 if (para.rserie != null)
                 {
                     Spectra rspc = Serie2spc(para.rserie);
-                    para.l_rspec = pretreat(rspc.l_spect, rspc.ns, rspc.nw, scatt, der, der0, der1, der2, der3, 0, mscmean1, emsc_vector, para.rserie.Dc);
+                    para.l_rspec = pretreat(rspc.l_spect, rspc.ns, rspc.nw, scatt, para.der, para.der0, para.der1, para.der2, para.der3, 0, mscmean1, emsc_vector, para.rserie.Dc);
                 }
             }
             stopped = false;
@@ -450,52 +400,8 @@ namespace GarteTix
         /// </summary>
         private void RunSVMANN(Parameter para, int scatt, ComboBox rfactorList, ComboBox emscList, ComboBox rList, ComboBox tList)
         {
-            if (para.der == 3)
-            {
-                if (para.der0 > para.der3)
-                {
-                    OnWarning("Degree of polynom must be as large or larger than the degree of derivative!");
-                    return;
-                }
-                if (para.der1 + para.der2 < para.der3)
-                {
-                    OnWarning("Number of data points used in calculation needs to be larger than the degree of polynom!");
-                    return;
-                }
-            }
-            float rfactor = 1f;
-            if (rfactorList.SelectedValue != null) float.TryParse(rfactorList.SelectedValue.ToString().Trim(), out rfactor);
-            para.PLSRfactor = rfactor;
-            para.nw = spc.nw;
-            para.name = aktiveserie.Name;
-            mscmean = null;
-            mscmean1 = null;
-            if (scatt == 5)
-            {
-                Serie emsc = null;
-                if (emscList.SelectedItem != null)
-                    foreach (Serie s in series) if (s.Name == emscList.SelectedItem.ToString()) emsc = s;
-                if (emsc != null)
-                {
-                    Spectra emscfile = Serie2spc(emsc);
-                    emsc_vector = new float[emscfile.nw];
-                    for (int j = 0; j < emscfile.nw; j++) emsc_vector[j] = emscfile.l_spect[0, j];
-                }
-                else
-                {
-                    OnWarning("Sample set for EMSC not found: MSC instead of EMSC");
-                    scatt = 4;
-                }
-            }
-            if (scatt == 2) scatt = 102;
-            para.scatt = scatt;
-            if (nmdl == null) nmdl = new PredictionNew();
-            nmdl.ppreoffset = 0;
-            nmdl.ppostoffset = 0;
-            para.spect = pretreat(spc.l_spect, spc.ns, spc.nw, scatt, para.der, para.der0, para.der1, para.der2, para.der3, 0, null, emsc_vector, spc.nw1);
-            nmdl.ppreoffset = nmdl.preoffset;
-            nmdl.ppostoffset = nmdl.postoffset;
-            if (scatt == 4 || scatt == 5) mscmean1 = mscmean;
+            if (!DerivativeSettingsValid(para)) return;
+            scatt = PretreatCalibration(ref para, scatt, rfactorList, emscList);
             // Index 0 of the repeatability and test lists stands for no set.
             if (rList.SelectedIndex > 0)
             {
@@ -572,51 +478,19 @@ namespace GarteTix
         }
 
         /// <summary>
-        /// Pearson correlation coefficient of two spectra of the same length (used to rank the
-        /// library samples by similarity in LOCAL and to plot r² against a constituent).
+        /// Pearson correlation coefficient of two series of the same length (spectra ranked by
+        /// similarity, scores against a wavelength column or against lab values), computed by the
+        /// prediction's own Correlation.
         /// </summary>
         private float Correlation(double[] matrix1, float[] matrix2)
         {
-            if (matrix1.Length != matrix2.Length)
-                throw new ArgumentException("values must be the same length");
-            int n = matrix1.Length;
-            double sum1 = 0, sumSqr1 = 0, sum2 = 0, sumSqr2 = 0, sumProd = 0;
-            for (int i = 0; i < n; i++)
-            {
-                double x1 = matrix1[i];
-                double y1 = matrix2[i];
-                sum1 += x1;
-                sumSqr1 += x1 * x1;
-                sum2 += y1;
-                sumSqr2 += y1 * y1;
-                sumProd += x1 * y1;
-            }
-            double std1 = Math.Sqrt(sumSqr1 / n - sum1 * sum1 / n / n);
-            double std2 = Math.Sqrt(sumSqr2 / n - sum2 * sum2 / n / n);
-            double cov = sumProd / n - sum1 * sum2 / n / n;
-            return (float)(cov / std1 / std2);
+            if (nmdl == null) nmdl = new PredictionNew();
+            return nmdl.Correlation(matrix1, matrix2);
         }
 
-        /// <summary>
-        /// Pearson correlation coefficient of two series of the same length (scores against a
-        /// wavelength column or against lab values, for CorrelNw and CorrelLab of a factor).
-        /// </summary>
         private double Correlation1(double[] values1, double[] values2)
         {
-            int n = values1.Length;
-            double sum1 = 0, sumSqr1 = 0, sum2 = 0, sumSqr2 = 0, sumProd = 0;
-            for (int i = 0; i < n; i++)
-            {
-                sum1 += values1[i];
-                sumSqr1 += values1[i] * values1[i];
-                sum2 += values2[i];
-                sumSqr2 += values2[i] * values2[i];
-                sumProd += values1[i] * values2[i];
-            }
-            double std1 = Math.Sqrt(sumSqr1 / n - sum1 * sum1 / n / n);
-            double std2 = Math.Sqrt(sumSqr2 / n - sum2 * sum2 / n / n);
-            double cov = sumProd / n - sum1 * sum2 / n / n;
-            return cov / std1 / std2;
+            return Correlation(values1, Array.ConvertAll(values2, v => (float)v));
         }
 
         /// <summary>
@@ -639,6 +513,73 @@ namespace GarteTix
                 }
             }
             return result;
+        }
+
+        /// <summary>
+        /// The Savitzky-Golay settings (derivative kind 3) of the LOCAL, SVM and ANN starts: the
+        /// polynomial degree must reach the derivative degree and the window must hold the polynomial.
+        /// </summary>
+        private bool DerivativeSettingsValid(Parameter para)
+        {
+            if (para.der != 3) return true;
+            if (para.der0 > para.der3)
+            {
+                OnWarning("Degree of polynom must be as large or larger than the degree of derivative!");
+                return false;
+            }
+            if (para.der1 + para.der2 < para.der3)
+            {
+                OnWarning("Number of data points used in calculation needs to be larger than the degree of polynom!");
+                return false;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// The R factor, the EMSC reference and the calibration spectra (active set) of the LOCAL,
+        /// SVM and ANN starts, pretreated as the prediction will pretreat them (the offsets are kept
+        /// in nmdl). Returns the scatter code used, with which the other sets are pretreated.
+        /// </summary>
+        private int PretreatCalibration(ref Parameter para, int scatt, ComboBox rfactorList, ComboBox emscList)
+        {
+            float rfactor = 1f;
+            if (rfactorList.SelectedValue != null) float.TryParse(rfactorList.SelectedValue.ToString().Trim(), out rfactor);
+            para.PLSRfactor = rfactor;
+            para.nw = spc.nw;
+            para.name = aktiveserie.Name;
+            mscmean = null;
+            mscmean1 = null;
+            if (scatt == 5) scatt = EmscReference(emscList);
+            if (scatt == 2) scatt = 102;
+            para.scatt = scatt;
+            if (nmdl == null) nmdl = new PredictionNew();
+            nmdl.ppreoffset = 0;
+            nmdl.ppostoffset = 0;
+            para.spect = pretreat(spc.l_spect, spc.ns, spc.nw, scatt, para.der, para.der0, para.der1, para.der2, para.der3, 0, null, emsc_vector, spc.nw1);
+            nmdl.ppreoffset = nmdl.preoffset;
+            nmdl.ppostoffset = nmdl.postoffset;
+            if (scatt == 4 || scatt == 5) mscmean1 = mscmean;
+            return scatt;
+        }
+
+        /// <summary>
+        /// EMSC takes the first spectrum of the set picked in list as its reference
+        /// (emsc_vector) and keeps scatter 5; without such a set it falls back to MSC (4).
+        /// </summary>
+        private int EmscReference(ComboBox list)
+        {
+            Serie emsc = null;
+            if (list.SelectedItem != null)
+                foreach (Serie s in series) if (s.Name == list.SelectedItem.ToString()) emsc = s;
+            if (emsc == null)
+            {
+                OnWarning("Sample set for EMSC not found: MSC instead of EMSC");
+                return 4;
+            }
+            Spectra emscfile = Serie2spc(emsc);
+            emsc_vector = new float[emscfile.nw];
+            for (int j = 0; j < emscfile.nw; j++) emsc_vector[j] = emscfile.l_spect[0, j];
+            return 5;
         }
 
         /// <summary>

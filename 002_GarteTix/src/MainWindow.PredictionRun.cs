@@ -47,17 +47,8 @@ namespace GarteTix
                 RunLOCAL(group, worker2_DoWork, worker2_ProgressChanged, worker2_RunWorkerCompleted);
                 return;
             }
-            if (ms == null)
-            {
-                // Models of one kind are predicted as a model set holding only them.
-                ms = new ModelSet();
-                if (ValPLSmodels.SelectedItem is PLSModel) ms.models = PredictionGroup(ValPLSmodels, plsmodels, m => m.Group);
-                else if (ValMLRmodels.SelectedItem is MLRModel) ms.mlrmodels = PredictionGroup(ValMLRmodels, mlrmodels, m => m.Group);
-                else if (ValSVMmodels.SelectedItem is SVMModel) ms.svmmodels = PredictionGroup(ValSVMmodels, svmmodels, m => m.Group);
-                else if (ValANNmodels.SelectedItem is ANNModel) ms.annmodels = PredictionGroup(ValANNmodels, annmodels, m => m.Group);
-                else if (ValPCAmodels.SelectedItem is PCAModel) ms.pcamodels = PredictionGroup(ValPCAmodels, pcamodels, m => m.Group);
-                else ms.damodels = PredictionGroup(ValDAmodels, damodels, m => m.Group);
-            }
+            // Models of one kind are predicted as a model set holding only them.
+            if (ms == null) ms = SelectedKindAsSet();
             if (!ModelsLicensed(ms)) return;
             aktivemodelset = ms;
             nmdl = PreparePrediction(Models2nmdl(ms.models), spc);
@@ -293,6 +284,23 @@ namespace GarteTix
                 }
             }
             return p;
+        }
+
+        /// <summary>
+        /// The models of the one kind selected in the Val* lists (the whole group with flag_all)
+        /// as a model set holding only them, for the prediction and validation starts.
+        /// </summary>
+        private ModelSet SelectedKindAsSet()
+        {
+            ModelSet ms = new ModelSet();
+            if (ValPLSmodels.SelectedItem is PLSModel) ms.models = PredictionGroup(ValPLSmodels, plsmodels, m => m.Group);
+            else if (ValLOCALmodels.SelectedItem is LOCALModel) ms.localmodels = PredictionGroup(ValLOCALmodels, localmodels, m => m.Group);
+            else if (ValMLRmodels.SelectedItem is MLRModel) ms.mlrmodels = PredictionGroup(ValMLRmodels, mlrmodels, m => m.Group);
+            else if (ValSVMmodels.SelectedItem is SVMModel) ms.svmmodels = PredictionGroup(ValSVMmodels, svmmodels, m => m.Group);
+            else if (ValANNmodels.SelectedItem is ANNModel) ms.annmodels = PredictionGroup(ValANNmodels, annmodels, m => m.Group);
+            else if (ValPCAmodels.SelectedItem is PCAModel) ms.pcamodels = PredictionGroup(ValPCAmodels, pcamodels, m => m.Group);
+            else ms.damodels = PredictionGroup(ValDAmodels, damodels, m => m.Group);
+            return ms;
         }
 
         /// <summary>

@@ -39,17 +39,8 @@ namespace GarteTix
             network = false;
             spc = Serie2spc(Valseries.SelectedItem as Serie);
             stopped = false;
-            if (ms == null)
-            {
-                // Models of one kind are validated as a model set holding only them.
-                ms = new ModelSet();
-                if (ValPLSmodels.SelectedItem is PLSModel) ms.models = PredictionGroup(ValPLSmodels, plsmodels, m => m.Group);
-                else if (ValLOCALmodels.SelectedItem is LOCALModel) ms.localmodels = PredictionGroup(ValLOCALmodels, localmodels, m => m.Group);
-                else if (ValMLRmodels.SelectedItem is MLRModel) ms.mlrmodels = PredictionGroup(ValMLRmodels, mlrmodels, m => m.Group);
-                else if (ValSVMmodels.SelectedItem is SVMModel) ms.svmmodels = PredictionGroup(ValSVMmodels, svmmodels, m => m.Group);
-                else if (ValANNmodels.SelectedItem is ANNModel) ms.annmodels = PredictionGroup(ValANNmodels, annmodels, m => m.Group);
-                else ms.damodels = PredictionGroup(ValDAmodels, damodels, m => m.Group);
-            }
+            // Models of one kind are validated as a model set holding only them.
+            if (ms == null) ms = SelectedKindAsSet();
             if (!ModelsLicensed(ms)) return;
             ObservableCollection<ANNModel> ann = ms.annmodels ?? new ObservableCollection<ANNModel>();
             List<string> names = new List<string>();

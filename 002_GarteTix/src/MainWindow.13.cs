@@ -177,8 +177,8 @@ namespace GarteTix
                 {
                     for (int iData = 0; iData < source.Nw; iData++)
                     {
-                        // This path checks ISI first. The combo-box path below checks the PDS type
-                        // first, so a model could be applied differently in each path.
+                        // This path checks ISI first, the combo-box path below PDS first; no
+                        // model type is both, so both paths apply a model alike.
                         if (aktivetmodel.Type.Contains("ISI") && aktivetmodel.UID == null)
                         {
                             // Only index 0 is tested. A zero quadratic term with unit slope there
@@ -264,7 +264,7 @@ namespace GarteTix
                                 tspc.l_spect[iSample, iData] = (float)(aktivetmodel.Slope[iData] * (float)sctra[iData]) + (float)aktivetmodel.Bias[iData];
                             }
                         }
-                        else if (aktivetmodel.PDS == null || aktivetmodel.PDS.Length <= source.Nw)
+                        else if (!(aktivetmodel.Type.Contains("PDS") && aktivetmodel.PDS.Length >= source.Nw))
                             tspc.l_spect[iSample, iData] = (float)(aktivetmodel.Sq[iData] * Math.Pow(source.samples.ElementAt(iSample).Spect[iData], 2)
                                                                  + aktivetmodel.Slope[iData] * source.samples.ElementAt(iSample).Spect[iData]
                                                                  + aktivetmodel.Bias[iData]);

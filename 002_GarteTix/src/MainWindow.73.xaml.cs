@@ -354,6 +354,7 @@ namespace GarteTix
                 + " " + newtmodel.Name + " " + DateTime.Now.ToString("yyyy") + ".std");
             if (newtmodel.Description.Substring(newtmodel.Description.IndexOf("00-") + 3, 2).ToLower() == "fg")
                 tmp.writeSTD(pathname + "\\" + source.Mn + "\\gs " + newtmodel.Name + " " + DateTime.Now.ToString("yyyy") + ".std");
+            newtmodel = null;
         }
         
 

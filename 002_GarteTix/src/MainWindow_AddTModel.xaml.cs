@@ -445,9 +445,10 @@ namespace GarteTix
                 myProjectTMs.Visibility = Visibility.Visible;
                 myProjectTB4.Visibility = Visibility.Visible;
                 myProjectData4.Height = double.NaN;
+                newtmodel = null;
             }
             // The transfer screen is restored and Save disabled whether or not the model was
-            // stored, so one model cannot be added twice.
+            // stored; a stored model is cleared, so leaving the screen does not add it twice.
             myTCModelingLeft.Visibility = Visibility.Visible;
             c0.Width = new GridLength(150);
             myTransferGrid.Visibility = Visibility.Visible;

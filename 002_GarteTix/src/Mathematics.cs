@@ -630,6 +630,7 @@ namespace GarteTix
         [System.Xml.Serialization.XmlIgnore]
         public double[,] PDS { get { return _pds; } set { _pds = value;  } }
         public double[][] PDS2 { get {
+                if (_pds == null) return null;
                 double[][] jaggedArray = new double[_pds.GetLength(0)][];
 
                 for (int x = 0; x < _pds.GetLength(0); ++x)

@@ -494,6 +494,7 @@ namespace GarteTix
         /// </summary>
         public void writeSTD(string path)
         {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
             using (BinaryWriter bw = new BinaryWriter(File.Create(path), Encoding.UTF8))
             {
                 bw.Write("STD"); bw.Write(sn ?? ""); bw.Write(mn ?? ""); bw.Write(DateTime.Now.ToBinary());

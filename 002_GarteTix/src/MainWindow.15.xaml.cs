@@ -509,10 +509,8 @@ namespace GarteTix
                                 if (double.IsNaN(X) || double.IsInfinity(X))
                                     X = miss;
 
-                                // Insert places the new value at the constituent's index and
-                                // shifts the following values one slot up; the old value is not
-                                // removed, so each Lab array grows by one.
-                                LabList.Insert(position, (float)X);
+                                // The new value replaces the old one at the constituent's index.
+                                LabList[position] = (float)X;
 
                                 aktiveserie.samples.ElementAt(i).Lab = LabList.ToArray();
                             }

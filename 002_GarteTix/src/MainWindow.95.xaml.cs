@@ -1021,16 +1021,16 @@ namespace GarteTix {
             sc.Factor = 1;
             sc.Type = "NAS";
             sc.Description = "created from sample set '" + aktiveserie.Name + "' for constituent " + aktiveserie.constituents[classnr].Name + " with " + nofactors + " factors";
-            sc.Ns = series[param[2]].Ns;
+            sc.Ns = aktiveserie.Ns;
             sc.Nw = spc.nw;
             sc.Sw = spc.sw;
             sc.Ew = spc.ew;
             sc.Factors = nofactors;
-            sc.Source = series[param[2]].Name;
-            sc.xUnit = series[param[2]].xUnit;
-            sc.yUnit = series[param[2]].yUnit;
+            sc.Source = aktiveserie.Name;
+            sc.xUnit = aktiveserie.xUnit;
+            sc.yUnit = aktiveserie.yUnit;
             sc.Alligator_version = version;
-            sc.Mn = series[param[2]].Mn;
+            sc.Mn = aktiveserie.Mn;
             sc.Created = DateTime.Now;
             for (int i = 0; i < mySMList.Items.Count; i++) sc.pretreatments.Add(new SCPretreatment(i + 1, (mySMList.Items[i] as SpectralMath).Name, (mySMList.Items[i] as SpectralMath).Data));
             if (param[3] == 1) {

@@ -171,6 +171,11 @@ namespace GarteTix
                         }
                     }
                 }
+                // Constituent choices come back as indices into the sorted name lists and are
+                // mapped back by name to the constituent's position.
+                if (form.kind == 44 && form.param[0] > -1) form.param[0] = constituentsnames.IndexOf(form.sconstituents[form.param[0]]);
+                if ((form.kind == 33 || form.kind == 34) && form.param[2] > -1) form.param[2] = constituentsnames.IndexOf(form.sconstituents[form.param[2]]);
+                if ((form.kind == 41 || form.kind == 42) && form.param[0] == 6 && form.param[1] > -1) form.param[1] = constituentsnames.IndexOf(form.scategorials[form.param[1]]);
                 // The treatment reads from spc and writes the result to tspect, which the replace,
                 // copy and export handlers below consume.
                 MathTreatment(form.kind, form.param, false, true, true, spc, form.script);

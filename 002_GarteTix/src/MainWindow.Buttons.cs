@@ -99,7 +99,7 @@ namespace GarteTix
 
                     if (counter > 0)
                     {
-                        aktiveserie.constituents = source.constituents;
+                        aktiveserie.constituents = Serializer.DeepClone(source.constituents);
 
                         OnInformation("Matching sample names for " + counter + " samples found. Constituent data replaced.");
                         for (int i = 0; i < aktiveserie.samples.Count; i++)

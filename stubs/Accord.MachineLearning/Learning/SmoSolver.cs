@@ -61,7 +61,7 @@ namespace Accord.MachineLearning.VectorMachines.Learning
                 double oldAi = alpha[i], oldAj = alpha[j];
                 if (y[i] != y[j])
                 {
-                    double quad = kii + kjj + 2 * kij;
+                    double quad = kii + kjj - 2 * kij;
                     if (quad <= 0) quad = tau;
                     double delta = (-g[i] - g[j]) / quad;
                     double diff = alpha[i] - alpha[j];

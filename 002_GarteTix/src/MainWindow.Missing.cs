@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Globalization;
 using System.Windows;
@@ -255,6 +256,7 @@ namespace GarteTix
             para.der2 = (int)mylSmooth.Value;
             para.der3 = (int)mylSmooth2.Value;
             if (!DerivativeSettingsValid(para)) return;
+            newLOCALModels = new ObservableCollection<LOCALModel>();
             Testserie = null;
             if (lTestList.SelectedItem != null)
                 foreach (Serie s in series) if (s.Name == lTestList.SelectedItem.ToString()) Testserie = s;
@@ -277,6 +279,9 @@ namespace GarteTix
             if (lCDOutlCh.IsChecked == true) para.outlType += 32;
             if (lTOutlCh.IsChecked == true) para.outlType += 64;
             para.StopFaktor = (int)mylMaxFactors.Value;
+            // worker3 averages the predictions over the factor counts staf..stof.
+            staf = (int)mylFirstFactor.Value;
+            stof = (int)mylMaxFactors.Value;
             para.NoSamples = (int)mylNoSamples.Value;
             para.sampleFac = (int)mylAddSSets.Value + 1;
             para.selectionrule = mylSelectionRule.SelectedIndex;
@@ -355,20 +360,22 @@ namespace GarteTix
             para.Alpha = (double)mysAlpha.Value;
             para.B = (double)mysB.Value;
             para.kernel = mysSigma.IsEnabled ? 0 : mysDegree.IsEnabled ? 1 : mysLSigma.IsEnabled ? 2 : 3;
+            para.selectby = mysSelectBy.SelectedIndex;
             para.swll = mySVMswll.Value ?? mySVMswll.Minimum;
             para.swlu = mySVMswlu.Value ?? mySVMswlu.Maximum;
             para.swell = mySVMswell.Value ?? mySVMswell.Minimum;
             para.swelu = mySVMswelu.Value ?? mySVMswelu.Minimum;
             para.swe2ll = mySVMswe2ll.Value ?? mySVMswe2ll.Minimum;
             para.swe2lu = mySVMswe2lu.Value ?? mySVMswe2lu.Minimum;
+            newSVMModels = new ObservableCollection<SVMModel>();
             RunSVMANN(para, mysScatterCorrection.SelectedIndex, mySRFactor, sEMSCFileList, SRFileList, STFileList);
         }
 
         /// <summary>
         /// Starts an ANN calibration run from the ANN input panel: one or two hidden layers (the
-        /// second when its size is above 0) and the iteration limit. The panel has no fields for
-        /// the activation function, the teacher, the learning rate or the error limit, so these
-        /// stay at the Parameter defaults (0).
+        /// second when its size is above 0) and one output neuron, the activation function (0
+        /// linear, 1 sigmoid, 2 identity) with its alpha, the teacher (0 back-propagation, 1
+        /// Levenberg-Marquardt, 2 resilient), the learning rate, the iteration and error limits.
         /// </summary>
         private void OnNewANNModelStart(object sender, RoutedEventArgs e)
         {
@@ -382,14 +389,20 @@ namespace GarteTix
             para.rf = (int)myANNSkip.Value + 1;
             para.OutlierPasses = (int)myANNOutl.Value;
             para.missingValue = double.Parse(myANNMissingValue.Text);
-            para.hidden = (int)myANNHidden2.Value > 0 ? new int[] { (int)myANNHidden.Value, (int)myANNHidden2.Value } : new int[] { (int)myANNHidden.Value };
+            para.hidden = (int)myANNHidden2.Value > 0 ? new int[] { (int)myANNHidden.Value, (int)myANNHidden2.Value, 1 } : new int[] { (int)myANNHidden.Value, 1 };
             para.max_iter = (int)myANNMaxIterations.Value;
+            para.function = myANNFunction.SelectedIndex;
+            para.alpha = (double)myANNAlpha.Value;
+            para.annalgorithm = myANNTeacher.SelectedIndex;
+            para.learningrate = (float)myANNLearningRate.Value;
+            para.max_error = (double)myANNMaxError.Value;
             para.swll = myANNswll.Value ?? myANNswll.Minimum;
             para.swlu = myANNswlu.Value ?? myANNswlu.Maximum;
             para.swell = myANNswell.Value ?? myANNswell.Minimum;
             para.swelu = myANNswelu.Value ?? myANNswelu.Minimum;
             para.swe2ll = myANNswe2ll.Value ?? myANNswe2ll.Minimum;
             para.swe2lu = myANNswe2lu.Value ?? myANNswe2lu.Minimum;
+            newANNModels = new ObservableCollection<ANNModel>();
             RunSVMANN(para, myANNScatterCorrection.SelectedIndex, myANNRFactor, ANNEMSCFileList, ANNRFileList, ANNTFileList);
         }
 

@@ -15,6 +15,28 @@ using System.Windows.Media;
 
 namespace GarteTix {
     public partial class MainWindow : MetroWindow, IComponentConnector {
+        /// <summary>
+        /// The auto-scale (scatter 8) vectors of the calibration set spc: mscmean1 and emsc_vector.
+        /// </summary>
+        private void AutoScaleVectors() {
+            // Auto-scale stores a per-wavelength mean and sample standard deviation (n-1). For
+            // example, the values 1, 2, 3 give mean 2 and deviation 1.
+            mscmean1 = new float[spc.nw];
+            for (int num9 = 0; num9 < spc.nw; num9++) {
+                for (int num10 = 0; num10 < spc.ns; num10++) {
+                    mscmean1[num9] += spc.l_spect[num10, num9];
+                }
+                mscmean1[num9] /= spc.ns;
+            }
+            emsc_vector = new float[spc.nw];
+            for (int num11 = 0; num11 < spc.nw; num11++) {
+                for (int num12 = 0; num12 < spc.ns; num12++) {
+                    emsc_vector[num11] += (spc.l_spect[num12, num11] - mscmean1[num11]) * (spc.l_spect[num12, num11] - mscmean1[num11]);
+                }
+                emsc_vector[num11] = (float)Math.Sqrt(emsc_vector[num11] / (float)(spc.ns - 1));
+            }
+        }
+
         private void OnNewDAModelStart(bool fast, int type) {
             Stopwatch timer = Stopwatch.StartNew();
             int verbosity = 0;
@@ -192,22 +214,7 @@ namespace GarteTix {
                     scatt = 4;
                 }
             } else if (scatt == 8) {
-                // Auto-scale stores a per-wavelength mean and sample standard deviation (n-1). For
-                // example, the values 1, 2, 3 give mean 2 and deviation 1.
-                mscmean1 = new float[spc.nw];
-                for (int num9 = 0; num9 < spc.nw; num9++) {
-                    for (int num10 = 0; num10 < spc.ns; num10++) {
-                        mscmean1[num9] += spc.l_spect[num10, num9];
-                    }
-                    mscmean1[num9] /= spc.ns;
-                }
-                emsc_vector = new float[spc.nw];
-                for (int num11 = 0; num11 < spc.nw; num11++) {
-                    for (int num12 = 0; num12 < spc.ns; num12++) {
-                        emsc_vector[num11] += (spc.l_spect[num12, num11] - mscmean1[num11]) * (spc.l_spect[num12, num11] - mscmean1[num11]);
-                    }
-                    emsc_vector[num11] = (float)Math.Sqrt(emsc_vector[num11] / (float)(spc.ns - 1));
-                }
+                AutoScaleVectors();
             }
             if (signal > 0) {
                 int num13 = -1;

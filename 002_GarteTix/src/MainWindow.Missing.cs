@@ -549,9 +549,10 @@ namespace GarteTix
         }
 
         /// <summary>
-        /// The R factor, the EMSC reference and the calibration spectra (active set) of the LOCAL,
-        /// SVM and ANN starts, pretreated as the prediction will pretreat them (the offsets are kept
-        /// in nmdl). Returns the scatter code used, with which the other sets are pretreated.
+        /// The R factor, the EMSC reference or auto-scale vectors and the calibration spectra (active
+        /// set) of the LOCAL, SVM and ANN starts, pretreated as the prediction will pretreat them (the
+        /// offsets are kept in nmdl). Returns the scatter code used, with which the other sets are
+        /// pretreated.
         /// </summary>
         private int PretreatCalibration(ref Parameter para, int scatt, ComboBox rfactorList, ComboBox emscList)
         {
@@ -563,6 +564,7 @@ namespace GarteTix
             mscmean = null;
             mscmean1 = null;
             if (scatt == 5) scatt = EmscReference(emscList);
+            if (scatt == 8) AutoScaleVectors();
             if (scatt == 2) scatt = 102;
             para.scatt = scatt;
             if (nmdl == null) nmdl = new PredictionNew();

@@ -58,13 +58,15 @@ namespace Accord.Neuro.Learning
                 double objective2 = beta * sse2 + alpha * w2.DotProduct(w2);
                 if (objective2 < objective && !double.IsNaN(objective2))
                 {
-                    mu /= 10;
+                    mu = System.Math.Max(mu / 10, 1e-10);
                     if (useRegularization)
                         UpdateRegularization(JtJ, count, input.Length * outputs, sse2, w2.DotProduct(w2));
                     return sse;
                 }
                 Backward.Add(network, (-step).ToArray());
-                mu *= 10;
+                // Bounded, so that a converged network (every try rejected) does not drive μ to
+                // infinity and its weights to NaN.
+                mu = System.Math.Min(mu * 10, 1e10);
             }
             return sse;
         }

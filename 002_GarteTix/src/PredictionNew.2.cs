@@ -137,7 +137,9 @@ namespace GarteTix
                             // unchanged.
                             specta[ii] = (float)Math.Pow(specta[ii], this.transx[j]);
                         }
-                        float[] norm = this.pretreatment(specta, nssw, j, ndcj);
+                        // A copy: with no pretreatment the result is specta itself, which the
+                        // deflation below changes.
+                        float[] norm = (float[])this.pretreatment(specta, nssw, j, ndcj).Clone();
                         // The mask is copied only up to nssw - preoffset, so oi[j] must hold at
                         // least that many entries.
                         for (int ii = 0; ii < nssw - this.preoffset; ii++)

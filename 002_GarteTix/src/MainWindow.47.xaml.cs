@@ -258,7 +258,8 @@ namespace GarteTix {
         }
 
         private void OnPreOptions(object sender, RoutedEventArgs e) {
-            if (myValidationOptions.Visibility == Visibility.Hidden) {
+            // ClearScreen collapses the view, so the first click opens it too.
+            if (myValidationOptions.Visibility != Visibility.Visible) {
                 myValidationInput.Visibility = Visibility.Hidden;
                 myValidationOptions.Visibility = Visibility.Visible;
                 myPreOptionsBtn.Content = "Close Options";

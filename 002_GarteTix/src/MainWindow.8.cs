@@ -822,6 +822,17 @@ namespace GarteTix
                     ValPCAmodels.UnselectAll();
                     ValMLRmodels.UnselectAll();
                 }
+                else if (sender == ValDAmodels)
+                {
+                    ix = ValDAmodels.SelectedIndex;
+                    Valmodels.UnselectAll();
+                    ValPLSmodels.UnselectAll();
+                    ValLOCALmodels.UnselectAll();
+                    ValSVMmodels.UnselectAll();
+                    ValANNmodels.UnselectAll();
+                    ValPCAmodels.UnselectAll();
+                    ValMLRmodels.UnselectAll();
+                }
                 else if (sender == ValPCAmodels)
                 {
                     ix = ValPCAmodels.SelectedIndex;

@@ -195,23 +195,28 @@ namespace GarteTix
         }
 
         /// <summary>
-        /// Shows newValidations as worker22_RunWorkerCompleted does, or, when no model matched a
-        /// constituent, the constituent names of the sample set beside the model names.
+        /// Shows newValidations, or, when no model matched a constituent, the constituent names of
+        /// the sample set beside the model names; the validation starts and
+        /// worker22_RunWorkerCompleted close with it.
         /// </summary>
         private void ShowNewValidations(List<string> names, string group)
         {
             ClearScreen();
+            // When no model found a matching constituent, the sample-set names and model names
+            // are listed side by side so the mismatch can be seen. The list is as long as the
+            // longer of the two name lists.
             if (newValidations.Count == 0)
             {
                 string str = "Sample set\tmodel set\r\n";
                 str = str + spc.fileid + "\t\t" + group + "\r\n\r\n";
-                for (int i = 0; i < Math.Max(spc.nc, names.Count); i++)
+                for (var i = 0; i < Math.Max(spc.nc, names.Count); i++)
                 {
                     if (i < spc.nc) str = str + spc.const_name[i] + "\t\t";
                     else str += "\t\t";
                     if (i < names.Count) str = str + names[i] + "\r\n";
                     else str += "\r\n";
                 }
+
                 OnInformation("No matching constituent names: \r\n\r\n" + str);
             }
             else
@@ -219,11 +224,14 @@ namespace GarteTix
                 myNewValidationData.AutoGenerateColumns = false;
                 myNewValidationData.ItemsSource = newValidations;
                 myNewValidationData.SelectedIndex = 0;
+                // A sig_level of exactly 1 selects ISI-style fixed limits. Any other positive
+                // value selects styles for t and chi tests. A value of zero or below leaves
+                // the column styles unchanged.
                 if (sig_level == 1d)
                 {
                     myNewValidationData.Columns[4].CellStyle = newCellStyleISI("ISIt_bias", 0.55d);
                     myNewValidationData.Columns[5].CellStyle = newCellStyleISI("ISIchi_SEP", 1.29d);
-                }
+                } 
                 else if (sig_level > 0d)
                 {
                     myNewValidationData.Columns[4].CellStyle = newCellStyletVal("t_bias");
@@ -231,21 +239,37 @@ namespace GarteTix
                     myNewValidationData.Columns[6].CellStyle = newCellStyletVal("t_Slope");
                     myNewValidationData.Columns[7].CellStyle = newCellStylechi("chi_SE");
                 }
+
+
+
+                // A c0 width of zero means the layout has not been measured yet, so a fixed
+                // width of 950 is used.
                 if (c0.ActualWidth == 0)
                     myNewValidationData.Width = 950;
                 else myNewValidationData.Width = c2.ActualWidth - 10;
+
                 myValListData.ItemsSource = null;
                 myValListData.Height = ActualHeight - myNewValidationData.ActualHeight - 60;
+                myNewValidationData.SelectedIndex = 0;
+
                 myValidationOutput.Visibility = Visibility.Visible;
                 myNewValidationData.Visibility = Visibility.Visible;
                 myValidation2D.Visibility = Visibility.Hidden;
                 myValidation3D.Visibility = Visibility.Hidden;
                 myValidationInput.Visibility = Visibility.Hidden;
+                if (c0.ActualWidth == 0)
+                    myNewValidationData.Width = 950;
+                else myNewValidationData.Width = c2.ActualWidth - 10;
                 OnValListShow();
+
                 OnValPlotShow();
-                ContextMenu cm = FindResource("ValDataCM") as ContextMenu;
-                (cm.Items[6] as MenuItem).IsEnabled = true;
+                var cm = (ContextMenu) (FindResource("ValDataCM") as ContextMenu);
+                // The seventh item of the ValDataCM context menu is enabled once there are
+                // validation results.
+                var mi = cm.Items[6] as MenuItem;
+                mi.IsEnabled = true;
             }
+
             myValFinish.IsEnabled = true;
             myValOptions.IsEnabled = true;
             myValDocument.IsEnabled = true;

@@ -39,6 +39,10 @@ namespace GarteTix
             network = false;
             spc = Serie2spc(Valseries.SelectedItem as Serie);
             stopped = false;
+            // The DA detail view indexes by grid row, so a run starts with empty lists.
+            newValidations = new ObservableCollection<Validation>();
+            newvValidations = new ObservableCollection<Validation>();
+            newSubValidations = new ObservableCollection<Validation>();
             // Models of one kind are validated as a model set holding only them.
             if (ms == null) ms = SelectedKindAsSet();
             if (!ModelsLicensed(ms)) return;
@@ -73,10 +77,11 @@ namespace GarteTix
                     names.Add(m.Name);
                     // nmdl.factor is the model's factor, counted from 1.
                     string text = AddValidation(m, m.Name, m.UID, group, nmdl, i, nmdl.factor[i] - 1);
-                    if (text != null) m.Validated += text;
+                    if (text == null) continue;
+                    m.Validated += text;
                     // The factor list: the model validated at each of its factors.
                     int index = ValConstituent(m.Name);
-                    for (int k = 0; index > -1 && k < nmdl.fact[i]; k++)
+                    for (int k = 0; k < nmdl.fact[i]; k++)
                     {
                         Validation v = new Validation();
                         if (CalculateValidation(v, (Valseries.SelectedItem as Serie).samples, index, i, nmdl, k, m, null) == null) continue;

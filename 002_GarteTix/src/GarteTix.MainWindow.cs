@@ -750,140 +750,21 @@ namespace GarteTix
                         // are skipped.
                         foreach (string filename in dlg.FileNames)
                         {
-                            // Each file gets its own reader, so no state carries over between
-                            // files.
-                            nmdl = new PredictionNew();
-                            if (myZeroing.IsChecked.GetValueOrDefault()) nmdl.zeroing = true;
                             if (!filename.ToLower().EndsWith(".cal"))
                             {
                                 continue;
                             }
-                            int whatres = nmdl.ReadCal(filename);
-                            if (whatres < 0)
-                            {
-                                // The reader reports -10 for a file in use, -2 for a wrong format,
-                                // -3 for a file holding several calibrations, and any other
-                                // negative value for a general read failure.
-                                if (whatres == -10) DialogManager.ShowMessageAsync(this, "Error", "File '" + filename + "' in use by another program.");
-                                else if (whatres == -2) DialogManager.ShowMessageAsync(this, "Error", "Wrong file format.\nNot a Grams CAL model file: " + filename);
-                                else if (whatres == -3) DialogManager.ShowMessageAsync(this, "Error", "Grams CAL model files with more than one calibration are not supported: " + filename);
-                                else DialogManager.ShowMessageAsync(this, "Error", "Error reading model file: " + filename);
+                            PLSModel newplsm = ReadCalModel(filename);
+                            if (newplsm == null)
                                 // A single failed file stops all CAL models from this selection
                                 // from being added.
                                 failedonce = true;
-                            }
                             else
                             {
-
-                                wnw = nmdl.nw[0];
-
-                                // Runs only once, because files with more than one calibration are
-                                // rejected with -3.
-                                for (int i = 0; i < 1; i++)
-                                {
-                                    PLSModel newplsm = new PLSModel();
-                                    newplsm.Sw = nmdl.sw[i];
-                                    newplsm.Ew = nmdl.ew[i];
-                                    newplsm.Nw = nmdl.nw[i];
-                                    newplsm.Mn = "";
-                                    newplsm.Source = "";
-                                    newplsm.Created = DateTime.Now;
-                                    newplsm.Group = "Grams import";
-                                    newplsm.Position = plsmodels.Count + 1;
-                                    newplsm.Name = nmdl.nameeqa[i];
-                                    newplsm.Ns = nmdl.eqa_ns[i];
-                                    newplsm.Mean = nmdl.eqa_mean[i];
-                                    newplsm.Factor = nmdl.factor[i];
-                                    newplsm.Min = nmdl.YMin[i];
-                                    newplsm.Max = nmdl.YMax[i];
-                                    newplsm.Eqa_nw = nmdl.nw[i];
-
-                                    newplsm.Scatter = nmdl.scatt[i];
-                                    newplsm.Scatter2 = nmdl.scatt2[i];
-                                    if (newplsm.Scatter == 0) newplsm.ScatterDesc = " - ";
-                                    else if (newplsm.Scatter == 1) newplsm.ScatterDesc = "SNV detrend ";
-                                    else if (newplsm.Scatter == 2) newplsm.ScatterDesc = "SNV ";
-                                    else if (newplsm.Scatter == 3) newplsm.ScatterDesc = "detrend ";
-                                    else if (newplsm.Scatter == 4) newplsm.ScatterDesc = "MSC ";
-                                    else if (newplsm.Scatter == 5) newplsm.ScatterDesc = "EMSC ";
-                                    else if (newplsm.Scatter == 6) newplsm.ScatterDesc = "Continuum removal ";
-
-                                    // A second scatter step appears on a new line under the first.
-                                    if (newplsm.Scatter2 != 0) newplsm.ScatterDesc += "\n";
-                                    if (newplsm.Scatter2 == 1) newplsm.ScatterDesc += "SNV detrend ";
-                                    else if (newplsm.Scatter2 == 2) newplsm.ScatterDesc += "SNV ";
-                                    else if (newplsm.Scatter2 == 3) newplsm.ScatterDesc += "detrend ";
-                                    else if (newplsm.Scatter2 == 4) newplsm.ScatterDesc += "MSC ";
-                                    else if (newplsm.Scatter2 == 5) newplsm.ScatterDesc += "EMSC ";
-                                    else if (newplsm.Scatter2 == 6) newplsm.ScatterDesc += "Continuum removal ";
-                                    // CAL models carry five derivative parameters. When the first
-                                    // is 3 and the second is positive, the last four are shown as
-                                    // a Savitzky-Golay setting.
-                                    for (int j = 0; j < 5; j++)
-                                    {
-                                        newplsm.Der[j] = nmdl.der[i, j];
-                                    }
-                                    if (newplsm.Der[0] == 3 && newplsm.Der[1] > 0) newplsm.Derivative = "SG: " + nmdl.der[i, 1].ToString() + "," + nmdl.der[i, 2].ToString() + "," + nmdl.der[i, 3].ToString() + "," + nmdl.der[i, 4].ToString();
-                                    else newplsm.Derivative = " - ";
-
-                                    for (int j = 0; j < nmdl.nw[i]; j++)
-                                    {
-                                        // The same mean spectrum fills both Mscmean2 and XMean.
-                                        newplsm.Mscmean2[j] = nmdl.mscmean[i][j];
-                                        newplsm.XMean[j] = nmdl.mscmean[i][j];
-                                    }
-                                    for (int j = 0; j < nmdl.nw[i]; j++)
-                                    {
-                                        // CAL models mark every wavelength as used.
-                                        newplsm.Oi[j] = 1;
-                                    }
-                                    newplsm.Owner = "";
-                                    newplsm.xUnit = nmdl.xUnit[i];
-                                    newplsm.yUnit = nmdl.yUnit[i];
-                                    newplsm.Range = nmdl.range[i];
-                                    newplsm.Unit = "%";
-                                    // The key is built from five dot-joined pieces: two empty
-                                    // ones, a timestamp twenty years ahead, the sample count, and
-                                    // the mean rounded to a whole number (12.6 gives "13"). The
-                                    // result is then encrypted.
-                                    string[] pieces = { "", "", string.Format("{0:yyyyMMdd-HHmmss}", DateTime.Now.AddYears(20)), (newplsm.Ns).ToString() ?? "", (newplsm.Mean).ToString("#0") ?? "" };
-                                    newplsm.key = Encryption.SimpleEncrypt(string.Join(".", pieces), crypt, crypt);
-
-                                    // One factor is stored per PLS factor. Fac counts from 0, and
-                                    // the factor at position factor-1 is the selected one.
-                                    for (int j = 0; j < nmdl.factor[0]; j++)
-                                    {
-                                        PLSFactor bfhj = new PLSFactor();
-                                        if (j == nmdl.factor[i] - 1) bfhj.Selected = true;
-                                        else bfhj.Selected = false;
-                                        bfhj.Scores = null;
-                                        bfhj.Fac = j;
-                                        bfhj.B0 = nmdl.b0[i][j];
-                                        // PLSSS and RMSEPX are set to 1 because the CAL file gives
-                                        // no values for them.
-                                        bfhj.PLSSS = 1;
-                                        bfhj.RMSEPX = 1;
-                                        for (int k = 0; k < nmdl.nw[i]; k++)
-                                        {
-                                            bfhj.B[k] = nmdl.bs[i][j][k];
-                                            bfhj.Loadings[k] = nmdl.loadings[i][j][k];
-                                            bfhj.Weights[k] = nmdl.weights[i][j][k];
-                                        }
-                                        newplsm.factors.Add(bfhj);
-                                    }
-
-                                    newplsm.UID = "";
-                                    newplsm.Description = "imported from " + filename;
-                                    calc.Add(newplsm);
-
-                                }
+                                calc.Add(newplsm);
                                 if (myModelData != null) myModelData.AutoGenerateColumns = false;
                                 if (myModelData != null) myModelData.ItemsSource = plsmodels;
                             }
-
-
-
-
                         }
                         // The dialog lets the user set a group and description and shows the model
                         // names. Save adds the models, and "Don't save" discards them.
@@ -988,6 +869,128 @@ namespace GarteTix
             }
             // Runs after every path except the early returns on unreadable native files.
             OnProjectRead();
+        }
+
+        /// <summary>
+        /// Reads a Grams .cal model into nmdl and makes a PLS model of it, as the import does; null,
+        /// with a message, when the file does not read.
+        /// </summary>
+        private PLSModel ReadCalModel(string filename)
+        {
+            // Each file gets its own reader, so no state carries over between
+            // files.
+            nmdl = new PredictionNew();
+            if (myZeroing.IsChecked.GetValueOrDefault()) nmdl.zeroing = true;
+            int whatres = nmdl.ReadCal(filename);
+            if (whatres < 0)
+            {
+                // The reader reports -10 for a file in use, -2 for a wrong format,
+                // -3 for a file holding several calibrations, and any other
+                // negative value for a general read failure.
+                if (whatres == -10) DialogManager.ShowMessageAsync(this, "Error", "File '" + filename + "' in use by another program.");
+                else if (whatres == -2) DialogManager.ShowMessageAsync(this, "Error", "Wrong file format.\nNot a Grams CAL model file: " + filename);
+                else if (whatres == -3) DialogManager.ShowMessageAsync(this, "Error", "Grams CAL model files with more than one calibration are not supported: " + filename);
+                else DialogManager.ShowMessageAsync(this, "Error", "Error reading model file: " + filename);
+                return null;
+            }
+            wnw = nmdl.nw[0];
+            // Slot 0 only, because files with more than one calibration are
+            // rejected with -3.
+            int i = 0;
+            PLSModel newplsm = new PLSModel();
+            newplsm.Sw = nmdl.sw[i];
+            newplsm.Ew = nmdl.ew[i];
+            newplsm.Nw = nmdl.nw[i];
+            newplsm.Mn = "";
+            newplsm.Source = "";
+            newplsm.Created = DateTime.Now;
+            newplsm.Group = "Grams import";
+            newplsm.Position = plsmodels.Count + 1;
+            newplsm.Name = nmdl.nameeqa[i];
+            newplsm.Ns = nmdl.eqa_ns[i];
+            newplsm.Mean = nmdl.eqa_mean[i];
+            newplsm.Factor = nmdl.factor[i];
+            newplsm.Min = nmdl.YMin[i];
+            newplsm.Max = nmdl.YMax[i];
+            newplsm.Eqa_nw = nmdl.nw[i];
+
+            newplsm.Scatter = nmdl.scatt[i];
+            newplsm.Scatter2 = nmdl.scatt2[i];
+            if (newplsm.Scatter == 0) newplsm.ScatterDesc = " - ";
+            else if (newplsm.Scatter == 1) newplsm.ScatterDesc = "SNV detrend ";
+            else if (newplsm.Scatter == 2) newplsm.ScatterDesc = "SNV ";
+            else if (newplsm.Scatter == 3) newplsm.ScatterDesc = "detrend ";
+            else if (newplsm.Scatter == 4) newplsm.ScatterDesc = "MSC ";
+            else if (newplsm.Scatter == 5) newplsm.ScatterDesc = "EMSC ";
+            else if (newplsm.Scatter == 6) newplsm.ScatterDesc = "Continuum removal ";
+
+            // A second scatter step appears on a new line under the first.
+            if (newplsm.Scatter2 != 0) newplsm.ScatterDesc += "\n";
+            if (newplsm.Scatter2 == 1) newplsm.ScatterDesc += "SNV detrend ";
+            else if (newplsm.Scatter2 == 2) newplsm.ScatterDesc += "SNV ";
+            else if (newplsm.Scatter2 == 3) newplsm.ScatterDesc += "detrend ";
+            else if (newplsm.Scatter2 == 4) newplsm.ScatterDesc += "MSC ";
+            else if (newplsm.Scatter2 == 5) newplsm.ScatterDesc += "EMSC ";
+            else if (newplsm.Scatter2 == 6) newplsm.ScatterDesc += "Continuum removal ";
+            // CAL models carry five derivative parameters. When the first
+            // is 3 and the second is positive, the last four are shown as
+            // a Savitzky-Golay setting.
+            for (int j = 0; j < 5; j++)
+            {
+                newplsm.Der[j] = nmdl.der[i, j];
+            }
+            if (newplsm.Der[0] == 3 && newplsm.Der[1] > 0) newplsm.Derivative = "SG: " + nmdl.der[i, 1].ToString() + "," + nmdl.der[i, 2].ToString() + "," + nmdl.der[i, 3].ToString() + "," + nmdl.der[i, 4].ToString();
+            else newplsm.Derivative = " - ";
+
+            for (int j = 0; j < nmdl.nw[i]; j++)
+            {
+                // The same mean spectrum fills both Mscmean2 and XMean.
+                newplsm.Mscmean2[j] = nmdl.mscmean[i][j];
+                newplsm.XMean[j] = nmdl.mscmean[i][j];
+            }
+            for (int j = 0; j < nmdl.nw[i]; j++)
+            {
+                // CAL models mark every wavelength as used.
+                newplsm.Oi[j] = 1;
+            }
+            newplsm.Owner = "";
+            newplsm.xUnit = nmdl.xUnit[i];
+            newplsm.yUnit = nmdl.yUnit[i];
+            newplsm.Range = nmdl.range[i];
+            newplsm.Unit = "%";
+            // The key is built from five dot-joined pieces: two empty
+            // ones, a timestamp twenty years ahead, the sample count, and
+            // the mean rounded to a whole number (12.6 gives "13"). The
+            // result is then encrypted.
+            string[] pieces = { "", "", string.Format("{0:yyyyMMdd-HHmmss}", DateTime.Now.AddYears(20)), (newplsm.Ns).ToString() ?? "", (newplsm.Mean).ToString("#0") ?? "" };
+            newplsm.key = Encryption.SimpleEncrypt(string.Join(".", pieces), crypt, crypt);
+
+            // One factor is stored per PLS factor. Fac counts from 0, and
+            // the factor at position factor-1 is the selected one.
+            for (int j = 0; j < nmdl.factor[0]; j++)
+            {
+                PLSFactor bfhj = new PLSFactor();
+                if (j == nmdl.factor[i] - 1) bfhj.Selected = true;
+                else bfhj.Selected = false;
+                bfhj.Scores = null;
+                bfhj.Fac = j;
+                bfhj.B0 = nmdl.b0[i][j];
+                // PLSSS and RMSEPX are set to 1 because the CAL file gives
+                // no values for them.
+                bfhj.PLSSS = 1;
+                bfhj.RMSEPX = 1;
+                for (int k = 0; k < nmdl.nw[i]; k++)
+                {
+                    bfhj.B[k] = nmdl.bs[i][j][k];
+                    bfhj.Loadings[k] = nmdl.loadings[i][j][k];
+                    bfhj.Weights[k] = nmdl.weights[i][j][k];
+                }
+                newplsm.factors.Add(bfhj);
+            }
+
+            newplsm.UID = "";
+            newplsm.Description = "imported from " + filename;
+            return newplsm;
         }
 
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -17,7 +18,8 @@ namespace GarteTix
     {
         /// <summary>
         /// Validates the sample set selected in Valseries with a model set, or with the models of
-        /// the one kind selected (the whole group with flag_all). PLS, MLR, SVM and ANN models are
+        /// the one kind selected (the whole group with flag_all), or, with none selected, with the
+        /// external models picked by OnRSelect. PLS, MLR, SVM and ANN models are
         /// validated at once; LOCAL models run in the background in worker22, whose completion
         /// adds their validations and shows all of them. DA models are validated when the
         /// selection holds no PLS models, because the DA sample list reads the DA prediction
@@ -26,8 +28,14 @@ namespace GarteTix
         private void OnValListSelect(object sender, RoutedEventArgs e)
         {
             ModelSet ms = Valmodels.SelectedItem as ModelSet;
-            if (Valseries.SelectedItem == null || (ms == null && ValPLSmodels.SelectedItem == null && ValLOCALmodels.SelectedItem == null && ValMLRmodels.SelectedItem == null
-                && ValSVMmodels.SelectedItem == null && ValANNmodels.SelectedItem == null && ValDAmodels.SelectedItem == null))
+            bool none = ms == null && ValPLSmodels.SelectedItem == null && ValLOCALmodels.SelectedItem == null && ValMLRmodels.SelectedItem == null
+                && ValSVMmodels.SelectedItem == null && ValANNmodels.SelectedItem == null && ValDAmodels.SelectedItem == null;
+            // With no model of the project selected, the Grams models or the script that OnRSelect
+            // wrote to ValRModel.
+            string[] files = ValRModel.Text.Split(';');
+            string ext = Path.GetExtension(files[0]).ToLower();
+            bool external = none && (ext == ".cal" || ext == ".r" || ext == ".py");
+            if (Valseries.SelectedItem == null || (none && !external))
             {
                 OnInformation("Please select a sample set and a model set or models.");
                 return;
@@ -43,6 +51,11 @@ namespace GarteTix
             newValidations = new ObservableCollection<Validation>();
             newvValidations = new ObservableCollection<Validation>();
             newSubValidations = new ObservableCollection<Validation>();
+            if (external)
+            {
+                ValidateExternal(files, ext);
+                return;
+            }
             // Models of one kind are validated as a model set holding only them.
             if (ms == null) ms = SelectedKindAsSet();
             if (!ModelsLicensed(ms)) return;
@@ -138,6 +151,71 @@ namespace GarteTix
                 RunLOCAL(ms.localmodels, worker22_DoWork, worker22_ProgressChanged, worker22_RunWorkerCompleted);
             else
                 ShowNewValidations(names, group);
+        }
+
+        /// <summary>
+        /// Validates the Grams .cal models or the one R or Python script picked by OnRSelect. A .cal
+        /// model is read as the model import reads it and predicted as a PLS model; its validation
+        /// carries the file name. A script gets the spectra as nsamples, range and samples and sets
+        /// name, the constituent it predicts, and prediction, one value per sample
+        /// (PredictionNew.calculateScript). R scripts need an R engine, as the pretreatment scripts do.
+        /// </summary>
+        private void ValidateExternal(string[] files, string ext)
+        {
+            List<string> names = new List<string>();
+            string group = "from file";
+            if (ext == ".cal")
+            {
+                foreach (string file in files)
+                {
+                    PLSModel m = ReadCalModel(file);
+                    if (m == null) continue;
+                    names.Add(m.Name);
+                    nmdl = PreparePrediction(Models2nmdl(new ObservableCollection<PLSModel> { m }), spc);
+                    nmdl.calculate(spc);
+                    AddValidation(file, m.Name, "", group, nmdl, 0, nmdl.factor[0] - 1);
+                }
+            }
+            else if (ext == ".r" && Rengine == null)
+            {
+                MessageBox.Show("R needs to be installed");
+                return;
+            }
+            else
+            {
+                try
+                {
+                    PredictionNew script = new PredictionNew();
+                    string name;
+                    if (ext == ".py") name = script.calculateScript(spc, pyEngine, files[0]);
+                    else
+                    {
+                        string res = "";
+                        for (int i = 0; i < spc.ns; i++)
+                            for (int j = 0; j < spc.nw; j++)
+                                res += spc.l_spect[i, j].ToString().Replace(",", ".") + ",";
+                        Rengine.Evaluate("nsamples <- " + spc.ns);
+                        Rengine.Evaluate("range <- c(" + (spc.sw + "").Replace(",", ".") + "," + (spc.ew + "").Replace(",", ".") + "," + spc.nw + ")");
+                        Rengine.Evaluate("samples <- matrix(c(" + res.TrimEnd(',') + "), nrow = nsamples, byrow = TRUE)");
+                        Rengine.Evaluate("source('" + files[0].Replace("\\", "/").Replace("'", "\\'") + "')");
+                        name = Rengine.GetSymbol("name").AsCharacter().ToArray()[0];
+                        RDotNet.NumericVector p = Rengine.GetSymbol("prediction").AsNumeric();
+                        script.l_erg = new float[spc.ns][][];
+                        for (int i = 0; i < spc.ns; i++) script.l_erg[i] = new[] { new[] { (float)p[i] } };
+                    }
+                    names.Add(name);
+                    float[][] pre = script.l_erg.Select(s => s.Select(r => r[0]).ToArray()).ToArray();
+                    if (AddValidation(files[0], name, "", group, pre, 0, 0) != null)
+                        newValidations[newValidations.Count - 1].Model = new ValModel() { Name = files[0], Type = ext == ".py" ? "Python" : "R", Created = DateTime.Now, Group = group, UID = "", Description = "", Mn = "" };
+                }
+                catch (Exception ex)
+                {
+                    WriteErrorLog(ex.Message + "\n\n" + ex.StackTrace);
+                    OnInformation("The script failed: " + ex.Message);
+                    return;
+                }
+            }
+            ShowNewValidations(names, group);
         }
 
         /// <summary>

@@ -436,6 +436,10 @@ namespace GarteTix
                                 Description = "",
                                 Mn = ""
                             };
+                        // The file gives no reference error: the chi tests take statistic 0, as
+                        // for an MLR model without SEC (the significance level is set on them below).
+                        val.chi_SEP = new ChiSquareTest(0, val.Ns - 1);
+                        val.chi_SE = new ChiSquareTest(0, val.Ns - 2);
                     }
                     else if (model is MLRModel)
                     {

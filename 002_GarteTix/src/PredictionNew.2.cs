@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using Accord;
+using Microsoft.Scripting.Hosting;
 
 namespace GarteTix
 {
@@ -901,6 +903,32 @@ namespace GarteTix
                 }
             }
             return 0;
+        }
+
+        /// <summary>
+        /// Predicts with a Python model script. The script sees nsamples, range (sw, ew, nw) and
+        /// samples (one row of values per sample) and sets name, the constituent it predicts, and
+        /// prediction, one value per sample, which goes to l_erg[sample][0][0]. Returns name.
+        /// </summary>
+        public string calculateScript(Spectra spc, ScriptEngine engine, string script)
+        {
+            ScriptScope scope = engine.CreateScope();
+            float[][] samples = new float[spc.ns][];
+            for (int i = 0; i < spc.ns; i++)
+            {
+                samples[i] = new float[spc.nw];
+                for (int j = 0; j < spc.nw; j++)
+                    samples[i][j] = spc.l_spect[i, j];
+            }
+            scope.SetVariable("nsamples", spc.ns);
+            scope.SetVariable("range", new float[] { spc.sw, spc.ew, spc.nw });
+            scope.SetVariable("samples", samples);
+            engine.ExecuteFile(script, scope);
+            IList<object> prediction = scope.GetVariable<IList<object>>("prediction");
+            this.l_erg = new float[spc.ns][][];
+            for (int i = 0; i < spc.ns; i++)
+                this.l_erg[i] = new[] { new[] { Convert.ToSingle(prediction[i]) } };
+            return scope.GetVariable<string>("name");
         }
     }
 }

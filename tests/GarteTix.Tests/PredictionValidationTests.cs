@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Accord.Statistics.Analysis;
 using GarteTix;
 using Xunit;
@@ -60,6 +61,28 @@ namespace GarteTix.Tests
                 double[][] own = pls.CreateRegression(f + 1).Transform(x);
                 for (int i = 0; i < 8; i++)
                     Assert.Equal(own[i][0], m.l_erg[i][0][f], 3);
+            }
+        }
+
+        [Fact]
+        public void PythonModelScriptPredictsEverySample()
+        {
+            // A validation script as OnRSelect picks it: it reads the spectra and names its
+            // constituent.
+            string script = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".py");
+            File.WriteAllText(script, "name = 'Protein'\nprediction = [2 * s[0] + s[2] + range[2] for s in samples]\n");
+            var spc = new Spectra(2, 3);
+            spc.sw = 1000; spc.ew = 1002; spc.wi = 1;
+            spc.l_spect[0, 0] = 1; spc.l_spect[0, 2] = 4; spc.l_spect[1, 0] = -1; spc.l_spect[1, 2] = 0.5f;
+            try
+            {
+                var p = new PredictionNew();
+                Assert.Equal("Protein", p.calculateScript(spc, IronPython.Hosting.Python.CreateEngine(), script));
+                Assert.Equal(new[] { 9f, 1.5f }, new[] { p.l_erg[0][0][0], p.l_erg[1][0][0] });
+            }
+            finally
+            {
+                File.Delete(script);
             }
         }
     }

@@ -410,7 +410,7 @@ namespace GarteTix
                 {
                     // The reader returns a complete Serie, or null when the format is not
                     // recognised.
-                    serie = spc.readCFL(FileName);
+                    serie = spci.readCFL(FileName);
                 };
                 bw.RunWorkerCompleted += (o, args) =>
                 {
@@ -870,7 +870,7 @@ namespace GarteTix
             {
                 // A JSON file yields a whole Serie directly. Its name and source go straight to
                 // the dialog.
-                serie = spc.readJSON(FileName);
+                serie = spci.readJSON(FileName);
                 if (serie == null)
                 {
                     OnInformation("Wrong structure in JSON file.");

@@ -182,7 +182,7 @@ namespace GarteTix
                         sample.Selected = true;
                         sample.Deleted = false;
                         sample.Datetime = fromUnix(spc.ll_dates[i]);
-                        sample.Lab = f.Skip(1).Select(v => float.Parse(v)).ToArray();
+                        sample.Lab = f.Skip(1).Select(num).ToArray();
                         sample.Spect = new float[spc.nw];
                         for (int j = 0; j < spc.nw; j++) sample.Spect[j] = spc.l_spect[i, j];
                         serie.samples.Add(sample);

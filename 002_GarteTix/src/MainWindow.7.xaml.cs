@@ -566,7 +566,7 @@ namespace GarteTix
                                         Sample sample = new Sample();
                                         sample.Sn = spci.sn;
                                         sample.Position = serie.samples.Count + 1;
-                                        sample.Name = spci.samplename;
+                                        sample.Name = spci.l_samplename[i];
                                         sample.Id = "";
                                         sample.Code = "";
                                         sample.Selected = true;

@@ -373,10 +373,12 @@ namespace GarteTix
         // ---------------------------------------------------------------- CSV
 
         /// <summary>
-        /// Reads a column CSV (comma, semicolon or tab separated): optional "key,value" lines
-        /// (sample name, date, instrument, serial), a header line whose fields after the first
-        /// name the spectra, then one line per point "x,y1,y2,...". Serie.writeTXT writes this
-        /// layout. Without a date line the file time is used.
+        /// Reads a CSV (comma, semicolon or tab separated) after optional "key,value" lines
+        /// (sample name, date, instrument, serial). The Metrohm layout has the x values in its
+        /// first line and one spectrum per further line; all take the sample name (else the file
+        /// name). The program's own layout (Serie.writeTXT) has a header as wide as the data whose
+        /// fields after the first name the spectra, then one line per point "x,y1,y2,...".
+        /// Without a date line the file time is used.
         /// </summary>
         public int readCSV(string path)
         {
@@ -389,18 +391,20 @@ namespace GarteTix
                 int d = Array.FindIndex(lines, l => float.TryParse((sep == ',' ? l : l.Replace(',', '.')).Split(sep)[0], NumberStyles.Float, inv, out dummy));
                 if (d < 0) return -2;
                 DateTime date = File.GetLastWriteTime(path);
-                samplename = ""; instr = ""; sn = "";
+                samplename = Path.GetFileNameWithoutExtension(path); instr = ""; sn = ""; xtype = 0;
+                string[][] rows = lines.Skip(d).Select(l => l.Split(sep)).ToArray();
+                string[] head = d > 0 && lines[d - 1].Split(sep).Length == rows[0].Length ? lines[d - 1].Split(sep) : null;
+                if (head == null) rows = Enumerable.Range(0, rows[0].Length).Select(j => rows.Select(r => r[j]).ToArray()).ToArray();
                 for (int i = 0; i < d; i++)
                 {
                     string[] f = lines[i].Split(sep);
                     string key = f[0].Trim().ToLower();
-                    if (i == d - 1) { if (f.Length > 1) samplename = f[1].Trim(); xtype = spcX.FirstOrDefault(u => u.Value == f[0].Trim()).Key; }
+                    if (head != null && i == d - 1) xtype = spcX.FirstOrDefault(u => u.Value == f[0].Trim()).Key;
                     else if (key.Contains("date")) date = DateTime.Parse(f[1].Trim(), inv);
                     else if (key.Contains("name")) samplename = f[1].Trim();
                     else if (key.Contains("instrument")) instr = f[1].Trim();
                     else if (key.Contains("serial")) sn = f[1].Trim();
                 }
-                string[][] rows = lines.Skip(d).Select(l => l.Split(sep)).ToArray();
                 nw = rows.Length; ns = rows[0].Length - 1; nc = 0; ytype = 0;
                 type_uneven = false; numseg = 1; nw1 = 0;
                 fit(ns, nw, 0);
@@ -410,7 +414,7 @@ namespace GarteTix
                     for (int i = 0; i < ns; i++) l_spect[i, j] = val(rows[j][i + 1]);
                 for (int i = 0; i < ns; i++)
                 {
-                    l_samplename[i] = samplename;
+                    l_samplename[i] = head != null ? head[i + 1].Trim() : samplename;
                     l_dates[i, 0] = date.Day; l_dates[i, 1] = date.Month; l_dates[i, 2] = date.Year;
                     l_dates[i, 3] = date.Hour; l_dates[i, 4] = date.Minute; l_dates[i, 5] = date.Second;
                 }

@@ -111,7 +111,7 @@ namespace GarteTix.Tests
             a.writeTXT(F("sel.csv"), ";", false);
             Spectra r = new Spectra();
             Assert.Equal(2, r.readCSV(F("all.csv")));
-            Assert.Equal(new object[] { 5, 1100f, 1108f, 3, "S1", false }, new object[] { r.nw, r.sw, r.ew, r.xtype, r.samplename, r.type_uneven });
+            Assert.Equal(new object[] { 5, 1100f, 1108f, 3, "S2", false }, new object[] { r.nw, r.sw, r.ew, r.xtype, r.l_samplename[1], r.type_uneven });
             for (int i = 0; i < 2; i++) for (int j = 0; j < 5; j++) Assert.Equal(a.samples[i].Spect[j], r.l_spect[i, j]);
             Assert.Equal(1, r.readCSV(F("sel.csv")));
         }

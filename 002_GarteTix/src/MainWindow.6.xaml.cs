@@ -358,7 +358,7 @@ namespace GarteTix
             Spectra tobj=null;
             try
             {
-                tobj = new Spectra(serie.samples.Count, serie.Nw);
+                tobj = new Spectra(serie.samples.Count, serie.Nw, serie.Nc);
                 tobj.nc = serie.Nc;
                 tobj.nw = serie.Nw;
                 tobj.mn = serie.Mn;

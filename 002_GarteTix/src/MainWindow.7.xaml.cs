@@ -221,7 +221,7 @@ namespace GarteTix
                 float wi = (serie.Ew - serie.Sw) / (serie.Nw - 1);
                 // The Spectra object is rebuilt from the loaded samples so the shared group list
                 // below can use spci.sn.
-                spci = new Spectra(serie.samples.Count, serie.Nw);
+                spci = new Spectra(serie.samples.Count, serie.Nw, serie.Nc);
                 for (int i = 0; i < serie.samples.Count; i++)
                 {
                     for (int j = 0; j < serie.Nw; j++) { spci.l_spect[i, j] = serie.samples.ElementAt(i).Spect[j]; }

@@ -61,16 +61,17 @@ namespace GarteTix
         public Spectra()
         {
             // nc is only known after construction and const_name[i] is written directly, so the
-            // names get a fixed room of 100 constituents, as does l_lab in the other constructor.
+            // names get a room of 100 constituents; the other constructor gives more when asked.
             const_name = new string[100];
             units = new string[100];
             dates = new int[6];
         }
 
-        public Spectra(int ns, int nw) : this()
+        public Spectra(int ns, int nw, int nc = 100) : this()
         {
             this.ns = ns;
             this.nw = nw;
+            if (nc > const_name.Length) { const_name = new string[nc]; units = new string[nc]; }
             l_spect = new float[ns, nw];
             l_lab = new float[ns, const_name.Length];
             l_samplename = new string[ns];

@@ -221,7 +221,7 @@ namespace GarteTix
                 float wi = (serie.Ew - serie.Sw) / (serie.Nw - 1);
                 // The Spectra object is rebuilt from the loaded samples so the shared group list
                 // below can use spci.sn.
-                spci = new Spectra(serie.samples.Count, serie.Nw);
+                spci = new Spectra(serie.samples.Count, serie.Nw, serie.Nc);
                 for (int i = 0; i < serie.samples.Count; i++)
                 {
                     for (int j = 0; j < serie.Nw; j++) { spci.l_spect[i, j] = serie.samples.ElementAt(i).Spect[j]; }
@@ -410,7 +410,7 @@ namespace GarteTix
                 {
                     // The reader returns a complete Serie, or null when the format is not
                     // recognised.
-                    serie = spc.readCFL(FileName);
+                    serie = spci.readCFL(FileName);
                 };
                 bw.RunWorkerCompleted += (o, args) =>
                 {
@@ -566,7 +566,7 @@ namespace GarteTix
                                         Sample sample = new Sample();
                                         sample.Sn = spci.sn;
                                         sample.Position = serie.samples.Count + 1;
-                                        sample.Name = spci.samplename;
+                                        sample.Name = spci.l_samplename[i];
                                         sample.Id = "";
                                         sample.Code = "";
                                         sample.Selected = true;
@@ -870,7 +870,7 @@ namespace GarteTix
             {
                 // A JSON file yields a whole Serie directly. Its name and source go straight to
                 // the dialog.
-                serie = spc.readJSON(FileName);
+                serie = spci.readJSON(FileName);
                 if (serie == null)
                 {
                     OnInformation("Wrong structure in JSON file.");

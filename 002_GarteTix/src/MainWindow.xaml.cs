@@ -20,13 +20,15 @@ namespace GarteTix
         }
 
         /// <summary>
-        /// Empties the tab collection of the first visible tab view in the order tested below,
+        /// Empties the tab collection of the first shown tab view in the order tested below,
         /// along with the parallel list at the same indices. Only one branch runs, so a hidden view
-        /// keeps its tabs.
+        /// keeps its tabs. Shown means Visibility (ClearScreen leaves one view on): IsVisible would
+        /// also need the view's main tab selected, which it is not when New Project or Open Project
+        /// call this from the menu, so the old project's tabs stayed.
         /// </summary>
         private void OnTabAllClose()
         {
-            if (TabControl_Samples.IsVisible)
+            if (TabControl_Samples.Visibility == Visibility.Visible)
             {
                 // Removal runs from the last index down so each RemoveAt leaves the remaining
                 // lower indices unchanged. For 3 tabs it removes index 2, then 1, then 0.
@@ -41,7 +43,7 @@ namespace GarteTix
                 // Clears the active series reference because no sample tab remains to back it.
                 aktiveserie = null;
             }
-            else if (TabControl_ModelSets.IsVisible)
+            else if (TabControl_ModelSets.Visibility == Visibility.Visible)
             {
                 for (int i = TabControl_ModelSets.Items.Count; i > 0; i--)
                 {
@@ -50,7 +52,7 @@ namespace GarteTix
                     l_ms.RemoveAt(i - 1);
                 }
             }
-            else if (TabControl_PLSs.IsVisible)
+            else if (TabControl_PLSs.Visibility == Visibility.Visible)
             {
                 for (int i = TabControl_PLSs.Items.Count; i > 0; i--)
                 {
@@ -62,7 +64,7 @@ namespace GarteTix
                 // model kinds keep their active references here.
                 aktiveplsmodel = null;
             }
-            else if (TabControl_MLRs.IsVisible)
+            else if (TabControl_MLRs.Visibility == Visibility.Visible)
             {
                 for (int i = TabControl_MLRs.Items.Count; i > 0; i--)
                 {
@@ -71,7 +73,7 @@ namespace GarteTix
                     l_mlrUID.RemoveAt(i - 1);
                 }
             }
-            else if (TabControl_PCAs.IsVisible)
+            else if (TabControl_PCAs.Visibility == Visibility.Visible)
             {
                 for (int i = TabControl_PCAs.Items.Count; i > 0; i--)
                 {
@@ -80,7 +82,7 @@ namespace GarteTix
                     l_pcaUID.RemoveAt(i - 1);
                 }
             }
-            else if (TabControl_SVMs.IsVisible)
+            else if (TabControl_SVMs.Visibility == Visibility.Visible)
             {
                 for (int i = TabControl_SVMs.Items.Count; i > 0; i--)
                 {
@@ -89,7 +91,7 @@ namespace GarteTix
                     l_svmUID.RemoveAt(i - 1);
                 }
             }
-            else if (TabControl_ANNs.IsVisible)
+            else if (TabControl_ANNs.Visibility == Visibility.Visible)
             {
                 for (int i = TabControl_ANNs.Items.Count; i > 0; i--)
                 {
@@ -98,7 +100,7 @@ namespace GarteTix
                     l_annUID.RemoveAt(i - 1);
                 }
             }
-            else if (TabControl_DAs.IsVisible)
+            else if (TabControl_DAs.Visibility == Visibility.Visible)
             {
                 for (int i = TabControl_DAs.Items.Count; i > 0; i--)
                 {
@@ -107,7 +109,7 @@ namespace GarteTix
                     l_daUID.RemoveAt(i - 1);
                 }
             }
-            else if (TabControl_LOCALs.IsVisible)
+            else if (TabControl_LOCALs.Visibility == Visibility.Visible)
             {
                 for (int i = TabControl_LOCALs.Items.Count; i > 0; i--)
                 {
@@ -116,7 +118,7 @@ namespace GarteTix
                     l_localUID.RemoveAt(i - 1);
                 }
             }
-            else if (TabControl_TMs.IsVisible)
+            else if (TabControl_TMs.Visibility == Visibility.Visible)
             {
                 // These tabs have no parallel list, so only the tab collection is emptied.
                 for (int j = TabControl_TMs.Items.Count; j > 0; j--)
@@ -125,7 +127,7 @@ namespace GarteTix
                     TabControl_TMs.Items.RemoveAt(j - 1);
                 }
             }
-            else if (TabControl_SCMs.IsVisible)
+            else if (TabControl_SCMs.Visibility == Visibility.Visible)
             {
                 for (int j = TabControl_SCMs.Items.Count; j > 0; j--)
                 {

@@ -415,7 +415,7 @@ namespace GarteTix
             selectedtmodels.Clear();
             source = null;
             if (aktiveserie != null) source = aktiveserie;
-            myTransferFinishBtn.IsEnabled = false;
+            myWaveletFinishBtn.IsEnabled = false;
             if (source == null)
             {
                 source = new Serie();
@@ -489,7 +489,8 @@ namespace GarteTix
                 PaintOnCanvas(myWSourcePlot, dif, (spc.ns) * 2, spc.nw, spc.sw, spc.ew);
                 PaintOnCanvas(myWTargetPlot, tspc.l_spect, (tspc.ns), spc.nw, spc.sw, spc.ew);
                 myWLoss.Text = Math.Round(Math.Sqrt(dev / (spc.ns * spc.nw)), 2).ToString("0") + "";
-                myWaveletFinishBtn.IsEnabled = true;
+                // Level 0 makes no coefficients (OnWaveletCompress returns null), so Finish stays off.
+                myWaveletFinishBtn.IsEnabled = myCompression.SelectedIndex > 0;
             }
             catch (Exception exp)
             {

@@ -512,8 +512,9 @@ namespace GarteTix {
 				PaintOnCanvas(myTargetPlot, tspc.l_spect, target.Ns, target.Nw, target.Sw, target.Ew);
 			}
 			else if ((sender as ComboBox) == Sourcelist) {
-				// Choosing a new source drops any model that was already built.
+				// Choosing a new source drops any model that was already built, and with it Finish.
 				newtmodel = null;
+				myNewTransferFinishBtn.IsEnabled = false;
 				if (Sourcelist.SelectedItem == null)
 					return;
 

@@ -6,7 +6,7 @@ namespace GarteTix
     /// The settings record of a project. Only the first entry of Project.defaults is used.
     /// Der and Der2 hold kind, derivative, gap, smooth and smooth2 of the two pretreatments.
     /// DisplayOutlier is a bit mask GH=1, NH=2, T2=4, L=8, X=16, CD=32; ApplyOutlier uses GH=1,
-    /// NH=2, T2=4, CD=32, T=64. SerialCheck is 2 default, 1 ISI, 0 none.
+    /// NH=2, T2=4, CD=32, T=64. SerialCheck names the radio: 2 mySCDefault, 1 mySCISI, 0 mySCno.
     /// </summary>
     [Serializable]
     public class Defaults

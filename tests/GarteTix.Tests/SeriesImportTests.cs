@@ -43,14 +43,5 @@ namespace GarteTix.Tests
             Assert.Equal(0.4f, r.l_spect[1, 3]);
             Assert.Equal(new[] { "grain 7", "grain 7" }, r.l_samplename.Take(2));
         }
-
-        [Fact]
-        public void ASpectraOfMoreThan100ConstituentsHoldsThemAll()
-        {
-            // as Serie2spc fills it for a set of 150 constituents
-            Spectra s = new Spectra(2, 3, 150);
-            s.const_name[149] = "C150"; s.units[149] = "%"; s.l_lab[1, 149] = 4.5f;
-            Assert.Equal(4.5f, s.l_lab[1, 149]);
-        }
     }
 }

@@ -211,76 +211,85 @@ namespace GarteTix
 
             worker.RunWorkerCompleted += (o, args1) =>
             {
-                myNewPLSModelList.UnselectAll();
-                myNewPLSModelList.AutoGenerateColumns = false;
-                myNewPLSModelList.ItemsSource = PLSSamples;
-                // update left list with selected and create new selected serie
-                liste = liste.OrderBy(p => p.origPosition).ToList();
-                selected = new Serie();
-                selected.Name = "Selected";
-                selected.Description = "selected from " + sourceSerie;
-                selected.Group = sourceGroup;
-                selected.Mn = spc.mn;
-                selected.Nw = spc.nw;
-                selected.Sw = spc.sw;
-                selected.Ew = spc.ew;
-                selected.Created = DateTime.Now;
-                // Static wavelength and constituent counts are taken from spc together with the
-                // new serie.
-                MainWindow.wnw = spc.nw;
-                MainWindow.wnc = spc.nc;
-                for (int i = 0; i < spc.nc; i++)
-                {
-                    if (aktiveserie != null)
-                    {
-                        // With an active serie its constituents are copied by index, which assumes
-                        // it holds at least spc.nc of them.
-                        selected.constituents.Add(aktiveserie.constituents[i]);
-                    }
-                    else
-                    {
-                        Constituent co = new Constituent(i, spc.const_name[i], "%", true, false);
-                        selected.constituents.Add(co);
-                    }
-                }
-                for (int i = 0; i < spc.ns; i++)
-                {
-                    for (int j = 0; j < newPLSModels.ElementAt(currentRowIndex).Ns; j++)
-                    {
-                        // Adds spc row i once a kept sample has origPosition i + 1, so the new
-                        // serie follows spc order and uses spc data, not the model's copies.
-                        if (liste.ElementAt(j).origPosition == i + 1 && (liste.ElementAt(j).Select))
-                        {
-                            Sample cr = new Sample();
-                            // Position counts up from 1 as samples are added to the serie.
-                            cr.Position = selected.Ns + 1;
-                            cr.Name = spc.l_samplename[i];
-                            cr.Id = spc.l_sampleid[i];
-                            cr.Code = spc.l_pcode[i].ToString() ?? "";
-                            cr.Datetime = FromUnixTime(spc.ll_dates[i]);
-                            for (int k = 0; k < spc.nc; k++)
-                            {
-                                cr.Lab[k] = spc.l_lab[i, k];
-                            }
-                            for (int l = 0; l < spc.nw; l++)
-                            {
-                                cr.Spect[l] = spc.l_spect[i, l];
-                            }
-                            selected.samples.Add(cr);
-                        }
-                    }
-
-                }
-                D2Kind = 4;
-                Paint2DOnCanvas(myNMPLS2D, PLSSamples);
-                myNewPLSModelList.Focus(); // take focus
-                // Shows all model samples next to the number kept in the subset.
-                PLSstat.Text = "Samples \nin model: " + PLSSamples.Count + "\nin subset: " + selected.Ns;
-                wait = false;
-                WaitGrid.Visibility = Visibility.Hidden;
+                ShowPLSSubSet(liste, PLSSamples, newPLSModels.ElementAt(currentRowIndex).Ns, sourceSerie, sourceGroup);
             };
 
             worker.RunWorkerAsync();
+        }
+
+        /// <summary>
+        /// Completion of a PLS subset run: shows the model samples, builds the "Selected" serie
+        /// from the spc rows whose sample is selected in liste, and plots them.
+        /// </summary>
+        private void ShowPLSSubSet(List<PCASample> liste, ObservableCollection<PCASample> PLSSamples, int modelNs, string sourceSerie, string sourceGroup)
+        {
+            myNewPLSModelList.UnselectAll();
+            myNewPLSModelList.AutoGenerateColumns = false;
+            myNewPLSModelList.ItemsSource = PLSSamples;
+            // update left list with selected and create new selected serie
+            liste = liste.OrderBy(p => p.origPosition).ToList();
+            selected = new Serie();
+            selected.Name = "Selected";
+            selected.Description = "selected from " + sourceSerie;
+            selected.Group = sourceGroup;
+            selected.Mn = spc.mn;
+            selected.Nw = spc.nw;
+            selected.Sw = spc.sw;
+            selected.Ew = spc.ew;
+            selected.Created = DateTime.Now;
+            // Static wavelength and constituent counts are taken from spc together with the
+            // new serie.
+            MainWindow.wnw = spc.nw;
+            MainWindow.wnc = spc.nc;
+            for (int i = 0; i < spc.nc; i++)
+            {
+                if (aktiveserie != null)
+                {
+                    // With an active serie its constituents are copied by index, which assumes
+                    // it holds at least spc.nc of them.
+                    selected.constituents.Add(aktiveserie.constituents[i]);
+                }
+                else
+                {
+                    Constituent co = new Constituent(i, spc.const_name[i], "%", true, false);
+                    selected.constituents.Add(co);
+                }
+            }
+            for (int i = 0; i < spc.ns; i++)
+            {
+                for (int j = 0; j < modelNs; j++)
+                {
+                    // Adds spc row i once a kept sample has origPosition i + 1, so the new
+                    // serie follows spc order and uses spc data, not the model's copies.
+                    if (liste.ElementAt(j).origPosition == i + 1 && (liste.ElementAt(j).Select))
+                    {
+                        Sample cr = new Sample();
+                        // Position counts up from 1 as samples are added to the serie.
+                        cr.Position = selected.Ns + 1;
+                        cr.Name = spc.l_samplename[i];
+                        cr.Id = spc.l_sampleid[i];
+                        cr.Code = spc.l_pcode[i].ToString() ?? "";
+                        cr.Datetime = FromUnixTime(spc.ll_dates[i]);
+                        for (int k = 0; k < spc.nc; k++)
+                        {
+                            cr.Lab[k] = spc.l_lab[i, k];
+                        }
+                        for (int l = 0; l < spc.nw; l++)
+                        {
+                            cr.Spect[l] = spc.l_spect[i, l];
+                        }
+                        selected.samples.Add(cr);
+                    }
+                }
+
+            }
+            D2Kind = 4;
+            Paint2DOnCanvas(myNMPLS2D, PLSSamples);
+            myNewPLSModelList.Focus(); // take focus
+            // Shows all model samples next to the number kept in the subset.
+            PLSstat.Text = "Samples \nin model: " + PLSSamples.Count + "\nin subset: " + selected.Ns;
+            wait = false;
+            WaitGrid.Visibility = Visibility.Hidden;
         }
     }
 }

@@ -307,53 +307,7 @@ namespace GarteTix
                     taken++;
                 }
             };
-            worker.RunWorkerCompleted += (o, args1) =>
-            {
-                myNewPLSModelList.UnselectAll();
-                myNewPLSModelList.AutoGenerateColumns = false;
-                myNewPLSModelList.ItemsSource = PLSSamples;
-                liste = liste.OrderBy(p => p.origPosition).ToList();
-                selected = new Serie();
-                selected.Name = "Selected";
-                selected.Description = "selected from " + sourceSerie;
-                selected.Group = sourceGroup;
-                selected.Mn = spc.mn;
-                selected.Nw = spc.nw;
-                selected.Sw = spc.sw;
-                selected.Ew = spc.ew;
-                selected.Created = DateTime.Now;
-                MainWindow.wnw = spc.nw;
-                MainWindow.wnc = spc.nc;
-                for (int i = 0; i < spc.nc; i++)
-                {
-                    if (aktiveserie != null) selected.constituents.Add(aktiveserie.constituents[i]);
-                    else selected.constituents.Add(new Constituent(i, spc.const_name[i], "%", true, false));
-                }
-                for (int i = 0; i < spc.ns; i++)
-                {
-                    for (int j = 0; j < model.Ns; j++)
-                    {
-                        if (liste.ElementAt(j).origPosition == i + 1 && liste.ElementAt(j).Select)
-                        {
-                            Sample cr = new Sample();
-                            cr.Position = selected.Ns + 1;
-                            cr.Name = spc.l_samplename[i];
-                            cr.Id = spc.l_sampleid[i];
-                            cr.Code = spc.l_pcode[i].ToString() ?? "";
-                            cr.Datetime = FromUnixTime(spc.ll_dates[i]);
-                            for (int k = 0; k < spc.nc; k++) cr.Lab[k] = spc.l_lab[i, k];
-                            for (int l = 0; l < spc.nw; l++) cr.Spect[l] = spc.l_spect[i, l];
-                            selected.samples.Add(cr);
-                        }
-                    }
-                }
-                D2Kind = 4;
-                Paint2DOnCanvas(myNMPLS2D, PLSSamples);
-                myNewPLSModelList.Focus();
-                PLSstat.Text = "Samples \nin model: " + PLSSamples.Count + "\nin subset: " + selected.Ns;
-                wait = false;
-                WaitGrid.Visibility = Visibility.Hidden;
-            };
+            worker.RunWorkerCompleted += (o, args1) => ShowPLSSubSet(liste, PLSSamples, model.Ns, sourceSerie, sourceGroup);
             worker.RunWorkerAsync();
         }
 

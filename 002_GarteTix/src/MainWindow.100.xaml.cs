@@ -59,11 +59,9 @@ namespace GarteTix
     public partial class MainWindow : MetroWindow
     {
         /// <summary>
-        /// Keyboard handler of the grids and plots its branches act on (the project lists, the result
-        /// lists, the sample and model tab views, the score plots; KeyDown of the licence box), not
-        /// of the whole window, so text boxes keep Delete and the arrow keys. Each key branch either
-        /// sets e.Handled and returns, or falls through so the key keeps routing to the focused
-        /// control. The order of checks matters because several grids can be visible at once.
+        /// Central keyboard handler for the main window. Each key branch either sets e.Handled and
+        /// returns, or falls through so the key keeps routing to the focused control. The order of
+        /// checks matters because several grids can be visible at once.
         /// </summary>
         private void HandleKeyDownEvent(object sender, System.Windows.Input.KeyEventArgs e)
         {

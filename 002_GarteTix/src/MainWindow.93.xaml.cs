@@ -465,55 +465,55 @@ namespace GarteTix
                     {
                         // The old selection for the current row is cleared before the matching
                         // result is marked again.
-                        if (newvValidations.ElementAt(i).Position == myNewValidationData.SelectedIndex) newvValidations.ElementAt(i).Selected = false;
+                        if (newvValidations.ElementAt(i).Position == (myValFactorList.SelectedItem as Validation).Position) newvValidations.ElementAt(i).Selected = false;
 
                         // The branch depends on the row currently selected in the factor list, not
                         // on each validation confirmed in the loop.
                         if ((myValFactorList.SelectedItem as Validation).Startfactor == 0)
                         {
-                            if (newvValidations.ElementAt(i).Position == myNewValidationData.SelectedIndex && newvValidations.ElementAt(i).Factors == endindx)
+                            if (newvValidations.ElementAt(i).Position == (myValFactorList.SelectedItem as Validation).Position && newvValidations.ElementAt(i).Factors == endindx)
                             {
                                 newvValidations.ElementAt(i).Selected = true;
 
                                 // Position and group of the existing entry are saved because the
                                 // deep copy would overwrite them with the candidate's values.
-                                int pos = newValidations[newvValidations.ElementAt(i).Position].Position;
-                                string grp = newValidations[newvValidations.ElementAt(i).Position].Group;
+                                int pos = newValidations[newvValidations.ElementAt(i).Position - 1].Position;
+                                string grp = newValidations[newvValidations.ElementAt(i).Position - 1].Group;
                                 // A deep copy is stored, so later changes to the candidate result
                                 // do not affect the entry kept for this row.
-                                newValidations[newvValidations.ElementAt(i).Position] = Accord.IO.Serializer.DeepClone(newvValidations.ElementAt(i));
-                                newValidations[newvValidations.ElementAt(i).Position].Position = pos;
-                                newValidations[newvValidations.ElementAt(i).Position].Group = grp;
+                                newValidations[newvValidations.ElementAt(i).Position - 1] = Accord.IO.Serializer.DeepClone(newvValidations.ElementAt(i));
+                                newValidations[newvValidations.ElementAt(i).Position - 1].Position = pos;
+                                newValidations[newvValidations.ElementAt(i).Position - 1].Group = grp;
                             }
                         }
                         else if (ValLOCALmodels.SelectedItem is LOCALModel && (myValFactorList.SelectedItem as Validation).Startfactor > 0)
                         {
                             // For LOCAL results the start factor must match as well, since several
                             // results can share the same stop factor.
-                            if (newvValidations.ElementAt(i).Position == myNewValidationData.SelectedIndex && newvValidations.ElementAt(i).Factors == endindx &&
+                            if (newvValidations.ElementAt(i).Position == (myValFactorList.SelectedItem as Validation).Position && newvValidations.ElementAt(i).Factors == endindx &&
                                 newvValidations.ElementAt(i).Startfactor == startindx)
                             {
                                 newvValidations.ElementAt(i).Selected = true;
 
-                                int pos = newValidations[newvValidations.ElementAt(i).Position].Position;
-                                string grp = newValidations[newvValidations.ElementAt(i).Position].Group;
-                                newValidations[newvValidations.ElementAt(i).Position] = Accord.IO.Serializer.DeepClone(newvValidations.ElementAt(i));
-                                newValidations[newvValidations.ElementAt(i).Position].Position = pos;
-                                newValidations[newvValidations.ElementAt(i).Position].Group = grp;
+                                int pos = newValidations[newvValidations.ElementAt(i).Position - 1].Position;
+                                string grp = newValidations[newvValidations.ElementAt(i).Position - 1].Group;
+                                newValidations[newvValidations.ElementAt(i).Position - 1] = Accord.IO.Serializer.DeepClone(newvValidations.ElementAt(i));
+                                newValidations[newvValidations.ElementAt(i).Position - 1].Position = pos;
+                                newValidations[newvValidations.ElementAt(i).Position - 1].Group = grp;
                             }
                         }
                         else if (Valmodels.SelectedItem is ModelSet && (myValFactorList.SelectedItem as Validation).Startfactor > 0)
                         {
-                            if (newvValidations.ElementAt(i).Position == myNewValidationData.SelectedIndex && newvValidations.ElementAt(i).Factors == endindx &&
+                            if (newvValidations.ElementAt(i).Position == (myValFactorList.SelectedItem as Validation).Position && newvValidations.ElementAt(i).Factors == endindx &&
                                 newvValidations.ElementAt(i).Startfactor == startindx)
                             {
                                 newvValidations.ElementAt(i).Selected = true;
 
-                                int pos = newValidations[newvValidations.ElementAt(i).Position].Position;
-                                string grp = newValidations[newvValidations.ElementAt(i).Position].Group;
-                                newValidations[newvValidations.ElementAt(i).Position] = Accord.IO.Serializer.DeepClone(newvValidations.ElementAt(i));
-                                newValidations[newvValidations.ElementAt(i).Position].Position = pos;
-                                newValidations[newvValidations.ElementAt(i).Position].Group = grp;
+                                int pos = newValidations[newvValidations.ElementAt(i).Position - 1].Position;
+                                string grp = newValidations[newvValidations.ElementAt(i).Position - 1].Group;
+                                newValidations[newvValidations.ElementAt(i).Position - 1] = Accord.IO.Serializer.DeepClone(newvValidations.ElementAt(i));
+                                newValidations[newvValidations.ElementAt(i).Position - 1].Position = pos;
+                                newValidations[newvValidations.ElementAt(i).Position - 1].Group = grp;
                             }
                         }
 

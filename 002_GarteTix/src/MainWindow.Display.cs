@@ -318,11 +318,12 @@ namespace GarteTix
                             {
                                 // Confirms that the selected set's first model belongs to a known
                                 // model set. The model within the set is then picked by the row
-                                // selected in the validation list, not by the loop index.
+                                // selected in the validation list, after the DA rows that lead it
+                                // (a DA row gives 0 and is hidden below), not by the loop index.
                                 if (modelsets.ElementAt(i).models.ElementAt(j).UID == (Valmodels.SelectedItem as ModelSet).models.ElementAt(0).UID)
                                 {
                                     sds = i;
-                                    sdm = myNewValidationData.SelectedIndex;
+                                    sdm = Math.Max(0, myNewValidationData.SelectedIndex - newValidations.Count(v => v.Model.Type == "DA"));
                                 }
                             }
                         }
@@ -1169,9 +1170,9 @@ namespace GarteTix
                     lastx = 3;
                     if (myNewValidationData.SelectedIndex >= 0)
                     {
-                        // The selected validation row doubles as the model index in the set and in
-                        // nmdl.l_scores.
-                        int px = myNewValidationData.SelectedIndex;
+                        // The selected validation row, after the DA rows that lead the list,
+                        // doubles as the model index in the set and in nmdl.l_scores.
+                        int px = myNewValidationData.SelectedIndex - newValidations.Count(v => v.Model.Type == "DA");
                         ModelSet pxz = Valmodels.SelectedItem as ModelSet;
                         if (myVal3Dx.Value < 1) { myVal3Dx.Value = 1; }
                         if (myVal3Dx.Value > pxz.models.ElementAt(px).factors.Count)

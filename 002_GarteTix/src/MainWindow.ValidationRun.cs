@@ -21,9 +21,8 @@ namespace GarteTix
         /// the one kind selected (the whole group with flag_all), or, with none selected, with the
         /// external models picked by OnRSelect. PLS, MLR, SVM and ANN models are
         /// validated at once; LOCAL models run in the background in worker22, whose completion
-        /// adds their validations and shows all of them. DA models are validated when the
-        /// selection holds no PLS models, because the DA sample list reads the DA prediction
-        /// from nmdl.
+        /// adds their validations and shows all of them. DA models are validated first, into
+        /// nmdl7, so their rows lead the list the DA sample list indexes nmdl7 by.
         /// </summary>
         private void OnValListSelect(object sender, RoutedEventArgs e)
         {
@@ -62,12 +61,12 @@ namespace GarteTix
             ObservableCollection<ANNModel> ann = ms.annmodels ?? new ObservableCollection<ANNModel>();
             List<string> names = new List<string>();
             string group = "";
-            if (ms.damodels.Count > 0 && ms.models.Count == 0)
+            if (ms.damodels.Count > 0)
             {
-                nmdl = PreparePrediction(DAModels2nmdl(ms.damodels), spc);
-                nmdl.calculateDA(spc);
+                nmdl7 = PreparePrediction(DAModels2nmdl(ms.damodels), spc);
+                nmdl7.calculateDA(spc);
                 // CalculateValidation reads the assigned groups as plain predictions.
-                float[][] pre = nmdl.l_erg.Select(s => s.Select(r => r[0]).ToArray()).ToArray();
+                float[][] pre = nmdl7.l_erg.Select(s => s.Select(r => r[0]).ToArray()).ToArray();
                 group = "DA models in set '" + ms.damodels[0].Group + "'";
                 for (int i = 0; i < ms.damodels.Count; i++)
                 {

@@ -503,8 +503,8 @@ namespace GarteTix
                     myValListData.Columns[4].Visibility = Visibility.Hidden;
                     myValListData.Columns[5].Visibility = Visibility.Hidden;
                     // The subtype is indexed by the selected row of the validation list, so
-                    // nmdl.subtype must follow that list's order.
-                    if (nmdl.subtype[myNewValidationData.SelectedIndex] == "SIMCA")
+                    // nmdl7.subtype must follow that list's order.
+                    if (nmdl7.subtype[myNewValidationData.SelectedIndex] == "SIMCA")
                         myValListData.Columns[6].Visibility = Visibility.Visible;
                     else
                         myValListData.Columns[6].Visibility = Visibility.Hidden;
@@ -512,7 +512,7 @@ namespace GarteTix
                     myValListData.Columns[8].Visibility = Visibility.Visible;
                     myValListData.Columns[8].Header = "Group";
                     myValListData.Columns[9].Visibility = Visibility.Hidden;
-                    if (nmdl.subtype[myNewValidationData.SelectedIndex] == "SIMCA")
+                    if (nmdl7.subtype[myNewValidationData.SelectedIndex] == "SIMCA")
                     {
                         myValListData.Columns[10].Visibility = Visibility.Hidden;
                     }
@@ -533,7 +533,7 @@ namespace GarteTix
                     // Reference for the percentage scores. A distance equal to max gives 0 %, and
                     // a distance of 0 gives 100 %. For example, with max = 10 and H = 2.5 the
                     // score is 75.
-                    float max = nmdl.nw[myNewValidationData.SelectedIndex] / nmdl.rf[myNewValidationData.SelectedIndex];
+                    float max = nmdl7.nw[myNewValidationData.SelectedIndex] / nmdl7.rf[myNewValidationData.SelectedIndex];
 
                     // Indexes valSample by position, so it assumes that no row was skipped above
                     // and that valSample holds at least val.All rows in the same order as Pre.
@@ -556,7 +556,7 @@ namespace GarteTix
                             if (mods[s].Length > 3 && mods[s].LastIndexOf("->") == mods[s].IndexOf("->") && tnR == short.Parse(mods[s].Substring(mods[s].LastIndexOf("->") + 3)))
                             {
                                 tnR = short.Parse(mods[s].Substring(0, mods[s].IndexOf("->")));
-                                ns.L = (float)(100d * (max - nmdl.l_H[i][myNewValidationData.SelectedIndex][tnR - 1]) / max);
+                                ns.L = (float)(100d * (max - nmdl7.l_H[i][myNewValidationData.SelectedIndex][tnR - 1]) / max);
                                 // Only the first matching substitution line counts.
                                 break;
                             }
@@ -564,7 +564,7 @@ namespace GarteTix
                             {
                                 tnR = short.Parse(mods[s].Substring(mods[s].IndexOf("->") + 3, mods[s].LastIndexOf("->") - mods[s].IndexOf("->") - 3));
                                 neigh = mods[s].Substring(0, mods[s].IndexOf("->"));
-                                ns.L = (float)(100d * (max - nmdl.l_H[i][myNewValidationData.SelectedIndex][tnR - 1]) / max);
+                                ns.L = (float)(100d * (max - nmdl7.l_H[i][myNewValidationData.SelectedIndex][tnR - 1]) / max);
                                 break;
                             }
                         }

@@ -444,9 +444,9 @@ namespace GarteTix
         {
             try
             {
-                if (aktiveserie == null) return;
-                spc = Serie2spc(aktiveserie);
-                tspc = Serie2spc(aktiveserie);
+                if (source == null || source.Ns == 0) return;
+                spc = Serie2spc(source);
+                tspc = Serie2spc(source);
 
                 int cutoff = spc.nw;
                 // Rounds the width up to a multiple of 2^level so every halving step divides
@@ -796,7 +796,7 @@ namespace GarteTix
 
             Serie res = new Serie();
             res.Group = source.Group;
-            res.Mn = aktiveserie.Mn;
+            res.Mn = source.Mn;
             // Nw and Ew come from the displayed coefficient count, and Sw=1, so the new axis is
             // just the coefficient index 1..Nw.
             res.Nw = int.Parse(myWaveletCoeff.Text);
@@ -820,7 +820,7 @@ namespace GarteTix
             }
 
             res.Type = "wavelet coefficients";
-            res.Source = aktiveserie.Name;
+            res.Source = source.Name;
             for (var n = 0; n < source.Ns; n++)
             {
                 Sample sample = new Sample();
@@ -856,7 +856,7 @@ namespace GarteTix
             qs.SkipLbL.Content = "Name:";
             qs.mySkip.Visibility = Visibility.Hidden;
             qs.myName.Visibility = Visibility.Visible;
-            qs.myName.Text = aktiveserie.Name + " (Wl)";
+            qs.myName.Text = source.Name + " (Wl)";
             qs.myName.Focus();
             qs.StartLbL.Content = "Description:";
             qs.myStart.Visibility = Visibility.Hidden;

@@ -144,6 +144,10 @@ namespace GarteTix
                     myRedGreen.IsChecked = false;
                 myGHlimit.Value = GHlimit;
                 myNHlimit.Value = NHlimit;
+                myTlimit.Value = defaults.ElementAt(0).Tlimit;
+                myTlimitC.Value = defaults.ElementAt(0).TlimitC;
+                myGHlimitC.Value = defaults.ElementAt(0).GHlimitC;
+                my2ndPass.IsChecked = defaults.ElementAt(0).apply2ndpass;
 
                 myAutoAdd.IsChecked = true;
                 myCaseSensitive.IsChecked = true;

@@ -869,7 +869,7 @@ namespace GarteTix
             qs.myGroups.Visibility = Visibility.Visible;
             HashSet<string> list = new HashSet<string>();
             list.Add("");
-            if (aktiveserie != null && aktiveserie.Group != null) list.Add(aktiveserie.Group.Trim());
+            if (source.Group != null) list.Add(source.Group.Trim());
             for (var i = 0; i < series.Count; i++)
             {
                 list.Add(series.ElementAt(i).Group.Trim());
@@ -877,7 +877,7 @@ namespace GarteTix
 
             qs.myGroups.ItemsSource = list;
 
-            if (aktiveserie != null && aktiveserie.Group != null) qs.myGroups.SelectedItem = aktiveserie.Group;
+            if (source.Group != null) qs.myGroups.SelectedItem = source.Group;
             else qs.myGroups.SelectedIndex = 0;
             qs.ListLbL.Visibility = Visibility.Visible;
             qs.myListSC.Visibility = Visibility.Visible;

@@ -253,10 +253,10 @@ namespace Alligator
                             // ccount is the number of points kept by decimation with step rf[k1],
                             // starting at preoffset and ending before nw-postoffset. For example,
                             // nw=100, rf=2, preoffset=1 and postoffset=0 keep j=1,3,...,99, which
-                            // gives 50 points. j starts at 0 here, so it agrees with the loop
-                            // below only when the offset term divides out.
+                            // gives 50 points. j starts at preoffset here, like the loops
+                            // below.
                             int ccount = 0;
-							for (int j = 0; j < this.nw[k1]; j++)
+							for (int j = preoffset; j < this.nw[k1]; j++)
 							{
 								if ((j - preoffset) % rf[k1] == 0 && j < this.nw[k1] - postoffset)
 									ccount++;
@@ -369,10 +369,10 @@ namespace Alligator
 								}
 								else
 								{
-									// Here the index j runs only over ccount2 points of a reduced
-									// row, so the range tests use j as a reduced index and counter
-									// can end below ccount2.
-									for (int j = 0; j < ccount2; j++)
+									// Here the index j runs over the ccount points of a reduced
+									// row, and the range tests map j to its full-resolution
+									// wavelength.
+									for (int j = 0; j < ccount; j++)
 									{
 										if (sw + (j * rf[k1] + preoffset) * wi >= range[k1][0] && sw + (j * rf[k1] + preoffset) * wi <= range[k1][5])
 										{
@@ -421,8 +421,8 @@ namespace Alligator
 								if (Math.Abs(train_samples[0].Pre) < 0.000001) train_samples.RemoveAt(0);
 							}
 							// Keeps only the NoSamples[k1] best candidates. The loop that follows
-							// indexes up to NoSamples[k1], so the database needs at least that
-							// many usable samples plus any removed duplicate.
+							// indexes up to NoSamples[k1] or the number of candidates left,
+							// whichever is smaller.
 							if (train_samples.Count > NoSamples[k1]) train_samples.RemoveRange(NoSamples[k1], train_samples.Count - NoSamples[k1]);
 							if (debug) Console.Out.WriteLine("spectab:   " + spectra3[0] + " " + spectra3[1] + " " + spectra3[2] + " " + spectra3[3] + " " + spectra3[4] + " " + spectra3[5] + " ");
 							if (debug) Console.Out.WriteLine("selected:   " + samples.Count + " " + train_samples.Count + " ");
@@ -431,7 +431,7 @@ namespace Alligator
 							double[][] outputs = new double[NoSamples[k1]][];
 							double[][] valsdb = null;
 							double[][] outdb = null;
-							for (int x = 0; x < NoSamples[k1]; x++)
+							for (int x = 0; x < Math.Min(NoSamples[k1], train_samples.Count); x++)
 							{
 								inputs2[x] = train_samples.ElementAt(x).Inn;
 								outputs[x] = new double[1]; outputs[x][0] = train_samples.ElementAt(x).Out;
@@ -505,9 +505,9 @@ namespace Alligator
 								if (debug) Console.Out.WriteLine("3");
 								temps += "outlier " + (outs + 1) + ": " + string.Format("{0:mm:ss.ff}", DateTime.Now) + "\n";
 								bool weiter = false;
-								// The first pass uses exactly NoSamples. Later passes use what is
-								// left after removals, so ns shrinks.
-								if (outs == 0) { ns = NoSamples[k1]; }
+								// The first pass uses NoSamples, or fewer if fewer candidates
+								// exist. Later passes use what is left after removals, so ns shrinks.
+								if (outs == 0) { ns = Math.Min(NoSamples[k1], train_samples.Count); }
 								else { ns = Math.Min(NoSamples[k1], train_samples.Count); }
 								List<int> dele = new List<int>();
 								double[][] x1 = new double[1][];

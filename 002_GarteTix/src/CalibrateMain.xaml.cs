@@ -444,7 +444,7 @@ namespace GarteTix
 
                 // The fixed margins leave room for the surrounding controls. The window must be
                 // larger than 650 by 300 for a positive size.
-                Double maxGridEdge = Math.Min(this.ActualHeight - 300, this.ActualWidth - 650);
+                Double maxGridEdge = Math.Max(0, Math.Min(this.ActualHeight - 300, this.ActualWidth - 650));
                     myValLOCALData2.Width = maxGridEdge;
                 myValLOCALData2.Height = maxGridEdge;
             }

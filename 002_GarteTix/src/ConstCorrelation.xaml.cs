@@ -66,7 +66,8 @@ namespace GarteTix {
             }
             cbObjects.ItemsSource = cbItems;
             // Setting the index raises SelectionChanged; that handler fills constnames from the
-            // checked entries, which the heatmap below uses for its axis labels.
+            // checked entries, but returns early with fewer than two, so constnames is set below
+            // before the heatmap uses it for its axis labels.
             cbObjects.SelectedIndex = 1;
             tbObjects.Text = "all";
 
@@ -75,6 +76,7 @@ namespace GarteTix {
                 tmp.Add(const_names[i]);
             }
 
+            constnames = const_names.ToArray();
             nc = const_names.Count();
             toplot = Correlation(spc, nc);
             Paint2DCorrelation(myMap, toplot, nc, 1, nc);

@@ -333,7 +333,7 @@ namespace GarteTix
                 for (int j = 0; j < dist.Length; j++)
                 {
                     //Distribute the histogram value counter to the bins
-                    if (array[k] > min + bin * j && array[k] < min + bin * (j + 1)) dist[j]++;
+                    if (array[k] >= min + bin * j && array[k] < min + bin * (j + 1)) dist[j]++;
                 }
             }
 
@@ -438,6 +438,7 @@ namespace GarteTix
             workerObject.document = document;
             workerObject.filename = filename;
             Thread workerThread = new Thread(workerObject.DoWork);
+            workerThread.SetApartmentState(ApartmentState.STA);
             workerThread.Start();
         }
 

@@ -244,9 +244,8 @@ namespace GarteTix
                 {
                     SelectableObject<string> Machtemp = Machine.Items[i] as SelectableObject<string>;
                     Machtemp.IsChecked = false;
-                    // ind > 2 also leaves out the first client (index 2), not only "all" and
-                    // "none".
-                    if (ind > 2 && !Machtemp.ObjectData.Contains("group: ") && !Machtemp.ObjectData.Contains("free")) Machtemp.IsChecked = true;
+                    // ind > 1 leaves out "all" and "none".
+                    if (ind > 1 && !Machtemp.ObjectData.Contains("group: ") && !Machtemp.ObjectData.Contains("free")) Machtemp.IsChecked = true;
                     cbl.Add(Machtemp);
                     ind++;
                 }
@@ -502,8 +501,11 @@ namespace GarteTix
                 clients.Add(new Client(NewPC.Text, code, ""));
 
                 cbItems.Clear();
-                cbItems.Add(new SelectableObject<string>("all", false));
-                cbItems.Add(new SelectableObject<string>("none", false));
+                if (!ProjectExport)
+                {
+                    cbItems.Add(new SelectableObject<string>("all", false));
+                    cbItems.Add(new SelectableObject<string>("none", false));
+                }
                 StringBuilder sb = new StringBuilder();
                 int ind = -1;
 
@@ -517,7 +519,7 @@ namespace GarteTix
                     }
                     if (i == clients.Count - 1)
                     {
-                        cbItems[i + 2].IsChecked = true;
+                        cbItems[cbItems.Count - 1].IsChecked = true;
                     }
                     i2++;
                 }
@@ -533,8 +535,8 @@ namespace GarteTix
                 cbItems.Add(new SelectableObject<string>("(Add another PC)", false));
                 Machine.ItemsSource = cbItems;
                 // i2 equals the old client count, and i2 + 1 is the new client's combo index
-                // (offset of two minus one).
-                Machine.SelectedIndex = i2 + 1;
+                // (offset of two minus one); the project list has no offset, so there it is i2 - 1.
+                Machine.SelectedIndex = ProjectExport ? i2 - 1 : i2 + 1;
                 NewPC.Text = "";
                 NewCode.Text = "";
                 Close.IsEnabled = true;

@@ -107,6 +107,7 @@ namespace GarteTix
                         s = File.ReadAllText("temp.html");
                         string[] s2 = s.Replace("<a ", "\n<a ").Replace("/a>", "/a>\n").Split('\n');
 
+                        Array.Resize(ref files, files.Length + s2.Length);
                         string[] files2 = new string[s2.Length];
                         var filecounter = 0;
 
@@ -250,6 +251,7 @@ namespace GarteTix
                         }
                         catch (Exception)
                         {
+                            throw;
                         }
                     }
                 }
@@ -280,6 +282,11 @@ namespace GarteTix
         //when we're done downloading, send out the programme update
         void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                MessageBox.Show("Download failed: " + e.Error.Message);
+                return;
+            }
             WebClientDownloadCompleted();
         }
 
@@ -329,6 +336,7 @@ namespace GarteTix
                     else if (File.Exists(sp + files[i]) && files[i].ToLower().EndsWith("zip") && files[i].StartsWith("Alligator"))
                     {
                         //unzip the data
+                        var moved = new System.Collections.Generic.List<string>();
                         try
                         {
                             string fn1 = sp + files[i];
@@ -341,7 +349,7 @@ namespace GarteTix
                                     File.Delete(fff1 + ".bak");
                                 }
                                 if (!fff1.EndsWith(".bak")) 
-                                File.Move(fff1, fff1 + ".bak");
+                                { File.Move(fff1, fff1 + ".bak"); moved.Add(fff1); }
                             }
                             string[] ddd1 = Directory.GetDirectories(".");
                             foreach (string ddd in ddd1)
@@ -354,7 +362,7 @@ namespace GarteTix
                                         File.Delete(fff1 + ".bak");
                                     }
                                     if (!fff1.EndsWith(".bak"))
-                                        File.Move(fff1, fff1 + ".bak");
+                                    { File.Move(fff1, fff1 + ".bak"); moved.Add(fff1); }
                                 }
 
                             }
@@ -364,6 +372,12 @@ namespace GarteTix
                         catch (Exception ex3)
                         {
                             var ss1 = ex3.Message;
+                            foreach (string m in moved)
+                            {
+                                if (File.Exists(m)) File.Delete(m);
+                                File.Move(m + ".bak", m);
+                            }
+                            throw;
                         }
                     }
                     else
@@ -431,6 +445,11 @@ namespace GarteTix
         //when the update is installed, clean up and ask for a restart
         async void worker2_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                await DialogManager.ShowMessageAsync(this, "Error", "The update could not be completed: " + e.Error.Message);
+                return;
+            }
             string pp = @"%UserProfile%\Alligator\temp";
             pp = Environment.ExpandEnvironmentVariables(pp);
             if (Directory.Exists(pp)) Directory.Delete(pp, true);

@@ -96,6 +96,7 @@ namespace GarteTix
                     if (Question.myGroups.SelectedIndex == 0 && flt2.Name == Question.myNames.SelectedValue.ToString()) flt = flt2;
                     else if (flt2.Name == Question.myNames.SelectedValue.ToString() && flt2.Group == Question.myGroups.SelectedValue.ToString()) flt = flt2;
                 }
+                if (flt.gates.Count == 0) return;
                 xUnit.SelectedValue = flt.xUnit;
                 // Fields are reset before filling so gates the loaded filter lacks show defaults
                 // instead of stale values.
@@ -311,8 +312,13 @@ namespace GarteTix
                 flt.xUnit = xUnit.Text;
                 // A gate is stored only when its wavelength box is non-empty. A blank gate is
                 // skipped, so later gates move down one index, and a blank Gate 2 makes Gate 3
-                // stored as gates[1]. Parsing uses the current culture and throws on text it
-                // cannot read.
+                // stored as gates[1]. Parsing uses the current culture, and text it cannot read
+                // stops the save with a warning.
+                if (!Readable(WL.Text, Min.Text, Max.Text) || !Readable(WL2.Text, Min2.Text, Max2.Text) || !Readable(WL3.Text, Min3.Text, Max3.Text) || !Readable(WL4.Text, Min4.Text, Max4.Text))
+                {
+                    this.ShowMessageAsync("Warning", "Gate values must be numbers.");
+                    return;
+                }
                 if (WL.Text.Length > 0) flt.gates.Add(new Gate { Wl = Double.Parse(WL.Text), Min = Double.Parse(Min.Text), Max = Double.Parse(Max.Text), tunnel=Tunnel12.IsChecked.Value });
                 if (WL2.Text.Length > 0) flt.gates.Add(new Gate { Wl = Double.Parse(WL2.Text), Min = Double.Parse(Min2.Text), Max = Double.Parse(Max2.Text), tunnel = Tunnel23.IsChecked.Value });
                 if (WL3.Text.Length > 0) flt.gates.Add(new Gate { Wl = Double.Parse(WL3.Text), Min = Double.Parse(Min3.Text), Max = Double.Parse(Max3.Text), tunnel = Tunnel34.IsChecked.Value });
@@ -326,6 +332,12 @@ namespace GarteTix
                 Message message = new Message("", "", flt.Name,  "created a new filter " + flt.Name, key[0] + "." + key[1], System.Environment.UserName);
                 project.history.Add(message);
             }
+        }
+
+        private static bool Readable(string wl, string min, string max)
+        {
+            double d;
+            return wl.Length == 0 || (Double.TryParse(wl, out d) && Double.TryParse(min, out d) && Double.TryParse(max, out d));
         }
 
         public void OnClose(object sender, RoutedEventArgs e)

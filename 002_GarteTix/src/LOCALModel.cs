@@ -275,7 +275,7 @@ namespace GarteTix
         bool selected = false;
         public bool Selected { get {
                 return selected;
-            } set { if(value!=selected){selected=value;NotifyPropertyChanged("Seleted");} }}
+            } set { if(value!=selected){selected=value;NotifyPropertyChanged("Selected");} }}
         public ObservableCollection<PCASample> samples = new ObservableCollection<PCASample>();
         #region NotifyPropertyChanged
         [field: NonSerialized]

@@ -824,7 +824,7 @@ namespace GarteTix
                                     }
                                     if (kind4)
                                     {
-                                        MessageBox.Show("Repeatability samples '" + neuesaktmodelset.localmodels.ElementAt(i).RepeatSet + "' for LOCAL model  '" + neuesaktmodelset.localmodels.ElementAt(i).Name + "' not found or not identical to original database. \r\n\r\nContinue with database '" + series.ElementAt(whichDB) + "'?");
+                                        MessageBox.Show("Repeatability samples '" + neuesaktmodelset.localmodels.ElementAt(i).RepeatSet + "' for LOCAL model  '" + neuesaktmodelset.localmodels.ElementAt(i).Name + "' not found or not identical to original database. \r\n\r\nContinue with database '" + series.ElementAt(whichSet) + "'?");
                                     }
                                     else OnWarning("Database '" + neuesaktmodelset.localmodels.ElementAt(i).RepeatSet + "' for LOCAL model  '" + neuesaktmodelset.localmodels.ElementAt(i).Name + "' not found or not identical to original sample set.");
                                 }
@@ -1216,6 +1216,8 @@ namespace GarteTix
 
                                     }
                                     if (myresult.writeEQA(file.FileName) < 0) { OnWarning("Error creating EQA " + file.FileName + " file"); return; }
+                                    if (neuesaktmodelset.pcamodels != null && neuesaktmodelset.pcamodels.Count > 0)
+                                    {
                                     /* write PCA data*/
                                     myresult.allpcafactors = neuesaktmodelset.pcamodels[0].factors.Count;
                                     myresult.derpca[0] = neuesaktmodelset.pcamodels[0].Der[1];
@@ -1285,6 +1287,7 @@ namespace GarteTix
                                             myresult.libscores[j, i] = (float)neuesaktmodelset.pcamodels[0].factors[i].Scores[j] + myresult.r[0, i];
                                     }
                                     if (myresult.writeLIB(file.FileName.Replace(".eqa", ".lib")) < 0) { OnWarning("Error creating LIB " + file.FileName.Replace(".eqa", ".lib") + " file"); return; }
+                                    }
                                 }
                                 else
                                 {

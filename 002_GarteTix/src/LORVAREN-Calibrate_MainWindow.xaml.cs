@@ -46,7 +46,7 @@ namespace GarteTix
             }
             if (url.Length > 0 && !(url.StartsWith("http://") || url.StartsWith("https://") || url.StartsWith("ftp://") || url.StartsWith("sftp://") || url.StartsWith("file://")))//is a file?
             {
-                if (File.Exists(url))
+                if (Directory.Exists(url))
                     webPath = "file://" + url;
                 else
                 {
@@ -124,6 +124,7 @@ namespace GarteTix
                         WriteErrorLog(errors);
                         urlExists = false;
                         OnError("Folder 'common' under URL location " + webaddress + " is missing. \n\nCheck URL settings in options.");
+                        return;
                     }
 
                     if (urlExists)
@@ -145,6 +146,7 @@ namespace GarteTix
                             {
                                 string errors = e.Message + "\n\n" + e.StackTrace.ToString();
                                 WriteErrorLog(errors);
+                                OnError("Upload of '" + localFile + "' to " + webaddress + " failed.");
                                 return;
                             }
                         }
@@ -154,9 +156,9 @@ namespace GarteTix
                 {
                     try
                     {
-                        // For file: locations the local path comes from AbsolutePath, so the root
+                        // For file: locations the local path comes from LocalPath, so the root
                         // and "common" are checked as directories on disk.
-                        if (!Directory.Exists(webaddress.AbsolutePath))
+                        if (!Directory.Exists(webaddress.LocalPath))
                         {
                             OnError("URL location " + webaddress + " is missing or not accessible. \n\nCheck URL settings in options.");
                             return;
@@ -171,7 +173,7 @@ namespace GarteTix
                     }
                     try//test if client url contains this model
                     {
-                        if (!Directory.Exists(webaddress.AbsolutePath + "common"))
+                        if (!Directory.Exists(webaddress.LocalPath + "common"))
                         {
                             OnError("Folder 'common' under the URL location " + webaddress + " is missing or not accessible. \n\nCheck URL settings in options.");
                             return;
@@ -188,7 +190,7 @@ namespace GarteTix
 
                     // The final argument true overwrites an existing file of the same name in the
                     // client folder.
-                    File.Copy(localFile, webaddress.AbsolutePath + folder + "/" + localFile.Substring(localFile.Replace(@"\", "/").LastIndexOf("/") + 1), true);
+                    File.Copy(localFile, webaddress.LocalPath + folder + "/" + localFile.Substring(localFile.Replace(@"\", "/").LastIndexOf("/") + 1), true);
 
                 }
                 else if (webaddress.AbsoluteUri.StartsWith("ftp:"))
@@ -218,6 +220,7 @@ namespace GarteTix
                         WriteErrorLog(errors);
                         urlExists = false;
                         OnError("Folder '" + folder + "' under the URL location " + webaddress + " is missing. \n\nCheck URL settings in options.");
+                        return;
                     }
                     request.Abort();
 
@@ -344,6 +347,8 @@ namespace GarteTix
                             {
                                 string errors = e.Message + "\n\n" + e.StackTrace.ToString();
                                 WriteErrorLog(errors);
+                                OnError("Upload of '" + localFile + "' to " + webaddress + " failed.");
+                                return;
                             }
                         }
                     }
@@ -351,6 +356,8 @@ namespace GarteTix
                     {
                         string errors = e.Message + "\n\n" + e.StackTrace.ToString();
                         WriteErrorLog(errors);
+                        OnError("Upload of '" + localFile + "' to " + webaddress + " failed.");
+                        return;
                     }
                 }
                 else
@@ -359,8 +366,8 @@ namespace GarteTix
                     return;
                 }
                 // The history entry is written whenever a branch reaches its end without
-                // returning. SFTP errors are caught and logged inside the branch, so they still
-                // reach this line.
+                // returning. Transfer errors are reported and return inside the branch, so they
+                // do not reach this line.
                 Message message = new Message(localFile.Substring(localFile.LastIndexOf("\\") + 1), name, folder, "uploaded a model to NET Service", "", Environment.UserName);
                 Nethistory.Add(message);
             }
@@ -401,7 +408,7 @@ namespace GarteTix
             }
             if (url.Length > 0 && !(url.StartsWith("http://") || url.StartsWith("https://") || url.StartsWith("ftp://") || url.StartsWith("sftp://") || url.StartsWith("file://")))//is a file?
             {
-                if (File.Exists(a_url[0]))
+                if (Directory.Exists(a_url[0]))
                     webPath = "file://" + a_url[0];
                 else
                 {
@@ -471,13 +478,14 @@ namespace GarteTix
                         WriteErrorLog(errors);
                         urlExists = false;
                         OnError("Folder 'common' under URL location " + webaddress + " is missing. \n\nCheck URL settings in options.");
+                        return;
                     }
                 }
                 else if (webaddress.AbsoluteUri.StartsWith("file:"))
                 {
                     try
                     {
-                        if (!Directory.Exists(webaddress.AbsolutePath))
+                        if (!Directory.Exists(webaddress.LocalPath))
                         {
                             OnError("URL location " + webaddress + " is missing or not accessible. \n\nCheck URL settings in options.");
                             return;
@@ -492,7 +500,7 @@ namespace GarteTix
                     }
                     try//test if client url contains this model
                     {
-                        if (!Directory.Exists(webaddress.AbsolutePath + "common"))
+                        if (!Directory.Exists(webaddress.LocalPath + "common"))
                         {
                             OnError("Folder 'common' under the URL location " + webaddress + " is missing or not accessible. \n\nCheck URL settings in options.");
                             return;
@@ -508,7 +516,7 @@ namespace GarteTix
 
                     // File.Delete does not throw when the file is absent, so a name that is
                     // already gone still reaches the history entry.
-                    File.Delete(webaddress.AbsolutePath + folder + "/" + item[10]);
+                    File.Delete(webaddress.LocalPath + folder + "/" + item[10]);
 
                 }
                 else if (webaddress.AbsoluteUri.StartsWith("ftp:"))
@@ -534,6 +542,7 @@ namespace GarteTix
                         WriteErrorLog(errors);
                         urlExists = false;
                         OnError("Folder '" + folder + "' under the URL location " + webaddress + " is missing. \n\nCheck URL settings in options.");
+                        return;
                     }
                     request.Abort();
 
@@ -554,6 +563,7 @@ namespace GarteTix
                             string errors = e.Message + "\n\n" + e.StackTrace.ToString();
                             WriteErrorLog(errors);
                             OnError("Folder '" + folder + "' under the URL location " + webaddress + " is missing. \n\nCheck URL settings in options.");
+                            return;
                         }
                         request.Abort();
                     }
@@ -620,6 +630,8 @@ namespace GarteTix
                             {
                                 string errors = e.Message + "\n\n" + e.StackTrace.ToString();
                                 WriteErrorLog(errors);
+                                OnError("Removal of '" + item[10] + "' from " + webaddress + " failed.");
+                                return;
                             }
                         }
                     }
@@ -627,6 +639,8 @@ namespace GarteTix
                     {
                         string errors = e.Message + "\n\n" + e.StackTrace.ToString();
                         WriteErrorLog(errors);
+                        OnError("Removal of '" + item[10] + "' from " + webaddress + " failed.");
+                        return;
                     }
                 }
                 else
@@ -858,26 +872,28 @@ namespace GarteTix
         }
 
         /// <summary>
-        /// Deletes the selected models from the folder of the chosen client. Every path through the
-        /// loop body returns, so only the first selected row is passed on.
+        /// Deletes the selected models from the folder of the chosen client. Each selected row is
+        /// passed on in turn.
         /// </summary>
         private void OnDeleteModel(object sender, RoutedEventArgs e)
         {
             if (Netdg1.SelectedItems.Count == 0)
                 OnInformation("No model selected above.");
 
-            for (int i = 0; i < Netdg1.SelectedItems.Count; i++)
+            System.Collections.ArrayList selectedRows = new System.Collections.ArrayList(Netdg1.SelectedItems);
+            for (int i = 0; i < selectedRows.Count; i++)
             {
                 // Each grid row is a string array, and index 10 holds the file name that is
                 // deleted on the service.
-                string[] item = Netdg1.SelectedItems[i] as string[];
+                string[] item = selectedRows[i] as string[];
 
                 if (myInstruments.SelectedValue.ToString().Contains("common"))
                 {
                     OnDeleteModels("common", item, "all");
-                    return;
+                    continue;
                 }
 
+                bool deleted = false;
                 //check if called by client or name and/or user
                 for (int j = 0; j < clients.Count; j++)
                 {
@@ -887,10 +903,12 @@ namespace GarteTix
                     if(myInstruments.SelectedValue.ToString().Contains("(" + clients.ElementAt(j).Code1 + ")"))
                     {                            
                         OnDeleteModels(clients.ElementAt(j).Code.Replace(".", ""), item, clients[j].Name);
-                        return;
+                        deleted = true;
+                        break;
                     }
                 }
-                OnDeleteModels(myInstruments.SelectedValue.ToString(), item, "");
+                if (!deleted)
+                    OnDeleteModels(myInstruments.SelectedValue.ToString(), item, "");
             }
         }
     }

@@ -91,10 +91,20 @@ namespace GarteTix
                 excel.Cell(i + 3, 7).Value = mysamples[i].T2; excel.Cell(i + 3, 8).Value = mysamples[i].L; excel.Cell(i + 3, 9).Value = mysamples[i].Ex;
             }
 
-            // The wait box is closed only after SaveAs returns. An exception while saving would
-            // leave it open and skip opening the file.
+            // The wait box is closed once SaveAs returns or fails. A failure while saving is
+            // logged and skips opening the file.
             var window = new HourGlassMessageBox("Saving file: " + XLSXfilename, "Please wait");
-            wb.SaveAs(XLSXfilename);
+            try
+            {
+                wb.SaveAs(XLSXfilename);
+            }
+            catch (Exception error)
+            {
+                window.Close();
+                WriteErrorLog(error.Message + "\n\n" + error.StackTrace);
+                OnWarning("Error saving file: " + XLSXfilename);
+                return;
+            }
             window.Close();
 
             // Opens the file with whatever program the shell associates with .xlsx.
@@ -233,6 +243,7 @@ namespace GarteTix
                                         // tab must be selected first.
                                         tab0.IsSelected = true;
                                         OnTabThisClose(null, null);
+                                        break;
                                     }
 
                                 }
@@ -286,9 +297,9 @@ namespace GarteTix
 
             ObservableCollection<PCAModel> selectedModels = new ObservableCollection<PCAModel>();
 
-            // Only acts when the selected item is an OxyPlot.Model. Focusing the cell in column 1
+            // Only acts when the selected item is a PCAModel. Focusing the cell in column 1
             // starts in-grid editing of that value.
-            if (myProjectPCAs.SelectedItem is OxyPlot.Model)
+            if (myProjectPCAs.SelectedItem is PCAModel)
             {
                 FrameworkElement element = myProjectPCAs.Columns[1].GetCellContent(myProjectPCAs.SelectedItem);
                 var cell = element?.Parent as DataGridCell;
@@ -554,7 +565,17 @@ namespace GarteTix
             }
 
             var window = new HourGlassMessageBox("Saving file: " + XLSXfilename, "Please wait");
-            wb.SaveAs(XLSXfilename);
+            try
+            {
+                wb.SaveAs(XLSXfilename);
+            }
+            catch (Exception error)
+            {
+                window.Close();
+                WriteErrorLog(error.Message + "\n\n" + error.StackTrace);
+                OnWarning("Error saving file: " + XLSXfilename);
+                return;
+            }
             window.Close();
 
             System.Diagnostics.Process.Start(XLSXfilename);
@@ -634,7 +655,7 @@ namespace GarteTix
             {
                 OnInformation("No LOCAL models in project.");
             }
-            else if (myProjectLOCALs.CurrentItem == null && myProjectLOCALs.SelectedItem == null)
+            else if (myProjectLOCALs.SelectedItems.Count == 0)
             {
                 OnInformation("No LOCAL model marked in project view.");
             }

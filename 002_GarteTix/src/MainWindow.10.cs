@@ -242,11 +242,9 @@ namespace GarteTix
                         if (Math.Abs(spc.l_lab[i, ii] - missingValue) > 0.000001 && spc.l_delete[i] == 0)
                         {
                             allsamples++;
-                            // Because of the else-if, a value is never tested against min once it
-                            // has set max. A series that only rises therefore leaves min at its
-                            // start value, and max − min > 0 may then fail for such data.
+                            // Every valid value is tested against both max and min.
                             if (spc.l_lab[i, ii] > max) max = spc.l_lab[i, ii];
-                            else if (spc.l_lab[i, ii] < min) min = spc.l_lab[i, ii];
+                            if (spc.l_lab[i, ii] < min) min = spc.l_lab[i, ii];
                         }
                     }
                     int totalsamples = allsamples;
@@ -699,6 +697,7 @@ namespace GarteTix
                                 else factorsused = Math.Min(para.Faktors, 5);
                                 if (EXPERT || para.mode >= 100)
                                     factorsused = Math.Min(j, para.Faktors);
+                                factorsused = Math.Min(factorsused, j);
                                 // Only the first factorsused entries are searched for the minimum,
                                 // and that count is recomputed from the sample count after outlier
                                 // removal, so it can be smaller than the number of factors
@@ -1028,12 +1027,12 @@ namespace GarteTix
                         #region 3.8 - run final PLS model
                         // Modes 10, 11 and 15 use Accord's SIMPLS, and mode 15 uses NIPALS; every
                         // other mode uses PLShome.
-                        if (mode == 10 || mode == 11 || mode == 15)
+                        if (para.mode == 10 || para.mode == 11 || para.mode == 15)
                         {
                             var comparingPLS = new PartialLeastSquaresAnalysis(
                                      AnalysisMethod.Center, PartialLeastSquaresAlgorithm.SIMPLS);
                             comparingPLS.Algorithm = PartialLeastSquaresAlgorithm.SIMPLS;
-                            if (mode == 15) //slow
+                            if (para.mode == 15) //slow
                             {
                                 comparingPLS = new PartialLeastSquaresAnalysis(
                                      AnalysisMethod.Center, PartialLeastSquaresAlgorithm.SIMPLS);
@@ -1093,6 +1092,7 @@ namespace GarteTix
                         double[][] scores = new double[inputs.GetLength(0)][];
                         double[] tt = new double[inputs.GetLength(0)];
                         double[] sssum = new double[factorsused];
+                        double[][] inputs_fit = inputs.Select(r => (double[])r.Clone()).ToArray();
                         // Scores are computed by successive deflation: each factor's score comes
                         // from the residual left after the earlier factors, so inputs ends up
                         // holding the X residuals.
@@ -1361,16 +1361,17 @@ namespace GarteTix
 
                         #region 3.10 - calc model residuals
 
-                        // Only modes 10 and 11 compute per-factor statistics inline; all other
-                        // modes do it in modelTerms, run in parallel over the factors.
-                        if (11 == mode || mode == 10)
+                        // Modes 10, 11 and 15 have no PLShome model, so they compute per-factor
+                        // statistics inline; all other modes do it in modelTerms, run in parallel
+                        // over the factors.
+                        if (11 == para.mode || para.mode == 10 || para.mode == 15)
                         {
                             woutput = "";
                             var mlPLS = new PartialLeastSquaresAnalysis(
                                         AnalysisMethod.Center, PartialLeastSquaresAlgorithm.SIMPLS);
                             mlPLS.Algorithm = PartialLeastSquaresAlgorithm.SIMPLS;
                             mlPLS.NumberOfLatentFactors = Math.Min(factorsused, eqa_nw);
-                            var mlr = mlPLS.Learn(inputs, outputs);
+                            var mlr = mlPLS.Learn(inputs_fit, outputs);
                             factorsused = mlPLS.NumberOfLatentFactors;
                             for (int fa = 0; fa < factorsused; fa++)
                             {
@@ -1693,7 +1694,7 @@ namespace GarteTix
                         }
                         //recalc per validation samples
                         double[][] cache = new double[1][];
-                        if (mode < 10)
+                        if (para.mode < 10)
                             for (int l = 0; l < factorsused; l++)
                             {
                                 for (int i1 = 0; i1 < 1; i1++)

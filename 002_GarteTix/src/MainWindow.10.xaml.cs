@@ -115,7 +115,7 @@ namespace GarteTix
                 OnTrimPreview(false);
             }
             else if ((source.Ew > source.Sw && (Ew - source.Ew > 0.01 || source.Sw - Sw > 0.01)) ||
-                     (source.Sw > source.Ew && (Ew - source.Ew < 0.01 || source.Sw - Sw > 0.01)))
+                     (source.Sw > source.Ew && (source.Ew - Ew > 0.01 || Sw - source.Sw > 0.01)))
             {
                 TrimExLbl.Visibility = Visibility.Visible;
                 TrimText.Text = "Extrapolation!";
@@ -400,7 +400,7 @@ namespace GarteTix
                         if (TrimConstants.IsChecked == true)
                             extY[j] = oldY[0];
                         else if (TrimTrend.IsChecked == true)
-                            extY[j] = oldY[0] + (j - ind) * (oldY[0] - oldY[1]);
+                            extY[j] = oldY[0] + (j - ind) * (oldY[1] - oldY[0]);
                     }
                     for (int j = source.Nw; j < source.Nw + ind2; j++)
                     {
@@ -416,7 +416,7 @@ namespace GarteTix
                     oldY = extY;
                     oldX = extX;
                 }
-                else if ((source.Ew - sdew) < 0.01)
+                else if (source.Ew > source.Sw && (source.Ew - sdew) < 0.01)
                 {
                     // Only the right side is padded in this branch.
                     float dwx = (source.Ew - source.Sw) / (source.Nw - 1);
@@ -448,7 +448,7 @@ namespace GarteTix
                     oldX = extX;
 
                 }
-                else if ((source.Sw - sdsw) > 0.01)
+                else if (source.Ew > source.Sw && (source.Sw - sdsw) > 0.01)
                 {
                     // Only the left side is padded in this branch. The source values are copied
                     // after the ind leading slots.
@@ -473,7 +473,7 @@ namespace GarteTix
                         if (TrimConstants.IsChecked == true)
                             extY[j] = oldY[0];
                         else if (TrimTrend.IsChecked == true)
-                            extY[j] = oldY[0] + (j - ind) * (oldY[0] - oldY[1]);
+                            extY[j] = oldY[0] + (j - ind) * (oldY[1] - oldY[0]);
                     }
                     oldY = extY;
                     oldX = extX;
@@ -541,10 +541,11 @@ namespace GarteTix
                     newserie.Nw = sdw;
                     newserie.Dc = sddc;
 
-                    if (TrimTargetCB.SelectedValue.ToString() == " wavenumbers => wavelengths" ||
-                        (source.xUnit == "cm-1" || TrimSwLbl2.Content.ToString() == " nm"))
+                    if (TrimTargetCB.SelectedValue.ToString() == " wavenumbers => wavelengths (nm)" ||
+                        (source.xUnit == "cm-1" && TrimSwLbl2.Content.ToString() == " nm"))
                         newserie.xUnit = "nm";
-                    else if (TrimTargetCB.SelectedValue.ToString() == " wavelengths => wavenumbers")
+                    else if (TrimTargetCB.SelectedValue.ToString() == " wavelengths (nm) => wavenumbers" ||
+                             TrimTargetCB.SelectedValue.ToString() == " wavelengths (µm) => wavenumbers")
                         newserie.xUnit = "cm-1";
 
                     for (int i = 0; i < source.Ns; i++)

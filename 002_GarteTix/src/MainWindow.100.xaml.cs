@@ -758,20 +758,23 @@ namespace GarteTix
                             }
                         }
 
-                        // The Hvalue loop uses the factor selected in myNewPCAModelData and always
-                        // reads newPCAModels[0]. This loop depends on that model being present,
-                        // even when the points themselves came from the mdl fallback.
+                        // The Hvalue sum uses the factor selected in myNewPCAModelData and reads
+                        // newPCAModels[0], so it is computed only when that model supplies the
+                        // points.
                         PCAFactor p1f = (PCAFactor)myNewPCAModelData.SelectedItem;
                         ObservableCollection<PCASample> tx = new ObservableCollection<PCASample>(); //more efficient OC
-                        for (int count = 0; count < newPCAModels.ElementAt(0).Ns; count++)
+                        for (int count = 0; count < count2; count++)
                         {
                             PCASample p = new PCASample();
                             p.Position = count + 1;
                             double hvalue = 0;
-                            for (int f = 0; f < p1f.Factor; f++)
-                                hvalue = hvalue + newPCAModels.ElementAt(0).factors.ElementAt(f).Scores.ElementAt(count) * newPCAModels.ElementAt(0).factors.ElementAt(f).Scores.ElementAt(count);
+                            if (newPCAModels != null && newPCAModels.Count > 0 && newPCAModels.ElementAt(0).Ns > 0)
+                            {
+                                for (int f = 0; f < p1f.Factor; f++)
+                                    hvalue = hvalue + newPCAModels.ElementAt(0).factors.ElementAt(f).Scores.ElementAt(count) * newPCAModels.ElementAt(0).factors.ElementAt(f).Scores.ElementAt(count);
+                                p.Hvalue = hvalue / p1f.Factor;
+                            }
                             p.Position = count + 1;
-                            p.Hvalue = hvalue / p1f.Factor;
                             if (newPCAModels != null && newPCAModels.Count > 0 && newPCAModels.ElementAt(0).Ns > 0) //attention it is possible that newpcamodels are selected but the model doesnt belong the current spectra
                             {
                                 p.Name = newPCAModels.ElementAt(0).samples.ElementAt(count).Name;

@@ -663,7 +663,7 @@ namespace GarteTix {
 													}
 													svmmo.samples.Add(newsample);
 												}
-											} else if (fi2.Name == "submodels" && size == 1) {
+											} else if (fi2.Name == "submodels") {
 												foreach (var submodel in svmmodel.submodels) {
 													Alligator.SVMSubmodel svmsubmo = new Alligator.SVMSubmodel();
 													foreach (System.Reflection.PropertyInfo pi1 in submodel.GetType().GetProperties()) {

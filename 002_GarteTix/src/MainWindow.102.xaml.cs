@@ -47,7 +47,10 @@ namespace GarteTix
                     // unchecked so that the next event does not land in this branch again, and
                     // only real constituents stay checked.
                     if (cnt > 1)
+                    {
                         item.IsChecked = true;
+                        aktiveserie.constituents.ElementAt(cnt - 2).Active = true;
+                    }
                     else
                         item.IsChecked = false;
                     objs.Add(item);
@@ -76,6 +79,8 @@ namespace GarteTix
                     item.IsChecked = false;
                     objs.Add(item);
                 }
+                foreach (var constituent in aktiveserie.constituents)
+                    constituent.Active = false;
                 tbPLSObjects.Text = "none";
                 cbItems = (ObservableCollection<SelectableObject<string>>)Serializer.DeepClone<ObservableCollection<SelectableObject<string>>>(objs);
                 cbPLSObjects.ItemsSource = null;

@@ -134,6 +134,7 @@ namespace GarteTix
                 int ii = 0;
                 foreach (SelectableObject<string> so in cbDAObjects.Items)
                 {
+                    if (ii > 1) aktiveserie.constituents.ElementAt(ii - 2).Active = true;
                     if (ii > 1) so.IsChecked = true;
                     else so.IsChecked = false;
                     tempList.Add(so);
@@ -154,8 +155,11 @@ namespace GarteTix
             else if (cbDAObjects.Items.Count > 0 && ((cbDAObjects.Items[1] as SelectableObject<string>).IsChecked))
             {
                 ObservableCollection<SelectableObject<string>> tempList = new ObservableCollection<SelectableObject<string>>();
+                int ii = 0;
                 foreach (SelectableObject<string> so in cbDAObjects.Items)
                 {
+                    if (ii > 1) aktiveserie.constituents.ElementAt(ii - 2).Active = false;
+                    ii++;
                     so.IsChecked = false;
                     tempList.Add(so);
                 }
@@ -433,6 +437,7 @@ namespace GarteTix
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(helps);
                 
                 HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+                response.Close();
                 
                 // The order of these checks matters, because the first visible element wins. The
                 // modeling input grids are tested before the tabs that may sit behind them.

@@ -326,8 +326,11 @@ namespace GarteTix
                 bool issmaller = false;
                 for (int i = 0; i < 3; i++)
                 {
-                    if (Int16.Parse(parts[i]) < Int16.Parse(tparts[i]))
-                        issmaller = true;
+                    if (Int16.Parse(parts[i]) != Int16.Parse(tparts[i]))
+                    {
+                        issmaller = Int16.Parse(parts[i]) < Int16.Parse(tparts[i]);
+                        break;
+                    }
                 }
                 if (issmaller == true)
                 {
@@ -369,7 +372,7 @@ namespace GarteTix
                                 System.Windows.MessageBox.Show(ex.Message);
                             }
                         }
-                        UpInfo.Visibility = System.Windows.Visibility.Hidden;
+                        Dispatcher.Invoke(new Action(() => UpInfo.Visibility = System.Windows.Visibility.Hidden));
                     }
                     return 1;
                 }
@@ -454,8 +457,11 @@ namespace GarteTix
                 bool issmaller = false;
                 for (int i = 0; i < 4; i++)
                 {
-                    if (Int16.Parse(parts[i]) < Int16.Parse(tparts[i]))
-                        issmaller = true;
+                    if (Int16.Parse(parts[i]) != Int16.Parse(tparts[i]))
+                    {
+                        issmaller = Int16.Parse(parts[i]) < Int16.Parse(tparts[i]);
+                        break;
+                    }
                 }
                 if (issmaller == true)
                 {
@@ -496,7 +502,7 @@ namespace GarteTix
                                 System.Windows.MessageBox.Show(ex.Message);
                             }
                         }
-                        UpInfo.Visibility = System.Windows.Visibility.Hidden;
+                        Dispatcher.Invoke(new Action(() => UpInfo.Visibility = System.Windows.Visibility.Hidden));
                     }
                     return 1;
                 }

@@ -50,7 +50,8 @@ namespace GarteTix
             /// Runs on the UI thread for each ReportProgress call. Negative percentages are command
             /// codes from the worker rather than progress. Most cases end by clearing aax.wait,
             /// which releases the worker waiting on that flag; cases -103, -101, -111 and -11 leave
-            /// it set, so the worker keeps waiting until a later action clears it.
+            /// it set, and so does -113 on text that does not parse, so the worker keeps waiting
+            /// until a later action clears it.
             /// </summary>
             internal void OnProgressChanged(object sender, ProgressChangedEventArgs args)
             {
@@ -68,9 +69,17 @@ namespace GarteTix
                         break;
 
                     case -113:
-                        // Throws FormatException on text that does not parse. The b0 row replaces
-                        // everything in lllist, so it is always the first row.
-                        b0 = double.Parse(aax.myTextBox2.Text);
+                        // Text that does not parse marks the field salmon and leaves aax.wait set.
+                        // The b0 row replaces everything in lllist, so it is always the first row.
+                        double parsedB0;
+                        if (!double.TryParse(aax.myTextBox2.Text, out parsedB0))
+                        {
+                            aax.OnError("Data entered is meaningless.");
+                            aax.myTextBox2.Background = Brushes.Salmon;
+                            break;
+                        }
+                        aax.myTextBox2.Background = Brushes.White;
+                        b0 = parsedB0;
                         lllist.Clear();
                         lllist.Add(new string[] { aax.const_name, "b0", "", "", b0.ToString("0.000"), "" });
                         ShowRows(lllist);
@@ -306,10 +315,12 @@ namespace GarteTix
                 }
 
                 float value;
-                // If parsing fails, value stays 0, so unparseable text is rejected here just like
-                // a zero. The check only applies while the plot is hidden.
+                // Unparseable text is always rejected. A zero is rejected only while the plot is
+                // hidden.
                 float.TryParse(aax.myTextBox2.Text, out value);
-                if (aax.myTextPlot.Visibility == Visibility.Hidden && value == 0f)
+                double parsedB;
+                if (!double.TryParse(aax.myTextBox2.Text, out parsedB) ||
+                    aax.myTextPlot.Visibility == Visibility.Hidden && value == 0f)
                 {
                     aax.OnError("Data entered is meaningless.");
                     aax.myTextBox2.Background = Brushes.Salmon;
@@ -336,9 +347,8 @@ namespace GarteTix
                 if (tserie != null && lllist.Count > 5) lllist.RemoveRange(lllist.Count - 4, 4);
                 // dpn is zero-based, while the control shows a one-based number.
                 dpn = (int)aax.myNextWL1.Value.Value - 1;
-                // Unlike the TryParse above, this throws on unparseable text that reaches this
-                // point.
-                bsn = double.Parse(aax.myTextBox2.Text);
+                // The value parsed during validation above.
+                bsn = parsedB;
                 smn = (int)aax.tb.Value.Value;
                 double wavelength = dpn * aax.spc.wi + aax.spc.sw;
 

@@ -36,7 +36,7 @@ namespace GarteTix
                 if (ade.para.nw == 0)
                 {
                     int count = 0;
-                    for (int n = 0; n < ade.adc.cbItems1.Count; n++)
+                    for (int n = 2; n < ade.adc.cbItems1.Count; n++)
                     {
                         if (ade.adc.cbItems1.ElementAt(n).IsChecked) count++;
                     }
@@ -53,8 +53,8 @@ namespace GarteTix
                     for (int r = 0; r < ade.adc.spc.nc; r++)
                     {
                         // The offset of 2 skips the first two checkbox entries, so constituent r
-                        // maps to cbItems1[r + 2]. The count above uses every entry, including
-                        // those first two.
+                        // maps to cbItems1[r + 2]. The count above also skips those first two
+                        // entries.
                         if (ade.adc.cbItems1.ElementAt(r + 2).IsChecked)
                         {
                             for (int t = 0; t < ade.adc.spc.ns; t++)
@@ -239,6 +239,7 @@ namespace GarteTix
                                             ade.worksheet = ade.workbook.Worksheets.ElementAt(existingIndex);
                                     }
 
+                                    used = 0;
                                     List<CVSample> samples = new List<CVSample>();
                                     for (int s = 0; s < ade.adc.spc.ns; s++)
                                     {
@@ -280,8 +281,8 @@ namespace GarteTix
                                                 }
                                             }
                                             candidate.Out = ade.adc.spc.l_lab[s, nl];
-                                            // used is not reset per pass, so it counts candidates
-                                            // added across all passes.
+                                            // used is reset per pass, so it counts candidates
+                                            // added in the current pass.
                                             used++;
                                             candidate.Position = s + 1;
                                             candidate.ID = ade.adc.spc.l_sampleid[s];

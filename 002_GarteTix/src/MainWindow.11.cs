@@ -107,7 +107,7 @@ namespace GarteTix
                     tspect = new float[3, (int)lastx];
                     for (int i = 0; i < lastx; i++)
                     {
-                        tspect[0, i] = (float)newPLSModels.ElementAt(currentRowIndex).factors.ElementAt(0).B[i];
+                        tspect[0, i] = (float)newPLSModels.ElementAt(currentRowIndex).factors.ElementAt(newPLSModels.ElementAt(currentRowIndex).Factor - 1).B[i];
                     }
                     for (int i = 0; i < newPLSModels.ElementAt(currentRowIndex).Cvg; i++)
                     {
@@ -116,7 +116,7 @@ namespace GarteTix
                             // Row 1 first collects the sum of the group vectors at each variable
                             // and is divided into a mean below. It starts at zero because new
                             // float arrays are zero-filled.
-                            tspect[1, j] += (float)newPLSModels.ElementAt(currentRowIndex).factors.ElementAt(0).bs.ElementAt(i).B[j];
+                            tspect[1, j] += (float)newPLSModels.ElementAt(currentRowIndex).factors.ElementAt(newPLSModels.ElementAt(currentRowIndex).Factor - 1).bs.ElementAt(i).B[j];
                         }
                     }
                     for (int i = 0; i < lastx; i++)
@@ -128,7 +128,7 @@ namespace GarteTix
                         for (int j = 0; j < lastx; j++)
                         {
                             // Row 2 collects the squared deviations from that mean.
-                            tspect[2, j] += ((float)newPLSModels.ElementAt(currentRowIndex).factors.ElementAt(0).bs.ElementAt(i).B[j] - tspect[1, j]) * ((float)newPLSModels.ElementAt(currentRowIndex).factors.ElementAt(0).bs.ElementAt(i).B[j] - tspect[1, j]);
+                            tspect[2, j] += ((float)newPLSModels.ElementAt(currentRowIndex).factors.ElementAt(newPLSModels.ElementAt(currentRowIndex).Factor - 1).bs.ElementAt(i).B[j] - tspect[1, j]) * ((float)newPLSModels.ElementAt(currentRowIndex).factors.ElementAt(newPLSModels.ElementAt(currentRowIndex).Factor - 1).bs.ElementAt(i).B[j] - tspect[1, j]);
                         }
                     }
                     for (int i = 0; i < lastx; i++)
@@ -232,7 +232,7 @@ namespace GarteTix
 
 
                     tspect = new float[1, (int)lastx];
-                    for (int i = 0; i < nv; i++)
+                    for (int i = 0; i < lastx; i++)
                     {
                         tspect[0, i] = (float)newPLSModels.ElementAt(currentRowIndex).rPLS_w[i];
                     }

@@ -112,11 +112,31 @@ namespace GarteTix
                     {
                         model.Series.RemoveAt(i - 1);
                     }
-                    // Categorical constituent in the scatter view: only empty legend entries are
-                    // built here. Points are not re-added, so the scatter shows legend keys
-                    // without recoloured points.
+                    // Categorical constituent in the scatter view: each point gets its own series
+                    // coloured by its group, followed by one titled legend entry per group.
                     if (i_ColorPlotOption > 7 && aktiveserie.constituents.ElementAt(i_ColorPlotOption - 8).Categorical)
                     {
+                        for (int li = 0; li < spts.Count; li++)
+                        {
+                            sPoints = new List<ScatterPoint>();
+                            sPoints.Add(spts[li]);
+                            ScatterSeries newss = new ScatterSeries();
+                            newss.ItemsSource = sPoints;
+                            newss.MarkerType = MarkerType.Diamond;
+                            newss.MarkerSize = (double)ppsize;
+                            for (int i = 0; i < Math.Min(4 * colors.Count, hash.Count); i++)
+                            {
+                                if (aktiveserie.samples.ElementAt(li).Lab.ElementAt(i_ColorPlotOption - 8) == hash.ElementAt(i))
+                                {
+                                    newss.MarkerFill = colors.ElementAt(i % 4);
+                                    if (i / 4 == 0) newss.MarkerType = MarkerType.Diamond;
+                                    else if (i / 4 == 1) newss.MarkerType = MarkerType.Circle;
+                                    else if (i / 4 == 2) newss.MarkerType = MarkerType.Triangle;
+                                    else if (i / 4 == 3) newss.MarkerType = MarkerType.Cross;
+                                }
+                            }
+                            model.Series.Add(newss);
+                        }
                         // At most 16 groups, four colours times four markers: li / 4 picks the
                         // marker, li % 4 the colour. Groups beyond 16 get no entry.
                         for (int li = 0; li < Math.Min(4 * colors.Count, hash.Count); li++)
@@ -132,6 +152,7 @@ namespace GarteTix
                             else if (li / 4 == 3) lineSeries.MarkerType = MarkerType.Cross;
                             lineSeries.MarkerSize = (double)ppsize;
                             lineSeries.MarkerFill = colors.ElementAt(li % 4);
+                            lineSeries.Title = hash.ElementAt(li) + "";
                             model.Series.Add(lineSeries);
                         }
                     }
@@ -149,11 +170,11 @@ namespace GarteTix
                             newss.MarkerSize = (double)ppsize;
                             // Maps a lab value onto the 100-colour rainbow. Example with miny 2,
                             // maxy 12: value 7 gives 50 - 1 = 49; miny gives |0 - 1| = 1; maxy
-                            // gives 99. Index 0 is never reached, and if all values are equal maxy
-                            // - miny is zero, so the cast is undefined. The point index li is used
+                            // gives 99. Index 0 is never reached, and if all values are equal the
+                            // range is taken as 1, so every point gets index 1. The point index li is used
                             // as a sample index, so this assumes the score points are in sample
                             // order with no deleted samples skipped.
-                            newss.MarkerFill = PaletteRainbow.Colors[(int)Math.Abs((aktiveserie.samples[li].Lab[i_ColorPlotOption - 8] - miny) * 100 / (maxy - miny) - 1)];
+                            newss.MarkerFill = PaletteRainbow.Colors[(int)Math.Abs((aktiveserie.samples[li].Lab[i_ColorPlotOption - 8] - miny) * 100 / (maxy > miny ? maxy - miny : 1) - 1)];
 
                             model.Series.Add(newss);
                         }
@@ -453,7 +474,7 @@ namespace GarteTix
                                     // Same rainbow mapping as the scatter view: a value v gives
                                     // index |(v - miny) * 100 / (maxy - miny) - 1|, so the range
                                     // maps onto 1..99.
-                                    lineSeries.Color = PaletteRainbow.Colors[(int)Math.Abs((aktiveserie.samples.ElementAt(y).Lab.ElementAt(i_ColorPlotOption - 8) - miny) * 100 / (maxy - miny) - 1)];
+                                    lineSeries.Color = PaletteRainbow.Colors[(int)Math.Abs((aktiveserie.samples.ElementAt(y).Lab.ElementAt(i_ColorPlotOption - 8) - miny) * 100 / (maxy > miny ? maxy - miny : 1) - 1)];
                                 }
                             }
                             lineSeries.ItemsSource = dPoints;

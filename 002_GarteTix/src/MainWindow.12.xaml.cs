@@ -956,7 +956,7 @@ namespace GarteTix
             var nreps = this.nreps;
             // Series-based and settings-based counts override the default. The later check wins
             // when both are ticked.
-            if (myUrUseSeries.IsChecked == true) { nreps = serieurlowernum; index = nreps; }
+            if (myUrUseSeries.IsChecked == true) { nreps = serieurlowernum; }
             if (myUrUseSettings.IsChecked == true) nreps = settingsurlowernum;
             var neigens = slp.neigens;
 

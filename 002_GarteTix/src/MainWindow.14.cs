@@ -697,9 +697,9 @@ namespace GarteTix
                     // Each transfer comparison plot takes a third of the window height minus a
                     // fixed 220-pixel margin.
                     sender.Height = (this.Height - 220) / 3;
-                    // The step is only computed when both extremes are clearly away from zero.
-                    // Otherwise a fixed step of 0.0001 is used.
-                    if (Math.Abs(max_y) > 0.001 && Math.Abs(min_y) > 0.001)
+                    // The step is computed when both extremes are clearly away from zero or the
+                    // axis span is wider than 0.001. Otherwise a fixed step of 0.0001 is used.
+                    if ((Math.Abs(max_y) > 0.001 && Math.Abs(min_y) > 0.001) || (model.Axes.ElementAt(1).Maximum - model.Axes.ElementAt(1).Minimum) > 0.001)
                     {
                         // The major step aims at roughly five gridlines and is rounded to one
                         // significant digit. Example: a span of 0.5 gives 0.1. The loop multiplies

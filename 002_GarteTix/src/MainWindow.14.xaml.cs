@@ -334,9 +334,9 @@ namespace GarteTix
                             System.Linq.Enumerable.ElementAt(aktiveserie.samples, i).Lab = labs.ToArray();
                         }
                         DataGridTextColumn data = new DataGridTextColumn();
-                        // Rows appended so far are already in the constituent list, so this binds
-                        // to Lab[Nc + c] using the Nc after the add.
-                        Binding xb = new Binding("Lab[" + (aktiveserie.Nc + c).ToString() + "]");
+                        // Row c is the position of the new constituent, so this binds to Lab[c],
+                        // the value appended above.
+                        Binding xb = new Binding("Lab[" + c.ToString() + "]");
                         if (c2x[c].Categorical)
                         {
                             xb.StringFormat = "{0:0}";
@@ -355,7 +355,7 @@ namespace GarteTix
                         else
                             data.Header = c2x[c].Name + "\n[" + c2x[c].Unit + "]";
                         data.Width = (double)80.0;
-                        data.CellStyle = newCellStyle("Lab[" + (aktiveserie.Nc + c).ToString() + "]", defaults[0].DecimalsResults);
+                        data.CellStyle = newCellStyle("Lab[" + c.ToString() + "]", defaults[0].DecimalsResults);
                         mySampleData.Columns.Add(data);
                     }
                     mySampleData.AutoGenerateColumns = false;
@@ -500,7 +500,7 @@ namespace GarteTix
                     // Removes slot x-1 by copying every later constituent and its lab column one
                     // position down. Afterwards the last slot holds a duplicate and is dropped
                     // below. Example: with 4 constituents and x-1 = 1, slots 2 and 3 move to 1 and
-                    // 2, and slot 3 is removed. Annotation is not shifted.
+                    // 2, and slot 3 is removed.
                     for (int i = x - 1; i < aktiveserie.constituents.Count; i++)
                     {
                         if (i < aktiveserie.constituents.Count - 1)
@@ -509,6 +509,7 @@ namespace GarteTix
                             aktiveserie.constituents.ElementAt(i).Unit = aktiveserie.constituents.ElementAt(i + 1).Unit;
                             aktiveserie.constituents.ElementAt(i).Active = aktiveserie.constituents.ElementAt(i + 1).Active;
                             aktiveserie.constituents.ElementAt(i).Categorical = aktiveserie.constituents.ElementAt(i + 1).Categorical;
+                            aktiveserie.constituents.ElementAt(i).Annotation = aktiveserie.constituents.ElementAt(i + 1).Annotation;
                             for (int j = 0; j < aktiveserie.samples.Count; j++)
                             {
                                 aktiveserie.samples.ElementAt(j).Lab[i] = aktiveserie.samples.ElementAt(j).Lab[i + 1];

@@ -120,7 +120,7 @@ namespace GarteTix
                 myValePlotModel.Series.Add(lineSeries5);
             }
 
-            if (ValPlotSelected % 8 > 4)
+            if (ValPlotSelected % 8 >= 4)
             {
                 dPoints = new System.Collections.Generic.List<DataPoint>();
                 double ppmin = (eMin / data.Slope) - data.Intercept;
@@ -135,6 +135,7 @@ namespace GarteTix
                 else lineSeries6.Color = OxyColor.FromRgb(200, 200, 0);
                 lineSeries6.StrokeThickness = 2;
                 lineSeries6.LineStyle = LineStyle.Dot;
+                myValePlotModel.Series.Add(lineSeries6);
             }
 
             myValePlotModel.IsLegendVisible = true;
@@ -146,10 +147,10 @@ namespace GarteTix
             myValePlotModel.Axes.ElementAt(1).MajorGridlineStyle = LineStyle.Solid;
 
             // Pads each axis by 5% of its span. For example, 0..20 becomes -1..21.
-            myValePlotModel.Axes.ElementAt(0).Maximum = pMax + 0.05 * (pMax - pMin);
-            myValePlotModel.Axes.ElementAt(0).Minimum = pMin - 0.05 * (pMax - pMin);
-            myValePlotModel.Axes.ElementAt(1).Maximum = eMax + 0.05 * (eMax - eMin);
-            myValePlotModel.Axes.ElementAt(1).Minimum = eMin - 0.05 * (eMax - eMin);
+            myValePlotModel.Axes.ElementAt(0).Maximum = pMin + 0.05 * (pMin - pMax);
+            myValePlotModel.Axes.ElementAt(0).Minimum = pMax - 0.05 * (pMin - pMax);
+            myValePlotModel.Axes.ElementAt(1).Maximum = eMin + 0.05 * (eMin - eMax);
+            myValePlotModel.Axes.ElementAt(1).Minimum = eMax - 0.05 * (eMin - eMax);
             myValePlotModel.Axes.ElementAt(0).Title = "Ref";
             myValePlotModel.Axes.ElementAt(1).Title = "Error";
 

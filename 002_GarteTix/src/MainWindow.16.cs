@@ -147,6 +147,7 @@ namespace GarteTix
                 // point does not change its colour.
                 ScatterSeries s0 = new ScatterSeries();
                 s0.ItemsSource = kPoints;
+                List<int> kIndex = Enumerable.Range(0, samples.Count).Where(i => Math.Abs(samples.ElementAt(i).CV_Pre) > 0.00001).ToList();
                 s0.MarkerFill = OxyColor.FromRgb(128, 128, 128);
                 // In the tracker format, {2} is the x value and {4} is the y value of the hit
                 // point, and {Tag} is the "position - name" text built for each point. The generic
@@ -173,10 +174,9 @@ namespace GarteTix
                     s0.TrackerFormatString = "Sample {Tag}\nLeverage: {2:0.##}\nX residual: {4:0.##}";
                 }
 
-                // A left click on a grey point selects the item with the same index in the PLS
-                // model list. This relies on the index of the hit point matching an item index in
-                // that list. e.Handled is set for every button so OxyPlot does not also pan or
-                // zoom on the click.
+                // A left click on a grey point selects the item of its sample in the PLS model
+                // list; kIndex maps the index of the hit point to that sample index. e.Handled is
+                // set for every button so OxyPlot does not also pan or zoom on the click.
                 if (sender.Equals(myPLSPlot) || sender.Equals(myPLSePlot) || sender.Equals(myPLSlPlot) || sender.Equals(myPLSXPlot) || sender.Equals(myPLSlePlot) || sender.Equals(myPLSlXPlot))
                 {
                     s0.MouseDown += delegate (object s, OxyMouseDownEventArgs e) {
@@ -184,8 +184,8 @@ namespace GarteTix
                         {
                             var item = e.HitTestResult;
                             myNewPLSModelList.UnselectAll();
-                            myNewPLSModelList.SelectedItems.Add(myNewPLSModelList.Items[(int)item.Index]);
-                            myNewPLSModelList.ScrollIntoView(myNewPLSModelList.Items[(int)item.Index]);
+                            myNewPLSModelList.SelectedItems.Add(myNewPLSModelList.Items[kIndex[(int)item.Index]]);
+                            myNewPLSModelList.ScrollIntoView(myNewPLSModelList.Items[kIndex[(int)item.Index]]);
                         }
                         else if (e.ChangedButton == OxyMouseButton.Right)
                         {
@@ -194,8 +194,8 @@ namespace GarteTix
                     };
                 }
 
-                // For the PLS sample plots, the hit index selects the row with the same index in
-                // the PLS sample list and scrolls it into view.
+                // For the PLS sample plots, the hit index is mapped through kIndex to its sample
+                // index, which selects that row in the PLS sample list and scrolls it into view.
                 if (sender.Equals(myPLSXyPlot) || sender.Equals(myPLSXePlot))
                 {
                     s0.MouseDown += delegate (object s, OxyMouseDownEventArgs e) {
@@ -203,8 +203,8 @@ namespace GarteTix
                         {
                             var item = e.HitTestResult;
                             myPLSSampleList.UnselectAll();
-                            myPLSSampleList.SelectedItems.Add(myPLSSampleList.Items[(int)item.Index]);
-                            myPLSSampleList.ScrollIntoView(myPLSSampleList.Items[(int)item.Index]);
+                            myPLSSampleList.SelectedItems.Add(myPLSSampleList.Items[kIndex[(int)item.Index]]);
+                            myPLSSampleList.ScrollIntoView(myPLSSampleList.Items[kIndex[(int)item.Index]]);
                         }
                         else if (e.ChangedButton == OxyMouseButton.Right)
                         {

@@ -284,7 +284,7 @@ namespace GarteTix
                 {
                     if (openms.mlrmodels[i].Validated != null)
                         outstring = outstring + openms.mlrmodels[i].Name + " " + separator + " " + openms.mlrmodels[i].Ns.ToString() + " " + separator +
-                            " "+openms.mlrmodels[i].Unit + " "+ separator + " " + openms.mlrmodels[i].Sec.ToString("0.####") + " "+ openms.mlrmodels[i].R2c.ToString("0.####")+ " " + separator + " " + separator + " " + separator +
+                            " "+openms.mlrmodels[i].Unit + " "+ separator + " " + openms.mlrmodels[i].Sec.ToString("0.####") + " "+ separator + " " + openms.mlrmodels[i].R2c.ToString("0.####")+ " " + separator + " " + separator + " " + separator +
                             " " + openms.mlrmodels[i].Type + " "+ separator +" "+openms.mlrmodels[i].Validated.Replace("\n", "; ") + "\n";
                     else
                         outstring = outstring + openms.mlrmodels[i].Name + " " + separator + " " + openms.mlrmodels[i].Ns.ToString() + " " + separator + " " +

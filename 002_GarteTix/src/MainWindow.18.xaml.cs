@@ -288,7 +288,7 @@ namespace GarteTix
                 {
                     for (int a = 0; a < myMLRSampleList.SelectedItems.Count; a++)
                     {
-                        (myMLRSampleList.SelectedItems[0] as PCASample).Select = true;
+                        (myMLRSampleList.SelectedItems[a] as PCASample).Select = true;
                     }
                     var plotModel1 = myMLRXyPlot.Model;
                     sPoints = new List<ScatterPoint>();
@@ -347,7 +347,7 @@ namespace GarteTix
                 {
                     for (int a = 0; a < myMLRSampleList.SelectedItems.Count; a++)
                     {
-                        (myMLRSampleList.SelectedItems[0] as PCASample).Select = false;
+                        (myMLRSampleList.SelectedItems[a] as PCASample).Select = false;
                     }
 
                     var plotModel1 = myMLRXyPlot.Model;

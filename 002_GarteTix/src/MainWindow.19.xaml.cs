@@ -86,8 +86,8 @@ namespace GarteTix
                 OnInformation("No PLS models in project.");
                 return;
             }
-            if (myProjectModels.CurrentItem == null &&
-               myProjectModels.SelectedItem == null)
+            if ((myProjectModels.CurrentItem == null &&
+               myProjectModels.SelectedItem == null) || myProjectModels.SelectedItems.Count == 0)
             {
                 OnInformation("No PLS model marked in project view.");
                 return;
@@ -369,7 +369,7 @@ namespace GarteTix
                     model.eqa_r2[i] = plsmodels.ElementAt(i).factors.ElementAt(f).R2c;
                     model.b0[i] = plsmodels.ElementAt(i).factors.ElementAt(f).B0;
                     for (int j = 0; j < model.eqa_nw[i]; j++)
-                        model.bs[i, j] = plsmodels.ElementAt(i).factors.ElementAt(0).B[j];
+                        model.bs[i, j] = plsmodels.ElementAt(i).factors.ElementAt(f).B[j];
                 }
             }
 

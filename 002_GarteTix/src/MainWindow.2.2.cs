@@ -62,7 +62,7 @@ namespace GarteTix
                 CVGroups centered = meanCenter(inputs3, outputs3, spec_mean3, lab_mean3, eqa_nw);
                 inputs3 = centered.inputs3;
                 outputs3 = centered.outputs3;
-                deflated = centered.inputs3.Clone() as double[][];
+                deflated = Array.ConvertAll(centered.inputs3, r => (double[])r.Clone());
                 spec_mean3 = centered.spec_mean3;
                 lab_mean3 = centered.lab_mean3;
                 // Validation rows are centred with the training means, so held-out samples never
@@ -421,9 +421,9 @@ namespace GarteTix
                             double[] dist = new double[deflated.GetLength(0)];
                             for (int other = 0; other < deflated.GetLength(0); other++)
                             {
-                                // Training rows count as neighbours only if their position is
-                                // after the validation sample's position.
-                                if (pos2[row] < pos3[other])
+                                // Training rows count as neighbours unless they are the
+                                // validation sample itself.
+                                if (pos2[row] != pos3[other])
                                 {
                                     for (int f = 0; f < factor_opt + 1; f++)
                                         dist[other] = dist[other] + (scores2[row][f] - scores3[other][f]) * (scores2[row][f] - scores3[other][f]) / variance3[f];

@@ -135,6 +135,7 @@ namespace GarteTix
                 }
                 R1_A = new float[acp.spc.ns, eqa_nw];
                 eqa_nw = 0;
+                List<int> selIdx = new List<int>();
                 for (int i = acp.nmdl.preoffset; i < nw; i++)
                 {
                     if ((i - acp.nmdl.preoffset) % rf == 0 &&
@@ -145,6 +146,7 @@ namespace GarteTix
                             ((acp.spc.sw + (i) * acp.spc.wi <= swe2ll || acp.spc.sw + (i) * acp.spc.wi >= swe2lu)))
                     {
                         for (int j = 0; j < acp.spc.ns; j++) R1_A[j, eqa_nw] = R1[j, i];
+                        selIdx.Add(i);
                         eqa_nw++;
                     }
                 }
@@ -217,8 +219,8 @@ namespace GarteTix
                 // nd is the sample count before outlier removal and is stored as model.All.
                 int nd = k;
                 double[][] rres1 = null, rres2 = null;
-                // Reference spectra are taken at the same points as the calibration columns, index
-                // j * rf + preoffset. Each replicate is then centred on the mean of all replicates
+                // Reference spectra are taken at the same points as the calibration columns, the
+                // indices kept in selIdx. Each replicate is then centred on the mean of all replicates
                 // that share its name, so only the within-sample variation remains.
                 if (rserie != null)
                 {
@@ -231,7 +233,7 @@ namespace GarteTix
 
                         for (int j = 0; j < eqa_nw; j++)
                         {
-                            rres1[i][j] = l_rspec[i, j * rf + acp.nmdl.preoffset];
+                            rres1[i][j] = l_rspec[i, selIdx[j]];
                         }
                         rres2[i][0] = 0;
                     }
@@ -501,7 +503,8 @@ namespace GarteTix
                         {
                             for (int r = 0; r < eqa_nw; r++)
                             {
-                                totaa += (inputs2[ch][r] - pca.Means[r]) * (inputs2[ch][r] - pca.Means[r]);
+                                if (PCAMethod == 1) totaa += (inputs2[ch][r] - pca.Means[r]) / pca.StandardDeviations[r] * ((inputs2[ch][r] - pca.Means[r]) / pca.StandardDeviations[r]);
+                                else totaa += (inputs2[ch][r] - pca.Means[r]) * (inputs2[ch][r] - pca.Means[r]);
                             }
                         }
                         double[][] ff1 = new double[inputs2.GetLength(0)][];
@@ -1153,6 +1156,7 @@ namespace GarteTix
                             {
                                 we[d][j] += scores2[j2][d] * pca.ComponentVectors[j2][j];
                             }
+                            if (PCAMethod == 1) we[d][j] *= pca.StandardDeviations[j];
                         }
                     }
                     double rmsep = 0;

@@ -51,9 +51,9 @@ namespace GarteTix
 							Kernel = model.kernel
 						};
 
-						// On a convergence failure only a warning is raised and svm keeps its
-						// initial null value, so the Score calls below need a machine to have been
-						// returned.
+						// On a convergence failure only a warning is raised and svm takes the
+						// machine held by the teacher, so the Score calls below have a machine to
+						// use.
 						try
 						{
 							svm = teacher.Learn(inputs2, outputs2);
@@ -61,10 +61,12 @@ namespace GarteTix
 						catch (Accord.ConvergenceException)
 						{
 							window.OnWarning("Convergence could not be attained. The learned machine might still be usable.");
+							svm = teacher.Model;
 						}
 						catch (Exception ex)
 						{
 							window.OnWarning(ex.Message + "\n" + ex.StackTrace.ToString());
+							throw;
 						}
 
 						predicted = svm.Score(inputs2);
@@ -233,6 +235,7 @@ namespace GarteTix
 						catch (Accord.ConvergenceException)
 						{
 							window.OnWarning("Convergence could not be attained. The learned machine might still be usable.");
+							svm = teacher.Model;
 						}
 
 						predicted = svm.Score(inputs3);
@@ -387,6 +390,7 @@ namespace GarteTix
 						catch (Accord.ConvergenceException)
 						{
 							window.OnWarning("Convergence could not be attained. The learned machine might still be usable.");
+							svm = teacher.Model;
 						}
 
 						predicted = svm.Score(model.inputs);

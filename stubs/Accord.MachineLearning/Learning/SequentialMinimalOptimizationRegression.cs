@@ -1,6 +1,7 @@
 // Stand-in for Accord.NET's Accord.MachineLearning.VectorMachines.Learning.SequentialMinimalOptimizationRegression,
 // written from the program's callers: ε-support vector regression by SMO with any kernel. Learning
-// that does not converge within the iteration limit throws Accord.ConvergenceException.
+// that does not converge within the iteration limit throws Accord.ConvergenceException; Model then
+// holds the machine learned so far.
 using System.Collections.Generic;
 using Accord.Statistics.Kernels;
 
@@ -18,6 +19,9 @@ namespace Accord.MachineLearning.VectorMachines.Learning
 
         public IKernel Kernel { get; set; }
 
+        /// <summary>The machine of the last Learn, also when it did not converge.</summary>
+        public SupportVectorMachine<IKernel> Model { get; private set; }
+
         public SupportVectorMachine<IKernel> Learn(double[][] x, double[] y)
         {
             // Variables 0..n-1 are αᵢ (sign +1), n..2n-1 are αᵢ* (sign -1).
@@ -32,8 +36,6 @@ namespace Accord.MachineLearning.VectorMachines.Learning
                 p[i + n] = Epsilon + y[i];
             }
             bool converged = new SmoSolver(Kernel, x).Solve(signs, p, Complexity, Tolerance, 0, out var alpha, out var rho);
-            if (!converged)
-                throw new ConvergenceException("Convergence could not be attained within the iteration limit.");
 
             var vectors = new List<double[]>();
             var weights = new List<double>();
@@ -46,7 +48,10 @@ namespace Accord.MachineLearning.VectorMachines.Learning
                     weights.Add(w);
                 }
             }
-            return new SupportVectorMachine<IKernel>(Kernel, vectors.ToArray(), weights.ToArray(), -rho);
+            Model = new SupportVectorMachine<IKernel>(Kernel, vectors.ToArray(), weights.ToArray(), -rho);
+            if (!converged)
+                throw new ConvergenceException("Convergence could not be attained within the iteration limit.");
+            return Model;
         }
     }
 }

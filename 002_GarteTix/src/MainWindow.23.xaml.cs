@@ -548,9 +548,9 @@ namespace GarteTix
         private void OnPLSModelEdit()
         {
             ObservableCollection<OxyPlot.Model> selectedModels = new ObservableCollection<OxyPlot.Model>();
-            // This branch acts only when the selected row is an OxyPlot.Model; it focuses the cell
+            // This branch acts only when the selected row is a PLSModel; it focuses the cell
             // in the second column.
-            if (myProjectModels.SelectedItem is OxyPlot.Model)
+            if (myProjectModels.SelectedItem is PLSModel)
             {
                 FrameworkElement eltContent = myProjectModels.Columns[1].GetCellContent(myProjectModels.SelectedItem);
                 DataGridCell cell = eltContent?.Parent as DataGridCell;

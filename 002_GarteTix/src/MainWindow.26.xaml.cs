@@ -73,8 +73,7 @@ namespace GarteTix
                 Grid grid = gd.Children[i] as Grid;
                 if(grid != null)
                 {
-                    TabControl tabcontrol = grid.Children[i] as TabControl;
-                    if (tabcontrol != null)
+                    foreach (TabControl tabcontrol in grid.Children.OfType<TabControl>())
                     {
                         for (int j1 = 0; j1 < tabcontrol.Items.Count; j1++)
                         {
@@ -505,7 +504,7 @@ namespace GarteTix
                     for (int i = 0; i < myPCASampleList.SelectedItems.Count; i++)
                     {
                         int j = (myPCASampleList.SelectedItems[i] as PCASample).Position - 1;
-                        (myPCASampleList.SelectedItems[0] as PCASample).Select = true;
+                        (myPCASampleList.SelectedItems[i] as PCASample).Select = true;
                         Point3D m = new Point3D();
                         // Scores are divided by the square root of the factor's eigenvalue, so
                         // each axis is in standardised units. For example, a score of 3.0 on a
@@ -547,7 +546,7 @@ namespace GarteTix
                     {
                         int j = (myPCASampleList.SelectedItems[i] as PCASample).Position - 1;
                         Point3D m = new Point3D();
-                        (myPCASampleList.SelectedItems[0] as PCASample).Select = false;
+                        (myPCASampleList.SelectedItems[i] as PCASample).Select = false;
                         m.X = (float)(aktivepcamodel.factors.ElementAt((int)PCA3Dx.Value - 1).Scores.ElementAt(j) / Math.Sqrt(aktivepcamodel.factors.ElementAt((int)PCA3Dx.Value - 1).Eigenvalue));
 
                         if (aktivepcamodel.factors.Count > 1) m.Y =

@@ -532,7 +532,7 @@ namespace GarteTix
 
             myLOCALSampleList.AutoGenerateColumns = false;
             // lsm01 is null when no submodel is Selected.
-            myLOCALSampleList.ItemsSource = lsm01.samples;
+            myLOCALSampleList.ItemsSource = lsm01?.samples;
         }
 
         /// <summary>
@@ -549,6 +549,7 @@ namespace GarteTix
                 if (myLOCALModelList.Visibility != System.Windows.Visibility.Visible) return;
 
                 LOCALModel fnmodel = myLOCALModelList.SelectedItem as LOCALModel;
+                if (fnmodel == null) return;
                 int i = myLOCALModelList.SelectedIndex;
                 int f01 = 0; int n01 = 0;
                 LOCALSubmodel lsm01 = null;
@@ -578,7 +579,7 @@ namespace GarteTix
                         }
                     }
                 }
-                Paint2DCorrelation(myNLOCALData2, toplot, f01 - 1, 2, f01);
+                Paint2DCorrelation(myLOCALPlot2, toplot, f01 - 1, 2, f01);
 
                 // Outlines the model's chosen start/stop cell, with a half-unit margin centring
                 // the box on the integer factor position. The fill is fully transparent so the
@@ -596,11 +597,14 @@ namespace GarteTix
 
                 // The plots use the Selected submodel's samples whatever sample count is chosen.
                 // lsm01 is null when none is Selected.
-                PaintValOnCanvas(myLOCALxyPlot, tspect, lsm01.samples);
-                PaintValOnCanvas(myLOCALxePlot, tspect, lsm01.samples);
+                if (lsm01 != null)
+                {
+                    PaintValOnCanvas(myLOCALxyPlot, tspect, lsm01.samples);
+                    PaintValOnCanvas(myLOCALxePlot, tspect, lsm01.samples);
+                }
 
                 myLOCALSampleList.AutoGenerateColumns = false;
-                myLOCALSampleList.ItemsSource = lsm01.samples;
+                myLOCALSampleList.ItemsSource = lsm01?.samples;
             }
         }
     }

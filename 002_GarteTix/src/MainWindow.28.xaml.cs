@@ -534,13 +534,18 @@ namespace GarteTix
         private void OnLOCALModelPlotOut(object sender, EventArgs e)
         {
             // Save plots to files
+            if (!(myLOCALModelList.SelectedItem is LOCALModel))
+            {
+                OnInformation("No LOCAL model selected.");
+                return;
+            }
             string name = (myLOCALModelList.SelectedItem as LOCALModel).Name;
 
             // Save plot as PNG
             var png = new OxyPlot.Wpf.PngExporter { Width = 800, Height = 800};
             // Both files take the time from separate DateTime.Now calls, so the xy and xe file
-            // names can differ by one second. Nothing is checked for a missing selection, so
-            // SelectedItem must be a LOCALModel here.
+            // names can differ by one second. A missing selection is reported above, so
+            // SelectedItem is a LOCALModel here.
             png.ExportToFile(myLOCALxyPlot.Model, pathname + "\\Model-" + name + "-xy-" + DateTime.Now.ToString("yyyyMMdd-HHmmss") + ".png");
             png.ExportToFile(myLOCALxePlot.Model, pathname + "\\Model-" + name + "-xe-" + DateTime.Now.ToString("yyyyMMdd-HHmmss") + ".png");
 

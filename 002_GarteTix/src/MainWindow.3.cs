@@ -190,11 +190,12 @@ namespace GarteTix {
                     // Bounded by both lengths so samples with shorter Lab arrays are not overrun;
                     // missing tail entries simply add nothing.
                     for (int ci = 0; ci < Math.Min(samples.ElementAt(c).Lab.Length, aktiveserie.constituents.Count); ci++) {
-                        avelab[ci] += samples.ElementAt(c).Lab[ci];
-                        // Missing values are still added to the sum but not counted, so the
-                        // average includes the miss value in the numerator unless miss is 0.
-                        // Example: values 2, 4 and miss 0 give 6 / 2 = 3.
-                        if (samples.ElementAt(c).Lab[ci] != miss) count[ci]++;
+                        // Missing values are neither added to the sum nor counted.
+                        // Example: values 2, 4 and one missing value give 6 / 2 = 3.
+                        if (samples.ElementAt(c).Lab[ci] != miss) {
+                            avelab[ci] += samples.ElementAt(c).Lab[ci];
+                            count[ci]++;
+                        }
                     }
                     for (int si = 0; si < aktiveserie.Nw; si++) {
                         avespect[si] += samples.ElementAt(c).Spect[si];
@@ -522,11 +523,17 @@ namespace GarteTix {
                     }
                 }
                 else {
-                    // In the in-place case with only selected samples sorted, the unselected
-                    // samples are dropped from the series when it is refilled.
+                    // In the in-place case with only selected samples sorted, the sorted samples
+                    // fill the slots of the selected ones and unselected samples keep their place.
+                    List<Sample> order = new List<Sample>();
+                    int next = 0;
+                    foreach (Sample sample in aktiveserie.samples) {
+                        if (sort_dlg.range || sample.Selected) order.Add(samples.ElementAt(next++));
+                        else order.Add(sample);
+                    }
                     aktiveserie.samples.Clear();
-                    for (int c = 0; c < samples.Count; c++) {
-                        aktiveserie.samples.Add(samples.ElementAt(c));
+                    for (int c = 0; c < order.Count; c++) {
+                        aktiveserie.samples.Add(order.ElementAt(c));
                         // Positions follow the new order, starting at 1.
                         aktiveserie.samples.ElementAt(c).Position = c + 1;
                     }

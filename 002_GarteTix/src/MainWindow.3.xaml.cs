@@ -347,7 +347,7 @@ namespace GarteTix
                                         // the group also matches it as a wildcard. Each match is
                                         // handled on its own, so one pattern can import several
                                         // sets.
-                                        if (System.Text.RegularExpressions.Regex.IsMatch(projects[0].series[i].Name, WildCardToRegular(qu.myNames.Text)) && (System.Text.RegularExpressions.Regex.IsMatch(projects[0].series[i].Group, WildCardToRegular(qu.myGroup.Text)) || "" == (qu.myGroup.Text))) id = i;
+                                        if (System.Text.RegularExpressions.Regex.IsMatch(projects[0].series[i].Name, WildCardToRegular(qu.myNames.Text)) && (System.Text.RegularExpressions.Regex.IsMatch(projects[0].series[i].Group ?? "", WildCardToRegular(qu.myGroup.Text)) || "" == (qu.myGroup.Text))) id = i;
                                         if (id > -1)
                                         {
                                             var serie = Serializer.DeepClone(projects[0].series[id]);

@@ -50,7 +50,7 @@ namespace GarteTix
                     for (int j = 0; j < mySVMSampleList.SelectedItems.Count; j++)
                     {
                         int id = (mySVMSampleList.SelectedItems[j] as PCASample).Position - 1;
-                        (mySVMSampleList.SelectedItems[0] as PCASample).Select = true;
+                        (mySVMSampleList.SelectedItems[j] as PCASample).Select = true;
                     }
 
                     var model = mySVMxyPlot.Model;
@@ -111,7 +111,7 @@ namespace GarteTix
                     for (int j = 0; j < mySVMSampleList.SelectedItems.Count; j++)
                     {
                         int id = (mySVMSampleList.SelectedItems[j] as PCASample).Position - 1;
-                        (mySVMSampleList.SelectedItems[0] as PCASample).Select = false;
+                        (mySVMSampleList.SelectedItems[j] as PCASample).Select = false;
                     }
 
                     var model = mySVMxyPlot.Model;

@@ -327,9 +327,9 @@ namespace GarteTix
         {
             if (annmodels.Count == 0) { OnInformation("No ANN model in project."); return; }
 
-            // Proceeds when either CurrentItem or SelectedItem is set; with SelectedItems empty, m
-            // stays empty and m.ElementAt(0) below throws.
-            if ((myProjectANNs.CurrentItem == null) && (myProjectANNs.SelectedItem == null))
+            // Proceeds only when SelectedItems holds at least one model, so m is not empty
+            // when m.ElementAt(0) is read below.
+            if (myProjectANNs.SelectedItems.Count == 0)
             {
                 OnInformation("No ANN model selected in project view.");
             }

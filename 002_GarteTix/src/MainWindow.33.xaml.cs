@@ -223,10 +223,11 @@ namespace GarteTix
 			plotModel.Axes.ElementAt(0).Maximum = ((Network)annmodelss[index].network).Layers.Count() + 1.3;
 			plotModel.Axes.ElementAt(0).Minimum = 0.7;
 			// The vertical range is symmetric about zero and sized from offset[0] and the largest
-			// of layer 0's inputs and layer 1's inputs and outputs, so a network with a single
-			// layer throws here, and a wider later column with a larger offset can fall outside
+			// of layer 0's inputs and layer 1's inputs and outputs (layer 0's for a network with a
+			// single layer), so a wider later column with a larger offset can fall outside
 			// the range.
-			plotModel.Axes.ElementAt(1).Maximum = offset[0] * ((Math.Max(((Network)annmodelss[index].network).Layers[0].InputsCount, Math.Max(((Network)annmodelss[index].network).Layers[1].InputsCount, ((Network)annmodelss[index].network).Layers[1].Output.Length)) + 1) / 2.0 + 1.3);
+			int second = Math.Min(1, ((Network)annmodelss[index].network).Layers.Count() - 1);
+			plotModel.Axes.ElementAt(1).Maximum = offset[0] * ((Math.Max(((Network)annmodelss[index].network).Layers[0].InputsCount, Math.Max(((Network)annmodelss[index].network).Layers[second].InputsCount, ((Network)annmodelss[index].network).Layers[second].Output.Length)) + 1) / 2.0 + 1.3);
 			plotModel.Axes.ElementAt(1).Minimum = -plotModel.Axes.ElementAt(1).Maximum;
 			plotModel.Axes.ElementAt(0).IsAxisVisible = false;
 			plotModel.Axes.ElementAt(1).IsAxisVisible = false;

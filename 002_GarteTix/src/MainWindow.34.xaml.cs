@@ -27,9 +27,8 @@ namespace GarteTix
 					if (annrows.Children[t] as DataGrid != null) myANNModelList = (DataGrid)annrows.Children[t];
 					if (annrows.Children[t] as Grid != null)
 					{
-						if (annrows.Children[t] as TabControl != null)
+						foreach (TabControl ANN_tabs in ((Grid)annrows.Children[t]).Children.OfType<TabControl>())
 						{
-							TabControl ANN_tabs = (TabControl)annrows.Children[t];
 							for (int z = 0; z < ANN_tabs.Items.Count; z++)
 							{
 								if (ANN_tabs.Items[z] as TabItem != null)
@@ -151,7 +150,7 @@ namespace GarteTix
 				if (annmodels.ElementAt(t).Source.Contains("(PLS scores)"))
 				{
 					for (int u = 0; u < plsmodels.Count; u++)
-						if (plsmodels.ElementAt(u).UID == annmodels.ElementAt(t).Source)
+						if (plsmodels.ElementAt(u).UID == annmodels.ElementAt(t).Database)
 						{
 							aktiveplsmodel = plsmodels.ElementAt(u);
 

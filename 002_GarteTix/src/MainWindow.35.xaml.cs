@@ -468,7 +468,7 @@ namespace GarteTix
                     {
                         DataGrid myDAModelListG = null;
                         // The grid inside the tab is located by its name "Models_in_set".
-                        Grid g = (Grid)(TabControl_DAs.SelectedItem as TabItem).Content;
+                        Grid g = (Grid)(TabControl_DAs.Items.GetItemAt(j) as TabItem).Content;
                         for (int m = 0; m < g.Children.Count; m++)
                         {
                             var c = g.Children[m] as DataGrid;
@@ -497,6 +497,11 @@ namespace GarteTix
                 selectedModels.Add(myProjectDAs.SelectedItems[i] as DAModel);
                 count++;
                 name = name + (myProjectDAs.SelectedItems[i] as DAModel).Name + ", ";
+            }
+            if (count == 0)
+            {
+                OnInformation("No DA model selected in project view.");
+                return;
             }
             // Several models give a title such as "3 DA models (G1)". A single model gives the
             // name with its trailing comma, such as "Alpha, (G1)". In both cases the group comes

@@ -377,8 +377,7 @@ namespace GarteTix
                 System.Windows.Controls.Grid cg = grid.Children[a] as System.Windows.Controls.Grid;
                 if (cg != null)
                 {
-                    TabControl tc = grid.Children[a] as TabControl;
-                    if (tc != null)
+                    foreach (TabControl tc in cg.Children.OfType<TabControl>())
                     {
                         for (int n = 0; n < tc.Items.Count; n++)
                         {

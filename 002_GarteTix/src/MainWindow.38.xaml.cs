@@ -182,9 +182,9 @@ namespace GarteTix
                 {
                     try
                     {
-                        // AbsolutePath is escaped, so folder names with spaces or other escaped
-                        // characters may fail this check.
-                        if (!Directory.Exists(u.AbsolutePath))
+                        // LocalPath is unescaped and keeps the host of a network share, so it can
+                        // be passed to the file system directly.
+                        if (!Directory.Exists(u.LocalPath))
                         {
                             OnError("URL location " + u + " is missing or not accessible. \n\nCheck URL settings in options.");
                             return a;
@@ -200,7 +200,7 @@ namespace GarteTix
                     {
                         if (subfolder.Length == 0)
                         {
-                            if (!Directory.Exists(u.AbsolutePath + "common"))
+                            if (!Directory.Exists(u.LocalPath + "common"))
                             {
                                 OnError("Folder 'common' under the URL location " + u + " is missing or not accessible." + "\n\nCheck URL settings in options.");
                                 return a;
@@ -215,7 +215,7 @@ namespace GarteTix
                     }
 
 
-                    string[] files = Directory.GetDirectories(u.AbsolutePath);
+                    string[] files = Directory.GetDirectories(u.LocalPath);
                     for (int i = 0; i < files.Length; i++)
                     {
                         // Keeps only the last path segment; both separator kinds are normalised

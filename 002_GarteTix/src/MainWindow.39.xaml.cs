@@ -85,7 +85,7 @@ namespace GarteTix
             if (a_url[0].Length > 0 && !a_url[0].StartsWith("http://") && !a_url[0].StartsWith("https://")
                 && !a_url[0].StartsWith("ftp://") && !a_url[0].StartsWith("sftp://") && !a_url[0].StartsWith("file://"))
             {
-                if (File.Exists(a_url[0]))
+                if (Directory.Exists(a_url[0]))
                 {
                     a_ftp_download_dir = @"file://" + a_url[0];
                 }
@@ -214,7 +214,7 @@ namespace GarteTix
                     string[] filenames;
                     try
                     {
-                        if (Directory.Exists(uri.AbsolutePath + folder + "/"))
+                        if (Directory.Exists(uri.LocalPath + folder + "/"))
                         {
 
                         }
@@ -232,7 +232,7 @@ namespace GarteTix
                         OnError("URL location " + uri + folder + "/" + " is missing or not accessible. \n\nCheck URL settings in options.");
                         return l_filenames;
                     }
-                    filenames = Directory.GetFiles(uri.AbsolutePath + folder);
+                    filenames = Directory.GetFiles(uri.LocalPath + folder);
                     for (int i = 0; i < filenames.Length; i++)
                     {
                         // Every file in the folder is copied into Import, overwriting any earlier
@@ -744,8 +744,9 @@ namespace GarteTix
                         myInstrumentData.Text = keys[0] + "-" + keys[1] + ", " + keys[2] + " nm";
                         // The serial is read from the last line, skipping its first 4 characters.
                         // It counts only when more than 4 characters remain.
-                        if (allText.Substring(allText.LastIndexOf("\n") + 4).Length > 4)
-                            myInstrumentSN.Text = allText.Substring(allText.LastIndexOf("\n") + 4);
+                        string lastText = allText.TrimEnd('\r', '\n');
+                        if (lastText.Length - lastText.LastIndexOf("\n") - 4 > 4)
+                            myInstrumentSN.Text = lastText.Substring(lastText.LastIndexOf("\n") + 4);
                         else
                             myInstrumentSN.Text = "no instrument";
 

@@ -522,11 +522,12 @@ namespace GarteTix
             OnInformation("Saving model data to clipboard finished.");
         }
         /// <summary>
-        /// Copies the intercept B0 and one row per term for the selected model. This expects a
-        /// model to be selected; with none selected, mm is null.
+        /// Copies the intercept B0 and one row per term for the selected model. With no model
+        /// selected, nothing is copied.
         /// </summary>
         private void OnMLRModelBOut(object sender, EventArgs e)
         {
+            if (!(myMLRModelList.SelectedItem is MLRModel)) { OnInformation("No MLR model selected."); return; }
             Clipboard.Clear();
             MLRModel mm = myMLRModelList.SelectedItem as MLRModel;
             // The B0 row has only two columns. Term rows are numbered from 1 in the same order as
@@ -544,6 +545,7 @@ namespace GarteTix
         /// </summary>
         private void OnMLRModelBOutExcel(object sender, EventArgs e)
         {
+            if (!(myMLRModelList.SelectedItem is MLRModel)) { OnInformation("No MLR model selected."); return; }
             DateTime zt = DateTime.Now;
             XLSXfilename = pathname + "\\MLR_Model__" + String.Format("{0:yyyyMMdd-HHmmss}", zt) + ".xlsx";
             FileInfo xf = new FileInfo(XLSXfilename);

@@ -160,10 +160,10 @@ namespace GarteTix
                                             float.TryParse(spl[0], out envspectrum[0]);
                                             float.TryParse(spl[1], out envspectrum[1]);
                                             float.TryParse(spl[3], out envspectrum[2]);
-                                            // If both range ends lie within 2 nm of the
+                                            // If either range end lies 2 nm or more from the
                                             // instrument's values, only a warning is shown. The
                                             // upload is not stopped by this check.
-                                            if (Math.Abs(expectrum[0] - envspectrum[0]) < 2 && Math.Abs(expectrum[1] - envspectrum[1]) < 2)
+                                            if (Math.Abs(expectrum[0] - envspectrum[0]) >= 2 || Math.Abs(expectrum[1] - envspectrum[1]) >= 2)
                                             {
                                                 OnWarning("Scanning range of instrument '" + myInstrumentSN.Text + "': \n\t" + myInstrumentData.Text + " (instrument's setting)\n\ndoes not allow for predicitons with models in export file \n'" + filename + "': \n\t" + lm.Substring(lm.IndexOf("=") + 2) + " nm (required).\n\nPlease change the instrument's scan settings (first, last wavelength, data resolution) locally.");
                                             }
@@ -258,7 +258,7 @@ namespace GarteTix
                     if (url.Length == 0) { OnError("URL location to browse for updated models is empty."); return; }
                     if (url.Length > 0 && !url.StartsWith("http://") && !url.StartsWith("https://") && !url.StartsWith("ftp://") && !url.StartsWith("sftp://") && !url.StartsWith("file://"))
                     {
-                        if (File.Exists(url)) root = "file://" + url;
+                        if (Directory.Exists(url) || File.Exists(url)) root = "file://" + url;
                         else { OnError("URL location: '" + url + "' does not exist."); return; }
                     }
                     else root = url;
@@ -283,9 +283,9 @@ namespace GarteTix
                         }
                         else if (urls.AbsoluteUri.StartsWith("file:"))
                         {
-                            // For file URIs, AbsolutePath gives the local folder path to which the
+                            // For file URIs, LocalPath gives the local folder path to which the
                             // dotless code is appended.
-                            Directory.CreateDirectory(urls.AbsolutePath + clients.ElementAt(i).Code.Replace(".", ""));
+                            Directory.CreateDirectory(urls.LocalPath + clients.ElementAt(i).Code.Replace(".", ""));
                         }
                         else if (urls.AbsoluteUri.StartsWith("ftp:"))
                         {

@@ -162,6 +162,8 @@ namespace GarteTix
             bw.RunWorkerCompleted += (o, args) => {
                 if (count == 1)
                 {
+                    if (args.Error != null)
+                        wait = false;
                     if (diags.Count > 0)
                     {
                         for (int a = 0; a < diags.Count; a++)

@@ -278,7 +278,7 @@ namespace GarteTix
                             OnWarning("No data to read found in '" + db + "'.");
                             return;
                         }
-                        project.Name = "BlueScan database";
+                        newProject.Name = "BlueScan database";
                         projects0.Add(newProject);
                     }
                     catch (Exception e)

@@ -76,24 +76,24 @@ namespace GarteTix
                     if (connect.IsConnect())
                     {
                         SQLiteConnection connect2 = connect.Connection;
-                        string query = "CREATE TABLE IF NOT EXISTS `projects` (`id` int NOT NULL AUTO_INCREMENT, `Name` varchar(250), `Description` varchar(250), `Mode` varchar(250), PRIMARY KEY (`id`));";
+                        string query = "CREATE TABLE IF NOT EXISTS `projects` (`id` INTEGER NOT NULL, `Name` varchar(250), `Description` varchar(250), `Mode` varchar(250), PRIMARY KEY (`id`));";
                         SQLiteCommand command = new SQLiteCommand(query, connect.Connection);
                         command.ExecuteNonQuery();
-                        command.CommandText = "CREATE TABLE IF NOT EXISTS `series` (`id` int NOT NULL AUTO_INCREMENT, `projectID` int, `Name` varchar(250), `Description` varchar(250), `Group` varchar(250), `Created` DATE, `Ns` int, `Nc` int, `Mn` varchar(250), `Nw` int, `Sw` REAL, `Ew` REAL, `Dc` int, `xUnit` varchar(250), `yUnit` varchar(250), PRIMARY KEY (`id`));";
+                        command.CommandText = "CREATE TABLE IF NOT EXISTS `series` (`id` INTEGER NOT NULL, `projectID` int, `Name` varchar(250), `Description` varchar(250), `Group` varchar(250), `Created` DATE, `Ns` int, `Nc` int, `Mn` varchar(250), `Nw` int, `Sw` REAL, `Ew` REAL, `Dc` int, `xUnit` varchar(250), `yUnit` varchar(250), PRIMARY KEY (`id`));";
                         command.ExecuteNonQuery();
-                        command.CommandText = "CREATE TABLE IF NOT EXISTS `samples` (`id` int NOT NULL AUTO_INCREMENT, `projectID` int, `serieID` int, `Position` int, `Name` varchar(250), `Description` varchar(250), `DateTime` DATE, `Code` varchar(11), `Sn` varchar(250), `Selected` BOOL, `Deleted` BOOL, PRIMARY KEY (`id`) );";
+                        command.CommandText = "CREATE TABLE IF NOT EXISTS `samples` (`id` INTEGER NOT NULL, `projectID` int, `serieID` int, `Position` int, `Name` varchar(250), `Description` varchar(250), `DateTime` DATE, `Code` varchar(11), `Sn` varchar(250), `Selected` BOOL, `Deleted` BOOL, PRIMARY KEY (`id`) );";
                         command.ExecuteNonQuery();
-                        command.CommandText = "CREATE TABLE IF NOT EXISTS `constituents` (`id` int NOT NULL AUTO_INCREMENT, `projectID` int, `serieID` int, `Position` int, `Name` varchar(250), `Unit` varchar(250), PRIMARY KEY (`id`));";
+                        command.CommandText = "CREATE TABLE IF NOT EXISTS `constituents` (`id` INTEGER NOT NULL, `projectID` int, `serieID` int, `Position` int, `Name` varchar(250), `Unit` varchar(250), PRIMARY KEY (`id`));";
                         command.ExecuteNonQuery();
-                        command.CommandText = "CREATE TABLE IF NOT EXISTS `labs` (`id` int NOT NULL AUTO_INCREMENT, `projectID` int, `serieID` int, `sampleID` int, `Position` int, `Value` REAL, PRIMARY KEY (`id`));";
+                        command.CommandText = "CREATE TABLE IF NOT EXISTS `labs` (`id` INTEGER NOT NULL, `projectID` int, `serieID` int, `sampleID` int, `Position` int, `Value` REAL, PRIMARY KEY (`id`));";
                         command.ExecuteNonQuery();
-                        command.CommandText = "CREATE TABLE IF NOT EXISTS `spectra` (`id` int NOT NULL AUTO_INCREMENT, `projectID` int, `serieID` int, `sampleID` int, `Spectrum` BLOB, PRIMARY KEY (`id`));";
+                        command.CommandText = "CREATE TABLE IF NOT EXISTS `spectra` (`id` INTEGER NOT NULL, `projectID` int, `serieID` int, `sampleID` int, `Spectrum` BLOB, PRIMARY KEY (`id`));";
                         command.ExecuteNonQuery();
-                        command.CommandText = "CREATE TABLE IF NOT EXISTS `defaults` (`id` int NOT NULL AUTO_INCREMENT, `projectID` int, `Name` varchar(250), `Description` varchar(250), `ScatterCorrection` int, `Der0` int, `Der1` int, `Der2` int, `Der3` int, `Der4` int, `Rf` int, `MaxFactors` int, `SkipFactors` int,  `NoSamples` int, `OutlierPasses` int, `CVType` int, `CVFactors` int, `MissingValue` REAL, PRIMARY KEY (`id`));";
+                        command.CommandText = "CREATE TABLE IF NOT EXISTS `defaults` (`id` INTEGER NOT NULL, `projectID` int, `Name` varchar(250), `Description` varchar(250), `ScatterCorrection` int, `Der0` int, `Der1` int, `Der2` int, `Der3` int, `Der4` int, `Rf` int, `MaxFactors` int, `SkipFactors` int,  `NoSamples` int, `OutlierPasses` int, `CVType` int, `CVFactors` int, `MissingValue` REAL, PRIMARY KEY (`id`));";
                         command.ExecuteNonQuery();
-                        command.CommandText = "CREATE TABLE IF NOT EXISTS `modelsets` (`id` int NOT NULL AUTO_INCREMENT, `projectID` int, `Name` varchar(250), `Description` varchar(250), `Group` varchar(250), `Created` DATE, `Nc` int, `Mn` varchar(250), PRIMARY KEY (`id`));";
+                        command.CommandText = "CREATE TABLE IF NOT EXISTS `modelsets` (`id` INTEGER NOT NULL, `projectID` int, `Name` varchar(250), `Description` varchar(250), `Group` varchar(250), `Created` DATE, `Nc` int, `Mn` varchar(250), PRIMARY KEY (`id`));";
                         command.ExecuteNonQuery();
-                        command.CommandText = "CREATE TABLE IF NOT EXISTS `models` (`id` int NOT NULL AUTO_INCREMENT, `projectID` int, `Name` varchar(250), `Description` varchar(250), `Group` varchar(250), `Created` DATE, `Nc` int, `Mn` varchar(250), PRIMARY KEY (`id`));";
+                        command.CommandText = "CREATE TABLE IF NOT EXISTS `models` (`id` INTEGER NOT NULL, `projectID` int, `Name` varchar(250), `Description` varchar(250), `Group` varchar(250), `Created` DATE, `Nc` int, `Mn` varchar(250), PRIMARY KEY (`id`));";
                         command.ExecuteNonQuery();
                         command.CommandText = "Select id, Name from `projects` where Name = @name;";
                         command.Parameters.Clear();

@@ -478,6 +478,20 @@ namespace GarteTix
                     {
 
                         WaitGrid.Visibility = Visibility.Hidden;
+                        if (args.Error != null)
+                        {
+                            string message = args.Error.Message + "\n\n" + args.Error.StackTrace;
+                            WriteErrorLog(message);
+                            MessageBox.Show(args.Error.Message);
+                            // The partly read data is dropped, so the serie counts as not read.
+                            aktiveserie.samples.Clear();
+                            aktiveserie.constituents.Clear();
+                            if (command != null) command.Dispose();
+                            connection.Close();
+                            connection.Dispose();
+                            wait = false;
+                            return;
+                        }
                         OnProjectSeriesMouseUp(true);
                     };
 
@@ -495,6 +509,8 @@ namespace GarteTix
                 string message = ex.Message + "\n\n" + ex.StackTrace.ToString();
                 WriteErrorLog(message);
                 MessageBox.Show(ex.Message + "\n\n" + ex.StackTrace);
+                WaitGrid.Visibility = Visibility.Hidden;
+                wait = false;
 
             }
         }

@@ -101,15 +101,15 @@ namespace GarteTix
                         // Such a line keeps its left value as both the label code and the name.
                         if (words[i].Length > 3 && words[i].LastIndexOf("->") == words[i].IndexOf("->"))
                         {
-                            labels.Add((short)Int16.Parse(subwords[0]));
-                            labelnames.Add(subwords[0]);
+                            if (labels.Add((short)Int16.Parse(subwords[0])))
+                                labelnames.Add(subwords[0]);
                         }
                         else if (words[i].Length > 3)
                         {
                             // With two arrows the middle value is the class code, and the left
                             // part is only the display name.
-                            labels.Add((short)Int16.Parse(subwords[2]));
-                            labelnames.Add(subwords[0]);
+                            if (labels.Add((short)Int16.Parse(subwords[2])))
+                                labelnames.Add(subwords[0]);
                         }
                     }
                     // Column t binds to "[t+1]" because index 0 of each row array holds the row
@@ -300,7 +300,7 @@ namespace GarteTix
                     {
                     }
                     else
-                        PaintValPlot(newValidations[myNewValidationData.SelectedIndex], 0.0001f);
+                        PaintValPlot(v, 0.0001f);
                 }
             }
 

@@ -783,7 +783,7 @@ namespace GarteTix
             {
                 myPredictionAve.Visibility = Visibility.Visible;
                 // Averaged grid: 4 cells per model (mean, SD, n as used/total, annotations), in
-                // the same group order. DA columns use a different offset formula from the others.
+                // the same group order. DA columns take one cell each, after the PCA block.
                 myPredictionDataAve.Columns.Add(AddDataGridTextColumn("Pos.", 40, true, "[0]", -1));
                 myPredictionDataAve.Columns.Add(AddDataGridTextColumn("Sample", 100, true, "[1]", -1));
                 myPredictionDataAve.Sorting += OnSortDG;
@@ -870,7 +870,7 @@ namespace GarteTix
                 {
                     myPredictionDataAve.Columns.Add(AddDataGridTextColumn(damodels.ElementAt(i).Name,
                         39, true,
-                        "[" + ((models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count + i) * 4 + damodels.Count + 2).ToString() + "]", defaults.ElementAt(0).DecimalsOutlier));
+                        "[" + ((models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count + pcamodels.Count) * 4 + i + 2).ToString() + "]", defaults.ElementAt(0).DecimalsOutlier));
                 }
 
                 var items2 = new List<object>();
@@ -883,8 +883,8 @@ namespace GarteTix
 
                 foreach (string n in hs2)
                 {
-                    // DA models have no cells in this row.
-                    string[] line = new string[4 * (models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count + pcamodels.Count) + 2];
+                    // DA models have one cell each at the end of this row.
+                    string[] line = new string[4 * (models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count + pcamodels.Count) + damodels.Count + 2];
                     line[0] = (nsam + 1).ToString() ?? "";
                     line[1] = n;
                     nsam++;
@@ -1072,6 +1072,15 @@ namespace GarteTix
                             line[(j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count) * 4 + 5] = 
                                 header_ave[j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count];
                         }
+                    }
+                    for (int j = 0; j < damodels.Count; j++)
+                    {
+                        List<string> groups = new List<string>();
+                        for (int i = 0; i < spc.ns; i++)
+                        {
+                            if (spc.l_samplename[i] == n && !groups.Contains(nmdl7.l_Neighbor[i][j][0])) groups.Add(nmdl7.l_Neighbor[i][j][0]);
+                        }
+                        line[4 * (models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count + pcamodels.Count) + 2 + j] = string.Join(", ", groups);
                     }
                     items2.Add(line);
 

@@ -53,8 +53,8 @@ namespace GarteTix {
             
             //Assign scores for observations
             nmdl5 = this.PCAModel2nmdl(newPCAModels.ElementAt(0));
-            // This must run before the loop below. The loop reads nmdl5.l_scores[i], so index i is
-            // taken to match the i-th candidate after sorting by Hvalue.
+            // This must run before the loop below. The loop reads nmdl5.l_scores at each
+            // candidate's origPosition - 1, which is the index of its source row.
             nmdl5.calculatePCA(spc);
             List<PCASample> l_PCASamples = newPCASamples.ToList();
             // Sorting by ascending Hvalue fixes the greedy order. Candidates earlier in the list
@@ -69,11 +69,12 @@ namespace GarteTix {
                 List<double> _scores = new List<double>();
                 PCASample s = l_PCASamples.ElementAt(i);
                 s.t = 2;
+                int k = (int)s.origPosition - 1;
                 // The plot coordinates are the scores on the chosen factors divided by the square
                 // root of the eigenvalue. For example, a score of 3 with an eigenvalue of 4 gives
                 // X = 1.5. The spinner values count from 1, hence the -1.
-                s.X = (float)(nmdl5.l_scores[i][(int)myNMPCA2Dbelown.Value - 1][0] / Math.Sqrt(newPCAModels.ElementAt(0).factors.ElementAt((int)myNMPCA2Dbelown.Value - 1).Eigenvalue));
-                s.Y = (float)(nmdl5.l_scores[i][(int)myNMPCA2Dleftn.Value - 1][0] / Math.Sqrt(newPCAModels.ElementAt(0).factors.ElementAt((int)myNMPCA2Dleftn.Value - 1).Eigenvalue));
+                s.X = (float)(nmdl5.l_scores[k][(int)myNMPCA2Dbelown.Value - 1][0] / Math.Sqrt(newPCAModels.ElementAt(0).factors.ElementAt((int)myNMPCA2Dbelown.Value - 1).Eigenvalue));
+                s.Y = (float)(nmdl5.l_scores[k][(int)myNMPCA2Dleftn.Value - 1][0] / Math.Sqrt(newPCAModels.ElementAt(0).factors.ElementAt((int)myNMPCA2Dleftn.Value - 1).Eigenvalue));
 
                 //minimum n dimensional Mahalanobis distance to any sample in the model
                 double _hYnn = 100000;
@@ -90,7 +91,7 @@ namespace GarteTix {
                     for (int p = 0; p < PCAFactorSelected.Factor; p++)
                     {
                         // MD project to n dimensional space
-                        n_dim_MD += (nmdl5.l_scores[i][p][0] - newPCAModels.ElementAt(0).factors.ElementAt(p).Scores.ElementAt(j)) * (nmdl5.l_scores[i][p][0] - newPCAModels.ElementAt(0).factors.ElementAt(p).Scores.ElementAt(j)) / newPCAModels.ElementAt(0).factors.ElementAt(p).Eigenvalue;
+                        n_dim_MD += (nmdl5.l_scores[k][p][0] - newPCAModels.ElementAt(0).factors.ElementAt(p).Scores.ElementAt(j)) * (nmdl5.l_scores[k][p][0] - newPCAModels.ElementAt(0).factors.ElementAt(p).Scores.ElementAt(j)) / newPCAModels.ElementAt(0).factors.ElementAt(p).Eigenvalue;
                     }
                     if (n_dim_MD < _hYnn)
                     {
@@ -116,7 +117,14 @@ namespace GarteTix {
                 {
                     //if Distance between any 2 observed spectra < threshold
                     //deactivate point i, with a maximum of value of t = 0
-                    double _temp = scores.ElementAt(i).ElementAt(j);
+                    double _temp = 0;
+                    int ki = (int)newPCASamples.ElementAt(i).origPosition - 1;
+                    int kj = (int)newPCASamples.ElementAt(j).origPosition - 1;
+                    for (int p = 0; p < PCAFactorSelected.Factor; p++)
+                    {
+                        _temp += (nmdl5.l_scores[ki][p][0] - nmdl5.l_scores[kj][p][0]) * (nmdl5.l_scores[ki][p][0] - nmdl5.l_scores[kj][p][0]) / newPCAModels.ElementAt(0).factors.ElementAt(p).Eigenvalue;
+                    }
+                    _temp = _temp / PCAFactorSelected.Factor;
                     if (_temp < mynHOutlPCA.Value && newPCASamples.ElementAt(j).Select)
                     {
                         newPCASamples.ElementAt(i).Select = false;
@@ -150,7 +158,7 @@ namespace GarteTix {
                 // For each source row this scans every candidate to find the one with the matching
                 // origPosition. Only rows whose candidate stayed selected get copied, and they get
                 // consecutive Position values starting at 1.
-                for (int j = 0; j < newPCAModels.ElementAt(0).Ns; j++) {
+                for (int j = 0; j < l_PCASamples.Count; j++) {
                     if (l_PCASamples.ElementAt(j).origPosition == (i + 1) && l_PCASamples.ElementAt(j).Select) {
                         Sample smpl = new Sample();
                         smpl.Position = selected.Ns + 1;
@@ -417,8 +425,8 @@ namespace GarteTix {
                 }
                 output.Add(row);
                 IEnumerable src = myPredictionData.ItemsSource;
-                // Returns null when no data is bound. Both callers then fail on the null list.
-                if (src == null) return null;
+                // Returns only the header row when no data is bound.
+                if (src == null) return output;
                 foreach (object item in src) {
                     bool flagwrite = false;
                     if (j == 2) {

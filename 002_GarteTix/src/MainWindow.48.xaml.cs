@@ -150,8 +150,8 @@ namespace GarteTix
                 }
                 // SED removes the squared bias from the mean squared difference, then rescales by
                 // d/(d-1).
-                if (iii == e_) values[5] = Math.Round(Math.Sqrt((denom[j] / d - (colmean[j] - colmean.Sum() / e_) / d * ((colmean[j] - colmean.Sum() / e_) / d)) / (d / (d - 1))), defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString());
-                else values[5] = Math.Round(Math.Sqrt((denom[j] / d - (colmean[j] - colmean[iii]) / d * ((colmean[j] - colmean[iii]) / d)) / (d / (d - 1))), defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString());
+                if (iii == e_) values[5] = Math.Round(Math.Sqrt((denom[j] / d - (colmean[j] - colmean.Sum() / e_) / d * ((colmean[j] - colmean.Sum() / e_) / d)) * ((double)d / (d - 1))), defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString());
+                else values[5] = Math.Round(Math.Sqrt((denom[j] / d - (colmean[j] - colmean[iii]) / d * ((colmean[j] - colmean[iii]) / d)) * ((double)d / (d - 1))), defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString());
                 values[6] = Math.Round(slope, 2).ToString("N2");
                 values[7] = Math.Round(Math.Sqrt((SQyy - SQxy * SQxy / SQxx) / (d - 2)), defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString());
                 values[8] = Math.Round(coefdet, 2).ToString("N3");
@@ -432,6 +432,7 @@ namespace GarteTix
                             if (val.Equals(project.validations[ii])) ilist.Add(ii);
                         }
                     }
+                    ilist = ilist.Distinct().OrderBy(x => x).ToList();
                     while (ilist.Count > 0)
                     {
                         // Entries are removed starting from the last collected index.

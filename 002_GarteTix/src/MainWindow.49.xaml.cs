@@ -182,8 +182,8 @@ namespace GarteTix
                                outValidations[i].RMSEP.ToString("N" + defaults[0].DecimalsResults) + "&\t";
 
                             // This large start value is the comparison limit when neither model is
-                            // loaded, so the bias and SEP checks below then only turn red for
-                            // extreme values.
+                            // loaded or no equation name matches, so the bias and SEP checks below
+                            // then only turn red for extreme values.
                             float oldSecv = 100000;
                             if (mdl != null)
                             {
@@ -229,7 +229,8 @@ namespace GarteTix
                                     }
                                 }
 
-                                oldSecv = mdl.eqa_secv[ci];
+                                if (ci >= 0)
+                                    oldSecv = mdl.eqa_secv[ci];
                             }
                             else
                                 if (nmdl != null)
@@ -269,7 +270,8 @@ namespace GarteTix
                                     }
                                 }
 
-                                oldSecv = nmdl.eqa_secv[ci][0];
+                                if (ci >= 0)
+                                    oldSecv = nmdl.eqa_secv[ci][0];
                             }
 
 
@@ -2023,7 +2025,14 @@ namespace GarteTix
                                     {
                                         System.Windows.MessageBox.Show("Can't access file: " + sfd.FileName + "\nPlease close the program that opened the existing file before you continue.",
                                             "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
-                                        fStream = new System.IO.FileStream(sfd.FileName, System.IO.FileMode.Create);
+                                        try
+                                        {
+                                            fStream = new System.IO.FileStream(sfd.FileName, System.IO.FileMode.Create);
+                                        }
+                                        catch
+                                        {
+                                            fStream = null;
+                                        }
                                     }
                                     try
                                     {

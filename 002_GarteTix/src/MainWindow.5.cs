@@ -154,7 +154,12 @@ namespace GarteTix
         /// <param name="e"></param>
         private void OnANNModelPlotOut(Object sender, EventArgs e)
         {
-            // Throws if no model is selected in myANNModelList, because the as-cast gives null.
+            // Nothing is exported if no model is selected in myANNModelList.
+            if (!(myANNModelList.SelectedItem is ANNModel))
+            {
+                OnInformation("No ANN model selected.");
+                return;
+            }
             String name = (myANNModelList.SelectedItem as ANNModel).Name;
             OxyPlot.Wpf.PngExporter pngExporter = new OxyPlot.Wpf.PngExporter { Width = 800, Height = 800  };
             // Each export takes its own timestamp, and both the xy and xe files go to pathname at

@@ -48,6 +48,7 @@ namespace GarteTix
             if (aktiveserie.Ns > 4000)
             {
                 PlotDLL.MyPlotinDll mypdll = new PlotDLL.MyPlotinDll();
+                bool started = false;
 
                 try
                 {
@@ -180,6 +181,7 @@ namespace GarteTix
                                     // The completion handler runs on the UI thread after DoWork
                                     // has returned, so data is fully filled when it is handed to
                                     // the plot window.
+                                    mypdll.dataX = dataX;
                                     mypdll.data = data;
 
                                     mypdll.l_samplename = spc.l_samplename;
@@ -206,10 +208,11 @@ namespace GarteTix
                         });
 
                     bw.RunWorkerAsync();
+                    started = true;
                 }
                 finally
                 {
-                    if (mypdll != null)
+                    if (mypdll != null && !started)
                         await mypdll.DisposeAsync();
                 }
             }

@@ -87,7 +87,7 @@ namespace GarteTix
                 {
                     // The first pass only counts, and it must use the same test as the filling
                     // pass at 105, or the arrays will be sized wrong.
-                    if (cvsamples[i].Lab[pos] == labGroups.ElementAt(k)) cv.count2 += 1;
+                    if ((int)cvsamples[i].Lab[pos] == labGroups.ElementAt(k)) cv.count2 += 1;
                     else cv.count3 += 1;
                 }
                 cv.inputs2 = new double[cv.count2][];
@@ -100,7 +100,7 @@ namespace GarteTix
                 cv.count3 = 0;
                 for (int i = 0; i < count; i++)
                 {
-                    if (cvsamples[i].Lab[pos] == labGroups.ElementAt(k))
+                    if ((int)cvsamples[i].Lab[pos] == labGroups.ElementAt(k))
                     {
                         cv.inputs2[cv.count2] = new double[eqa_nw];
                         cv.outputs2[cv.count2] = new double[1];
@@ -351,9 +351,8 @@ namespace GarteTix
             }
             else
             {
-                // mmscmeanp collects the per-segment means from the mscmean field after each
-                // segment call, so the whole-length mean can be written back into the caller's
-                // array at 404.
+                // mmscmeanp collects the per-segment means after each segment call, so the
+                // whole-length mean can be written back into the caller's array at 404.
                 float[] spp = new float[nw], mmscmeanp = new float[nw];
                 float[] mmscmeani = null, emscvectori = null;
                 if (mmscmean != null)
@@ -381,11 +380,11 @@ namespace GarteTix
                 // reference vectors.
                 float[] spp1 = pretreat(spi, dc, scatt, der, der0, der1, der2, der3, signal, mmscmeani, emscvectori);
 
-                if (mscmean != null)
+                if (mmscmeani != null)
                 {
                     for (int i = 0; i < dc; i++)
                     {
-                        mmscmeanp[i] = mscmean[i];
+                        mmscmeanp[i] = mmscmeani[i];
                     }
                 }
                 if (mmscmean != null)
@@ -411,11 +410,11 @@ namespace GarteTix
                 }
                 float[] spp2 = pretreat(spi, nw - dc, scatt, der, der0, der1, der2, der3, signal, mmscmeani, emscvectori);
 
-                if (mscmean != null)
+                if (mmscmeani != null)
                 {
                     for (int i = 0; i < nw - dc; i++)
                     {
-                        mmscmeanp[i + dc] = mscmean[i];
+                        mmscmeanp[i + dc] = mmscmeani[i];
                     }
                 }
                 for (int i = 0; i < dc; i++) spp[i] = spp1[i];

@@ -467,9 +467,10 @@ namespace GarteTix
                     }
                     else myMLRGap.Value = 5 * hiresfactor * k;
                     myMLRSmooth.Value = 5 * hiresfactor * l;
-                    // The secondary smooth is 1 with the default derivative kind and 0 with either
-                    // of the other kinds.
+                    // The secondary smooth is 1 with the default derivative kind, 3 with the third
+                    // kind and 0 with the second kind.
                     if (flags[4, 7] == false && flags[4, 8] == false) myMLRSmooth2.Value = 1;
+                    else if (flags[4, 8] == true) myMLRSmooth2.Value = 3;
                     else myMLRSmooth2.Value = 0;
 
                     if (flags[4, 0] == true)
@@ -489,6 +490,7 @@ namespace GarteTix
                         else myMLR2Gap.Value = 5 * hiresfactor * o;
                         myMLR2Smooth.Value = 5 * hiresfactor * p;
                         if (flags[4, 7] == false && flags[4, 8] == false) myMLR2Smooth2.Value = 1;
+                        else if (flags[4, 8] == true) myMLR2Smooth2.Value = 3;
                         else myMLR2Smooth2.Value = 0;
                     }
                     // Unless in expert mode, the maximum number of terms is capped at a tenth of

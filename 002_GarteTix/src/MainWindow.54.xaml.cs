@@ -251,8 +251,8 @@ namespace GarteTix {
             int nw;
             string s1 = ""; int.TryParse(myNextWL1.Value.ToString() ?? "", out nw);
             if (myTextPlot.Visibility == Visibility.Visible || myNextWL1.Visibility == Visibility.Visible) {
-                // The upper bound here is nw > spc.nw + 1, which differs from OnDPValueChanged.
-                if ((int)myNextWL1.Value < 1 || nw > spc.nw + 1) s1 = "Data entered is not inside the wavelength range of the choosen sample set.";
+                // The upper bound here is nw > spc.nw, the same as in OnDPValueChanged.
+                if ((int)myNextWL1.Value < 1 || nw > spc.nw) s1 = "Data entered is not inside the wavelength range of the choosen sample set.";
                 if (s1.Length > 0) {
                     OnError(s1);
                     myNextWL1.Background = Brushes.Salmon;

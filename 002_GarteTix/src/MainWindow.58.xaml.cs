@@ -302,9 +302,9 @@ namespace GarteTix
                                     for (int i = 0; i < eqa_nw; i++) if (bvs_io_2[i] == 1) bvs_io[i] = 1;
 
                                     script_wait = true;
-                                    // -(k+1) reports window progress as "k+1/segments". This is a
-                                    // separate handshake from the model build that follows.
-                                    bw.ReportProgress(-1 * (k + 1));
+                                    // -1 with k+1 as user state reports window progress as
+                                    // "k+1/segments". This is a separate handshake from the model build that follows.
+                                    bw.ReportProgress(-1, k + 1);
                                     while (script_wait) { System.Threading.Thread.Sleep(100); }
                                     script_wait = true;
                                     bw.ReportProgress(0);
@@ -329,8 +329,8 @@ namespace GarteTix
 
                             // ind becomes the window whose removal lowers the criterion by more
                             // than 1e-5, both against row 0 and against the current candidate. If
-                            // ind stays 0, the sweep loop ends.
-                            int ind = 0;
+                            // ind stays -1, the sweep loop ends.
+                            int ind = -1;
                             for (int k = 0; k < segments; k++)
                             {
                                 if (bvs_results[0, parameter] - bvs_results[k + 1, parameter] > 0.00001 && bvs_results[ind + 1, parameter] - bvs_results[k + 1, parameter] > 0.00001)
@@ -340,7 +340,7 @@ namespace GarteTix
                             // The reduction column is 100*(1 - new/old). For example, 1.0 falling
                             // to 0.8 gives 20.00. With ww=1 the row shows a single wavelength,
                             // otherwise a range.
-                            if (ind > 0 && !oneTerm)
+                            if (ind >= 0 && !oneTerm)
                             {
                                 if (ww == 1) rrr += sweeps.ToString() + "\tEliminate " + aktiveserie.xUnit + "\t " + (spc.sw + ind * rf * spc.wi).ToString() + "\t" + (Math.Round(bvs_results[0, parameter], 3)).ToString() + "\t" + (Math.Round(bvs_results[ind + 1, parameter], 3)).ToString() + "\t" + (Math.Round(100 * (1 - bvs_results[ind + 1, parameter] / bvs_results[0, parameter]), 2)).ToString() + "\n";
                                 else rrr += sweeps.ToString() + "\tEliminate  " + aktiveserie.xUnit + "\t " + (spc.sw + ind * ww * rf * spc.wi).ToString() + " - " + (spc.sw + ((ind + 1) * ww - 1) * rf * spc.wi).ToString() + "\t" + (Math.Round(bvs_results[0, parameter], 3)).ToString() + " \t" + (Math.Round(bvs_results[ind + 1, parameter], 3)).ToString() + "\t" + Math.Round(100 * (1 - bvs_results[ind + 1, parameter] / bvs_results[0, parameter]), 2).ToString() + "\n";
@@ -366,7 +366,7 @@ namespace GarteTix
                                 best = newPLSModels[ind];
 
                             }
-                            else if (ind > 0)
+                            else if (ind >= 0)
                             {
                                 if (ww == 1) rrr += sweeps.ToString() + "\tEliminate " + aktiveserie.xUnit + "\t " + (spc.sw + ind * rf * spc.wi).ToString() + "\t" + (Math.Round(bvs_results[0, parameter], 3)).ToString() + "\t" + (Math.Round(bvs_results[ind + 1, parameter], 3)).ToString() + "\t" + (Math.Round(100 * (1 - bvs_results[ind + 1, parameter] / bvs_results[0, parameter]), 2)).ToString() + "\n";
                                 else rrr += sweeps.ToString() + "\tEliminate " + aktiveserie.xUnit + "\t " + (spc.sw + ind * ww * rf * spc.wi).ToString() + " - " + (spc.sw + ((ind + 1) * ww - 1) * rf * spc.wi).ToString() + "\t" + (Math.Round(bvs_results[0, parameter], 3)).ToString() + " \t" + (Math.Round(bvs_results[ind + 1, parameter], 3)).ToString() + "\t" + Math.Round(100 * (1 - bvs_results[ind + 1, parameter] / bvs_results[0, parameter]), 2).ToString() + "\n";
@@ -411,7 +411,7 @@ namespace GarteTix
                     }
                     else if (mm < 0)
                     {
-                        myTextBox1La.Content = ((mm * -1).ToString() + "/" + segments.ToString());
+                        myTextBox1La.Content = ((args.UserState ?? mm * -1).ToString() + "/" + segments.ToString());
                         double min2 = 10000;
                         // This shows the smallest criterion seen so far. Values at or below 0.001
                         // are skipped as unset rows.
@@ -637,6 +637,20 @@ namespace GarteTix
                     else
                     {
                         #region initial weights
+                        // The weights stored on a kept model are the ones it was built with. This
+                        // must run before rpls_weights is recomputed.
+                        for (int i = 0; i < newPLSModels.Count; i++)
+                        {
+                            nnewPLSModels.Add(newPLSModels[i]);
+
+                            for (int j = 0; j < newPLSModels[i].Eqa_nw; j++)
+                            {
+                                nnewPLSModels[i].rPLS_w[j] = rpls_weights[i, j];
+                            }
+
+                            rrr += "start\t" + newPLSModels[i].Name + "\t" + newPLSModels[i].Sec.ToString("0.000") + "\t" + newPLSModels[i].Rmsecv.ToString("0.000") + "\t" + newPLSModels[i].Rmsep.ToString("0.000") + "\t\n";
+                        }
+
                         // New weights are the absolute z-score of each regression coefficient of
                         // the selected factor. For example, B = [1, 3] has mean 2 and standard
                         // deviation 1, so both weights are 1. Constituents without a model keep
@@ -667,20 +681,6 @@ namespace GarteTix
                                 }
 
                             }
-                        }
-
-                        // The weights stored on a kept model are the ones it was built with. This
-                        // must run before rpls_weights is recomputed.
-                        for (int i = 0; i < newPLSModels.Count; i++)
-                        {
-                            nnewPLSModels.Add(newPLSModels[i]);
-
-                            for (int j = 0; j < newPLSModels[i].Eqa_nw; j++)
-                            {
-                                nnewPLSModels[i].rPLS_w[j] = rpls_weights[i, j];
-                            }
-
-                            rrr += "start\t" + newPLSModels[i].Name + "\t" + newPLSModels[i].Sec.ToString("0.000") + "\t" + newPLSModels[i].Rmsecv.ToString("0.000") + "\t" + newPLSModels[i].Rmsep.ToString("0.000") + "\t\n";
                         }
 
                         #endregion

@@ -285,9 +285,15 @@ namespace GarteTix
             if (myPLSswe2lu.Value != null) parameter.swe2lu = (double)myPLSswe2lu.Value; else parameter.swe2lu = myPLSswe2lu.Minimum;
 
 
-            // Double.Parse throws on empty or non-numeric text and follows the current culture's
-            // decimal separator.
-            parameter.missingValue = Double.Parse(myPLSMissingValue.Text);
+            // Double.TryParse follows the current culture's decimal separator. Empty or
+            // non-numeric text stops the start with a warning.
+            double missingValue;
+            if (!Double.TryParse(myPLSMissingValue.Text, out missingValue))
+            {
+                OnWarning("Missing value is not a valid number.");
+                return;
+            }
+            parameter.missingValue = missingValue;
 
 
             mscmean = null;
@@ -656,7 +662,7 @@ namespace GarteTix
                             nmdl.ppreoffset = 0;
                             nmdl.ppostoffset = 0;
 
-                            l_rspec = pretreat(l_rspec, rserie.samples.Count, spc.nw, scatterCorrectionKind, derivativeKind, derCoefficient, gap, smoothPoints, polynomialDegree, signalCorrectionKind, mscmean1, emsc_vector2, rserie.Dc);
+                            l_rspec = pretreat(l_rspec, rserie.samples.Count, spc.nw, scatterCorrectionKind, derivativeKind, derCoefficient, gap, smoothPoints, polynomialDegree, signalCorrectionKind, mscmean1, emsc_vector, rserie.Dc);
 
                             nmdl.ppreoffset = nmdl.preoffset;
                             nmdl.ppostoffset = nmdl.postoffset;
@@ -700,7 +706,7 @@ namespace GarteTix
                             nmdl.ppreoffset = 0;
                             nmdl.ppostoffset = 0;
 
-                            l_rspec = pretreat(l_rspec, rserie.samples.Count, rserie.Nw, scatterCorrectionKind, derivativeKind, derCoefficient, gap, smoothPoints, polynomialDegree, signalCorrectionKind, mscmean1, emsc_vector2, rserie.Dc);
+                            l_rspec = pretreat(l_rspec, rserie.samples.Count, rserie.Nw, scatterCorrectionKind, derivativeKind, derCoefficient, gap, smoothPoints, polynomialDegree, signalCorrectionKind, mscmean1, emsc_vector, rserie.Dc);
 
                             if (scatterCorrection2Kind > 0 || d2erivativeKind > 0) l_rspec = pretreat(l_rspec, rserie.samples.Count, rserie.Nw, scatterCorrection2Kind, d2erivativeKind, d2erCoefficient, d2gap, d2smoothPoints, d2polynomialDegree, 0, mscmean2, emsc_vector2, rserie.Dc);
 
@@ -773,7 +779,7 @@ namespace GarteTix
                         nmdl.ppreoffset = nmdl.preoffset;
                         nmdl.ppostoffset = nmdl.postoffset;
 
-                        if (scatterCorrection2Kind > 0 || d2erivativeKind > 0) l_tspec = pretreat(l_tspec, tserie.samples.Count, spc.nw, scatterCorrection2Kind, d2erivativeKind, d2erCoefficient, d2gap, d2smoothPoints, d2polynomialDegree, signalCorrectionKind, mscmean2, emsc_vector2, tserie.Dc);
+                        if (scatterCorrection2Kind > 0 || d2erivativeKind > 0) l_tspec = pretreat(l_tspec, tserie.samples.Count, spc.nw, scatterCorrection2Kind, d2erivativeKind, d2erCoefficient, d2gap, d2smoothPoints, d2polynomialDegree, 0, mscmean2, emsc_vector2, tserie.Dc);
                         for (int j = 0; j < spc.nw; j++)
                         {
                             if ((spc.sw + j * spc.wi < parameter.swll) || (spc.sw + j * spc.wi > parameter.swlu))
@@ -805,7 +811,7 @@ namespace GarteTix
 
                         l_tspec = pretreat(l_tspec, tserie.samples.Count, tserie.Nw, scatterCorrectionKind, derivativeKind, derCoefficient, gap, smoothPoints, polynomialDegree, signalCorrectionKind, mscmean1, emsc_vector, tserie.Dc);
 
-                        if (scatterCorrection2Kind > 0 || d2erivativeKind > 0) l_tspec = pretreat(l_tspec, tserie.samples.Count, tserie.Nw, scatterCorrection2Kind, d2erivativeKind, d2erCoefficient, d2gap, d2smoothPoints, d2polynomialDegree, signalCorrectionKind, mscmean2, emsc_vector2, tserie.Dc);
+                        if (scatterCorrection2Kind > 0 || d2erivativeKind > 0) l_tspec = pretreat(l_tspec, tserie.samples.Count, tserie.Nw, scatterCorrection2Kind, d2erivativeKind, d2erCoefficient, d2gap, d2smoothPoints, d2polynomialDegree, 0, mscmean2, emsc_vector2, tserie.Dc);
                         for (int j = 0; j < tserie.Nw; j++)
                         {
                             if ((spc.sw + j * spc.wi < parameter.swll) || (spc.sw + j * spc.wi > parameter.swlu))

@@ -293,10 +293,14 @@ namespace GarteTix
                 // Spectra from Serie
                 spc = Serie2spc(aktiveserie);
 
-                // spc is still used without a check in the loop below, so a null here (after an
-                // out-of-memory error during the conversion) throws.
-                if (spc != null)
-                    tspect = new float[spc.ns, spc.nw];
+                // A null here (after an out-of-memory error during the conversion) returns to the
+                // project view.
+                if (spc == null)
+                {
+                    OnProjectOpen(sender, null);
+                    return;
+                }
+                tspect = new float[spc.ns, spc.nw];
 
                 // tspect keeps an untreated copy of the spectra before the stored math treatments
                 // are applied to spc.

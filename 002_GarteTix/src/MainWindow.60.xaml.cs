@@ -147,7 +147,7 @@ namespace GarteTix
                     for (int i = 0; i < PLSSamples.Count; i++)
                     {
                         // Ties on the highest count go to the lowest index.
-                        if (count[i] == count.Max() && PLSSamples.ElementAt(i).Select)
+                        if (!found && count[i] == count.Max() && PLSSamples.ElementAt(i).Select)
                         {
                             // remove index i and his servants
                             maxi = i;

@@ -247,6 +247,13 @@ namespace GarteTix {
 
             worker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(
                 delegate (object o, System.ComponentModel.RunWorkerCompletedEventArgs args1) {
+                    if (args1.Error != null) {
+                        this.newPCASamples = new System.Collections.ObjectModel.ObservableCollection<PCASample>(lastSamples);
+                        this.wait = false;
+                        WaitGrid.Visibility = System.Windows.Visibility.Hidden;
+                        System.Windows.MessageBox.Show(args1.Error.Message);
+                        return;
+                    }
                     this.myNewPCAModelList.UnselectAll();
                     this.myNewPCAModelList.AutoGenerateColumns = false;
                     this.myNewPCAModelList.ItemsSource = this.newPCASamples;
@@ -392,17 +399,17 @@ namespace GarteTix {
                         var max = new List<double>();
                         for (int i = 0; i < this.newPCASamples.Count; i++) {
                             Console.Out.Write((i + 1).ToString() + "\t");
+                            var min = new List<double>();
                             for (int j = 0; j < this.newPCASamples.Count; j++) {
-                                var min = new List<double>();
                                 if (!this.newPCASamples[i].Select && this.newPCASamples[j].Select) {
                                     max.Add(nHL[i][j]);
                                     min.Add(nHL[i][j]);
-                                    if (maxval < min.Min()) {
-                                        maxval = min.Min();
-                                        maxj = i;
-                                    }
                                     Console.Out.Write("\t" + Math.Round(maxval, 2).ToString());
                                 }
+                            }
+                            if (min.Count > 0 && maxval < min.Min()) {
+                                maxval = min.Min();
+                                maxj = i;
                             }
                             Console.Out.Write("\n");
                         }
@@ -421,6 +428,13 @@ namespace GarteTix {
 
             worker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(
                 delegate (object o, System.ComponentModel.RunWorkerCompletedEventArgs args1) {
+                    if (args1.Error != null) {
+                        this.newPCASamples = new System.Collections.ObjectModel.ObservableCollection<PCASample>(lastSamples);
+                        this.wait = false;
+                        WaitGrid.Visibility = System.Windows.Visibility.Hidden;
+                        System.Windows.MessageBox.Show(args1.Error.Message);
+                        return;
+                    }
                     this.myNewPCAModelList.UnselectAll();
                     this.myNewPCAModelList.AutoGenerateColumns = false;
                     this.myNewPCAModelList.ItemsSource = this.newPCASamples;

@@ -202,6 +202,14 @@ namespace GarteTix
             };
             bw.RunWorkerCompleted += delegate (object s, RunWorkerCompletedEventArgs args)
             {
+                if (args.Error != null)
+                {
+                    newPCASamples = new ObservableCollection<PCASample>(neu);
+                    wait = false;
+                    WaitGrid.Visibility = Visibility.Hidden;
+                    OnWarning("Subset selection failed: " + args.Error.Message);
+                    return;
+                }
                 myNewPCAModelList.UnselectAll();
                 myNewPCAModelList.AutoGenerateColumns = false;
                 myNewPCAModelList.ItemsSource = newPCASamples;

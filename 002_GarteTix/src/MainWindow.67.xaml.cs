@@ -45,7 +45,7 @@ namespace GarteTix
                 // The two header rows only separate the list. Picking one puts the selection back
                 // on the list's current item and runs the handler again, so a header never becomes
                 // the active series.
-                if (lDBList.SelectedIndex == i1 || lDBList.SelectedIndex == i2)
+                if (lDBList.SelectedIndex > -1 && (lDBList.SelectedIndex == i1 || lDBList.SelectedIndex == i2))
                 {
                     lDBList.SelectedItem = lDBList.Items.CurrentItem;
                     OnSerieChanged(sender, e);
@@ -346,7 +346,7 @@ namespace GarteTix
                 // Testserie is reset first so a failed lookup leaves no stale test series from an
                 // earlier selection.
                 Testserie = null;
-                for (int j = 0; j < series.Count; j++) { if (series.ElementAt(j).Name == lTestList.SelectedItem.ToString()) { Testserie = series.ElementAt(j); } }
+                for (int j = 0; j < series.Count; j++) { if (series.ElementAt(j).Name == lTestList.SelectedItem?.ToString()) { Testserie = series.ElementAt(j); } }
                 if (Testserie is null)
                 {
                     return;
@@ -356,7 +356,7 @@ namespace GarteTix
                 tspc = Serie2spc(Testserie);
                 // Testing on the training series itself is treated as self prediction. The quota
                 // controls are shown and the sample count is left empty.
-                if (Testserie.Name == aktiveserie.Name)
+                if (aktiveserie != null && Testserie.Name == aktiveserie.Name)
                 {
                     lTfileNo.Text = "";
                     lTfileSN.Text = "self prediction, every";
@@ -380,7 +380,7 @@ namespace GarteTix
                 // failed lookup it falls back to the first option.
                 Testserie = null;
                 mysSelectBy.IsEnabled = false;
-                for (int j = 0; j < series.Count; j++) { if (series.ElementAt(j).Name == STFileList.SelectedItem.ToString()) { Testserie = series.ElementAt(j); } }
+                for (int j = 0; j < series.Count; j++) { if (series.ElementAt(j).Name == STFileList.SelectedItem?.ToString()) { Testserie = series.ElementAt(j); } }
                 if (Testserie is null) { mysSelectBy.SelectedIndex = 0; }
                 else
                 {
@@ -398,7 +398,7 @@ namespace GarteTix
                 // Same pattern as lTestList without the self-prediction case. On a failed lookup
                 // the controls keep their old text.
                 Testserie = null;
-                for (int j = 0; j < series.Count; j++) { if (series.ElementAt(j).Name == ANNTFileList.SelectedItem.ToString()) { Testserie = series.ElementAt(j); } }
+                for (int j = 0; j < series.Count; j++) { if (series.ElementAt(j).Name == ANNTFileList.SelectedItem?.ToString()) { Testserie = series.ElementAt(j); } }
                 if (Testserie is null)
                 {
                     return;

@@ -389,6 +389,16 @@ namespace GarteTix
                     count++;
                 }
                 sL.Add("----- [PLS model scores] -----");
+                count++;
+                for (int ii = 0; ii < plsmodels.Count; ii++)
+                {
+                    sL.Add(plsmodels.ElementAt(ii).Group + " - " + plsmodels.ElementAt(ii).Name);
+                    if (plsmodels.ElementAt(ii) == aktiveplsmodel)
+                    {
+                        index = count;
+                    }
+                    count++;
+                }
             }
 
 

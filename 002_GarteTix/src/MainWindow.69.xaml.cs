@@ -395,11 +395,11 @@ namespace GarteTix
                                 mean += spc.l_lab[i, ii];
                                 for (int j = 0; j < eqa_nw; j++)
                                 {
-                                    // These per-input ranges later map ANN inputs onto [0, 1]. The
-                                    // else-if means a single first value only updates maxx.
+                                    // These per-input ranges later map ANN inputs onto [0, 1]. Each
+                                    // value is checked against both maxx and minx.
                                     if (spect[i, j * rf + preoffset] > maxx[j])
                                         maxx[j] = spect[i, j * rf + preoffset];
-                                    else if (spect[i, j * rf + preoffset] < minx[j])
+                                    if (spect[i, j * rf + preoffset] < minx[j])
                                         minx[j] = spect[i, j * rf + preoffset];
                                 }
                                 wnw = eqa_nw;
@@ -522,7 +522,7 @@ namespace GarteTix
                             count++;
                             if (cvsamples.ElementAt(index).Out > maxy)
                                 maxy = cvsamples.ElementAt(index).Out;
-                            else if (cvsamples.ElementAt(index).Out < miny)
+                            if (cvsamples.ElementAt(index).Out < miny)
                                 miny = cvsamples.ElementAt(index).Out;
                             mean += cvsamples.ElementAt(index).Out;
                         }
@@ -780,7 +780,8 @@ namespace GarteTix
 
                             NewANNModel.Mn = spc.mn;
                             NewANNModel.Source = aktiveserie.Name;
-                            NewANNModel.Range = new float[6] { (float)para.swll, (float)para.swell, (float)para.swelu, (float)para.swe2ll, (float)para.swe2lu, (float)para.swlu };
+                            if (aktivepcamodel == null && aktiveplsmodel == null)
+                                NewANNModel.Range = new float[6] { (float)para.swll, (float)para.swell, (float)para.swelu, (float)para.swe2ll, (float)para.swe2lu, (float)para.swlu };
                             NewANNModel.OutlierPasses = para.OutlierPasses;
                             NewANNModel.TOutlier = para.TOutl;
                             NewANNModel.Validated = "";
@@ -1031,6 +1032,7 @@ namespace GarteTix
                                         }
                                         catch (ConvergenceException e1)
                                         {
+                                            svm = learner.Model;
                                             OnWarning("Convergence could not be attained. " +
                                                 "The learned machine might still be usable.");
                                         }
@@ -1200,6 +1202,7 @@ namespace GarteTix
                                         }
                                         catch (ConvergenceException e1)
                                         {
+                                            svm = learner.Model;
                                             OnWarning("Convergence could not be attained. " +
                                                 "The learned machine might still be usable.");
                                         }
@@ -1353,6 +1356,7 @@ namespace GarteTix
                                         }
                                         catch (ConvergenceException e1)
                                         {
+                                            svm = learner.Model;
                                             OnWarning("Convergence could not be attained. " +
                                                 "The learned machine might still be usable.");
                                         }
@@ -1571,9 +1575,9 @@ namespace GarteTix
                                                     for (int i = 0; i < svm.SupportVectors[j].Length; i++)
                                                     {
                                                         // A sample is flagged with Hvalue 4 when every one
-                                                        // of its Inn values lies within 0.0001 of some
-                                                        // support vector.
-                                                        if (Math.Abs(cvsamples.ElementAt(isup).Inn[i] - svm.SupportVectors[j][i]) > 0.0001)
+                                                        // of its standardized input values lies within 0.0001
+                                                        // of some support vector.
+                                                        if (Math.Abs(inputs[isup][i] - svm.SupportVectors[j][i]) > 0.0001)
                                                             found = false;
                                                     }
                                                     if (found)
@@ -1731,7 +1735,7 @@ namespace GarteTix
                             PCASample sample = new PCASample();
                             sample.Position = isup + 1;
                             sample.Name = cvsamples.ElementAt(isup).Name;
-                            sample.Lab = (outputs[isup]);
+                            sample.Lab = (outputs[isup] + mean);
                             if (algorithm == "SVM")
                                 NewSVMModel.samples.Add(sample);
                         }
@@ -1750,6 +1754,7 @@ namespace GarteTix
                             int minI = 0;
                             for (int ii1 = 0; ii1 < NewSVMModel.submodels.Count; ii1++)
                             {
+                                if (NewSVMModel.submodels.ElementAt(ii1).svm == null) continue;
                                 if (para.selectby == 1 && para.tserie != null && tcount > 0)
                                 {
                                     if (NewSVMModel.submodels.ElementAt(ii1).Rmsep < minRMSE)

@@ -425,8 +425,7 @@ namespace GarteTix
                             comm.Parameters.Clear();
 
                             // These UPDATEs match on projectID, serieID, sampleID and Position; a
-                            // constituent with no labs row yet at that Position gets nothing
-                            // written, because no insert happens here.
+                            // constituent with no labs row yet at that Position gets one inserted.
                             for (int k = 0; k < series.ElementAt(i).constituents.Count; k++)
                             {
                                 comm.CommandText = "UPDATE 'labs' SET projectID = @projectID, serieID = @serieID, sampleID = @sampleID, Position = @Position, Value = @Value WHERE  projectID = @projectID AND serieID = @serieID AND sampleID = @sampleID AND Position = @Position";
@@ -438,7 +437,11 @@ namespace GarteTix
                                 // Pos, so Lab must have at least constituents.Count entries or
                                 // this throws.
                                 comm.Parameters.AddWithValue("@Value", series.ElementAt(i).samples.ElementAt(j).Lab[k]);
-                                comm.ExecuteNonQuery();
+                                if (comm.ExecuteNonQuery() == 0)
+                                {
+                                    comm.CommandText = "INSERT INTO 'labs' (projectID, serieID, sampleID, Position, Value) VALUES (@projectID, @serieID, @sampleID, @Position, @Value)";
+                                    comm.ExecuteNonQuery();
+                                }
                                 comm.Parameters.Clear();
                             }
 
@@ -447,16 +450,20 @@ namespace GarteTix
                             Byte[] bytes = new Byte[series.ElementAt(i).Nw * 4];
                             Buffer.BlockCopy(series.ElementAt(i).samples.ElementAt(j).Spect, 0, bytes, 0, bytes.Length);
 
-                            // This branch inserts a further spectra row for an existing sample and
-                            // does not update one, so each save of an existing sample adds another
-                            // row with the same projectID, serieID and sampleID.
-                            SQLiteCommand cmn = new SQLiteCommand("insert into 'spectra' (projectID, serieID, sampleID, Spectrum) values (@1, @2, @3, @4)", conn);
+                            // This branch updates the spectra row of an existing sample and
+                            // inserts one only when none exists yet for that projectID, serieID
+                            // and sampleID.
+                            SQLiteCommand cmn = new SQLiteCommand("update 'spectra' set Spectrum = @4 where projectID = @1 and serieID = @2 and sampleID = @3", conn);
 
                             cmn.Parameters.Add(new SQLiteParameter("@1", id));
                             cmn.Parameters.Add(new SQLiteParameter("@2", id2));
                             cmn.Parameters.Add(new SQLiteParameter("@3", id3));
                             cmn.Parameters.Add(new SQLiteParameter("@4", bytes));
-                            cmn.ExecuteNonQuery();
+                            if (cmn.ExecuteNonQuery() == 0)
+                            {
+                                cmn.CommandText = "insert into 'spectra' (projectID, serieID, sampleID, Spectrum) values (@1, @2, @3, @4)";
+                                cmn.ExecuteNonQuery();
+                            }
                         }
                     }
                 }
@@ -478,9 +485,11 @@ namespace GarteTix
             worker.RunWorkerCompleted += (object o, RunWorkerCompletedEventArgs args) =>
             {
                 // RunWorkerCompleted runs on the UI thread, so the wait overlay can be hidden
-                // here. It is hidden even when DoWork threw; args.Error is not checked.
+                // here. It is hidden even when DoWork threw; args.Error is then shown to the user.
                 wait = false;
                 WaitGrid.Visibility = Visibility.Hidden;
+                if (args.Error != null)
+                    MessageBox.Show("Writing project to database failed: " + args.Error.Message, "Save project", MessageBoxButton.OK, MessageBoxImage.Error);
 
             };
 

@@ -212,6 +212,7 @@ namespace GarteTix {
                 } else {
                     OnWarning("Sample set " + er + " not found: MSC instead of EMSC");
                     scatt = 4;
+                    para.scatt = 4;
                 }
             } else if (scatt == 8) {
                 AutoScaleVectors();
@@ -233,6 +234,7 @@ namespace GarteTix {
                 } else {
                     OnWarning("Model " + text8 + " not found or not selected.");
                     signal = 0;
+                    para.signal = 0;
                 }
             }
             if (scatt2 == 5) {
@@ -254,6 +256,7 @@ namespace GarteTix {
                 } else {
                     OnWarning("Sample set " + text9 + " not found: MSC instead of EMSC");
                     scatt2 = 4;
+                    para.scatt2 = 4;
                 }
             }
             // The first scatter code 2 is renamed to 102 before pretreat is called. Reports and
@@ -264,6 +267,7 @@ namespace GarteTix {
             if (scatt2 == 2) {
                 scatt2 = 102;
             }
+            var sc2 = sc;
             if (signal2 > 0) {
                 int num18 = -1;
                 string text10 = "";
@@ -275,12 +279,13 @@ namespace GarteTix {
                     }
                 }
                 if (num18 > -1) {
-                    sc = project.scmodels[num18];
-                    sc.Factor = (float)myDA2EPOfactor.Value;
+                    sc2 = project.scmodels[num18];
+                    sc2.Factor = (float)myDA2EPOfactor.Value;
                     OnInformation("Please verify that the prior pre-treatments of the signal correction model and their sequence agree with the settings for model development here:\r\n\r\nPre-treatments in signal correction model:\r\n" + project.scmodels[num18]._pretreatments + "\r\n\r\nPre-treatments selected:\r\n" + ((myDAScatterCorrection.SelectedIndex > 0) ? (myDAScatterCorrection.SelectedValue.ToString() + "\n") : "") + ((der_sel > 0) ? (myDADerivativeKind.SelectedValue.ToString() + ", " + der0 + "," + der1 + "," + der2 + "," + der3 + "\n") : "") + ((myDA2ScatterCorrection.SelectedIndex > 0) ? (myDA2ScatterCorrection.SelectedValue.ToString() + "\n") : "") + ((der2_sel > 0) ? (my2DerivativeKind.SelectedValue.ToString() + ", " + der20 + "," + der21 + "," + der22 + "," + der23 + "\n") : ""));
                 } else {
                     OnWarning("Model " + text10 + " not found or not selected.");
                     signal2 = 0;
+                    para.signal2 = 0;
                 }
             }
             bool negative = false;
@@ -795,8 +800,9 @@ namespace GarteTix {
                                 cVSample.Position = num50 + 1;
                                 samples.Add(cVSample);
                             }
-                            double[][] tinputs = null;
-                            double[][] toutputs = null;
+                            double[][] tinputs = new double[0][];
+                            double[][] toutputs = new double[0][];
+                            outputssv = new int[0];
                             int tns = 0;
                             string ttt = "";
                             if (tserie != null) {
@@ -1062,7 +1068,7 @@ namespace GarteTix {
                                 for (int num85 = 0; num85 < outputssv.Length; num85++) {
                                     outputssv[num85] = -9999;
                                 }
-                                string[] subsannots2 = aktiveserie.constituents[var].Annotation.Split('\n');
+                                string[] subsannots2 = (aktiveserie.constituents[var].Annotation ?? "").Split('\n');
                                 if (ttt != null && ttt != "") {
                                     string[] tesannots = ttt.Split('\n');
                                     for (int g2 = 0; g2 < tesannots.Length; g2++) {
@@ -1070,8 +1076,8 @@ namespace GarteTix {
                                             if (tesannots[g2].Length > 3 && tesannots[g2].Substring(tesannots[g2].IndexOf("->") + 3) == sclasses.ElementAt(num86)[0].ToString())
                                                 tesannots[g2] = tesannots[g2] + " -> " + num86;
                                             // Test labels are mapped to calibration group indices
-                                            // only inside this branch. Without a test annotation,
-                                            // outputssv stays at -9999 for every sample.
+                                            // here, or in the branch below without a test
+                                            // annotation.
                                             for (int num87 = 0; num87 < outputssv.Length; num87++) {
                                                 if ((int)toutputs[num87][0] == sclasses.ElementAt(num86)[0])
                                                     outputssv[num87] = num86;
@@ -1083,6 +1089,10 @@ namespace GarteTix {
                                     string subs3 = "";
                                     for (int num88 = 0; num88 < sclasses.Count; num88++) {
                                         subs3 = subs3 + sclasses.ElementAt(num88)[0] + " -> " + num88 + "\n";
+                                        for (int num87 = 0; num87 < outputssv.Length; num87++) {
+                                            if ((int)toutputs[num87][0] == sclasses.ElementAt(num88)[0])
+                                                outputssv[num87] = num88;
+                                        }
                                     }
                                     subs = subs3;
                                 }
@@ -1405,12 +1415,12 @@ namespace GarteTix {
                                 };
                             }
                             if (para.signal2 == 1) {
-                                newDAmodel.SignalCorrection2 = new float[sc.V.GetLength(1)][];
-                                for (int num113 = 0; num113 < sc.V.GetLength(1); num113++) {
+                                newDAmodel.SignalCorrection2 = new float[sc2.V.GetLength(1)][];
+                                for (int num113 = 0; num113 < sc2.V.GetLength(1); num113++) {
                                     newDAmodel.SignalCorrection2[num113] = new float[newDAmodel.Nw];
                                     float[] svars2 = new float[newDAmodel.Nw];
                                     for (int num114 = 0; num114 < newDAmodel.Nw; num114++) {
-                                        svars2[num114] = sc.V[num114, num113] * sc.Factor;
+                                        svars2[num114] = sc2.V[num114, num113] * sc2.Factor;
                                     }
                                     newDAmodel.SignalCorrection2[num113] = svars2;
                                 }

@@ -170,8 +170,9 @@ namespace GarteTix {
 						tspect[j, i] = (float)wresults[i, j];
 					}
 				}
-				// No wait = false is set on this path.
+				// The worker is released once the plot has been drawn.
 				PaintOnCanvas(myTextPlot, wresults.GetLength(1), wresults.GetLength(0), 1f, wresults.GetLength(0), const_name);
+				wait = false;
 			} // catchID!=0
 		}
 
@@ -244,17 +245,17 @@ namespace GarteTix {
 			if (sender == mydMethod) {
 				// The SVM choice hides the three ECV option rows by giving them a height of 0.
 				// SIMCA shows them again at 30.
-				if (mydMethod.Text == "SVM") {
+				object selItem = mydMethod.SelectedItem;
+				string selMethod = selItem is ComboBoxItem ? (selItem as ComboBoxItem).Content + "" : selItem + "";
+				if (selMethod == "SVM") {
 					dmr9.Height = new GridLength(0);
 					dmr10.Height = new GridLength(0);
 					dmr11.Height = new GridLength(0);
-					mydMethod.SelectedIndex = 0;
 				}
-				else if (mydMethod.Text == "SIMCA") {
+				else if (selMethod == "SIMCA") {
 					dmr9.Height = new GridLength(30);
 					dmr10.Height = new GridLength(30);
 					dmr11.Height = new GridLength(30);
-					mydMethod.SelectedIndex = 1;
 				}
 			}
 		}
@@ -709,6 +710,9 @@ namespace GarteTix {
 			// The overlay plot stacks target spectra in rows 0 to Ns-1 and source spectra in rows
 			// Ns to 2Ns-1.
 			tspc = new Spectra(2 * target.Ns, target.Nw);
+			int off = 0;
+			if (target.Sw != source.Sw)
+				off = (int)Math.Round(Convert.ToDouble(target.Sw - source.Sw) * (source.Nw - 1) / Convert.ToDouble(source.Ew - source.Sw));
 			for (int i = 0; i < target.Nw; i++) {
 				for (int j = 0; j < target.Ns; j++) {
 					tspc.l_spect[j, i] = (float)target.samples.ElementAt(j).Spect[i];
@@ -717,8 +721,8 @@ namespace GarteTix {
 			for (int i = 0; i < target.Nw; i++) {
 				for (int j = 0; j < target.Ns; j++) {
 					// Only target.Nw points of the source are copied. In the subset case they are
-					// taken from the start of the source spectrum.
-					tspc.l_spect[target.Ns + j, i] = (float)source.samples.ElementAt(j).Spect[i];
+					// taken from the matching position of the source spectrum.
+					tspc.l_spect[target.Ns + j, i] = (float)source.samples.ElementAt(j).Spect[i + off];
 				}
 			}
 			PaintOnCanvas(myBothPlot, tspc.l_spect, 2 * target.Ns, target.Nw, target.Sw, target.Ew);
@@ -727,7 +731,7 @@ namespace GarteTix {
 			tspc = new Spectra(target.Ns, target.Nw);
 			for (int i = 0; i < target.Nw; i++) {
 				for (int j = 0; j < target.Ns; j++) {
-					tspc.l_spect[j, i] = (float)(target.samples.ElementAt(j).Spect[i] - source.samples.ElementAt(j).Spect[i]);
+					tspc.l_spect[j, i] = (float)(target.samples.ElementAt(j).Spect[i] - source.samples.ElementAt(j).Spect[i + off]);
 				}
 			}
 			PaintOnCanvas(myDiffPlot, tspc.l_spect, target.Ns, target.Nw, target.Sw, target.Ew);

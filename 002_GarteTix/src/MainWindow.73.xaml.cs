@@ -165,7 +165,7 @@ namespace GarteTix
                             if (w + 1 + f >= source.Nw)
                             {
                                 corrspec[w] = frac * System.Linq.Enumerable.ElementAt(source.samples, s).Spect[(int)source.Nw-1]
-                                    + (1 - frac) * System.Linq.Enumerable.ElementAt(source.samples, s).Spect[w - 1 + f];
+                                    + (1 - frac) * System.Linq.Enumerable.ElementAt(source.samples, s).Spect[w + f];
                             }
                             else
                             {

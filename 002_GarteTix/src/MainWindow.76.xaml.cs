@@ -211,10 +211,10 @@ namespace GarteTix
                 if ((double)miniX < (double)miniY) miniY = miniX;
                 if ((double)maxiY > (double)maxiX) maxiX = maxiY;
             }
-            if (sender.Equals(myTextPlot))
+            if (sender.Equals(myTextPlot) || sender.Equals(myPLSPlot) || sender.Equals(mySVMxyPlot) || sender.Equals(myANNxyPlot) || sender.Equals(myNMPLS2D))
             {
-                // The text plot copies the Y range onto X, which keeps Ref and NIRS on the same
-                // scale.
+                // The text, reference-vs-prediction and PLS score plots copy the Y range onto X,
+                // which keeps both axes on the same scale.
                 miniX = miniY;
                 maxiX = maxiY;
 

@@ -375,13 +375,16 @@ namespace GarteTix
         private void OnValidationPlotSave(object sender, EventArgs e)
         {
             string filename = "";
+            Validation selval = null;
             // The file name comes from the selected row's Name. With no selection, the "as" cast
-            // yields null and reading Name throws.
+            // yields null and nothing is saved.
             if (myValidationData.Items.Count > 0)
-                filename = (myValidationData.SelectedItem as Validation).Name;
+                selval = myValidationData.SelectedItem as Validation;
             else if (myNewValidationData.Items.Count > 0)
-                filename = (myNewValidationData.SelectedItem as Validation).Name;
+                selval = myNewValidationData.SelectedItem as Validation;
             else return;
+            if (selval == null) return;
+            filename = selval.Name;
 
             var pngExporter = new OxyPlot.Wpf.PngExporter { Width = 800, Height = 800 };
             // Both plots use the same prefix and a timestamp taken at seconds resolution. The

@@ -124,7 +124,7 @@ namespace GarteTix
             // count is reused here as the insert index, so samples merged at the start keep their
             // original order.
             count = 0;
-            foreach (Sample s in target.samples)
+            foreach (Sample s in target.samples.ToList())
             {
                 List<float> LabList = s.Lab.ToList();
                 string[] liste = ss_dlg.SourceConst.Text.Split('\n');
@@ -213,7 +213,7 @@ namespace GarteTix
                     source.samples.Add((Sample)Serializer.DeepClone(s));
                     source.samples.ElementAt(source.samples.Count - 1).Lab = LabList.ToArray();
                 }
-                source.samples[source.samples.Count - 1].Selected = true;
+                source.samples[ss_dlg.start ? count : source.samples.Count - 1].Selected = true;
                 count++;
             }
             // Positions are 1-based and renumbered after every insert, so inserting at the start

@@ -164,6 +164,7 @@ namespace GarteTix
             myProjectSCModels.ItemsSource = null;
             Validations.ItemsSource = null;
 
+            projectFileName = project_filename.Text;
             if (!project_filename.Text.ToLower().EndsWith(".alligator"))
                 projectFileName = project_filename.Text + ".Alligator";
 

@@ -57,8 +57,8 @@ namespace GarteTix
             SaveConfig();
             // The working flag gates the debounce. It is set here on the UI thread and cleared
             // only at the end of RunWorkerCompleted, which also runs on the UI thread, so no lock
-            // is needed. If any step in the completion handler throws before the last line,
-            // working stays true and no later resize will rescale anything.
+            // is needed. A step in the completion handler that threw before the last line would
+            // leave working true, so the sizes a narrow window makes negative are guarded.
             if (!working)
             {
                 working = true;
@@ -358,18 +358,25 @@ namespace GarteTix
                     {
 
                         NummericChanged();
-                        // Not guarded by try/catch like the blocks above. A window narrower than
-                        // 650 px gives a negative q, and the throw would skip the reset of working
-                        // at the end of this handler.
-                        double q = Math.Min(ActualHeight - 300, ActualWidth - 650);
-                        myValePlot.Width = q;
-                        myValePlot.Height = q;
-                        myValPlotData.Width = q;
-                        myValPlotData.Height = q;
-                        myNewValidationData.Width = ActualWidth - 650;
-                        if (myValLOCALData2 != null) {
-                            myValLOCALData2.Width = q;
-                            myValLOCALData2.Height = q;
+                        // Guarded by try/catch like the blocks above. A window narrower than
+                        // 650 px gives a negative q, and the throw only skips the rest of these
+                        // sizes, so working is still reset at the end of this handler.
+                        try
+                        {
+                            double q = Math.Min(ActualHeight - 300, ActualWidth - 650);
+                            myValePlot.Width = q;
+                            myValePlot.Height = q;
+                            myValPlotData.Width = q;
+                            myValPlotData.Height = q;
+                            myNewValidationData.Width = ActualWidth - 650;
+                            if (myValLOCALData2 != null) {
+                                myValLOCALData2.Width = q;
+                                myValLOCALData2.Height = q;
+                            }
+                        }
+                        catch
+                        {
+
                         }
                     }
 

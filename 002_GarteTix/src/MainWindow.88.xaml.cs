@@ -390,7 +390,7 @@ namespace GarteTix
 
                             if (idx > -1)
                             {
-                                stdname = dialog.FileName.ToLower().Replace(".svmmodels-enc", ".tmodel").Replace(".svmmodels", ".tmodel");
+                                stdname = dialog.FileName.ToLower().Replace(".localmodels-enc", ".tmodel").Replace(".localmodels", ".tmodel");
                                 SerializeObject(stdname, tmodellist.ElementAt(idx));
                                 xmlfile += ("STDname = " + stdname.Substring(dialog.FileName.LastIndexOf(@"\") + 1) + "\n");
                             }
@@ -434,6 +434,8 @@ namespace GarteTix
                                 xmlfile += xmlconstituent;
                             }
 
+                            foreach (string oldfile in Directory.GetFiles(pathtemp)) File.Delete(oldfile);
+
                             StreamWriter sw = new StreamWriter(pathtemp + "Model" + question.myName.Text + ".config");
 
                             sw.WriteLine(xmlfile);
@@ -453,20 +455,20 @@ namespace GarteTix
                             {
                                 if (File.Exists(dialog.FileName.Substring(0, dialog.FileName.LastIndexOf(@"\") + 1) + series.ElementAt(i).Name + "-" + dialog.FileName.Substring(dialog.FileName.LastIndexOf(@"\") + 1, dialog.FileName.LastIndexOf(@".") - dialog.FileName.LastIndexOf(@"\") - 1) + "-red.spectra-enc"))
                                 { File.Copy(dialog.FileName.Substring(0, dialog.FileName.LastIndexOf(@"\") + 1) + series.ElementAt(i).Name + "-" + dialog.FileName.Substring(dialog.FileName.LastIndexOf(@"\") + 1, dialog.FileName.LastIndexOf(@".") - dialog.FileName.LastIndexOf(@"\") - 1) + "-red.spectra-enc", pathtemp + series.ElementAt(i).Name + "-" + dialog.FileName.Substring(dialog.FileName.LastIndexOf(@"\") + 1, dialog.FileName.LastIndexOf(@".") - dialog.FileName.LastIndexOf(@"\") - 1) + "-red.spectra-enc"); }
-                                else if (File.Exists(dialog.FileName.Substring(0, dialog.FileName.LastIndexOf(@"\") + 1) + series.ElementAt(i).Name + ".spectra-enc"))
+                                else if (File.Exists(dialog.FileName.Substring(0, dialog.FileName.LastIndexOf(@"\") + 1) + series.ElementAt(i).Name + ".spectra"))
                                 {
-                                    File.Copy(dialog.FileName.Substring(0, dialog.FileName.LastIndexOf(@"\") + 1) + series.ElementAt(i).Name + ".spectra-enc", pathtemp + series.ElementAt(i).Name + ".spectra-enc");
+                                    File.Copy(dialog.FileName.Substring(0, dialog.FileName.LastIndexOf(@"\") + 1) + series.ElementAt(i).Name + ".spectra", pathtemp + series.ElementAt(i).Name + ".spectra");
                                 }
                                 else
-                                { OnWarning("Database file " + dialog.FileName.Substring(0, dialog.FileName.LastIndexOf(@"\") + 1) + series.ElementAt(i).Name + ".spectra-enc missing"); return; }
+                                { OnWarning("Database file " + dialog.FileName.Substring(0, dialog.FileName.LastIndexOf(@"\") + 1) + series.ElementAt(i).Name + ".spectra missing"); return; }
                             }
 
                             foreach (int i in rdlist)
                             {
-                                if (File.Exists(dialog.FileName.Substring(0, dialog.FileName.LastIndexOf(@"\") + 1) + series.ElementAt(i).Name + ".spectra-enc"))
-                                    File.Copy(dialog.FileName.Substring(0, dialog.FileName.LastIndexOf(@"\") + 1) + series.ElementAt(i).Name + ".spectra-enc", pathtemp + series.ElementAt(i).Name + ".spectra-enc");
+                                if (File.Exists(dialog.FileName.Substring(0, dialog.FileName.LastIndexOf(@"\") + 1) + series.ElementAt(i).Name + ".spectra"))
+                                    File.Copy(dialog.FileName.Substring(0, dialog.FileName.LastIndexOf(@"\") + 1) + series.ElementAt(i).Name + ".spectra", pathtemp + series.ElementAt(i).Name + ".spectra");
                                 else
-                                { OnWarning("Repeatability sample set " + dialog.FileName.Substring(0, dialog.FileName.LastIndexOf(@"\") + 1) + series.ElementAt(i).Name + ".spectra-enc missing"); return; }
+                                { OnWarning("Repeatability sample set " + dialog.FileName.Substring(0, dialog.FileName.LastIndexOf(@"\") + 1) + series.ElementAt(i).Name + ".spectra missing"); return; }
                             }
 
                             DateTime dt = DateTime.Now;

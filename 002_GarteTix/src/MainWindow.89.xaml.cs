@@ -161,7 +161,7 @@ namespace GarteTix
                 if (export.encrypt)
                     sf.Filter = "Encrypted Alligator ANN Model Files|*.ANNmodels-enc";
                 else
-                    sf.Filter = "Alligator ANN Model Files|*.SNNmodels"
+                    sf.Filter = "Alligator ANN Model Files|*.ANNmodels"
                              + "|Encrypted Alligator ANN Model Files|*.ANNmodels-enc";
                 sf.InitialDirectory = pathname;
                 sf.CheckFileExists = false;
@@ -181,6 +181,11 @@ namespace GarteTix
                         SerializeObject(sf.FileName, selectedmodels);
                     else if (sf.FileName.ToLower().EndsWith(".annmodels-enc")) 
                         SerializeObject(sf.FileName, selectedmodels);
+                    else
+                    {
+                        OnWarning("ANN models not saved, unsupported file extension: '" + sf.FileName + "'");
+                        return;
+                    }
                     if (!export.importfile)
                     {
                         OnInformation("Finished saving ANN models to file: '" + sf.FileName + "'");

@@ -86,6 +86,10 @@ namespace GarteTix
 			if (myPCAData != null && myPCAData.Visibility == System.Windows.Visibility.Visible)
 			{
 				myPCAData.SelectAll();
+				foreach (PCAModel item in myPCAData.SelectedItems)
+				{
+					newitem.Add(Serializer.DeepClone(item));
+				}
 			}
 			else if (myPCAModelList != null && myPCAModelList.Visibility == System.Windows.Visibility.Visible)
 			{

@@ -192,9 +192,11 @@ namespace GarteTix
                         myNewSVMSubmodelData.SelectedIndex = newsubmodelno - 1;
                     }
                 }
+                int selidx = myNewSVMModelData.SelectedIndex;
                 myNewSVMModelData.ItemsSource = null;
                 myNewSVMSubmodelData.ItemsSource = null;
                 myNewSVMModelData.ItemsSource = newSVMModels;
+                myNewSVMModelData.SelectedIndex = selidx;
                 // Needs a selected SVM model after the rebind, because the submodel list is filled
                 // from it.
                 myNewSVMSubmodelData.ItemsSource = (myNewSVMModelData.SelectedItem as SVMModel).submodels;

@@ -85,7 +85,7 @@ namespace GarteTix {
               for (int k = -cut; k < cut + 1; k++) {
                 sum = sum + vom[i + k];
               }
-              zum1[i] = sum / param[1];
+              zum1[i] = sum / (2 * cut + 1);
             } else {
               zum1[i] = vom[i];
             }
@@ -133,6 +133,7 @@ namespace GarteTix {
             }
             zum[i] = zum[i] / spc.ns;
           }
+          zum = new float[spc.nw];
           for (int i = 0; i < spc.nw; i++) {
             for (int j = 0; j < tspect.GetLength(0); j++) {
               zum[i] = zum[i] + tspect[j, i];
@@ -180,7 +181,7 @@ namespace GarteTix {
             }
           }
           for (int l = 0; l < spc.nw; l++) {
-            emsc_vector[l] = emsc_vector[l] + (float)Math.Sqrt((double)(emsc_vector[l] / (tspect.GetLength(0) - 1)));
+            emsc_vector[l] = (float)Math.Sqrt((double)(emsc_vector[l] / (tspect.GetLength(0) - 1)));
           }
         } else if (param[0] == 9) {
           sm.Name = "VSN";
@@ -355,9 +356,10 @@ namespace GarteTix {
           }
         } else if (param[1] > 0) {
           sm.Param = aktiveserie.samples[param[1] - 1].Name;
+          float[] refrow = tspect.GetRow(param[1] - 1);
           for (int j = 0; j < tspect.GetLength(0); j++) {
             for (int i = 0; i < spc.nw; i++) {
-              tspect[j, i] = tspect[j, i] + (tspect[param[1]-1, i]);
+              tspect[j, i] = tspect[j, i] + (refrow[i]);
             }
           }
         }
@@ -376,9 +378,10 @@ namespace GarteTix {
           }
         } else if (param[1] > 0) {
           sm.Param = aktiveserie.samples[param[1] - 1].Name;
+          float[] refrow = tspect.GetRow(param[1] - 1);
           for (int j = 0; j < tspect.GetLength(0); j++) {
             for (int i = 0; i < spc.nw; i++) {
-              tspect[j, i] = tspect[j, i] - (tspect[param[1] - 1, i]);
+              tspect[j, i] = tspect[j, i] - (refrow[i]);
             }
           }
         }
@@ -401,9 +404,10 @@ namespace GarteTix {
 
         } else if (param[1] > 0) {
           sm.Param = aktiveserie.samples[param[1] - 1].Name;
+          float[] refrow = tspect.GetRow(param[1] - 1);
           for (int j = 0; j < tspect.GetLength(0); j++) {
             for (int i = 0; i < spc.nw; i++) {
-              tspect[j, i] = tspect[j, i] * tspect[param[1] - 1, i];
+              tspect[j, i] = tspect[j, i] * refrow[i];
             }
           }
           if (aktiveserie.Type == "spectra" && aktiveserie.yUnit == "reflectance") displayyUnit = "counts";
@@ -426,9 +430,10 @@ namespace GarteTix {
           if (aktiveserie.Type == "spectra" && aktiveserie.yUnit == "counts" && series.ElementAt(param[0]).Type == "spectra" && series.ElementAt(param[0]).yUnit == "counts") displayyUnit = "reflectance";
         } else if (param[1] > 0) {
           sm.Param = aktiveserie.samples[param[1] - 1].Name;
+          float[] refrow = tspect.GetRow(param[1] - 1);
           for (int j = 0; j < tspect.GetLength(0); j++) {
             for (int i = 0; i < spc.nw; i++) {
-              tspect[j, i] = tspect[j, i] / tspect[param[1] - 1, i];
+              tspect[j, i] = tspect[j, i] / refrow[i];
             }
           }
           if (aktiveserie.Type == "spectra" && aktiveserie.yUnit == "counts") displayyUnit = "reflectance";
@@ -994,7 +999,7 @@ namespace GarteTix {
             double[,] mtm = Matrix.DotWithTransposed(Mj, Mj);
             double[,] mmt = Matrix.TransposeAndDot(Mj, Mj);
             double[,] div = Accord.Math.Elementwise.Divide(Matrix.DotWithTransposed(Mj, Mj), Matrix.TransposeAndDot(Mj, Mj)[0, 0]);
-            double[,] tmp = Matrix.Dot(Accord.Math.Elementwise.Subtract(I, Matrix.ElementwiseDivide(Matrix.DotWithTransposed(Mj, Mj), Matrix.TransposeAndDot(Mj, Mj))[0, 0]), tspect);
+            double[,] tmp = Matrix.Dot(Accord.Math.Elementwise.Subtract(I, div), tspect);
 
             PrincipalComponentAnalysis pc = new PrincipalComponentAnalysis(PrincipalComponentMethod.Center);
             pc.NumberOfOutputs = nofactors;
@@ -1074,7 +1079,7 @@ namespace GarteTix {
             double[,] U = new double[spc.ns, nofactors];
             double[,] p = new double[nofactors, spc.nw];
             for (int numsv = 0; numsv < nofactors; numsv++) {
-              double[] dummyU1 = Accord.Math.Elementwise.Multiply(svdhome.LeftSingularVectors[0], Math.Sqrt(svdhome.Eigenvalues[0]));
+              double[] dummyU1 = Accord.Math.Elementwise.Multiply(svdhome.LeftSingularVectors[numsv], Math.Sqrt(svdhome.Eigenvalues[numsv]));
               for (int i = 0; i < spc.ns; i++) {
                 U[i, numsv] = dummyU1[i];
               }
@@ -1147,14 +1152,14 @@ namespace GarteTix {
                     float par = 0;
                     // Input that cannot be parsed is sent to R as 0.
                     float.TryParse(Dlg.myName.Text.Replace(",", "."), out par);
-                    Rengine.Evaluate("parameter[1] <- " + par);
+                    Rengine.Evaluate("parameter[1] <- " + par.ToString(System.Globalization.CultureInfo.InvariantCulture));
                     if (ask.Length > 2) {
                       par = 0; float.TryParse(Dlg.myID.Text.Replace(",", "."), out par);
-                      Rengine.Evaluate("parameter[2] <- " + par);
+                      Rengine.Evaluate("parameter[2] <- " + par.ToString(System.Globalization.CultureInfo.InvariantCulture));
                     }
                     if (ask.Length > 3) {
                       par = 0; float.TryParse(Dlg.myGroup.Text.Replace(",", "."), out par);
-                      Rengine.Evaluate("parameter[3] <- " + par);
+                      Rengine.Evaluate("parameter[3] <- " + par.ToString(System.Globalization.CultureInfo.InvariantCulture));
                     }
                   } else { MessageBox.Show("Script aborted"); return; }
                 } else { MessageBox.Show("Length of vector 'ask' needs to at least two entries long.\nLength of vector 'ask' needs to one entry longer than vector 'parameter'."); }

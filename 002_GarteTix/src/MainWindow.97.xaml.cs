@@ -44,7 +44,7 @@ namespace GarteTix
 		/// <param name="e"></param>
 		private void worker2_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
 		{
-			ObservableCollection<LOCALModel> models = (ObservableCollection<LOCALModel>)e.Result;
+			ObservableCollection<LOCALModel> models = e.Error == null ? (ObservableCollection<LOCALModel>)e.Result : null;
 			pb.Value = 0;
 			TaskbarItemInfo.ProgressValue = 0;
 			if (e.Error != null)
@@ -207,16 +207,27 @@ namespace GarteTix
 								// then E for out of range, and each letter is added at most once
 								// per group.
 								for (int j2 = 0; j2 < models.Count; j2++)
-									if (!filterfailed && nmdl3.l_erg[i][j2][0] >= models.ElementAt(j2).Min && nmdl3.l_erg[i][j2][0] <= models.ElementAt(j2).Max && nmdl3.l_H[i][j2][0] <= GHlimit && nmdl3.l_nH[i][j2][0] <= NHlimit)
+									if (nmdl3.l_erg[i] == null || nmdl3.l_erg[i][j2] == null)
+										continue;
+									else if (!filterfailed && nmdl3.l_erg[i][j2][0] >= models.ElementAt(j2).Min && nmdl3.l_erg[i][j2][0] <= models.ElementAt(j2).Max && nmdl3.l_H[i][j2][0] <= GHlimit && nmdl3.l_nH[i][j2][0] <= NHlimit)
 									{
 										ll[j2].Add((double)nmdl3.l_erg[i][j2][0]);
 									}
-									else if (filterfailed && !a[j2].Contains("F"))
-										a[j2] += "F";
-									else if (nmdl3.l_H[i][j2][0] > GHlimit && !a[j2].Contains("G"))
-										a[j2] += "G";
-									else if (nmdl3.l_nH[i][j2][0] > NHlimit && !a[j2].Contains("N"))
-										a[j2] += "N";
+									else if (filterfailed)
+									{
+										if (!a[j2].Contains("F"))
+											a[j2] += "F";
+									}
+									else if (nmdl3.l_H[i][j2][0] > GHlimit)
+									{
+										if (!a[j2].Contains("G"))
+											a[j2] += "G";
+									}
+									else if (nmdl3.l_nH[i][j2][0] > NHlimit)
+									{
+										if (!a[j2].Contains("N"))
+											a[j2] += "N";
+									}
 									else if (!a[j2].Contains("E"))
 										a[j2] += "E";
 							}

@@ -621,9 +621,9 @@ namespace GarteTix
                     // example, Sw = 1100, Ew = 2500 and Nw = 701 give 2 nm steps, so point 401 is
                     // at 1902. Points inside these bands are counted in count2 and left out of the
                     // sum.
-                    if (myExclWater.IsChecked == true && aktiveserie.Sw + (aktiveserie.Ew - aktiveserie.Sw) / (aktiveserie.Nw - 1) * i > 1900 &&
+                    if (myExclWater.IsChecked == true && (aktiveserie.Sw + (aktiveserie.Ew - aktiveserie.Sw) / (aktiveserie.Nw - 1) * i > 1900 &&
                         aktiveserie.Sw + (aktiveserie.Ew - aktiveserie.Sw) / (aktiveserie.Nw - 1) * i < 1960 ||
-                        aktiveserie.Sw + (aktiveserie.Ew - aktiveserie.Sw) / (aktiveserie.Nw - 1) * i > 1420 && aktiveserie.Sw + (aktiveserie.Ew - aktiveserie.Sw) / (aktiveserie.Nw - 1) * i < 1470)
+                        aktiveserie.Sw + (aktiveserie.Ew - aktiveserie.Sw) / (aktiveserie.Nw - 1) * i > 1420 && aktiveserie.Sw + (aktiveserie.Ew - aktiveserie.Sw) / (aktiveserie.Nw - 1) * i < 1470))
                     {
                         count2++;
                     }

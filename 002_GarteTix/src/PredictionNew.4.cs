@@ -579,9 +579,8 @@ namespace GarteTix
                         double[][] outputs1 = new double[NoSamples[k]][];
                         double[][] inputs2 = null;
                         double[][] outputs2 = null;
-                        // This loop needs at least NoSamples[k] references. With fewer, the index
-                        // goes out of range and the run ends in the catch handler.
-                        for (int n = 0; n < NoSamples[k]; n++)
+                        // This loop takes NoSamples[k] references, or fewer if fewer are left.
+                        for (int n = 0; n < Math.Min(NoSamples[k], myel.Count); n++)
                         {
                             inputs1[n] = myel[n].Inn;
                             outputs1[n] = new double[1];
@@ -664,9 +663,10 @@ namespace GarteTix
                         {
                             timer += "outlier " + (passe + 1) + ":                   " + string.Format("{0:mm:ss.fff}", DateTime.Now) + "\n";
                             bool haveoutlier = false;
+                            // The first pass uses NoSamples[k], or fewer if fewer references exist.
                             // Later passes work on the list after outliers were removed, so the
                             // count can only shrink.
-                            if (passe == 0) dp2 = NoSamples[k];
+                            if (passe == 0) dp2 = Math.Min(NoSamples[k], myel.Count);
                             else dp2 = Math.Min(NoSamples[k], myel.Count);
 
 

@@ -56,5 +56,21 @@ namespace GarteTix.Tests
             Assert.True(pdf.Pages[pdf.PageCount - 1].Width > pdf.Pages[pdf.PageCount - 1].Height);
             File.Delete(path);
         }
+
+        [Fact]
+        public void HistogramCountsAValueOnABinEdge()
+        {
+            var doc = new Documentation();
+            Document document = doc.CreateDocument();
+            doc.WriteToDocument(document, "Residuals", 0);
+            // Bounds 0 and 11 give bins one wide, so 3 lies on the edge between two bins.
+            doc.WriteToDocument(document, new[] { new[] { 0.5 }, new[] { 3.0 }, new[] { 10.5 } });
+
+            var chart = (MigraDocCore.DocumentObjectModel.Shapes.Charts.Chart)document.LastSection.Elements.LastObject;
+            var series = chart.SeriesCollection[0];
+            double total = 0;
+            for (int i = 0; i < series.Elements.Count; i++) total += ((MigraDocCore.DocumentObjectModel.Shapes.Charts.Point)series.Elements[i]).Value;
+            Assert.Equal(3, total);
+        }
     }
 }

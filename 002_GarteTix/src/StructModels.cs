@@ -537,7 +537,7 @@ namespace GarteTix
                 if (value != this.selected)
                 {
                     this.selected = value;
-                    NotifyPropertyChanged("Seleted");
+                    NotifyPropertyChanged("Selected");
                 }
             }
         }

@@ -570,7 +570,7 @@ namespace GarteTix
                 if (value != selected)
                 {
                     selected = value;
-                    NotifyPropertyChanged("Seleted");
+                    NotifyPropertyChanged("Selected");
                 }
             }
         }

@@ -66,7 +66,7 @@ namespace GarteTix
 			}
 			else if (url_location.Length > 0 && !url_location.StartsWith("http://") && !url_location.StartsWith("https://") && !url_location.StartsWith("ftp://") && !url_location.StartsWith("sftp://") && !url_location.StartsWith("file://"))
 			{
-				if (File.Exists(url_location)) link = "file://" + url_location;
+				if (Directory.Exists(url_location)) link = "file://" + url_location;
 				else
 				{
 					OnError("URL location: '" + url_location + "' does not exist.");

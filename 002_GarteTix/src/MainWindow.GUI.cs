@@ -143,7 +143,7 @@ namespace GarteTix
 					{
 						// The empty branch is deliberate: only a missing directory, or an
 						// exception thrown while checking, is reported.
-						if (Directory.Exists(uri.AbsolutePath)) { }
+						if (Directory.Exists(uri.LocalPath)) { }
 						else
 						{
 							OnError("URL location " + link + " is missing or not accessible. \n\nCheck URL settings in options.");
@@ -160,9 +160,9 @@ namespace GarteTix
 
 					try
 					{
-						// No slash is needed before "common" because AbsolutePath already ends
+						// No slash is needed before "common" because LocalPath already ends
 						// with the slash added to the link.
-						if (Directory.Exists(uri.AbsolutePath + "common")) { }
+						if (Directory.Exists(uri.LocalPath + "common")) { }
 						else
 						{
 							OnError("Folder 'common' under the URL location " + link + " is missing or not accessible. \n\nCheck URL settings in options.");

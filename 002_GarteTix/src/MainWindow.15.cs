@@ -158,7 +158,7 @@ namespace GarteTix
             myValePlot.Visibility = System.Windows.Visibility.Visible;
             // The size is taken from the window minus fixed margins for surrounding controls.
             // Width and height are equal, so the chart stays square.
-            double dim = Math.Min(ActualHeight - 300, ActualWidth - 650);
+            double dim = Math.Max(0, Math.Min(ActualHeight - 300, ActualWidth - 650));
             myValePlot.Width = dim;
             myValePlot.Height = dim;
 
@@ -362,7 +362,7 @@ namespace GarteTix
 
             myValPlotData.Model = myValPlotModel;
             myValPlotData.Visibility = System.Windows.Visibility.Visible;
-            double dim2 = Math.Min(ActualHeight - 300, ActualWidth - 650);
+            double dim2 = Math.Max(0, Math.Min(ActualHeight - 300, ActualWidth - 650));
             myValPlotData.Width = dim2;
             myValPlotData.Height = dim2;
         }

@@ -63,6 +63,7 @@ namespace GarteTix
                                         TabItem tab0 = (TabItem)this.TabControl_DAs.Items.GetItemAt(ii - 1);
                                         tab0.IsSelected = true;
                                         OnTabThisClose(null, null);
+                                        break;
                                     }
                                 }
                             }

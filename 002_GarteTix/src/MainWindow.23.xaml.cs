@@ -464,6 +464,7 @@ namespace GarteTix
                                     // close has to be made the selected one first.
                                     tab0.IsSelected = true;
                                     OnTabThisClose(null, null);
+                                    break;
                                 }
                             }
                         }
@@ -502,6 +503,7 @@ namespace GarteTix
                                         TabItem tab0 = (TabItem)TabControl_PLSs.Items.GetItemAt(ii - 1);
                                         tab0.IsSelected = true;
                                         OnTabThisClose(null, null);
+                                        break;
                                     }
                                 }
                             }

@@ -319,6 +319,7 @@ namespace GarteTix
                                         TabItem tab0 = (TabItem)TabControl_ANNs.Items.GetItemAt(i - 1); // select TabItem
                                         tab0.IsSelected = true; // move focus to its containing TabControl (which will select it)
                                         OnTabThisClose(null, null);
+                                        break;
                                     }
                                 }
                             }

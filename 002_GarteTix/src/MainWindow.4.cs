@@ -310,6 +310,7 @@ namespace GarteTix
                                     TabItem tab0 = (TabItem)TabControl_MLRs.Items.GetItemAt(ii - 1);
                                     tab0.IsSelected = true;
                                     OnTabThisClose(null, null);
+                                    break;
                                 }
                             }
                         }
@@ -341,6 +342,7 @@ namespace GarteTix
                                         TabItem tab0 = (TabItem)TabControl_MLRs.Items.GetItemAt(ii - 1);
                                         tab0.IsSelected = true;
                                         OnTabThisClose(null, null);
+                                        break;
                                     }
                                 }
                             }

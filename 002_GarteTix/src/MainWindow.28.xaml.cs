@@ -200,6 +200,7 @@ namespace GarteTix
                                     // selected tab, so the tab has to be selected first.
                                     tab0.IsSelected = true;
                                     OnTabThisClose(null, null);
+                                    break;
                                 }
                             }    
                         }

@@ -434,6 +434,7 @@ namespace GarteTix
                                         // selected one.
                                         tab0.IsSelected = true;
                                         OnTabThisClose(null, null);
+                                        break;
                                     }
                                 }
                             }

@@ -479,7 +479,7 @@ namespace GarteTix
         private void OnSVMModelEdit()
         {
             ObservableCollection<SVMModel> myNewModels = new ObservableCollection<SVMModel>();
-            if (myProjectSVMs.SelectedItem is OxyPlot.Model)
+            if (myProjectSVMs.SelectedItem is SVMModel)
             {
                 // Focuses the cell in column 1 of the selected row. If the row is not realised,
                 // GetCellContent may give null, and then nothing happens.

@@ -29,9 +29,8 @@ namespace GarteTix
                 OnInformation("No PCA models in project.");
                 return;
             }
-            // Either the current or the selected item is enough to continue, yet only
-            // SelectedItems is used below.
-            if (myProjectPCAs.CurrentItem == null && myProjectPCAs.SelectedItem == null)
+            // Only SelectedItems is used below, so at least one model must be selected.
+            if (myProjectPCAs.SelectedItems.Count == 0)
             {
                 OnInformation("No PCA model marked in project view.");
                 return;
@@ -115,7 +114,7 @@ namespace GarteTix
                 OnInformation("No PCA models in project.");
                 return;
             }
-            if (myProjectPCAs.CurrentItem == null && myProjectPCAs.SelectedItem == null)
+            if (myProjectPCAs.SelectedItems.Count == 0)
             {
                 OnInformation("No PCA model marked in project view.");
                 return;

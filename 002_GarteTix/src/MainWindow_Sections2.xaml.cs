@@ -27,10 +27,10 @@ namespace GarteTix
         /// </summary>
         private void OnProjectMLRsMouseUp()
         {
-            // The first check is on the project's model list; the second only requires that
-            // something in the project view is current or selected.
+            // The first check is on the project's model list; the second requires that
+            // something in the project view is selected.
             if (mlrmodels.Count == 0) OnInformation("No MLR models in project.");
-            else if (myProjectMLRs.CurrentItem == null && myProjectMLRs.SelectedItem == null) OnInformation("No MLR model marked in project view.");
+            else if (myProjectMLRs.SelectedItems.Count == 0) OnInformation("No MLR model marked in project view.");
             else
             {
                 ObservableCollection<MLRModel> models = new ObservableCollection<MLRModel>();

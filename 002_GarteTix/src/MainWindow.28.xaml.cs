@@ -652,7 +652,7 @@ namespace GarteTix
                 OnInformation("No SVM model in project.");
                 return;
             }
-            if (myProjectSVMs.CurrentItem == null && myProjectSVMs.SelectedItem == null)
+            if (myProjectSVMs.SelectedItems.Count == 0)
             {
                 OnInformation("No SVM model selected in project view."); // shouldn't really get here
                 return;

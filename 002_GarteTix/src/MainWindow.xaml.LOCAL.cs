@@ -694,7 +694,7 @@ namespace GarteTix
                                     if (Math.Abs(spc.l_lab[xx, k] - missingValue) > 1e-06 && spc.l_delete[xx] == 0)
                                     {
                                         if (spc.l_lab[xx, k] > maxval) maxval = spc.l_lab[xx, k];
-                                        else if (spc.l_lab[xx, k] < minval) minval = spc.l_lab[xx, k];
+                                        if (spc.l_lab[xx, k] < minval) minval = spc.l_lab[xx, k];
                                         wnw = eqa_nw;
                                         wnw2 = eqa_nw2;
 

@@ -520,10 +520,11 @@ namespace GarteTix
                 else
                     PaintOnCanvas(myTrimedPlot, dY, Math.Min(MaxSN, 20), sdw, sdsw, sdew);
 
-                if (TrimTargetCB.SelectedValue.ToString() == " wavenumbers => wavelengths" ||
-                    (source.xUnit == "cm-1" || TrimSwLbl2.Content.ToString() == " nm"))
+                if (TrimTargetCB.SelectedValue.ToString() == " wavenumbers => wavelengths (nm)" ||
+                    (source.xUnit == "cm-1" && TrimSwLbl2.Content.ToString() == " nm"))
                     myTrimedPlot.Model.Axes.ElementAt(0).Title = "Wavelength in [nm]";
-                else if (TrimTargetCB.SelectedValue.ToString() == " wavelengths => wavenumbers")
+                else if (TrimTargetCB.SelectedValue.ToString() == " wavelengths (nm) => wavenumbers" ||
+                         TrimTargetCB.SelectedValue.ToString() == " wavelengths (µm) => wavenumbers")
                     myTrimedPlot.Model.Axes.ElementAt(0).Title = "Wavenumber in [cm-1]";
                 else
                     myTrimedPlot.Model.Axes.ElementAt(0).Title = source.xUnit;

@@ -216,7 +216,10 @@ namespace GarteTix
                 foreach (SelectableObject<string> item in cbMLRObjects.Items)
                 {
                     if (cnt > 1)
+                    {
                         item.IsChecked = true;
+                        aktiveserie.constituents.ElementAt(cnt - 2).Active = true;
+                    }
                     else
                         item.IsChecked = false;
                     objs.Add(item);
@@ -239,6 +242,8 @@ namespace GarteTix
                     item.IsChecked = false;
                     objs.Add(item);
                 }
+                foreach (var constituent in aktiveserie.constituents)
+                    constituent.Active = false;
                 tbMLRObjects.Text = "none";
                 cbItems = (ObservableCollection<SelectableObject<string>>)Serializer.DeepClone<ObservableCollection<SelectableObject<string>>>(objs);
                 cbMLRObjects.ItemsSource = null;
@@ -361,7 +366,10 @@ namespace GarteTix
                 foreach (SelectableObject<string> item in cbsObjects.Items)
                 {
                     if (cnt > 1)
+                    {
                         item.IsChecked = true;
+                        aktiveserie.constituents.ElementAt(cnt - 2).Active = true;
+                    }
                     else
                         item.IsChecked = false;
                     objs.Add(item);
@@ -384,6 +392,8 @@ namespace GarteTix
                     item.IsChecked = false;
                     objs.Add(item);
                 }
+                foreach (var constituent in aktiveserie.constituents)
+                    constituent.Active = false;
                 tbsObjects.Text = "none";
                 cbItems = (ObservableCollection<SelectableObject<string>>)Serializer.DeepClone<ObservableCollection<SelectableObject<string>>>(objs);
                 cbsObjects.ItemsSource = null;
@@ -507,7 +517,10 @@ namespace GarteTix
                 foreach (SelectableObject<string> item in cblObjects.Items)
                 {
                     if (cnt > 1)
+                    {
                         item.IsChecked = true;
+                        aktiveserie.constituents.ElementAt(cnt - 2).Active = true;
+                    }
                     else
                         item.IsChecked = false;
                     objs.Add(item);
@@ -530,6 +543,8 @@ namespace GarteTix
                     item.IsChecked = false;
                     objs.Add(item);
                 }
+                foreach (var constituent in aktiveserie.constituents)
+                    constituent.Active = false;
                 tblObjects.Text = "none";
                 cbItems = (ObservableCollection<SelectableObject<string>>)Serializer.DeepClone<ObservableCollection<SelectableObject<string>>>(objs);
                 cblObjects.ItemsSource = null;
@@ -652,7 +667,10 @@ namespace GarteTix
                 foreach (SelectableObject<string> item in cbANNObjects.Items)
                 {
                     if (cnt > 1)
+                    {
                         item.IsChecked = true;
+                        aktiveserie.constituents.ElementAt(cnt - 2).Active = true;
+                    }
                     else
                         item.IsChecked = false;
                     objs.Add(item);
@@ -675,6 +693,8 @@ namespace GarteTix
                     item.IsChecked = false;
                     objs.Add(item);
                 }
+                foreach (var constituent in aktiveserie.constituents)
+                    constituent.Active = false;
                 tbANNObjects.Text = "none";
                 cbItems = (ObservableCollection<SelectableObject<string>>)Serializer.DeepClone<ObservableCollection<SelectableObject<string>>>(objs);
                 cbANNObjects.ItemsSource = null;

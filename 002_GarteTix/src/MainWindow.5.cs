@@ -109,10 +109,20 @@ namespace GarteTix
                 workSheet.Cell(i + 3, 6).Value = data[i].Diff;
                 workSheet.Cell(i + 3, 7).Value = data[i].t;
             }
-            // The wait box stays open only while SaveAs runs. If SaveAs throws, the box is not
-            // closed, because nothing here catches.
+            // The wait box is closed once SaveAs returns or fails. A failure while saving is
+            // logged and skips opening the file.
             var fmb = new HourGlassMessageBox("Saving file: " + XLSXfilename, "Please wait");
-            wb.SaveAs(XLSXfilename);
+            try
+            {
+                wb.SaveAs(XLSXfilename);
+            }
+            catch (Exception error)
+            {
+                fmb.Close();
+                WriteErrorLog(error.Message + "\n\n" + error.StackTrace);
+                OnWarning("Error saving file: " + XLSXfilename);
+                return;
+            }
             fmb.Close();
             // Opens the saved workbook with the shell's default handler for .xlsx files.
             Process.Start(XLSXfilename);

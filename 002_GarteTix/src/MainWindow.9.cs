@@ -205,7 +205,17 @@ namespace GarteTix
                 // to.
                 XLSXfilename = (dialog.FileName);
                 HourGlassMessageBox saveinfo = new HourGlassMessageBox("Saving file: " + XLSXfilename, "Please wait");
-                wb.SaveAs(XLSXfilename);
+                try
+                {
+                    wb.SaveAs(XLSXfilename);
+                }
+                catch (Exception error)
+                {
+                    saveinfo.Close();
+                    WriteErrorLog(error.Message + "\n\n" + error.StackTrace);
+                    OnWarning("Error saving file: " + XLSXfilename);
+                    return;
+                }
                 saveinfo.Close();
                 Process.Start(XLSXfilename);
             }
@@ -323,7 +333,17 @@ namespace GarteTix
                     }
             }
             HourGlassMessageBox saveinfo = new HourGlassMessageBox("Saving file: " + XLSXfilename, "Please wait");
-            wb.SaveAs(XLSXfilename);
+            try
+            {
+                wb.SaveAs(XLSXfilename);
+            }
+            catch (Exception error)
+            {
+                saveinfo.Close();
+                WriteErrorLog(error.Message + "\n\n" + error.StackTrace);
+                OnWarning("Error saving file: " + XLSXfilename);
+                return;
+            }
             saveinfo.Close();
             Process.Start(XLSXfilename);
      

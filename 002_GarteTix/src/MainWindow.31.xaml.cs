@@ -240,7 +240,17 @@ namespace GarteTix
             // The wait box stays up only while SaveAs runs. Process.Start then opens the file with
             // whatever program handles .xlsx files.
             HourGlassMessageBox hg = new HourGlassMessageBox("Saving file: " + XLSXfilename, "Please wait");
-            wbook.SaveAs(XLSXfilename);
+            try
+            {
+                wbook.SaveAs(XLSXfilename);
+            }
+            catch (Exception error)
+            {
+                hg.Close();
+                WriteErrorLog(error.Message + "\n\n" + error.StackTrace);
+                OnWarning("Error saving file: " + XLSXfilename);
+                return;
+            }
             hg.Close();
             System.Diagnostics.Process.Start(XLSXfilename);
         }

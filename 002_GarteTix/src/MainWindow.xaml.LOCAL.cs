@@ -495,7 +495,7 @@ namespace GarteTix
                         }
 
                         int uf = 0;
-                        for (int j = 0; j < cbItems1.Count; j++)
+                        for (int j = 2; j < cbItems1.Count; j++)
                         {
                             if (cbItems1.ElementAt(j).IsChecked)
                                 uf++;

@@ -682,6 +682,7 @@ namespace GarteTix
                                         worksheet = workbook.Worksheets.ElementAt(ID);
                                 }
 
+                                exc = 0;
                                 List<CVSample> samples = new List<CVSample>();
 
                                 byte[] solution7 = new byte[spc.nw];

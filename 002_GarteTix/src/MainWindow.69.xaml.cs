@@ -345,7 +345,7 @@ namespace GarteTix
                         if (para.nw == 0)
                         {
                             int nw = 0;
-                            for (int imc = 0; imc < cbItems1.Count; imc++)
+                            for (int imc = 2; imc < cbItems1.Count; imc++)
                                 if (cbItems1.ElementAt(imc).IsChecked)
                                     nw++;
 

@@ -28,7 +28,7 @@ namespace GarteTix
             ObservableCollection<PLSModel> selectedModels = new ObservableCollection<PLSModel>();
 
             if (myProjectModels.SelectedItem is PLSModel && myProjectModels.CurrentItem is PLSModel) {
-                foreach (PLSModel data in myProjectModels.SelectedItems)
+                foreach (PLSModel data in myProjectModels.SelectedItems.OfType<PLSModel>())
                 {
                     // Models with neither key nor UID are refused, because the duplicate check and
                     // later removal checks identify models by UID.

@@ -290,8 +290,12 @@ namespace GarteTix
 
         private void OnSVMModelPlotOut(object sender, EventArgs e)
         {
-            // Needs a model selected in mySVMModelList. With no selection, SelectedItem is null
-            // and this line throws.
+            // Needs a model selected in mySVMModelList; a missing selection is reported.
+            if (!(mySVMModelList.SelectedItem is SVMModel))
+            {
+                OnInformation("No SVM model selected.");
+                return;
+            }
             string model_name = (mySVMModelList.SelectedItem as SVMModel).Name;
             // Both plots are written as 800 by 800 pixel PNG files into pathname, named after the
             // model and a timestamp.

@@ -122,11 +122,11 @@ namespace GarteTix {
                 nmd.YMax[i] = svmmodels.ElementAt(i).Max;
 
                 // Models trained on PLS scores get their PLS model rebuilt here. The tag is looked
-                // for in Source, but the PLS model is matched by its whole UID being equal to
-                // Source.
+                // for in Source, and the PLS model is matched by its UID being equal to
+                // Database.
                 if (svmmodels.ElementAt(i).Source.Contains("(PLS scores)")) {
                     for (int k = 0; k < plsmodels.Count; k++) {
-                        if (plsmodels.ElementAt(k).UID == svmmodels.ElementAt(i).Source) {
+                        if (plsmodels.ElementAt(k).UID == svmmodels.ElementAt(i).Database) {
                             aktiveplsmodel = plsmodels.ElementAt(k);
                             nmd.weights[i] = new float[aktiveplsmodel.factors.Count][];
                             nmd.loadings[i] = new float[aktiveplsmodel.factors.Count][];

@@ -84,8 +84,8 @@ namespace GarteTix
                 myPLS2DerivativeKind.SelectedIndex = 1;
                 myPLSSmooth2.Value = 1; 
                 myPLS2Smooth2.Value = 1;
-                // Derivative kind indexes 2 and 3 go to both pre-treatment combos. Flags [4,7] and
-                // [4,8] then keep Smooth2 at 1 for every run instead of 0.
+                // Derivative kind indexes 2 and 3 go to both pre-treatment combos. Flag [4,7] then
+                // keeps Smooth2 at 1 and flag [4,8] at 3 for every run instead of 0.
                 if (mss18.IsChecked==true) { myPLSDerivativeKind.SelectedIndex = 2; myPLS2DerivativeKind.SelectedIndex = 2; flags[4, 7] = true; }
                 else if (mss19.IsChecked == true) { myPLSDerivativeKind.SelectedIndex = 3; myPLS2DerivativeKind.SelectedIndex = 3; myPLSSmooth2.Value = 3; myPLS2Smooth2.Value = 3; flags[4, 8] = true; }
 
@@ -460,7 +460,7 @@ namespace GarteTix
 
                             myPLSSmooth.Value = 5 * hiresfactor * jjiiii;
 
-                            if (flags[4, 7] == false && flags[4, 8] == false) myPLSSmooth2.Value = 0; else myPLSSmooth2.Value = 1;
+                            if (flags[4, 7] == false && flags[4, 8] == false) myPLSSmooth2.Value = 0; else if (flags[4, 8]) myPLSSmooth2.Value = 3; else myPLSSmooth2.Value = 1;
 
                             if (flags[4, 0])
                             {
@@ -471,7 +471,7 @@ namespace GarteTix
                                 else myPLS2Gap.Value = 5 * hiresfactor * jjjiii;
 
                                 myPLS2Smooth.Value = 5 * hiresfactor * jjjiiii;
-                                if (flags[4, 7] == false && flags[4, 8] == false) myPLS2Smooth2.Value = 0; else myPLS2Smooth2.Value = 1;
+                                if (flags[4, 7] == false && flags[4, 8] == false) myPLS2Smooth2.Value = 0; else if (flags[4, 8]) myPLS2Smooth2.Value = 3; else myPLS2Smooth2.Value = 1;
                             }
 
 

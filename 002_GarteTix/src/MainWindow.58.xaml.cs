@@ -720,7 +720,7 @@ namespace GarteTix
                             newPLSModels = new ObservableCollection<PLSModel>();
 
                             script_wait = true;
-                            bw.ReportProgress(-run);
+                            bw.ReportProgress(-1, run);
                             while (script_wait) { System.Threading.Thread.Sleep(200); }
                             script_wait = true;
                             // 30 + mode tells the model build to apply rpls_weights.
@@ -820,7 +820,7 @@ namespace GarteTix
                     }
                     else if (mm < 0)
                     {
-                        myTextBox1La.Content = ((mm * -1).ToString() + "/" + maxruns.ToString());
+                        myTextBox1La.Content = ((args.UserState ?? mm * -1).ToString() + "/" + maxruns.ToString());
 
                         script_wait = false;
                     }

@@ -166,7 +166,7 @@ namespace GarteTix
                     if ((SCFileList.Items[j] as string) == "----- [PCA model scores] -----") i1 = j;
                     else if ((SCFileList.Items[j] as string) == "----- [PLS model scores] -----") i2 = j;
                 }
-                if (SCFileList.SelectedIndex == i1 || SCFileList.SelectedIndex == i2)
+                if (SCFileList.SelectedIndex > -1 && (SCFileList.SelectedIndex == i1 || SCFileList.SelectedIndex == i2))
                 {
                     // Same header skip as for lDBList: the selection goes back to the current item
                     // and the handler runs again.
@@ -258,7 +258,7 @@ namespace GarteTix
                     if ((ANNCFileList.Items[j] as string) == "----- [PCA model scores] -----") i1 = j;
                     else if ((ANNCFileList.Items[j] as string) == "----- [PLS model scores] -----") i2 = j;
                 }
-                if (ANNCFileList.SelectedIndex == i1 || ANNCFileList.SelectedIndex == i2)
+                if (ANNCFileList.SelectedIndex > -1 && (ANNCFileList.SelectedIndex == i1 || ANNCFileList.SelectedIndex == i2))
                 {
                     // Same header skip as the other training lists.
                     ANNCFileList.SelectedItem = ANNCFileList.Items.CurrentItem;

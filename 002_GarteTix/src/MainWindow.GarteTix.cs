@@ -304,6 +304,12 @@ namespace GarteTix {
                     mean++;
                 }
                 als.Add("----- [PLS model scores] -----");
+                mean++;
+                for (int fn = 0; fn < plsmodels.Count; fn++) {
+                    als.Add(plsmodels.ElementAt(fn).Group + " - " + plsmodels.ElementAt(fn).Name);
+                    if (plsmodels.ElementAt(fn) == aktiveplsmodel) { pos = mean; }
+                    mean++;
+                }
             }
             ANNCFileList.ItemsSource = als; ANNCFileList.SelectedIndex = pos;
             // Test file count is cleared when the selection is "none" (index 0) or nothing is

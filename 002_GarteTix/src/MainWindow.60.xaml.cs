@@ -211,6 +211,13 @@ namespace GarteTix
 
             worker.RunWorkerCompleted += (o, args1) =>
             {
+                if (args1.Error != null)
+                {
+                    wait = false;
+                    WaitGrid.Visibility = Visibility.Hidden;
+                    OnWarning("Subset selection failed: " + args1.Error.Message);
+                    return;
+                }
                 ShowPLSSubSet(liste, PLSSamples, newPLSModels.ElementAt(currentRowIndex).Ns, sourceSerie, sourceGroup);
             };
 

@@ -307,7 +307,17 @@ namespace GarteTix
                     taken++;
                 }
             };
-            worker.RunWorkerCompleted += (o, args1) => ShowPLSSubSet(liste, PLSSamples, model.Ns, sourceSerie, sourceGroup);
+            worker.RunWorkerCompleted += (o, args1) =>
+            {
+                if (args1.Error != null)
+                {
+                    wait = false;
+                    WaitGrid.Visibility = Visibility.Hidden;
+                    OnWarning("Subset selection failed: " + args1.Error.Message);
+                    return;
+                }
+                ShowPLSSubSet(liste, PLSSamples, model.Ns, sourceSerie, sourceGroup);
+            };
             worker.RunWorkerAsync();
         }
 

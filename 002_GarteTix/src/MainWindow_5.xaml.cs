@@ -242,6 +242,13 @@ namespace GarteTix
             };
             worker.RunWorkerCompleted += (o, args) =>
             {
+                if (args.Error != null)
+                {
+                    wait = false;
+                    WaitGrid.Visibility = Visibility.Hidden;
+                    OnWarning("Subset selection failed: " + args.Error.Message);
+                    return;
+                }
                 // This part runs on the UI thread, so the grid, plot and fields are updated here
                 // and not in DoWork.
                 myNewPLSModelList.UnselectAll();

@@ -245,7 +245,7 @@ namespace GarteTix
                                     if (iData + 1 + scsh >= source.Nw)
                                     {
                                         sctra[iData] = shiftf * source.samples.ElementAt(iSample).Spect[source.Nw - 1]
-                                                     + (1.0f - shiftf) * source.samples.ElementAt(iSample).Spect[iData - 1 + scsh];
+                                                     + (1.0f - shiftf) * source.samples.ElementAt(iSample).Spect[iData + scsh];
                                     }
                                     else
                                     {
@@ -414,7 +414,7 @@ namespace GarteTix
                                         if (iData + 1 + scsh >= source.Nw)
                                         {
                                             sctra[iData] = shiftf * source.samples.ElementAt(iSample).Spect[source.Nw - 1]
-                                                         + (1.0f - shiftf) * source.samples.ElementAt(iSample).Spect[iData - 1 + scsh];
+                                                         + (1.0f - shiftf) * source.samples.ElementAt(iSample).Spect[iData + scsh];
                                         }
                                         else
                                         {

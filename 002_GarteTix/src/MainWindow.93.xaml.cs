@@ -154,9 +154,11 @@ namespace GarteTix
                     for (int m = 0; m < model.submodels.Count; m++)
                         model.submodels[m].Selected = false;
                     submodel.Selected = true;
+                    int selidx = myNewLOCALModelData.SelectedIndex;
                     myNewLOCALModelData.ItemsSource = null;
                     myNewLOCALSubmodelData.ItemsSource = null;
                     myNewLOCALModelData.ItemsSource = newLOCALModels;
+                    myNewLOCALModelData.SelectedIndex = selidx;
                     OnNewLOCALModelMouseUp(null, null);
                 }
             }

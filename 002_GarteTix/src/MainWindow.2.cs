@@ -412,7 +412,7 @@ namespace GarteTix {
             count = 0;
 
             // Takes all source samples. The Selected flag is not looked at here.
-            foreach (Sample data in source.samples) {
+            foreach (Sample data in source.samples.ToList()) {
                 var LabList = data.Lab.ToList();
                 // Same constituent handling as in OnSamplesCopy, but the name list comes from the
                 // target side of the dialog.

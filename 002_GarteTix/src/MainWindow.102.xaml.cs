@@ -47,7 +47,10 @@ namespace GarteTix
                     // unchecked so that the next event does not land in this branch again, and
                     // only real constituents stay checked.
                     if (cnt > 1)
+                    {
                         item.IsChecked = true;
+                        aktiveserie.constituents.ElementAt(cnt - 2).Active = true;
+                    }
                     else
                         item.IsChecked = false;
                     objs.Add(item);
@@ -76,6 +79,8 @@ namespace GarteTix
                     item.IsChecked = false;
                     objs.Add(item);
                 }
+                foreach (var constituent in aktiveserie.constituents)
+                    constituent.Active = false;
                 tbPLSObjects.Text = "none";
                 cbItems = (ObservableCollection<SelectableObject<string>>)Serializer.DeepClone<ObservableCollection<SelectableObject<string>>>(objs);
                 cbPLSObjects.ItemsSource = null;
@@ -211,7 +216,10 @@ namespace GarteTix
                 foreach (SelectableObject<string> item in cbMLRObjects.Items)
                 {
                     if (cnt > 1)
+                    {
                         item.IsChecked = true;
+                        aktiveserie.constituents.ElementAt(cnt - 2).Active = true;
+                    }
                     else
                         item.IsChecked = false;
                     objs.Add(item);
@@ -234,6 +242,8 @@ namespace GarteTix
                     item.IsChecked = false;
                     objs.Add(item);
                 }
+                foreach (var constituent in aktiveserie.constituents)
+                    constituent.Active = false;
                 tbMLRObjects.Text = "none";
                 cbItems = (ObservableCollection<SelectableObject<string>>)Serializer.DeepClone<ObservableCollection<SelectableObject<string>>>(objs);
                 cbMLRObjects.ItemsSource = null;
@@ -356,7 +366,10 @@ namespace GarteTix
                 foreach (SelectableObject<string> item in cbsObjects.Items)
                 {
                     if (cnt > 1)
+                    {
                         item.IsChecked = true;
+                        aktiveserie.constituents.ElementAt(cnt - 2).Active = true;
+                    }
                     else
                         item.IsChecked = false;
                     objs.Add(item);
@@ -379,6 +392,8 @@ namespace GarteTix
                     item.IsChecked = false;
                     objs.Add(item);
                 }
+                foreach (var constituent in aktiveserie.constituents)
+                    constituent.Active = false;
                 tbsObjects.Text = "none";
                 cbItems = (ObservableCollection<SelectableObject<string>>)Serializer.DeepClone<ObservableCollection<SelectableObject<string>>>(objs);
                 cbsObjects.ItemsSource = null;
@@ -502,7 +517,10 @@ namespace GarteTix
                 foreach (SelectableObject<string> item in cblObjects.Items)
                 {
                     if (cnt > 1)
+                    {
                         item.IsChecked = true;
+                        aktiveserie.constituents.ElementAt(cnt - 2).Active = true;
+                    }
                     else
                         item.IsChecked = false;
                     objs.Add(item);
@@ -525,6 +543,8 @@ namespace GarteTix
                     item.IsChecked = false;
                     objs.Add(item);
                 }
+                foreach (var constituent in aktiveserie.constituents)
+                    constituent.Active = false;
                 tblObjects.Text = "none";
                 cbItems = (ObservableCollection<SelectableObject<string>>)Serializer.DeepClone<ObservableCollection<SelectableObject<string>>>(objs);
                 cblObjects.ItemsSource = null;
@@ -647,7 +667,10 @@ namespace GarteTix
                 foreach (SelectableObject<string> item in cbANNObjects.Items)
                 {
                     if (cnt > 1)
+                    {
                         item.IsChecked = true;
+                        aktiveserie.constituents.ElementAt(cnt - 2).Active = true;
+                    }
                     else
                         item.IsChecked = false;
                     objs.Add(item);
@@ -670,6 +693,8 @@ namespace GarteTix
                     item.IsChecked = false;
                     objs.Add(item);
                 }
+                foreach (var constituent in aktiveserie.constituents)
+                    constituent.Active = false;
                 tbANNObjects.Text = "none";
                 cbItems = (ObservableCollection<SelectableObject<string>>)Serializer.DeepClone<ObservableCollection<SelectableObject<string>>>(objs);
                 cbANNObjects.ItemsSource = null;

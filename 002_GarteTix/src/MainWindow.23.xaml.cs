@@ -28,7 +28,7 @@ namespace GarteTix
             ObservableCollection<PLSModel> selectedModels = new ObservableCollection<PLSModel>();
 
             if (myProjectModels.SelectedItem is PLSModel && myProjectModels.CurrentItem is PLSModel) {
-                foreach (PLSModel data in myProjectModels.SelectedItems)
+                foreach (PLSModel data in myProjectModels.SelectedItems.OfType<PLSModel>())
                 {
                     // Models with neither key nor UID are refused, because the duplicate check and
                     // later removal checks identify models by UID.
@@ -464,6 +464,7 @@ namespace GarteTix
                                     // close has to be made the selected one first.
                                     tab0.IsSelected = true;
                                     OnTabThisClose(null, null);
+                                    break;
                                 }
                             }
                         }
@@ -502,6 +503,7 @@ namespace GarteTix
                                         TabItem tab0 = (TabItem)TabControl_PLSs.Items.GetItemAt(ii - 1);
                                         tab0.IsSelected = true;
                                         OnTabThisClose(null, null);
+                                        break;
                                     }
                                 }
                             }
@@ -548,9 +550,9 @@ namespace GarteTix
         private void OnPLSModelEdit()
         {
             ObservableCollection<OxyPlot.Model> selectedModels = new ObservableCollection<OxyPlot.Model>();
-            // This branch acts only when the selected row is an OxyPlot.Model; it focuses the cell
+            // This branch acts only when the selected row is a PLSModel; it focuses the cell
             // in the second column.
-            if (myProjectModels.SelectedItem is OxyPlot.Model)
+            if (myProjectModels.SelectedItem is PLSModel)
             {
                 FrameworkElement eltContent = myProjectModels.Columns[1].GetCellContent(myProjectModels.SelectedItem);
                 DataGridCell cell = eltContent?.Parent as DataGridCell;

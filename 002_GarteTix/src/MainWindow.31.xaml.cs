@@ -50,7 +50,7 @@ namespace GarteTix
                     for (int j = 0; j < mySVMSampleList.SelectedItems.Count; j++)
                     {
                         int id = (mySVMSampleList.SelectedItems[j] as PCASample).Position - 1;
-                        (mySVMSampleList.SelectedItems[0] as PCASample).Select = true;
+                        (mySVMSampleList.SelectedItems[j] as PCASample).Select = true;
                     }
 
                     var model = mySVMxyPlot.Model;
@@ -111,7 +111,7 @@ namespace GarteTix
                     for (int j = 0; j < mySVMSampleList.SelectedItems.Count; j++)
                     {
                         int id = (mySVMSampleList.SelectedItems[j] as PCASample).Position - 1;
-                        (mySVMSampleList.SelectedItems[0] as PCASample).Select = false;
+                        (mySVMSampleList.SelectedItems[j] as PCASample).Select = false;
                     }
 
                     var model = mySVMxyPlot.Model;
@@ -240,7 +240,17 @@ namespace GarteTix
             // The wait box stays up only while SaveAs runs. Process.Start then opens the file with
             // whatever program handles .xlsx files.
             HourGlassMessageBox hg = new HourGlassMessageBox("Saving file: " + XLSXfilename, "Please wait");
-            wbook.SaveAs(XLSXfilename);
+            try
+            {
+                wbook.SaveAs(XLSXfilename);
+            }
+            catch (Exception error)
+            {
+                hg.Close();
+                WriteErrorLog(error.Message + "\n\n" + error.StackTrace);
+                OnWarning("Error saving file: " + XLSXfilename);
+                return;
+            }
             hg.Close();
             System.Diagnostics.Process.Start(XLSXfilename);
         }
@@ -280,8 +290,12 @@ namespace GarteTix
 
         private void OnSVMModelPlotOut(object sender, EventArgs e)
         {
-            // Needs a model selected in mySVMModelList. With no selection, SelectedItem is null
-            // and this line throws.
+            // Needs a model selected in mySVMModelList; a missing selection is reported.
+            if (!(mySVMModelList.SelectedItem is SVMModel))
+            {
+                OnInformation("No SVM model selected.");
+                return;
+            }
             string model_name = (mySVMModelList.SelectedItem as SVMModel).Name;
             // Both plots are written as 800 by 800 pixel PNG files into pathname, named after the
             // model and a timestamp.
@@ -434,6 +448,7 @@ namespace GarteTix
                                         // selected one.
                                         tab0.IsSelected = true;
                                         OnTabThisClose(null, null);
+                                        break;
                                     }
                                 }
                             }
@@ -478,7 +493,7 @@ namespace GarteTix
         private void OnSVMModelEdit()
         {
             ObservableCollection<SVMModel> myNewModels = new ObservableCollection<SVMModel>();
-            if (myProjectSVMs.SelectedItem is OxyPlot.Model)
+            if (myProjectSVMs.SelectedItem is SVMModel)
             {
                 // Focuses the cell in column 1 of the selected row. If the row is not realised,
                 // GetCellContent may give null, and then nothing happens.

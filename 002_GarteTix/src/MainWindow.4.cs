@@ -310,6 +310,7 @@ namespace GarteTix
                                     TabItem tab0 = (TabItem)TabControl_MLRs.Items.GetItemAt(ii - 1);
                                     tab0.IsSelected = true;
                                     OnTabThisClose(null, null);
+                                    break;
                                 }
                             }
                         }
@@ -341,6 +342,7 @@ namespace GarteTix
                                         TabItem tab0 = (TabItem)TabControl_MLRs.Items.GetItemAt(ii - 1);
                                         tab0.IsSelected = true;
                                         OnTabThisClose(null, null);
+                                        break;
                                     }
                                 }
                             }
@@ -522,11 +524,12 @@ namespace GarteTix
             OnInformation("Saving model data to clipboard finished.");
         }
         /// <summary>
-        /// Copies the intercept B0 and one row per term for the selected model. This expects a
-        /// model to be selected; with none selected, mm is null.
+        /// Copies the intercept B0 and one row per term for the selected model. With no model
+        /// selected, nothing is copied.
         /// </summary>
         private void OnMLRModelBOut(object sender, EventArgs e)
         {
+            if (!(myMLRModelList.SelectedItem is MLRModel)) { OnInformation("No MLR model selected."); return; }
             Clipboard.Clear();
             MLRModel mm = myMLRModelList.SelectedItem as MLRModel;
             // The B0 row has only two columns. Term rows are numbered from 1 in the same order as
@@ -544,6 +547,7 @@ namespace GarteTix
         /// </summary>
         private void OnMLRModelBOutExcel(object sender, EventArgs e)
         {
+            if (!(myMLRModelList.SelectedItem is MLRModel)) { OnInformation("No MLR model selected."); return; }
             DateTime zt = DateTime.Now;
             XLSXfilename = pathname + "\\MLR_Model__" + String.Format("{0:yyyyMMdd-HHmmss}", zt) + ".xlsx";
             FileInfo xf = new FileInfo(XLSXfilename);
@@ -568,7 +572,17 @@ namespace GarteTix
                 ws.Cell(i + 3, 5).Value = mm.terms[i].F;
             }
             HourGlassMessageBox ht = new HourGlassMessageBox("Saving file: " + XLSXfilename, "Please wait");
-            workbook.SaveAs(XLSXfilename);
+            try
+            {
+                workbook.SaveAs(XLSXfilename);
+            }
+            catch (Exception error)
+            {
+                ht.Close();
+                WriteErrorLog(error.Message + "\n\n" + error.StackTrace);
+                OnWarning("Error saving file: " + XLSXfilename);
+                return;
+            }
             ht.Close();
             // The file is opened with whatever program the shell associates with .xlsx.
             System.Diagnostics.Process.Start(XLSXfilename);

@@ -109,10 +109,20 @@ namespace GarteTix
                 workSheet.Cell(i + 3, 6).Value = data[i].Diff;
                 workSheet.Cell(i + 3, 7).Value = data[i].t;
             }
-            // The wait box stays open only while SaveAs runs. If SaveAs throws, the box is not
-            // closed, because nothing here catches.
+            // The wait box is closed once SaveAs returns or fails. A failure while saving is
+            // logged and skips opening the file.
             var fmb = new HourGlassMessageBox("Saving file: " + XLSXfilename, "Please wait");
-            wb.SaveAs(XLSXfilename);
+            try
+            {
+                wb.SaveAs(XLSXfilename);
+            }
+            catch (Exception error)
+            {
+                fmb.Close();
+                WriteErrorLog(error.Message + "\n\n" + error.StackTrace);
+                OnWarning("Error saving file: " + XLSXfilename);
+                return;
+            }
             fmb.Close();
             // Opens the saved workbook with the shell's default handler for .xlsx files.
             Process.Start(XLSXfilename);
@@ -154,7 +164,12 @@ namespace GarteTix
         /// <param name="e"></param>
         private void OnANNModelPlotOut(Object sender, EventArgs e)
         {
-            // Throws if no model is selected in myANNModelList, because the as-cast gives null.
+            // Nothing is exported if no model is selected in myANNModelList.
+            if (!(myANNModelList.SelectedItem is ANNModel))
+            {
+                OnInformation("No ANN model selected.");
+                return;
+            }
             String name = (myANNModelList.SelectedItem as ANNModel).Name;
             OxyPlot.Wpf.PngExporter pngExporter = new OxyPlot.Wpf.PngExporter { Width = 800, Height = 800  };
             // Each export takes its own timestamp, and both the xy and xe files go to pathname at
@@ -314,6 +329,7 @@ namespace GarteTix
                                         TabItem tab0 = (TabItem)TabControl_ANNs.Items.GetItemAt(i - 1); // select TabItem
                                         tab0.IsSelected = true; // move focus to its containing TabControl (which will select it)
                                         OnTabThisClose(null, null);
+                                        break;
                                     }
                                 }
                             }

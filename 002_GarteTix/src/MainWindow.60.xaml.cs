@@ -147,7 +147,7 @@ namespace GarteTix
                     for (int i = 0; i < PLSSamples.Count; i++)
                     {
                         // Ties on the highest count go to the lowest index.
-                        if (count[i] == count.Max() && PLSSamples.ElementAt(i).Select)
+                        if (!found && count[i] == count.Max() && PLSSamples.ElementAt(i).Select)
                         {
                             // remove index i and his servants
                             maxi = i;
@@ -211,6 +211,13 @@ namespace GarteTix
 
             worker.RunWorkerCompleted += (o, args1) =>
             {
+                if (args1.Error != null)
+                {
+                    wait = false;
+                    WaitGrid.Visibility = Visibility.Hidden;
+                    OnWarning("Subset selection failed: " + args1.Error.Message);
+                    return;
+                }
                 ShowPLSSubSet(liste, PLSSamples, newPLSModels.ElementAt(currentRowIndex).Ns, sourceSerie, sourceGroup);
             };
 

@@ -154,9 +154,11 @@ namespace GarteTix
                     for (int m = 0; m < model.submodels.Count; m++)
                         model.submodels[m].Selected = false;
                     submodel.Selected = true;
+                    int selidx = myNewLOCALModelData.SelectedIndex;
                     myNewLOCALModelData.ItemsSource = null;
                     myNewLOCALSubmodelData.ItemsSource = null;
                     myNewLOCALModelData.ItemsSource = newLOCALModels;
+                    myNewLOCALModelData.SelectedIndex = selidx;
                     OnNewLOCALModelMouseUp(null, null);
                 }
             }
@@ -192,9 +194,11 @@ namespace GarteTix
                         myNewSVMSubmodelData.SelectedIndex = newsubmodelno - 1;
                     }
                 }
+                int selidx = myNewSVMModelData.SelectedIndex;
                 myNewSVMModelData.ItemsSource = null;
                 myNewSVMSubmodelData.ItemsSource = null;
                 myNewSVMModelData.ItemsSource = newSVMModels;
+                myNewSVMModelData.SelectedIndex = selidx;
                 // Needs a selected SVM model after the rebind, because the submodel list is filled
                 // from it.
                 myNewSVMSubmodelData.ItemsSource = (myNewSVMModelData.SelectedItem as SVMModel).submodels;

@@ -66,7 +66,7 @@ namespace GarteTix
 			}
 			else if (url_location.Length > 0 && !url_location.StartsWith("http://") && !url_location.StartsWith("https://") && !url_location.StartsWith("ftp://") && !url_location.StartsWith("sftp://") && !url_location.StartsWith("file://"))
 			{
-				if (File.Exists(url_location)) link = "file://" + url_location;
+				if (Directory.Exists(url_location)) link = "file://" + url_location;
 				else
 				{
 					OnError("URL location: '" + url_location + "' does not exist.");
@@ -143,7 +143,7 @@ namespace GarteTix
 					{
 						// The empty branch is deliberate: only a missing directory, or an
 						// exception thrown while checking, is reported.
-						if (Directory.Exists(uri.AbsolutePath)) { }
+						if (Directory.Exists(uri.LocalPath)) { }
 						else
 						{
 							OnError("URL location " + link + " is missing or not accessible. \n\nCheck URL settings in options.");
@@ -160,9 +160,9 @@ namespace GarteTix
 
 					try
 					{
-						// No slash is needed before "common" because AbsolutePath already ends
+						// No slash is needed before "common" because LocalPath already ends
 						// with the slash added to the link.
-						if (Directory.Exists(uri.AbsolutePath + "common")) { }
+						if (Directory.Exists(uri.LocalPath + "common")) { }
 						else
 						{
 							OnError("Folder 'common' under the URL location " + link + " is missing or not accessible. \n\nCheck URL settings in options.");

@@ -495,7 +495,7 @@ namespace GarteTix
                         }
 
                         int uf = 0;
-                        for (int j = 0; j < cbItems1.Count; j++)
+                        for (int j = 2; j < cbItems1.Count; j++)
                         {
                             if (cbItems1.ElementAt(j).IsChecked)
                                 uf++;
@@ -682,6 +682,7 @@ namespace GarteTix
                                         worksheet = workbook.Worksheets.ElementAt(ID);
                                 }
 
+                                exc = 0;
                                 List<CVSample> samples = new List<CVSample>();
 
                                 byte[] solution7 = new byte[spc.nw];
@@ -694,7 +695,7 @@ namespace GarteTix
                                     if (Math.Abs(spc.l_lab[xx, k] - missingValue) > 1e-06 && spc.l_delete[xx] == 0)
                                     {
                                         if (spc.l_lab[xx, k] > maxval) maxval = spc.l_lab[xx, k];
-                                        else if (spc.l_lab[xx, k] < minval) minval = spc.l_lab[xx, k];
+                                        if (spc.l_lab[xx, k] < minval) minval = spc.l_lab[xx, k];
                                         wnw = eqa_nw;
                                         wnw2 = eqa_nw2;
 

@@ -94,21 +94,31 @@ namespace GarteTix
             // The wait box is closed once SaveAs returns or fails. A failure while saving is
             // logged and skips opening the file.
             var window = new HourGlassMessageBox("Saving file: " + XLSXfilename, "Please wait");
-            try
-            {
-                wb.SaveAs(XLSXfilename);
-            }
-            catch (Exception error)
-            {
-                window.Close();
-                WriteErrorLog(error.Message + "\n\n" + error.StackTrace);
-                OnWarning("Error saving file: " + XLSXfilename);
-                return;
-            }
+            if (!SaveWorkbook(wb, XLSXfilename, window)) return;
             window.Close();
 
             // Opens the file with whatever program the shell associates with .xlsx.
             System.Diagnostics.Process.Start(XLSXfilename);
+        }
+
+        /// <summary>
+        /// Saves an export workbook. A failure while saving closes the wait box, is logged and
+        /// reported, and gives false, so that the caller does not open the file.
+        /// </summary>
+        private bool SaveWorkbook(XLWorkbook workbook, string filename, HourGlassMessageBox wait)
+        {
+            try
+            {
+                workbook.SaveAs(filename);
+                return true;
+            }
+            catch (Exception error)
+            {
+                wait.Close();
+                WriteErrorLog(error.Message + "\n\n" + error.StackTrace);
+                OnWarning("Error saving file: " + filename);
+                return false;
+            }
         }
 
         /// <summary>
@@ -565,17 +575,7 @@ namespace GarteTix
             }
 
             var window = new HourGlassMessageBox("Saving file: " + XLSXfilename, "Please wait");
-            try
-            {
-                wb.SaveAs(XLSXfilename);
-            }
-            catch (Exception error)
-            {
-                window.Close();
-                WriteErrorLog(error.Message + "\n\n" + error.StackTrace);
-                OnWarning("Error saving file: " + XLSXfilename);
-                return;
-            }
+            if (!SaveWorkbook(wb, XLSXfilename, window)) return;
             window.Close();
 
             System.Diagnostics.Process.Start(XLSXfilename);

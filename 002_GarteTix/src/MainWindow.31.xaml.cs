@@ -240,17 +240,7 @@ namespace GarteTix
             // The wait box stays up only while SaveAs runs. Process.Start then opens the file with
             // whatever program handles .xlsx files.
             HourGlassMessageBox hg = new HourGlassMessageBox("Saving file: " + XLSXfilename, "Please wait");
-            try
-            {
-                wbook.SaveAs(XLSXfilename);
-            }
-            catch (Exception error)
-            {
-                hg.Close();
-                WriteErrorLog(error.Message + "\n\n" + error.StackTrace);
-                OnWarning("Error saving file: " + XLSXfilename);
-                return;
-            }
+            if (!SaveWorkbook(wbook, XLSXfilename, hg)) return;
             hg.Close();
             System.Diagnostics.Process.Start(XLSXfilename);
         }

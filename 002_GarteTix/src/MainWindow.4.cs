@@ -572,17 +572,7 @@ namespace GarteTix
                 ws.Cell(i + 3, 5).Value = mm.terms[i].F;
             }
             HourGlassMessageBox ht = new HourGlassMessageBox("Saving file: " + XLSXfilename, "Please wait");
-            try
-            {
-                workbook.SaveAs(XLSXfilename);
-            }
-            catch (Exception error)
-            {
-                ht.Close();
-                WriteErrorLog(error.Message + "\n\n" + error.StackTrace);
-                OnWarning("Error saving file: " + XLSXfilename);
-                return;
-            }
+            if (!SaveWorkbook(workbook, XLSXfilename, ht)) return;
             ht.Close();
             // The file is opened with whatever program the shell associates with .xlsx.
             System.Diagnostics.Process.Start(XLSXfilename);

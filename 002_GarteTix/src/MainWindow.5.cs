@@ -112,17 +112,7 @@ namespace GarteTix
             // The wait box is closed once SaveAs returns or fails. A failure while saving is
             // logged and skips opening the file.
             var fmb = new HourGlassMessageBox("Saving file: " + XLSXfilename, "Please wait");
-            try
-            {
-                wb.SaveAs(XLSXfilename);
-            }
-            catch (Exception error)
-            {
-                fmb.Close();
-                WriteErrorLog(error.Message + "\n\n" + error.StackTrace);
-                OnWarning("Error saving file: " + XLSXfilename);
-                return;
-            }
+            if (!SaveWorkbook(wb, XLSXfilename, fmb)) return;
             fmb.Close();
             // Opens the saved workbook with the shell's default handler for .xlsx files.
             Process.Start(XLSXfilename);

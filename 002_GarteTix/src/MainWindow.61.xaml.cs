@@ -117,17 +117,7 @@ namespace GarteTix
             // The wait box stays open only while the file is written; afterwards the file opens in
             // the program associated with .xlsx.
             HourGlassMessageBox Wait = new HourGlassMessageBox("Saving file: " + XLSXfilename, "Please wait");
-            try
-            {
-                workbook1.SaveAs(XLSXfilename);
-            }
-            catch (Exception error)
-            {
-                Wait.Close();
-                WriteErrorLog(error.Message + "\n\n" + error.StackTrace);
-                OnWarning("Error saving file: " + XLSXfilename);
-                return;
-            }
+            if (!SaveWorkbook(workbook1, XLSXfilename, Wait)) return;
             Wait.Close();
             System.Diagnostics.Process.Start(XLSXfilename);
         }
@@ -285,17 +275,7 @@ namespace GarteTix
                     }
                 }
                 HourGlassMessageBox Wait = new HourGlassMessageBox("Saving file: " + XLSXfilename, "Please wait");
-                try
-                {
-                    workbook1.SaveAs(XLSXfilename);
-                }
-                catch (Exception error)
-                {
-                    Wait.Close();
-                    WriteErrorLog(error.Message + "\n\n" + error.StackTrace);
-                    OnWarning("Error saving file: " + XLSXfilename);
-                    return;
-                }
+                if (!SaveWorkbook(workbook1, XLSXfilename, Wait)) return;
                 Wait.Close();
                 System.Diagnostics.Process.Start(XLSXfilename);
 

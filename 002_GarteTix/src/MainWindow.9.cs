@@ -205,17 +205,7 @@ namespace GarteTix
                 // to.
                 XLSXfilename = (dialog.FileName);
                 HourGlassMessageBox saveinfo = new HourGlassMessageBox("Saving file: " + XLSXfilename, "Please wait");
-                try
-                {
-                    wb.SaveAs(XLSXfilename);
-                }
-                catch (Exception error)
-                {
-                    saveinfo.Close();
-                    WriteErrorLog(error.Message + "\n\n" + error.StackTrace);
-                    OnWarning("Error saving file: " + XLSXfilename);
-                    return;
-                }
+                if (!SaveWorkbook(wb, XLSXfilename, saveinfo)) return;
                 saveinfo.Close();
                 Process.Start(XLSXfilename);
             }
@@ -333,17 +323,7 @@ namespace GarteTix
                     }
             }
             HourGlassMessageBox saveinfo = new HourGlassMessageBox("Saving file: " + XLSXfilename, "Please wait");
-            try
-            {
-                wb.SaveAs(XLSXfilename);
-            }
-            catch (Exception error)
-            {
-                saveinfo.Close();
-                WriteErrorLog(error.Message + "\n\n" + error.StackTrace);
-                OnWarning("Error saving file: " + XLSXfilename);
-                return;
-            }
+            if (!SaveWorkbook(wb, XLSXfilename, saveinfo)) return;
             saveinfo.Close();
             Process.Start(XLSXfilename);
      

@@ -505,10 +505,9 @@ namespace Alligator
 								if (debug) Console.Out.WriteLine("3");
 								temps += "outlier " + (outs + 1) + ": " + string.Format("{0:mm:ss.ff}", DateTime.Now) + "\n";
 								bool weiter = false;
-								// The first pass uses NoSamples, or fewer if fewer candidates
-								// exist. Later passes use what is left after removals, so ns shrinks.
-								if (outs == 0) { ns = Math.Min(NoSamples[k1], train_samples.Count); }
-								else { ns = Math.Min(NoSamples[k1], train_samples.Count); }
+								// Each pass uses NoSamples, or fewer if fewer candidates exist.
+								// Later passes use what is left after removals, so ns shrinks.
+								ns = Math.Min(NoSamples[k1], train_samples.Count);
 								List<int> dele = new List<int>();
 								double[][] x1 = new double[1][];
 								x1[0] = new double[ccount];

@@ -663,11 +663,10 @@ namespace GarteTix
                         {
                             timer += "outlier " + (passe + 1) + ":                   " + string.Format("{0:mm:ss.fff}", DateTime.Now) + "\n";
                             bool haveoutlier = false;
-                            // The first pass uses NoSamples[k], or fewer if fewer references exist.
+                            // Each pass uses NoSamples[k], or fewer if fewer references exist.
                             // Later passes work on the list after outliers were removed, so the
                             // count can only shrink.
-                            if (passe == 0) dp2 = Math.Min(NoSamples[k], myel.Count);
-                            else dp2 = Math.Min(NoSamples[k], myel.Count);
+                            dp2 = Math.Min(NoSamples[k], myel.Count);
 
 
 

@@ -86,8 +86,7 @@ namespace GarteTix
                 OnInformation("No PLS models in project.");
                 return;
             }
-            if ((myProjectModels.CurrentItem == null &&
-               myProjectModels.SelectedItem == null) || myProjectModels.SelectedItems.Count == 0)
+            if (myProjectModels.SelectedItems.Count == 0)
             {
                 OnInformation("No PLS model marked in project view.");
                 return;

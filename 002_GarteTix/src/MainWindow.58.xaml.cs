@@ -303,7 +303,8 @@ namespace GarteTix
 
                                     script_wait = true;
                                     // -1 with k+1 as user state reports window progress as
-                                    // "k+1/segments". This is a separate handshake from the model build that follows.
+                                    // "k+1/segments". This is a separate handshake from the model
+                                    // build that follows.
                                     bw.ReportProgress(-1, k + 1);
                                     while (script_wait) { System.Threading.Thread.Sleep(100); }
                                     script_wait = true;

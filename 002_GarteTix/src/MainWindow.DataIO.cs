@@ -60,7 +60,6 @@ namespace GarteTix
                                         try
                                         {
                                             Serializer.Load<object>(stream, out obj, SerializerCompression.None);
-                                            stream.Close();
 
 
                                             ObservableCollection<Alligator.PLSModel> objold = obj as ObservableCollection<Alligator.PLSModel>;
@@ -196,7 +195,6 @@ namespace GarteTix
                                         try
                                         {
                                             Serializer.Load<object>(stream, out obj, SerializerCompression.None);
-                                            stream.Close();
 
 
                                             ObservableCollection<Alligator.MLRModel> objold = obj as ObservableCollection<Alligator.MLRModel>;
@@ -311,7 +309,6 @@ namespace GarteTix
                                         try
                                         {
                                             Serializer.Load<object>(stream, out obj, SerializerCompression.None);
-                                            stream.Close();
 
 
                                             ObservableCollection<Alligator.LOCALModel> objold = obj as ObservableCollection<Alligator.LOCALModel>;
@@ -381,7 +378,9 @@ namespace GarteTix
                                             WriteErrorLog(logtext3);
                                             try
                                             {
+                                                XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
                                                 stream.Seek(0, SeekOrigin.Begin);
+                                                obj = (object)xmlSerializer.Deserialize(stream);
                                             }
                                             catch (Exception e23)
                                             {
@@ -408,7 +407,6 @@ namespace GarteTix
                                         try
                                         {
                                             Serializer.Load<object>(stream, out obj, SerializerCompression.None);
-                                            stream.Close();
 
 
                                             ObservableCollection<Alligator.SVMModel> objold = obj as ObservableCollection<Alligator.SVMModel>;
@@ -478,7 +476,9 @@ namespace GarteTix
                                             WriteErrorLog(logtext3);
                                             try
                                             {
+                                                XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
                                                 stream.Seek(0, SeekOrigin.Begin);
+                                                obj = (object)xmlSerializer.Deserialize(stream);
                                             }
                                             catch (Exception e23)
                                             {
@@ -505,7 +505,6 @@ namespace GarteTix
                                         try
                                         {
                                             Serializer.Load<object>(stream, out obj, SerializerCompression.None);
-                                            stream.Close();
 
 
                                             ObservableCollection<Alligator.PCAModel> objold = obj as ObservableCollection<Alligator.PCAModel>;
@@ -602,7 +601,6 @@ namespace GarteTix
                                         try
                                         {
                                             Serializer.Load<object>(stream, out obj, SerializerCompression.None);
-                                            stream.Close();
 
 
                                             ObservableCollection<Alligator.DAModel> objold = obj as ObservableCollection<Alligator.DAModel>;
@@ -690,8 +688,6 @@ namespace GarteTix
                                         try
                                         {
                                             Serializer.Load<object>(stream, out obj, SerializerCompression.None);
-                                            stream.Dispose();
-                                            stream.Close();
 
 
                                             Alligator.ModelSet objold = obj as Alligator.ModelSet;
@@ -1242,7 +1238,7 @@ namespace GarteTix
                             string logtext5 = e3.Message + "\n\n" + e3.StackTrace.ToString();
                             WriteErrorLog(logtext5);
                             if (zip1 != null) zip1.Dispose();
-                            if (e3.Message.ToLower().Contains("not a valid binary") || e3.InnerException.Message.ToLower().Contains("not a valid binary") || e3.Message.ToLower().Contains("bad signature") || e3.InnerException.Message.ToLower().Contains("bad signature") || e3.InnerException.ToString().ToLower().Contains("bad signature"))
+                            if (e3.Message.ToLower().Contains("not a valid binary") || (e3.InnerException != null && e3.InnerException.Message.ToLower().Contains("not a valid binary")) || e3.Message.ToLower().Contains("bad signature") || (e3.InnerException != null && (e3.InnerException.Message.ToLower().Contains("bad signature") || e3.InnerException.ToString().ToLower().Contains("bad signature"))))
                             {
                                 stream.Dispose();
                                 stream.Close();

@@ -525,7 +525,7 @@ namespace GarteTix
                             {
                                 for (int j = 0; j < modelsets.ElementAt(i).models.Count; j++)
                                 {
-                                    if (modelsets.ElementAt(i).models.ElementAt(j).UID == (Valmodels.SelectedItem as ModelSet).models.ElementAt(0).UID)
+                                    if ((Valmodels.SelectedItem as ModelSet).models.Count > 0 && modelsets.ElementAt(i).models.ElementAt(j).UID == (Valmodels.SelectedItem as ModelSet).models.ElementAt(0).UID)
                                     {
                                         sds = i;
                                         sdm = c;
@@ -535,7 +535,7 @@ namespace GarteTix
                                 {
                                     // PCA models of a set are matched by the first PCA model of
                                     // the selection.
-                                    if (modelsets.ElementAt(i).pcamodels.ElementAt(j).UID == (Valmodels.SelectedItem as ModelSet).pcamodels.ElementAt(0).UID)
+                                    if ((Valmodels.SelectedItem as ModelSet).pcamodels.Count > 0 && modelsets.ElementAt(i).pcamodels.ElementAt(j).UID == (Valmodels.SelectedItem as ModelSet).pcamodels.ElementAt(0).UID)
                                     {
                                         sds = i;
                                         sdm = c;
@@ -558,6 +558,8 @@ namespace GarteTix
                                 // 2D plot is painted here.
                                 Point3D[] cl = new Point3D[(Valseries.SelectedItem as Serie).samples.Count];
                                 Point3D[] cl2 = new Point3D[(Valmodels.SelectedItem as ModelSet).models.ElementAt(sdm).samples.Count];
+                                int p3x = Math.Max(1, Math.Min((int)myPre3Dx.Value, (Valmodels.SelectedItem as ModelSet).models.ElementAt(sdm).factors.Count));
+                                int p3y = Math.Max(1, Math.Min((int)myPre3Dy.Value, (Valmodels.SelectedItem as ModelSet).models.ElementAt(sdm).factors.Count));
                                 for (int j = 0; j < (Valmodels.SelectedItem as ModelSet).models.ElementAt(sdm).Ns; j++)
                                 {
                                     Point3D point;
@@ -583,11 +585,11 @@ namespace GarteTix
                                     dp.X = (float)((Valmodels.SelectedItem as ModelSet).models.ElementAt(sdm).factors.ElementAt((int)myPrePLS2Dbelown.Value - 1).Scores.ElementAt(j) / Math.Sqrt((Valmodels.SelectedItem as ModelSet).models.ElementAt(sdm).factors.ElementAt((int)myPrePLS2Dbelown.Value - 1).PLSSS));
                                     dp.Y = (float)((Valmodels.SelectedItem as ModelSet).models.ElementAt(sdm).factors.ElementAt((int)myPrePLS2Dleftn.Value - 1).Scores.ElementAt(j) / Math.Sqrt((Valmodels.SelectedItem as ModelSet).models.ElementAt(sdm).factors.ElementAt((int)myPrePLS2Dleftn.Value - 1).PLSSS));
                                     D2Kind = 3;
-                                    // The 3D selectors are read here without being clamped in this
-                                    // block; they are clamped in the 3D prediction block further
-                                    // down.
-                                    point.X = (float)((Valmodels.SelectedItem as ModelSet).models.ElementAt(sdm).factors.ElementAt((int)myPre3Dx.Value - 1).Scores.ElementAt(j) / Math.Sqrt((Valmodels.SelectedItem as ModelSet).models.ElementAt(sdm).factors.ElementAt((int)myPre3Dx.Value - 1).PLSSS));
-                                    point.Y = (float)((Valmodels.SelectedItem as ModelSet).models.ElementAt(sdm).factors.ElementAt((int)myPre3Dy.Value - 1).Scores.ElementAt(j) / Math.Sqrt((Valmodels.SelectedItem as ModelSet).models.ElementAt(sdm).factors.ElementAt((int)myPre3Dy.Value - 1).PLSSS));
+                                    // The 3D selector values are bounded to this model's factors
+                                    // here; the selectors themselves are clamped in the 3D
+                                    // prediction block further down.
+                                    point.X = (float)((Valmodels.SelectedItem as ModelSet).models.ElementAt(sdm).factors.ElementAt(p3x - 1).Scores.ElementAt(j) / Math.Sqrt((Valmodels.SelectedItem as ModelSet).models.ElementAt(sdm).factors.ElementAt(p3x - 1).PLSSS));
+                                    point.Y = (float)((Valmodels.SelectedItem as ModelSet).models.ElementAt(sdm).factors.ElementAt(p3y - 1).Scores.ElementAt(j) / Math.Sqrt((Valmodels.SelectedItem as ModelSet).models.ElementAt(sdm).factors.ElementAt(p3y - 1).PLSSS));
                                     dp.Select = true;
                                     dpcc.Add(dp);
                                     cl2[j] = point;
@@ -611,8 +613,8 @@ namespace GarteTix
                                     dp.X = (float)(nmdl.l_scores[j][sdm][(int)myPrePLS2Dbelown.Value - 1] / Math.Sqrt((Valmodels.SelectedItem as ModelSet).models.ElementAt(sdm).factors.ElementAt((int)myPrePLS2Dbelown.Value - 1).PLSSS));
                                     dp.Y = (float)(nmdl.l_scores[j][sdm][(int)myPrePLS2Dleftn.Value - 1] / Math.Sqrt((Valmodels.SelectedItem as ModelSet).models.ElementAt(sdm).factors.ElementAt((int)myPrePLS2Dleftn.Value - 1).PLSSS));
                                     D2Kind = 3;
-                                    point.X = (float)(nmdl.l_scores[j][sdm][(int)myPre3Dx.Value - 1] / Math.Sqrt((Valmodels.SelectedItem as ModelSet).models.ElementAt(sdm).factors.ElementAt((int)myPre3Dx.Value - 1).PLSSS));
-                                    point.Y = (float)(nmdl.l_scores[j][sdm][(int)myPre3Dy.Value - 1] / Math.Sqrt((Valmodels.SelectedItem as ModelSet).models.ElementAt(sdm).factors.ElementAt((int)myPre3Dy.Value - 1).PLSSS));
+                                    point.X = (float)(nmdl.l_scores[j][sdm][p3x - 1] / Math.Sqrt((Valmodels.SelectedItem as ModelSet).models.ElementAt(sdm).factors.ElementAt(p3x - 1).PLSSS));
+                                    point.Y = (float)(nmdl.l_scores[j][sdm][p3y - 1] / Math.Sqrt((Valmodels.SelectedItem as ModelSet).models.ElementAt(sdm).factors.ElementAt(p3y - 1).PLSSS));
                                     dp.Select = true;
                                     dpcc.Add(dp);
                                     cl[j] = point;

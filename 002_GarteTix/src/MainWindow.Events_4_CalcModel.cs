@@ -376,6 +376,8 @@ namespace GarteTix
                 for (int i = 0; i < this.plsmodels.Count; i++) l_models.Add(this.plsmodels.ElementAt(i).Name);
                 for (int i = 0; i < this.localmodels.Count; i++) l_models.Add(this.localmodels.ElementAt(i).Name);
                 for (int i = 0; i < this.mlrmodels.Count; i++) l_models.Add(this.mlrmodels.ElementAt(i).Name);
+                for (int i = 0; i < this.svmmodels.Count; i++) l_models.Add(this.svmmodels.ElementAt(i).Name);
+                for (int i = 0; i < this.annmodels.Count; i++) l_models.Add(this.annmodels.ElementAt(i).Name);
                 for (int i = 0; i < this.calcmodels.Count; i++) l_models.Add(this.calcmodels.ElementAt(i).Name);
                 foreach (CalcModel data in this.myProjectCalcs.SelectedItems)
                 {
@@ -503,7 +505,7 @@ namespace GarteTix
                     bool flag_used = false;
                     for (int ii = 0; ii < this.modelsets.Count; ii++)
                     {
-                        for (int ij = 0; ij < this.modelsets.ElementAt(ii).calcmodels.Count; ij++)
+                        for (int ij = 0; this.modelsets.ElementAt(ii).calcmodels != null && ij < this.modelsets.ElementAt(ii).calcmodels.Count; ij++)
                         {
                             // Use in a model set is decided by the formula (Description), not by
                             // reference. Any model in a set with an identical formula blocks

@@ -521,6 +521,7 @@ namespace GarteTix
                             myNewPLSModelInputGrid.Visibility = Visibility.Visible;
                             myModelingLeft.Visibility = Visibility.Visible;
                             newPLSModels = new ObservableCollection<PLSModel>();
+                            return;
 
                         }
 

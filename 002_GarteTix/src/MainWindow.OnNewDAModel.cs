@@ -340,6 +340,7 @@ namespace GarteTix
             // whose UID is the last word of the description; those settings are copied and locked.
             if (aktiveserie.Description.StartsWith("PCA scores from "))
             {
+                aktivepcamodel = null;
                 for (int i = 0; i < pcamodels.Count; i++)
                 {
                     if (pcamodels.ElementAt(i).UID == aktiveserie.Description.Substring(aktiveserie.Description.LastIndexOf(" ") + 1))
@@ -348,8 +349,8 @@ namespace GarteTix
                     }
                 }
 
-                // aktivepcamodel keeps any earlier value when no UID matches, so this error fires
-                // only if it was never set.
+                // aktivepcamodel is cleared before the search, so this error fires whenever no UID
+                // matches.
                 if (aktivepcamodel == null) { OnError("PCA model for " + aktiveserie?.ToString() + " missing."); return; }
 
                 myDAScatterCorrection.SelectedIndex = aktivepcamodel.Scatter;

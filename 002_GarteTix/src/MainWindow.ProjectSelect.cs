@@ -330,8 +330,8 @@ namespace GarteTix
 
                         serie.Mn = reader[5].ToString();
                         // Nw, Dc, Sw and Ew are parsed with the current culture. A non-numeric or
-                        // empty cell throws inside DoWork, and RunWorkerCompleted then still calls
-                        // OnProjectRead with the series read so far.
+                        // empty cell throws inside DoWork, and RunWorkerCompleted then reports the
+                        // error instead of calling OnProjectRead with the series read so far.
                         serie.Nw = short.Parse(reader[7].ToString());
                         serie.Sw = float.Parse(reader[8].ToString());
                         serie.Ew = float.Parse(reader[9].ToString());
@@ -362,16 +362,20 @@ namespace GarteTix
                     // The Maximum follows the live series count, which the worker keeps growing
                     // while this runs.
                     this.gifpb2.Maximum = project.series.Count;
-                    // Runs on the UI thread for each progress report. It overwrites the clipboard
-                    // with the start-time text each time.
-                    Clipboard.SetDataObject(oout);
                 };
 
                 bkgrnWorker.RunWorkerCompleted += (object o, RunWorkerCompletedEventArgs args) => {
                     //display the result
                     WaitGrid.Visibility = Visibility.Hidden;
                     // Runs even when DoWork threw. The exception is only available in args.Error,
-                    // and this handler does not check it.
+                    // so it is logged and shown here instead of reading a partial project.
+                    if (args.Error != null)
+                    {
+                        string errTxt = args.Error.Message + "\n\n" + args.Error.StackTrace;
+                        WriteErrorLog(errTxt);
+                        MessageBox.Show(args.Error.Message);
+                        return;
+                    }
                     OnProjectRead();
                 };
 

@@ -495,11 +495,10 @@ namespace GarteTix
                                                     cul = System.Globalization.CultureInfo.CurrentCulture;
                                                     double _h = 0;
                                                     // Commas are replaced with dots, so "1,5" is parsed
-                                                    // as 1.5 under the invariant culture but may differ
-                                                    // under the current culture. If parsing fails, _h
-                                                    // stays at its initial value: here 0, in the
-                                                    // positional branch miss.
-                                                    if (!double.TryParse(lsl.ElementAt(j).Items[k].Replace(",", "."), System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowDecimalPoint, cul, out _h))
+                                                    // as 1.5 under the invariant culture. If parsing
+                                                    // fails, _h is 0 here; in the positional branch it
+                                                    // is set to miss.
+                                                    if (!double.TryParse(lsl.ElementAt(j).Items[k].Replace(",", "."), System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowDecimalPoint, System.Globalization.CultureInfo.InvariantCulture, out _h))
                                                     {
                                                     }
                                                     aktiveserie.samples.ElementAt(i).Lab[q] = (float)_h;
@@ -517,7 +516,7 @@ namespace GarteTix
                                                 System.Globalization.CultureInfo cul = System.Globalization.CultureInfo.InvariantCulture;
                                                 cul = System.Globalization.CultureInfo.CurrentCulture;
                                                 double _h = 0;
-                                                if (!double.TryParse(lsl.ElementAt(j).Items[k].Replace(",", "."), out _h))
+                                                if (!double.TryParse(lsl.ElementAt(j).Items[k].Replace(",", "."), System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowDecimalPoint, System.Globalization.CultureInfo.InvariantCulture, out _h))
                                                 {
                                                 }
                                                 aktiveserie.samples.ElementAt(i).Lab[l] = (float)_h;
@@ -560,6 +559,7 @@ namespace GarteTix
                                                     double _h = miss;
                                                     if (!double.TryParse(lsl.ElementAt(j).Items[k].Replace(",", "."), out _h))
                                                     {
+                                                        _h = miss;
                                                     }
                                                     aktiveserie.samples.ElementAt(i).Lab[l] = (float)_h;
                                                     count++;

@@ -217,7 +217,7 @@ namespace GarteTix
                 // Only the affirmative button continues. Cancelling returns before anything in the
                 // folder is touched.
                 var res = await this.ShowMessageAsync("Warning", outt, MessageDialogStyle.AffirmativeAndNegative, mySettings);
-                if (res == MessageDialogResult.Negative)
+                if (res != MessageDialogResult.Affirmative)
                   return;
 
                 string[] files = Directory.GetFiles(FileName);
@@ -494,21 +494,21 @@ namespace GarteTix
           samp.Datetime = DateTime.Now;
           for (int j = 0; j < ncol; j++)
           {
-            // Lab values start as miss, but only cells beyond the end of a short row keep it.
-            // Single.TryParse writes 0 on failure, so an unparsable cell becomes 0.
+            // Lab values start as miss, and cells beyond the end of a short row keep it.
+            // Single.TryParse writes 0 on failure, so miss is set again for an unparsable cell.
             samp.Lab[j] = (float)miss;
             if (a.ColHeadersLbL.IsChecked.Value)
             {
               if (lsl.ElementAt<LabListe>(i + 1).Items.Length > (int)a.LabFirst.Value + j + start - 1)
               {
-                Single.TryParse(lsl.ElementAt<LabListe>(i + 1).Items[(int)a.LabFirst.Value + j + start - 1].Replace(",", "."), out samp.Lab[j]);
+                if (!Single.TryParse(lsl.ElementAt<LabListe>(i + 1).Items[(int)a.LabFirst.Value + j + start - 1].Replace(",", "."), out samp.Lab[j])) samp.Lab[j] = (float)miss;
               }
             }
             else
             {
               if (lsl.ElementAt<LabListe>(i).Items.Length > (int)a.LabFirst.Value + j + start - 1)
               {
-                Single.TryParse(lsl.ElementAt<LabListe>(i).Items[(int)a.LabFirst.Value + j + start - 1].Replace(",", "."), out samp.Lab[j]);
+                if (!Single.TryParse(lsl.ElementAt<LabListe>(i).Items[(int)a.LabFirst.Value + j + start - 1].Replace(",", "."), out samp.Lab[j])) samp.Lab[j] = (float)miss;
               }
             }
           }

@@ -818,7 +818,7 @@ namespace GarteTix
                                         for (int h1 = 0; h1 < samples.Count; h1++)
                                         {
                                             double summe = 0;
-                                            for (int f1 = 0; f1 < eqa_nw; f1++)
+                                            for (int f1 = 0; f1 < eqa_nw2; f1++)
                                             {
                                                 summe += (samples.ElementAt(h1).Inn2[f1] - input2[f1]) * (samples.ElementAt(h1).Inn2[f1] - input2[f1]);
                                             }
@@ -833,8 +833,8 @@ namespace GarteTix
                                         // The neighbourhood H rule scales each squared difference
                                         // by a per-variable spread. Variables whose spread is 0
                                         // are skipped, to avoid dividing by zero.
-                                        var stdv = new double[eqa_nw];
-                                        for (int counter = 0; counter < eqa_nw; counter++)
+                                        var stdv = new double[eqa_nw2];
+                                        for (int counter = 0; counter < eqa_nw2; counter++)
                                         {
                                             List<double> values = new List<double>();
                                             for (int counter2 = 0; counter2 < samples.Count; counter2++)
@@ -844,7 +844,7 @@ namespace GarteTix
 
                                             for (int counter2 = 0; counter2 < samples.Count; counter2++)
                                             {
-                                                stdv[counter] = (samples.ElementAt(counter2).Inn2[counter] - values.Average()) * (samples.ElementAt(counter2).Inn2[counter] - values.Average());
+                                                stdv[counter] += (samples.ElementAt(counter2).Inn2[counter] - values.Average()) * (samples.ElementAt(counter2).Inn2[counter] - values.Average());
                                             }
                                             stdv[counter] /= samples.Count;
                                         }
@@ -852,7 +852,7 @@ namespace GarteTix
                                         for (int h1 = 0; h1 < samples.Count; h1++)
                                         {
                                             double summe = 0;
-                                            for (int h2 = 0; h2 < eqa_nw; h2++)
+                                            for (int h2 = 0; h2 < eqa_nw2; h2++)
                                             {
                                                 if (stdv[h2] > 0)
                                                     summe += (samples.ElementAt(h1).Inn2[h2] - input2[h2]) * (samples.ElementAt(h1).Inn2[h2] - input2[h2]) / stdv[h2];
@@ -1624,6 +1624,7 @@ namespace GarteTix
 
                             var vali1 = new Validation();
                             newPCASamples = new ObservableCollection<PCASample>();
+                            min = 1000000; max = -1000000; mean = 0; diff = 0; quadr = 0;
                             // The stored model's validation uses only the first sample-count
                             // variation (index 0), averaged over the staf..stof window.
                             for (var i = 0; i < all; i++)
@@ -1697,7 +1698,7 @@ namespace GarteTix
                                 dbm.Rmsep = (float)Math.Sqrt(quadr / count);
                                 dbm.Bias = (float)diff;
                                 if (count > 1)
-                                    dbm.Sep = (float)(Math.Sqrt(quadr / (count - 1)) - diff * diff);
+                                    dbm.Sep = (float)Math.Sqrt(quadr / (count - 1) - diff * diff);
                                 // RPD is SD divided by the root of the fit's mean squared
                                 // residual. RER is the range divided by the same value.
                                 dbm.Rpd = (float)Math.Round(sec / Math.Sqrt(spec_h2), 3);
@@ -1839,6 +1840,7 @@ namespace GarteTix
                                             count = 0;
                                             double spread = 0;
                                             float pre2 = 0f, diff2 = 0f, qu2 = 0f;
+                                            var testIdx = new int[val.GetLength(0)];
                                             for (var i3 = 0; i3 < all; i3++)
                                             {
                                                 if (Math.Abs(results2[i3, j + run, i, 0]) > 1e-05)
@@ -1856,6 +1858,7 @@ namespace GarteTix
                                                         h += (results2[i3, j + run, i, ga] - val[count]) * (results2[i3, j + run, i, ga] - val[count]);
                                                     h /= terms;
                                                     tval[count] = results2[i3, j + run, i, 0];
+                                                    testIdx[count] = i3;
                                                     spread += h;
                                                     pre2 += (float)val[count];
                                                     diff2 += (float)(val[count] - tval[count]);
@@ -1910,20 +1913,19 @@ namespace GarteTix
                                             // around their window average, divided by n - 1.
                                             dbs.Sd = (float)(spread / (count - 1));
 
-                                            // The position in val and tval is used as the
-                                            // test-sample index. The two only line up when no test
-                                            // sample was left out.
+                                            // testIdx maps each position in val and tval back
+                                            // to its test-sample index.
                                             for (int k2 = 0; k2 < val.GetLength(0); k2++)
                                             {
                                                 var sam2 = new PCASample();
                                                 sam2.Position = k2 + 1;
-                                                sam2.Name = tspc.l_samplename[k2];
+                                                sam2.Name = tspc.l_samplename[testIdx[k2]];
                                                 sam2.Pre = val[k2];
                                                 sam2.Lab = tval[k2];
                                                 sam2.Diff = sam2.Pre - sam2.Lab;
                                                 sam2.t = sam2.Diff / dbs.Sep;
-                                                sam2.Hvalue = gHs[k2, j + run, i, dbs.Startfactor - 1];
-                                                sam2.nHvalue = nHs[k2, j + run, i, dbs.Startfactor - 1];
+                                                sam2.Hvalue = gHs[testIdx[k2], j + run, i, dbs.Startfactor - 1];
+                                                sam2.nHvalue = nHs[testIdx[k2], j + run, i, dbs.Startfactor - 1];
                                                 dbs.samples.Add(sam2);
                                             }
 
@@ -2016,10 +2018,10 @@ namespace GarteTix
                                     {
                                         float sum = 0;
                                         count = 0;
-                                        // This loop starts at staf rather than staf - 1, so the
-                                        // detailed prediction averages over factors staf through
+                                        // This loop starts at staf - 1, as the summary does, so the
+                                        // detailed prediction averages over slots staf - 1 through
                                         // stof - 1.
-                                        for (int l = staf; l < stof; l++)
+                                        for (int l = staf - 1; l < stof; l++)
                                         {
                                             sum += results2[i, j + run, k, l];
                                             count++;

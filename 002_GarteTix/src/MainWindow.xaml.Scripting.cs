@@ -380,9 +380,9 @@ namespace GarteTix
                     list.Add(" no trim");
                     list.Add(" set manually");
                     if(source.xUnit=="cm-1")
-                        list.Add(" wavenumbers => wavelengths");
+                        list.Add(" wavenumbers => wavelengths (nm)");
                     if (source.xUnit == "nm")
-                        list.Add(" wavelengths => wavenumbers");
+                        list.Add(" wavelengths (nm) => wavenumbers");
                     for (int i = 0; i < series.Count; i++) // Loading from the list of available ranges/x-units/data-points
                     {
                         // Only other series with the same x unit and a different start, end or

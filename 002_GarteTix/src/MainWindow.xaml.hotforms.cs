@@ -312,8 +312,10 @@ namespace GarteTix
 						this.wait = true;
 						backgroundWorker2.ReportProgress(2);
 						while (this.wait) Thread.Sleep(300);
+						this.wait = true;
 						backgroundWorker2.ReportProgress(21);
 						while (this.wait) Thread.Sleep(300);
+						this.wait = true;
 						backgroundWorker2.ReportProgress(22);
 						while (this.wait) Thread.Sleep(300);
 						this.firstx = 1f;

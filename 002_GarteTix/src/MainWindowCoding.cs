@@ -104,23 +104,23 @@ namespace GarteTix
                         // With a stop factor, predictions are averaged over factors factor through
                         // stopfactor inclusive. For example, factor 2 and stopfactor 4 give j = 3.
                         // lH and lnH are combined as root mean squares. This branch writes at
-                        // sample index i1, not slot n.
+                        // slot n, like the others.
                         if (stopfactor > 0)
                         {
-                            val.Pre[i1] = 0;
-                            val.lH[i1] = 0;
-                            val.lnH[i1] = 0;
+                            val.Pre[n] = 0;
+                            val.lH[n] = 0;
+                            val.lnH[n] = 0;
                             int j = 0;
                             for (int fi = factor; fi < stopfactor + 1; fi++)
                             {
-                                val.Pre[i1] += nmdl3.l_erg[i1][i][fi];
-                                val.lH[i1] += nmdl3.l_H[i1][i][fi] * nmdl3.l_H[i1][i][fi];
-                                val.lnH[i1] += nmdl3.l_nH[i1][i][fi] * nmdl3.l_nH[i1][i][fi];
+                                val.Pre[n] += nmdl3.l_erg[i1][i][fi];
+                                val.lH[n] += nmdl3.l_H[i1][i][fi] * nmdl3.l_H[i1][i][fi];
+                                val.lnH[n] += nmdl3.l_nH[i1][i][fi] * nmdl3.l_nH[i1][i][fi];
                                 j++;
                             }
-                            if (j > 0) val.Pre[i1] = val.Pre[i1] / j;
-                            if (j > 0) val.lH[i1] = (float)Math.Sqrt(val.lH[i1] / j);
-                            if (j > 0) val.lnH[i1] = (float)Math.Sqrt(val.lnH[i1] / j);
+                            if (j > 0) val.Pre[n] = val.Pre[n] / j;
+                            if (j > 0) val.lH[n] = (float)Math.Sqrt(val.lH[n] / j);
+                            if (j > 0) val.lnH[n] = (float)Math.Sqrt(val.lnH[n] / j);
                         }
                         else
                         {
@@ -136,7 +136,7 @@ namespace GarteTix
                     }
                     a[n] = val.Pre[n];
                     b[n] = val.Lab[n];
-                    k[n] = val.lnH[n];
+                    k[n] = val.lH[n];
                     // A reference value within 0.0001 of miss marks a missing lab value. Such a
                     // sample is kept out of every sum but is still copied into a, b and k.
                     if (Math.Abs(val.Lab[n] - miss) > 0.0001)
@@ -165,6 +165,7 @@ namespace GarteTix
             // Averaging only runs when repeats exist and the flag is set. Each first occurrence
             // takes the mean of its repeats' predictions, and later duplicates have their
             // reference set to 0 in b.
+            int filled = n;
             if (flag_average & Mulval)
             {
                 int nr = 0; // rep-measurements
@@ -230,7 +231,7 @@ namespace GarteTix
             x = new double[n];
             y = new double[n];
             int nn = 0;
-            for (int i1 = 0; i1 < val.Lab.Length; i1++)
+            for (int i1 = 0; i1 < filled; i1++)
             {
                 if (Math.Abs(b[i1] - miss) > 0.0001)
                     if (group != null)
@@ -245,6 +246,7 @@ namespace GarteTix
                             // so sumBias feeds the bias-corrected SEP.
                             sumBias += (val.Lab[i1] - val.Pre[i1] + bias) * (val.Lab[i1] - val.Pre[i1] + bias);
                             sumxy += (val.Lab[i1] - Mean) * (val.Pre[i1] - MeanPred);
+                            sumnH += val.lnH[i1];
                             if (min2 > val.Lab[i1]) min2 = val.Lab[i1];
                             if (max2 < val.Lab[i1]) max2 = val.Lab[i1];
                             nn++;
@@ -258,6 +260,7 @@ namespace GarteTix
                         sumdx2 += (a[i1] - MeanPred) * (a[i1] - MeanPred);
                         sumBias += (b[i1] - a[i1] + bias) * (b[i1] - a[i1] + bias);
                         sumxy += (b[i1] - Mean) * (a[i1] - MeanPred);
+                        sumnH += val.lnH[i1];
                         if (min2 > b[i1]) min2 = b[i1];
                         if (max2 < b[i1]) max2 = b[i1];
                         nn++;

@@ -97,10 +97,10 @@ namespace GarteTix {
             DateTime foo = DateTime.Now;
             string print = "Time: " + string.Format("{0:yyyyMMdd-HH:mm:ss}", foo);
             lines.Insert(0, print);
-            // This assumes a sample set is selected; with no selection the cast gives null and
-            // reading Name throws. The model name comes from the first model list whose selection
+            // With no sample set selected the cast gives null and the sample set name is left
+            // empty. The model name comes from the first model list whose selection
             // has the expected type; if none matches, the title ends after "with model set ".
-            print = "Validation of sample set " + (Valseries.SelectedItem as Serie).Name + " with model set ";
+            print = "Validation of sample set " + (Valseries.SelectedItem as Serie)?.Name + " with model set ";
             if (Valmodels.SelectedItem is ModelSet) print += (Valmodels.SelectedItem as ModelSet).Name;
             else if (ValPLSmodels.SelectedItem is PLSModel) print += (ValPLSmodels.SelectedItem as PLSModel).Name;
             else if (ValLOCALmodels.SelectedItem is LOCALModel) print += (ValLOCALmodels.SelectedItem as LOCALModel).Group;

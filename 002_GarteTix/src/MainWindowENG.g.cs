@@ -745,7 +745,7 @@ namespace GarteTix {
 
                     nmdl.ppreoffset = 0;
                     nmdl.ppostoffset = 0;
-                    if (aktivepcamodel != null && aktiveplsmodel != null)
+                    if (aktivepcamodel == null && aktiveplsmodel == null)
                         msvect = pretreat(spect, ns, spc.nw, sscatter, sderivkind, sderiv, sgap, ssmooth, ssmooth2, 0, null, emsc_vector, npts);
 
 
@@ -869,7 +869,7 @@ namespace GarteTix {
 
                     nmdl.ppreoffset = 0;
                     nmdl.ppostoffset = 0;
-                    if (aktivepcamodel != null && aktiveplsmodel != null)
+                    if (aktivepcamodel == null && aktiveplsmodel == null)
                         mpect = pretreat(cpect, ns, spc.nw, annscatter, annderivkind, annderiv, anngap, annsmooth, annsmooth2, 0, null, emsc_vector, npts);
                     else
                         mpect = cpect;

@@ -44,10 +44,10 @@ namespace GarteTix
 
             ClearScreen();
 
-            // The prediction object is kept across calls and only created on first use. Zeroing is
-            // only ever switched on here, never off.
+            // The prediction object is kept across calls and only created on first use. Zeroing
+            // follows the check box on every call.
             if (nmdl == null) nmdl = new PredictionNew();
-            if (myZeroing.IsChecked.GetValueOrDefault()) nmdl.zeroing = true;
+            nmdl.zeroing = myZeroing.IsChecked.GetValueOrDefault();
 
             
             // aktuelle serie wandeln in spc:
@@ -369,6 +369,7 @@ namespace GarteTix
             // PCA score serie preprocessing:
             if (aktiveserie.Description.StartsWith("PCA scores from "))
             {
+                aktivepcamodel = null;
                 for (int j = 0; j < pcamodels.Count; j++)
                 {
                     if (pcamodels.ElementAt(j).UID == aktiveserie.Description.Substring(aktiveserie.Description.LastIndexOf(" ") + 1))
@@ -376,8 +377,8 @@ namespace GarteTix
                         aktivepcamodel = pcamodels.ElementAt(j);
                     }
                 }
-                // aktivepcamodel is not reset before the search, so a model kept from an earlier
-                // call can pass this check even when no UID matches.
+                // aktivepcamodel is reset before the search, so it is null here when no UID
+                // matches.
                 if (aktivepcamodel == null)
                 {
                     OnError("PCA model for " + aktiveserie?.ToString() + " missing.");

@@ -525,7 +525,7 @@ namespace GarteTix
             
             if (myProjectModels.SelectedItem is PLSModel)
             {
-                foreach (PLSModel x in myProjectModels.SelectedItems) modellist.Add(x);
+                foreach (PLSModel x in myProjectModels.SelectedItems.OfType<PLSModel>()) modellist.Add(x);
             }
 
             OnValidationOpen(null, null);

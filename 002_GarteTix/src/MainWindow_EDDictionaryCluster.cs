@@ -358,6 +358,7 @@ namespace GarteTix
             }
             // Index 0 is a label, so only positive stored values are restored. If the constituents
             // changed since the last choice, the stored index may point at a different variable.
+            if (i_ColorPlotOption >= w.myList.Children.Count) i_ColorPlotOption = 0;
             if(i_ColorPlotOption>0)
             (w.myList.Children[i_ColorPlotOption] as System.Windows.Controls.RadioButton).IsChecked=true;
             w.nochar.Value = i_NoCharGroup;

@@ -53,11 +53,10 @@ namespace GarteTix
                             tspect[1, i] = tspect[1, i] + (float)newPLSModels.ElementAt(selModel).factors.ElementAt(selFactor).bs.ElementAt(lv).B[i];
                     for (int i = 0; i < lastx; i++)
                         tspect[1, i] = tspect[1, i] / newPLSModels.ElementAt(selModel).Cvg;
-                    // Row 2 takes the squared deviation of each group vector from the mean.
-                    // Because of "=", only the last group's deviation is kept.
+                    // Row 2 sums the squared deviation of each group vector from the mean.
                     for (int lv = 0; lv < newPLSModels.ElementAt(selModel).Cvg; lv++)
                         for (int i = 0; i < lastx; i++)
-                            tspect[2, i] = (-1 * tspect[1, i] + (float)newPLSModels.ElementAt(selModel).factors.ElementAt(selFactor).bs.ElementAt(lv).B[i]) * (-1 * tspect[1, i] + (float)newPLSModels.ElementAt(selModel).factors.ElementAt(selFactor).bs.ElementAt(lv).B[i]);
+                            tspect[2, i] = tspect[2, i] + (-1 * tspect[1, i] + (float)newPLSModels.ElementAt(selModel).factors.ElementAt(selFactor).bs.ElementAt(lv).B[i]) * (-1 * tspect[1, i] + (float)newPLSModels.ElementAt(selModel).factors.ElementAt(selFactor).bs.ElementAt(lv).B[i]);
                     // For more than two groups the deviation is taken as it is; for one or two
                     // groups it is also divided by the group count.
                     for (int i = 0; i < lastx; i++)
@@ -344,7 +343,7 @@ namespace GarteTix
                 }
                 else
                     selFactor = myNewPCAModelData.Items.IndexOf(myNewPCAModelData.CurrentItem);
-                PCAFactor myNewPCAModelListSel = (PCAFactor)myNewPCAModelData.SelectedItem;
+                PCAFactor myNewPCAModelListSel = (PCAFactor)(myNewPCAModelData.SelectedItem ?? myNewPCAModelData.Items[selFactor]);
                 // The list is created a second time. Only the second instance is used.
                 newPCASamples = new ObservableCollection<PCASample>();
                 newPCASamples = new ObservableCollection<PCASample>();
@@ -721,7 +720,7 @@ namespace GarteTix
                             tspect[1, i] = tspect[1, i] / aktiveplsmodel.Cvg;
                         for (int lv = 0; lv < aktiveplsmodel.Cvg; lv++)
                             for (int i = 0; i < lastx; i++)
-                                tspect[2, i] = (-1 * tspect[1, i] + (float)aktiveplsmodel.factors.ElementAt(currentFactor - 1).bs.ElementAt(lv).B[i]) * (-1 * tspect[1, i] + (float)aktiveplsmodel.factors.ElementAt(currentFactor - 1).bs.ElementAt(lv).B[i]);
+                                tspect[2, i] = tspect[2, i] + (-1 * tspect[1, i] + (float)aktiveplsmodel.factors.ElementAt(currentFactor - 1).bs.ElementAt(lv).B[i]) * (-1 * tspect[1, i] + (float)aktiveplsmodel.factors.ElementAt(currentFactor - 1).bs.ElementAt(lv).B[i]);
                     }
                     for (int i = 0; i < lastx; i++)
                         if (aktiveplsmodel.Cvg > 2)
@@ -865,9 +864,9 @@ namespace GarteTix
             }
             else if (myValidationOutput.Visibility == Visibility.Visible)
             {
-                // Only the first selected validation is shown. SelectedItems[0] throws if nothing
-                // is selected, before the null check runs.
-                Validation v = myValFactorList.SelectedItems[0] as Validation;
+                // Only the first selected validation is shown. With nothing selected the method
+                // returns early.
+                Validation v = myValFactorList.SelectedItems.Count > 0 ? myValFactorList.SelectedItems[0] as Validation : null;
                 if (v == null)
                     return;
                 ObservableCollection<ValSample> samples = new ObservableCollection<ValSample>();

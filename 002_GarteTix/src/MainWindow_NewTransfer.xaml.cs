@@ -287,7 +287,7 @@ namespace GarteTix
                             String m = ex.Message;
                             newtmodel.Bias[i] = 0.0;
                             newtmodel.Slope[i] = 1.0;
-                            newtmodel.Sq[i] = 1.0;
+                            newtmodel.Sq[i] = 0.0;
                             newtmodel.R2[i] = 0.0;
                         }
                         addLbL.Visibility = Visibility.Visible;
@@ -386,6 +386,7 @@ namespace GarteTix
             catch (Exception ex)
             {
                 string m = ex.Message;
+                OnWarning(m);
             }
         }
 

@@ -770,7 +770,7 @@ namespace GarteTix
 								myPLSswe2lu.Value = selectedPCA.Range[4];
 
 								// change/expand data in order to enable proper expansion of selected model with changed set of wavelength ranges
-								spc.l_spect = new float[aktiveserie.Ns + selectedPCA.Ns, selectedModels[d].Eqa_nw];
+								spc.l_spect = new float[aktiveserie.Ns + selectedPCA.Ns, selectedPCA.Eqa_nw];
 								spc.l_lab = new float[aktiveserie.Ns + selectedPCA.Ns, 1];
 								spc.nw = selectedPCA.Eqa_nw;
 								spc.ns = aktiveserie.Ns + selectedPCA.Ns;

@@ -598,14 +598,17 @@ namespace GarteTix
                     if (tempval[c].TModel != null && (c == 0 || tempval[c].TModel != tempval[c - 1].TModel))
                     {
                         // Before a new block starts, the previous block's position label is
-                        // written back. Each block fills five rows, and the empty row added
-                        // afterwards makes the Name row of the previous block the fourth from the
-                        // end.
+                        // written back. Each block fills five rows, so the Name row of the
+                        // previous block is the fifth from the end; a new row is then added for
+                        // the next block.
                         if (nstart != c)
+                        {
                             if (nstart == nstop)
-                                table.Rows[table.Rows.Count - 4].Cells[0].AddParagraph((nstart + 1).ToString() ?? "");
+                                table.Rows[table.Rows.Count - 5].Cells[0].AddParagraph((nstart + 1).ToString() ?? "");
                             else
-                                table.Rows[table.Rows.Count - 4].Cells[0].AddParagraph((nstart + 1).ToString() + "-" + (nstop + 1).ToString());
+                                table.Rows[table.Rows.Count - 5].Cells[0].AddParagraph((nstart + 1).ToString() + "-" + (nstop + 1).ToString());
+                            row = table.AddRow();
+                        }
 
                         nstart = c;
                         nstop = c;
@@ -633,9 +636,9 @@ namespace GarteTix
                 // next one starts. This relies on no row having been added since its Transfer row.
                 row.BottomPadding = 2;
                 if (nstart == nstop)
-                    table.Rows[table.Rows.Count - 4].Cells[0].AddParagraph((nstart + 1).ToString() ?? "");
+                    table.Rows[table.Rows.Count - 5].Cells[0].AddParagraph((nstart + 1).ToString() ?? "");
                 else
-                    table.Rows[table.Rows.Count - 4].Cells[0].AddParagraph((nstart + 1).ToString() + "-" + (nstop + 1).ToString());
+                    table.Rows[table.Rows.Count - 5].Cells[0].AddParagraph((nstart + 1).ToString() + "-" + (nstop + 1).ToString());
 
                 row = table.AddRow();
                 row.Borders.Top.Width = 0.5;
@@ -721,8 +724,7 @@ namespace GarteTix
             row.TopPadding = 2;
 
             // Every validation is listed here, including those with no model. The model-type
-            // checks below then dereference Model, so a validation without a model throws at this
-            // point.
+            // checks below leave the outlier cells empty for a validation without a model.
             for (int i = 0; i < tempval.Count; i++)
             {
                 row.Cells[0].AddParagraph((i + 1).ToString() ?? "");
@@ -759,15 +761,15 @@ namespace GarteTix
 
                 // The average gH is shown for PLS and LOCAL; the average nH and T2 are shown only
                 // for PLS. For other types the cells are left empty.
-                if (tempval.ElementAt(i).Model.Type == "PLS" || tempval.ElementAt(i).Model.Type == "LOCAL")
+                if (tempval.ElementAt(i).Model != null && (tempval.ElementAt(i).Model.Type == "PLS" || tempval.ElementAt(i).Model.Type == "LOCAL"))
                     row.Cells[10].AddParagraph((Math.Round(tempval.ElementAt(i).H, defaults[0].DecimalsOutlier)).ToString("N" + defaults[0].DecimalsOutlier.ToString()) ?? "");
                 row.Cells[10].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
-                if (tempval.ElementAt(i).Model.Type == "PLS")
+                if (tempval.ElementAt(i).Model != null && tempval.ElementAt(i).Model.Type == "PLS")
                     row.Cells[11].AddParagraph((Math.Round(tempval.ElementAt(i).nH, defaults[0].DecimalsOutlier)).ToString("N" + defaults[0].DecimalsOutlier.ToString()) ?? "");
                 row.Cells[11].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
-                if (tempval.ElementAt(i).Model.Type == "PLS")
+                if (tempval.ElementAt(i).Model != null && tempval.ElementAt(i).Model.Type == "PLS")
                     row.Cells[12].AddParagraph((Math.Round(tempval.ElementAt(i).T2, defaults[0].DecimalsOutlier)).ToString("N" + defaults[0].DecimalsOutlier.ToString()) ?? "");
                 row.Cells[12].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
 
@@ -951,31 +953,31 @@ namespace GarteTix
                             // gH and nH are shown for PLS and LOCAL; T2, L and X residual only for
                             // PLS. Each also needs its bit set in DisplayOutlier. An empty
                             // paragraph keeps the cell in place otherwise.
-                            if (((tempval.ElementAt(n).Model.Type == "PLS") || (tempval.ElementAt(n).Model.Type == "LOCAL")) && ((defaults[0].DisplayOutlier % 2) >= 1))
+                            if (tempval.ElementAt(n).Model != null && ((tempval.ElementAt(n).Model.Type == "PLS") || (tempval.ElementAt(n).Model.Type == "LOCAL")) && ((defaults[0].DisplayOutlier % 2) >= 1))
                                 row.Cells[5].AddParagraph((Math.Round(tempval.ElementAt(n).lH[m], defaults[0].DecimalsOutlier)).ToString("N" + defaults[0].DecimalsOutlier.ToString()) ?? "");
                             else
                                 row.Cells[5].AddParagraph("");
 
                             row.Cells[6].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
-                            if (((tempval.ElementAt(n).Model.Type == "PLS") || (tempval.ElementAt(n).Model.Type == "LOCAL")) && ((defaults[0].DisplayOutlier % 4) >= 2))
+                            if (tempval.ElementAt(n).Model != null && ((tempval.ElementAt(n).Model.Type == "PLS") || (tempval.ElementAt(n).Model.Type == "LOCAL")) && ((defaults[0].DisplayOutlier % 4) >= 2))
                                 row.Cells[6].AddParagraph((Math.Round(tempval.ElementAt(n).lnH[m], defaults[0].DecimalsOutlier)).ToString("N" + defaults[0].DecimalsOutlier.ToString()) ?? "");
                             else
                                 row.Cells[6].AddParagraph("");
 
                             row.Cells[7].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
-                            if (tempval.ElementAt(n).Model.Type == "PLS" && ((defaults[0].DisplayOutlier % 8) >= 4))
+                            if (tempval.ElementAt(n).Model != null && tempval.ElementAt(n).Model.Type == "PLS" && ((defaults[0].DisplayOutlier % 8) >= 4))
                                 row.Cells[7].AddParagraph((Math.Round(tempval.ElementAt(n).lT2[m], defaults[0].DecimalsOutlier)).ToString("N" + defaults[0].DecimalsOutlier.ToString()) ?? "");
                             else
                                 row.Cells[7].AddParagraph("");
 
                             row.Cells[8].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
-                            if (tempval.ElementAt(n).Model.Type == "PLS" && ((defaults[0].DisplayOutlier % 16) >= 8))
+                            if (tempval.ElementAt(n).Model != null && tempval.ElementAt(n).Model.Type == "PLS" && ((defaults[0].DisplayOutlier % 16) >= 8))
                                 row.Cells[8].AddParagraph((Math.Round(tempval.ElementAt(n).lL[m], defaults[0].DecimalsOutlier)).ToString("N" + defaults[0].DecimalsOutlier.ToString()) ?? "");
                             else
                                 row.Cells[8].AddParagraph("");
 
                             row.Cells[9].Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Right;
-                            if (tempval.ElementAt(n).Model.Type == "PLS" && ((defaults[0].DisplayOutlier % 32) >= 16))
+                            if (tempval.ElementAt(n).Model != null && tempval.ElementAt(n).Model.Type == "PLS" && ((defaults[0].DisplayOutlier % 32) >= 16))
                                 row.Cells[9].AddParagraph((Math.Round(tempval.ElementAt(n).lEx[m], defaults[0].DecimalsOutlier)).ToString("N" + defaults[0].DecimalsOutlier.ToString()) ?? "");
                             else
                                 row.Cells[9].AddParagraph("");

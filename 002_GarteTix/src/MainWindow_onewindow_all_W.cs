@@ -262,9 +262,9 @@ namespace GarteTix // MainWindow 3D
                                 for (int i = 0; i < serie.samples.Count; i++)
                                 {
                                     // For PCA prediction the factor index is the second subscript
-                                    // and the third is fixed at 0. X reads nmdl while Y and Z read
+                                    // and the third is fixed at 0. X, Y and Z all read
                                     // nmdl5.
-                                    if (Math.Abs(hitPoint.Value.X - (float)(nmdl.l_scores[i][(int)myPre3Dx.Value.Value - 1][0] / Math.Sqrt(out2.ElementAt(indc).factors.ElementAt((int)myPre3Dx.Value.Value - 1).Eigenvalue))) < 0.2 &&
+                                    if (Math.Abs(hitPoint.Value.X - (float)(nmdl5.l_scores[i][(int)myPre3Dx.Value.Value - 1][0] / Math.Sqrt(out2.ElementAt(indc).factors.ElementAt((int)myPre3Dx.Value.Value - 1).Eigenvalue))) < 0.2 &&
                                     Math.Abs(hitPoint.Value.Y - (float)(nmdl5.l_scores[i][(int)myPre3Dy.Value.Value - 1][0] / Math.Sqrt(out2.ElementAt(indc).factors.ElementAt((int)myPre3Dy.Value.Value - 1).Eigenvalue))) < 0.2 &&
                                     Math.Abs(hitPoint.Value.Z - (float)(nmdl5.l_scores[i][(int)myPre3Dz.Value.Value - 1][0] / Math.Sqrt(out2.ElementAt(indc).factors.ElementAt((int)myPre3Dz.Value.Value - 1).Eigenvalue))) < 0.2)
                                     {
@@ -309,9 +309,8 @@ namespace GarteTix // MainWindow 3D
                         }
 
                         int indc = CB_Pre3DConstitutent.SelectedIndex;
-                        // A negative SelectedIndex, meaning nothing is selected, passes this test,
-                        // and ElementAt then throws.
-                        if (indc < mymodels.Count)
+                        // A negative SelectedIndex, meaning nothing is selected, skips the search.
+                        if (indc >= 0 && indc < mymodels.Count)
                         {
                             for (int i = 0; i < mymodels.ElementAt(CB_Pre3DConstitutent.SelectedIndex).Ns; i++)
                             {

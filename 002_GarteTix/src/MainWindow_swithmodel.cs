@@ -82,6 +82,7 @@ namespace GarteTix
                 // open instead.
                 HttpWebRequest requestCh = (HttpWebRequest)WebRequest.Create(hlpp);
                 HttpWebResponse responseCh = (HttpWebResponse)requestCh.GetResponse();
+                responseCh.Close();
 
                 // Order matters: the input grids are checked before the tab controls and project
                 // views, so a visible input grid wins over anything visible behind it.
@@ -129,6 +130,9 @@ namespace GarteTix
                     path = Environment.ExpandEnvironmentVariables(path);
                     hlpp = "file://" + path + "/help.html";
                 }
+            }
+            catch (UriFormatException)
+            {
             }
             // Process.Start opens the address or file with the system's default handler; if that
             // fails the user sees nothing, because the exception is caught here.

@@ -30,7 +30,7 @@ namespace GarteTix
                     temp = Operat.Split('.');
                 }
                 catch { }
-                if (temp == null) return "(unknown)";
+                if (temp == null || temp.Length < 2) return "(unknown)";
 
                 // With ';' in the first part, the first and second parts are parallel lists, and
                 // entry j of each forms one code. For example, "A;B.1;2" yields "A.1" and "B.2".

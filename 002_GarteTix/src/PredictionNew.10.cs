@@ -229,12 +229,12 @@ namespace GarteTix
                         cubic[f][g] = 1;
                     }
 
-                    // Only columns 1 to npar - 3 get powers of the column index f, with the
-                    // exponent one less than the column. For npar = 5 the row for f = 4 becomes
-                    // [1, 1, 4, 1].
-                    for (int h = 0; h < npar - 3; h++)
+                    // Columns 1 to npar - 2 get powers of the column index f, with the
+                    // exponent equal to the column. For npar = 5 the row for f = 4 becomes
+                    // [1, 4, 16, 64].
+                    for (int h = 0; h < npar - 2; h++)
                     {
-                        cubic[f][h + 1] = Math.Pow(f, h);
+                        cubic[f][h + 1] = Math.Pow(f, h + 1);
                     }
 
                 }
@@ -242,24 +242,24 @@ namespace GarteTix
                 cubic = Accord.Math.Matrix.Transpose<double>(cubic);
 
 
-                result = Accord.Math.Elementwise.Multiply(Accord.Math.Elementwise.Multiply(Accord.Math.Matrix.Transpose<double>(cubic), diag_wi), cubic);
-                result = Accord.Math.Matrix.Transpose<double>(Accord.Math.Elementwise.Multiply(Accord.Math.Elementwise.Multiply(Accord.Math.Matrix.Transpose<double>(cubic), diag_wi), cubic));
+                result = Accord.Math.Matrix.Dot(Accord.Math.Matrix.Dot(cubic, diag_wi), Accord.Math.Matrix.Transpose<double>(cubic));
+                result = Accord.Math.Matrix.Transpose<double>(Accord.Math.Matrix.Dot(Accord.Math.Matrix.Dot(cubic, diag_wi), Accord.Math.Matrix.Transpose<double>(cubic)));
 
-                result = Accord.Math.Elementwise.Multiply(Accord.Math.Elementwise.Multiply(Accord.Math.Elementwise.Multiply(x, diag_wi), cubic), Accord.Math.Elementwise.Multiply(Accord.Math.Elementwise.Multiply(Accord.Math.Matrix.Transpose<double>(cubic), diag_wi), Accord.Math.Matrix.Transpose<double>(cubic)));
+                result = Accord.Math.Matrix.Dot(Accord.Math.Matrix.Dot(Accord.Math.Matrix.Dot(x, diag_wi), Accord.Math.Matrix.Transpose<double>(cubic)), Accord.Math.Matrix.Dot(Accord.Math.Matrix.Dot(cubic, diag_wi), Accord.Math.Matrix.Transpose<double>(cubic)));
 
-                result = Accord.Math.Elementwise.Multiply(Accord.Math.Elementwise.Multiply(Accord.Math.Elementwise.Multiply(Accord.Math.Elementwise.Multiply(x, diag_wi), cubic), Accord.Math.Matrix.Inverse(Accord.Math.Elementwise.Multiply(Accord.Math.Elementwise.Multiply(Accord.Math.Matrix.Transpose<double>(cubic), diag_wi), cubic))), Accord.Math.Matrix.Transpose<double>(cubic));
+                result = Accord.Math.Matrix.Dot(Accord.Math.Matrix.Dot(Accord.Math.Matrix.Dot(Accord.Math.Matrix.Dot(x, diag_wi), Accord.Math.Matrix.Transpose<double>(cubic)), Accord.Math.Matrix.Inverse(Accord.Math.Matrix.Dot(Accord.Math.Matrix.Dot(cubic, diag_wi), Accord.Math.Matrix.Transpose<double>(cubic)))), cubic);
                 // Subtracts from x the part that the basis, weighted by diag_wi, can reproduce.
                 // Accord's Inverse throws if the weighted basis product is singular, for example
                 // when all weights but one are zero.
-                result = Accord.Math.Elementwise.Subtract(x, Accord.Math.Elementwise.Multiply(Accord.Math.Elementwise.Multiply(Accord.Math.Elementwise.Multiply(Accord.Math.Elementwise.Multiply(x, diag_wi), cubic), Accord.Math.Matrix.Transpose<double>(Accord.Math.Elementwise.Multiply(Accord.Math.Elementwise.Multiply(Accord.Math.Matrix.Transpose<double>(cubic), diag_wi), cubic))), Accord.Math.Matrix.Transpose<double>(cubic)));
+                result = Accord.Math.Elementwise.Subtract(x, Accord.Math.Matrix.Dot(Accord.Math.Matrix.Dot(Accord.Math.Matrix.Dot(Accord.Math.Matrix.Dot(x, diag_wi), Accord.Math.Matrix.Transpose<double>(cubic)), Accord.Math.Matrix.Inverse(Accord.Math.Matrix.Dot(Accord.Math.Matrix.Dot(cubic, diag_wi), Accord.Math.Matrix.Transpose<double>(cubic)))), cubic));
             }
 
 
-            // Inverts the weighted result, so result must be square and non-singular here. This
+            // Weights the result column by column; result2 holds the mean of each weighted row. This
             // also applies when npar is 1 or less and result is still x.
-            double[][] diff_wi = Accord.Math.Matrix.Inverse(Accord.Math.Elementwise.Multiply(result, diag_wi));
+            double[][] diff_wi = Accord.Math.Matrix.Dot(result, diag_wi);
 
-            double[] result2 = new double[diff_wi.GetLength(1)];
+            double[] result2 = new double[diff_wi.GetLength(0)];
             for (int j = 0; j < result2.GetLength(0); j++)
             {
                 result2[j] = Accord.Math.Matrix.Sum(diff_wi[j]) / diff_wi[j].GetLength(0);

@@ -95,6 +95,7 @@ namespace Accord.Math
         public static double[,] Dot(float[,] a, double[,] b) => Product(D(a), false, b, false);
         public static float[,] Dot(float[,] a, float[,] b) => F(Product(D(a), false, D(b), false));
         public static float[][] Dot(float[][] a, float[][] b) => FJ(Product(D(a), false, D(b), false));
+        public static double[][] Dot(double[][] a, double[][] b) => J(Product(D(a), false, D(b), false));
 
         public static float[] Dot(float[] rowVector, float[,] b)
         {

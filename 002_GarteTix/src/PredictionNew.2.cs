@@ -76,8 +76,8 @@ namespace GarteTix
                         string verdummy = this.Alligator_version[j].Substring(this.Alligator_version[j].IndexOf(".") - 2);
                         string[] verdummy2 = verdummy.Trim().Split('.');
                         if (Int32.Parse(verdummy2[0]) > 0) nalligatorver = true;
-                        else if (Int32.Parse(verdummy2[1]) > 12) nalligatorver = true;
-                        else if (Int32.Parse(verdummy2[2]) > 5) nalligatorver = true;
+                        else if (Int32.Parse(verdummy2[1]) != 12) nalligatorver = Int32.Parse(verdummy2[1]) > 12;
+                        else if (Int32.Parse(verdummy2[2]) != 5) nalligatorver = Int32.Parse(verdummy2[2]) > 5;
                         else if (Int32.Parse(verdummy2[3]) > 40) nalligatorver = true;
                         else nalligatorver = false;
                     }
@@ -161,10 +161,10 @@ namespace GarteTix
                         for (int ii = 0; ii < this.fact[j]; ii++)
                         {
                             ans = this.b0[j][ii];
-                            // This fires when ii equals factor[j] + 1, not at the selected factor
+                            // This fires when ii equals factor[j] - 1, which is the selected factor
                             // itself. It fills every cross-validation group entry with the
                             // intercept of that factor.
-                            if (this.factor[j] == ii - 1)
+                            if (this.factor[j] == ii + 1)
                             {
                                 for (int jj = 0; jj < this.cvg[j]; jj++)
                                     this.l_ergs[i][j][jj] = this.b0[j][ii];
@@ -731,7 +731,7 @@ namespace GarteTix
                         for (int fact = 0; fact < this.Eigenvalues.Length; fact++)
                         {
                             int x = 0;
-                            for (int ii = 0; ii < spc.nw; ii++)
+                            for (int ii = 0; ii < nssw; ii++)
                             {
                                 if (this.pcaoi[ii] != '0' && this.pcaoi[ii] != '\0')
                                 {
@@ -847,7 +847,7 @@ namespace GarteTix
                         for (int fact = 0; fact < this.Eigenvalues.Length; fact++)
                         {
                             int x = 0;
-                            for (int ii = 0; ii < spc.nw; ii++)
+                            for (int ii = 0; ii < nssw; ii++)
                             {
                                 if (this.pcaoi[ii] != '0' && this.pcaoi[ii] != '\0')
                                 {

@@ -123,7 +123,7 @@ namespace GarteTix
                         for (int k = 0; k < Eigenvalues.Length; k++)
                         {
                             int h = 0;
-                            for (int j1 = 0; j1 < spc.nw; j1++)
+                            for (int j1 = 0; j1 < wave; j1++)
                             {
                                 // The mask is tested both as the digit character '0' and as the
                                 // value zero. h counts only the unmasked positions, so pcamean,
@@ -258,7 +258,7 @@ namespace GarteTix
                         // number at index 2, two arrows put it at index 4; a later matching row
                         // overwrites an earlier one.
                         string[] tmp1 = tables[i][k].Split("->".ToCharArray());
-                        if (tmp1.Length > 3 && tables[i][k].LastIndexOf("->") == tables[i][k].IndexOf("->"))
+                        if (tmp1.Length >= 3 && tables[i][k].LastIndexOf("->") == tables[i][k].IndexOf("->"))
                         {
                             // If two classes, assign name when correct
                             if (group == short.Parse(tmp1[2]))

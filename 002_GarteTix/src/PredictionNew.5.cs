@@ -17,15 +17,15 @@ namespace GarteTix
         }
         
         /// <summary>
-        /// A worker error is shown to the user and then rethrown on the UI thread. running is
-        /// cleared only after success.
+        /// A worker error is shown to the user. running is cleared after success or error.
         /// </summary>
         private void worker41_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
             if (e.Error != null)
             {
                 System.Windows.MessageBox.Show(e.Error.Message);
-                throw new Exception("Operation failed", e.Error);
+                running = false;
+                return;
             }
 
             Console.Out.Write(e.Result);
@@ -471,7 +471,7 @@ namespace GarteTix
                     temp[i] = spectin[i];
                 }
                 // ns is not used here; each half is treated as one spectrum.
-                float[] tempspec1 = pretreat(temp, dc, scatt, der, der0, der1, der2, der3, signal, msc2, emscvector2);
+                float[] tempspec1 = pretreat(temp, dc, scatt, der, der0, der1, der2, der3, 0, msc2, emscvector2);
                 msc2 = new float[nw - dc];
                 emscvector2 = new float[nw - dc];
                 if (mscmeanm != null)
@@ -494,7 +494,7 @@ namespace GarteTix
                 {
                     temp[i - dc] = spectin[i];
                 }
-                float[] tempspec2 = pretreat(temp, nw - dc, scatt, der, der0, der1, der2, der3, signal, msc2, emscvector2);
+                float[] tempspec2 = pretreat(temp, nw - dc, scatt, der, der0, der1, der2, der3, 0, msc2, emscvector2);
 
                 for (int i = 0; i < dc; i++)
                 {
@@ -503,6 +503,11 @@ namespace GarteTix
                 for (int i = 0; i < nw - dc; i++)
                 {
                     newspec[i + dc] = tempspec2[i];
+                }
+
+                if (signal == 1) // scatter signal on the rejoined spectrum
+                {
+                    newspec = Accord.Math.Matrix.Dot(newspec, scP);
                 }
 
                 return newspec;
@@ -585,8 +590,8 @@ namespace GarteTix
                 spec = newspec;
             }
 
-            // scP must have been built for the same nw; a split spectrum with dc > 0 has fewer
-            // channels than scP, so it would not match.
+            // scP must have been built for the same nw; a split spectrum with dc > 0 is projected
+            // only after its halves are rejoined.
             if (signal == 1) // scatter signal
             {
                 newspec = Accord.Math.Matrix.Dot(spec, scP);

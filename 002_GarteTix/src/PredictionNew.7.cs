@@ -303,9 +303,9 @@ namespace GarteTix {
 
             for (j = ww / 2; j < spect.Length - ww / 2; j++) {
                 for (k = 1; k < ww; k++) {
-                    // Shifts the window left by one before appending the next sample, so b holds
+                    // Copies the window from spect before appending the last sample, so b holds
                     // spect[j - ww/2 .. j + ww/2].
-                    b[k - 1] = b[k];
+                    b[k - 1] = spect[j - ww / 2 + k - 1];
                 }
                 b[ww - 1] = spect[j + ww / 2];
                 c = snv(b, ww);
@@ -390,9 +390,10 @@ namespace GarteTix {
             loc[ppreoffset] = 1;
             loc[wave - 1 - ppostoffset] = 1;
             for (int i = ppreoffset; i < wave - ppostoffset; i++) {
-                // First-pass straight line across the used range; fraction i / (wave - 1 -
-                // ppostoffset) runs from 0 at index 0 up to 1 at the last used index.
-                baseline[i] = spect[ppreoffset] + (float)((float)i / (float)(wave - 1 - ppostoffset)) * (spect[wave - 1 - ppostoffset] - spect[0]);
+                // First-pass straight line across the used range; fraction (i - ppreoffset) /
+                // (wave - 1 - ppostoffset - ppreoffset) runs from 0 at ppreoffset up to 1 at the
+                // last used index.
+                baseline[i] = spect[ppreoffset] + (float)((float)(i - ppreoffset) / (float)(wave - 1 - ppostoffset - ppreoffset)) * (spect[wave - 1 - ppostoffset] - spect[ppreoffset]);
                 spect1[i] = spect[i] - baseline[i];
                 if (spect1[i] < min) {
                     minpos = i;
@@ -456,11 +457,11 @@ namespace GarteTix {
             }
             for (int i = minpos2 + 1; i < minpos1; i++)
             {
-                mspect[i] = mspect[minpos2] + (float)((float)(i + 1 - minpos2) / (float)(minpos1 - minpos2)) * (mspect[minpos1] - mspect[minpos2]);
+                mspect[i] = mspect[minpos2] + (float)((float)(i - minpos2) / (float)(minpos1 - minpos2)) * (mspect[minpos1] - mspect[minpos2]);
             }
             for (int j = minpos1 + 1; j < minpos3; j++)
             {
-                mspect[j] = mspect[minpos1] + (float)((float)(j + 1 - minpos1) / (float)(minpos3 - minpos1)) * (mspect[minpos3] - mspect[minpos1]);
+                mspect[j] = mspect[minpos1] + (float)((float)(j - minpos1) / (float)(minpos3 - minpos1)) * (mspect[minpos3] - mspect[minpos1]);
             }
             for (int i = ppreoffset; i < wave - ppostoffset; i++)
             {

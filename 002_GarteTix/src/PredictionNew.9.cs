@@ -460,8 +460,8 @@ namespace GarteTix
             postoffset = 0;
 
             // filterlist maps a coefficient slot to a sample offset: slot 0 -> 0, slots 1..nL ->
-            // -1, -2, ..., -nL, then slots nL+1..nL+nR -> +1, +2, .... Example with nL = 2, nR =
-            // 2: {0, -1, -2, 1, 2}. This must match the slot order SGcoeff writes, or the taps get
+            // -1, -2, ..., -nL, then slots nL+1..nL+nR -> +nR, ..., +1. Example with nL = 2, nR =
+            // 1: {0, -1, -2, 1}. This must match the slot order SGcoeff writes, or the taps get
             // reversed.
             filterlist[0] = 0;
             int i = 3;
@@ -470,7 +470,7 @@ namespace GarteTix
                 filterlist[j] = j - i + 1;
                 i = i + 2;
             }
-            i = 2;
+            i = 2 + nL - nR;
             for (int j = nL + 1; j < nL + nR + 1; j++)
             {
                 filterlist[j] = j - i + 1;

@@ -220,9 +220,9 @@ namespace GarteTix
             }
             else if (wij / wis[j] >= 1 && pds == null)
             {
-                float[] cubx = new float[nws[j]];
-                float[] cuby = new float[nws[j]];
-                float[] xinterp = new float[nwj];
+                float[] cubx = new float[nwj];
+                float[] cuby = new float[nwj];
+                float[] xinterp = new float[nws[j]];
                 for (int k = 0; k < nwj; k++)
                 {
                     cubx[k] = swj + k * wij;
@@ -233,11 +233,11 @@ namespace GarteTix
                     xinterp[k] = sws[j] + k * wis[j];
                 }
                 xinterp = SpLine(cubx, cuby, xinterp);
-                for (int k = 0; k < nwj; k++)
-                {
-                    spa[k] = (float)xinterp[k];
-                }
-                spa = stdspc(spa, nwj);
+                spa = stdspc(xinterp, nws[j]);
+                wave = nws[j];
+                ssw = sws[j];
+                sew = ews[j];
+                swi = wis[j];
             }
 
             srptl.specta = spa;
@@ -311,7 +311,7 @@ namespace GarteTix
             if (File.Exists(filename) == false) return (-1);
 
             FileStream SrcStream;
-            try { SrcStream = new FileStream(filename, FileMode.Open); }
+            try { SrcStream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite); }
             catch (Exception e)
             {
                 string tex = e.Message;
@@ -677,10 +677,10 @@ namespace GarteTix
                 // memory. The first part reaches up to PLSFACT, and the rest is read from the next
                 // 512-byte boundary after PLSFACT. For example, with PLSFACT at 4096 and size 700,
                 // 4796/512 = 9, so the rest is read from 10×512 = 5120.
-                if (ds[16, 2] + ds[16, 0] > ds[15, 2])
+                if (ds[16, 2] + ds[16, 8] > ds[15, 2])
                 {
                     MemoryStream ms = new MemoryStream();
-                    ms.Capacity = ds[16, 0];
+                    ms.Capacity = ds[16, 8];
                     diff = ds[15, 2] - ds[16, 2];
                     if (diff < 0)
                     {
@@ -691,10 +691,10 @@ namespace GarteTix
                     SrcStream.Seek(os, SeekOrigin.Begin);
                     SrcStream.Read(b2, 0, b2.Length);
                     ms.Write(b2, 0, b2.Length);
-                    int os2 = ds[15, 2] + ds[15, 0];
+                    int os2 = ds[15, 2] + ds[15, 8];
                     os2 /= 512;
                     os2 = (os2 + 1) * 512;
-                    b2 = new byte[ds[16, 0] - diff];
+                    b2 = new byte[ds[16, 8] - diff];
                     SrcStream.Seek(os2, SeekOrigin.Begin);
                     SrcStream.Read(b2, 0, b2.Length);
                     ms.Write(b2, 0, b2.Length);

@@ -144,6 +144,7 @@ namespace GarteTix
                 // Handlers are removed before adding so repeated entries into this mode never
                 // stack duplicate subscriptions; removing a handler that is not attached has no
                 // effect.
+                myRMSOutputStoppBtn.Click -= OnMyRMSStopp;
                 myRMSOutputStoppBtn.Click += OnMyRMSStopp;
 
                 myRMSCalculateBtn.Click -= OnRMSNetCalculate;
@@ -255,15 +256,17 @@ namespace GarteTix
                         }
                         else
                         {
-                            // The sample-name test is guarded by DupBySample but the description
-                            // and date tests are not, so those radio states also split groups in
-                            // spectrum mode if they are checked.
+                            // The sample-name, description and date tests are all guarded by
+                            // DupBySample, so those radio states do not split groups in
+                            // spectrum mode.
                             if ((DupBySample.IsChecked == true &&
                                  dupsamplename.IsChecked == true &&
                                  samples.ElementAt(i).Name != samples.ElementAt(i - 1).Name) ||
-                                (dupsampledesc.IsChecked == true &&
+                                (DupBySample.IsChecked == true &&
+                                 dupsampledesc.IsChecked == true &&
                                  samples.ElementAt(i).Id != samples.ElementAt(i - 1).Id) ||
-                                (dupdate.IsChecked == true &&
+                                (DupBySample.IsChecked == true &&
+                                 dupdate.IsChecked == true &&
                                  samples.ElementAt(i).Datetime != samples.ElementAt(i - 1).Datetime) ||
                                     (DupBySpectra.IsChecked == true &&
                                     (Math.Abs(samples.ElementAt(i).Spect[20] - samples.ElementAt(i - 1).Spect[20]) > 1e-7 ||

@@ -29,8 +29,8 @@ namespace GarteTix
         public bool interpolate = false;
 
         /// <summary>
-        /// This is the grid source for Start1, Start2 and Start3. Start fills spcfiles1 instead, so
-        /// OnChecked and OnClose, which only look at spcfiles, find it empty after Start.
+        /// This is the grid source for Start, Start1, Start2 and Start3. Start also fills
+        /// spcfiles1 with string rows.
         /// </summary>
         public ObservableCollection<SPCFile> spcfiles = new ObservableCollection<SPCFile>();
         private List<string[]> spcfiles1 = new List<string[]>();
@@ -56,8 +56,8 @@ namespace GarteTix
         }
 
         /// <summary>
-        /// This builds rows of strings with 11 columns for the .spc files in path. Because the grid
-        /// columns bind to SPCFile properties, these rows do not fill the bound columns.
+        /// This builds rows of strings with 11 columns for the .spc files in path, and an SPCFile
+        /// item for each file, which the grid shows in its bound columns.
         /// </summary>
         public async void Start()
         {
@@ -99,6 +99,20 @@ namespace GarteTix
                             else if (spc.numseg > 1) sliste[9] = "Det. change " + Math.Round(spc.ew1,1) + " / " + Math.Round(spc.sw2,1);
                             else sliste[10] = "";
                             spcfiles1.Add(sliste);
+                            SPCFile item = new SPCFile();
+                            item.Position = i;
+                            item.Name = filename;
+                            item.dp = spc.nw;
+                            item.sw = spc.sw;
+                            item.ew = spc.ew;
+                            item.ns = spc.ns;
+                            item.xtype = spc.xtype;
+                            item.ytype = spc.ytype;
+                            item.xunit = sliste[7] ?? "arbitrary";
+                            item.yunit = sliste[8] ?? "arbitrary";
+                            if (spc.type_uneven) item.error = sliste[9];
+                            else { item.remark = sliste[9]; item.error = ""; }
+                            spcfiles.Add(item);
                         }
                         // Here the (i + 1) % 10 test runs for every file, including non-.spc
                         // files, while i only counts .spc files. The message can therefore repeat,
@@ -133,7 +147,7 @@ namespace GarteTix
             // it raises OnChecked, which resets all selections.
             if (decide) SelectAll.IsChecked = false;
             AllSPCfiles.AutoGenerateColumns = false;
-            AllSPCfiles.ItemsSource = spcfiles1;
+            AllSPCfiles.ItemsSource = spcfiles;
         }
 
 
@@ -525,6 +539,22 @@ namespace GarteTix
                 }
                 else
                 {
+                    // This rebuilds each row's selected flag from the grid's real selection,
+                    // matched by Position, because the flags set by the filter checkboxes can
+                    // drift from what the user clicked by hand afterwards. The range and error
+                    // checks below depend on these flags.
+                    for (int i = 0; i < spcfiles.Count; i++)
+                    {
+                        spcfiles.ElementAt(i).selected = false;
+                        for (int j = 0; j < AllSPCfiles.SelectedItems.Count; j++)
+                        {
+                            if (spcfiles.ElementAt(i).Position == (AllSPCfiles.SelectedItems[j] as SPCFile).Position)
+                            {
+                                spcfiles.ElementAt(i).selected = true;
+                            }
+                        }
+                    }
+
                     //Check if spectral ranges are equal
                     int pos = AllSPCfiles.SelectedIndex;
                     for (int i = 0; i < spcfiles.Count; i++)
@@ -539,22 +569,6 @@ namespace GarteTix
                             // for the user to fix the selection.
                             DialogManager.ShowMessageAsync(this, "Information", "Spectra don't match.\n\nCheck position: " + spcfiles.ElementAt(i).Position);
                             return;
-                        }
-                    }
-
-                    // This rebuilds each row's selected flag from the grid's real selection,
-                    // matched by Position, because the flags set by the filter checkboxes can
-                    // drift from what the user clicked by hand afterwards. The error check below
-                    // depends on these flags.
-                    for (int i = 0; i < spcfiles.Count; i++)
-                    {
-                        spcfiles.ElementAt(i).selected = false;
-                        for (int j = 0; j < AllSPCfiles.SelectedItems.Count; j++)
-                        {
-                            if (spcfiles.ElementAt(i).Position == (AllSPCfiles.SelectedItems[j] as SPCFile).Position)
-                            {
-                                spcfiles.ElementAt(i).selected = true;
-                            }
                         }
                     }
 

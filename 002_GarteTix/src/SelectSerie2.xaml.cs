@@ -409,7 +409,8 @@ namespace GarteTix
                 int nl = SourceConst.Text.LastIndexOf("\n", start - 2);
                 if (nl < 0)
                 {
-                    SourceConst.Text = SourceConst.Text.Substring(start, end - start) + "\n" + SourceConst.Text.Substring(0, start) + SourceConst.Text.Substring(end + 1);
+                    if (end == SourceConst.Text.Length) SourceConst.Text = SourceConst.Text.Substring(start, end - start) + "\n" + SourceConst.Text.Substring(0, start - 1);
+                    else SourceConst.Text = SourceConst.Text.Substring(start, end - start) + "\n" + SourceConst.Text.Substring(0, start) + SourceConst.Text.Substring(end + 1);
                 }
                 else if (end == SourceConst.Text.Length)
                 {
@@ -424,6 +425,7 @@ namespace GarteTix
                     // line's old newline.
                     SourceConst.Text = SourceConst.Text.Substring(0, nl + 1) + SourceConst.Text.Substring(start, end - start + 1) + SourceConst.Text.Substring(nl + 1, start - nl - 2) + SourceConst.Text.Substring(end);
                 }
+                Down.IsEnabled = false; Up.IsEnabled = false;
                 // The moved line now starts right after nl, or at 0 if it became the first line;
                 // its length is unchanged.
                 if (nl < 0) SourceConst.Select(0, end - start); else SourceConst.Select(nl + 1, end - start);
@@ -457,7 +459,7 @@ namespace GarteTix
                 // end is the newline after the selected line, so searching from end + 1 finds the
                 // newline ending the next line; a negative result means the next line is the last.
                 int nl = SourceConst.Text.IndexOf("\n", end + 1);
-                if (start == 0)
+                if (start == 0 && nl >= 0)
                 {
                     SourceConst.Text = SourceConst.Text.Substring(end + 1, nl - end) + SourceConst.Text.Substring(0, end + 1) + SourceConst.Text.Substring(nl + 1);
                 }

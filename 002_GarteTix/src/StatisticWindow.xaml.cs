@@ -373,10 +373,10 @@ namespace GarteTix
 
             var histo = new Histogram();
             histo.AutoAdjustmentRule = BinAdjustmentRule.Scott;
-            histo.Compute(ar);
             double xmin = Matrix.Min(ar);
             double xmax = Matrix.Max(ar);
             double xrange = xmax - xmin;
+            if (xrange > 0) histo.Compute(ar);
 
             var texts = new List<string[]>(0);
             texts.Add(new string[] { "n:", n.ToString() });
@@ -419,6 +419,9 @@ namespace GarteTix
             }
             myData.AutoGenerateColumns = false;
             myData.ItemsSource = texts;
+
+            // With all values equal there is no range to divide into classes, so no bars are drawn.
+            if (xrange == 0) return 0;
 
 
             int w = (int)c12.ActualWidth;

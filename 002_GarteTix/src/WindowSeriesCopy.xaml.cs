@@ -413,7 +413,7 @@ namespace GarteTix
                             // indexing throws.
                             for (int i = 0; i < selected[j].Ns; i++)
                             {
-                                data.samples.Add(selected[j].samples[i]);
+                                data.samples.Add(Accord.IO.Serializer.DeepClone(selected[j].samples[i]));
                             }
 
                         }

@@ -114,21 +114,22 @@ namespace GarteTix
                     // OnSerieImport overload handles the rest of the selection.
                     OnSerieImport(openFileDialog.FileNames[i]);
                     if (openFileDialog.FileNames[i].ToLower().EndsWith(".spc")) { break; }
-                    // Unlike the check above, this test is case-sensitive and does not cover ".4",
-                    // ".04" or ".004". An upper-case or ".4" OPUS name therefore keeps the loop
-                    // going.
-                    if (openFileDialog.FileNames[i].EndsWith(".0")
-                        || openFileDialog.FileNames[i].EndsWith(".00")
-                        || openFileDialog.FileNames[i].EndsWith(".000")
-                        || openFileDialog.FileNames[i].EndsWith(".1")
-                        || openFileDialog.FileNames[i].EndsWith(".01")
-                        || openFileDialog.FileNames[i].EndsWith(".001")
-                        || openFileDialog.FileNames[i].EndsWith(".2")
-                        || openFileDialog.FileNames[i].EndsWith(".02")
-                        || openFileDialog.FileNames[i].EndsWith(".002")
-                        || openFileDialog.FileNames[i].EndsWith(".3")
-                        || openFileDialog.FileNames[i].EndsWith(".03")
-                        || openFileDialog.FileNames[i].EndsWith(".003")) { break; }
+                    // Like the check above, this test is lower-cased and covers ".0" to ".004".
+                    if (openFileDialog.FileNames[i].ToLower().EndsWith(".0")
+                        || openFileDialog.FileNames[i].ToLower().EndsWith(".00")
+                        || openFileDialog.FileNames[i].ToLower().EndsWith(".000")
+                        || openFileDialog.FileNames[i].ToLower().EndsWith(".1")
+                        || openFileDialog.FileNames[i].ToLower().EndsWith(".01")
+                        || openFileDialog.FileNames[i].ToLower().EndsWith(".001")
+                        || openFileDialog.FileNames[i].ToLower().EndsWith(".2")
+                        || openFileDialog.FileNames[i].ToLower().EndsWith(".02")
+                        || openFileDialog.FileNames[i].ToLower().EndsWith(".002")
+                        || openFileDialog.FileNames[i].ToLower().EndsWith(".3")
+                        || openFileDialog.FileNames[i].ToLower().EndsWith(".03")
+                        || openFileDialog.FileNames[i].ToLower().EndsWith(".003")
+                        || openFileDialog.FileNames[i].ToLower().EndsWith(".4")
+                        || openFileDialog.FileNames[i].ToLower().EndsWith(".04")
+                        || openFileDialog.FileNames[i].ToLower().EndsWith(".004")) { break; }
                     if (openFileDialog.FileNames[i].ToLower().EndsWith(".csv")) { break; }
 
                 }

@@ -183,9 +183,9 @@ namespace GarteTix
                 // With fewer than two rows the width check is skipped and the first row is still
                 // treated as headers.
                 if (lsl.Count < 2) { }
-                else if (lsl.ElementAt(0).Items.Length < lsl.ElementAt(1).Items.Length)
+                else if (lsl.ElementAt(0).Items.Length < datagrd.Columns.Count)
                 {
-                    DialogManager.ShowMessageAsync(this, "Error", "First line contains less columns than second line.");
+                    DialogManager.ShowMessageAsync(this, "Error", "First line contains less columns than the widest line.");
                     ColHeadersLbL.IsChecked = false;
                     return;
 
@@ -196,7 +196,6 @@ namespace GarteTix
 
                     DataGridColumn dgc = datagrd.Columns.ElementAt(i);
                     // Header shows the shifted column number with the first row's text under it.
-                    // Items[i] throws if row 0 has fewer cells than there are grid columns.
                     dgc.Header ="Col. "+(i+1-corr).ToString()+"\n"+ lsl.ElementAt(0).Items[i].Trim();
 
                 }
@@ -587,17 +586,6 @@ namespace GarteTix
             try
             {
 
-                datagrd.ItemsSource = null;
-
-                for (int i = datagrd.Columns.Count; i > 0; i--)
-                {
-                    datagrd.Columns.RemoveAt(i - 1);
-                }
-                lsl = new ObservableCollection<LabListe>();
-                ColHeadersLbL.IsChecked = false;
-                RowHeadersLbL.IsChecked = false;
-                size = 0;
-
                 var dlg = new Microsoft.Win32.OpenFileDialog();
                 dlg.Filter = "Comma separated values|*.csv";
 
@@ -610,6 +598,17 @@ namespace GarteTix
                     {
                         return;
                     }
+
+                    datagrd.ItemsSource = null;
+
+                    for (int i = datagrd.Columns.Count; i > 0; i--)
+                    {
+                        datagrd.Columns.RemoveAt(i - 1);
+                    }
+                    lsl = new ObservableCollection<LabListe>();
+                    ColHeadersLbL.IsChecked = false;
+                    RowHeadersLbL.IsChecked = false;
+                    size = 0;
 
                     StreamReader _tr;
                    

@@ -98,14 +98,14 @@ namespace GarteTix
             q.myGroup.Visibility = Visibility.Hidden;
             q.myGroups.Visibility = Visibility.Visible;
 			// The group choices start with an empty entry, then the active group, then every
-			// loaded set's group, with duplicates dropped by the set. Series groups are trimmed
-			// without a null check.
+			// loaded set's group, with duplicates dropped by the set. Series groups that are
+			// null are skipped.
 			HashSet<string> hs = new HashSet<string>();
 			hs.Add("");
 			if (aktiveserie != null && aktiveserie.Group != null) hs.Add(aktiveserie.Group.Trim());
 			for (int i = 0; i < series.Count; i++)
 			{
-				hs.Add(series.ElementAt(i).Group.Trim());
+				if (series.ElementAt(i).Group != null) hs.Add(series.ElementAt(i).Group.Trim());
 			}
 			q.myGroups.ItemsSource = hs;
 			if (aktiveserie != null && aktiveserie.Group != null) q.myGroups.SelectedItem = aktiveserie.Group; else q.myGroups.SelectedIndex = 0;
@@ -238,7 +238,7 @@ namespace GarteTix
                     hs.Add("");
                     for (int i = 0; i < series.Count; i++)
                     {
-                        hs.Add(series.ElementAt(i).Group.Trim());
+                        if (series.ElementAt(i).Group != null) hs.Add(series.ElementAt(i).Group.Trim());
                     }
                     q.myGroups.ItemsSource = hs;
                     q.myGroups.SelectedItem = ss.Group;

@@ -638,6 +638,8 @@ namespace GarteTix
                                     ObservableCollection<PCASample> dpcc = new ObservableCollection<PCASample>();
                                     Point3D[] cl = new Point3D[(Valseries.SelectedItem as Serie).samples.Count];
                                     Point3D[] cl2 = new Point3D[(Valmodels.SelectedItem as ModelSet).pcamodels.ElementAt(sdm).samples.Count];
+                                    int p3x = Math.Max(1, Math.Min((int)myPre3Dx.Value, (Valmodels.SelectedItem as ModelSet).pcamodels.ElementAt(sdm).factors.Count));
+                                    int p3y = Math.Max(1, Math.Min((int)myPre3Dy.Value, (Valmodels.SelectedItem as ModelSet).pcamodels.ElementAt(sdm).factors.Count));
                                     for (int j = 0; j < (Valmodels.SelectedItem as ModelSet).pcamodels.ElementAt(sdm).Ns; j++)
                                     {
                                         Point3D point;
@@ -661,8 +663,8 @@ namespace GarteTix
                                         dp.X = (float)((Valmodels.SelectedItem as ModelSet).pcamodels.ElementAt(sdm).factors.ElementAt((int)myPrePLS2Dbelown.Value - 1).Scores.ElementAt(j) / Math.Sqrt((Valmodels.SelectedItem as ModelSet).pcamodels.ElementAt(sdm).factors.ElementAt((int)myPrePLS2Dbelown.Value - 1).Eigenvalue));
                                         dp.Y = (float)((Valmodels.SelectedItem as ModelSet).pcamodels.ElementAt(sdm).factors.ElementAt((int)myPrePLS2Dleftn.Value - 1).Scores.ElementAt(j) / Math.Sqrt((Valmodels.SelectedItem as ModelSet).pcamodels.ElementAt(sdm).factors.ElementAt((int)myPrePLS2Dleftn.Value - 1).Eigenvalue));
                                         D2Kind = 3;
-                                        point.X = (float)((Valmodels.SelectedItem as ModelSet).pcamodels.ElementAt(sdm).factors.ElementAt((int)myPre3Dx.Value - 1).Scores.ElementAt(j) / Math.Sqrt((Valmodels.SelectedItem as ModelSet).pcamodels.ElementAt(sdm).factors.ElementAt((int)myPre3Dx.Value - 1).Eigenvalue));
-                                        point.Y = (float)((Valmodels.SelectedItem as ModelSet).pcamodels.ElementAt(sdm).factors.ElementAt((int)myPre3Dy.Value - 1).Scores.ElementAt(j) / Math.Sqrt((Valmodels.SelectedItem as ModelSet).pcamodels.ElementAt(sdm).factors.ElementAt((int)myPre3Dy.Value - 1).Eigenvalue));
+                                        point.X = (float)((Valmodels.SelectedItem as ModelSet).pcamodels.ElementAt(sdm).factors.ElementAt(p3x - 1).Scores.ElementAt(j) / Math.Sqrt((Valmodels.SelectedItem as ModelSet).pcamodels.ElementAt(sdm).factors.ElementAt(p3x - 1).Eigenvalue));
+                                        point.Y = (float)((Valmodels.SelectedItem as ModelSet).pcamodels.ElementAt(sdm).factors.ElementAt(p3y - 1).Scores.ElementAt(j) / Math.Sqrt((Valmodels.SelectedItem as ModelSet).pcamodels.ElementAt(sdm).factors.ElementAt(p3y - 1).Eigenvalue));
                                         dp.Select = true;
                                         dpcc.Add(dp);
                                         cl2[j] = point;
@@ -686,8 +688,8 @@ namespace GarteTix
                                         dp.X = (float)(nmdl5.l_scores[j][(int)myPrePLS2Dbelown.Value - 1][0] / Math.Sqrt((Valmodels.SelectedItem as ModelSet).pcamodels.ElementAt(sdm).factors.ElementAt((int)myPrePLS2Dbelown.Value - 1).Eigenvalue));
                                         dp.Y = (float)(nmdl5.l_scores[j][(int)myPrePLS2Dleftn.Value - 1][0] / Math.Sqrt((Valmodels.SelectedItem as ModelSet).pcamodels.ElementAt(sdm).factors.ElementAt((int)myPrePLS2Dleftn.Value - 1).Eigenvalue));
                                         D2Kind = 3;
-                                        point.X = (float)(nmdl5.l_scores[j][(int)myPre3Dx.Value - 1][0] / Math.Sqrt((Valmodels.SelectedItem as ModelSet).pcamodels.ElementAt(sdm).factors.ElementAt((int)myPre3Dx.Value - 1).Eigenvalue));
-                                        point.Y = (float)(nmdl5.l_scores[j][(int)myPre3Dy.Value - 1][0] / Math.Sqrt((Valmodels.SelectedItem as ModelSet).pcamodels.ElementAt(sdm).factors.ElementAt((int)myPre3Dy.Value - 1).Eigenvalue));
+                                        point.X = (float)(nmdl5.l_scores[j][p3x - 1][0] / Math.Sqrt((Valmodels.SelectedItem as ModelSet).pcamodels.ElementAt(sdm).factors.ElementAt(p3x - 1).Eigenvalue));
+                                        point.Y = (float)(nmdl5.l_scores[j][p3y - 1][0] / Math.Sqrt((Valmodels.SelectedItem as ModelSet).pcamodels.ElementAt(sdm).factors.ElementAt(p3y - 1).Eigenvalue));
                                         dp.Select = true;
                                         dpcc.Add(dp);
                                         cl[j] = point;
@@ -789,6 +791,8 @@ namespace GarteTix
                             ObservableCollection<PCASample> dpcc = new ObservableCollection<PCASample>();
                             Point3D[] cl = new Point3D[(Valseries.SelectedItem as Serie).samples.Count];
                             Point3D[] cl2 = new Point3D[(ValPCAmodels.SelectedItem as PCAModel).samples.Count];
+                            int p3x = Math.Max(1, Math.Min((int)myPre3Dx.Value, (ValPCAmodels.SelectedItem as PCAModel).factors.Count));
+                            int p3y = Math.Max(1, Math.Min((int)myPre3Dy.Value, (ValPCAmodels.SelectedItem as PCAModel).factors.Count));
                             for (int j = 0; j < (ValPCAmodels.SelectedItem as PCAModel).samples.Count; j++)
                             {
                                 Point3D point;
@@ -810,8 +814,8 @@ namespace GarteTix
                                 dp.X = (float)((ValPCAmodels.SelectedItem as PCAModel).factors.ElementAt((int)myPrePLS2Dbelown.Value - 1).Scores.ElementAt(j) / Math.Sqrt((ValPCAmodels.SelectedItem as PCAModel).factors.ElementAt((int)myPrePLS2Dbelown.Value - 1).Eigenvalue));
                                 dp.Y = (float)((ValPCAmodels.SelectedItem as PCAModel).factors.ElementAt((int)myPrePLS2Dleftn.Value - 1).Scores.ElementAt(j) / Math.Sqrt((ValPCAmodels.SelectedItem as PCAModel).factors.ElementAt((int)myPrePLS2Dleftn.Value - 1).Eigenvalue));
                                 D2Kind = 3;
-                                point.X = (float)((ValPCAmodels.SelectedItem as PCAModel).factors.ElementAt((int)myPre3Dx.Value - 1).Scores.ElementAt(j) / Math.Sqrt((ValPCAmodels.SelectedItem as PCAModel).factors.ElementAt((int)myPre3Dx.Value - 1).Eigenvalue));
-                                point.Y = (float)((ValPCAmodels.SelectedItem as PCAModel).factors.ElementAt((int)myPre3Dy.Value - 1).Scores.ElementAt(j) / Math.Sqrt((ValPCAmodels.SelectedItem as PCAModel).factors.ElementAt((int)myPre3Dy.Value - 1).Eigenvalue));
+                                point.X = (float)((ValPCAmodels.SelectedItem as PCAModel).factors.ElementAt(p3x - 1).Scores.ElementAt(j) / Math.Sqrt((ValPCAmodels.SelectedItem as PCAModel).factors.ElementAt(p3x - 1).Eigenvalue));
+                                point.Y = (float)((ValPCAmodels.SelectedItem as PCAModel).factors.ElementAt(p3y - 1).Scores.ElementAt(j) / Math.Sqrt((ValPCAmodels.SelectedItem as PCAModel).factors.ElementAt(p3y - 1).Eigenvalue));
                                 dp.Select = true;
                                 dpcc.Add(dp);
                                 cl2[j] = point;
@@ -833,8 +837,8 @@ namespace GarteTix
                                 dp.X = (float)(nmdl5.l_scores[j][(int)myPrePLS2Dbelown.Value - 1][0] / Math.Sqrt((ValPCAmodels.SelectedItem as PCAModel).factors.ElementAt((int)myPrePLS2Dbelown.Value - 1).Eigenvalue));
                                 dp.Y = (float)(nmdl5.l_scores[j][(int)myPrePLS2Dleftn.Value - 1][0] / Math.Sqrt((ValPCAmodels.SelectedItem as PCAModel).factors.ElementAt((int)myPrePLS2Dleftn.Value - 1).Eigenvalue));
                                 D2Kind = 3;
-                                point.X = (float)(nmdl5.l_scores[j][(int)myPre3Dx.Value - 1][0] / Math.Sqrt((ValPCAmodels.SelectedItem as PCAModel).factors.ElementAt((int)myPre3Dx.Value - 1).Eigenvalue));
-                                point.Y = (float)(nmdl5.l_scores[j][(int)myPre3Dy.Value - 1][0] / Math.Sqrt((ValPCAmodels.SelectedItem as PCAModel).factors.ElementAt((int)myPre3Dy.Value - 1).Eigenvalue));
+                                point.X = (float)(nmdl5.l_scores[j][p3x - 1][0] / Math.Sqrt((ValPCAmodels.SelectedItem as PCAModel).factors.ElementAt(p3x - 1).Eigenvalue));
+                                point.Y = (float)(nmdl5.l_scores[j][p3y - 1][0] / Math.Sqrt((ValPCAmodels.SelectedItem as PCAModel).factors.ElementAt(p3y - 1).Eigenvalue));
                                 dp.Select = true;
                                 dpcc.Add(dp);
                                 cl[j] = point;

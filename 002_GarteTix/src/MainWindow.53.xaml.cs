@@ -523,6 +523,7 @@ namespace GarteTix
                 this.TaskbarItemInfo.ProgressValue = 0;
                 pb.Maximum = 0;
                 pb.Value = 0;
+                if (args1.Cancelled == true) return;
                 ClearScreen();
                 myNewMLRModelGrid.Visibility = Visibility.Visible;
                 myModelOutputLeft.Visibility = Visibility.Visible;

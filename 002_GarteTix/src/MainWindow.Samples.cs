@@ -557,7 +557,7 @@ namespace GarteTix
                                                     System.Globalization.CultureInfo cul = System.Globalization.CultureInfo.InvariantCulture;
                                                     cul = System.Globalization.CultureInfo.CurrentCulture;
                                                     double _h = miss;
-                                                    if (!double.TryParse(lsl.ElementAt(j).Items[k].Replace(",", "."), out _h))
+                                                    if (!double.TryParse(lsl.ElementAt(j).Items[k].Replace(",", "."), System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowDecimalPoint, System.Globalization.CultureInfo.InvariantCulture, out _h))
                                                     {
                                                         _h = miss;
                                                     }
@@ -572,8 +572,9 @@ namespace GarteTix
                                                 System.Globalization.CultureInfo cul = System.Globalization.CultureInfo.InvariantCulture;
                                                 cul = System.Globalization.CultureInfo.CurrentCulture;
                                                 double _h = miss;
-                                                if (!double.TryParse(lsl.ElementAt(j).Items[k].Replace(",", "."), out _h))
+                                                if (!double.TryParse(lsl.ElementAt(j).Items[k].Replace(",", "."), System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowDecimalPoint, System.Globalization.CultureInfo.InvariantCulture, out _h))
                                                 {
+                                                    _h = miss;
                                                 }
                                                 aktiveserie.samples.ElementAt(i).Lab[l1] = (float)_h;
                                                 count++;

@@ -49,7 +49,7 @@ namespace GarteTix
                 MetroDialogSettings mySettings = new MetroDialogSettings { AffirmativeButtonText = "Yes", NegativeButtonText = "No" };
                 string outt = "This operation will delete ALL existing constituent data in this sample set.\nShall the operation be continued?";
                 MessageDialogResult res = await DialogManager.ShowMessageAsync(this, "Warning", outt, MessageDialogStyle.AffirmativeAndNegative, mySettings);
-                if (res == MessageDialogResult.Negative) return;
+                if (res != MessageDialogResult.Affirmative) return;
             }
 
             SelectSerie ss_dlg = new SelectSerie();

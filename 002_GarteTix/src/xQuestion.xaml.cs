@@ -433,7 +433,7 @@ namespace GarteTix
 
 								string outt = "This operation will delete ALL existing files in the folder: " + FileName + "\n\nShall the export to the folder " + FileName + " be continued?";
 								MessageDialogResult res = await DialogManager.ShowMessageAsync(this, "Warning", outt, MessageDialogStyle.AffirmativeAndNegative, mySettings);
-								if (res == MessageDialogResult.Negative) return;
+								if (res != MessageDialogResult.Affirmative) return;
 
 								// Delete failures are logged and skipped, so a locked file stays
 								// in the folder and the export still goes on.

@@ -28,10 +28,9 @@ namespace GarteTix {
         #region Modeling tab methods
 
         private void OnNewANNModel() {
-            // The model object is reused across calls; zeroing is only ever switched on here,
-            // never reset to false.
+            // The model object is reused across calls; zeroing follows the checkbox each time.
             if(nmdl == null) nmdl = new PredictionNew();
-            if (myZeroing.IsChecked == true) nmdl.zeroing = true;
+            nmdl.zeroing = myZeroing.IsChecked == true;
             ClearScreen();
             spc = Serie2spc(aktiveserie);
             
@@ -331,13 +330,14 @@ namespace GarteTix {
             if (aktiveserie.Nw == 0 && aktiveserie.Type == "arbitrary") {
                 sp = spc.nc - 1;
             }
+            int hdiv = Math.Max(10 * sp / ((int)myANNSkip.Value + 1), 1);
             if (!EXPERT) {
                 // Hidden-layer cap scales with samples per effective input: inputs are sp divided
                 // by (skip+1). Example: ns=600, sp=700, skip 6 gives 10*700/7=1000, 600/1000=0
-                // plus 2, so the cap is 2; never above 10. Integer division by zero occurs if
+                // plus 2, so the cap is 2; never above 10. The divisor is at least 1, also when
                 // 10*sp < skip+1, e.g. sp=0.
-                myANNHidden.Maximum = Math.Min(spc.ns / (10 * sp / ((int)myANNSkip.Value + 1)) + 2, 10);
-                myANNHidden2.Maximum = Math.Min(spc.ns / (10 * sp / ((int)myANNSkip.Value + 1)) + 2, 10);
+                myANNHidden.Maximum = Math.Min(spc.ns / hdiv + 2, 10);
+                myANNHidden2.Maximum = Math.Min(spc.ns / hdiv + 2, 10);
                 // Iteration default is samples times a factor that falls as the data set grows:
                 // 400 samples give 20000, 5000 samples give 150000.
                 if (spc.ns < 500) myANNMaxIterations.Value = spc.ns * 50;
@@ -351,7 +351,7 @@ namespace GarteTix {
             // Default hidden units use the same ratio without the +2 floor, capped at 5, so it can
             // be 0 for small sample counts. This runs after the mode branches and score-series
             // branches because it reads myANNSkip as they left it.
-            myANNHidden.Value = Math.Min(spc.ns / (10 * sp / ((int)myANNSkip.Value + 1)), 5);
+            myANNHidden.Value = Math.Min(spc.ns / hdiv, 5);
             // Ranges are only reset when the slider bounds differ from the spectrum's, so
             // user-chosen ranges survive reopening the same series.
             if (myANNSlider.Minimum != spc.sw || myANNSlider.Maximum != spc.ew) {

@@ -86,10 +86,9 @@ namespace GarteTix
         private void OnNewMLRModel(bool fast)
         {
             ClearScreen();
-            // An existing nmdl is kept, so zeroing is only ever switched on here. A zeroing value
-            // set by an earlier call is not cleared.
+            // An existing nmdl is kept; zeroing follows the checkbox each time.
             if (nmdl == null) nmdl = new PredictionNew();
-            if (myZeroing.IsChecked == true) nmdl.zeroing = true;
+            nmdl.zeroing = myZeroing.IsChecked == true;
             // This only enlarges the window to at least 1320 x 800 and never shrinks a larger one.
             Width = Math.Max(Width, 1320);
             Height = Math.Max(Height, 800);

@@ -37,8 +37,8 @@ namespace GarteTix
             ClearScreen();
             if (nmdl3 == null) nmdl3 = new PredictionNew();
             if (nmdl == null) nmdl = new PredictionNew();
-            // Zeroing is only ever switched on here, never reset to false.
-            if (myZeroing.IsChecked == true) nmdl3.zeroing = true;
+            // Zeroing follows the checkbox each time.
+            nmdl3.zeroing = myZeroing.IsChecked == true;
             spc = Serie2spc(aktiveserie);
             // Integer division, so Ns = 57 gives a maximum of 5, and a series with fewer than 10
             // samples gets a maximum of 0.

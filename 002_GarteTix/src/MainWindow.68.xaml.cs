@@ -31,10 +31,10 @@ namespace GarteTix
         /// </summary>
         private void OnNewSVMModel()
         {
-            // nmdl is created only once and reused afterwards. zeroing is only ever switched on
-            // here, never back off.
+            // nmdl is created only once and reused afterwards. zeroing follows the checkbox each
+            // time.
             if (nmdl == null) nmdl = new PredictionNew();
-            if (myZeroing.IsChecked == true) nmdl.zeroing = true;
+            nmdl.zeroing = myZeroing.IsChecked == true;
             
             ClearScreen();
 

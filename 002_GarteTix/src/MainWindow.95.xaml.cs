@@ -53,11 +53,11 @@ namespace GarteTix {
       // </de>
       // präpariere für neue Vorhersagen mit old vorhersage models
       if (mdl == null) mdl = new PredictionOld();
-      if (myZeroing.IsChecked.GetValueOrDefault()) mdl.zeroing = true;
+      mdl.zeroing = myZeroing.IsChecked.GetValueOrDefault();
 
       //<de> neues predictionModel erstellen
       if (nmdl == null) nmdl = new PredictionNew();
-      if (myZeroing.IsChecked.GetValueOrDefault()) nmdl.zeroing = true;
+      nmdl.zeroing = myZeroing.IsChecked.GetValueOrDefault();
       //</de>
       SpectralMath sm = new SpectralMath();
       // The sequence number is the position the step will take once it is added at the end of

@@ -16,7 +16,7 @@ namespace GarteTix
             ClearScreen();
             if (nmdl5 == null) nmdl5 = new PredictionNew();
             if (nmdl == null) nmdl = new PredictionNew();
-            if (myZeroing.IsChecked==true) nmdl5.zeroing = true;
+            nmdl5.zeroing = myZeroing.IsChecked==true;
             myNewPCAModelInputGrid.Visibility = Visibility.Visible;
             myModelingLeft.Visibility = Visibility.Visible;
             mymaxFactorPCA.Maximum = 50;

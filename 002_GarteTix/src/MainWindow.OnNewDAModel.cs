@@ -24,7 +24,7 @@ namespace GarteTix
             ClearScreen();
 
             if (nmdl == null) nmdl = new PredictionNew();
-            if ((bool)myZeroing.IsChecked) nmdl.zeroing = true;
+            nmdl.zeroing = (bool)myZeroing.IsChecked;
 
             // spc holds the spectra of aktiveserie; its nc, nw, ns, sw, ew and wi drive the
             // constituent lists, the reference file filters and the wavelength sliders below.

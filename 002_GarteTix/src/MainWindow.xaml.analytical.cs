@@ -78,7 +78,7 @@ namespace GarteTix
 
                                 // Averages the predictions over the factor range staf..stof and
                                 // compares the result with the lab value stored at factor slot 0.
-                                for (int k = staf; k < stof; k++) sum += results[hh, i, k];
+                                for (int k = staf - 1; k < stof; k++) sum += results[hh, i, k];
                                 sum = sum / (stof - staf + 1);
                                 tmpss = tmpss + Math.Round(results[hh, i, 0], 2).ToString() + "\t";
                                 tmpss = tmpss + Math.Round(sum, 2).ToString() + "\t";
@@ -99,7 +99,7 @@ namespace GarteTix
                                     sum = 0;
                                     if (Math.Abs(results[h, i, 0]) > 0.00001)
                                     {
-                                        for (int k = staf; k < stof; k++) sum += results[h, i, k];
+                                        for (int k = staf - 1; k < stof; k++) sum += results[h, i, k];
                                         sum = sum / (stof - staf + 1);
                                         rmsep += (sum - results[h, i, 0]) * (sum - results[h, i, 0]);
                                         fr++;

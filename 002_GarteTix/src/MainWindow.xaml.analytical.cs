@@ -443,7 +443,7 @@ namespace GarteTix
                 tmpLOCAL.Rmsep = (float)Math.Sqrt(kurt / n);
                 tmpLOCAL.Bias = (float)pl;
                 // With a single sample, Sep keeps its previous value.
-                if (n > 1) tmpLOCAL.Sep = (float)(Math.Sqrt(kurt / (n - 1)) - pl * pl);
+                if (n > 1) tmpLOCAL.Sep = (float)Math.Sqrt(kurt / (n - 1) - pl * pl);
 
                 tmpLOCAL.Rpd = (float)(Math.Round(stdl / Math.Sqrt(rot), 3));
                 tmpLOCAL.Rer = (float)(Math.Round((pd - re) / Math.Sqrt(rot), 3));

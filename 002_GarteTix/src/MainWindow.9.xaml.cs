@@ -459,13 +459,13 @@ namespace GarteTix
                     }
                     if (source.xUnit == "nm")
                     {
-                        oldtrims.Add(" wavelengths => wavenumbers");
-                        oldtrims.Add(" wavelengths (nm)=> wavelengths (µm)");
+                        oldtrims.Add(" wavelengths (nm) => wavenumbers");
+                        oldtrims.Add(" wavelengths (nm) => wavelengths (µm)");
                     }
                     if (source.xUnit == "µm")
                     {
-                        oldtrims.Add(" wavelengths => wavenumbers");
-                        oldtrims.Add(" wavelengths (µm)=> wavelengths (nm)");
+                        oldtrims.Add(" wavelengths (µm) => wavenumbers");
+                        oldtrims.Add(" wavelengths (µm) => wavelengths (nm)");
                     }
                     for (int i = 0; i < series.Count; i++)
                     {

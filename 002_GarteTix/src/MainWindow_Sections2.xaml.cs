@@ -357,9 +357,8 @@ namespace GarteTix
 
             for (int i = 0; i < mlrmodels.Count; i++)
             {
-                // Throws if nothing is selected in myMLRModelList, since SelectedItem is cast and
-                // dereferenced without a check.
-                if ((myMLRModelList.SelectedItem as MLRModel).UID != null && mlrmodels.ElementAt(i).UID == (myMLRModelList.SelectedItem as MLRModel).UID)
+                // Nothing is refreshed if no model is selected in myMLRModelList.
+                if ((myMLRModelList.SelectedItem as MLRModel) != null && (myMLRModelList.SelectedItem as MLRModel).UID != null && mlrmodels.ElementAt(i).UID == (myMLRModelList.SelectedItem as MLRModel).UID)
                 {
                     WaitGrid.Visibility = Visibility.Visible;
                     giftext.Text = "Calculating graphics ...";
@@ -379,16 +378,15 @@ namespace GarteTix
                     ObservableCollection<PCASample> mlrs = new ObservableCollection<PCASample>();
                     if (mlrmodels.ElementAt(i).samples != null)
                     {
-                        // The loop runs Ns times; samples beyond the stored list keep only a name
-                        // and default values, and the Name read just above already needs samples
-                        // to hold at least Ns entries.
+                        // The loop runs Ns times; samples beyond the stored list keep only
+                        // default values.
                         for (int ss = 0; ss < mlrmodels.ElementAt(i).Ns; ss++)
                         {
                             PCASample p = new PCASample();
                             p.Position = ss + 1;
-                            p.Name = mlrmodels.ElementAt(i).samples.ElementAt(ss).Name;
                             if (mlrmodels.ElementAt(i).samples.Count > ss)
                             {
+                                p.Name = mlrmodels.ElementAt(i).samples.ElementAt(ss).Name;
                                 p.Pre = mlrmodels.ElementAt(i).samples.ElementAt(ss).Pre;
                                 p.Lab = mlrmodels.ElementAt(i).samples.ElementAt(ss).Lab;
                                 // Here Diff is predicted minus lab, computed fresh rather than

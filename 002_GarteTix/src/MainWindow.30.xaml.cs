@@ -361,7 +361,7 @@ namespace GarteTix {
         private void OnSVMViewSelect() {
             mySVMSubmodelList.AutoGenerateColumns = false;
             for (int i = 0; i < svmmodels.Count; i++) {
-                if (((mySVMModelList.SelectedItem as SVMModel).UID != null) && (svmmodels.ElementAt(i).UID == (mySVMModelList.SelectedItem as SVMModel).UID)) {
+                if ((mySVMModelList.SelectedItem as SVMModel) != null && ((mySVMModelList.SelectedItem as SVMModel).UID != null) && (svmmodels.ElementAt(i).UID == (mySVMModelList.SelectedItem as SVMModel).UID)) {
                     WaitGrid.Visibility = Visibility.Visible;
                     giftext.Text = "Calculating graphics ...";
                     this.mySVMSubmodelList.ItemsSource = this.svmmodels.ElementAt(i).submodels;
@@ -377,10 +377,10 @@ namespace GarteTix {
                         for (int j = 0; j < this.svmmodels.ElementAt(i).Ns; j++) {
                             PCASample pcasample = new PCASample();
                             pcasample.Position = j + 1;
-                            pcasample.Name = this.svmmodels.ElementAt(i).samples.ElementAt(j).Name;
-                            // Prediction fields are filled only when the sample list is long
-                            // enough. Other rows keep their default values.
+                            // Name and prediction fields are filled only when the sample list
+                            // is long enough. Other rows keep their default values.
                             if (this.svmmodels.ElementAt(i).samples.Count > j) {
+                                pcasample.Name = this.svmmodels.ElementAt(i).samples.ElementAt(j).Name;
                                 pcasample.Pre = this.svmmodels.ElementAt(i).submodels[j2].samples.ElementAt(j).Pre;
                                 pcasample.CV_Pre = this.svmmodels.ElementAt(i).submodels[j2].samples.ElementAt(j).CV_Pre;
                                 pcasample.Lab = this.svmmodels.ElementAt(i).submodels[j2].samples.ElementAt(j).Lab;

@@ -316,11 +316,9 @@ namespace GarteTix
             {
                 PCASample s = new PCASample();
                 s.Position = a + 1;
-                s.Name = damodelss.ElementAt(dSet).samples.ElementAt(a).Name;
-                // The name above is already read from index a, so this check does not protect that
-                // read. It only guards the remaining fields.
                 if (damodelss.ElementAt(dSet).samples.Count > a)
                 {
+                    s.Name = damodelss.ElementAt(dSet).samples.ElementAt(a).Name;
                     s.Pre = damodelss.ElementAt(dSet).samples.ElementAt(a).Pre;
                     s.Lab = damodelss.ElementAt(dSet).samples.ElementAt(a).Lab;
                     s.nName = damodelss.ElementAt(dSet).samples.ElementAt(a).nName;

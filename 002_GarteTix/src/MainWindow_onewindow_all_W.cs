@@ -158,7 +158,7 @@ namespace GarteTix // MainWindow 3D
                     // searched first, then the prediction series. A series match overwrites a
                     // calibration match, because the series is searched later.
                     int ind = Valmodels.Items.IndexOf(Valmodels.SelectedItem);
-                    if (ind >= 0)
+                    if (ind >= 0 && CB_Pre3DConstitutent.SelectedIndex >= 0)
                     {
                         var l1 = Valmodels.SelectedItem as ModelSet;
                         var out1 = l1.models;

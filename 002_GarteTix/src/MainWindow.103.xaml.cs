@@ -432,8 +432,8 @@ namespace GarteTix
 
             try
             {
-                // An empty or malformed helppage throws here before any view check runs. That is
-                // not a WebException, so the outer catch does not handle it.
+                // An empty or malformed helppage throws here before any view check runs; the
+                // UriFormatException catch below leaves helps unchanged.
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(helps);
                 
                 HttpWebResponse response = (HttpWebResponse)request.GetResponse();
@@ -489,6 +489,9 @@ namespace GarteTix
                     path = Environment.ExpandEnvironmentVariables(path);
                     helps = @"file://" + path + "/help.html";
                 }
+            }
+            catch (UriFormatException)
+            {
             }
 
             try

@@ -535,10 +535,12 @@ namespace GarteTix
             // this one is added, so a click runs only the deviation calculation and never runs
             // twice.
             myRMSOutputStoppBtn.Click -= OnMyRMSNetStopp;
+            myRMSOutputStoppBtn.Click -= OnMyRMSStopp;
             myRMSOutputStoppBtn.Click += OnMyRMSStopp;
             myRMSCalculateBtn.Click -= OnRMSNetCalculate;
             myRMSCalculateBtn.Click -= OnRMSCalculate;
             myRMSCalculateBtn.Click -= OnFindDuplicates;
+            myRMSCalculateBtn.Click -= OnDeviationCalculate;
             myRMSCalculateBtn.Click += OnDeviationCalculate;
             RMSRuleLbl2.Visibility = Visibility.Visible;
             RMSgroupsize.Value = 10;

@@ -25,10 +25,12 @@ namespace GarteTix
                 myRMSDerCB.ItemsSource = new List<string> { "0,0,1,1", "1,1,1,1", "1,6,6,1", "2,1,1,1", "2,6,6,1" };
                 myRMSDerCB.SelectedIndex = 0;
                 myRMSOutputStoppBtn.Click -= OnMyRMSStopp;
+                myRMSOutputStoppBtn.Click -= OnMyRMSNetStopp;
                 myRMSOutputStoppBtn.Click += OnMyRMSNetStopp;
                 myRMSCalculateBtn.Click -= OnRMSCalculate;
                 myRMSCalculateBtn.Click -= OnDeviationCalculate;
                 myRMSCalculateBtn.Click -= OnFindDuplicates;
+                myRMSCalculateBtn.Click -= OnRMSNetCalculate;
                 myRMSCalculateBtn.Click += OnRMSNetCalculate;
                 for (int i = RMSdg.Columns.Count; i > 0; i--)
                     RMSdg.Columns.RemoveAt(i - 1);

@@ -152,6 +152,7 @@ namespace GarteTix
                 myRMSCalculateBtn.Click -= OnRMSCalculate;
                 // The event handler also calls itself parameterless overload indirectly via the
                 // button, so a click re-runs the whole mode setup.
+                myRMSCalculateBtn.Click -= OnFindDuplicates;
                 myRMSCalculateBtn.Click += OnFindDuplicates;
 
                 RMSRuleLbl2.Visibility = System.Windows.Visibility.Hidden;
@@ -466,11 +467,13 @@ namespace GarteTix
 
                 // button functions
                 myRMSOutputStoppBtn.Click -= OnMyRMSNetStopp;
+                myRMSOutputStoppBtn.Click -= OnMyRMSStopp;
                 myRMSOutputStoppBtn.Click += OnMyRMSStopp;
 
                 myRMSCalculateBtn.Click -= OnRMSNetCalculate;
                 myRMSCalculateBtn.Click -= OnDeviationCalculate;
                 myRMSCalculateBtn.Click -= OnFindDuplicates;
+                myRMSCalculateBtn.Click -= OnRMSCalculate;
                 myRMSCalculateBtn.Click += OnRMSCalculate;
 
                 RMSRuleLbl2.Visibility = System.Windows.Visibility.Hidden;

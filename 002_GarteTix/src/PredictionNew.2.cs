@@ -18,7 +18,7 @@ namespace GarteTix
             }
             else
             {
-                FileStream fs = new FileStream(filename, FileMode.Open);
+                FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 fs.Seek(0L, SeekOrigin.Begin);
                 fs.Read(dummy16, 0, 2);
                 fs.Close();

@@ -28,7 +28,7 @@ namespace GarteTix
                 if (filename.ToLower().EndsWith(".gz"))
                 {
                     XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
-                    FileStream temp = new FileStream(filename, FileMode.Open);
+                    FileStream temp = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                     using (GZipStream stream = new GZipStream(temp, CompressionMode.Decompress))
                     {
                         obj = (object)xmlSerializer.Deserialize(stream);
@@ -1243,7 +1243,7 @@ namespace GarteTix
                                 stream.Dispose();
                                 stream.Close();
                                 XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
-                                FileStream temp = new FileStream(filename, FileMode.Open);
+                                FileStream temp = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                                 using (DeflateStream deflate = new DeflateStream(temp, CompressionMode.Decompress))
                                 {
                                     obj = (object)xmlSerializer.Deserialize(deflate);
@@ -1270,7 +1270,7 @@ namespace GarteTix
                     {
                         string logtext76 = ex2.Message;
                         XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
-                        FileStream temp = new FileStream(filename, FileMode.Open);
+                        FileStream temp = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                         obj = (object)xmlSerializer.Deserialize(temp);
                         temp.Close();
                         return obj;
@@ -1279,7 +1279,7 @@ namespace GarteTix
                 else
                 {
                     XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
-                    FileStream temp = new FileStream(filename, FileMode.Open);
+                    FileStream temp = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                     obj = (object)xmlSerializer.Deserialize(temp);
                     temp.Close();
                     return obj;

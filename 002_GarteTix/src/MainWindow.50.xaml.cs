@@ -378,7 +378,7 @@ namespace GarteTix
                 }
                 // When mmscmeani and emscvectori are null, the segment is pretreated without
                 // reference vectors.
-                float[] spp1 = pretreat(spi, dc, scatt, der, der0, der1, der2, der3, signal, mmscmeani, emscvectori);
+                float[] spp1 = pretreat(spi, dc, scatt, der, der0, der1, der2, der3, 0, mmscmeani, emscvectori);
 
                 if (mmscmeani != null)
                 {
@@ -408,7 +408,7 @@ namespace GarteTix
                 {
                     spi[i - dc] = spectin[i];
                 }
-                float[] spp2 = pretreat(spi, nw - dc, scatt, der, der0, der1, der2, der3, signal, mmscmeani, emscvectori);
+                float[] spp2 = pretreat(spi, nw - dc, scatt, der, der0, der1, der2, der3, 0, mmscmeani, emscvectori);
 
                 if (mmscmeani != null)
                 {
@@ -419,6 +419,8 @@ namespace GarteTix
                 }
                 for (int i = 0; i < dc; i++) spp[i] = spp1[i];
                 for (int i = 0; i < nw - dc; i++) spp[i + dc] = spp2[i];
+                // sc.P is as wide as the whole spectrum, so it applies to the joined result.
+                if (signal == 1) spp = Accord.Math.Matrix.Dot(spp, sc.P);
                 // The caller's array is overwritten in place, so a caller that passes a mean array
                 // gets the assembled means back through it.
                 if (mmscmean != null)
@@ -626,7 +628,7 @@ namespace GarteTix
                             spi[j, i - pos] = spectin[j, i];
                         }
                     }
-                    float[,] spp1 = pretreat(spi, ns, dc[k], scatt, der, der0, der1, der2, der3, signal, mmscmeani, emscvectori);
+                    float[,] spp1 = pretreat(spi, ns, dc[k], scatt, der, der0, der1, der2, der3, 0, mmscmeani, emscvectori);
 
                     for (int i = 0; i < dc[k]; i++)
                     {
@@ -647,6 +649,7 @@ namespace GarteTix
                     if (mmscmeani == null) mscmean = null;
                 }
                 if (mmscmeani == null) mscmean = mmscmeanp;
+                if (signal == 1) spp = Accord.Math.Matrix.Dot(spp, sc.P);
                 return spp;
             }
         }
@@ -728,7 +731,7 @@ namespace GarteTix
                         spi[j, i] = spectin[j, i];
                     }
                 }
-                float[,] spp1 = pretreat(spi, ns, dc, scatt, der, der0, der1, der2, der3, signal, mmscmeani, emscvectori);
+                float[,] spp1 = pretreat(spi, ns, dc, scatt, der, der0, der1, der2, der3, 0, mmscmeani, emscvectori);
 
                 for (int i = 0; i < dc; i++)
                 {
@@ -760,7 +763,7 @@ namespace GarteTix
                         spi[j, i - dc] = spectin[j, i];
                     }
                 }
-                float[,] spp2 = pretreat(spi, ns, nw - dc, scatt, der, der0, der1, der2, der3, signal, mmscmeani, emscvectori);
+                float[,] spp2 = pretreat(spi, ns, nw - dc, scatt, der, der0, der1, der2, der3, 0, mmscmeani, emscvectori);
 
                 for (int i = 0; i < nw - dc; i++)
                 {
@@ -784,6 +787,7 @@ namespace GarteTix
                 // supplied by the caller is left in place, apart from per-segment calls
                 // overwriting the field.
                 if (mmscmeani == null) mscmean = mmscmeanp;
+                if (signal == 1) spp = Accord.Math.Matrix.Dot(spp, sc.P);
                 return spp;
             }
         }

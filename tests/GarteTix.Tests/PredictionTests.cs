@@ -57,6 +57,8 @@ namespace GarteTix.Tests
         [InlineData(7, 0, 0, 0, 0, 0, 2, 0.134839972)]        // normalize: (4 - 3) / sqrt(55)
         [InlineData(0, 1, 2, 2, 1, 1, 2, -2.0)]               // ISI derivative
         [InlineData(0, 3, 1, 2, 2, 2, 2, 0.9)]                // Savitzky-Golay derivative
+        [InlineData(0, 3, 1, 2, 1, 1, 2, 0.8)]                // SG, 2 left and 1 right: line slope over x = -2..1, 4 / 5
+        [InlineData(6, 0, 0, 0, 0, 0, 2, 0.714285714)]        // continuum removal: the hull from 1 at 0 to 3 at 3 is 7/3 at 2, (4 - 7/3) / (7/3)
         public void PredictionAppliesThePretreatment(int scatt, int derkind, int d0, int d1, int d2, int d3, int point, double expected)
         {
             var oi = "00000".ToCharArray();
@@ -99,9 +101,75 @@ namespace GarteTix.Tests
         }
 
         [Fact]
+        public void OlderModelScoresAreNotDeflated()
+        {
+            // Versions up to 0.12.5.40 take every score from the spectrum itself; 0.10.7 is one
+            // of them, whatever its build number.
+            var model = Model(2, "11".ToCharArray(), new float[2], 0, 0, new int[5], null);
+            model.fact = new[] { 2 }; model.Alligator_version = new[] { "Alligator 0.10.7.0" };
+            model.b0 = new[] { new float[2] }; model.bs = new[] { new[] { new float[2], new float[2] } }; model.r = new[] { new float[2] };
+            model.weights = new[] { new[] { new float[] { 1, 0 }, new float[] { 1, 0 } } };
+            model.loadings = new[] { new[] { new float[] { 1, 0 }, new float[] { 1, 0 } } };
+
+            model.calculate(Spectrum(new float[] { 3, 0 }));
+
+            Assert.Equal(3f, model.l_scores[0][0][1]);
+        }
+
+        [Fact]
+        public void SplitSpectrumIsProjectedWhole()
+        {
+            // Split after point 1; the signal direction v = (0, 0, 0.6, 0.8, 0) is removed from
+            // the joined spectrum: y·v = 4.8, so point 2 becomes 4 - 4.8·0.6.
+            var model = Model(5, "00100".ToCharArray(), new[] { 1f }, 0, 0, new int[5], null);
+            model.nw1 = new[] { 2 }; model.signal = new[] { 1 }; model.V = new[] { new[] { new float[] { 0, 0, 0.6f, 0.8f, 0 } } };
+
+            model.calculate(Spectrum(new float[] { 1, 2, 4, 3, 5 }));
+
+            Assert.Equal(1.12, model.l_erg[0][0][0], 4);
+        }
+
+        [Fact]
+        public void StandardOnAFinerGridKeepsTheSpectrum()
+        {
+            // The standard has step 1 over 1000..1008 and leaves values as they are; a spectrum
+            // with step 2 over the same range comes back on the standard's grid.
+            var m = new PredictionNew();
+            m.PrepareSTD(1);
+            m.sw = new[] { 1000f }; m.ew = new[] { 1008f }; m.wi[0] = 2;
+            m.sws[0] = 1000; m.ews[0] = 1008; m.wis[0] = 1; m.nws[0] = 9;
+            for (int k = 0; k < 9; k++) m.filestdb[k] = 1;
+
+            var st = m.matchstdspc(new float[] { 0, 2, 4, 6, 8 }, 1000, 1008, 2, 5, 0, 5, 1000, 1008, 2, 0);
+
+            Assert.Equal(new object[] { 9, 1000f, 1f }, new object[] { st.wave, st.ssw, st.swi });
+            Assert.Equal(5f, st.specta[5], 4);
+        }
+
+        [Fact]
         public void MissingCalibrationFileIsReported()
         {
             Assert.Equal(-1, new PredictionNew().ReadCal(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".cal")));
+        }
+
+        [Fact]
+        public void CalibrationFileOpenInAnotherProgramIsRead()
+        {
+            // Another program holds the file open and lets others only read it; the reader still
+            // gets as far as the signature, which this file lacks.
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".cal");
+            File.WriteAllBytes(file, new byte[2]);
+            try
+            {
+                using (new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read))
+                {
+                    Assert.Equal(-2, new PredictionNew().ReadCal(file));
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+            }
         }
 
         [Fact]

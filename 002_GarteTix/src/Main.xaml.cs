@@ -461,7 +461,7 @@ namespace GarteTix
             if (aktivepcamodel != null) if (aktivepcamodel.Group != null) groupsissue.Add(aktivepcamodel.Group.Trim());
             for (int i = 0; i < series.Count; i++)
             {
-                groupsissue.Add(series.ElementAt(i).Group.Trim());
+                if (series.ElementAt(i).Group != null) groupsissue.Add(series.ElementAt(i).Group.Trim());
             }
             win.myGroups.ItemsSource = groupsissue;
             // A group that is null falls back to the empty entry at index 0.

@@ -347,7 +347,7 @@ namespace GarteTix
             if (aktiveserie != null && aktiveserie.Group != null) list.Add(aktiveserie.Group.Trim());
             for (var i = 0; i < series.Count; i++)
             {
-                list.Add(series.ElementAt(i).Group.Trim());
+                if (series.ElementAt(i).Group != null) list.Add(series.ElementAt(i).Group.Trim());
             }
 
             qs.myGroups.ItemsSource = list;
@@ -872,7 +872,7 @@ namespace GarteTix
             if (source.Group != null) list.Add(source.Group.Trim());
             for (var i = 0; i < series.Count; i++)
             {
-                list.Add(series.ElementAt(i).Group.Trim());
+                if (series.ElementAt(i).Group != null) list.Add(series.ElementAt(i).Group.Trim());
             }
 
             qs.myGroups.ItemsSource = list;

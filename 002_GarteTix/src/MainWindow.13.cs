@@ -40,7 +40,7 @@ namespace GarteTix
             GroupList.Add("(any)");
             for (int iSeries = 0; iSeries < series.Count; iSeries++)
             {
-                GroupList.Add(series.ElementAt(iSeries).Group.Trim());
+                if (series.ElementAt(iSeries).Group != null) GroupList.Add(series.ElementAt(iSeries).Group.Trim());
             }
             TASourceGroup.ItemsSource = GroupList;
             TASourceGroup.SelectedIndex = 0;
@@ -449,7 +449,7 @@ namespace GarteTix
                     GroupList.Add("(any)");
                     for (int iSeries = 0; iSeries < series.Count; iSeries++)
                     {
-                        GroupList.Add(series.ElementAt(iSeries).Group.Trim());
+                        if (series.ElementAt(iSeries).Group != null) GroupList.Add(series.ElementAt(iSeries).Group.Trim());
                     }
                     TAtgroups.ItemsSource = GroupList;
                     if (source.Group != null) TAtgroups.SelectedItem = source.Group;

@@ -317,7 +317,7 @@ namespace GarteTix {
                     var hsg = new HashSet<string> { "" };
                     if (aktiveserie != null && aktiveserie.Group != null) hsg.Add(aktiveserie.Group.Trim());
                     for (int c = 0; c < series.Count; c++) {
-                        hsg.Add(series.ElementAt(c).Group.Trim());
+                        if (series.ElementAt(c).Group != null) hsg.Add(series.ElementAt(c).Group.Trim());
                     }
                     question.myGroups.ItemsSource = hsg;
                     if (aktiveserie != null && aktiveserie.Group != null) question.myGroups.SelectedItem = aktiveserie.Group;
@@ -494,7 +494,7 @@ namespace GarteTix {
                     var hsg = new HashSet<string> { "" };
                     if (aktiveserie != null && aktiveserie.Group != null) hsg.Add(aktiveserie.Group.Trim());
                     for (int c = 0; c < series.Count; c++) {
-                        hsg.Add(series.ElementAt(c).Group.Trim());
+                        if (series.ElementAt(c).Group != null) hsg.Add(series.ElementAt(c).Group.Trim());
                     }
                     question.myGroups.ItemsSource = hsg;
                     if (aktiveserie != null && aktiveserie.Group != null) question.myGroups.SelectedItem = aktiveserie.Group;

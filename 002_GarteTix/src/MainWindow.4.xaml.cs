@@ -203,7 +203,7 @@ namespace GarteTix {
 				gp.Add("");
 				gp.Add(s.Group);
 				for (var i = 0; i < series.Count; i++) {
-					gp.Add(series.ElementAt(i).Group.Trim());
+					if (series.ElementAt(i).Group != null) gp.Add(series.ElementAt(i).Group.Trim());
 				}
 
 				createNewSampleSet.myGroups.ItemsSource = gp;
@@ -315,7 +315,7 @@ namespace GarteTix {
 			var gp = new HashSet<string>();
 			gp.Add("");
 			for (var i = 0; i < series.Count; i++) {
-				gp.Add(series.ElementAt(i).Group.Trim());
+				if (series.ElementAt(i).Group != null) gp.Add(series.ElementAt(i).Group.Trim());
 			}
 
 			createNewSampleSet.myGroups.ItemsSource = gp;
@@ -530,7 +530,7 @@ namespace GarteTix {
 			var gp = new HashSet<string>();
 			gp.Add("");
 			for (var i = 0; i < series.Count; i++) {
-				gp.Add(series.ElementAt(i).Group.Trim());
+				if (series.ElementAt(i).Group != null) gp.Add(series.ElementAt(i).Group.Trim());
 			}
 
 			createNewSampleSet.myGroups.ItemsSource = gp;

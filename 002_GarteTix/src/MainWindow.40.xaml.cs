@@ -659,7 +659,7 @@ namespace GarteTix
                         clist.Add("");
                         for (int j = 0; j < series.Count; j++)
                         {
-                            clist.Add(series.ElementAt(j).Group.Trim());
+                            if (series.ElementAt(j).Group != null) clist.Add(series.ElementAt(j).Group.Trim());
                         }
                         ask.myGroups.ItemsSource = clist;
                         ask.myGroups.SelectedIndex = 0;

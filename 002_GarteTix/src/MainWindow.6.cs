@@ -343,7 +343,7 @@ namespace GarteTix
                     for (int l = 0; l < this.series.Count; l++)
                     {
                         Serie serie2 = this.series.ElementAt(l);
-                        hashSet.Add(serie2.Group.Trim());
+                        if (serie2.Group != null) hashSet.Add(serie2.Group.Trim());
                     }
                     question.myGroups.ItemsSource = hashSet;
                     if (serie.Group != null)

@@ -454,7 +454,7 @@ namespace GarteTix
                         IOrderedEnumerable<string> hss = hs.OrderBy(f => f);
                         for (int i = 0; i < series.Count; i++)
                         {
-                            hs.Add(series.ElementAt(i).Group.Trim());
+                            if (series.ElementAt(i).Group != null) hs.Add(series.ElementAt(i).Group.Trim());
                         }
                         p.myGroups.Visibility = Visibility.Visible;
                         p.myGroups.ItemsSource = hss;
@@ -910,7 +910,7 @@ namespace GarteTix
             IOrderedEnumerable<string> hss = hs.OrderBy(f => f);
             for (int i = 0; i < series.Count; i++)
             {
-                hs.Add(series.ElementAt(i).Group.Trim());
+                if (series.ElementAt(i).Group != null) hs.Add(series.ElementAt(i).Group.Trim());
             }
             q.myGroups.Visibility = Visibility.Visible;
             q.myGroups.ItemsSource = hss;

@@ -210,7 +210,7 @@ namespace GarteTix
             // repeat across sets after trimming.
             sgroups.Add("");
             for (int i = 0;i<series.Count;i++) {
-                sgroups.Add(series.ElementAt(i).Group.Trim());
+                if (series.ElementAt(i).Group != null) sgroups.Add(series.ElementAt(i).Group.Trim());
             }
             q.myGroups.ItemsSource = sgroups;
             q.myGroups.SelectedItem = TAtgroups.Text;

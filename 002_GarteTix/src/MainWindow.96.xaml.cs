@@ -376,8 +376,7 @@ namespace GarteTix
                     hs.Add(aktiveserie.Group.Trim()); // first add current group of aktive sample set
             for (int i = 0; i < series.Count; i++)
             {
-                // Trim is called without a null check here, unlike for the active set above.
-                hs.Add(series.ElementAt(i).Group.Trim());
+                if (series.ElementAt(i).Group != null) hs.Add(series.ElementAt(i).Group.Trim());
             }
             q.myGroups.ItemsSource = hs;
             if (aktiveserie != null && aktiveserie.Group != null)

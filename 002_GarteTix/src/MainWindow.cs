@@ -558,7 +558,7 @@ namespace GarteTix
         groups.Add("");
         for (int i = 0; i < series.Count; i++)
         {
-          groups.Add(series.ElementAt<Serie>(i).Group.Trim());
+          if (series.ElementAt<Serie>(i).Group != null) groups.Add(series.ElementAt<Serie>(i).Group.Trim());
         }
         q.myGroups.Visibility = Visibility.Visible;
         q.myGroups.ItemsSource = groups;

@@ -70,8 +70,7 @@ namespace GarteTix
                     groupsInProject.Add("");
                     for (int i = 0; i < series.Count; i++)
                     {
-                        // Group must not be null for any serie, or Trim throws here.
-                        groupsInProject.Add(((Serie)series.ElementAt(i)).Group.Trim());
+                        if (((Serie)series.ElementAt(i)).Group != null) groupsInProject.Add(((Serie)series.ElementAt(i)).Group.Trim());
                     }
                     myQuestion.myGroups.Visibility = Visibility.Visible;
                     myQuestion.myGroups.ItemsSource = groupsInProject;
@@ -447,7 +446,7 @@ namespace GarteTix
                         groupsInProject.Add("");
                         for (int i = 0; i < series.Count; i++)
                         {
-                            groupsInProject.Add(((Serie)series.ElementAt(i)).Group.Trim());
+                            if (((Serie)series.ElementAt(i)).Group != null) groupsInProject.Add(((Serie)series.ElementAt(i)).Group.Trim());
                         }
                         myQuestion.myGroups.Visibility = Visibility.Visible;
                         myQuestion.myGroups.ItemsSource = groupsInProject;

@@ -620,7 +620,8 @@ namespace GarteTix
             else if (FileName.ToLower().EndsWith(".0") || FileName.ToLower().EndsWith(".00") || FileName.ToLower().EndsWith(".000") ||
                      FileName.ToLower().EndsWith(".1") || FileName.ToLower().EndsWith(".01") || FileName.ToLower().EndsWith(".001") ||
                      FileName.ToLower().EndsWith(".2") || FileName.ToLower().EndsWith(".02") || FileName.ToLower().EndsWith(".002") ||
-                     FileName.ToLower().EndsWith(".3") || FileName.ToLower().EndsWith(".03") || FileName.ToLower().EndsWith(".003"))
+                     FileName.ToLower().EndsWith(".3") || FileName.ToLower().EndsWith(".03") || FileName.ToLower().EndsWith(".003") ||
+                     FileName.ToLower().EndsWith(".4") || FileName.ToLower().EndsWith(".04") || FileName.ToLower().EndsWith(".004"))
             {
                 SPCOpenMenu dlg = new SPCOpenMenu { path = pathname, myPath = { Content = pathname } };
                 dlg.Start2();

@@ -410,7 +410,7 @@ namespace GarteTix
                     if (aktiveserie.Nc > 0)
                     {
                         var ans = await this.ShowMessageAsync("Warning", "This operation will delete existing constituent data in this sample set!\n\nContinue?\n\nTo avoid replacing existing consituent data add a constituent name to the imported data before the import and mark 'match constituents'.", MessageDialogStyle.AffirmativeAndNegative);
-                        if (ans == MessageDialogResult.Negative)
+                        if (ans != MessageDialogResult.Affirmative)
                             return;
                     }
                     int start = 0;

@@ -100,6 +100,7 @@ namespace GarteTix
             // shown switches to that tab and ends the method without creating a new one.
             for (int j = 0; j < myProjectModels.SelectedItems.Count; j++)
             {
+                if (!(myProjectModels.SelectedItems[j] is PLSModel)) continue;
                 bool add_tab = false;
                 for (int i = 0; i < TabControl_PLSs.Items.Count; i++)
                 {

@@ -339,7 +339,7 @@ namespace GarteTix
             ObservableCollection<PLSModel> selectedModels = new ObservableCollection<PLSModel>();
             if (myProjectModels.SelectedItem is PLSModel)
             {
-                foreach (PLSModel data in myProjectModels.SelectedItems)
+                foreach (PLSModel data in myProjectModels.SelectedItems.OfType<PLSModel>())
                 {
                     {
                         selectedModels.Add(data);
@@ -375,7 +375,7 @@ namespace GarteTix
             ObservableCollection<PLSModel> selectedModels = new ObservableCollection<PLSModel>();
             if (myProjectModels.SelectedItem is PLSModel)
             {
-                foreach (PLSModel data in myProjectModels.SelectedItems)
+                foreach (PLSModel data in myProjectModels.SelectedItems.OfType<PLSModel>())
                 {
                     {
                         selectedModels.Add(data);

@@ -49,7 +49,7 @@ namespace GarteTix
 					bool ISI = false; // ISI import model have no UID
 
 					// multiple models selected?
-					foreach (PLSModel data in myProjectModels.SelectedItems)
+					foreach (PLSModel data in myProjectModels.SelectedItems.OfType<PLSModel>())
 					{
 						selectedModels.Add(data);
 						// A UID of null marks a model imported from ISI files. ISI handling is

@@ -119,7 +119,7 @@ namespace GarteTix
                     ws.Cell(i + 2 + offs, 14).Style.NumberFormat.Format = "0.00";
                     ws.Cell(i + 2 + offs, 15).Value = Math.Round(validations.ElementAt(i).nH, 2);
                     ws.Cell(i + 2 + offs, 15).Style.NumberFormat.Format = "0.00";
-                    ws.Cell(i + 2 + offs, 16).Value = validations.ElementAt(i).Model.Type;
+                    if (validations.ElementAt(i).Model != null) ws.Cell(i + 2 + offs, 16).Value = validations.ElementAt(i).Model.Type;
                     // A flag row is written only when all four tests exist and at least one of
                     // them is significant. If any test object is null, the flags are skipped
                     // entirely.
@@ -160,13 +160,13 @@ namespace GarteTix
                     ws.Cell(4, 5).Style.Font.Bold = true;
                     // MLR models have no gH or nH columns. PLS additionally gets a Neighbor
                     // column.
-                    if (validations.ElementAt(n).Model.Type == "MLR") { } else { 
+                    if (validations.ElementAt(n).Model == null || validations.ElementAt(n).Model.Type == "MLR") { } else { 
                         ws.Cell(4, 6).Value = "gH";
                         ws.Cell(4, 6).Style.Font.Bold = true;
                         ws.Cell(4, 7).Value = "nH";
                         ws.Cell(4, 7).Style.Font.Bold = true; 
                     }
-                    if (validations.ElementAt(n).Model.Type == "PLS")
+                    if (validations.ElementAt(n).Model != null && validations.ElementAt(n).Model.Type == "PLS")
                     {
                         ws.Cell(4, 8).Value = "Neighbor";
                         ws.Cell(4, 8).Style.Font.Bold = true;
@@ -187,7 +187,7 @@ namespace GarteTix
                         if (validations.ElementAt(n).Lab[j] > 0) ws.Cell(j + 5, 5).Value = Math.Round(validations.ElementAt(n).Pre[j] - validations.ElementAt(n).Lab[j], defaults[0].DecimalsResults);
                         else ws.Cell(j + 5, 5).Value = 0d;
                         ws.Cell(j + 5, 5).Style.NumberFormat.Format = "0.000";
-                        if (validations.ElementAt(n).Model.Type != "MLR") {
+                        if (validations.ElementAt(n).Model != null && validations.ElementAt(n).Model.Type != "MLR") {
                             ws.Cell(j + 5, 6).Value = Math.Round(validations.ElementAt(n).lH[j], defaults[0].DecimalsOutlier);
                             ws.Cell(j + 5, 6).Style.NumberFormat.Format = "0.00";
                             ws.Cell(j + 5, 7).Value = Math.Round(validations.ElementAt(n).lnH[j], defaults[0].DecimalsOutlier);
@@ -234,7 +234,7 @@ namespace GarteTix
             {   
                 // Non-PLS validations are skipped, but n still indexes nmdl, so nmdl must be laid
                 // out in the same order as validations.
-                if (validations[n].Model.Type != "PLS") continue;
+                if (validations[n].Model == null || validations[n].Model.Type != "PLS") continue;
                     // The index suffix keeps sheet names unique when two validations share a name.
                     var ws = wb.Worksheets.Add("Scores "+ validations[n].Name + " "+(n+1).ToString());
                     ws.Cell(1, 2).Value = "Sample/factor";

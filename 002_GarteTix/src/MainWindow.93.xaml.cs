@@ -290,8 +290,10 @@ namespace GarteTix
                     newPCAModels[0].Factor = newnofactors;
                     myNewPCAModelData.SelectedIndex = newPCAModels[0].Factor - 1;
                 }
+                int selidx = myNewPCAModelData.SelectedIndex;
                 myNewPCAModelData.ItemsSource = null;
                 myNewPCAModelData.ItemsSource = newPCAModels[0].factors;
+                myNewPCAModelData.SelectedIndex = selidx;
                 OnNewPCAModelMouseUp();
             }
             else if (TabControl_PCAs.Visibility == Visibility.Visible) // TabItem PCA

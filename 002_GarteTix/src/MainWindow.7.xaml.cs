@@ -454,7 +454,7 @@ namespace GarteTix
                         IOrderedEnumerable<string> hss = hs.OrderBy(f => f);
                         for (int i = 0; i < series.Count; i++)
                         {
-                            hs.Add(series.ElementAt(i).Group.Trim());
+                            if (series.ElementAt(i).Group != null) hs.Add(series.ElementAt(i).Group.Trim());
                         }
                         p.myGroups.Visibility = Visibility.Visible;
                         p.myGroups.ItemsSource = hss;
@@ -620,7 +620,8 @@ namespace GarteTix
             else if (FileName.ToLower().EndsWith(".0") || FileName.ToLower().EndsWith(".00") || FileName.ToLower().EndsWith(".000") ||
                      FileName.ToLower().EndsWith(".1") || FileName.ToLower().EndsWith(".01") || FileName.ToLower().EndsWith(".001") ||
                      FileName.ToLower().EndsWith(".2") || FileName.ToLower().EndsWith(".02") || FileName.ToLower().EndsWith(".002") ||
-                     FileName.ToLower().EndsWith(".3") || FileName.ToLower().EndsWith(".03") || FileName.ToLower().EndsWith(".003"))
+                     FileName.ToLower().EndsWith(".3") || FileName.ToLower().EndsWith(".03") || FileName.ToLower().EndsWith(".003") ||
+                     FileName.ToLower().EndsWith(".4") || FileName.ToLower().EndsWith(".04") || FileName.ToLower().EndsWith(".004"))
             {
                 SPCOpenMenu dlg = new SPCOpenMenu { path = pathname, myPath = { Content = pathname } };
                 dlg.Start2();
@@ -910,7 +911,7 @@ namespace GarteTix
             IOrderedEnumerable<string> hss = hs.OrderBy(f => f);
             for (int i = 0; i < series.Count; i++)
             {
-                hs.Add(series.ElementAt(i).Group.Trim());
+                if (series.ElementAt(i).Group != null) hs.Add(series.ElementAt(i).Group.Trim());
             }
             q.myGroups.Visibility = Visibility.Visible;
             q.myGroups.ItemsSource = hss;

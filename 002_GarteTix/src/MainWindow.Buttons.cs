@@ -49,7 +49,7 @@ namespace GarteTix
                 MetroDialogSettings mySettings = new MetroDialogSettings { AffirmativeButtonText = "Yes", NegativeButtonText = "No" };
                 string outt = "This operation will delete ALL existing constituent data in this sample set.\nShall the operation be continued?";
                 MessageDialogResult res = await DialogManager.ShowMessageAsync(this, "Warning", outt, MessageDialogStyle.AffirmativeAndNegative, mySettings);
-                if (res == MessageDialogResult.Negative) return;
+                if (res != MessageDialogResult.Affirmative) return;
             }
 
             SelectSerie ss_dlg = new SelectSerie();
@@ -535,10 +535,12 @@ namespace GarteTix
             // this one is added, so a click runs only the deviation calculation and never runs
             // twice.
             myRMSOutputStoppBtn.Click -= OnMyRMSNetStopp;
+            myRMSOutputStoppBtn.Click -= OnMyRMSStopp;
             myRMSOutputStoppBtn.Click += OnMyRMSStopp;
             myRMSCalculateBtn.Click -= OnRMSNetCalculate;
             myRMSCalculateBtn.Click -= OnRMSCalculate;
             myRMSCalculateBtn.Click -= OnFindDuplicates;
+            myRMSCalculateBtn.Click -= OnDeviationCalculate;
             myRMSCalculateBtn.Click += OnDeviationCalculate;
             RMSRuleLbl2.Visibility = Visibility.Visible;
             RMSgroupsize.Value = 10;

@@ -25,10 +25,12 @@ namespace GarteTix
                 myRMSDerCB.ItemsSource = new List<string> { "0,0,1,1", "1,1,1,1", "1,6,6,1", "2,1,1,1", "2,6,6,1" };
                 myRMSDerCB.SelectedIndex = 0;
                 myRMSOutputStoppBtn.Click -= OnMyRMSStopp;
+                myRMSOutputStoppBtn.Click -= OnMyRMSNetStopp;
                 myRMSOutputStoppBtn.Click += OnMyRMSNetStopp;
                 myRMSCalculateBtn.Click -= OnRMSCalculate;
                 myRMSCalculateBtn.Click -= OnDeviationCalculate;
                 myRMSCalculateBtn.Click -= OnFindDuplicates;
+                myRMSCalculateBtn.Click -= OnRMSNetCalculate;
                 myRMSCalculateBtn.Click += OnRMSNetCalculate;
                 for (int i = RMSdg.Columns.Count; i > 0; i--)
                     RMSdg.Columns.RemoveAt(i - 1);
@@ -408,7 +410,7 @@ namespace GarteTix
                     if (aktiveserie.Nc > 0)
                     {
                         var ans = await this.ShowMessageAsync("Warning", "This operation will delete existing constituent data in this sample set!\n\nContinue?\n\nTo avoid replacing existing consituent data add a constituent name to the imported data before the import and mark 'match constituents'.", MessageDialogStyle.AffirmativeAndNegative);
-                        if (ans == MessageDialogResult.Negative)
+                        if (ans != MessageDialogResult.Affirmative)
                             return;
                     }
                     int start = 0;
@@ -495,11 +497,10 @@ namespace GarteTix
                                                     cul = System.Globalization.CultureInfo.CurrentCulture;
                                                     double _h = 0;
                                                     // Commas are replaced with dots, so "1,5" is parsed
-                                                    // as 1.5 under the invariant culture but may differ
-                                                    // under the current culture. If parsing fails, _h
-                                                    // stays at its initial value: here 0, in the
-                                                    // positional branch miss.
-                                                    if (!double.TryParse(lsl.ElementAt(j).Items[k].Replace(",", "."), System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowDecimalPoint, cul, out _h))
+                                                    // as 1.5 under the invariant culture. If parsing
+                                                    // fails, _h is 0 here; in the positional branch it
+                                                    // is set to miss.
+                                                    if (!double.TryParse(lsl.ElementAt(j).Items[k].Replace(",", "."), System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowDecimalPoint, System.Globalization.CultureInfo.InvariantCulture, out _h))
                                                     {
                                                     }
                                                     aktiveserie.samples.ElementAt(i).Lab[q] = (float)_h;
@@ -517,7 +518,7 @@ namespace GarteTix
                                                 System.Globalization.CultureInfo cul = System.Globalization.CultureInfo.InvariantCulture;
                                                 cul = System.Globalization.CultureInfo.CurrentCulture;
                                                 double _h = 0;
-                                                if (!double.TryParse(lsl.ElementAt(j).Items[k].Replace(",", "."), out _h))
+                                                if (!double.TryParse(lsl.ElementAt(j).Items[k].Replace(",", "."), System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowDecimalPoint, System.Globalization.CultureInfo.InvariantCulture, out _h))
                                                 {
                                                 }
                                                 aktiveserie.samples.ElementAt(i).Lab[l] = (float)_h;
@@ -558,8 +559,9 @@ namespace GarteTix
                                                     System.Globalization.CultureInfo cul = System.Globalization.CultureInfo.InvariantCulture;
                                                     cul = System.Globalization.CultureInfo.CurrentCulture;
                                                     double _h = miss;
-                                                    if (!double.TryParse(lsl.ElementAt(j).Items[k].Replace(",", "."), out _h))
+                                                    if (!double.TryParse(lsl.ElementAt(j).Items[k].Replace(",", "."), System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowDecimalPoint, System.Globalization.CultureInfo.InvariantCulture, out _h))
                                                     {
+                                                        _h = miss;
                                                     }
                                                     aktiveserie.samples.ElementAt(i).Lab[l] = (float)_h;
                                                     count++;
@@ -572,8 +574,9 @@ namespace GarteTix
                                                 System.Globalization.CultureInfo cul = System.Globalization.CultureInfo.InvariantCulture;
                                                 cul = System.Globalization.CultureInfo.CurrentCulture;
                                                 double _h = miss;
-                                                if (!double.TryParse(lsl.ElementAt(j).Items[k].Replace(",", "."), out _h))
+                                                if (!double.TryParse(lsl.ElementAt(j).Items[k].Replace(",", "."), System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowDecimalPoint, System.Globalization.CultureInfo.InvariantCulture, out _h))
                                                 {
+                                                    _h = miss;
                                                 }
                                                 aktiveserie.samples.ElementAt(i).Lab[l1] = (float)_h;
                                                 count++;

@@ -144,6 +144,7 @@ namespace GarteTix
                 // Handlers are removed before adding so repeated entries into this mode never
                 // stack duplicate subscriptions; removing a handler that is not attached has no
                 // effect.
+                myRMSOutputStoppBtn.Click -= OnMyRMSStopp;
                 myRMSOutputStoppBtn.Click += OnMyRMSStopp;
 
                 myRMSCalculateBtn.Click -= OnRMSNetCalculate;
@@ -151,6 +152,7 @@ namespace GarteTix
                 myRMSCalculateBtn.Click -= OnRMSCalculate;
                 // The event handler also calls itself parameterless overload indirectly via the
                 // button, so a click re-runs the whole mode setup.
+                myRMSCalculateBtn.Click -= OnFindDuplicates;
                 myRMSCalculateBtn.Click += OnFindDuplicates;
 
                 RMSRuleLbl2.Visibility = System.Windows.Visibility.Hidden;
@@ -255,15 +257,17 @@ namespace GarteTix
                         }
                         else
                         {
-                            // The sample-name test is guarded by DupBySample but the description
-                            // and date tests are not, so those radio states also split groups in
-                            // spectrum mode if they are checked.
+                            // The sample-name, description and date tests are all guarded by
+                            // DupBySample, so those radio states do not split groups in
+                            // spectrum mode.
                             if ((DupBySample.IsChecked == true &&
                                  dupsamplename.IsChecked == true &&
                                  samples.ElementAt(i).Name != samples.ElementAt(i - 1).Name) ||
-                                (dupsampledesc.IsChecked == true &&
+                                (DupBySample.IsChecked == true &&
+                                 dupsampledesc.IsChecked == true &&
                                  samples.ElementAt(i).Id != samples.ElementAt(i - 1).Id) ||
-                                (dupdate.IsChecked == true &&
+                                (DupBySample.IsChecked == true &&
+                                 dupdate.IsChecked == true &&
                                  samples.ElementAt(i).Datetime != samples.ElementAt(i - 1).Datetime) ||
                                     (DupBySpectra.IsChecked == true &&
                                     (Math.Abs(samples.ElementAt(i).Spect[20] - samples.ElementAt(i - 1).Spect[20]) > 1e-7 ||
@@ -463,11 +467,13 @@ namespace GarteTix
 
                 // button functions
                 myRMSOutputStoppBtn.Click -= OnMyRMSNetStopp;
+                myRMSOutputStoppBtn.Click -= OnMyRMSStopp;
                 myRMSOutputStoppBtn.Click += OnMyRMSStopp;
 
                 myRMSCalculateBtn.Click -= OnRMSNetCalculate;
                 myRMSCalculateBtn.Click -= OnDeviationCalculate;
                 myRMSCalculateBtn.Click -= OnFindDuplicates;
+                myRMSCalculateBtn.Click -= OnRMSCalculate;
                 myRMSCalculateBtn.Click += OnRMSCalculate;
 
                 RMSRuleLbl2.Visibility = System.Windows.Visibility.Hidden;

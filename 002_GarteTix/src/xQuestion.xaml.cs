@@ -98,14 +98,14 @@ namespace GarteTix
             q.myGroup.Visibility = Visibility.Hidden;
             q.myGroups.Visibility = Visibility.Visible;
 			// The group choices start with an empty entry, then the active group, then every
-			// loaded set's group, with duplicates dropped by the set. Series groups are trimmed
-			// without a null check.
+			// loaded set's group, with duplicates dropped by the set. Series groups that are
+			// null are skipped.
 			HashSet<string> hs = new HashSet<string>();
 			hs.Add("");
 			if (aktiveserie != null && aktiveserie.Group != null) hs.Add(aktiveserie.Group.Trim());
 			for (int i = 0; i < series.Count; i++)
 			{
-				hs.Add(series.ElementAt(i).Group.Trim());
+				if (series.ElementAt(i).Group != null) hs.Add(series.ElementAt(i).Group.Trim());
 			}
 			q.myGroups.ItemsSource = hs;
 			if (aktiveserie != null && aktiveserie.Group != null) q.myGroups.SelectedItem = aktiveserie.Group; else q.myGroups.SelectedIndex = 0;
@@ -238,7 +238,7 @@ namespace GarteTix
                     hs.Add("");
                     for (int i = 0; i < series.Count; i++)
                     {
-                        hs.Add(series.ElementAt(i).Group.Trim());
+                        if (series.ElementAt(i).Group != null) hs.Add(series.ElementAt(i).Group.Trim());
                     }
                     q.myGroups.ItemsSource = hs;
                     q.myGroups.SelectedItem = ss.Group;
@@ -433,7 +433,7 @@ namespace GarteTix
 
 								string outt = "This operation will delete ALL existing files in the folder: " + FileName + "\n\nShall the export to the folder " + FileName + " be continued?";
 								MessageDialogResult res = await DialogManager.ShowMessageAsync(this, "Warning", outt, MessageDialogStyle.AffirmativeAndNegative, mySettings);
-								if (res == MessageDialogResult.Negative) return;
+								if (res != MessageDialogResult.Affirmative) return;
 
 								// Delete failures are logged and skipped, so a locked file stays
 								// in the folder and the export still goes on.

@@ -351,8 +351,9 @@ namespace GarteTix
             }
             else
             {
-                // mmscmeanp collects the per-segment means after each segment call, so the
-                // whole-length mean can be written back into the caller's array at 404.
+                // mmscmeanp gathers the slices of the caller's mean that the two segments are
+                // corrected with, so writing it back into the caller's array below leaves that
+                // array as it was.
                 float[] spp = new float[nw], mmscmeanp = new float[nw];
                 float[] mmscmeani = null, emscvectori = null;
                 if (mmscmean != null)

@@ -235,11 +235,12 @@ namespace GarteTix
         }
 
         /// <summary>
-        /// One LOCAL prediction step (adf) of the spreadsheet run; ade holds the run's settings.
+        /// One LOCAL prediction step (adf) of the spreadsheet run; adf reads the run's settings,
+        /// the spreadsheet field of MainWindow.108, as ade.
         /// </summary>
         private sealed partial class cy
         {
-            public SpreadsheetContext ade;
+            public SpreadsheetContext ade { get { return spreadsheet; } }
         }
 
         /// <summary>

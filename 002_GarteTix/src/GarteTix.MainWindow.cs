@@ -756,9 +756,11 @@ namespace GarteTix
                             }
                             PLSModel newplsm = ReadCalModel(filename);
                             if (newplsm == null)
+                            {
                                 // A single failed file stops all CAL models from this selection
                                 // from being added.
                                 failedonce = true;
+                            }
                             else
                             {
                                 calc.Add(newplsm);

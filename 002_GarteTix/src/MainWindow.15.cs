@@ -147,6 +147,8 @@ namespace GarteTix
             myValePlotModel.Axes.ElementAt(1).MajorGridlineStyle = LineStyle.Solid;
 
             // Pads each axis by 5% of its span. For example, 0..20 becomes -1..21.
+            // pMin and eMin hold the largest values (see the search at the start of this method),
+            // pMax and eMax the smallest.
             myValePlotModel.Axes.ElementAt(0).Maximum = pMin + 0.05 * (pMin - pMax);
             myValePlotModel.Axes.ElementAt(0).Minimum = pMax - 0.05 * (pMin - pMax);
             myValePlotModel.Axes.ElementAt(1).Maximum = eMin + 0.05 * (eMin - eMax);

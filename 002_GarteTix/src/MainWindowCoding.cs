@@ -162,10 +162,11 @@ namespace GarteTix
                         }
                 }
             }
+            // filled keeps the number of slots written above; the averaging below recounts n.
+            int filled = n;
             // Averaging only runs when repeats exist and the flag is set. Each first occurrence
             // takes the mean of its repeats' predictions, and later duplicates have their
             // reference set to 0 in b.
-            int filled = n;
             if (flag_average & Mulval)
             {
                 int nr = 0; // rep-measurements

@@ -319,5 +319,5 @@ namespace GarteTix
             foreach (PCAModel m in ms.pcamodels) if (!string.IsNullOrEmpty(m.key) && checkLicense(m.Name, m.key, m.Ns, (float)m.XMean[0]) != 0) return false;
             return true;
         }
-}
+    }
 }

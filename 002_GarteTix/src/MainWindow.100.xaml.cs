@@ -767,16 +767,13 @@ namespace GarteTix
                         {
                             PCASample p = new PCASample();
                             p.Position = count + 1;
-                            double hvalue = 0;
-                            if (newPCAModels != null && newPCAModels.Count > 0 && newPCAModels.ElementAt(0).Ns > 0)
-                            {
-                                for (int f = 0; f < p1f.Factor; f++)
-                                    hvalue = hvalue + newPCAModels.ElementAt(0).factors.ElementAt(f).Scores.ElementAt(count) * newPCAModels.ElementAt(0).factors.ElementAt(f).Scores.ElementAt(count);
-                                p.Hvalue = hvalue / p1f.Factor;
-                            }
                             p.Position = count + 1;
                             if (newPCAModels != null && newPCAModels.Count > 0 && newPCAModels.ElementAt(0).Ns > 0) //attention it is possible that newpcamodels are selected but the model doesnt belong the current spectra
                             {
+                                double hvalue = 0;
+                                for (int f = 0; f < p1f.Factor; f++)
+                                    hvalue = hvalue + newPCAModels.ElementAt(0).factors.ElementAt(f).Scores.ElementAt(count) * newPCAModels.ElementAt(0).factors.ElementAt(f).Scores.ElementAt(count);
+                                p.Hvalue = hvalue / p1f.Factor;
                                 p.Name = newPCAModels.ElementAt(0).samples.ElementAt(count).Name;
                                 p.Labs = newPCAModels.ElementAt(0).samples.ElementAt(count).Labs;
                                 p.X = (float)(newPCAModels.ElementAt(0).factors.ElementAt((int)myNMPCA2Dbelown.Value - 1).Scores.ElementAt(count));

@@ -245,8 +245,7 @@ namespace GarteTix {
 			if (sender == mydMethod) {
 				// The SVM choice hides the three ECV option rows by giving them a height of 0.
 				// SIMCA shows them again at 30.
-				object selItem = mydMethod.SelectedItem;
-				string selMethod = selItem is ComboBoxItem ? (selItem as ComboBoxItem).Content + "" : selItem + "";
+				string selMethod = mydMethod.SelectedItem + "";
 				if (selMethod == "SVM") {
 					dmr9.Height = new GridLength(0);
 					dmr10.Height = new GridLength(0);

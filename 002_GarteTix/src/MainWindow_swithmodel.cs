@@ -133,6 +133,7 @@ namespace GarteTix
             }
             catch (UriFormatException)
             {
+                // An empty or malformed help address cannot be probed; hlpp is left as it is.
             }
             // Process.Start opens the address or file with the system's default handler; if that
             // fails the user sees nothing, because the exception is caught here.

@@ -11,7 +11,7 @@ namespace GarteTix
 	public partial class MainWindow
 	{
 		/// <summary>
-		/// State of one SVM/ANN cross-validation step (MainWindow.23.cs): the two halves of the
+		/// State of one SVM/ANN cross-validation step (MainWindow.CrossValidationStepRun.cs): the two halves of the
 		/// samples, their predictions and the fold errors that stage 3 reads back.
 		/// </summary>
 		private sealed partial class CrossValidationStep

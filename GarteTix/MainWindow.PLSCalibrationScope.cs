@@ -7,7 +7,7 @@ public partial class MainWindow
 {
     /// <summary>
     /// State of one PLS calibration pass for a constituent (abt in MainWindow_PLSCalibration.cs,
-    /// the fold steps in MainWindow.107.xaml.cs): the centred data, the fitted factors and the
+    /// the fold steps in MainWindow.PLSFoldScopes.cs): the centred data, the fitted factors and the
     /// tables the per-factor work fills.
     /// </summary>
     private sealed partial class cg

@@ -1,7 +1,7 @@
 namespace GarteTix
 {
     /// <summary>
-    /// Settings of one PLS calibration run (MainWindow.20.cs, MainWindow.2.2.cs).
+    /// Settings of one PLS calibration run (MainWindow.ManualPLSCalibration.cs, MainWindow.PLSCVGroup.cs).
     /// </summary>
     public class para
     {

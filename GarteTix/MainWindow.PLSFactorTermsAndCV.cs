@@ -397,7 +397,7 @@ namespace GarteTix
             Valseries.ItemsSource = project.series;
         }
 
-        // ---- state of a PLS cross validation as pls_cv_group (MainWindow.2.2.cs) reads it; the
+        // ---- state of a PLS cross validation as pls_cv_group (MainWindow.PLSCVGroup.cs) reads it; the
         // same values are locals of workerPLS_DoWork, and nothing in the program sets these ----
 
         /// <summary>Settings of the calibration run; handed back as the worker result.</summary>
@@ -442,7 +442,7 @@ namespace GarteTix
             Interlocked.Increment(ref counterturns);
         }
 
-        // ---- the PLS export run of MainWindow.20.cs (pls_worker from the btnPLS_Click menu;
+        // ---- the PLS export run of MainWindow.ManualPLSCalibration.cs (pls_worker from the btnPLS_Click menu;
         // calibrate_manually and refresh_PLS_factors_cb are called by nothing) ----
 
         private string rundesc, datapath;

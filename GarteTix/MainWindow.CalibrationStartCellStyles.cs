@@ -236,7 +236,7 @@ namespace GarteTix
 
         /// <summary>
         /// One LOCAL prediction step (adf) of the spreadsheet run; adf reads the run's settings,
-        /// the spreadsheet field of MainWindow.108, as ade.
+        /// the spreadsheet field of MainWindow.PCAWorkerProgress, as ade.
         /// </summary>
         private sealed partial class cy
         {

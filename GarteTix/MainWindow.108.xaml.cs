@@ -28,21 +28,21 @@ namespace GarteTix
     /// </summary>
     public partial class MainWindow
     {
-        private sealed partial class cs
+        private sealed partial class PCACalibrationRun
         {
             internal void OnProgressChanged(object o, ProgressChangedEventArgs args)
             {
                 // The progress value doubles as a message code: 0 and above, -11 and below -98
                 // refresh the cross-validation table, other negative codes trigger UI actions. Bar
                 // value and maximum are both shifted by one, e.g. groups 5 and code 2 give 3 of 6.
-                acp.pb.Value = args.ProgressPercentage + 1;
-                acp.pb.Maximum = groups + 1;
-                if (args.ProgressPercentage == 0) acp.wait = false;
+                window.pb.Value = args.ProgressPercentage + 1;
+                window.pb.Maximum = groups + 1;
+                if (args.ProgressPercentage == 0) window.wait = false;
                 else if (args.ProgressPercentage > 0 || args.ProgressPercentage == -11)
                 {
                     // Starting a new cross-validation table discards the running-output rows
                     // gathered so far.
-                    acp.llist.Clear();
+                    window.llist.Clear();
                     List<String[]> klist = new List<string[]>();
                     for (var i = 0; i < factorsused; i++)
                     {
@@ -70,44 +70,44 @@ namespace GarteTix
                         }
                     }
                     // The grid is unbound first so that the new list is picked up.
-                    acp.myCValDataDG.ItemsSource = null;
-                    acp.myCValDataDG.AutoGenerateColumns = false;
-                    acp.myCValDataDG.ItemsSource = klist;
-                    acp.wait = false;
+                    window.myCValDataDG.ItemsSource = null;
+                    window.myCValDataDG.AutoGenerateColumns = false;
+                    window.myCValDataDG.ItemsSource = klist;
+                    window.wait = false;
                 }
                 else if (args.ProgressPercentage == -1)
                 {
                     AutoClosingMessageBox.Show("Outliers:\n\nPass\tName\tgH\tT2\n" + outliers, "", 3000);
-                    acp.wait = false;
+                    window.wait = false;
                 }
                 else if (args.ProgressPercentage == -2)
                 {
-                    acp.myRunningOutputLeft.Visibility = Visibility.Hidden;
-                    acp.myCValData.Visibility = Visibility.Hidden;
-                    acp.myRunningOutputLeft.Visibility = Visibility.Visible;
-                    acp.RunningOutputGrid.Visibility = Visibility.Visible;
+                    window.myRunningOutputLeft.Visibility = Visibility.Hidden;
+                    window.myCValData.Visibility = Visibility.Hidden;
+                    window.myRunningOutputLeft.Visibility = Visibility.Visible;
+                    window.RunningOutputGrid.Visibility = Visibility.Visible;
                     // Each -2 message adds one row to llist, made by removing newlines from
                     // woutput and splitting it on tabs.
-                    acp.llist.Add(acp.woutput.Replace("\n", "").Split('\t'));
+                    window.llist.Add(window.woutput.Replace("\n", "").Split('\t'));
                     // llist is the same instance each time and does not report changes, so it is
                     // unbound before rebinding to show the new row.
-                    acp.myDGBlock.ItemsSource = null;
-                    acp.myDGBlock.AutoGenerateColumns = false;
-                    acp.myDGBlock.ItemsSource = acp.llist;
-                    acp.wait = false;
+                    window.myDGBlock.ItemsSource = null;
+                    window.myDGBlock.AutoGenerateColumns = false;
+                    window.myDGBlock.ItemsSource = window.llist;
+                    window.wait = false;
                 }
                 else if (args.ProgressPercentage == -5)
                 {
-                    acp.OnInformation(outliers);
-                    acp.wait = false;
+                    window.OnInformation(outliers);
+                    window.wait = false;
                 }
                 else if (args.ProgressPercentage == -10)
                 {
-                    acp.wait = false;
+                    window.wait = false;
                 }
                 else if (args.ProgressPercentage == -12)
                 {
-                    acp.ShowMessageAsync("Error", "After math pre-treatment and skipping datapoints there are too few wavelengths to perform a PCA calculation.");
+                    window.ShowMessageAsync("Error", "After math pre-treatment and skipping datapoints there are too few wavelengths to perform a PCA calculation.");
                 }
                 else if (args.ProgressPercentage < -98)
                 {
@@ -124,107 +124,107 @@ namespace GarteTix
                     // The row index is encoded in the code, e.g. -101 marks row 0 with "***" and
                     // -103 marks row 2.
                     if (klist.Count > 0) klist[-(args.ProgressPercentage + 101)][1] = "***";
-                    acp.myCValDataDG.ItemsSource = null;
-                    acp.myCValDataDG.AutoGenerateColumns = false;
-                    acp.myCValDataDG.ItemsSource = klist;
+                    window.myCValDataDG.ItemsSource = null;
+                    window.myCValDataDG.AutoGenerateColumns = false;
+                    window.myCValDataDG.ItemsSource = klist;
                 }
                 // Every code ends here by clearing wait, including -12 and the marking branch,
                 // which do not clear it themselves.
-                acp.wait = false;
+                window.wait = false;
             }
 
             internal void OnRunWorkerCompleted(object o, RunWorkerCompletedEventArgs args1)
             {
-                acp.WaitGrid.Visibility = Visibility.Hidden;
-                acp.myProject.IsEnabled = true;
+                window.WaitGrid.Visibility = Visibility.Hidden;
+                window.myProject.IsEnabled = true;
                 // A cancel request that was still pending when the worker ended counts as
                 // cancelled.
                 if (args1.Cancelled || bw.CancellationPending)
                 {
-                    acp.myRunningOutputLeft.Visibility = Visibility.Hidden;
-                    acp.myCValData.Visibility = Visibility.Hidden;
-                    acp.myNewPCAModelData.ItemsSource = null;
-                    acp.myNewPCAModelData.Items.Clear();
-                    acp.myNewPCAModelData.Items.Refresh();
-                    acp.myNewPCAModelGrid.Visibility = Visibility.Hidden;
-                    acp.myNewPCAModelInputGrid.Visibility = Visibility.Visible;
-                    acp.myModelingLeft.Visibility = Visibility.Visible;
+                    window.myRunningOutputLeft.Visibility = Visibility.Hidden;
+                    window.myCValData.Visibility = Visibility.Hidden;
+                    window.myNewPCAModelData.ItemsSource = null;
+                    window.myNewPCAModelData.Items.Clear();
+                    window.myNewPCAModelData.Items.Refresh();
+                    window.myNewPCAModelGrid.Visibility = Visibility.Hidden;
+                    window.myNewPCAModelInputGrid.Visibility = Visibility.Visible;
+                    window.myModelingLeft.Visibility = Visibility.Visible;
                     // Cancelling replaces the model list with an empty one.
-                    acp.newPCAModels = new ObservableCollection<PCAModel>();
+                    window.newPCAModels = new ObservableCollection<PCAModel>();
                 }
                 else
                 {
-                    acp.ClearScreen();
-                    acp.myNewPCAModelGrid.Visibility = Visibility.Visible;
-                    acp.myModelOutputLeft.Visibility = Visibility.Visible;
-                    acp.myModelingLeft.Visibility = Visibility.Hidden;
-                    acp.myNewOptionsBtn.Visibility = Visibility.Visible;
-                    acp.myNewPCAModelData.Visibility = Visibility.Visible;
-                    acp.myNewPCAModelData.AutoGenerateColumns = false;
-                    acp.myNewPCAModelData.ItemsSource = model.factors;
+                    window.ClearScreen();
+                    window.myNewPCAModelGrid.Visibility = Visibility.Visible;
+                    window.myModelOutputLeft.Visibility = Visibility.Visible;
+                    window.myModelingLeft.Visibility = Visibility.Hidden;
+                    window.myNewOptionsBtn.Visibility = Visibility.Visible;
+                    window.myNewPCAModelData.Visibility = Visibility.Visible;
+                    window.myNewPCAModelData.AutoGenerateColumns = false;
+                    window.myNewPCAModelData.ItemsSource = model.factors;
 
-                    acp.myNMPCA2Dbelown.Value = 1;
-                    acp.myNMPCA2Dleftn.Value = 2;
+                    window.myNMPCA2Dbelown.Value = 1;
+                    window.myNMPCA2Dleftn.Value = 2;
                     // The table selection and the handler call are repeated for each selected
                     // factor, so the last selected factor stays selected.
                     for (var i = 0; i < model.factors.Count; i++)
                     {
                         if (model.factors.ElementAt(i).Selected)
                         {
-                            acp.myNewPCAModelData.SelectedIndex = i;
-                            acp.OnNewPCAModelMouseUp();
+                            window.myNewPCAModelData.SelectedIndex = i;
+                            window.OnNewPCAModelMouseUp();
                         }
                     }
                     // The wide min/max starting values are replaced by the first real value.
-                    acp.max = -1000000;
-                    acp.min = 1000000;
-                    acp.firstx = 0;
+                    window.max = -1000000;
+                    window.min = 1000000;
+                    window.firstx = 0;
                     // From here on newPCAModels must contain at least one model.
-                    acp.lastx = acp.newPCAModels.ElementAt(0).factors.Count;
+                    window.lastx = window.newPCAModels.ElementAt(0).factors.Count;
                     // Row 0 holds the explained variance of each factor. Row 1 stays zero.
-                    acp.tspect = new float[2, acp.newPCAModels.ElementAt(0).factors.Count];
-                    for (int i = 0; i < acp.newPCAModels.ElementAt(0).factors.Count; i++)
-                        acp.tspect[0, i] = (float)acp.newPCAModels.ElementAt(0).factors.ElementAt(i).ExplVariance;
-                    acp.PaintOnCanvas(acp.myNMBPCAData, 1, (int)acp.lastx, 1, acp.lastx);
-                    acp.myNMPCA3Dx.Value = 1;
-                    acp.myNMPCA3Dy.Value = 2;
-                    acp.myNMPCA3Dz.Value = 3;
+                    window.tspect = new float[2, window.newPCAModels.ElementAt(0).factors.Count];
+                    for (int i = 0; i < window.newPCAModels.ElementAt(0).factors.Count; i++)
+                        window.tspect[0, i] = (float)window.newPCAModels.ElementAt(0).factors.ElementAt(i).ExplVariance;
+                    window.PaintOnCanvas(window.myNMBPCAData, 1, (int)window.lastx, 1, window.lastx);
+                    window.myNMPCA3Dx.Value = 1;
+                    window.myNMPCA3Dy.Value = 2;
+                    window.myNMPCA3Dz.Value = 3;
                     // read the project-file that was just created
                     if (fast)
                     {
-                        acp.myNewBackBtn.IsEnabled = false;
-                        acp.OnProjectRead();
-                        acp.TabControl_PCAs.Visibility = Visibility.Visible;
-                        acp.myProjectData.Visibility = Visibility.Hidden;
+                        window.myNewBackBtn.IsEnabled = false;
+                        window.OnProjectRead();
+                        window.TabControl_PCAs.Visibility = Visibility.Visible;
+                        window.myProjectData.Visibility = Visibility.Hidden;
                     }
                     else
                     {
-                        acp.myNewBackBtn.IsEnabled = true;
-                        acp.RBPCAgH.IsChecked = true;
-                        acp.CBPCAColorObjects.ItemsSource = acp.spc.const_name.ToList();
-                        acp.CBPCAColorObjects.SelectedIndex = 0;
-                        acp.Paint2DOnCanvas(acp.myNMPCA2D, acp.newPCASamples);
-                        acp.Paint2DOnCanvas(acp.myNMPCAIP, acp.newPCASamples);
-                        Point3D[] p3d = new Point3D[acp.newPCAModels.ElementAt(0).Ns];
-                        double[] label = new double[acp.newPCAModels.ElementAt(0).Ns];
-                        int[] spos = new int[acp.newPCAModels.ElementAt(0).Ns];
+                        window.myNewBackBtn.IsEnabled = true;
+                        window.RBPCAgH.IsChecked = true;
+                        window.CBPCAColorObjects.ItemsSource = window.spc.const_name.ToList();
+                        window.CBPCAColorObjects.SelectedIndex = 0;
+                        window.Paint2DOnCanvas(window.myNMPCA2D, window.newPCASamples);
+                        window.Paint2DOnCanvas(window.myNMPCAIP, window.newPCASamples);
+                        Point3D[] p3d = new Point3D[window.newPCAModels.ElementAt(0).Ns];
+                        double[] label = new double[window.newPCAModels.ElementAt(0).Ns];
+                        int[] spos = new int[window.newPCAModels.ElementAt(0).Ns];
                         double minx = 1000000;
                         double maxx = -1000000;
                         double miny = 1000000;
                         double maxy = -1000000;
                         double minz = 1000000;
                         double maxz = -1000000;
-                        for (int i = 0; i < acp.newPCAModels.ElementAt(0).Ns; i++)
+                        for (int i = 0; i < window.newPCAModels.ElementAt(0).Ns; i++)
                         {
                             Point3D punt = new Point3D();
                             // Each score is divided by the square root of its factor's eigenvalue,
                             // e.g. score 4 with eigenvalue 16 gives 1. Y and Z stay 0 when the
                             // model has fewer than two or three factors.
-                            punt.X = (float)(acp.newPCAModels[0].factors[0].Scores[i] / Math.Sqrt(acp.newPCAModels[0].factors[0].Eigenvalue));
-                            if (acp.newPCAModels[0].factors.Count > 1)
-                                punt.Y = (float)(acp.newPCAModels[0].factors[1].Scores[i] / Math.Sqrt(acp.newPCAModels[0].factors[1].Eigenvalue));
-                            if (acp.newPCAModels[0].factors.Count > 2)
-                                punt.Z = (float)(acp.newPCAModels[0].factors[2].Scores[i] / Math.Sqrt(acp.newPCAModels[0].factors[2].Eigenvalue));
+                            punt.X = (float)(window.newPCAModels[0].factors[0].Scores[i] / Math.Sqrt(window.newPCAModels[0].factors[0].Eigenvalue));
+                            if (window.newPCAModels[0].factors.Count > 1)
+                                punt.Y = (float)(window.newPCAModels[0].factors[1].Scores[i] / Math.Sqrt(window.newPCAModels[0].factors[1].Eigenvalue));
+                            if (window.newPCAModels[0].factors.Count > 2)
+                                punt.Z = (float)(window.newPCAModels[0].factors[2].Scores[i] / Math.Sqrt(window.newPCAModels[0].factors[2].Eigenvalue));
                             if (punt.X > maxx) maxx = punt.X;
                             if (punt.X < minx) minx = punt.X;
                             if (punt.Y > maxx) maxy = punt.Y;
@@ -232,24 +232,24 @@ namespace GarteTix
                             if (punt.Z > maxz) maxz = punt.Z;
                             if (punt.Z < minz) minz = punt.Z;
                             p3d[i] = punt;
-                            label[i] = acp.newPCAModels.ElementAt(0).samples.ElementAt(i).Lab;
+                            label[i] = window.newPCAModels.ElementAt(0).samples.ElementAt(i).Lab;
                             // Samples whose H value is above the outlier threshold get a 1, so
                             // they are drawn with the red select brush.
-                            if (acp.newPCASamples.ElementAt(i).Hvalue > acp.myHOutlPCA.Value) spos[i] = 1;
+                            if (window.newPCASamples.ElementAt(i).Hvalue > window.myHOutlPCA.Value) spos[i] = 1;
                         }
-                        acp.canvasPCA3D.SurfaceBrush = new SolidColorBrush(Color.FromRgb(128, 186, 69));
-                        acp.canvasPCA3D.SurfaceBrushSelect = new SolidColorBrush(Color.FromRgb(255, 0, 0));
+                        window.canvasPCA3D.SurfaceBrush = new SolidColorBrush(Color.FromRgb(128, 186, 69));
+                        window.canvasPCA3D.SurfaceBrushSelect = new SolidColorBrush(Color.FromRgb(255, 0, 0));
                         // All three arrays are cleared before any is set, so the control never
                         // pairs the new points with the previous run's values or selection.
-                        acp.canvasPCA3D.Points = null;
-                        acp.canvasPCA3D.Values = null;
-                        acp.canvasPCA3D.Select = null;
-                        acp.canvasPCA3D.SphereSize = 0.0225 * ppsize;
-                        acp.canvasPCA3D.Points = p3d;
-                        acp.canvasPCA3D.Values = label;
-                        acp.canvasPCA3D.Select = spos;
-                        acp.canvasPCAOn3D.ShowViewCube = false;
-                        acp.DataContext = new MainViewModel(scores2);
+                        window.canvasPCA3D.Points = null;
+                        window.canvasPCA3D.Values = null;
+                        window.canvasPCA3D.Select = null;
+                        window.canvasPCA3D.SphereSize = 0.0225 * ppsize;
+                        window.canvasPCA3D.Points = p3d;
+                        window.canvasPCA3D.Values = label;
+                        window.canvasPCA3D.Select = spos;
+                        window.canvasPCAOn3D.ShowViewCube = false;
+                        window.DataContext = new MainViewModel(scores2);
                     }
                 }
             }

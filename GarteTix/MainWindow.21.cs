@@ -23,26 +23,26 @@ namespace GarteTix
 {
     public partial class MainWindow
     {
-        private sealed partial class cs
+        private sealed partial class PCACalibrationRun
         {
             /// <summary>
             /// Runs as the BackgroundWorker DoWork handler. It pretreats and cuts the spectra,
             /// cross-validates to pick the number of factors, drops outliers over several passes,
             /// then fits the final PCA model, stores it with its factor statistics and writes the
-            /// PDF report. Each "acp.wait = true; ReportProgress; sleep while acp.wait" block hands
+            /// PDF report. Each "window.wait = true; ReportProgress; sleep while window.wait" block hands
             /// control to the UI thread and blocks this worker until the progress handler clears
-            /// acp.wait.
+            /// window.wait.
             /// </summary>
-            internal void acq(object o, DoWorkEventArgs args1)
+            internal void OnDoWork(object o, DoWorkEventArgs args1)
             {
                 BackgroundWorker bw = o as BackgroundWorker;
-                nw = acp.spc.nw;
+                nw = window.spc.nw;
                 float[] osc = new float[nw];
                 float[] osc2 = new float[nw];
-                float[,] R1 = new float[acp.spc.ns, nw];
-                if (acp.nmdl5 == null) acp.nmdl5 = new PredictionNew();
-                if (acp.nmdl == null) acp.nmdl = new PredictionNew();
-                acp.mscmean = null;
+                float[,] R1 = new float[window.spc.ns, nw];
+                if (window.nmdl5 == null) window.nmdl5 = new PredictionNew();
+                if (window.nmdl == null) window.nmdl = new PredictionNew();
+                window.mscmean = null;
 
                 bool nnn = false;
                 // Auto-scale (scatt 8) needs the column mean and the sample standard deviation
@@ -50,69 +50,69 @@ namespace GarteTix
                 // the divisor is zero.
                 if (scatt == 8)
                 {
-                    acp.mscmean1 = new float[acp.spc.nw];
-                    for (int j = 0; j < acp.spc.nw; j++)
+                    window.mscmean1 = new float[window.spc.nw];
+                    for (int j = 0; j < window.spc.nw; j++)
                     {
-                        for (int i = 0; i < acp.spc.ns; i++)
+                        for (int i = 0; i < window.spc.ns; i++)
                         {
-                            acp.mscmean1[j] += acp.spc.l_spect[i, j];
+                            window.mscmean1[j] += window.spc.l_spect[i, j];
                         }
-                        acp.mscmean1[j] = acp.mscmean1[j] / acp.spc.ns;
+                        window.mscmean1[j] = window.mscmean1[j] / window.spc.ns;
                     }
-                    acp.emsc_vector = new float[acp.spc.nw];
-                    for (int j = 0; j < acp.spc.nw; j++)
+                    window.emsc_vector = new float[window.spc.nw];
+                    for (int j = 0; j < window.spc.nw; j++)
                     {
-                        for (int i = 0; i < acp.spc.ns; i++)
+                        for (int i = 0; i < window.spc.ns; i++)
                         {
-                            acp.emsc_vector[j] += (acp.spc.l_spect[i, j] - acp.mscmean1[j]) * (acp.spc.l_spect[i, j] - acp.mscmean1[j]);
+                            window.emsc_vector[j] += (window.spc.l_spect[i, j] - window.mscmean1[j]) * (window.spc.l_spect[i, j] - window.mscmean1[j]);
                         }
-                        acp.emsc_vector[j] = (float)Math.Sqrt(acp.emsc_vector[j] / (acp.spc.ns - 1));
+                        window.emsc_vector[j] = (float)Math.Sqrt(window.emsc_vector[j] / (window.spc.ns - 1));
                     }
                 }
 
                 // Every value is raised to PCASquare. A negative value only sets nnn and leaves
                 // that cell at 0, and the whole power transform is later thrown away.
-                for (int i = 0; i < acp.spc.ns; i++)
+                for (int i = 0; i < window.spc.ns; i++)
                 {
-                    for (int j = 0; j < acp.spc.nw; j++)
+                    for (int j = 0; j < window.spc.nw; j++)
                     {
-                        if (acp.spc.l_spect[i, j] < 0)
+                        if (window.spc.l_spect[i, j] < 0)
                         {
                             nnn = true;
                         }
-                        else R1[i, j] = (float)Math.Pow(acp.spc.l_spect[i, j], PCASquare);
+                        else R1[i, j] = (float)Math.Pow(window.spc.l_spect[i, j], PCASquare);
                     }
                 }
 
-                acp.nmdl.ppreoffset = 0;
-                acp.nmdl.ppostoffset = 0;
+                window.nmdl.ppreoffset = 0;
+                window.nmdl.ppostoffset = 0;
                 // pretreat sets preoffset and postoffset, the edge points a derivative window
                 // cannot fill. They are copied to ppreoffset and ppostoffset straight after each
                 // call so the model keeps the offsets that belong to the matrix actually used.
-                R1 = acp.pretreat(R1, acp.spc.ns, acp.spc.nw, scatt, der, der0, der1, der2, der3, 0, null, acp.emsc_vector, acp.spc.nw1);
-                acp.nmdl.ppreoffset = acp.nmdl.preoffset;
-                acp.nmdl.ppostoffset = acp.nmdl.postoffset;
+                R1 = window.pretreat(R1, window.spc.ns, window.spc.nw, scatt, der, der0, der1, der2, der3, 0, null, window.emsc_vector, window.spc.nw1);
+                window.nmdl.ppreoffset = window.nmdl.preoffset;
+                window.nmdl.ppostoffset = window.nmdl.postoffset;
                 // For MSC and EMSC the reference mean that pretreat produced becomes mscmean1.
-                if (scatt == 4 || scatt == 5) acp.mscmean1 = acp.mscmean;
+                if (scatt == 4 || scatt == 5) window.mscmean1 = window.mscmean;
 
                 // A negative value anywhere means the power transform is skipped for all spectra.
                 // The raw l_spect is pretreated again, so R1 and the offsets are rebuilt
                 // consistently.
                 if (nnn)
                 {
-                    R1 = new float[acp.spc.ns, acp.spc.nw];
+                    R1 = new float[window.spc.ns, window.spc.nw];
                     System.Windows.MessageBox.Show("Negative spectrum value.\r\nNo transformation of x data possible.");
-                    acp.nmdl.ppreoffset = 0;
-                    acp.nmdl.ppostoffset = 0;
-                    R1 = acp.pretreat(acp.spc.l_spect, acp.spc.ns, acp.spc.nw, scatt, der, der0, der1, der2, der3, 0, null, acp.emsc_vector, acp.spc.nw1);
-                    acp.nmdl.ppreoffset = acp.nmdl.preoffset;
-                    acp.nmdl.ppostoffset = acp.nmdl.postoffset;
-                    if (scatt == 4 || scatt == 5) acp.mscmean1 = acp.mscmean;
-                    nw = acp.spc.nw;
+                    window.nmdl.ppreoffset = 0;
+                    window.nmdl.ppostoffset = 0;
+                    R1 = window.pretreat(window.spc.l_spect, window.spc.ns, window.spc.nw, scatt, der, der0, der1, der2, der3, 0, null, window.emsc_vector, window.spc.nw1);
+                    window.nmdl.ppreoffset = window.nmdl.preoffset;
+                    window.nmdl.ppostoffset = window.nmdl.postoffset;
+                    if (scatt == 4 || scatt == 5) window.mscmean1 = window.mscmean;
+                    nw = window.spc.nw;
                     nnn = false;
                 }
 
-                float[,] R1_A = new float[acp.spc.ns, eqa_nw];
+                float[,] R1_A = new float[window.spc.ns, eqa_nw];
                 bool ooo = false;
                 eqa_nw = 0;
                 // Variable selection runs twice with the same condition: once to count the columns
@@ -121,31 +121,31 @@ namespace GarteTix
                 // postoffset tail, lies inside [swll, swlu], and lies outside the two exclusion
                 // windows (swell, swelu) and (swe2ll, swe2lu). Example: preoffset 2 and rf 3 give
                 // candidate indices 2, 5, 8 and so on.
-                for (int i = acp.nmdl.preoffset; i < nw; i++)
+                for (int i = window.nmdl.preoffset; i < nw; i++)
                 {
-                    if ((i - acp.nmdl.preoffset) % rf == 0 &&
-                            i < nw - acp.nmdl.postoffset &&
-                            acp.spc.sw + (i) * acp.spc.wi >= swll &&
-                            acp.spc.sw + (i) * acp.spc.wi <= swlu &&
-                            ((acp.spc.sw + (i) * acp.spc.wi <= swell || acp.spc.sw + (i) * acp.spc.wi >= swelu)) &&
-                            ((acp.spc.sw + (i) * acp.spc.wi <= swe2ll || acp.spc.sw + (i) * acp.spc.wi >= swe2lu)))
+                    if ((i - window.nmdl.preoffset) % rf == 0 &&
+                            i < nw - window.nmdl.postoffset &&
+                            window.spc.sw + (i) * window.spc.wi >= swll &&
+                            window.spc.sw + (i) * window.spc.wi <= swlu &&
+                            ((window.spc.sw + (i) * window.spc.wi <= swell || window.spc.sw + (i) * window.spc.wi >= swelu)) &&
+                            ((window.spc.sw + (i) * window.spc.wi <= swe2ll || window.spc.sw + (i) * window.spc.wi >= swe2lu)))
                     {
                         eqa_nw++;
                     }
                 }
-                R1_A = new float[acp.spc.ns, eqa_nw];
+                R1_A = new float[window.spc.ns, eqa_nw];
                 eqa_nw = 0;
                 List<int> selIdx = new List<int>();
-                for (int i = acp.nmdl.preoffset; i < nw; i++)
+                for (int i = window.nmdl.preoffset; i < nw; i++)
                 {
-                    if ((i - acp.nmdl.preoffset) % rf == 0 &&
-                            i < nw - acp.nmdl.postoffset &&
-                            acp.spc.sw + (i) * acp.spc.wi >= swll &&
-                            acp.spc.sw + (i) * acp.spc.wi <= swlu &&
-                            ((acp.spc.sw + (i) * acp.spc.wi <= swell || acp.spc.sw + (i) * acp.spc.wi >= swelu)) &&
-                            ((acp.spc.sw + (i) * acp.spc.wi <= swe2ll || acp.spc.sw + (i) * acp.spc.wi >= swe2lu)))
+                    if ((i - window.nmdl.preoffset) % rf == 0 &&
+                            i < nw - window.nmdl.postoffset &&
+                            window.spc.sw + (i) * window.spc.wi >= swll &&
+                            window.spc.sw + (i) * window.spc.wi <= swlu &&
+                            ((window.spc.sw + (i) * window.spc.wi <= swell || window.spc.sw + (i) * window.spc.wi >= swelu)) &&
+                            ((window.spc.sw + (i) * window.spc.wi <= swe2ll || window.spc.sw + (i) * window.spc.wi >= swe2lu)))
                     {
-                        for (int j = 0; j < acp.spc.ns; j++) R1_A[j, eqa_nw] = R1[j, i];
+                        for (int j = 0; j < window.spc.ns; j++) R1_A[j, eqa_nw] = R1[j, i];
                         selIdx.Add(i);
                         eqa_nw++;
                     }
@@ -161,7 +161,7 @@ namespace GarteTix
                 }
 
                 byte[] oi = new byte[nw];
-                string[] sn = new string[acp.spc.ns];
+                string[] sn = new string[window.spc.ns];
                 List<CVSample> e = new List<CVSample>();
                 string[] rrr = null;
 
@@ -170,18 +170,18 @@ namespace GarteTix
                 // end.
                 if (nw == 0)
                 {
-                    acp.spc.nw = acp.spc.nc - 1;
-                    eqa_nw = acp.spc.nw;
-                    R1 = new float[acp.spc.ns, acp.spc.nw];
-                    rrr = new string[acp.spc.nw];
+                    window.spc.nw = window.spc.nc - 1;
+                    eqa_nw = window.spc.nw;
+                    R1 = new float[window.spc.ns, window.spc.nw];
+                    rrr = new string[window.spc.nw];
                     int u = 0;
-                    for (int j = 0; j < acp.spc.nc; j++)
+                    for (int j = 0; j < window.spc.nc; j++)
                     {
-                        for (int i = 0; i < acp.spc.ns; i++)
+                        for (int i = 0; i < window.spc.ns; i++)
                         {
-                            R1[i, u] = (float)acp.spc.l_lab[i, j];
+                            R1[i, u] = (float)window.spc.l_lab[i, j];
                         }
-                        rrr[u] = acp.spc.const_name[j];
+                        rrr[u] = window.spc.const_name[j];
                         u++;
                     }
                 }
@@ -191,21 +191,21 @@ namespace GarteTix
                 // Only samples with l_delete == 0 go into the calibration. Position is the 1-based
                 // index in the full series; later code matches samples by it and uses it to look
                 // up Id and date.
-                for (int j = 0; j < acp.spc.ns; j++)
+                for (int j = 0; j < window.spc.ns; j++)
                 {
-                    if (acp.spc.l_delete[j] == 0)
+                    if (window.spc.l_delete[j] == 0)
                     {
 
-                        wnw = eqa_nw; wnc = acp.spc.nc;
+                        wnw = eqa_nw; wnc = window.spc.nc;
                         CVSample f = new CVSample();
-                        f.Name = acp.spc.l_samplename[j];
-                        f.Date = acp.spc.l_datetimes[j];
-                        for (int i = 0; i < acp.spc.nc; i++)
+                        f.Name = window.spc.l_samplename[j];
+                        f.Date = window.spc.l_datetimes[j];
+                        for (int i = 0; i < window.spc.nc; i++)
                         {
-                            f.Lab[i] = acp.spc.l_lab[j, i];
+                            f.Lab[i] = window.spc.l_lab[j, i];
                         }
-                        f.Nc = acp.spc.nc;
-                        sn[k] = acp.spc.l_samplename[j];
+                        f.Nc = window.spc.nc;
+                        sn[k] = window.spc.l_samplename[j];
                         for (int i = 0; i < eqa_nw; i++)
                         {
                             bool add = false;
@@ -279,9 +279,9 @@ namespace GarteTix
                 int xxx = 0;
                 int max = maxFactor;
                 string[,] tt = null; double[] importance = new double[30];
-                acp.wait = true;
+                window.wait = true;
                 bw.ReportProgress(0);
-                while (acp.wait) System.Threading.Thread.Sleep(300);
+                while (window.wait) System.Threading.Thread.Sleep(300);
 
                 for (int u = 0; u < outlpasses + 1; u++)
                 {
@@ -419,9 +419,9 @@ namespace GarteTix
                         }
                     }
 
-                    acp.wait = true;
+                    window.wait = true;
                     bw.ReportProgress(0);
-                    while (acp.wait) System.Threading.Thread.Sleep(300);
+                    while (window.wait) System.Threading.Thread.Sleep(300);
 
                     int n = e.Count;
                     tt = new string[factorsused + 3, groups + 1];
@@ -435,7 +435,7 @@ namespace GarteTix
                         double[][] inputs3 = null;
                         int[] pos2 = null;
                         int[] pos3 = null;
-                        MainWindow.CVGroups rggg = acp.getCVGroups(e, CVtype, eqa_nw, groups, j, CVcat);
+                        MainWindow.CVGroups rggg = window.getCVGroups(e, CVtype, eqa_nw, groups, j, CVcat);
                         inputs2 = rggg.inputs2;
                         inputs3 = rggg.inputs3;
                         pos2 = rggg.pos2;
@@ -536,9 +536,9 @@ namespace GarteTix
                             Q2[p, j + 1] = pres / totaa * 100;
                         }
 
-                        acp.wait = true;
+                        window.wait = true;
                         bw.ReportProgress(j + 1);
-                        while (acp.wait) System.Threading.Thread.Sleep(300);
+                        while (window.wait) System.Threading.Thread.Sleep(300);
                         for (int m = 0; m < factorsused; m++)
                         {
                             tt[0, 0] = "Factor";
@@ -722,9 +722,9 @@ namespace GarteTix
                             ga += w + 1 + "\t" + Math.Round(Q2[w, 0], 3) + "\t\r\n";
                     }
 
-                    acp.wait = true;
+                    window.wait = true;
                     bw.ReportProgress(-11);
-                    while (acp.wait) System.Threading.Thread.Sleep(300);
+                    while (window.wait) System.Threading.Thread.Sleep(300);
 
                     // The global choice repeats the per-group stop rules on the averaged Q2. xxx
                     // is zero-based, so xxx + 1 factors are used.
@@ -830,14 +830,14 @@ namespace GarteTix
                         
                     if (CVStopRule != 9)
                     {
-                        acp.wait = true;
+                        window.wait = true;
                         // Progress code -100 - (xxx + 1) passes the chosen factor count to the UI.
                         // Example: xxx = 3 sends -104.
                         bw.ReportProgress(-100 - xxx - 1);
-                        while (acp.wait) System.Threading.Thread.Sleep(300);
+                        while (window.wait) System.Threading.Thread.Sleep(300);
                     }
                     ga += "choosen: " + (xxx + 1);
-                    if (acp.stopped)
+                    if (window.stopped)
                             {
                                 args1.Cancel = true;
                                 return;
@@ -890,13 +890,13 @@ namespace GarteTix
                     }
                     else
                     {
-                        acp.wait = true;
+                        window.wait = true;
                         bw.ReportProgress(-1);
-                        while (acp.wait) System.Threading.Thread.Sleep(300);
+                        while (window.wait) System.Threading.Thread.Sleep(300);
                     }
                 }
                 if (outliers.Length > 5)
-                    acp.doc.WriteToDocument(acp.docu, "Outliers:\n\nPass\tName\tgH\tT2\n" + outliers, true);
+                    window.doc.WriteToDocument(window.docu, "Outliers:\n\nPass\tName\tgH\tT2\n" + outliers, true);
 
                 // The final model is fitted on all remaining samples, with no reference rows
                 // added.
@@ -921,9 +921,9 @@ namespace GarteTix
 
                 pca.Learn(rgh);
 
-                acp.wait = true;
+                window.wait = true;
                 bw.ReportProgress(1);
-                while (acp.wait) System.Threading.Thread.Sleep(300);
+                while (window.wait) System.Threading.Thread.Sleep(300);
                 // Rule 9 is applied to the final model's eigenvalues, because it needs no
                 // cross-validated Q2.
                 if (CVStopRule == 9)
@@ -977,21 +977,21 @@ namespace GarteTix
                     e.ElementAt(h).gH = zs[h];
                 }
 
-                acp.woutput = "";
-                // The UID is the creation timestamp followed by acp.key[1].
-                model.UID = String.Format("{0:yyyyMMdd-HHmmss-}", DateTime.Now) + acp.key[1];
+                window.woutput = "";
+                // The UID is the creation timestamp followed by window.key[1].
+                model.UID = String.Format("{0:yyyyMMdd-HHmmss-}", DateTime.Now) + window.key[1];
                 model.Created = DateTime.Now;
                 model.Eqa_nw = eqa_nw;
-                model.Mn = acp.spc.mn;
+                model.Mn = window.spc.mn;
                 model.Ns = e.Count;
                 model.All = nd;
-                model.Nw = acp.spc.nw;
-                model.Sw = acp.spc.sw;
-                model.Ew = acp.spc.ew;
-                model.Dc = acp.spc.nw1;
+                model.Nw = window.spc.nw;
+                model.Sw = window.spc.sw;
+                model.Ew = window.spc.ew;
+                model.Dc = window.spc.nw1;
                 model.Scatter = scatt;
-                model.xUnit = acp.aktiveserie.xUnit;
-                model.yUnit = acp.aktiveserie.yUnit;
+                model.xUnit = window.aktiveserie.xUnit;
+                model.yUnit = window.aktiveserie.yUnit;
                 if (scatt == 0) model.ScatterDesc = " - ";
                 else if (scatt == 1) model.ScatterDesc = "SNV detrend ";
                 else if (scatt == 2 || scatt == 102) model.ScatterDesc = "SNV ";
@@ -1008,13 +1008,13 @@ namespace GarteTix
                 if (scatt == 4)
                 {
                     model.ScatterCorrection = new float[1][];
-                    model.ScatterCorrection[0] = acp.mscmean;
+                    model.ScatterCorrection[0] = window.mscmean;
                 }
                 else if (scatt == 5 || scatt == 8)
                 {
                     model.ScatterCorrection = new float[2][];
-                    model.ScatterCorrection[0] = acp.mscmean;
-                    model.ScatterCorrection[1] = acp.emsc_vector;
+                    model.ScatterCorrection[0] = window.mscmean;
+                    model.ScatterCorrection[1] = window.emsc_vector;
                 }
                 model.Mscmean = null;
                 model.Emscmean = null;
@@ -1036,10 +1036,10 @@ namespace GarteTix
                 model.CvType = CVtype;
                 model.Rf = rf;
 
-                for (int j = 0; j < acp.aktiveserie.constituents.Count; j++)
+                for (int j = 0; j < window.aktiveserie.constituents.Count; j++)
                 {
-                    Constituent c = new Constituent(j + 1, acp.aktiveserie.constituents.ElementAt(j).Name,
-                            acp.aktiveserie.constituents.ElementAt(j).Unit, acp.aktiveserie.constituents.ElementAt(j).Active, acp.aktiveserie.constituents.ElementAt(j).Categorical);
+                    Constituent c = new Constituent(j + 1, window.aktiveserie.constituents.ElementAt(j).Name,
+                            window.aktiveserie.constituents.ElementAt(j).Unit, window.aktiveserie.constituents.ElementAt(j).Active, window.aktiveserie.constituents.ElementAt(j).Categorical);
                     model.constituents.Add(c);
                 }
 
@@ -1047,20 +1047,20 @@ namespace GarteTix
                 {
                     PCASample f = new PCASample();
                     f.Name = e.ElementAt(i).Name;
-                    f.Constituents = new string[acp.aktiveserie.constituents.Count];
-                    for (int j = 0; j < acp.aktiveserie.constituents.Count; j++)
+                    f.Constituents = new string[window.aktiveserie.constituents.Count];
+                    for (int j = 0; j < window.aktiveserie.constituents.Count; j++)
                     {
-                        f.Constituents[j] = acp.aktiveserie.constituents.ElementAt(j).Name;
+                        f.Constituents[j] = window.aktiveserie.constituents.ElementAt(j).Name;
                     }
                     f.Labs = e.ElementAt(i).Lab;
                     f.Position = i + 1;
                     f.origPosition = e.ElementAt(i).Position;
-                    f.Id = acp.aktiveserie.samples.ElementAt(e.ElementAt(i).Position - 1).Id;
-                    f.DateTime = acp.aktiveserie.samples.ElementAt(e.ElementAt(i).Position - 1).Datetime;
+                    f.Id = window.aktiveserie.samples.ElementAt(e.ElementAt(i).Position - 1).Id;
+                    f.DateTime = window.aktiveserie.samples.ElementAt(e.ElementAt(i).Position - 1).Datetime;
 
                     model.samples.Add(f);
                 }
-                acp.doc.WriteToDocument(acp.docu, "Samples in final model: " + e.Count + "\n");
+                window.doc.WriteToDocument(window.docu, "Samples in final model: " + e.Count + "\n");
 
                 // Normalised eigenvalues divide by the sum of the eigenvalues over factorsused +
                 // 1, the same divisor that rule 9 uses.
@@ -1071,21 +1071,21 @@ namespace GarteTix
                 }
                 total /= factorsused + 1;
 
-                acp.doc.WriteToDocument(acp.docu, "Factor\tSelected\texplained Variance \tEigenvalue\tnormalized Eigenvalue");
+                window.doc.WriteToDocument(window.docu, "Factor\tSelected\texplained Variance \tEigenvalue\tnormalized Eigenvalue");
                 for (int i = 0; i < factorsused; i++)
                 {
-                    acp.woutput = "" + (i + 1) + "/" + factorsused + " \t" + Math.Round(pca.Components.ElementAt(i).CumulativeProportion * 100, 2) + "% \t" + Math.Round(pca.Eigenvalues.ElementAt(i), 2) + "\t" + Math.Round(pca.Eigenvalues.ElementAt(i) / total, 2) + "\n";
+                    window.woutput = "" + (i + 1) + "/" + factorsused + " \t" + Math.Round(pca.Components.ElementAt(i).CumulativeProportion * 100, 2) + "% \t" + Math.Round(pca.Eigenvalues.ElementAt(i), 2) + "\t" + Math.Round(pca.Eigenvalues.ElementAt(i) / total, 2) + "\n";
                     if (i == xxx)
                     {
-                        acp.doc.WriteToDocument(acp.docu, (i + 1) + " \tx \t" + Math.Round(pca.Components.ElementAt(i).CumulativeProportion * 100, 2) + "% \t" + Math.Round(pca.Eigenvalues.ElementAt(i), 2) + "\t" + Math.Round(pca.Eigenvalues.ElementAt(i) / total, 2));
+                        window.doc.WriteToDocument(window.docu, (i + 1) + " \tx \t" + Math.Round(pca.Components.ElementAt(i).CumulativeProportion * 100, 2) + "% \t" + Math.Round(pca.Eigenvalues.ElementAt(i), 2) + "\t" + Math.Round(pca.Eigenvalues.ElementAt(i) / total, 2));
                     }
                     else
                     {
-                        acp.doc.WriteToDocument(acp.docu, (i + 1) + " \t \t" + Math.Round(pca.Components.ElementAt(i).CumulativeProportion * 100, 2) + "% \t" + Math.Round(pca.Eigenvalues.ElementAt(i), 2) + "\t" + Math.Round(pca.Eigenvalues.ElementAt(i) / total, 2));
+                        window.doc.WriteToDocument(window.docu, (i + 1) + " \t \t" + Math.Round(pca.Components.ElementAt(i).CumulativeProportion * 100, 2) + "% \t" + Math.Round(pca.Eigenvalues.ElementAt(i), 2) + "\t" + Math.Round(pca.Eigenvalues.ElementAt(i) / total, 2));
                     }
-                    acp.wait = true;
+                    window.wait = true;
                     bw.ReportProgress(-2);
-                    while (acp.wait) System.Threading.Thread.Sleep(300);
+                    while (window.wait) System.Threading.Thread.Sleep(300);
 
                     PCAFactor f = new PCAFactor();
                     f.Factor = i + 1;
@@ -1109,16 +1109,16 @@ namespace GarteTix
                         }
                         // CorrelNw holds the correlation of this factor's scores with each
                         // selected variable.
-                        f.CorrelNw[j] = acp.Correlation1(scores2[i], inp);
+                        f.CorrelNw[j] = window.Correlation1(scores2[i], inp);
                     }
-                    for (int j = 0; j < acp.aktiveserie.constituents.Count(); j++)
+                    for (int j = 0; j < window.aktiveserie.constituents.Count(); j++)
                     {
                         int counter = 0;
                         for (int k5 = 0; k5 < rgh.GetLength(0); k5++)
                         {
-                            // Lab values within 0.001 of acp.miss count as missing and are left
+                            // Lab values within 0.001 of window.miss count as missing and are left
                             // out. A correlation is only computed from at least two valid pairs.
-                            if (Math.Abs(e[k5].Lab[j] - acp.miss) > 0.001) counter++;
+                            if (Math.Abs(e[k5].Lab[j] - window.miss) > 0.001) counter++;
                         }
                         double[][] FF = new double[2][];
                         FF[0] = new double[counter];
@@ -1126,14 +1126,14 @@ namespace GarteTix
                         counter = 0;
                         for (int k5 = 0; k5 < rgh.GetLength(0); k5++)
                         {
-                            if (Math.Abs(e[k5].Lab[j] - acp.miss) > 0.001)
+                            if (Math.Abs(e[k5].Lab[j] - window.miss) > 0.001)
                             {
                                 FF[0][counter] = scores2[i][k5];
                                 FF[1][counter] = e[k5].Lab[j];
                                 counter++;
                             }
                         }
-                        if (counter > 1) f.CorrelLab[j] = acp.Correlation1(FF[0], FF[1]);
+                        if (counter > 1) f.CorrelLab[j] = window.Correlation1(FF[0], FF[1]);
 
                     }
                     f.RMSEPX = 0;
@@ -1184,24 +1184,24 @@ namespace GarteTix
 
                 }
 
-                model.Source = acp.aktiveserie.Name;
+                model.Source = window.aktiveserie.Name;
                 if (nw == 0)
                 {
                     model.Variables = rrr;
                 }
                 model.Alligator_version = "Created with Alligator version: " + version;
-                acp.newPCAModels.Add(model);
-                MigraDocCore.DocumentObjectModel.Paragraph par = acp.docu.Sections[0].AddParagraph();
+                window.newPCAModels.Add(model);
+                MigraDocCore.DocumentObjectModel.Paragraph par = window.docu.Sections[0].AddParagraph();
                 String cc = model.Position + "\t" + model.Name +
                         " \t" + model.UID;
                 par.AddText(cc);
 
 dt = DateTime.Now;
-                acp.doc.WriteToDocument(acp.docu, "\n\nDate: " + string.Format("{0:yyyy-MM-dd HH:mm:ss}", dt));
+                window.doc.WriteToDocument(window.docu, "\n\nDate: " + string.Format("{0:yyyy-MM-dd HH:mm:ss}", dt));
                 // The PDF name combines the series name and the same timestamp written into the
                 // report.
-                acp.PDFfilename = acp.pathname + "\\PCA_" + acp.aktiveserie.Name + "_" + string.Format("{0:yyyyMMdd-HHmmss}", dt) + ".pdf";
-                acp.doc.CloseDocument(acp.docu, acp.PDFfilename);
+                window.PDFfilename = window.pathname + "\\PCA_" + window.aktiveserie.Name + "_" + string.Format("{0:yyyyMMdd-HHmmss}", dt) + ".pdf";
+                window.doc.CloseDocument(window.docu, window.PDFfilename);
             }
         }
     }

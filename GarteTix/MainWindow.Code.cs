@@ -413,8 +413,8 @@ namespace GarteTix
                 BackgroundWorker bw = new BackgroundWorker();
                 bw.WorkerSupportsCancellation = true;
                 bw.WorkerReportsProgress = true;
-                cs run = new cs { acp = this, bw = bw, fast = fast, der = der, der0 = der0, der1 = der1, der2 = der2, der3 = der3, nw = nw, rf = rf, scatt = scatt, outlpasses = outlpasses, outlType = outlType, outlH = outlH, maxFactor = maxFactor, PCAMethod = PCAMethod, pca = pca, model = model, scores2 = scores2, eqa_nw = eqa_nw, outliers = outliers, CVg = CVg, CVtype = CVtype, CVcat = CVcat, Q2 = Q2, CVStopRule = CVStopRule, groups = groups, factorsused = factorsused, swll = swll, swlu = swlu, swell = swell, swelu = swelu, swe2ll = swe2ll, swe2lu = swe2lu, l_rspec = l_rspec, rserie = rserie, PCARfactor = PCARfactor, PCASquare = PCASquare, dt = dt };
-                bw.DoWork += run.acq;
+                PCACalibrationRun run = new PCACalibrationRun { window = this, bw = bw, fast = fast, der = der, der0 = der0, der1 = der1, der2 = der2, der3 = der3, nw = nw, rf = rf, scatt = scatt, outlpasses = outlpasses, outlType = outlType, outlH = outlH, maxFactor = maxFactor, PCAMethod = PCAMethod, pca = pca, model = model, scores2 = scores2, eqa_nw = eqa_nw, outliers = outliers, CVg = CVg, CVtype = CVtype, CVcat = CVcat, Q2 = Q2, CVStopRule = CVStopRule, groups = groups, factorsused = factorsused, swll = swll, swlu = swlu, swell = swell, swelu = swelu, swe2ll = swe2ll, swe2lu = swe2lu, l_rspec = l_rspec, rserie = rserie, PCARfactor = PCARfactor, PCASquare = PCASquare, dt = dt };
+                bw.DoWork += run.OnDoWork;
                 llist = new List<string[]>();
                 bw.ProgressChanged += run.OnProgressChanged;
                 bw.RunWorkerCompleted += run.OnRunWorkerCompleted;

@@ -191,9 +191,9 @@ namespace GarteTix
         /// State of one PCA calibration run (OnNewPCAModelStart): the settings read from the
         /// window before the worker starts, and the results the worker hands to its handlers.
         /// </summary>
-        private sealed partial class cs
+        private sealed partial class PCACalibrationRun
         {
-            public MainWindow acp;
+            public MainWindow window;
             public BackgroundWorker bw;
             public bool fast;
             public int der, der0, der1, der2, der3, nw, rf, scatt;

@@ -35,39 +35,39 @@ namespace GarteTix
   public partial class MainWindow : MetroWindow, IComponentConnector
   {
     /// <summary>
-    /// Gathers the pretreatment, wavelength-range and regression settings into one bu state object,
+    /// Gathers the pretreatment, wavelength-range and regression settings into one MLRCalibrationRun state object,
     /// pretreats the calibration, test and repeatability spectra, writes the report header, and
     /// starts the model search on a BackgroundWorker. Any failed check returns before the worker
     /// starts, so no search runs on partial settings.
     /// </summary>
     private void OnNewMLRModelStart(bool fast, bool scripted)
     {
-      // All state for this run lives on bu, so the background handlers read only the values
+      // All state for this run lives on mlrRun, so the background handlers read only the values
       // captured here and not the controls, which the user may change while the search runs.
-      MainWindow.bu bu = new MainWindow.bu();
-      bu.aax = this;
-      bu.scripted = scripted;
-      bu.fast = fast;
-      bu.der = this.myMLRDerivativeKind.SelectedIndex;
-      bu.der0 = (int) this.myMLRDerivative.Value.Value;
-      bu.der1 = (int) this.myMLRGap.Value.Value;
-      bu.der2 = (int) this.myMLRSmooth.Value.Value;
-      bu.der3 = (int) this.myMLRSmooth2.Value.Value;
-      bu.maxNRCycles0 = (int) this.myMLRNorrisCycles.Value.Value;
-      bu.NRcycle = 0;
-      bu.dqm2 = this.myMLRNorrisSM.IsChecked.Value;
+      MainWindow.MLRCalibrationRun mlrRun = new MainWindow.MLRCalibrationRun();
+      mlrRun.window = this;
+      mlrRun.scripted = scripted;
+      mlrRun.fast = fast;
+      mlrRun.der = this.myMLRDerivativeKind.SelectedIndex;
+      mlrRun.der0 = (int) this.myMLRDerivative.Value.Value;
+      mlrRun.der1 = (int) this.myMLRGap.Value.Value;
+      mlrRun.der2 = (int) this.myMLRSmooth.Value.Value;
+      mlrRun.der3 = (int) this.myMLRSmooth2.Value.Value;
+      mlrRun.maxNRCycles0 = (int) this.myMLRNorrisCycles.Value.Value;
+      mlrRun.NRcycle = 0;
+      mlrRun.norrisSM = this.myMLRNorrisSM.IsChecked.Value;
       // The Savitzky-Golay kind (index 3) is checked before anything is computed: the derivative
       // degree must not exceed the polynomial degree, and gap plus smooth points must reach the
       // polynomial degree. For example, derivative 2 with polynomial 3 passes, but gap 1 plus
       // smooth 1 with polynomial 3 is refused.
-      if (bu.der == 3)
+      if (mlrRun.der == 3)
       {
-        if (bu.der0 > bu.der3)
+        if (mlrRun.der0 > mlrRun.der3)
         {
           this.OnWarning("Degree of polynom must be as large or larger than the degree of derivative!");
           return;
         }
-        if (bu.der1 + bu.der2 < bu.der3)
+        if (mlrRun.der1 + mlrRun.der2 < mlrRun.der3)
         {
           this.OnWarning("Number of data points used in calculation needs to be larger than the degree of polynom!");
           return;
@@ -75,49 +75,49 @@ namespace GarteTix
       }
       // With no first derivative selected, all four parameters are zeroed so the report and
       // pretreat see a consistent "none" setting whatever the spinners show.
-      if (bu.der == 0)
+      if (mlrRun.der == 0)
       {
-        bu.der0 = 0;
-        bu.der1 = 0;
-        bu.der2 = 0;
-        bu.der3 = 0;
+        mlrRun.der0 = 0;
+        mlrRun.der1 = 0;
+        mlrRun.der2 = 0;
+        mlrRun.der3 = 0;
       }
-      bu.d2er = this.myMLR2DerivativeKind.SelectedIndex;
-      bu.d2er0 = (int) this.myMLR2Derivative.Value.Value;
-      bu.d2er1 = (int) this.myMLR2Gap.Value.Value;
-      bu.d2er2 = (int) this.myMLR2Smooth.Value.Value;
-      bu.d2er3 = (int) this.myMLR2Smooth2.Value.Value;
+      mlrRun.d2er = this.myMLR2DerivativeKind.SelectedIndex;
+      mlrRun.d2er0 = (int) this.myMLR2Derivative.Value.Value;
+      mlrRun.d2er1 = (int) this.myMLR2Gap.Value.Value;
+      mlrRun.d2er2 = (int) this.myMLR2Smooth.Value.Value;
+      mlrRun.d2er3 = (int) this.myMLR2Smooth2.Value.Value;
       // The second pretreatment stage gets the same Savitzky-Golay checks as the first.
-      if (bu.d2er == 3)
+      if (mlrRun.d2er == 3)
       {
-        if (bu.d2er0 > bu.d2er3)
+        if (mlrRun.d2er0 > mlrRun.d2er3)
         {
           this.OnWarning("Degree of polynom must be as large or larger than the degree of derivative!");
           return;
         }
-        if (bu.d2er1 + bu.d2er2 < bu.d2er3)
+        if (mlrRun.d2er1 + mlrRun.d2er2 < mlrRun.d2er3)
         {
           this.OnWarning("Number of data points used in calculation needs to be larger than the degree of polynom!");
           return;
         }
       }
-      bu.scatt2 = this.myMLR2ScatterCorrection.SelectedIndex;
+      mlrRun.scatt2 = this.myMLR2ScatterCorrection.SelectedIndex;
       // When the second pretreatment is switched off, its scatter and derivative kinds are forced
       // to 0. The later "scatt2 > 0 || d2er > 0" tests then skip the second pass for every set.
       if (this.MLRSpectra2PretLbL.IsChecked == false)
       {
-        bu.scatt2 = 0;
-        bu.d2er = 0;
-        bu.d2er0 = 0;
-        bu.d2er1 = 0;
-        bu.d2er2 = 1;
-        bu.d2er3 = 1;
+        mlrRun.scatt2 = 0;
+        mlrRun.d2er = 0;
+        mlrRun.d2er0 = 0;
+        mlrRun.d2er1 = 0;
+        mlrRun.d2er2 = 1;
+        mlrRun.d2er3 = 1;
       }
-      bu.dpn = 1;
-      bu.bsn = 0.0;
-      bu.b0 = 0.0;
-      bu.smn = 0;
-      bu.nw = this.spc.nw;
+      mlrRun.dpn = 1;
+      mlrRun.bsn = 0.0;
+      mlrRun.b0 = 0.0;
+      mlrRun.smn = 0;
+      mlrRun.nw = this.spc.nw;
       // At least one constituent must be ticked as regressant. Otherwise the method only warns and
       // returns, and no state is reset.
       int num = 0;
@@ -137,52 +137,52 @@ namespace GarteTix
         // rf is the step between used data points: a skip of 0 uses every point (rf = 1), and a
         // skip of 2 uses every third point (rf = 3).
         this.rf = (int) (this.myMLRSkip.Value.Value + 1.0);
-        bu.scatt = this.myMLRScatterCorrection.SelectedIndex;
+        mlrRun.scatt = this.myMLRScatterCorrection.SelectedIndex;
         // double.Parse throws on text that is not a number in the current culture, and nothing
         // here catches it.
-        bu.missingValue = double.Parse(this.myMLRMissingValue.Text);
-        bu.logValue = this.myMLRLog.IsChecked.Value;
+        mlrRun.missingValue = double.Parse(this.myMLRMissingValue.Text);
+        mlrRun.logValue = this.myMLRLog.IsChecked.Value;
         // The spectra buffer is allocated ns by nw and filled later by the power transform, except
         // for Norris regression, which swaps it for the raw spectra.
-        bu.spect = new float[this.spc.ns, this.spc.nw];
-        bu.l_tspec = (float[,]) null;
-        bu.l_rspec = (float[,]) null;
-        bu.tserie = (Serie) null;
-        bu.rserie = (Serie) null;
-        bu.outlierpasses = (int) this.myMLROutl.Value.Value;
-        bu.MLRTOutl = (double) this.myMLRTOutl.Value.Value;
+        mlrRun.spect = new float[this.spc.ns, this.spc.nw];
+        mlrRun.l_tspec = (float[,]) null;
+        mlrRun.l_rspec = (float[,]) null;
+        mlrRun.tserie = (Serie) null;
+        mlrRun.rserie = (Serie) null;
+        mlrRun.outlierpasses = (int) this.myMLROutl.Value.Value;
+        mlrRun.MLRTOutl = (double) this.myMLRTOutl.Value.Value;
         // Outlier passes without the t-value statistic ticked only raise an information message.
         // The run still goes ahead.
-        if (bu.outlierpasses > 0 && this.MLRTOutlCh.IsChecked == false)
-          this.OnInformation("Outlier elimination passes selected (n = " + bu.outlierpasses.ToString() + "), but no statistic to select outliers is marked:\nt value.");
-        bu.MLRMethod = this.myMLRMethod.SelectedIndex;
-        bu.MLRFactors = (int) this.myMLRFactors.Value.Value;
-        bu.MLRSquare = (float) this.myMLRSquare.Value.Value;
+        if (mlrRun.outlierpasses > 0 && this.MLRTOutlCh.IsChecked == false)
+          this.OnInformation("Outlier elimination passes selected (n = " + mlrRun.outlierpasses.ToString() + "), but no statistic to select outliers is marked:\nt value.");
+        mlrRun.MLRMethod = this.myMLRMethod.SelectedIndex;
+        mlrRun.MLRFactors = (int) this.myMLRFactors.Value.Value;
+        mlrRun.MLRSquare = (float) this.myMLRSquare.Value.Value;
         float result1 = 0.0f;
         // If the R factor text does not parse, TryParse leaves result1 at 0.
         float.TryParse(this.myMLRRFactor.SelectedValue.ToString().Trim(), out result1);
-        bu.MLRRfactor = result1;
-        bu.MLRFvalue = (double) this.myMLRFvalue.Value.Value;
+        mlrRun.MLRRfactor = result1;
+        mlrRun.MLRFvalue = (double) this.myMLRFvalue.Value.Value;
         // The distance setting is converted from x units to skipped data points by dividing by the
         // point spacing times rf. For example, a distance of 20 with wi = 2 and rf = 5 gives 20 /
         // (2 × 5) = 2.
-        bu.MLRDist = (float) this.myMLRDistValue.Value.Value / ((float) this.spc.wi * (float) this.rf);
+        mlrRun.MLRDist = (float) this.myMLRDistValue.Value.Value / ((float) this.spc.wi * (float) this.rf);
         // An empty lower limit falls back to the control's minimum and an empty upper limit to its
         // maximum. The exclusion limits all fall back to their minimum, so an empty pair gives a
         // zero-width band that excludes nothing.
-        bu.swll = this.myMLRswll.Value.HasValue ? (double) this.myMLRswll.Value.Value : (double) this.myMLRswll.Minimum;
-        bu.swlu = this.myMLRswlu.Value.HasValue ? (double) this.myMLRswlu.Value.Value : (double) this.myMLRswlu.Maximum;
-        bu.swell = this.myMLRswell.Value.HasValue ? (double) this.myMLRswell.Value.Value : (double) this.myMLRswell.Minimum;
-        bu.swelu = this.myMLRswelu.Value.HasValue ? (double) this.myMLRswelu.Value.Value : (double) this.myMLRswelu.Minimum;
-        bu.swe2ll = this.myMLRswe2ll.Value.HasValue ? (double) this.myMLRswe2ll.Value.Value : (double) this.myMLRswe2ll.Minimum;
-        bu.swe2lu = this.myMLRswe2lu.Value.HasValue ? (double) this.myMLRswe2lu.Value.Value : (double) this.myMLRswe2lu.Minimum;
-        bu.sm_limit0 = 0;
-        bu.gap_limit0 = 15;
-        bu.NRautomatic = false;
+        mlrRun.swll = this.myMLRswll.Value.HasValue ? (double) this.myMLRswll.Value.Value : (double) this.myMLRswll.Minimum;
+        mlrRun.swlu = this.myMLRswlu.Value.HasValue ? (double) this.myMLRswlu.Value.Value : (double) this.myMLRswlu.Maximum;
+        mlrRun.swell = this.myMLRswell.Value.HasValue ? (double) this.myMLRswell.Value.Value : (double) this.myMLRswell.Minimum;
+        mlrRun.swelu = this.myMLRswelu.Value.HasValue ? (double) this.myMLRswelu.Value.Value : (double) this.myMLRswelu.Minimum;
+        mlrRun.swe2ll = this.myMLRswe2ll.Value.HasValue ? (double) this.myMLRswe2ll.Value.Value : (double) this.myMLRswe2ll.Minimum;
+        mlrRun.swe2lu = this.myMLRswe2lu.Value.HasValue ? (double) this.myMLRswe2lu.Value.Value : (double) this.myMLRswe2lu.Minimum;
+        mlrRun.sm_limit0 = 0;
+        mlrRun.gap_limit0 = 15;
+        mlrRun.NRautomatic = false;
         // Scatter index 5 (EMSC) needs a reference spectrum taken from the first sample of the
         // chosen sample set. If that set cannot be found, the run falls back to MSC (index 4) with
         // a warning.
-        if (bu.scatt == 5)
+        if (mlrRun.scatt == 5)
         {
           int num1 = -1;
           string str = "";
@@ -207,11 +207,11 @@ namespace GarteTix
           else
           {
             this.OnWarning("Sample set : " + str + " not found: MSC instead of EMSC");
-            bu.scatt = 4;
+            mlrRun.scatt = 4;
           }
         }
         // The second-stage EMSC reference is resolved in the same way and also falls back to MSC.
-        if (bu.scatt2 == 5)
+        if (mlrRun.scatt2 == 5)
         {
           int num2 = -1;
           string str = "";
@@ -234,44 +234,44 @@ namespace GarteTix
           else
           {
             this.OnWarning("Sample set " + str + " not found: MSC instead of EMSC");
-            bu.scatt2 = 4;
+            mlrRun.scatt2 = 4;
           }
         }
         // Scatter index 2 is sent to pretreat as code 102 in both stages. The report still prints
         // SNV for either code.
-        if (bu.scatt == 2)
-          bu.scatt = 102;
-        if (bu.scatt2 == 2)
-          bu.scatt2 = 102;
+        if (mlrRun.scatt == 2)
+          mlrRun.scatt = 102;
+        if (mlrRun.scatt2 == 2)
+          mlrRun.scatt2 = 102;
         bool flag = false;
         // Method 6 is automatic Norris regression: it runs as method 5 with NRautomatic set, so
         // the "== 5" checks below apply to both.
-        if (bu.MLRMethod == 6)
+        if (mlrRun.MLRMethod == 6)
         {
-          bu.MLRMethod = 5;
-          bu.NRautomatic = true;
+          mlrRun.MLRMethod = 5;
+          mlrRun.NRautomatic = true;
         }
         // Norris regression works on the untransformed calibration spectra. It has no skipping (rf
         // = 1), no repeatability set, and no offsets, and the smooth and gap settings become
         // search limits.
-        if (bu.MLRMethod == 5)
+        if (mlrRun.MLRMethod == 5)
         {
-          // bu.spect now refers to spc.l_spect itself, so the zeroing of excluded wavelengths
+          // mlrRun.spect now refers to spc.l_spect itself, so the zeroing of excluded wavelengths
           // below writes into the calibration spectra.
-          bu.spect = this.spc.l_spect;
+          mlrRun.spect = this.spc.l_spect;
           this.rf = 1;
           this.MLRRFileList.SelectedIndex = -1;
           this.nmdl.preoffset = 0;
           this.nmdl.postoffset = 0;
-          bu.sm_limit0 = (int) this.myMLRSmooth.Value.Value;
-          bu.gap_limit0 = (int) this.myMLRGap.Value.Value;
+          mlrRun.sm_limit0 = (int) this.myMLRSmooth.Value.Value;
+          mlrRun.gap_limit0 = (int) this.myMLRGap.Value.Value;
         }
         else
         {
           // Scatter index 8 (auto-scale) needs the column means and sample standard deviations
           // (divisor ns − 1) of the raw calibration spectra. They are computed here and passed in
           // as the EMSC vector. With ns = 1 the divisor is 0.
-          if (bu.scatt == 8)
+          if (mlrRun.scatt == 8)
           {
             this.mscmean1 = new float[this.spc.nw];
             for (int index1 = 0; index1 < this.spc.nw; ++index1)
@@ -297,7 +297,7 @@ namespace GarteTix
               if ((double) this.spc.l_spect[index5, index6] < 0.0)
                 flag = true;
               else
-                bu.spect[index5, index6] = (float) Math.Pow((double) this.spc.l_spect[index5, index6], (double) bu.MLRSquare);
+                mlrRun.spect[index5, index6] = (float) Math.Pow((double) this.spc.l_spect[index5, index6], (double) mlrRun.MLRSquare);
             }
           }
           // pretreat reports its edge losses in nmdl.preoffset and postoffset. ppre/ppost
@@ -305,39 +305,39 @@ namespace GarteTix
           // and added to after the second.
           this.nmdl.ppreoffset = 0;
           this.nmdl.ppostoffset = 0;
-          bu.spect = this.pretreat(bu.spect, this.spc.ns, this.spc.nw, bu.scatt, bu.der, bu.der0, bu.der1, bu.der2, bu.der3, 0, (float[]) null, this.emsc_vector, this.spc.nw1);
+          mlrRun.spect = this.pretreat(mlrRun.spect, this.spc.ns, this.spc.nw, mlrRun.scatt, mlrRun.der, mlrRun.der0, mlrRun.der1, mlrRun.der2, mlrRun.der3, 0, (float[]) null, this.emsc_vector, this.spc.nw1);
           this.nmdl.ppreoffset = this.nmdl.preoffset;
           this.nmdl.ppostoffset = this.nmdl.postoffset;
           // After MSC or EMSC, the calibration mean spectrum produced by pretreat is kept so that
           // the test and repeatability sets are corrected against the calibration mean and not
           // their own.
-          if (bu.scatt == 4 || bu.scatt == 5)
+          if (mlrRun.scatt == 4 || mlrRun.scatt == 5)
             this.mscmean1 = this.mscmean;
-          if (bu.scatt2 > 0 || bu.d2er > 0)
+          if (mlrRun.scatt2 > 0 || mlrRun.d2er > 0)
           {
             // The auto-scale statistics for stage two come from the stage-one output, not from the
             // raw spectra.
-            if (bu.scatt2 == 8)
+            if (mlrRun.scatt2 == 8)
             {
               this.mscmean2 = new float[this.spc.nw];
               for (int index7 = 0; index7 < this.spc.nw; ++index7)
               {
                 for (int index8 = 0; index8 < this.spc.ns; ++index8)
-                  this.mscmean2[index7] += bu.spect[index8, index7];
+                  this.mscmean2[index7] += mlrRun.spect[index8, index7];
                 this.mscmean2[index7] = this.mscmean2[index7] / (float) this.spc.ns;
               }
               this.emsc_vector2 = new float[this.spc.nw];
               for (int index9 = 0; index9 < this.spc.nw; ++index9)
               {
                 for (int index10 = 0; index10 < this.spc.ns; ++index10)
-                  this.emsc_vector2[index9] += (bu.spect[index10, index9] - this.mscmean2[index9]) * (bu.spect[index10, index9] - this.mscmean2[index9]);
+                  this.emsc_vector2[index9] += (mlrRun.spect[index10, index9] - this.mscmean2[index9]) * (mlrRun.spect[index10, index9] - this.mscmean2[index9]);
                 this.emsc_vector2[index9] = (float) Math.Sqrt((double) (this.emsc_vector2[index9] / ((float) this.spc.ns - 1f)));
               }
             }
-            bu.spect = this.pretreat(bu.spect, this.spc.ns, this.spc.nw, bu.scatt2, bu.d2er, bu.d2er0, bu.d2er1, bu.d2er2, bu.d2er3, 0, (float[]) null, this.emsc_vector2, this.spc.nw1);
+            mlrRun.spect = this.pretreat(mlrRun.spect, this.spc.ns, this.spc.nw, mlrRun.scatt2, mlrRun.d2er, mlrRun.d2er0, mlrRun.d2er1, mlrRun.d2er2, mlrRun.d2er3, 0, (float[]) null, this.emsc_vector2, this.spc.nw1);
             this.nmdl.ppreoffset = this.nmdl.ppreoffset + this.nmdl.preoffset;
             this.nmdl.ppostoffset = this.nmdl.ppostoffset + this.nmdl.postoffset;
-            if (bu.scatt2 == 4 || bu.scatt2 == 5)
+            if (mlrRun.scatt2 == 4 || mlrRun.scatt2 == 5)
               this.mscmean2 = this.mscmean;
           }
           // On a negative value, the whole pretreatment chain is repeated on the raw spectra
@@ -347,40 +347,40 @@ namespace GarteTix
           {
             if (this.myMLRSquare.IsEnabled)
               DialogManager.ShowMessageAsync((MetroWindow) this, "Information", "Negative spectrum value\r\nNo transformation of x data possible.", MessageDialogStyle.Affirmative, (MetroDialogSettings) null);
-            bu.spect = new float[this.spc.ns, this.spc.nw];
+            mlrRun.spect = new float[this.spc.ns, this.spc.nw];
             this.nmdl.ppreoffset = 0;
             this.nmdl.ppostoffset = 0;
-            bu.spect = this.pretreat(this.spc.l_spect, this.spc.ns, this.spc.nw, bu.scatt, bu.der, bu.der0, bu.der1, bu.der2, bu.der3, 0, (float[]) null, this.emsc_vector, this.spc.nw1);
+            mlrRun.spect = this.pretreat(this.spc.l_spect, this.spc.ns, this.spc.nw, mlrRun.scatt, mlrRun.der, mlrRun.der0, mlrRun.der1, mlrRun.der2, mlrRun.der3, 0, (float[]) null, this.emsc_vector, this.spc.nw1);
             this.nmdl.ppreoffset = this.nmdl.preoffset;
             this.nmdl.ppostoffset = this.nmdl.postoffset;
-            if (bu.scatt == 4 || bu.scatt == 5)
+            if (mlrRun.scatt == 4 || mlrRun.scatt == 5)
               this.mscmean1 = this.mscmean;
-            if (bu.scatt2 > 0 || bu.d2er > 0)
+            if (mlrRun.scatt2 > 0 || mlrRun.d2er > 0)
             {
-              if (bu.scatt2 == 8)
+              if (mlrRun.scatt2 == 8)
               {
                 this.mscmean2 = new float[this.spc.nw];
                 for (int index11 = 0; index11 < this.spc.nw; ++index11)
                 {
                   for (int index12 = 0; index12 < this.spc.ns; ++index12)
-                    this.mscmean2[index11] += bu.spect[index12, index11];
+                    this.mscmean2[index11] += mlrRun.spect[index12, index11];
                   this.mscmean2[index11] = this.mscmean2[index11] / (float) this.spc.ns;
                 }
                 this.emsc_vector2 = new float[this.spc.nw];
                 for (int index13 = 0; index13 < this.spc.nw; ++index13)
                 {
                   for (int index14 = 0; index14 < this.spc.ns; ++index14)
-                    this.emsc_vector2[index13] += (bu.spect[index14, index13] - this.mscmean2[index13]) * (bu.spect[index14, index13] - this.mscmean2[index13]);
+                    this.emsc_vector2[index13] += (mlrRun.spect[index14, index13] - this.mscmean2[index13]) * (mlrRun.spect[index14, index13] - this.mscmean2[index13]);
                   this.emsc_vector2[index13] = (float) Math.Sqrt((double) (this.emsc_vector2[index13] / ((float) this.spc.ns - 1f)));
                 }
               }
-              bu.spect = this.pretreat(bu.spect, this.spc.ns, bu.nw, bu.scatt2, bu.d2er, bu.d2er0, bu.d2er1, bu.d2er2, bu.d2er3, 0, (float[]) null, this.emsc_vector2, this.spc.nw1);
+              mlrRun.spect = this.pretreat(mlrRun.spect, this.spc.ns, mlrRun.nw, mlrRun.scatt2, mlrRun.d2er, mlrRun.d2er0, mlrRun.d2er1, mlrRun.d2er2, mlrRun.d2er3, 0, (float[]) null, this.emsc_vector2, this.spc.nw1);
               this.nmdl.ppreoffset = this.nmdl.ppreoffset + this.nmdl.preoffset;
               this.nmdl.ppostoffset = this.nmdl.ppostoffset + this.nmdl.postoffset;
-              if (bu.scatt2 == 4 || bu.scatt2 == 5)
+              if (mlrRun.scatt2 == 4 || mlrRun.scatt2 == 5)
                 this.mscmean2 = this.mscmean;
             }
-            bu.nw = this.spc.nw;
+            mlrRun.nw = this.spc.nw;
             flag = false;
           }
         }
@@ -388,27 +388,27 @@ namespace GarteTix
         // removed, so column indices still map to wavelengths as sw + index × wi.
         for (int index15 = 0; index15 < this.spc.nw; ++index15)
         {
-          if ((double) this.spc.sw + (double) index15 * (double) this.spc.wi < bu.swll || (double) this.spc.sw + (double) index15 * (double) this.spc.wi > bu.swlu)
+          if ((double) this.spc.sw + (double) index15 * (double) this.spc.wi < mlrRun.swll || (double) this.spc.sw + (double) index15 * (double) this.spc.wi > mlrRun.swlu)
           {
             for (int index16 = 0; index16 < this.spc.ns; ++index16)
-              bu.spect[index16, index15] = 0.0f;
+              mlrRun.spect[index16, index15] = 0.0f;
           }
-          else if ((double) this.spc.sw + (double) index15 * (double) this.spc.wi > bu.swell && (double) this.spc.sw + (double) index15 * (double) this.spc.wi < bu.swelu || (double) this.spc.sw + (double) index15 * (double) this.spc.wi > bu.swe2ll && (double) this.spc.sw + (double) index15 * (double) this.spc.wi < bu.swe2lu)
+          else if ((double) this.spc.sw + (double) index15 * (double) this.spc.wi > mlrRun.swell && (double) this.spc.sw + (double) index15 * (double) this.spc.wi < mlrRun.swelu || (double) this.spc.sw + (double) index15 * (double) this.spc.wi > mlrRun.swe2ll && (double) this.spc.sw + (double) index15 * (double) this.spc.wi < mlrRun.swe2lu)
           {
             for (int index17 = 0; index17 < this.spc.ns; ++index17)
-              bu.spect[index17, index15] = 0.0f;
+              mlrRun.spect[index17, index15] = 0.0f;
           }
         }
         // eqa_nw counts the points left after the pretreatment offsets and skipping. For example,
         // nw = 100, preoffset = 5, postoffset = 5 and rf = 3 leaves indices 5, 8, …, 92, which is
         // 30 points.
-        bu.eqa_nw = 0;
+        mlrRun.eqa_nw = 0;
         for (int index18 = this.nmdl.preoffset; index18 < this.spc.nw; ++index18)
         {
           if ((index18 - this.nmdl.preoffset) % this.rf == 0 && index18 < this.spc.nw - this.nmdl.postoffset)
-            ++bu.eqa_nw;
+            ++mlrRun.eqa_nw;
         }
-        if (bu.eqa_nw < 1 && this.spc.nw > 0)
+        if (mlrRun.eqa_nw < 1 && this.spc.nw > 0)
         {
           this.OnError("After math pre-treatment and skipping datapoints there are too few wavelengths to perform a MLR calculation.");
         }
@@ -426,35 +426,35 @@ namespace GarteTix
             }
             if (num4 > -1)
             {
-              bu.tserie = this.series.ElementAt<Serie>(num4);
-              if (this.spc.nw == bu.tserie.Nw)
+              mlrRun.tserie = this.series.ElementAt<Serie>(num4);
+              if (this.spc.nw == mlrRun.tserie.Nw)
               {
                 flag = false;
-                bu.l_tspec = new float[bu.tserie.samples.Count, bu.tserie.Nw];
-                for (int index19 = 0; index19 < bu.tserie.samples.Count; ++index19)
+                mlrRun.l_tspec = new float[mlrRun.tserie.samples.Count, mlrRun.tserie.Nw];
+                for (int index19 = 0; index19 < mlrRun.tserie.samples.Count; ++index19)
                 {
-                  for (int index20 = 0; index20 < bu.tserie.Nw; ++index20)
+                  for (int index20 = 0; index20 < mlrRun.tserie.Nw; ++index20)
                   {
-                    if (bu.tserie.samples.ElementAt<Sample>(index19).Spect[index20] < 0.0)
+                    if (mlrRun.tserie.samples.ElementAt<Sample>(index19).Spect[index20] < 0.0)
                       flag = true;
                     else
-                      bu.l_tspec[index19, index20] = (float) Math.Pow((double) bu.tserie.samples.ElementAt<Sample>(index19).Spect[index20], (double) bu.MLRSquare);
+                      mlrRun.l_tspec[index19, index20] = (float) Math.Pow((double) mlrRun.tserie.samples.ElementAt<Sample>(index19).Spect[index20], (double) mlrRun.MLRSquare);
                   }
                 }
                 // For every method except Norris, the test set goes through both stages using the
                 // calibration mean and EMSC vectors. Resetting flag here means a negative test
                 // value only stops the run under Norris.
-                if (bu.MLRMethod != 5)
+                if (mlrRun.MLRMethod != 5)
                 {
                   flag = false;
                   this.nmdl.ppreoffset = 0;
                   this.nmdl.ppostoffset = 0;
-                  bu.l_tspec = this.pretreat(bu.l_tspec, bu.tserie.samples.Count, this.spc.nw, bu.scatt, bu.der, bu.der0, bu.der1, bu.der2, bu.der3, 0, this.mscmean1, this.emsc_vector, bu.tserie.Dc);
+                  mlrRun.l_tspec = this.pretreat(mlrRun.l_tspec, mlrRun.tserie.samples.Count, this.spc.nw, mlrRun.scatt, mlrRun.der, mlrRun.der0, mlrRun.der1, mlrRun.der2, mlrRun.der3, 0, this.mscmean1, this.emsc_vector, mlrRun.tserie.Dc);
                   this.nmdl.ppreoffset = this.nmdl.preoffset;
                   this.nmdl.ppostoffset = this.nmdl.postoffset;
-                  if (bu.scatt2 > 0 || bu.d2er > 0)
+                  if (mlrRun.scatt2 > 0 || mlrRun.d2er > 0)
                   {
-                    bu.l_tspec = this.pretreat(bu.l_tspec, bu.tserie.samples.Count, this.spc.nw, bu.scatt2, bu.d2er, bu.d2er0, bu.d2er1, bu.d2er2, bu.d2er3, 0, this.mscmean2, this.emsc_vector2, bu.tserie.Dc);
+                    mlrRun.l_tspec = this.pretreat(mlrRun.l_tspec, mlrRun.tserie.samples.Count, this.spc.nw, mlrRun.scatt2, mlrRun.d2er, mlrRun.d2er0, mlrRun.d2er1, mlrRun.d2er2, mlrRun.d2er3, 0, this.mscmean2, this.emsc_vector2, mlrRun.tserie.Dc);
                     this.nmdl.ppreoffset = this.nmdl.ppreoffset + this.nmdl.preoffset;
                     this.nmdl.ppostoffset = this.nmdl.ppostoffset + this.nmdl.postoffset;
                   }
@@ -462,15 +462,15 @@ namespace GarteTix
                   // repeatability sets also zero the second band.
                   for (int index21 = 0; index21 < this.spc.nw; ++index21)
                   {
-                    if ((double) this.spc.sw + (double) index21 * (double) this.spc.wi < bu.swll || (double) this.spc.sw + (double) index21 * (double) this.spc.wi > bu.swlu)
+                    if ((double) this.spc.sw + (double) index21 * (double) this.spc.wi < mlrRun.swll || (double) this.spc.sw + (double) index21 * (double) this.spc.wi > mlrRun.swlu)
                     {
-                      for (int index22 = 0; index22 < bu.tserie.Ns; ++index22)
-                        bu.l_tspec[index22, index21] = 0.0f;
+                      for (int index22 = 0; index22 < mlrRun.tserie.Ns; ++index22)
+                        mlrRun.l_tspec[index22, index21] = 0.0f;
                     }
-                    else if ((double) this.spc.sw + (double) index21 * (double) this.spc.wi > bu.swell && (double) this.spc.sw + (double) index21 * (double) this.spc.wi < bu.swelu)
+                    else if ((double) this.spc.sw + (double) index21 * (double) this.spc.wi > mlrRun.swell && (double) this.spc.sw + (double) index21 * (double) this.spc.wi < mlrRun.swelu)
                     {
-                      for (int index23 = 0; index23 < bu.tserie.Ns; ++index23)
-                        bu.l_tspec[index23, index21] = 0.0f;
+                      for (int index23 = 0; index23 < mlrRun.tserie.Ns; ++index23)
+                        mlrRun.l_tspec[index23, index21] = 0.0f;
                     }
                   }
                 }
@@ -483,17 +483,17 @@ namespace GarteTix
               else
               {
                 this.OnWarning(this.MLRTFileList.SelectedItem.ToString() + " and " + this.aktiveserie.Name + " don't match for number of data points.");
-                bu.tserie = (Serie) null;
+                mlrRun.tserie = (Serie) null;
               }
             }
             else
             {
               this.OnWarning(this.MLRTFileList.SelectedItem.ToString() + " not found");
-              bu.tserie = (Serie) null;
+              mlrRun.tserie = (Serie) null;
             }
           }
           else
-            bu.tserie = (Serie) null;
+            mlrRun.tserie = (Serie) null;
           // The next-term spinner starts at the first point left after preoffset (1-based) and
           // steps by rf.
           this.myNextWL1.Maximum = (double) this.spc.nw;
@@ -530,7 +530,7 @@ namespace GarteTix
           this.BtnWlDiscard.Visibility = Visibility.Visible;
           // Best triplet (method 7) searches on its own, so the manual step-term buttons are
           // hidden and the wavelength box is only displayed.
-          if (bu.MLRMethod == 7)
+          if (mlrRun.MLRMethod == 7)
           {
             this.myTextBox1L.Content = (object) "Testing next\nwavelength:";
             this.myNextWL1.IsReadOnly = true;
@@ -542,7 +542,7 @@ namespace GarteTix
             this.BtnWlDelete.Visibility = Visibility.Hidden;
             this.BtnWlDiscard.Visibility = Visibility.Hidden;
           }
-          else if (bu.MLRMethod == 5)
+          else if (mlrRun.MLRMethod == 5)
             this.myTextBox2L.Content = (object) "SEC";
           // The finish, delete and discard buttons start disabled, presumably until the worker has
           // terms to act on.
@@ -552,10 +552,10 @@ namespace GarteTix
           if (this.MLRRFileList.SelectedIndex > 0)
           {
             // nw = 0 marks a data set without spectra, and repeatability sets need spectral data.
-            if (bu.nw == 0)
+            if (mlrRun.nw == 0)
             {
               this.OnWarning("Repeatability sample set not supported for non-spectral data sets.");
-              bu.rserie = (Serie) null;
+              mlrRun.rserie = (Serie) null;
             }
             else
             {
@@ -567,43 +567,43 @@ namespace GarteTix
               }
               if (num5 > -1)
               {
-                bu.rserie = this.series.ElementAt<Serie>(num5);
-                if (this.spc.nw == bu.rserie.Nw)
+                mlrRun.rserie = this.series.ElementAt<Serie>(num5);
+                if (this.spc.nw == mlrRun.rserie.Nw)
                 {
                   flag = false;
-                  bu.l_rspec = new float[bu.rserie.samples.Count, bu.rserie.Nw];
-                  for (int index24 = 0; index24 < bu.rserie.samples.Count; ++index24)
+                  mlrRun.l_rspec = new float[mlrRun.rserie.samples.Count, mlrRun.rserie.Nw];
+                  for (int index24 = 0; index24 < mlrRun.rserie.samples.Count; ++index24)
                   {
-                    for (int index25 = 0; index25 < bu.rserie.Nw; ++index25)
+                    for (int index25 = 0; index25 < mlrRun.rserie.Nw; ++index25)
                     {
-                      if (bu.rserie.samples.ElementAt<Sample>(index24).Spect[index25] < 0.0)
+                      if (mlrRun.rserie.samples.ElementAt<Sample>(index24).Spect[index25] < 0.0)
                         flag = true;
                       else
-                        bu.l_rspec[index24, index25] = (float) Math.Pow((double) bu.rserie.samples.ElementAt<Sample>(index24).Spect[index25], (double) bu.MLRSquare);
+                        mlrRun.l_rspec[index24, index25] = (float) Math.Pow((double) mlrRun.rserie.samples.ElementAt<Sample>(index24).Spect[index25], (double) mlrRun.MLRSquare);
                     }
                   }
                   this.nmdl.ppreoffset = 0;
                   this.nmdl.ppostoffset = 0;
-                  bu.l_rspec = this.pretreat(bu.l_rspec, bu.rserie.samples.Count, this.spc.nw, bu.scatt, bu.der, bu.der0, bu.der1, bu.der2, bu.der3, 0, this.mscmean1, this.emsc_vector, bu.rserie.Dc);
+                  mlrRun.l_rspec = this.pretreat(mlrRun.l_rspec, mlrRun.rserie.samples.Count, this.spc.nw, mlrRun.scatt, mlrRun.der, mlrRun.der0, mlrRun.der1, mlrRun.der2, mlrRun.der3, 0, this.mscmean1, this.emsc_vector, mlrRun.rserie.Dc);
                   this.nmdl.ppreoffset = this.nmdl.preoffset;
                   this.nmdl.ppostoffset = this.nmdl.postoffset;
-                  if (bu.scatt2 > 0 || bu.d2er > 0)
+                  if (mlrRun.scatt2 > 0 || mlrRun.d2er > 0)
                   {
-                    bu.l_rspec = this.pretreat(bu.l_rspec, bu.rserie.samples.Count, this.spc.nw, bu.scatt2, bu.d2er, bu.d2er0, bu.d2er1, bu.d2er2, bu.d2er3, 0, this.mscmean2, this.emsc_vector2, bu.rserie.Dc);
+                    mlrRun.l_rspec = this.pretreat(mlrRun.l_rspec, mlrRun.rserie.samples.Count, this.spc.nw, mlrRun.scatt2, mlrRun.d2er, mlrRun.d2er0, mlrRun.d2er1, mlrRun.d2er2, mlrRun.d2er3, 0, this.mscmean2, this.emsc_vector2, mlrRun.rserie.Dc);
                     this.nmdl.ppreoffset = this.nmdl.ppreoffset + this.nmdl.preoffset;
                     this.nmdl.ppostoffset = this.nmdl.ppostoffset + this.nmdl.postoffset;
                   }
                   for (int index26 = 0; index26 < this.spc.nw; ++index26)
                   {
-                    if ((double) this.spc.sw + (double) index26 * (double) this.spc.wi < bu.swll || (double) this.spc.sw + (double) index26 * (double) this.spc.wi > bu.swlu)
+                    if ((double) this.spc.sw + (double) index26 * (double) this.spc.wi < mlrRun.swll || (double) this.spc.sw + (double) index26 * (double) this.spc.wi > mlrRun.swlu)
                     {
-                      for (int index27 = 0; index27 < bu.rserie.Ns; ++index27)
-                        bu.l_rspec[index27, index26] = 0.0f;
+                      for (int index27 = 0; index27 < mlrRun.rserie.Ns; ++index27)
+                        mlrRun.l_rspec[index27, index26] = 0.0f;
                     }
-                    else if ((double) this.spc.sw + (double) index26 * (double) this.spc.wi > bu.swell && (double) this.spc.sw + (double) index26 * (double) this.spc.wi < bu.swelu || (double) this.spc.sw + (double) index26 * (double) this.spc.wi > bu.swe2ll && (double) this.spc.sw + (double) index26 * (double) this.spc.wi < bu.swe2lu)
+                    else if ((double) this.spc.sw + (double) index26 * (double) this.spc.wi > mlrRun.swell && (double) this.spc.sw + (double) index26 * (double) this.spc.wi < mlrRun.swelu || (double) this.spc.sw + (double) index26 * (double) this.spc.wi > mlrRun.swe2ll && (double) this.spc.sw + (double) index26 * (double) this.spc.wi < mlrRun.swe2lu)
                     {
-                      for (int index28 = 0; index28 < bu.rserie.Ns; ++index28)
-                        bu.l_rspec[index28, index26] = 0.0f;
+                      for (int index28 = 0; index28 < mlrRun.rserie.Ns; ++index28)
+                        mlrRun.l_rspec[index28, index26] = 0.0f;
                     }
                   }
                   // A negative value in the repeatability set is always fatal because the flag is
@@ -617,39 +617,39 @@ namespace GarteTix
                 else
                 {
                   this.OnWarning(this.MLRRFileList.SelectedItem.ToString() + " and " + this.aktiveserie.Name + " don't match for number of data points.");
-                  bu.rserie = (Serie) null;
+                  mlrRun.rserie = (Serie) null;
                 }
               }
               else
               {
                 this.OnWarning(this.MLRRFileList.SelectedItem.ToString() + " not found");
-                bu.rserie = (Serie) null;
+                mlrRun.rserie = (Serie) null;
               }
             }
           }
           else
-            bu.rserie = (Serie) null;
+            mlrRun.rserie = (Serie) null;
           // The offsets and eqa_nw are recomputed here because the test and repeatability
           // pretreatment overwrote nmdl.preoffset and postoffset. Norris forces both offsets to 0.
-          if (bu.MLRMethod == 5)
+          if (mlrRun.MLRMethod == 5)
           {
             this.nmdl.postoffset = 0;
             this.nmdl.preoffset = this.nmdl.postoffset;
           }
           else
           {
-            bu.eqa_nw = 0;
+            mlrRun.eqa_nw = 0;
             for (int index = this.nmdl.preoffset; index < this.spc.nw; ++index)
             {
               if ((index - this.nmdl.preoffset) % this.rf == 0 && index < this.spc.nw - this.nmdl.postoffset)
-                ++bu.eqa_nw;
+                ++mlrRun.eqa_nw;
             }
           }
           // The project controls stay disabled while the worker runs.
           this.myProject.IsEnabled = false;
-          bu.nextWL = 0.0;
-          bu.nextRSQ = 0.0;
-          bu.ouutt1 = "";
+          mlrRun.nextWL = 0.0;
+          mlrRun.nextRSQ = 0.0;
+          mlrRun.reportText = "";
           this.doc = new Documentation();
           this.docu = this.doc.CreateDocument();
           this.doc.WriteToDocument(this.docu, "Calibration Development Report - MLR", 0);
@@ -677,20 +677,20 @@ namespace GarteTix
           strArray1[8] = " dp";
           string str2 = string.Concat(strArray1);
           doc1.WriteToDocument(docu1, str2, false);
-          if (bu.tserie != null)
+          if (mlrRun.tserie != null)
           {
             Documentation doc2 = this.doc;
             Document docu2 = this.docu;
-            num7 = bu.tserie.Ns;
-            string str3 = "\tTest set: \t" + bu.tserie.Name + "\t n = " + num7.ToString();
+            num7 = mlrRun.tserie.Ns;
+            string str3 = "\tTest set: \t" + mlrRun.tserie.Name + "\t n = " + num7.ToString();
             doc2.WriteToDocument(docu2, str3, false);
           }
-          if (bu.rserie != null)
+          if (mlrRun.rserie != null)
           {
             Documentation doc3 = this.doc;
             Document docu3 = this.docu;
-            num7 = bu.rserie.Ns;
-            string str4 = "\tRepeatability set: \t" + bu.rserie.Name + "\t n = " + num7.ToString();
+            num7 = mlrRun.rserie.Ns;
+            string str4 = "\tRepeatability set: \t" + mlrRun.rserie.Name + "\t n = " + num7.ToString();
             doc3.WriteToDocument(docu3, str4, false);
           }
           this.doc.WriteToDocument(this.docu, "\n\n", false);
@@ -698,77 +698,77 @@ namespace GarteTix
           string str5 = "";
           // The report labels follow the scatter indices: 0 none, 1 SNV detrend, 2/102 SNV, 3
           // detrend, 4 MSC, 5 EMSC, 6 continuum removal, 7 normalize, 8 auto-scale.
-          if (bu.scatt == 0)
+          if (mlrRun.scatt == 0)
             str5 = "(none)";
-          else if (bu.scatt == 1)
+          else if (mlrRun.scatt == 1)
             str5 = "SNV detrend";
-          else if (bu.scatt == 2 || bu.scatt == 102)
+          else if (mlrRun.scatt == 2 || mlrRun.scatt == 102)
             str5 = "SNV";
-          else if (bu.scatt == 3)
+          else if (mlrRun.scatt == 3)
             str5 = "detrend";
-          else if (bu.scatt == 4)
+          else if (mlrRun.scatt == 4)
             str5 = "MSC";
-          else if (bu.scatt == 5)
+          else if (mlrRun.scatt == 5)
             str5 = "EMSC";
-          else if (bu.scatt == 6)
+          else if (mlrRun.scatt == 6)
             str5 = "Continuum removal";
-          else if (bu.scatt == 7)
+          else if (mlrRun.scatt == 7)
             str5 = "Normalize";
-          else if (bu.scatt == 8)
+          else if (mlrRun.scatt == 8)
             str5 = "Auto-scale";
           this.doc.WriteToDocument(this.docu, "\tScatter: \t" + str5, false);
           string str6 = "";
-          if (bu.der == 0)
+          if (mlrRun.der == 0)
           {
             string str7 = "(none)";
             this.doc.WriteToDocument(this.docu, "\tDerivative: \t" + str7, false);
           }
           else
           {
-            if (bu.der == 1)
+            if (mlrRun.der == 1)
               str6 = "ISI";
-            else if (bu.der == 2)
+            else if (mlrRun.der == 2)
               str6 = "Norris";
-            else if (bu.der == 3)
+            else if (mlrRun.der == 3)
               str6 = "Savitzky-Golay";
-            this.doc.WriteToDocument(this.docu, "\tDerivative: \t" + str6 + "," + bu.der0.ToString() + "," + bu.der1.ToString() + "," + bu.der2.ToString() + "," + bu.der3.ToString(), false);
+            this.doc.WriteToDocument(this.docu, "\tDerivative: \t" + str6 + "," + mlrRun.der0.ToString() + "," + mlrRun.der1.ToString() + "," + mlrRun.der2.ToString() + "," + mlrRun.der3.ToString(), false);
           }
-          if (bu.scatt2 > 0 || bu.d2er > 0)
+          if (mlrRun.scatt2 > 0 || mlrRun.d2er > 0)
           {
-            if (bu.scatt2 == 0)
+            if (mlrRun.scatt2 == 0)
               str5 = "(none)";
-            else if (bu.scatt2 == 1)
+            else if (mlrRun.scatt2 == 1)
               str5 = "SNV detrend";
-            else if (bu.scatt2 == 2 || bu.scatt2 == 102)
+            else if (mlrRun.scatt2 == 2 || mlrRun.scatt2 == 102)
               str5 = "SNV";
-            else if (bu.scatt2 == 3)
+            else if (mlrRun.scatt2 == 3)
               str5 = "detrend";
-            else if (bu.scatt2 == 4)
+            else if (mlrRun.scatt2 == 4)
               str5 = "MSC";
-            else if (bu.scatt2 == 5)
+            else if (mlrRun.scatt2 == 5)
               str5 = "EMSC";
-            else if (bu.scatt2 == 6)
+            else if (mlrRun.scatt2 == 6)
               str5 = "Continuum removal";
-            else if (bu.scatt2 == 7)
+            else if (mlrRun.scatt2 == 7)
               str5 = "Normalize";
-            else if (bu.scatt2 == 8)
+            else if (mlrRun.scatt2 == 8)
               str5 = "Auto-scale";
             this.doc.WriteToDocument(this.docu, "\t2. Scatter: \t" + str5, false);
             string str8 = "";
-            if (bu.d2er == 0)
+            if (mlrRun.d2er == 0)
             {
               string str9 = "(none)";
               this.doc.WriteToDocument(this.docu, "\t2. Derivative: \t" + str9, false);
             }
             else
             {
-              if (bu.d2er == 1)
+              if (mlrRun.d2er == 1)
                 str8 = "ISI";
-              else if (bu.d2er == 2)
+              else if (mlrRun.d2er == 2)
                 str8 = "Norris";
-              else if (bu.d2er == 3)
+              else if (mlrRun.d2er == 3)
                 str8 = "Savitzky-Golay";
-              this.doc.WriteToDocument(this.docu, "\t2. Derivative: \t" + str8 + "," + bu.d2er0.ToString() + "," + bu.d2er1.ToString() + "," + bu.d2er2.ToString() + "," + bu.d2er3.ToString(), false);
+              this.doc.WriteToDocument(this.docu, "\t2. Derivative: \t" + str8 + "," + mlrRun.d2er0.ToString() + "," + mlrRun.d2er1.ToString() + "," + mlrRun.d2er2.ToString() + "," + mlrRun.d2er3.ToString(), false);
             }
           }
           this.doc.WriteToDocument(this.docu, "\tSkip, use every ith datapoint: \t" + this.rf.ToString(), false);
@@ -776,25 +776,25 @@ namespace GarteTix
           str5 = "";
           // Method 6 never reaches this point because it was remapped to 5, so automatic Norris is
           // reported as Norris regression.
-          if (bu.MLRMethod == 0)
+          if (mlrRun.MLRMethod == 0)
             str5 = "Manually";
-          else if (bu.MLRMethod == 1)
+          else if (mlrRun.MLRMethod == 1)
             str5 = "Step-up";
-          else if (bu.MLRMethod == 2)
+          else if (mlrRun.MLRMethod == 2)
             str5 = "Forward";
-          else if (bu.MLRMethod == 3)
+          else if (mlrRun.MLRMethod == 3)
             str5 = "Stepwise";
-          else if (bu.MLRMethod == 4)
+          else if (mlrRun.MLRMethod == 4)
             str5 = "Backwards";
-          else if (bu.MLRMethod == 5)
+          else if (mlrRun.MLRMethod == 5)
             str5 = "Norris regression";
-          else if (bu.MLRMethod == 7)
+          else if (mlrRun.MLRMethod == 7)
             str5 = "Best triplet";
           this.doc.WriteToDocument(this.docu, "\tMethod: \t" + str5, false);
-          this.doc.WriteToDocument(this.docu, "\tmax no of terms: \t" + bu.MLRFactors.ToString(), false);
-          this.doc.WriteToDocument(this.docu, "\tmin F value: \t" + bu.MLRFvalue.ToString(), false);
+          this.doc.WriteToDocument(this.docu, "\tmax no of terms: \t" + mlrRun.MLRFactors.ToString(), false);
+          this.doc.WriteToDocument(this.docu, "\tmin F value: \t" + mlrRun.MLRFvalue.ToString(), false);
           this.doc.WriteToDocument(this.docu, "\n", false);
-          this.doc.WriteToDocument(this.docu, "Outlier runs: \t" + bu.outlierpasses.ToString() + "\t (T limit: " + bu.MLRTOutl.ToString() + ")", false);
+          this.doc.WriteToDocument(this.docu, "Outlier runs: \t" + mlrRun.outlierpasses.ToString() + "\t (T limit: " + mlrRun.MLRTOutl.ToString() + ")", false);
           this.doc.WriteToDocument(this.docu, "\n", false);
           this.doc.WriteToDocument(this.docu, "Wavelength range:", false);
           Documentation doc4 = this.doc;
@@ -803,13 +803,13 @@ namespace GarteTix
           strArray2[0] = "\tused: \t";
           string[] strArray3 = strArray2;
           int index30 = 1;
-          double num8 = Math.Round(bu.swll, 1);
+          double num8 = Math.Round(mlrRun.swll, 1);
           string str10 = num8.ToString();
           strArray3[index30] = str10;
           strArray2[2] = " - ";
           string[] strArray4 = strArray2;
           int index31 = 3;
-          num8 = Math.Round(bu.swlu, 1);
+          num8 = Math.Round(mlrRun.swlu, 1);
           string str11 = num8.ToString();
           strArray4[index31] = str11;
           strArray2[4] = " ";
@@ -818,7 +818,7 @@ namespace GarteTix
           doc4.WriteToDocument(docu4, str12, false);
           // An exclusion band is reported only when its limits differ, which matches a zero-width
           // band excluding nothing.
-          if (bu.swell - bu.swelu != 0.0)
+          if (mlrRun.swell - mlrRun.swelu != 0.0)
           {
             Documentation doc5 = this.doc;
             Document docu5 = this.docu;
@@ -826,13 +826,13 @@ namespace GarteTix
             strArray5[0] = "\texcluded: \t";
             string[] strArray6 = strArray5;
             int index32 = 1;
-            num8 = Math.Round(bu.swell, 1);
+            num8 = Math.Round(mlrRun.swell, 1);
             string str13 = num8.ToString();
             strArray6[index32] = str13;
             strArray5[2] = " - ";
             string[] strArray7 = strArray5;
             int index33 = 3;
-            num8 = Math.Round(bu.swelu, 1);
+            num8 = Math.Round(mlrRun.swelu, 1);
             string str14 = num8.ToString();
             strArray7[index33] = str14;
             strArray5[4] = " ";
@@ -840,7 +840,7 @@ namespace GarteTix
             string str15 = string.Concat(strArray5);
             doc5.WriteToDocument(docu5, str15, false);
           }
-          if (bu.swe2ll - bu.swe2lu != 0.0)
+          if (mlrRun.swe2ll - mlrRun.swe2lu != 0.0)
           {
             Documentation doc6 = this.doc;
             Document docu6 = this.docu;
@@ -848,13 +848,13 @@ namespace GarteTix
             strArray8[0] = "\texcluded: \t";
             string[] strArray9 = strArray8;
             int index34 = 1;
-            num8 = Math.Round(bu.swe2ll, 1);
+            num8 = Math.Round(mlrRun.swe2ll, 1);
             string str16 = num8.ToString();
             strArray9[index34] = str16;
             strArray8[2] = " - ";
             string[] strArray10 = strArray8;
             int index35 = 3;
-            num8 = Math.Round(bu.swe2lu, 1);
+            num8 = Math.Round(mlrRun.swe2lu, 1);
             string str17 = num8.ToString();
             strArray10[index35] = str17;
             strArray8[4] = " ";
@@ -862,24 +862,24 @@ namespace GarteTix
             string str18 = string.Concat(strArray8);
             doc6.WriteToDocument(docu6, str18, false);
           }
-          bu.MLRTOutlChChecked = false;
+          mlrRun.MLRTOutlChChecked = false;
           if (this.MLRTOutlCh.IsChecked == true)
-            bu.MLRTOutlChChecked = true;
-          // par1 and par2 are the model list and statistics tables that the worker's handlers fill
+            mlrRun.MLRTOutlChChecked = true;
+          // modelListParagraph and statisticsParagraph are the model list and statistics tables that the worker's handlers fill
           // as models are found.
-          bu.par1 = this.docu.Sections[0].AddParagraph();
-          bu.par1.AddText("\n\nPos.\tname\t\tUID\n");
-          bu.par2 = this.docu.Sections[0].AddParagraph();
-          bu.par2.AddText("\n\nPos.\tn\tSEC\tR2\tRMSEP\tSEP\tR2v\n");
-          // The worker's DoWork, ProgressChanged and completion handlers all run on bu. Progress
+          mlrRun.modelListParagraph = this.docu.Sections[0].AddParagraph();
+          mlrRun.modelListParagraph.AddText("\n\nPos.\tname\t\tUID\n");
+          mlrRun.statisticsParagraph = this.docu.Sections[0].AddParagraph();
+          mlrRun.statisticsParagraph.AddText("\n\nPos.\tn\tSEC\tR2\tRMSEP\tSEP\tR2v\n");
+          // The worker's DoWork, ProgressChanged and completion handlers all run on mlrRun. Progress
           // reporting is needed so the results can reach the UI thread.
-          bu.bw = new BackgroundWorker();
-          bu.lllist = new List<string[]>();
-          bu.bw.WorkerReportsProgress = true;
-          bu.bw.DoWork += new DoWorkEventHandler(bu.aay);
-          bu.bw.ProgressChanged += new ProgressChangedEventHandler(bu.OnProgressChanged);
-          bu.bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(bu.OnWorkerCompleted);
-          bu.bw.RunWorkerAsync();
+          mlrRun.bw = new BackgroundWorker();
+          mlrRun.termRows = new List<string[]>();
+          mlrRun.bw.WorkerReportsProgress = true;
+          mlrRun.bw.DoWork += new DoWorkEventHandler(mlrRun.OnDoWork);
+          mlrRun.bw.ProgressChanged += new ProgressChangedEventHandler(mlrRun.OnProgressChanged);
+          mlrRun.bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(mlrRun.OnWorkerCompleted);
+          mlrRun.bw.RunWorkerAsync();
         }
       }
     }

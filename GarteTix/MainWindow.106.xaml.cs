@@ -44,11 +44,11 @@ namespace GarteTix
     /// </summary>
     public partial class MainWindow : MetroWindow
     {
-        private sealed partial class bu
+        private sealed partial class MLRCalibrationRun
         {
             /// <summary>
             /// Runs on the UI thread for each ReportProgress call. Negative percentages are command
-            /// codes from the worker rather than progress. Most cases end by clearing aax.wait,
+            /// codes from the worker rather than progress. Most cases end by clearing window.wait,
             /// which releases the worker waiting on that flag; cases -103, -101, -111 and -11 leave
             /// it set, and so does -113 on text that does not parse, so the worker keeps waiting
             /// until a later action clears it.
@@ -58,63 +58,63 @@ namespace GarteTix
                 int progress = args.ProgressPercentage;
                 // Every report, command or progress, resets the output columns to a fixed
                 // 550-pixel left part and a star-sized right part.
-                aax.ROGc1.Width = new GridLength(550d);
-                aax.ROGc2.Width = new GridLength(1d, GridUnitType.Star);
+                window.ROGc1.Width = new GridLength(550d);
+                window.ROGc2.Width = new GridLength(1d, GridUnitType.Star);
 
                 switch (progress)
                 {
                     case -1000:
-                        aax.OnError(aax.woutput);
-                        aax.wait = false;
+                        window.OnError(window.woutput);
+                        window.wait = false;
                         break;
 
                     case -113:
-                        // Text that does not parse marks the field salmon and leaves aax.wait set.
-                        // The b0 row replaces everything in lllist, so it is always the first row.
+                        // Text that does not parse marks the field salmon and leaves window.wait set.
+                        // The b0 row replaces everything in termRows, so it is always the first row.
                         double parsedB0;
-                        if (!double.TryParse(aax.myTextBox2.Text, out parsedB0))
+                        if (!double.TryParse(window.myTextBox2.Text, out parsedB0))
                         {
-                            aax.OnError("Data entered is meaningless.");
-                            aax.myTextBox2.Background = Brushes.Salmon;
+                            window.OnError("Data entered is meaningless.");
+                            window.myTextBox2.Background = Brushes.Salmon;
                             break;
                         }
-                        aax.myTextBox2.Background = Brushes.White;
+                        window.myTextBox2.Background = Brushes.White;
                         b0 = parsedB0;
-                        lllist.Clear();
-                        lllist.Add(new string[] { aax.const_name, "b0", "", "", b0.ToString("0.000"), "" });
-                        ShowRows(lllist);
-                        aax.myTextBox2.Text = "";
-                        aax.wait = false;
+                        termRows.Clear();
+                        termRows.Add(new string[] { window.const_name, "b0", "", "", b0.ToString("0.000"), "" });
+                        ShowRows(termRows);
+                        window.myTextBox2.Text = "";
+                        window.wait = false;
                         break;
 
                     case -111:
-                        aax.myTextBox2.Focus();
-                        aax.BtnNextWl.IsEnabled = true;
-                        aax.BtnNextWlFinish.IsEnabled = false;
+                        window.myTextBox2.Focus();
+                        window.BtnNextWl.IsEnabled = true;
+                        window.BtnNextWlFinish.IsEnabled = false;
                         break;
 
                     case -110:
-                        aax.myTextStack.Visibility = Visibility.Visible;
-                        aax.myTextBox1L.Visibility = Visibility.Hidden;
-                        aax.myNextWL1.Visibility = Visibility.Hidden;
-                        aax.myTextBox1La.Visibility = Visibility.Hidden;
-                        aax.myTextBox2.IsReadOnly = false;
-                        aax.myTextBox2.Text = "0";
-                        aax.myTextBox2L.Content = "b(0)";
-                        aax.myTextBox2L.Width = aax.myTextBox1L.ActualWidth;
-                        aax.BtnNextWl.Content = "Add b(0) term";
-                        aax.BtnNextWlFinish.Content = "Add and _finish";
-                        aax.BtnWlFinish.Content = "Finish";
-                        aax.BtnNextWl.IsEnabled = true;
-                        aax.BtnNextWlFinish.IsEnabled = false;
-                        aax.BtnWlFinish.IsEnabled = false;
-                        aax.myTextPlot.Visibility = Visibility.Hidden;
-                        aax.wait = false;
+                        window.myTextStack.Visibility = Visibility.Visible;
+                        window.myTextBox1L.Visibility = Visibility.Hidden;
+                        window.myNextWL1.Visibility = Visibility.Hidden;
+                        window.myTextBox1La.Visibility = Visibility.Hidden;
+                        window.myTextBox2.IsReadOnly = false;
+                        window.myTextBox2.Text = "0";
+                        window.myTextBox2L.Content = "b(0)";
+                        window.myTextBox2L.Width = window.myTextBox1L.ActualWidth;
+                        window.BtnNextWl.Content = "Add b(0) term";
+                        window.BtnNextWlFinish.Content = "Add and _finish";
+                        window.BtnWlFinish.Content = "Finish";
+                        window.BtnNextWl.IsEnabled = true;
+                        window.BtnNextWlFinish.IsEnabled = false;
+                        window.BtnWlFinish.IsEnabled = false;
+                        window.myTextPlot.Visibility = Visibility.Hidden;
+                        window.wait = false;
                         break;
 
                     case -104:
-                        ShowRows(lllist);
-                        aax.wait = false;
+                        ShowRows(termRows);
+                        window.wait = false;
                         break;
 
                     case -103:
@@ -122,154 +122,154 @@ namespace GarteTix
                         break;
 
                     case -102:
-                        aax.myTextStack.Visibility = Visibility.Visible;
-                        aax.wait = false;
+                        window.myTextStack.Visibility = Visibility.Visible;
+                        window.wait = false;
                         break;
 
                     case -101:
-                        aax.myNextWL1.Focus();
-                        aax.BtnNextWl.IsEnabled = true;
-                        aax.BtnNextWlFinish.IsEnabled = true;
-                        aax.BtnWlFinish.IsEnabled = true;
+                        window.myNextWL1.Focus();
+                        window.BtnNextWl.IsEnabled = true;
+                        window.BtnNextWlFinish.IsEnabled = true;
+                        window.BtnWlFinish.IsEnabled = true;
                         break;
 
                     case -100:
                         // Turns the point count der2 into points per side of the centre. For
                         // example, der2 = 7 gives 3 and der2 = 6 gives 3.
                         if (der2 % 2 == 1)
-                            aax.tb.Value = (der2 - 1) / 2;
+                            window.tb.Value = (der2 - 1) / 2;
                         else
-                            aax.tb.Value = der2 / 2;
-                        aax.myTextStack.Visibility = Visibility.Visible;
-                        aax.myTextBox1L.Visibility = Visibility.Visible;
-                        aax.myNextWL1.Visibility = Visibility.Visible;
-                        aax.myTextBox1La.Visibility = Visibility.Visible;
-                        aax.myTextBox2.IsReadOnly = false;
-                        aax.myNextWL1.Value = 1;
-                        aax.myTextBox2.Text = "1.0";
-                        aax.myTextBox2L.Content = "b value";
-                        aax.myTextBox2L.Width = aax.myTextBox1L.ActualWidth;
-                        aax.BtnNextWl.Content = "_Add and next";
-                        aax.BtnNextWlFinish.Content = "Add and _finish";
-                        aax.BtnWlFinish.Content = "Finish";
-                        aax.BtnNextWl.IsEnabled = true;
-                        aax.BtnNextWlFinish.IsEnabled = true;
-                        aax.BtnWlFinish.IsEnabled = true;
-                        aax.myTextPlot.Visibility = Visibility.Hidden;
-                        aax.wait = false;
+                            window.tb.Value = der2 / 2;
+                        window.myTextStack.Visibility = Visibility.Visible;
+                        window.myTextBox1L.Visibility = Visibility.Visible;
+                        window.myNextWL1.Visibility = Visibility.Visible;
+                        window.myTextBox1La.Visibility = Visibility.Visible;
+                        window.myTextBox2.IsReadOnly = false;
+                        window.myNextWL1.Value = 1;
+                        window.myTextBox2.Text = "1.0";
+                        window.myTextBox2L.Content = "b value";
+                        window.myTextBox2L.Width = window.myTextBox1L.ActualWidth;
+                        window.BtnNextWl.Content = "_Add and next";
+                        window.BtnNextWlFinish.Content = "Add and _finish";
+                        window.BtnWlFinish.Content = "Finish";
+                        window.BtnNextWl.IsEnabled = true;
+                        window.BtnNextWlFinish.IsEnabled = true;
+                        window.BtnWlFinish.IsEnabled = true;
+                        window.myTextPlot.Visibility = Visibility.Hidden;
+                        window.wait = false;
                         break;
 
                     case -99:
                         // The smoothing panel is built only once. Later -99 reports reuse the
-                        // existing aax.tb, and AddWavelengthTerm reads aax.tb without a null
+                        // existing window.tb, and AddWavelengthTerm reads window.tb without a null
                         // check, so this code must run first.
-                        if (aax.tb == null)
+                        if (window.tb == null)
                             AddSmoothingPanel();
-                        aax.wait = false;
+                        window.wait = false;
                         break;
 
                     case -98:
-                        aax.myTextBox2.Visibility = Visibility.Visible;
-                        aax.myTextBox2L.Visibility = Visibility.Visible;
-                        aax.wait = false;
+                        window.myTextBox2.Visibility = Visibility.Visible;
+                        window.myTextBox2L.Visibility = Visibility.Visible;
+                        window.wait = false;
                         break;
 
                     case -97:
                         // Removes the child at index 2 of myTextStack1, which is where
                         // AddSmoothingPanel inserts its panel. This only holds while the stack
                         // still has the children it had when the panel was inserted.
-                        aax.myTextStack1.Children.RemoveAt(2);
-                        aax.wait = false;
+                        window.myTextStack1.Children.RemoveAt(2);
+                        window.wait = false;
                         break;
 
                     case -21:
-                        AutoClosingMessageBox.Show("Norris regression cycle: " + CycleText() + "\n\n" + aax.woutput, "", 3000);
-                        aax.wait = false;
+                        AutoClosingMessageBox.Show("Norris regression cycle: " + CycleText() + "\n\n" + window.woutput, "", 3000);
+                        window.wait = false;
                         break;
 
                     case -20:
-                        aax.OnInformation("Norris regression cycle: " + CycleText() + "\n\n" + aax.woutput);
-                        aax.wait = false;
+                        window.OnInformation("Norris regression cycle: " + CycleText() + "\n\n" + window.woutput);
+                        window.wait = false;
                         break;
 
                     case -13:
                     case -5:
                         ShowRows(SplitOutput());
-                        aax.wait = false;
+                        window.wait = false;
                         break;
 
                     case -12:
                         ShowNextWavelength();
-                        aax.wait = false;
+                        window.wait = false;
                         break;
 
                     case -11:
-                        aax.BtnNextWl.IsEnabled = true;
-                        aax.BtnNextWlFinish.IsEnabled = true;
-                        if (aax.no_of_terms > 0)
+                        window.BtnNextWl.IsEnabled = true;
+                        window.BtnNextWlFinish.IsEnabled = true;
+                        if (window.no_of_terms > 0)
                         {
-                            aax.BtnWlDiscard.IsEnabled = true;
-                            aax.BtnWlDelete.IsEnabled = true;
-                            aax.BtnWlFinish.IsEnabled = true;
+                            window.BtnWlDiscard.IsEnabled = true;
+                            window.BtnWlDelete.IsEnabled = true;
+                            window.BtnWlFinish.IsEnabled = true;
                         }
                         break;
 
                     case -10:
                         ShowRows(SplitOutput());
-                        if (aax.wresults != null)
+                        if (window.wresults != null)
                         {
                             CopyResultsToSpectrum();
-                            string title = MLRMethod == 5 ? aax.const_name + "++++" : aax.const_name + "++";
-                            aax.PaintOnCanvas(aax.myTextPlot, aax.tspect, 1, aax.wresults.GetLength(1),
-                                aax.spc.sw + aax.nmdl.preoffset * aax.spc.wi,
-                                aax.spc.ew - aax.nmdl.postoffset * aax.spc.wi, title);
+                            string title = MLRMethod == 5 ? window.const_name + "++++" : window.const_name + "++";
+                            window.PaintOnCanvas(window.myTextPlot, window.tspect, 1, window.wresults.GetLength(1),
+                                window.spc.sw + window.nmdl.preoffset * window.spc.wi,
+                                window.spc.ew - window.nmdl.postoffset * window.spc.wi, title);
                         }
-                        aax.myTextPlot.Visibility = Visibility.Visible;
-                        aax.myTextPlot.HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
-                        aax.myTextPlot.Width = aax.ROGc2.ActualWidth - 10d;
-                        aax.wait = false;
+                        window.myTextPlot.Visibility = Visibility.Visible;
+                        window.myTextPlot.HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
+                        window.myTextPlot.Width = window.ROGc2.ActualWidth - 10d;
+                        window.wait = false;
                         break;
 
                     case -6:
-                        string position = aax.woutput;
-                        aax.myTextStack.Visibility = Visibility.Visible;
-                        aax.myNextWL1.Visibility = Visibility.Visible;
-                        aax.myTextBox1La.Visibility = Visibility.Visible;
+                        string position = window.woutput;
+                        window.myTextStack.Visibility = Visibility.Visible;
+                        window.myNextWL1.Visibility = Visibility.Visible;
+                        window.myTextBox1La.Visibility = Visibility.Visible;
                         // woutput carries the current wavelength number as text in this case. A
                         // value that does not parse throws on the UI thread.
-                        aax.myNextWL1.Value = double.Parse(position.Trim());
-                        aax.pb.Minimum = 1d;
-                        // The bar covers all wavelength numbers times aax.rf, so the value set
+                        window.myNextWL1.Value = double.Parse(position.Trim());
+                        window.pb.Minimum = 1d;
+                        // The bar covers all wavelength numbers times window.rf, so the value set
                         // below is the raw wavelength number.
-                        aax.pb.Maximum = eqa_nw * aax.rf;
-                        aax.pb.Value = (int)aax.myNextWL1.Value.Value;
-                        aax.TaskbarItemInfo.ProgressValue = aax.myNextWL1.Value.Value;
-                        aax.wait = false;
+                        window.pb.Maximum = eqa_nw * window.rf;
+                        window.pb.Value = (int)window.myNextWL1.Value.Value;
+                        window.TaskbarItemInfo.ProgressValue = window.myNextWL1.Value.Value;
+                        window.wait = false;
                         break;
 
                     case -2:
-                        aax.doc.WriteToDocument(aax.docu, ouutt1, false);
-                        aax.wait = false;
+                        window.doc.WriteToDocument(window.docu, reportText, false);
+                        window.wait = false;
                         break;
 
                     case -1:
-                        aax.myTextPlot.Visibility = Visibility.Hidden;
-                        aax.wait = false;
+                        window.myTextPlot.Visibility = Visibility.Hidden;
+                        window.wait = false;
                         break;
 
                     case 0:
                         ShowRows(SplitOutput());
-                        aax.myTextPlot.Margin = new Thickness(5d, 10d, 5d, 5d);
-                        aax.myTextPlot.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
-                        aax.myTextPlot.Height = 400d;
-                        aax.myTextPlot.Width = 400d;
-                        if (aax.wresults != null)
+                        window.myTextPlot.Margin = new Thickness(5d, 10d, 5d, 5d);
+                        window.myTextPlot.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
+                        window.myTextPlot.Height = 400d;
+                        window.myTextPlot.Width = 400d;
+                        if (window.wresults != null)
                         {
                             CopyResultsToSpectrum();
-                            aax.PaintValOnCanvas(aax.myTextPlot, aax.tspect, aax.wresults.GetLength(0));
+                            window.PaintValOnCanvas(window.myTextPlot, window.tspect, window.wresults.GetLength(0));
                         }
-                        aax.myTextPlot.Visibility = Visibility.Visible;
-                        aax.wait = false;
+                        window.myTextPlot.Visibility = Visibility.Visible;
+                        window.wait = false;
                         break;
 
                     default:
@@ -277,39 +277,39 @@ namespace GarteTix
                         {
                             if (!scripted)
                             {
-                                aax.pb.Maximum = 100d;
-                                aax.pb.Value = progress + 1;
+                                window.pb.Maximum = 100d;
+                                window.pb.Value = progress + 1;
                                 // Uses the raw percentage plus one over spc.nc, not a 0–100 scale.
                                 // spc.nc must be nonzero, or the taskbar gets Infinity or NaN.
-                                aax.TaskbarItemInfo.ProgressValue = (args.ProgressPercentage + 1d) / aax.spc.nc;
+                                window.TaskbarItemInfo.ProgressValue = (args.ProgressPercentage + 1d) / window.spc.nc;
                             }
-                            aax.wait = false;
+                            window.wait = false;
                         }
                         break;
                 }
             }
 
             /// <summary>
-            /// Checks the entered wavelength, b value and smoothing, then adds term rows to lllist.
-            /// On an invalid field it marks that field salmon and returns with aax.wait still set,
+            /// Checks the entered wavelength, b value and smoothing, then adds term rows to termRows.
+            /// On an invalid field it marks that field salmon and returns with window.wait still set,
             /// so the worker keeps waiting for a corrected entry.
             /// </summary>
             private void AddWavelengthTerm()
             {
-                aax.myNextWL1.Background = Brushes.White;
-                aax.myTextBox2.Background = Brushes.White;
-                aax.tb.Background = Brushes.White;
+                window.myNextWL1.Background = Brushes.White;
+                window.myTextBox2.Background = Brushes.White;
+                window.tb.Background = Brushes.White;
 
-                bool wavelengthShown = aax.myTextPlot.Visibility == Visibility.Visible ||
-                                       aax.myNextWL1.Visibility == Visibility.Visible;
+                bool wavelengthShown = window.myTextPlot.Visibility == Visibility.Visible ||
+                                       window.myNextWL1.Visibility == Visibility.Visible;
 
                 if (wavelengthShown)
                 {
-                    int wavelengthNo = (int)aax.myNextWL1.Value.Value;
+                    int wavelengthNo = (int)window.myNextWL1.Value.Value;
                     if (wavelengthNo < 1 || wavelengthNo > eqa_nw)
                     {
-                        aax.OnError("Data entered is not inside the wavelength range of the choosen sample set.");
-                        aax.myNextWL1.Background = Brushes.Salmon;
+                        window.OnError("Data entered is not inside the wavelength range of the choosen sample set.");
+                        window.myNextWL1.Background = Brushes.Salmon;
                         return;
                     }
                 }
@@ -317,48 +317,48 @@ namespace GarteTix
                 float value;
                 // Unparseable text is always rejected. A zero is rejected only while the plot is
                 // hidden.
-                float.TryParse(aax.myTextBox2.Text, out value);
+                float.TryParse(window.myTextBox2.Text, out value);
                 double parsedB;
-                if (!double.TryParse(aax.myTextBox2.Text, out parsedB) ||
-                    aax.myTextPlot.Visibility == Visibility.Hidden && value == 0f)
+                if (!double.TryParse(window.myTextBox2.Text, out parsedB) ||
+                    window.myTextPlot.Visibility == Visibility.Hidden && value == 0f)
                 {
-                    aax.OnError("Data entered is meaningless.");
-                    aax.myTextBox2.Background = Brushes.Salmon;
+                    window.OnError("Data entered is meaningless.");
+                    window.myTextBox2.Background = Brushes.Salmon;
                     return;
                 }
 
                 if (wavelengthShown)
                 {
-                    int wavelengthNo = (int)aax.myNextWL1.Value.Value;
-                    int smoothing = (int)aax.tb.Value.Value;
+                    int wavelengthNo = (int)window.myNextWL1.Value.Value;
+                    int smoothing = (int)window.tb.Value.Value;
                     // The smoothing window must fit inside 1..eqa_nw. For example, wavelength 3
                     // with smoothing 3 reaches point 0 and is rejected.
                     if (wavelengthNo - smoothing < 1 || wavelengthNo + smoothing > eqa_nw)
                     {
-                        aax.OnError("Data entered incl. smoothing datapoints is not inside the wavelength range of the choosen sample set.");
-                        aax.myNextWL1.Background = Brushes.Salmon;
-                        aax.tb.Background = Brushes.Salmon;
+                        window.OnError("Data entered incl. smoothing datapoints is not inside the wavelength range of the choosen sample set.");
+                        window.myNextWL1.Background = Brushes.Salmon;
+                        window.tb.Background = Brushes.Salmon;
                         return;
                     }
                 }
 
                 // When tserie is set and the list has more than five rows, the last four rows are
                 // dropped before new ones are added.
-                if (tserie != null && lllist.Count > 5) lllist.RemoveRange(lllist.Count - 4, 4);
+                if (tserie != null && termRows.Count > 5) termRows.RemoveRange(termRows.Count - 4, 4);
                 // dpn is zero-based, while the control shows a one-based number.
-                dpn = (int)aax.myNextWL1.Value.Value - 1;
+                dpn = (int)window.myNextWL1.Value.Value - 1;
                 // The value parsed during validation above.
                 bsn = parsedB;
-                smn = (int)aax.tb.Value.Value;
-                double wavelength = dpn * aax.spc.wi + aax.spc.sw;
+                smn = (int)window.tb.Value.Value;
+                double wavelength = dpn * window.spc.wi + window.spc.sw;
 
                 // With der2 above 1 the smoothing is applied elsewhere, so a single row carries
                 // the whole coefficient.
                 if (der2 > 1)
                 {
-                    lllist.Add(new string[]
+                    termRows.Add(new string[]
                     {
-                        "", "b" + lllist.Count, wavelength.ToString("0.0"), (dpn + 1).ToString(),
+                        "", "b" + termRows.Count, wavelength.ToString("0.0"), (dpn + 1).ToString(),
                         bsn.ToString("0.000"), ""
                     });
                 }
@@ -368,23 +368,23 @@ namespace GarteTix
                     // For example, b = 1.5 with smn = 1 gives three rows of 0.500.
                     for (int offset = -smn; offset <= smn; offset++)
                     {
-                        double pointWavelength = wavelength - aax.spc.wi * offset;
+                        double pointWavelength = wavelength - window.spc.wi * offset;
                         double coefficient = bsn / (2 * smn + 1);
                         // Recomputes the one-based point number from the wavelength, which equals
                         // dpn+1-offset. The +1 and the cast truncate, so small floating-point
                         // errors can move it down by one.
-                        int dataPoint = (int)((wavelength - aax.spc.wi * offset - aax.spc.sw) / aax.spc.wi + 1d);
-                        lllist.Add(new string[]
+                        int dataPoint = (int)((wavelength - window.spc.wi * offset - window.spc.sw) / window.spc.wi + 1d);
+                        termRows.Add(new string[]
                         {
-                            "", "b" + lllist.Count, pointWavelength.ToString("0.0"), dataPoint.ToString(),
+                            "", "b" + termRows.Count, pointWavelength.ToString("0.0"), dataPoint.ToString(),
                             coefficient.ToString("0.000"), ""
                         });
                     }
                 }
 
-                ShowRows(lllist);
-                aax.myTextBox2.Text = "";
-                aax.wait = false;
+                ShowRows(termRows);
+                window.myTextBox2.Text = "";
+                window.wait = false;
             }
 
             private void AddSmoothingPanel()
@@ -394,12 +394,12 @@ namespace GarteTix
                 {
                     Content = "Smoothing:",
                     Height = 40d,
-                    Width = aax.myTextBox1L.ActualWidth
+                    Width = window.myTextBox1L.ActualWidth
                 };
                 panel.Children.Add(smoothingLabel);
 
                 // The limit of 0 to 30 points per side matches the panel's label.
-                aax.tb = new NumericUpDown
+                window.tb = new NumericUpDown
                 {
                     Width = 70d,
                     Height = 30d,
@@ -409,15 +409,15 @@ namespace GarteTix
                 };
                 // A smoothing value above 1 set in the MLR math treatment options takes priority,
                 // and the field is locked.
-                if (aax.myMLRSmooth.Value > 1)
+                if (window.myMLRSmooth.Value > 1)
                 {
-                    aax.tb.IsReadOnly = true;
-                    aax.tb.ToolTip = "Smoothing defined in MLR math treatment options:\r\n smooth = " + aax.myMLRSmooth.Value;
-                    aax.tb.Value = aax.myMLRSmooth.Value;
+                    window.tb.IsReadOnly = true;
+                    window.tb.ToolTip = "Smoothing defined in MLR math treatment options:\r\n smooth = " + window.myMLRSmooth.Value;
+                    window.tb.Value = window.myMLRSmooth.Value;
                 }
-                else aax.tb.IsReadOnly = false;
-                aax.tb.GotFocus += aax.SelectFullText;
-                panel.Children.Add(aax.tb);
+                else window.tb.IsReadOnly = false;
+                window.tb.GotFocus += window.SelectFullText;
+                panel.Children.Add(window.tb);
 
                 var unitLabel = new Label
                 {
@@ -428,47 +428,47 @@ namespace GarteTix
                 panel.Children.Add(unitLabel);
 
                 // Inserted at index 2. Case -97 removes the child at that same index.
-                aax.myTextStack1.Children.Insert(2, panel);
+                window.myTextStack1.Children.Insert(2, panel);
             }
 
             private void ShowNextWavelength()
             {
-                aax.myTextPlot.VerticalAlignment = System.Windows.VerticalAlignment.Stretch;
-                aax.myTextStack.Visibility = Visibility.Visible;
-                aax.myArrowStack.Visibility = Visibility.Visible;
-                aax.myNextWL1.Value = nextWL;
-                aax.myTextBox2.Text = System.Math.Round(nextRSQ, 3).ToString();
+                window.myTextPlot.VerticalAlignment = System.Windows.VerticalAlignment.Stretch;
+                window.myTextStack.Visibility = Visibility.Visible;
+                window.myArrowStack.Visibility = Visibility.Visible;
+                window.myNextWL1.Value = nextWL;
+                window.myTextBox2.Text = System.Math.Round(nextRSQ, 3).ToString();
 
-                PlotModel model = aax.myTextPlot.Model;
-                aax.dPoints = new List<OxyPlot.DataPoint>();
-                float start = aax.aktiveserie.Sw;
+                PlotModel model = window.myTextPlot.Model;
+                window.dPoints = new List<OxyPlot.DataPoint>();
+                float start = window.aktiveserie.Sw;
                 // Assumes evenly spaced wavelengths and Nw > 1. If Nw is 1, the float division
                 // gives Infinity or NaN instead of throwing.
-                float step = (aax.aktiveserie.Ew - aax.aktiveserie.Sw) / (aax.aktiveserie.Nw - 1);
-                double x = start + step * ((int)aax.myNextWL1.Value.Value - 1);
-                aax.dPoints.Add(new OxyPlot.DataPoint(x, 0d));
+                float step = (window.aktiveserie.Ew - window.aktiveserie.Sw) / (window.aktiveserie.Nw - 1);
+                double x = start + step * ((int)window.myNextWL1.Value.Value - 1);
+                window.dPoints.Add(new OxyPlot.DataPoint(x, 0d));
                 // A vertical line from 0 up to nextRSQ at the suggested wavelength. Each call adds
                 // another series to the model and never removes the earlier ones.
-                aax.dPoints.Add(new OxyPlot.DataPoint(x, nextRSQ));
+                window.dPoints.Add(new OxyPlot.DataPoint(x, nextRSQ));
 
                 var marker = new LineSeries
                 {
                     LineStyle = LineStyle.Solid,
                     Color = OxyColor.FromRgb(128, 0, 0),
-                    ItemsSource = aax.dPoints
+                    ItemsSource = window.dPoints
                 };
                 model.Series.Add(marker);
-                aax.myTextPlot.Model = model;
-                aax.myTextPlot.Model.InvalidatePlot(true);
-                aax.myTextPlot.InvalidatePlot(true);
+                window.myTextPlot.Model = model;
+                window.myTextPlot.Model.InvalidatePlot(true);
+                window.myTextPlot.InvalidatePlot(true);
             }
 
             private string CycleText()
             {
-                // With dqm2 each cycle takes two steps. Dividing while rounding up turns NRcycle 3
+                // With norrisSM each cycle takes two steps. Dividing while rounding up turns NRcycle 3
                 // into cycle 2, shown as 3/max.
                 int cycle = NRcycle;
-                if (dqm2)
+                if (norrisSM)
                 {
                     cycle = NRcycle / 2;
                     if (NRcycle % 2 == 1) cycle++;
@@ -483,7 +483,7 @@ namespace GarteTix
                 var rows = new List<string[]>();
                 // One row per line and one cell per tab. A trailing newline adds a row holding a
                 // single empty cell.
-                foreach (string line in aax.woutput.Split('\n'))
+                foreach (string line in window.woutput.Split('\n'))
                     rows.Add(line.Split('\t'));
                 return rows;
             }
@@ -491,22 +491,22 @@ namespace GarteTix
             private void ShowRows(IEnumerable rows)
             {
                 // Setting the source to null first makes the grid rebind even when the same list
-                // instance, such as lllist, is passed again.
-                aax.myDGBlock.ItemsSource = null;
-                aax.myDGBlock.AutoGenerateColumns = false;
-                aax.myDGBlock.ItemsSource = rows;
+                // instance, such as termRows, is passed again.
+                window.myDGBlock.ItemsSource = null;
+                window.myDGBlock.AutoGenerateColumns = false;
+                window.myDGBlock.ItemsSource = rows;
             }
 
             private void CopyResultsToSpectrum()
             {
-                int rows = aax.wresults.GetLength(0);
-                int columns = aax.wresults.GetLength(1);
-                aax.tspect = new float[rows, columns];
+                int rows = window.wresults.GetLength(0);
+                int columns = window.wresults.GetLength(1);
+                window.tspect = new float[rows, columns];
                 // Narrows from double to float, as PaintOnCanvas and PaintValOnCanvas take the
                 // float array tspect.
                 for (int column = 0; column < columns; column++)
                 for (int row = 0; row < rows; row++)
-                    aax.tspect[row, column] = (float)aax.wresults[row, column];
+                    window.tspect[row, column] = (float)window.wresults[row, column];
             }
 
             /// <summary>
@@ -516,45 +516,45 @@ namespace GarteTix
             /// </summary>
             internal void OnWorkerCompleted(object sender, RunWorkerCompletedEventArgs args)
             {
-                aax.myProject.IsEnabled = true;
+                window.myProject.IsEnabled = true;
                 if (args.Cancelled)
                 {
-                    aax.myRunningOutputLeft.Visibility = Visibility.Hidden;
-                    aax.RunningOutputGrid.Visibility = Visibility.Hidden;
-                    aax.myNewMLRModelData.ItemsSource = null;
+                    window.myRunningOutputLeft.Visibility = Visibility.Hidden;
+                    window.RunningOutputGrid.Visibility = Visibility.Hidden;
+                    window.myNewMLRModelData.ItemsSource = null;
                     // Items.Clear works only after ItemsSource is null. Otherwise it throws
                     // InvalidOperationException.
-                    aax.myNewMLRModelData.Items.Clear();
-                    aax.myNewMLRModelData.Items.Refresh();
-                    aax.myNewMLRModelGrid.Visibility = Visibility.Hidden;
-                    aax.myModelOutputLeft.Visibility = Visibility.Hidden;
-                    aax.myNewMLRModelInputGrid.Visibility = Visibility.Visible;
-                    aax.myModelingLeft.Visibility = Visibility.Visible;
-                    aax.newMLRModels = new ObservableCollection<MLRModel>();
-                    aax.TaskbarItemInfo.ProgressValue = 0d;
-                    aax.pb.Maximum = 0d;
-                    aax.pb.Value = 0d;
+                    window.myNewMLRModelData.Items.Clear();
+                    window.myNewMLRModelData.Items.Refresh();
+                    window.myNewMLRModelGrid.Visibility = Visibility.Hidden;
+                    window.myModelOutputLeft.Visibility = Visibility.Hidden;
+                    window.myNewMLRModelInputGrid.Visibility = Visibility.Visible;
+                    window.myModelingLeft.Visibility = Visibility.Visible;
+                    window.newMLRModels = new ObservableCollection<MLRModel>();
+                    window.TaskbarItemInfo.ProgressValue = 0d;
+                    window.pb.Maximum = 0d;
+                    window.pb.Value = 0d;
                 }
                 else if (scripted)
                 {
-                    aax.script_wait = false;
+                    window.script_wait = false;
                 }
                 else
                 {
-                    aax.TaskbarItemInfo.ProgressValue = 0d;
-                    aax.pb.Maximum = 0d;
-                    aax.pb.Value = 0d;
-                    aax.ClearScreen();
-                    aax.myNewMLRModelGrid.Visibility = Visibility.Visible;
-                    aax.myModelOutputLeft.Visibility = Visibility.Visible;
-                    aax.myNewMLRModelData.Visibility = Visibility.Visible;
-                    aax.myNewOptionsBtn.Visibility = Visibility.Visible;
-                    if (aax.stopped)
-                        aax.newMLRModels = new ObservableCollection<MLRModel>();
-                    aax.myNewMLRModelData.AutoGenerateColumns = false;
-                    aax.myNewMLRModelData.ItemsSource = aax.newMLRModels;
+                    window.TaskbarItemInfo.ProgressValue = 0d;
+                    window.pb.Maximum = 0d;
+                    window.pb.Value = 0d;
+                    window.ClearScreen();
+                    window.myNewMLRModelGrid.Visibility = Visibility.Visible;
+                    window.myModelOutputLeft.Visibility = Visibility.Visible;
+                    window.myNewMLRModelData.Visibility = Visibility.Visible;
+                    window.myNewOptionsBtn.Visibility = Visibility.Visible;
+                    if (window.stopped)
+                        window.newMLRModels = new ObservableCollection<MLRModel>();
+                    window.myNewMLRModelData.AutoGenerateColumns = false;
+                    window.myNewMLRModelData.ItemsSource = window.newMLRModels;
 
-                    var columns = aax.myNewMLRModelData.Columns;
+                    var columns = window.myNewMLRModelData.Columns;
                     // Assumes the grid defines at least 17 columns. Columns 13 to 15 depend on
                     // tserie and column 16 on rserie.
                     for (int column = 13; column <= 16; column++)
@@ -569,25 +569,25 @@ namespace GarteTix
 
                     if (fast)
                     {
-                        aax.myNewBackBtn.IsEnabled = false;
-                        aax.OnProjectRead();
-                        aax.TabControl_MLRs.Visibility = Visibility.Visible;
-                        aax.myProjectData.Visibility = Visibility.Hidden;
+                        window.myNewBackBtn.IsEnabled = false;
+                        window.OnProjectRead();
+                        window.TabControl_MLRs.Visibility = Visibility.Visible;
+                        window.myProjectData.Visibility = Visibility.Hidden;
                     }
-                    else if (aax.stopped)
+                    else if (window.stopped)
                     {
-                        aax.OnNewMLRModelBack(null, null);
+                        window.OnNewMLRModelBack(null, null);
                     }
                     else
                     {
-                        var menu = aax.FindResource("MLRMLCM") as ContextMenu;
+                        var menu = window.FindResource("MLRMLCM") as ContextMenu;
                         // Assumes menu resource MLRMLCM exists and has a MenuItem at index 6,
                         // otherwise this throws NullReferenceException. It is enabled only when
                         // the grid shows one row or fewer.
                         var item = menu.Items[6] as MenuItem;
-                        item.IsEnabled = aax.myNewMLRModelData.Items.Count <= 1;
-                        aax.myNewBackBtn.IsEnabled = true;
-                        aax.OnNewMLRModelMouseUp();
+                        item.IsEnabled = window.myNewMLRModelData.Items.Count <= 1;
+                        window.myNewBackBtn.IsEnabled = true;
+                        window.OnNewMLRModelMouseUp();
                     }
                 }
             }

@@ -8,10 +8,10 @@ namespace GarteTix
 {
     public partial class MainWindow
     {
-        private sealed partial class bu
+        private sealed partial class MLRCalibrationRun
         {
             /// <summary>
-            /// The MLR model search (DoWork of bu.bw, started by OnNewMLRModelStart). For each
+            /// The MLR model search (DoWork of bw, started by OnNewMLRModelStart). For each
             /// constituent ticked in cbItems one model is searched on the pretreated calibration
             /// spectra (spect) with the method chosen in MLRMethod:
             /// 0 manually (the user types each data point, its b value and smoothing, then b(0));
@@ -21,30 +21,30 @@ namespace GarteTix
             /// 5 Norris regression (one derivative ratio term, improved in cycles);
             /// 7 best triplet (for every first point the best second and third).
             /// Terms are data points of the full spectrum between the pretreatment offsets, every
-            /// rf-th one. Each model goes into aax.newMLRModels with its statistics, test set and
+            /// rf-th one. Each model goes into window.newMLRModels with its statistics, test set and
             /// repeatability figures and is written to the report; outlier passes drop samples
             /// with |t| above MLRTOutl and refit the terms.
             /// The worker talks to the UI only through ReportProgress codes that
-            /// OnProgressChanged handles; it sets aax.wait before each report and waits until the
+            /// OnProgressChanged handles; it sets window.wait before each report and waits until the
             /// handler (or, for -11, -101 and -111, the user's button) clears it.
             /// </summary>
-            internal void aay(object sender, DoWorkEventArgs e)
+            internal void OnDoWork(object sender, DoWorkEventArgs e)
             {
                 BackgroundWorker worker = (BackgroundWorker)sender;
-                Spectra spc = aax.spc;
-                int pre = aax.nmdl.preoffset;
-                int post = aax.nmdl.postoffset;
-                int rf = aax.rf;
+                Spectra spc = window.spc;
+                int pre = window.nmdl.preoffset;
+                int post = window.nmdl.postoffset;
+                int rf = window.rf;
                 int points = Math.Max(0, spc.nw - pre - post);
                 List<int> candidates = new List<int>();
                 for (int j = pre; j < spc.nw - post; j++)
                     if ((j - pre) % rf == 0) candidates.Add(j);
 
                 int done = 0;
-                for (int ii = 0; ii < spc.nc && !aax.stopped; ii++)
+                for (int ii = 0; ii < spc.nc && !window.stopped; ii++)
                 {
-                    if (aax.cbItems.Count <= ii + 2 || !aax.cbItems[ii + 2].IsChecked) continue;
-                    aax.const_name = spc.const_name[ii];
+                    if (window.cbItems.Count <= ii + 2 || !window.cbItems[ii + 2].IsChecked) continue;
+                    window.const_name = spc.const_name[ii];
 
                     // calibration samples: reference value present and sample not deleted
                     List<int> rows = new List<int>();
@@ -56,12 +56,12 @@ namespace GarteTix
                     }
                     if (rows.Count < 3)
                     {
-                        aax.woutput = spc.const_name[ii] + ": not enough samples with reference values.";
+                        window.woutput = spc.const_name[ii] + ": not enough samples with reference values.";
                         Report(worker, -1000);
                         continue;
                     }
 
-                    aax.woutput = spc.const_name[ii] + "\t\t\t\t\t";
+                    window.woutput = spc.const_name[ii] + "\t\t\t\t\t";
                     Report(worker, -5);
 
                     List<int> terms = new List<int>();
@@ -72,7 +72,7 @@ namespace GarteTix
                     else if (MLRMethod == 7) SearchTriplet(worker, spc, ii, rows, candidates, terms);
                     else SearchTerms(worker, spc, ii, rows, candidates, points, terms);
 
-                    if (aax.stopped) break;
+                    if (window.stopped) break;
                     if (terms.Count == 0 && nrterm == null) continue;
 
                     // outlier passes: samples with |t| above the limit are dropped and the same
@@ -90,49 +90,49 @@ namespace GarteTix
                     }
                     if (fit == null)
                     {
-                        aax.woutput = spc.const_name[ii] + ": the terms found give no model.";
+                        window.woutput = spc.const_name[ii] + ": the terms found give no model.";
                         Report(worker, -1000);
                         continue;
                     }
 
                     MLRModel model = NewModel(spc, ii, rows, terms, fit, manualB, nrterm);
-                    aax.newMLRModels.Add(model);
+                    window.newMLRModels.Add(model);
 
                     // the model's terms and statistics in the output table, then lab vs. predicted
-                    aax.woutput = TermLines(model) + "\n" + spc.const_name[ii] + "\tSEC\t" + Math.Round(model.Sec, 3) + "\tR2\t" + Math.Round(model.R2c, 3) + "\tn = " + model.Ns;
-                    aax.wresults = new double[model.samples.Count, 2];
+                    window.woutput = TermLines(model) + "\n" + spc.const_name[ii] + "\tSEC\t" + Math.Round(model.Sec, 3) + "\tR2\t" + Math.Round(model.R2c, 3) + "\tn = " + model.Ns;
+                    window.wresults = new double[model.samples.Count, 2];
                     for (int r = 0; r < model.samples.Count; r++)
                     {
-                        aax.wresults[r, 0] = model.samples[r].Lab;
-                        aax.wresults[r, 1] = model.samples[r].Pre;
+                        window.wresults[r, 0] = model.samples[r].Lab;
+                        window.wresults[r, 1] = model.samples[r].Pre;
                     }
                     Report(worker, 0);
 
-                    ouutt1 = "Parameter: " + model.Name + "\n" + TermLines(model).Replace(model.Name + "\t", "") +
+                    reportText = "Parameter: " + model.Name + "\n" + TermLines(model).Replace(model.Name + "\t", "") +
                         "\nb0\t" + model.B0 + "\nn\tSEC\tR2\tRMSEP\tSEP\tR2v\n" + ModelLine(model);
                     Report(worker, -2);
-                    par1.AddText(model.Position + "\t" + model.Name + " \t" + model.UID + "\n");
-                    par2.AddText(model.Position + "\t" + ModelLine(model) + "\n");
-                    aax.history.Add(new Message(model.Name, model.UID, model.Source, "created a new MLR model from serie " + model.Source,
-                        aax.key[0] + "." + aax.key[1], Environment.UserName));
+                    modelListParagraph.AddText(model.Position + "\t" + model.Name + " \t" + model.UID + "\n");
+                    statisticsParagraph.AddText(model.Position + "\t" + ModelLine(model) + "\n");
+                    window.history.Add(new Message(model.Name, model.UID, model.Source, "created a new MLR model from serie " + model.Source,
+                        window.key[0] + "." + window.key[1], Environment.UserName));
                     done++;
                     if (!scripted) Report(worker, done);
                 }
 
-                if (!scripted && !aax.stopped && done > 0)
+                if (!scripted && !window.stopped && done > 0)
                 {
-                    aax.doc.WriteToDocument(aax.docu, "\n\nDate: " + string.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now), false);
-                    aax.PDFfilename = aax.pathname + "\\MLR_" + spc.fileid + "_" + string.Format("{0:yyyyMMdd-HHmmss}", DateTime.Now) + ".pdf";
-                    aax.doc.CloseDocument(aax.docu, aax.PDFfilename);
+                    window.doc.WriteToDocument(window.docu, "\n\nDate: " + string.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now), false);
+                    window.PDFfilename = window.pathname + "\\MLR_" + spc.fileid + "_" + string.Format("{0:yyyyMMdd-HHmmss}", DateTime.Now) + ".pdf";
+                    window.doc.CloseDocument(window.docu, window.PDFfilename);
                 }
             }
 
-            /// <summary>Hands a code to OnProgressChanged and waits until aax.wait is cleared.</summary>
+            /// <summary>Hands a code to OnProgressChanged and waits until window.wait is cleared.</summary>
             private void Report(BackgroundWorker worker, int code)
             {
-                aax.wait = true;
+                window.wait = true;
                 worker.ReportProgress(code, code);
-                while (aax.wait && !aax.stopped) Thread.Sleep(30);
+                while (window.wait && !window.stopped) Thread.Sleep(30);
             }
 
             private bool Interactive => !fast && !scripted;
@@ -254,12 +254,12 @@ namespace GarteTix
             /// </summary>
             private double[] Scan(List<int> rows, double[] y, List<int> candidates, List<int> terms, int points, out int best)
             {
-                int pre = aax.nmdl.preoffset;
+                int pre = window.nmdl.preoffset;
                 double[] rsq = new double[points];
                 best = -1;
                 foreach (int j in candidates)
                 {
-                    if (aax.stopped) break;
+                    if (window.stopped) break;
                     if (terms.Contains(j)) continue;
                     List<int> trial = new List<int>(terms) { j };
                     Fit fit = FitTerms(rows, y, trial);
@@ -289,7 +289,7 @@ namespace GarteTix
                         terms.Add(j);
                         if (FitTerms(rows, y, terms) == null) terms.Remove(j);
                     }
-                    while (terms.Count > 1 && !aax.stopped)
+                    while (terms.Count > 1 && !window.stopped)
                     {
                         Fit fit = FitTerms(rows, y, terms);
                         if (fit == null) break;
@@ -303,31 +303,31 @@ namespace GarteTix
 
                 if (Interactive) Report(worker, -98);
                 int steps = 0;
-                while (terms.Count < MLRFactors && !aax.stopped && steps++ < 4 * MLRFactors + 4)
+                while (terms.Count < MLRFactors && !window.stopped && steps++ < 4 * MLRFactors + 4)
                 {
                     int best;
                     double[] rsq = Scan(rows, y, candidates, terms, points, out best);
                     if (best < 0) break;
                     ShowTerms(worker, spc, rows, y, terms);
-                    aax.wresults = new double[1, points];
-                    for (int j = 0; j < points; j++) aax.wresults[0, j] = rsq[j];
+                    window.wresults = new double[1, points];
+                    for (int j = 0; j < points; j++) window.wresults[0, j] = rsq[j];
                     Report(worker, -10);
                     nextWL = best + 1;
-                    nextRSQ = rsq[best - aax.nmdl.preoffset];
+                    nextRSQ = rsq[best - window.nmdl.preoffset];
                     Report(worker, -12);
 
                     if (MLRMethod == 1 && Interactive)
                     {
                         // the user adds the shown point (or another), adds and finishes,
                         // discards, deletes or replaces a term
-                        aax.no_of_terms = terms.Count;
-                        aax.wait = true;
+                        window.no_of_terms = terms.Count;
+                        window.wait = true;
                         worker.ReportProgress(-11, -11);
-                        while (aax.wait && !aax.stopped) Thread.Sleep(30);
-                        if (aax.stopped) break;
-                        if (aax.no_of_terms < terms.Count) break; // discarded
-                        int choice = (int)Math.Round(aax.wwoutput);
-                        if (aax.tb != null && aax.ans) choice = (int)aax.Dispatcher.Invoke(() => aax.myNextWL1.Value ?? 1) - 1;
+                        while (window.wait && !window.stopped) Thread.Sleep(30);
+                        if (window.stopped) break;
+                        if (window.no_of_terms < terms.Count) break; // discarded
+                        int choice = (int)Math.Round(window.wwoutput);
+                        if (window.tb != null && window.ans) choice = (int)window.Dispatcher.Invoke(() => window.myNextWL1.Value ?? 1) - 1;
                         if (choice <= -10000)
                         {
                             int t = -choice / 10000 - 1;
@@ -341,7 +341,7 @@ namespace GarteTix
                             continue;
                         }
                         if (choice >= 0 && choice < spc.nw && !terms.Contains(choice)) terms.Add(choice);
-                        if (!aax.ans) break;
+                        if (!window.ans) break;
                         continue;
                     }
 
@@ -363,7 +363,7 @@ namespace GarteTix
                         }
                     }
                 }
-                aax.no_of_terms = terms.Count;
+                window.no_of_terms = terms.Count;
                 ShowTerms(worker, spc, rows, y, terms);
             }
 
@@ -380,10 +380,10 @@ namespace GarteTix
                 int step = 0;
                 foreach (int first in candidates)
                 {
-                    if (aax.stopped) break;
+                    if (window.stopped) break;
                     if (!scripted && step++ % 10 == 0)
                     {
-                        aax.woutput = (first + 1).ToString();
+                        window.woutput = (first + 1).ToString();
                         Report(worker, -6);
                     }
                     List<int> set = new List<int> { first };
@@ -404,7 +404,7 @@ namespace GarteTix
                     if (fit != null && set.Count == k && fit.r2 > bestr2) { bestr2 = fit.r2; best = set; }
                 }
                 if (best != null) terms.AddRange(best);
-                aax.no_of_terms = terms.Count;
+                window.no_of_terms = terms.Count;
                 ShowTerms(worker, spc, rows, y, terms);
             }
 
@@ -415,10 +415,10 @@ namespace GarteTix
                 Fit fit = terms.Count > 0 ? FitTerms(rows, y, terms) : null;
                 for (int t = 0; t < terms.Count; t++)
                 {
-                    text += aax.const_name + "\tb" + (t + 1) + "\t" + (spc.sw + terms[t] * spc.wi).ToString("0.0") + "\t" + (terms[t] + 1) + "\t" +
+                    text += window.const_name + "\tb" + (t + 1) + "\t" + (spc.sw + terms[t] * spc.wi).ToString("0.0") + "\t" + (terms[t] + 1) + "\t" +
                         (fit == null ? "" : fit.b[t].ToString("0.000")) + "\t" + (fit == null ? "" : fit.F[t].ToString("0.0")) + "\n";
                 }
-                aax.woutput = text.TrimEnd('\n');
+                window.woutput = text.TrimEnd('\n');
                 Report(worker, -5);
             }
 
@@ -431,21 +431,21 @@ namespace GarteTix
             {
                 if (!Interactive) return null;
                 List<double> bs = new List<double>();
-                lllist.Clear();
+                termRows.Clear();
                 Report(worker, -99);
                 Report(worker, -100);
-                while (!aax.stopped)
+                while (!window.stopped)
                 {
-                    aax.no_of_terms = bs.Count;
-                    aax.wait = true;
+                    window.no_of_terms = bs.Count;
+                    window.wait = true;
                     worker.ReportProgress(-101, -101);
-                    while (aax.wait && !aax.stopped) Thread.Sleep(30);
-                    if (aax.stopped) return null;
-                    if (aax.no_of_terms < bs.Count) break; // discarded
-                    int count = lllist.Count;
+                    while (window.wait && !window.stopped) Thread.Sleep(30);
+                    if (window.stopped) return null;
+                    if (window.no_of_terms < bs.Count) break; // discarded
+                    int count = termRows.Count;
                     // AddWavelengthTerm leaves wait set on an invalid entry; the next button
                     // press then checks the corrected entry again
-                    while (lllist.Count == count && !aax.stopped) Report(worker, -103);
+                    while (termRows.Count == count && !window.stopped) Report(worker, -103);
                     if (der2 > 1)
                     {
                         terms.Add(dpn);
@@ -459,17 +459,17 @@ namespace GarteTix
                             bs.Add(bsn / (2 * smn + 1));
                         }
                     }
-                    if (!aax.ans) break;
+                    if (!window.ans) break;
                 }
                 Report(worker, -97);
-                if (terms.Count == 0 || aax.stopped) return null;
+                if (terms.Count == 0 || window.stopped) return null;
                 Report(worker, -110);
-                aax.wait = true;
+                window.wait = true;
                 worker.ReportProgress(-111, -111);
-                while (aax.wait && !aax.stopped) Thread.Sleep(30);
-                if (aax.stopped) return null;
+                while (window.wait && !window.stopped) Thread.Sleep(30);
+                if (window.stopped) return null;
                 Report(worker, -113);
-                aax.no_of_terms = terms.Count;
+                window.no_of_terms = terms.Count;
                 return bs.ToArray();
             }
 
@@ -478,7 +478,7 @@ namespace GarteTix
             /// spectra (derivative order der0, gap and smoothing der1/der2, or the best ones up to
             /// the limits with automatic Norris). Each cycle first searches the numerator point,
             /// then the denominator point, showing the SEC of every candidate; the user may take
-            /// another point or stop. With dqm2 both searches count as cycles of their own.
+            /// another point or stop. With norrisSM both searches count as cycles of their own.
             /// </summary>
             private NRTerm SearchNorris(BackgroundWorker worker, Spectra spc, int ii, List<int> rows)
             {
@@ -507,9 +507,9 @@ namespace GarteTix
 
                 NRcycle = 0;
                 bool finished = false, finishing = false, denominator = false;
-                for (int cycle = 0; cycle < Math.Max(1, maxNRCycles0) && !finished && !finishing && !aax.stopped; cycle++)
+                for (int cycle = 0; cycle < Math.Max(1, maxNRCycles0) && !finished && !finishing && !window.stopped; cycle++)
                 {
-                    for (int part = 0; part < 2 && !finished && !aax.stopped; part++)
+                    for (int part = 0; part < 2 && !finished && !window.stopped; part++)
                     {
                         bool numerator = part == 0;
                         double[] sec = new double[nw];
@@ -540,10 +540,10 @@ namespace GarteTix
                         }
                         if (bestpoint < 0) { finished = true; break; }
 
-                        int pre = aax.nmdl.preoffset;
-                        int points = Math.Max(0, nw - pre - aax.nmdl.postoffset);
-                        aax.wresults = new double[1, points];
-                        for (int j = 0; j < points; j++) aax.wresults[0, j] = sec[j + pre];
+                        int pre = window.nmdl.preoffset;
+                        int points = Math.Max(0, nw - pre - window.nmdl.postoffset);
+                        window.wresults = new double[1, points];
+                        for (int j = 0; j < points; j++) window.wresults[0, j] = sec[j + pre];
                         Report(worker, -10);
                         nextWL = bestpoint + 1;
                         nextRSQ = bestsec;
@@ -551,16 +551,16 @@ namespace GarteTix
                         int chosen = bestpoint;
                         if (Interactive && !NRautomatic)
                         {
-                            aax.no_of_terms = 1;
-                            aax.wait = true;
+                            window.no_of_terms = 1;
+                            window.wait = true;
                             worker.ReportProgress(-11, -11);
-                            while (aax.wait && !aax.stopped) Thread.Sleep(30);
-                            if (aax.stopped) return null;
-                            if (aax.no_of_terms < 1) { finished = true; break; } // discarded
-                            int choice = (int)Math.Round(aax.wwoutput);
+                            while (window.wait && !window.stopped) Thread.Sleep(30);
+                            if (window.stopped) return null;
+                            if (window.no_of_terms < 1) { finished = true; break; } // discarded
+                            int choice = (int)Math.Round(window.wwoutput);
                             if (choice >= 0 && choice < nw) chosen = choice;
                             // after finishing, the current cycle still chooses its denominator
-                            if (!aax.ans) finishing = true;
+                            if (!window.ans) finishing = true;
                         }
                         if (numerator)
                         {
@@ -573,16 +573,16 @@ namespace GarteTix
                             denominator = true;
                             if (NRautomatic) { term.DenomGap = bestgap; term.DenomSmooth = bestsmooth; }
                         }
-                        if (dqm2 || part == 1) NRcycle++;
-                        if (!scripted && (dqm2 || part == 1))
+                        if (norrisSM || part == 1) NRcycle++;
+                        if (!scripted && (norrisSM || part == 1))
                         {
-                            aax.woutput = "Numerator: " + (term.NomDp + 1) + " (gap " + term.NomGap + ", smooth " + term.NomSmooth + ")\nDenominator: " +
+                            window.woutput = "Numerator: " + (term.NomDp + 1) + " (gap " + term.NomGap + ", smooth " + term.NomSmooth + ")\nDenominator: " +
                                 (term.DenomDp + 1) + " (gap " + term.DenomGap + ", smooth " + term.DenomSmooth + ")\nSEC: " + Math.Round(bestsec, 4);
                             Report(worker, NRautomatic ? -21 : -20);
                         }
                     }
                 }
-                if (aax.stopped || !denominator) return null;
+                if (window.stopped || !denominator) return null;
                 term.NomDp += 1;
                 term.DenomDp += 1;
                 term.NomWl = spc.sw + (term.NomDp - 1) * spc.wi;
@@ -633,10 +633,10 @@ namespace GarteTix
             /// </summary>
             private float[,] Derivative(Spectra spc, float[,] spectra, int gap, int smooth)
             {
-                int preoffset = aax.nmdl.preoffset, postoffset = aax.nmdl.postoffset;
-                float[,] d = aax.pretreat((float[,])spectra.Clone(), spectra.GetLength(0), spc.nw, scatt, der, der0, gap, smooth, 0, 0, null, null, spc.nw1);
-                aax.nmdl.preoffset = preoffset;
-                aax.nmdl.postoffset = postoffset;
+                int preoffset = window.nmdl.preoffset, postoffset = window.nmdl.postoffset;
+                float[,] d = window.pretreat((float[,])spectra.Clone(), spectra.GetLength(0), spc.nw, scatt, der, der0, gap, smooth, 0, 0, null, null, spc.nw1);
+                window.nmdl.preoffset = preoffset;
+                window.nmdl.postoffset = postoffset;
                 return d;
             }
 
@@ -661,10 +661,10 @@ namespace GarteTix
             /// </summary>
             private MLRModel NewModel(Spectra spc, int ii, List<int> rows, List<int> terms, Fit fit, double[] manualB, NRTerm nrterm)
             {
-                Serie serie = aax.aktiveserie;
+                Serie serie = window.aktiveserie;
                 MLRModel model = new MLRModel();
-                model.UID = string.Format("{0:yyyyMMdd-HHmmss-}", DateTime.Now) + spc.const_name[ii] + "-" + aax.key[1];
-                model.Position = aax.newMLRModels.Count + 1;
+                model.UID = string.Format("{0:yyyyMMdd-HHmmss-}", DateTime.Now) + spc.const_name[ii] + "-" + window.key[1];
+                model.Position = window.newMLRModels.Count + 1;
                 model.Name = spc.const_name[ii];
                 model.Unit = serie.constituents.ElementAt(ii).Unit;
                 model.xUnit = serie.xUnit;
@@ -687,17 +687,17 @@ namespace GarteTix
                 model.Der = new int[] { der, der0, der1, der2, der3 };
                 model.Der2 = new int[] { d2er, d2er0, d2er1, d2er2, d2er3 };
                 model.Derivative = DerivativeText(der, der0, der1, der2, der3) + (d2er != 0 ? "\n" + DerivativeText(d2er, d2er0, d2er1, d2er2, d2er3) : "");
-                if (scatt == 4) model.ScatterCorrection = new float[][] { aax.mscmean1 };
-                else if (scatt == 5 || scatt == 8) model.ScatterCorrection = new float[][] { aax.mscmean1, aax.emsc_vector };
-                if (scatt2 == 4) model.ScatterCorrection2 = new float[][] { aax.mscmean2 };
-                else if (scatt2 == 5 || scatt2 == 8) model.ScatterCorrection2 = new float[][] { aax.mscmean2, aax.emsc_vector2 };
+                if (scatt == 4) model.ScatterCorrection = new float[][] { window.mscmean1 };
+                else if (scatt == 5 || scatt == 8) model.ScatterCorrection = new float[][] { window.mscmean1, window.emsc_vector };
+                if (scatt2 == 4) model.ScatterCorrection2 = new float[][] { window.mscmean2 };
+                else if (scatt2 == 5 || scatt2 == 8) model.ScatterCorrection2 = new float[][] { window.mscmean2, window.emsc_vector2 };
                 model.Mscmean = null;
                 model.Emscmean = null;
                 model.Mscmean2 = null;
                 model.Emscmean2 = null;
                 model.Eqa_nw = eqa_nw;
                 model.Nw = spc.nw;
-                model.Rf = aax.rf;
+                model.Rf = window.rf;
                 model.Sw = spc.sw;
                 model.Ew = spc.ew;
                 model.Dc = spc.nw1;
@@ -754,7 +754,7 @@ namespace GarteTix
                     sample.Id = spc.l_sampleid[i];
                     sample.Position = r + 1;
                     sample.origPosition = i + 1;
-                    sample.DateTime = aax.FromUnixTime(spc.ll_dates[i]);
+                    sample.DateTime = window.FromUnixTime(spc.ll_dates[i]);
                     sample.Labs = new double[spc.nc];
                     for (int c = 0; c < spc.nc; c++) sample.Labs[c] = spc.l_lab[i, c];
                     sample.Constituents = spc.const_name;

@@ -216,11 +216,11 @@ namespace GarteTix
         /// State of one MLR calibration run (OnNewMLRModelStart in MLRAnalysis.xaml.cs), filled
         /// from the window before the worker starts.
         /// </summary>
-        private sealed partial class bu
+        private sealed partial class MLRCalibrationRun
         {
-            public MainWindow aax;
+            public MainWindow window;
             public BackgroundWorker bw;
-            public bool scripted, fast, dqm2, logValue, NRautomatic, MLRTOutlChChecked;
+            public bool scripted, fast, norrisSM, logValue, NRautomatic, MLRTOutlChChecked;
             public int der, der0, der1, der2, der3, maxNRCycles0, NRcycle;
             public int d2er, d2er0, d2er1, d2er2, d2er3, scatt, scatt2;
             public int dpn, smn, nw, outlierpasses, MLRMethod, MLRFactors, sm_limit0, gap_limit0, eqa_nw;
@@ -229,9 +229,9 @@ namespace GarteTix
             public double swll, swlu, swell, swelu, swe2ll, swe2lu;
             public float[,] spect, l_tspec, l_rspec;
             public Serie tserie, rserie;
-            public string ouutt1;
-            public MigraDocCore.DocumentObjectModel.Paragraph par1, par2;
-            public List<string[]> lllist;
+            public string reportText;
+            public MigraDocCore.DocumentObjectModel.Paragraph modelListParagraph, statisticsParagraph;
+            public List<string[]> termRows;
         }
 
         /// <summary>

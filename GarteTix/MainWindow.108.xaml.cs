@@ -300,9 +300,13 @@ namespace GarteTix
             public double TOutl, HOutl;
         }
 
-        private sealed partial class cy
+        /// <summary>
+        /// One LOCAL prediction step (PredictSample) of the spreadsheet run; PredictSample reads
+        /// the run's settings from spreadsheet.
+        /// </summary>
+        private sealed partial class LOCALPredictionStep
         {
-            public int run;
+            public int constituentOffset;
 
             public double[][] inputsr;
 

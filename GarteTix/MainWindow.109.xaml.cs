@@ -17,7 +17,7 @@ namespace GarteTix
     /// </summary>
     public partial class MainWindow : MetroWindow
     {
-        private sealed partial class cy
+        private sealed partial class LOCALPredictionStep
         {
             /// <summary>
             /// Runs the prediction for one test sample, given as a zero-based index. It selects the
@@ -25,7 +25,7 @@ namespace GarteTix
             /// outliers over repeated passes and writes results to the adc result arrays and the
             /// workbook.
             /// </summary>
-            internal void adf(int number)
+            internal void PredictSample(int number)
             {
                 int sample = number;
                 string timing = "Start Probe " + (sample + 1).ToString() + ":    " + string.Format("{0:mm:ss.fff}", DateTime.Now) + "\n";
@@ -33,59 +33,59 @@ namespace GarteTix
                 // When para.nw is zero, the spectra are built from the checked laboratory columns
                 // instead of the spectral data. This also makes the variable count, ew and nw
                 // follow the number of checked items, and sets the wavelength step to 1.
-                if (ade.para.nw == 0)
+                if (spreadsheet.para.nw == 0)
                 {
                     int count = 0;
-                    for (int n = 2; n < ade.adc.cbItems1.Count; n++)
+                    for (int n = 2; n < spreadsheet.adc.cbItems1.Count; n++)
                     {
-                        if (ade.adc.cbItems1.ElementAt(n).IsChecked) count++;
+                        if (spreadsheet.adc.cbItems1.ElementAt(n).IsChecked) count++;
                     }
-                    ade.adc.spc.nw = count;
-                    ade.eqa_nw = count;
-                    ade.adc.spc.ew = ade.adc.spc.nw;
-                    ade.eqa_nw = ade.adc.spc.nw;
-                    ade.eqa_nw2 = ade.adc.spc.nw;
-                    ade.adc.spc.wi = 1f;
-                    ade.spect = new float[ade.adc.spc.ns, count];
-                    ade.variables = new string[count];
+                    spreadsheet.adc.spc.nw = count;
+                    spreadsheet.eqa_nw = count;
+                    spreadsheet.adc.spc.ew = spreadsheet.adc.spc.nw;
+                    spreadsheet.eqa_nw = spreadsheet.adc.spc.nw;
+                    spreadsheet.eqa_nw2 = spreadsheet.adc.spc.nw;
+                    spreadsheet.adc.spc.wi = 1f;
+                    spreadsheet.spect = new float[spreadsheet.adc.spc.ns, count];
+                    spreadsheet.variables = new string[count];
 
                     int column = 0;
-                    for (int r = 0; r < ade.adc.spc.nc; r++)
+                    for (int r = 0; r < spreadsheet.adc.spc.nc; r++)
                     {
                         // The offset of 2 skips the first two checkbox entries, so constituent r
                         // maps to cbItems1[r + 2]. The count above also skips those first two
                         // entries.
-                        if (ade.adc.cbItems1.ElementAt(r + 2).IsChecked)
+                        if (spreadsheet.adc.cbItems1.ElementAt(r + 2).IsChecked)
                         {
-                            for (int t = 0; t < ade.adc.spc.ns; t++)
+                            for (int t = 0; t < spreadsheet.adc.spc.ns; t++)
                             {
-                                ade.spect[t, column] = ade.adc.spc.l_lab[t, r];
+                                spreadsheet.spect[t, column] = spreadsheet.adc.spc.l_lab[t, r];
                             }
-                            ade.variables[column] = ade.adc.spc.const_name[r];
+                            spreadsheet.variables[column] = spreadsheet.adc.spc.const_name[r];
                             column++;
                         }
                     }
 
-                    ade.adc.tspc.nw = count;
-                    ade.tspect = new float[ade.adc.tspc.ns, count];
-                    ade.adc.tspc.ew = ade.adc.tspc.nw;
-                    ade.adc.tspc.wi = 1f;
+                    spreadsheet.adc.tspc.nw = count;
+                    spreadsheet.tspect = new float[spreadsheet.adc.tspc.ns, count];
+                    spreadsheet.adc.tspc.ew = spreadsheet.adc.tspc.nw;
+                    spreadsheet.adc.tspc.wi = 1f;
 
-                    bool[] found = new bool[ade.adc.tspc.nw];
+                    bool[] found = new bool[spreadsheet.adc.tspc.nw];
                     // Variables are matched by name, case sensitive or not depending on the first
                     // defaults entry. A test column whose name matches no calibration variable
                     // stays at zero in tspect.
-                    for (int v = 0; v < ade.variables.Length; v++)
+                    for (int v = 0; v < spreadsheet.variables.Length; v++)
                     {
-                        for (int z = 0; z < ade.adc.tspc.nc; z++)
+                        for (int z = 0; z < spreadsheet.adc.tspc.nc; z++)
                         {
-                            if ((ade.adc.defaults.ElementAt(0).ValidationCaseSensitive && ade.adc.tspc.const_name[z] == ade.variables[v])
-                                || (!ade.adc.defaults.ElementAt(0).ValidationCaseSensitive && ade.adc.tspc.const_name[z].ToLower() == ade.variables[v].ToLower()))
+                            if ((spreadsheet.adc.defaults.ElementAt(0).ValidationCaseSensitive && spreadsheet.adc.tspc.const_name[z] == spreadsheet.variables[v])
+                                || (!spreadsheet.adc.defaults.ElementAt(0).ValidationCaseSensitive && spreadsheet.adc.tspc.const_name[z].ToLower() == spreadsheet.variables[v].ToLower()))
                             {
                                 found[v] = true;
-                                for (int s = 0; s < ade.adc.tspc.ns; s++)
+                                for (int s = 0; s < spreadsheet.adc.tspc.ns; s++)
                                 {
-                                    ade.tspect[s, v] = ade.adc.tspc.l_lab[s, z];
+                                    spreadsheet.tspect[s, v] = spreadsheet.adc.tspc.l_lab[s, z];
                                 }
                             }
                         }
@@ -97,104 +97,104 @@ namespace GarteTix
                     // predicting.
                     if (!Matrix.Min<bool>(found))
                     {
-                        ade.adc.woutput = "Pos.\tfound\tVariable\n";
-                        for (int k = 0; k < ade.variables.Length; k++)
+                        spreadsheet.adc.woutput = "Pos.\tfound\tVariable\n";
+                        for (int k = 0; k < spreadsheet.variables.Length; k++)
                         {
-                            ade.adc.woutput = ade.adc.woutput + (k + 1).ToString() + "\t" + found[k].ToString() + "\t" + ade.variables[k] + "\n";
+                            spreadsheet.adc.woutput = spreadsheet.adc.woutput + (k + 1).ToString() + "\t" + found[k].ToString() + "\t" + spreadsheet.variables[k] + "\n";
                         }
-                        ade.adc.wait = true;
-                        (ade.sender as BackgroundWorker).ReportProgress(-1000, -1000);
-                        while (ade.adc.wait)
+                        spreadsheet.adc.wait = true;
+                        (spreadsheet.sender as BackgroundWorker).ReportProgress(-1000, -1000);
+                        while (spreadsheet.adc.wait)
                         {
                             // This loop polls every two seconds and has no timeout. It stays
                             // blocked until another thread sets adc.wait to false.
                             Thread.Sleep(2000);
                         }
-                        ade.e.Result = ade.para;
+                        spreadsheet.e.Result = spreadsheet.para;
                         return;
                     }
                 }
 
-                ade.adc.all = ade.adc.tspc.ns;
+                spreadsheet.adc.all = spreadsheet.adc.tspc.ns;
                 // Samples flagged in l_delete are skipped entirely, and no progress is reported
                 // for them.
-                if (ade.adc.tspc.l_delete[sample] == 0)
+                if (spreadsheet.adc.tspc.l_delete[sample] == 0)
                 {
-                    float[] spectrum = new float[ade.eqa_nw];
-                    float[] spectrum2 = new float[ade.eqa_nw2];
+                    float[] spectrum = new float[spreadsheet.eqa_nw];
+                    float[] spectrum2 = new float[spreadsheet.eqa_nw2];
                     double[][] testInput = new double[1][];
                     double[][] testInput2 = new double[1][];
                     double[][] testOutput = new double[1][];
-                    testInput[0] = new double[ade.eqa_nw];
-                    testInput2[0] = new double[ade.eqa_nw2];
+                    testInput[0] = new double[spreadsheet.eqa_nw];
+                    testInput2[0] = new double[spreadsheet.eqa_nw2];
                     testOutput[0] = new double[1];
 
-                    for (int w = 0; w < ade.eqa_nw; w++)
+                    for (int w = 0; w < spreadsheet.eqa_nw; w++)
                     {
                         // This takes every rf-th point starting at preoffset. Example: with rf = 2
                         // and preoffset = 3, w = 0, 1, 2 read columns 3, 5, 7. The last index,
                         // (eqa_nw - 1) * rf + preoffset, must stay inside tspect.
-                        spectrum[w] = ade.tspect[sample, w * ade.rf + ade.adc.nmdl.preoffset];
+                        spectrum[w] = spreadsheet.tspect[sample, w * spreadsheet.rf + spreadsheet.adc.nmdl.preoffset];
                         testInput[0][w] = spectrum[w];
                     }
 
                     int testCount = 0;
-                    for (int w = ade.adc.nmdl.preoffset; w < ade.adc.spc.nw; w++)
+                    for (int w = spreadsheet.adc.nmdl.preoffset; w < spreadsheet.adc.spc.nw; w++)
                     {
-                        var wavelength = ade.adc.spc.sw + w * ade.adc.spc.wi;
+                        var wavelength = spreadsheet.adc.spc.sw + w * spreadsheet.adc.spc.wi;
                         // A point is kept only if all of these hold. It lies on the rf grid, it is
                         // before postoffset, and its wavelength is within [swll, swlu]. It also
                         // must not fall strictly inside either excluded band (swell, swelu) or
                         // (swe2ll, swe2lu). A band edge itself is kept.
-                        bool inWindow = (w - ade.adc.nmdl.preoffset) % ade.rf == 0
-                            && w < ade.adc.spc.nw - ade.adc.nmdl.postoffset
-                            && wavelength >= ade.para.swll && wavelength <= ade.para.swlu
-                            && (!(wavelength > ade.para.swell) || !(wavelength < ade.para.swelu))
-                            && (!(wavelength > ade.para.swe2ll) || !(wavelength < ade.para.swe2lu));
+                        bool inWindow = (w - spreadsheet.adc.nmdl.preoffset) % spreadsheet.rf == 0
+                            && w < spreadsheet.adc.spc.nw - spreadsheet.adc.nmdl.postoffset
+                            && wavelength >= spreadsheet.para.swll && wavelength <= spreadsheet.para.swlu
+                            && (!(wavelength > spreadsheet.para.swell) || !(wavelength < spreadsheet.para.swelu))
+                            && (!(wavelength > spreadsheet.para.swe2ll) || !(wavelength < spreadsheet.para.swe2lu));
                         if (inWindow)
                         {
                             // spectrum2 is sized eqa_nw2, so the window must not yield more points
                             // than that.
-                            spectrum2[testCount] = ade.tspect[sample, w];
+                            spectrum2[testCount] = spreadsheet.tspect[sample, w];
                             testInput2[0][testCount] = spectrum2[testCount];
                             testCount++;
                         }
                     }
 
-                    for (int c = 0; c < ade.adc.tspc.nc; c++)
+                    for (int c = 0; c < spreadsheet.adc.tspc.nc; c++)
                     {
-                        timing = timing + "Start Merkmal " + (c + 1 + run).ToString() + ":  " + string.Format("{0:mm:ss.fff}", DateTime.Now) + "\n";
+                        timing = timing + "Start Merkmal " + (c + 1 + constituentOffset).ToString() + ":  " + string.Format("{0:mm:ss.fff}", DateTime.Now) + "\n";
 
                         int sheetIndex = 0;
                         int sheetPosition = 0;
                         // If several sheets match, the last one wins. With no match, sheetIndex
                         // stays 0 and the first sheet is used.
-                        foreach (IXLWorksheet sheet in ade.workbook.Worksheets)
+                        foreach (IXLWorksheet sheet in spreadsheet.workbook.Worksheets)
                         {
-                            if (sheet.Name == ade.adc.tspc.const_name[c])
+                            if (sheet.Name == spreadsheet.adc.tspc.const_name[c])
                             {
                                 sheetIndex = sheetPosition;
                             }
-                            else if (sheet.Name == ade.adc.tspc.const_name[c] + " " + ade.para.NoSamples.ToString())
+                            else if (sheet.Name == spreadsheet.adc.tspc.const_name[c] + " " + spreadsheet.para.NoSamples.ToString())
                             {
                                 sheetIndex = sheetPosition;
                             }
                             sheetPosition++;
                         }
-                        ade.worksheet = ade.workbook.Worksheets.ElementAt(sheetIndex);
+                        spreadsheet.worksheet = spreadsheet.workbook.Worksheets.ElementAt(sheetIndex);
 
-                        for (int nl = 0; nl < ade.adc.spc.nc; nl++)
+                        for (int nl = 0; nl < spreadsheet.adc.spc.nc; nl++)
                         {
                             // This only predicts constituents that exist under the exact same name
                             // in the calibration set and whose checkbox, at offset 2, is checked.
-                            if (ade.adc.tspc.const_name[c] == ade.adc.spc.const_name[nl] && ade.adc.cbItems.ElementAt(nl + 2).IsChecked)
+                            if (spreadsheet.adc.tspc.const_name[c] == spreadsheet.adc.spc.const_name[nl] && spreadsheet.adc.cbItems.ElementAt(nl + 2).IsChecked)
                             {
-                                ade.adc.const_name = ade.adc.tspc.const_name[c];
-                                for (int w = 0; w < ade.eqa_nw; w++)
+                                spreadsheet.adc.const_name = spreadsheet.adc.tspc.const_name[c];
+                                for (int w = 0; w < spreadsheet.eqa_nw; w++)
                                 {
                                     testInput[0][w] = spectrum[w];
                                 }
-                                testOutput[0][0] = ade.adc.tspc.l_lab[sample, c];
+                                testOutput[0][0] = spreadsheet.adc.tspc.l_lab[sample, c];
 
                                 int used = 0;
                                 // These start at ±1e6, so min and max are only meaningful if some
@@ -203,30 +203,30 @@ namespace GarteTix
                                 float minValue = 1e+06f;
                                 float maxValue = -1e+06f;
 
-                                for (int pass = 0; pass < ade.para.sampleFac; pass++)
+                                for (int pass = 0; pass < spreadsheet.para.sampleFac; pass++)
                                 {
                                     // Neighbour counts grow by √2 per pass, with a 1.5× step in
                                     // between. Example: with NoSamples = 50, passes 0 to 3 give
                                     // 50, 75, 100 and 150.
                                     if (pass % 2 == 0)
-                                        ade.NoSamples = (int)(ade.para.NoSamples * Math.Pow(Math.Sqrt(2d), pass));
+                                        spreadsheet.NoSamples = (int)(spreadsheet.para.NoSamples * Math.Pow(Math.Sqrt(2d), pass));
                                     else
-                                        ade.NoSamples = (int)(ade.para.NoSamples * 1.5 * Math.Pow(Math.Sqrt(2d), pass - 1));
+                                        spreadsheet.NoSamples = (int)(spreadsheet.para.NoSamples * 1.5 * Math.Pow(Math.Sqrt(2d), pass - 1));
 
                                     if (pass > 0)
                                     {
                                         // On the second pass the base sheet is renamed with the
                                         // base count. This keeps each pass's sheet distinct, named
                                         // "name count".
-                                        if (pass == 1 && ade.worksheet.Name == ade.adc.tspc.const_name[c])
-                                            ade.worksheet.Name = ade.adc.tspc.const_name[c] + " " + ade.para.NoSamples.ToString();
+                                        if (pass == 1 && spreadsheet.worksheet.Name == spreadsheet.adc.tspc.const_name[c])
+                                            spreadsheet.worksheet.Name = spreadsheet.adc.tspc.const_name[c] + " " + spreadsheet.para.NoSamples.ToString();
 
                                         bool sheetExists = false;
                                         int existingIndex = 0;
                                         int position = 0;
-                                        foreach (IXLWorksheet passSheet in ade.workbook.Worksheets)
+                                        foreach (IXLWorksheet passSheet in spreadsheet.workbook.Worksheets)
                                         {
-                                            if (passSheet.Name == ade.adc.tspc.const_name[c] + " " + ade.NoSamples.ToString())
+                                            if (passSheet.Name == spreadsheet.adc.tspc.const_name[c] + " " + spreadsheet.NoSamples.ToString())
                                             {
                                                 sheetExists = true;
                                                 existingIndex = position;
@@ -234,87 +234,87 @@ namespace GarteTix
                                             position++;
                                         }
                                         if (!sheetExists)
-                                            ade.worksheet = ade.workbook.Worksheets.Add(ade.adc.tspc.const_name[c] + " " + ade.NoSamples.ToString());
+                                            spreadsheet.worksheet = spreadsheet.workbook.Worksheets.Add(spreadsheet.adc.tspc.const_name[c] + " " + spreadsheet.NoSamples.ToString());
                                         else
-                                            ade.worksheet = ade.workbook.Worksheets.ElementAt(existingIndex);
+                                            spreadsheet.worksheet = spreadsheet.workbook.Worksheets.ElementAt(existingIndex);
                                     }
 
                                     used = 0;
                                     List<CVSample> samples = new List<CVSample>();
-                                    for (int s = 0; s < ade.adc.spc.ns; s++)
+                                    for (int s = 0; s < spreadsheet.adc.spc.ns; s++)
                                     {
                                         // Calibration rows whose lab value equals missingValue,
                                         // within 1e-6, are excluded as candidates.
-                                        if (Math.Abs(ade.adc.spc.l_lab[s, nl] - ade.missingValue) > 1e-06)
+                                        if (Math.Abs(spreadsheet.adc.spc.l_lab[s, nl] - spreadsheet.missingValue) > 1e-06)
                                         {
-                                            if (ade.adc.spc.l_lab[s, nl] > maxValue) maxValue = ade.adc.spc.l_lab[s, nl];
-                                            if (ade.adc.spc.l_lab[s, nl] < minValue) minValue = ade.adc.spc.l_lab[s, nl];
+                                            if (spreadsheet.adc.spc.l_lab[s, nl] > maxValue) maxValue = spreadsheet.adc.spc.l_lab[s, nl];
+                                            if (spreadsheet.adc.spc.l_lab[s, nl] < minValue) minValue = spreadsheet.adc.spc.l_lab[s, nl];
 
                                             // The static widths are set before each CVSample is
                                             // constructed, presumably to size Inn and Inn2. They
                                             // must not change while candidates are being built.
-                                            MainWindow.wnw = ade.eqa_nw;
-                                            MainWindow.wnw2 = ade.eqa_nw2;
+                                            MainWindow.wnw = spreadsheet.eqa_nw;
+                                            MainWindow.wnw2 = spreadsheet.eqa_nw2;
                                             CVSample candidate = new CVSample();
-                                            candidate.Name = ade.adc.spc.l_samplename[s];
-                                            for (int w = 0; w < ade.eqa_nw; w++)
+                                            candidate.Name = spreadsheet.adc.spc.l_samplename[s];
+                                            for (int w = 0; w < spreadsheet.eqa_nw; w++)
                                             {
-                                                candidate.Inn[w] = ade.spect[s, w * ade.rf + ade.adc.nmdl.preoffset];
+                                                candidate.Inn[w] = spreadsheet.spect[s, w * spreadsheet.rf + spreadsheet.adc.nmdl.preoffset];
                                             }
 
                                             int candidateCount = 0;
-                                            for (int w = ade.adc.nmdl.preoffset; w < ade.adc.spc.nw; w++)
+                                            for (int w = spreadsheet.adc.nmdl.preoffset; w < spreadsheet.adc.spc.nw; w++)
                                             {
-                                                var wavelength = ade.adc.spc.sw + w * ade.adc.spc.wi;
-                                                bool inWindow = (w - ade.adc.nmdl.preoffset) % ade.rf == 0
-                                                    && w < ade.adc.spc.nw - ade.adc.nmdl.postoffset
-                                                    && wavelength >= ade.para.swll && wavelength <= ade.para.swlu
-                                                    && (!(wavelength > ade.para.swell) || !(wavelength < ade.para.swelu))
-                                                    && (!(wavelength > ade.para.swe2ll) || !(wavelength < ade.para.swe2lu));
+                                                var wavelength = spreadsheet.adc.spc.sw + w * spreadsheet.adc.spc.wi;
+                                                bool inWindow = (w - spreadsheet.adc.nmdl.preoffset) % spreadsheet.rf == 0
+                                                    && w < spreadsheet.adc.spc.nw - spreadsheet.adc.nmdl.postoffset
+                                                    && wavelength >= spreadsheet.para.swll && wavelength <= spreadsheet.para.swlu
+                                                    && (!(wavelength > spreadsheet.para.swell) || !(wavelength < spreadsheet.para.swelu))
+                                                    && (!(wavelength > spreadsheet.para.swe2ll) || !(wavelength < spreadsheet.para.swe2lu));
                                                 if (inWindow)
                                                 {
                                                     // The candidate's Inn2 is filled with the same
                                                     // window rule as the test spectrum, so the two align
                                                     // point by point for the correlation.
-                                                    candidate.Inn2[candidateCount] = ade.spect[s, w];
+                                                    candidate.Inn2[candidateCount] = spreadsheet.spect[s, w];
                                                     candidateCount++;
                                                 }
                                             }
-                                            candidate.Out = ade.adc.spc.l_lab[s, nl];
+                                            candidate.Out = spreadsheet.adc.spc.l_lab[s, nl];
                                             // used is reset per pass, so it counts candidates
                                             // added in the current pass.
                                             used++;
                                             candidate.Position = s + 1;
-                                            candidate.ID = ade.adc.spc.l_sampleid[s];
+                                            candidate.ID = spreadsheet.adc.spc.l_sampleid[s];
                                             samples.Add(candidate);
                                         }
                                     }
 
-                                    if (used < ade.NoSamples)
+                                    if (used < spreadsheet.NoSamples)
                                     {
-                                        AutoClosingMessageBox.Show("Constituent: " + ade.adc.spc.const_name[nl] + "\r\n\r\nToo few samples in database: " + used.ToString()
-                                            + "\r\nMin no of samples is set to: " + ade.NoSamples.ToString(), "", 3000);
+                                        AutoClosingMessageBox.Show("Constituent: " + spreadsheet.adc.spc.const_name[nl] + "\r\n\r\nToo few samples in database: " + used.ToString()
+                                            + "\r\nMin no of samples is set to: " + spreadsheet.NoSamples.ToString(), "", 3000);
                                         // If there are too few candidates, the constituent is
                                         // unchecked for all later samples and no prediction is
                                         // made.
-                                        ade.adc.cbItems.ElementAt(nl + 2).IsChecked = false;
+                                        spreadsheet.adc.cbItems.ElementAt(nl + 2).IsChecked = false;
                                     }
                                     else
                                     {
                                         if (sample == 0)
-                                            ade.adc.doc.WriteToDocument(ade.adc.docu, ade.adc.spc.const_name[nl] + "\t" + used.ToString() + "\t" + minValue.ToString("#.000") + "\t" + maxValue.ToString("#.000"), false);
+                                            spreadsheet.adc.doc.WriteToDocument(spreadsheet.adc.docu, spreadsheet.adc.spc.const_name[nl] + "\t" + used.ToString() + "\t" + minValue.ToString("#.000") + "\t" + maxValue.ToString("#.000"), false);
 
                                         // Detailed logging covers only the first 100 samples. Each
                                         // sample gets a five-column block starting at column
                                         // sample * 5 + 1.
-                                        if (ade.detLog && sample < 100)
+                                        if (spreadsheet.detLog && sample < 100)
                                         {
-                                            ade.worksheet.Cell(1, sample * 5 + 1).Value = "To predict:";
-                                            ade.worksheet.Cell(1, sample * 5 + 3).Value = "Ref:";
-                                            ade.worksheet.Cell(1, sample * 5 + 4).Value = Math.Round((double)ade.adc.tspc.l_lab[sample, c], 3);
-                                            ade.worksheet.Cell(2, sample * 5 + 3).Value = "Pre:";
-                                            ade.worksheet.Cell(2, sample * 5 + 1).Value = ade.adc.tspc.l_samplename[sample];
-                                            ade.worksheet.Cell(3, sample * 5 + 3).Value = "gH:";
+                                            spreadsheet.worksheet.Cell(1, sample * 5 + 1).Value = "To predict:";
+                                            spreadsheet.worksheet.Cell(1, sample * 5 + 3).Value = "Ref:";
+                                            spreadsheet.worksheet.Cell(1, sample * 5 + 4).Value = Math.Round((double)spreadsheet.adc.tspc.l_lab[sample, c], 3);
+                                            spreadsheet.worksheet.Cell(2, sample * 5 + 3).Value = "Pre:";
+                                            spreadsheet.worksheet.Cell(2, sample * 5 + 1).Value = spreadsheet.adc.tspc.l_samplename[sample];
+                                            spreadsheet.worksheet.Cell(3, sample * 5 + 3).Value = "gH:";
                                         }
 
                                         List<CVSample> neighbours = null;
@@ -326,16 +326,16 @@ namespace GarteTix
                                         // spectral difference weighted by r. Otherwise it is the
                                         // correlation of windowed spectra. Smaller is nearer for
                                         // the first two, and larger is nearer for correlation.
-                                        if (ade.adc.aktivepcamodel != null)
+                                        if (spreadsheet.adc.aktivepcamodel != null)
                                         {
                                             for (int k = 0; k < samples.Count; k++)
                                             {
                                                 float distance = 0f;
-                                                for (int f = 0; f < ade.adc.nmdl5.Eigenvalues.Length; f++)
+                                                for (int f = 0; f < spreadsheet.adc.nmdl5.Eigenvalues.Length; f++)
                                                 {
-                                                    distance += (float)((ade.adc.nmdl5.l_scores[sample][f][0] - samples[k].Inn[f]) * (ade.adc.nmdl5.l_scores[sample][f][0] - samples[k].Inn[f]) / ade.adc.nmdl5.Eigenvalues[f]);
+                                                    distance += (float)((spreadsheet.adc.nmdl5.l_scores[sample][f][0] - samples[k].Inn[f]) * (spreadsheet.adc.nmdl5.l_scores[sample][f][0] - samples[k].Inn[f]) / spreadsheet.adc.nmdl5.Eigenvalues[f]);
                                                 }
-                                                samples[k].Pre = distance / ade.adc.nmdl5.Eigenvalues.Length;
+                                                samples[k].Pre = distance / spreadsheet.adc.nmdl5.Eigenvalues.Length;
                                             }
                                             neighbours = samples.OrderBy(o => o.Pre).ToList();
                                             // A zero distance is taken as the test sample itself
@@ -347,16 +347,16 @@ namespace GarteTix
                                                 neighbours.RemoveAt(0);
                                             }
                                         }
-                                        else if (ade.adc.aktiveplsmodel != null)
+                                        else if (spreadsheet.adc.aktiveplsmodel != null)
                                         {
                                             for (int k = 0; k < samples.Count; k++)
                                             {
                                                 float distance = 0f;
-                                                for (int f = 0; f < ade.adc.nmdl4.factor[0]; f++)
+                                                for (int f = 0; f < spreadsheet.adc.nmdl4.factor[0]; f++)
                                                 {
-                                                    distance += (float)((samples[k].Inn[f] - ade.adc.tspc.l_spect[sample, f]) * (samples[k].Inn[f] - ade.adc.tspc.l_spect[sample, f])) * ade.adc.nmdl4.r[0][f];
+                                                    distance += (float)((samples[k].Inn[f] - spreadsheet.adc.tspc.l_spect[sample, f]) * (samples[k].Inn[f] - spreadsheet.adc.tspc.l_spect[sample, f])) * spreadsheet.adc.nmdl4.r[0][f];
                                                 }
-                                                samples[k].Pre = distance / ade.adc.nmdl4.factor[0];
+                                                samples[k].Pre = distance / spreadsheet.adc.nmdl4.factor[0];
                                             }
                                             neighbours = samples.OrderBy(o => o.Pre).ToList();
                                             if (Math.Abs(neighbours[0].Pre) < 1e-06)
@@ -368,7 +368,7 @@ namespace GarteTix
                                         {
                                             for (int k = 0; k < samples.Count; k++)
                                             {
-                                                samples[k].Pre = ade.adc.Correlation(samples[k].Inn2, spectrum2);
+                                                samples[k].Pre = spreadsheet.adc.Correlation(samples[k].Inn2, spectrum2);
                                             }
                                             neighbours = samples.OrderByDescending(o => o.Pre).ToList();
                                             // A correlation of 1, within 1e-6, is treated as the
@@ -381,75 +381,75 @@ namespace GarteTix
 
                                         // This keeps only the NoSamples nearest candidates. With
                                         // fewer available, all of them are kept.
-                                        if (neighbours.Count > ade.NoSamples)
-                                            neighbours.RemoveRange(ade.NoSamples, neighbours.Count - ade.NoSamples);
+                                        if (neighbours.Count > spreadsheet.NoSamples)
+                                            neighbours.RemoveRange(spreadsheet.NoSamples, neighbours.Count - spreadsheet.NoSamples);
 
-                                        inputs = new double[Math.Min(ade.NoSamples, neighbours.Count)][];
-                                        outputs = new double[Math.Min(ade.NoSamples, neighbours.Count)][];
-                                        for (int k = 0; k < Math.Min(ade.NoSamples, neighbours.Count); k++)
+                                        inputs = new double[Math.Min(spreadsheet.NoSamples, neighbours.Count)][];
+                                        outputs = new double[Math.Min(spreadsheet.NoSamples, neighbours.Count)][];
+                                        for (int k = 0; k < Math.Min(spreadsheet.NoSamples, neighbours.Count); k++)
                                         {
                                             inputs[k] = neighbours[k].Inn;
                                             outputs[k] = new double[1];
                                             outputs[k][0] = neighbours[k].Out;
-                                            if (ade.detLog && sample < 100)
+                                            if (spreadsheet.detLog && sample < 100)
                                             {
-                                                ade.worksheet.Cell(k + 7, sample * 5 + 1).Value = neighbours[k].Name;
-                                                ade.worksheet.Cell(k + 7, sample * 5 + 2).Value = neighbours[k].ID;
-                                                ade.worksheet.Cell(k + 7, sample * 5 + 3).Value = Math.Round(neighbours[k].Out, 3);
-                                                ade.worksheet.Cell(k + 7, sample * 5 + 4).Value = Math.Round(neighbours[k].Pre, 5);
+                                                spreadsheet.worksheet.Cell(k + 7, sample * 5 + 1).Value = neighbours[k].Name;
+                                                spreadsheet.worksheet.Cell(k + 7, sample * 5 + 2).Value = neighbours[k].ID;
+                                                spreadsheet.worksheet.Cell(k + 7, sample * 5 + 3).Value = Math.Round(neighbours[k].Out, 3);
+                                                spreadsheet.worksheet.Cell(k + 7, sample * 5 + 4).Value = Math.Round(neighbours[k].Pre, 5);
                                             }
                                         }
 
-                                        if (ade.detLog && sample < 100)
+                                        if (spreadsheet.detLog && sample < 100)
                                         {
-                                            ade.worksheet.Cell(4, sample * 5 + 2).Value = "Max";
-                                            ade.worksheet.Cell(5, sample * 5 + 2).Value = "Min";
-                                            ade.worksheet.Cell(4, sample * 5 + 3).Value = Math.Round(Matrix.Max<double>(outputs), 3);
-                                            ade.worksheet.Cell(5, sample * 5 + 3).Value = Math.Round(Matrix.Min<double>(outputs), 3);
-                                            ade.worksheet.Cell(6, sample * 5 + 1).Value = "Selected samples:";
-                                            ade.worksheet.Cell(6, sample * 5 + 2).Value = "ID:";
-                                            ade.worksheet.Cell(6, sample * 5 + 3).Value = "Value:";
-                                            if (ade.mode == 0)
-                                                ade.worksheet.Cell(6, sample * 5 + 4).Value = "nH:";
+                                            spreadsheet.worksheet.Cell(4, sample * 5 + 2).Value = "Max";
+                                            spreadsheet.worksheet.Cell(5, sample * 5 + 2).Value = "Min";
+                                            spreadsheet.worksheet.Cell(4, sample * 5 + 3).Value = Math.Round(Matrix.Max<double>(outputs), 3);
+                                            spreadsheet.worksheet.Cell(5, sample * 5 + 3).Value = Math.Round(Matrix.Min<double>(outputs), 3);
+                                            spreadsheet.worksheet.Cell(6, sample * 5 + 1).Value = "Selected samples:";
+                                            spreadsheet.worksheet.Cell(6, sample * 5 + 2).Value = "ID:";
+                                            spreadsheet.worksheet.Cell(6, sample * 5 + 3).Value = "Value:";
+                                            if (spreadsheet.mode == 0)
+                                                spreadsheet.worksheet.Cell(6, sample * 5 + 4).Value = "nH:";
                                             else
-                                                ade.worksheet.Cell(6, sample * 5 + 4).Value = "Correl:";
+                                                spreadsheet.worksheet.Cell(6, sample * 5 + 4).Value = "Correl:";
                                         }
 
                                         int removedTotal = 0;
                                         // There are OutlierPasses + 1 fits. Removal happens only
                                         // in the first OutlierPasses of them, so the last fit is
                                         // always made on the cleaned set.
-                                        for (int outlierPass = 0; outlierPass < ade.OutlierPasses + 1; outlierPass++)
+                                        for (int outlierPass = 0; outlierPass < spreadsheet.OutlierPasses + 1; outlierPass++)
                                         {
                                             bool removed = false;
-                                            used = Math.Min(ade.NoSamples, neighbours.Count);
+                                            used = Math.Min(spreadsheet.NoSamples, neighbours.Count);
                                             List<int> outliers = new List<int>();
                                             inputs = new double[used][];
                                             outputs = new double[used][];
 
                                             for (int k = 0; k < used; k++)
                                             {
-                                                inputs[k] = new double[ade.eqa_nw];
-                                                for (int w = 0; w < ade.eqa_nw; w++)
+                                                inputs[k] = new double[spreadsheet.eqa_nw];
+                                                for (int w = 0; w < spreadsheet.eqa_nw; w++)
                                                 {
                                                     inputs[k][w] = neighbours[k].Inn[w];
                                                 }
                                                 outputs[k] = new double[1];
                                                 outputs[k][0] = neighbours[k].Out;
                                             }
-                                            for (int w = 0; w < ade.eqa_nw; w++)
+                                            for (int w = 0; w < spreadsheet.eqa_nw; w++)
                                             {
                                                 testInput[0][w] = spectrum[w];
                                             }
-                                            testOutput[0][0] = ade.adc.tspc.l_lab[sample, c];
+                                            testOutput[0][0] = spreadsheet.adc.tspc.l_lab[sample, c];
 
                                             double[] specMean = null;
                                             double labMean = 0d;
                                             // Mode 2 mean-centres the inputs and lab values.
                                             // labMean is later added back to every prediction.
-                                            if (ade.mode == 2)
+                                            if (spreadsheet.mode == 2)
                                             {
-                                                MainWindow.CVGroups centered = ade.adc.meanCenter(inputs, outputs, specMean, labMean, ade.eqa_nw);
+                                                MainWindow.CVGroups centered = spreadsheet.adc.meanCenter(inputs, outputs, specMean, labMean, spreadsheet.eqa_nw);
                                                 inputs = centered.inputs3;
                                                 outputs = centered.outputs3;
                                                 specMean = centered.spec_mean3;
@@ -465,15 +465,15 @@ namespace GarteTix
                                             // reference count. Example: with n = 51 and m = 11 the
                                             // factor is 2·lRfactor. The trainInputs used for error
                                             // and leverage still hold only the local neighbours.
-                                            if (ade.rserie != null)
+                                            if (spreadsheet.rserie != null)
                                             {
                                                 double[][] extendedInputs = new double[inputsr.GetLength(0) + inputs.GetLength(0)][];
                                                 double[][] extendedOutputs = new double[inputsr.GetLength(0) + inputs.GetLength(0)][];
                                                 for (int k = 0; k < inputs.GetLength(0); k++)
                                                 {
-                                                    extendedInputs[k] = new double[ade.eqa_nw];
+                                                    extendedInputs[k] = new double[spreadsheet.eqa_nw];
                                                     extendedOutputs[k] = new double[1];
-                                                    for (int w = 0; w < ade.eqa_nw; w++)
+                                                    for (int w = 0; w < spreadsheet.eqa_nw; w++)
                                                     {
                                                         extendedInputs[k][w] = inputs[k][w];
                                                     }
@@ -481,11 +481,11 @@ namespace GarteTix
                                                 }
                                                 for (int k = 0; k < inputsr.GetLength(0); k++)
                                                 {
-                                                    extendedInputs[k + inputs.GetLength(0)] = new double[ade.eqa_nw];
+                                                    extendedInputs[k + inputs.GetLength(0)] = new double[spreadsheet.eqa_nw];
                                                     extendedOutputs[k + inputs.GetLength(0)] = new double[1];
-                                                    for (int w = 0; w < ade.eqa_nw; w++)
+                                                    for (int w = 0; w < spreadsheet.eqa_nw; w++)
                                                     {
-                                                        extendedInputs[k + inputs.GetLength(0)][w] = inputsr[k][w] * ade.lRfactor
+                                                        extendedInputs[k + inputs.GetLength(0)][w] = inputsr[k][w] * spreadsheet.lRfactor
                                                             * Math.Sqrt((double)((float)(inputs.GetLength(0) - 10 - 1) / (float)(inputsr.GetLength(0) - 1)));
                                                     }
                                                     extendedOutputs[k + inputs.GetLength(0)][0] = outputsr[k][0];
@@ -497,7 +497,7 @@ namespace GarteTix
                                             double sumSquaredError = 0d;
                                             MainWindow.HValues hValues = default(MainWindow.HValues);
 
-                                            if (ade.mode == 0)
+                                            if (spreadsheet.mode == 0)
                                             {
                                                 // Mode 0 is ordinary least squares on the first
                                                 // `factor` inputs, for factor counts from 1 to
@@ -520,11 +520,11 @@ namespace GarteTix
                                                 double[][] factorPredictions = new double[trainInputs.GetLength(0)][];
                                                 for (int k = 0; k < trainInputs.GetLength(0); k++)
                                                 {
-                                                    factorPredictions[k] = new double[ade.factors];
+                                                    factorPredictions[k] = new double[spreadsheet.factors];
                                                 }
                                                 double loss = new SquareLoss(trainOutputs).Loss(predicted);
 
-                                                for (int factor = 1; factor < ade.factors; factor++)
+                                                for (int factor = 1; factor < spreadsheet.factors; factor++)
                                                 {
                                                     double[][] subInputs = new double[inputs.GetLength(0)][];
                                                     for (int row = 0; row < inputs.GetLength(0); row++)
@@ -570,18 +570,18 @@ namespace GarteTix
                                                     // Only factor counts in [staf − 1, stof) contribute
                                                     // to the error. It is then averaged over stof − staf
                                                     // + 1 slots.
-                                                    if (factor >= ade.adc.staf - 1 && factor < ade.adc.stof) sumSquaredError += loss;
+                                                    if (factor >= spreadsheet.adc.staf - 1 && factor < spreadsheet.adc.stof) sumSquaredError += loss;
 
                                                     double globalH = 0d;
                                                     // neighbourH starts at 10000. It keeps that value,
                                                     // divided by factor, when no PCA or PLS model is
                                                     // active, and the global leverage stays 0.
                                                     float neighbourH = 10000f;
-                                                    if (ade.adc.aktivepcamodel != null)
+                                                    if (spreadsheet.adc.aktivepcamodel != null)
                                                     {
                                                         for (int f = 0; f < factor; f++)
                                                         {
-                                                            globalH += (subTest[0][f] - trainMean[0][f]) * (subTest[0][f] - trainMean[0][f]) / ade.adc.nmdl5.Eigenvalues[f];
+                                                            globalH += (subTest[0][f] - trainMean[0][f]) * (subTest[0][f] - trainMean[0][f]) / spreadsheet.adc.nmdl5.Eigenvalues[f];
                                                         }
                                                         globalH /= factor;
                                                         for (int row = 0; row < subInputs.GetLength(0); row++)
@@ -591,17 +591,17 @@ namespace GarteTix
                                                             {
                                                                 // This distance multiplies by the eigenvalue, while
                                                                 // the global leverage above divides by it.
-                                                                distance += (float)((subTest[0][f] - subInputs[row][f]) * (subTest[0][f] - subInputs[row][f])) * ade.adc.nmdl5.Eigenvalues[f];
+                                                                distance += (float)((subTest[0][f] - subInputs[row][f]) * (subTest[0][f] - subInputs[row][f])) * spreadsheet.adc.nmdl5.Eigenvalues[f];
                                                             }
                                                             if (distance < neighbourH) neighbourH = distance;
                                                         }
                                                         neighbourH /= factor;
                                                     }
-                                                    else if (ade.adc.aktiveplsmodel != null)
+                                                    else if (spreadsheet.adc.aktiveplsmodel != null)
                                                     {
                                                         for (int f = 0; f < factor; f++)
                                                         {
-                                                            globalH += (subTest[0][f] - trainMean[0][f]) * (subTest[0][f] - trainMean[0][f]) * ade.adc.nmdl4.r[0][f];
+                                                            globalH += (subTest[0][f] - trainMean[0][f]) * (subTest[0][f] - trainMean[0][f]) * spreadsheet.adc.nmdl4.r[0][f];
                                                         }
                                                         globalH /= factor;
                                                         for (int row = 0; row < subInputs.GetLength(0); row++)
@@ -609,7 +609,7 @@ namespace GarteTix
                                                             float distance = 0f;
                                                             for (int f = 0; f < factor; f++)
                                                             {
-                                                                distance += (float)((subTest[0][f] - subInputs[row][f]) * (subTest[0][f] - subInputs[row][f])) * ade.adc.nmdl4.r[0][f];
+                                                                distance += (float)((subTest[0][f] - subInputs[row][f]) * (subTest[0][f] - subInputs[row][f])) * spreadsheet.adc.nmdl4.r[0][f];
                                                             }
                                                             if (distance < neighbourH) neighbourH = distance;
                                                         }
@@ -617,35 +617,35 @@ namespace GarteTix
                                                     }
 
                                                     double[] testPrediction = regression.Transform(subTest);
-                                                    ade.adc.results[sample, c + run, factor] = (float)(testPrediction[0] + labMean);
-                                                    ade.adc.results2[sample, c + run, pass, factor] = (float)(testPrediction[0] + labMean);
-                                                    ade.adc.gHs[sample, c + run, pass, factor] = (float)globalH;
-                                                    ade.adc.nHs[sample, c + run, pass, factor] = (float)neighbourH;
+                                                    spreadsheet.adc.results[sample, c + constituentOffset, factor] = (float)(testPrediction[0] + labMean);
+                                                    spreadsheet.adc.results2[sample, c + constituentOffset, pass, factor] = (float)(testPrediction[0] + labMean);
+                                                    spreadsheet.adc.gHs[sample, c + constituentOffset, pass, factor] = (float)globalH;
+                                                    spreadsheet.adc.nHs[sample, c + constituentOffset, pass, factor] = (float)neighbourH;
                                                 }
 
-                                                sumSquaredError /= ade.adc.stof - ade.adc.staf + 1;
+                                                sumSquaredError /= spreadsheet.adc.stof - spreadsheet.adc.staf + 1;
                                                 float meanPrediction = 0f;
-                                                for (int f = ade.adc.staf - 1; f < ade.adc.stof; f++)
+                                                for (int f = spreadsheet.adc.staf - 1; f < spreadsheet.adc.stof; f++)
                                                 {
-                                                    meanPrediction += ade.adc.results[sample, c + run, f];
+                                                    meanPrediction += spreadsheet.adc.results[sample, c + constituentOffset, f];
                                                 }
-                                                meanPrediction /= ade.adc.stof - ade.adc.staf + 1;
+                                                meanPrediction /= spreadsheet.adc.stof - spreadsheet.adc.staf + 1;
 
-                                                if (ade.detLog && sample < 100)
+                                                if (spreadsheet.detLog && sample < 100)
                                                 {
-                                                    ade.worksheet.Cell(2, sample * 5 + 4).Value = Math.Round((double)meanPrediction, 3);
-                                                    ade.worksheet.Cell(3, sample * 5 + 4).Value = Math.Round((double)ade.adc.gHs[sample, c + run, pass, ade.adc.staf - 1], 3);
-                                                    ade.worksheet.Cell(4, sample * 5 + 4).Value = Math.Round((double)ade.adc.nHs[sample, c + run, pass, ade.adc.staf - 1], 3);
+                                                    spreadsheet.worksheet.Cell(2, sample * 5 + 4).Value = Math.Round((double)meanPrediction, 3);
+                                                    spreadsheet.worksheet.Cell(3, sample * 5 + 4).Value = Math.Round((double)spreadsheet.adc.gHs[sample, c + constituentOffset, pass, spreadsheet.adc.staf - 1], 3);
+                                                    spreadsheet.worksheet.Cell(4, sample * 5 + 4).Value = Math.Round((double)spreadsheet.adc.nHs[sample, c + constituentOffset, pass, spreadsheet.adc.staf - 1], 3);
                                                 }
                                                 // Slot 0 of the results holds the measured reference
                                                 // value, not a prediction.
-                                                ade.adc.results[sample, c + run, 0] = (float)testOutput[0][0];
-                                                ade.adc.results2[sample, c + run, pass, 0] = (float)testOutput[0][0];
+                                                spreadsheet.adc.results[sample, c + constituentOffset, 0] = (float)testOutput[0][0];
+                                                spreadsheet.adc.results2[sample, c + constituentOffset, pass, 0] = (float)testOutput[0][0];
 
                                                 for (int row = 0; row < trainInputs.GetLength(0); row++)
                                                 {
                                                     double sum = 0d;
-                                                    for (int f = ade.adc.staf - 1; f < ade.adc.stof; f++)
+                                                    for (int f = spreadsheet.adc.staf - 1; f < spreadsheet.adc.stof; f++)
                                                     {
                                                         sum += factorPredictions[row][f];
                                                     }
@@ -653,10 +653,10 @@ namespace GarteTix
                                                     // over the factor window. This replaces the distance
                                                     // or correlation it held before, and the outlier
                                                     // test uses it.
-                                                    neighbours[row].Pre = sum / (ade.adc.stof - ade.adc.staf + 1) + labMean;
+                                                    neighbours[row].Pre = sum / (spreadsheet.adc.stof - spreadsheet.adc.staf + 1) + labMean;
                                                 }
                                             }
-                                            else if (ade.mode == 2)
+                                            else if (spreadsheet.mode == 2)
                                             {
                                                 PartialLeastSquaresAnalysis pls = new PartialLeastSquaresAnalysis(AnalysisMethod.Center, PartialLeastSquaresAlgorithm.SIMPLS)
                                                 {
@@ -665,25 +665,25 @@ namespace GarteTix
                                                 // The factor counts are clamped to the spectrum
                                                 // width, because PLS cannot extract more latent
                                                 // factors than there are variables. The clamp
-                                                // persists in ade and adc.
-                                                ade.factors = Math.Min(ade.factors, ade.eqa_nw);
-                                                ade.adc.stof = Math.Min(ade.adc.stof, ade.eqa_nw);
-                                                pls.NumberOfLatentFactors = ade.factors;
+                                                // persists in spreadsheet and adc.
+                                                spreadsheet.factors = Math.Min(spreadsheet.factors, spreadsheet.eqa_nw);
+                                                spreadsheet.adc.stof = Math.Min(spreadsheet.adc.stof, spreadsheet.eqa_nw);
+                                                pls.NumberOfLatentFactors = spreadsheet.factors;
                                                 MultivariateLinearRegression regression = pls.Learn(inputs, outputs);
 
                                                 double[][] factorPredictions = new double[trainInputs.GetLength(0)][];
                                                 for (int k = 0; k < trainInputs.GetLength(0); k++)
                                                 {
-                                                    factorPredictions[k] = new double[ade.factors];
+                                                    factorPredictions[k] = new double[spreadsheet.factors];
                                                 }
-                                                MainWindow.HValues trainH = ade.adc.getHValues(pls, trainInputs, ade.adc.stof, ade.adc.staf);
+                                                MainWindow.HValues trainH = spreadsheet.adc.getHValues(pls, trainInputs, spreadsheet.adc.stof, spreadsheet.adc.staf);
                                                 // The test input is centred in place for the
                                                 // leverage calculation. The returned group is
                                                 // discarded.
-                                                ade.adc.meanCenter(testInput, testOutput, specMean, labMean, ade.eqa_nw);
-                                                hValues = ade.adc.getHValues(pls, testInput, trainInputs, ade.factors, ade.adc.stof);
+                                                spreadsheet.adc.meanCenter(testInput, testOutput, specMean, labMean, spreadsheet.eqa_nw);
+                                                hValues = spreadsheet.adc.getHValues(pls, testInput, trainInputs, spreadsheet.factors, spreadsheet.adc.stof);
 
-                                                for (int factor = 0; factor < ade.factors; factor++)
+                                                for (int factor = 0; factor < spreadsheet.factors; factor++)
                                                 {
                                                     regression = pls.CreateRegression(factor + 1);
                                                     double[][] predicted = regression.Transform(trainInputs);
@@ -692,65 +692,65 @@ namespace GarteTix
                                                         factorPredictions[row][factor] = predicted[row][0];
                                                     }
                                                     double loss = new SquareLoss(trainOutputs).Loss(predicted);
-                                                    if (factor >= ade.adc.staf - 1 && factor < ade.adc.stof) sumSquaredError += loss;
+                                                    if (factor >= spreadsheet.adc.staf - 1 && factor < spreadsheet.adc.stof) sumSquaredError += loss;
 
                                                     MultivariateLinearRegression testRegression = pls.CreateRegression(factor + 1);
                                                     double[][] testPrediction = testRegression.Transform(testInput);
-                                                    ade.adc.results[sample, c + run, factor] = (float)(testPrediction[0][0] + labMean);
-                                                    ade.adc.results2[sample, c + run, pass, factor] = (float)(testPrediction[0][0] + labMean);
+                                                    spreadsheet.adc.results[sample, c + constituentOffset, factor] = (float)(testPrediction[0][0] + labMean);
+                                                    spreadsheet.adc.results2[sample, c + constituentOffset, pass, factor] = (float)(testPrediction[0][0] + labMean);
                                                 }
 
                                                 float meanPrediction = 0f;
-                                                for (int f = ade.adc.staf - 1; f < ade.adc.stof; f++)
+                                                for (int f = spreadsheet.adc.staf - 1; f < spreadsheet.adc.stof; f++)
                                                 {
-                                                    meanPrediction += ade.adc.results[sample, c + run, f];
+                                                    meanPrediction += spreadsheet.adc.results[sample, c + constituentOffset, f];
                                                 }
-                                                meanPrediction /= ade.adc.stof - ade.adc.staf + 1;
+                                                meanPrediction /= spreadsheet.adc.stof - spreadsheet.adc.staf + 1;
 
-                                                MainWindow.HValues testH = ade.adc.getHValues(pls, testInput, inputs, ade.factors, ade.adc.staf);
-                                                if (ade.detLog && sample < 100)
+                                                MainWindow.HValues testH = spreadsheet.adc.getHValues(pls, testInput, inputs, spreadsheet.factors, spreadsheet.adc.staf);
+                                                if (spreadsheet.detLog && sample < 100)
                                                 {
-                                                    ade.worksheet.Cell(2, sample * 5 + 4).Value = Math.Round((double)meanPrediction, 3);
-                                                    ade.worksheet.Cell(3, sample * 5 + 4).Value = Math.Round(testH.gHs[0][ade.adc.staf - 1], 3);
+                                                    spreadsheet.worksheet.Cell(2, sample * 5 + 4).Value = Math.Round((double)meanPrediction, 3);
+                                                    spreadsheet.worksheet.Cell(3, sample * 5 + 4).Value = Math.Round(testH.gHs[0][spreadsheet.adc.staf - 1], 3);
                                                 }
-                                                for (int factor = 0; factor < ade.factors; factor++)
+                                                for (int factor = 0; factor < spreadsheet.factors; factor++)
                                                 {
-                                                    ade.adc.gHs[sample, c + run, pass, factor] = (float)testH.gHs[0][factor];
-                                                    ade.adc.nHs[sample, c + run, pass, factor] = (float)testH.nHs[0][factor];
+                                                    spreadsheet.adc.gHs[sample, c + constituentOffset, pass, factor] = (float)testH.gHs[0][factor];
+                                                    spreadsheet.adc.nHs[sample, c + constituentOffset, pass, factor] = (float)testH.nHs[0][factor];
                                                 }
-                                                ade.adc.results[sample, c + run, 0] = (float)(testOutput[0][0] + labMean);
-                                                ade.adc.results2[sample, c + run, pass, 0] = (float)(testOutput[0][0] + labMean);
+                                                spreadsheet.adc.results[sample, c + constituentOffset, 0] = (float)(testOutput[0][0] + labMean);
+                                                spreadsheet.adc.results2[sample, c + constituentOffset, pass, 0] = (float)(testOutput[0][0] + labMean);
 
-                                                sumSquaredError /= ade.adc.stof - ade.adc.staf + 1;
+                                                sumSquaredError /= spreadsheet.adc.stof - spreadsheet.adc.staf + 1;
                                                 for (int row = 0; row < trainInputs.GetLength(0); row++)
                                                 {
                                                     double sum = 0d;
-                                                    for (int f = ade.adc.staf - 1; f < ade.adc.stof; f++)
+                                                    for (int f = spreadsheet.adc.staf - 1; f < spreadsheet.adc.stof; f++)
                                                     {
                                                         sum += factorPredictions[row][f];
                                                     }
-                                                    neighbours[row].Pre = sum / (ade.adc.stof - ade.adc.staf + 1) + labMean;
-                                                    neighbours[row].gH = trainH.gHs[row][ade.adc.staf - 1];
+                                                    neighbours[row].Pre = sum / (spreadsheet.adc.stof - spreadsheet.adc.staf + 1) + labMean;
+                                                    neighbours[row].gH = trainH.gHs[row][spreadsheet.adc.staf - 1];
                                                 }
                                             }
 
                                             // The stop flag is checked after each fit, so a stop
                                             // leaves the current sample partly filled.
-                                            if (ade.adc.stopped)
+                                            if (spreadsheet.adc.stopped)
                                             {
-                                                ade.e.Result = ade.para;
+                                                spreadsheet.e.Result = spreadsheet.para;
                                                 return;
                                             }
 
-                                            if (outlierPass < ade.OutlierPasses)
+                                            if (outlierPass < spreadsheet.OutlierPasses)
                                             {
                                                 for (int k = 0; k < used; k++)
                                                 {
                                                     // A neighbour is an outlier if its residual over the
                                                     // RMS error exceeds TOutl, or if its leverage gH
                                                     // exceeds HOutl. In mode 0 gH is never set here.
-                                                    if (Math.Abs(neighbours[k].Out - neighbours[k].Pre) / Math.Sqrt(sumSquaredError) > ade.TOutl
-                                                        || neighbours[k].gH > ade.HOutl)
+                                                    if (Math.Abs(neighbours[k].Out - neighbours[k].Pre) / Math.Sqrt(sumSquaredError) > spreadsheet.TOutl
+                                                        || neighbours[k].gH > spreadsheet.HOutl)
                                                     {
                                                         outliers.Add(k);
                                                         removed = true;
@@ -762,58 +762,58 @@ namespace GarteTix
                                                 for (int k = outliers.Count - 1; k > -1; k--)
                                                 {
                                                     int index = outliers[k];
-                                                    if (ade.detLog && sample < 100)
+                                                    if (spreadsheet.detLog && sample < 100)
                                                     {
                                                         // Outlier rows are listed below the neighbour list.
                                                         // The row is offset by NoSamples, by earlier
                                                         // removals and by the pass, so lists from successive
                                                         // passes do not overlap.
-                                                        int row = k + 17 + ade.NoSamples + removedTotal + outlierPass;
-                                                        ade.worksheet.Cell(row, sample * 5 + 1).Value = neighbours[index].Name;
-                                                        ade.worksheet.Cell(row, sample * 5 + 2).Value = Math.Round(neighbours[index].Out, 3);
-                                                        ade.worksheet.Cell(row, sample * 5 + 3).Value = Math.Round(neighbours[index].Out - neighbours[index].Pre, 3);
-                                                        ade.worksheet.Cell(row, sample * 5 + 4).Value = Math.Round(neighbours[index].gH, 2);
+                                                        int row = k + 17 + spreadsheet.NoSamples + removedTotal + outlierPass;
+                                                        spreadsheet.worksheet.Cell(row, sample * 5 + 1).Value = neighbours[index].Name;
+                                                        spreadsheet.worksheet.Cell(row, sample * 5 + 2).Value = Math.Round(neighbours[index].Out, 3);
+                                                        spreadsheet.worksheet.Cell(row, sample * 5 + 3).Value = Math.Round(neighbours[index].Out - neighbours[index].Pre, 3);
+                                                        spreadsheet.worksheet.Cell(row, sample * 5 + 4).Value = Math.Round(neighbours[index].gH, 2);
                                                     }
                                                     neighbours.RemoveAt(index);
                                                 }
-                                                if (ade.detLog && sample < 100)
+                                                if (spreadsheet.detLog && sample < 100)
                                                 {
-                                                    ade.worksheet.Cell(16 + ade.NoSamples, sample * 5 + 1).Value = "Outlier samples:";
-                                                    ade.worksheet.Cell(16 + ade.NoSamples, sample * 5 + 2).Value = "Value:";
-                                                    ade.worksheet.Cell(16 + ade.NoSamples, sample * 5 + 3).Value = "Diff:";
-                                                    ade.worksheet.Cell(16 + ade.NoSamples, sample * 5 + 4).Value = "gH:";
+                                                    spreadsheet.worksheet.Cell(16 + spreadsheet.NoSamples, sample * 5 + 1).Value = "Outlier samples:";
+                                                    spreadsheet.worksheet.Cell(16 + spreadsheet.NoSamples, sample * 5 + 2).Value = "Value:";
+                                                    spreadsheet.worksheet.Cell(16 + spreadsheet.NoSamples, sample * 5 + 3).Value = "Diff:";
+                                                    spreadsheet.worksheet.Cell(16 + spreadsheet.NoSamples, sample * 5 + 4).Value = "gH:";
                                                 }
                                                 removedTotal += outliers.Count;
                                             }
 
-                                            if (ade.detLog && sample < 100)
+                                            if (spreadsheet.detLog && sample < 100)
                                             {
-                                                ade.worksheet.Cell(9 + ade.NoSamples, sample * 5 + 2).Value = "Outl Pass";
-                                                ade.worksheet.Cell(9 + ade.NoSamples, sample * 5 + 3).Value = "SEC";
-                                                ade.worksheet.Cell(9 + ade.NoSamples, sample * 5 + 4).Value = "no.";
-                                                ade.worksheet.Cell(10 + outlierPass + ade.NoSamples, sample * 5 + 2).Value = outlierPass + 1;
-                                                ade.worksheet.Cell(10 + outlierPass + ade.NoSamples, sample * 5 + 3).Value = Math.Round(Math.Sqrt(sumSquaredError), 3);
-                                                ade.worksheet.Cell(10 + outlierPass + ade.NoSamples, sample * 5 + 4).Value = outliers.Count;
+                                                spreadsheet.worksheet.Cell(9 + spreadsheet.NoSamples, sample * 5 + 2).Value = "Outl Pass";
+                                                spreadsheet.worksheet.Cell(9 + spreadsheet.NoSamples, sample * 5 + 3).Value = "SEC";
+                                                spreadsheet.worksheet.Cell(9 + spreadsheet.NoSamples, sample * 5 + 4).Value = "no.";
+                                                spreadsheet.worksheet.Cell(10 + outlierPass + spreadsheet.NoSamples, sample * 5 + 2).Value = outlierPass + 1;
+                                                spreadsheet.worksheet.Cell(10 + outlierPass + spreadsheet.NoSamples, sample * 5 + 3).Value = Math.Round(Math.Sqrt(sumSquaredError), 3);
+                                                spreadsheet.worksheet.Cell(10 + outlierPass + spreadsheet.NoSamples, sample * 5 + 4).Value = outliers.Count;
                                             }
 
                                             // When a pass removes nothing, the per-factor summary
                                             // is written and the outlier loop stops early.
                                             if (!removed)
                                             {
-                                                if (ade.detLog && sample < 100)
+                                                if (spreadsheet.detLog && sample < 100)
                                                 {
-                                                    ade.worksheet.Cell(10 + outlierPass + ade.NoSamples, sample * 5 + 2).Value = "final";
-                                                    ade.worksheet.Cell(10 + outlierPass + ade.NoSamples + 1, sample * 5 + 4).Value = used;
-                                                    ade.worksheet.Cell(17 + ade.NoSamples + 20, sample * 5 + 2).Value = "Factor: ";
-                                                    ade.worksheet.Cell(17 + ade.NoSamples + 20, sample * 5 + 3).Value = "Pred: ";
-                                                    ade.worksheet.Cell(17 + ade.NoSamples + 20, sample * 5 + 4).Value = "gH: ";
-                                                    ade.worksheet.Cell(17 + ade.NoSamples + 20, sample * 5 + 5).Value = "nH: ";
-                                                    for (int f = 1; f < ade.factors; f++)
+                                                    spreadsheet.worksheet.Cell(10 + outlierPass + spreadsheet.NoSamples, sample * 5 + 2).Value = "final";
+                                                    spreadsheet.worksheet.Cell(10 + outlierPass + spreadsheet.NoSamples + 1, sample * 5 + 4).Value = used;
+                                                    spreadsheet.worksheet.Cell(17 + spreadsheet.NoSamples + 20, sample * 5 + 2).Value = "Factor: ";
+                                                    spreadsheet.worksheet.Cell(17 + spreadsheet.NoSamples + 20, sample * 5 + 3).Value = "Pred: ";
+                                                    spreadsheet.worksheet.Cell(17 + spreadsheet.NoSamples + 20, sample * 5 + 4).Value = "gH: ";
+                                                    spreadsheet.worksheet.Cell(17 + spreadsheet.NoSamples + 20, sample * 5 + 5).Value = "nH: ";
+                                                    for (int f = 1; f < spreadsheet.factors; f++)
                                                     {
-                                                        ade.worksheet.Cell(f + 18 + ade.NoSamples + 20, sample * 5 + 2).Value = f + 1;
-                                                        ade.worksheet.Cell(f + 18 + ade.NoSamples + 20, sample * 5 + 3).Value = Math.Round((double)ade.adc.results[sample, c + run, f], 2);
-                                                        ade.worksheet.Cell(f + 18 + ade.NoSamples + 20, sample * 5 + 4).Value = Math.Round((double)ade.adc.gHs[sample, c + run, pass, f], 2);
-                                                        ade.worksheet.Cell(f + 18 + ade.NoSamples + 20, sample * 5 + 5).Value = Math.Round((double)ade.adc.nHs[sample, c + run, pass, f], 2);
+                                                        spreadsheet.worksheet.Cell(f + 18 + spreadsheet.NoSamples + 20, sample * 5 + 2).Value = f + 1;
+                                                        spreadsheet.worksheet.Cell(f + 18 + spreadsheet.NoSamples + 20, sample * 5 + 3).Value = Math.Round((double)spreadsheet.adc.results[sample, c + constituentOffset, f], 2);
+                                                        spreadsheet.worksheet.Cell(f + 18 + spreadsheet.NoSamples + 20, sample * 5 + 4).Value = Math.Round((double)spreadsheet.adc.gHs[sample, c + constituentOffset, pass, f], 2);
+                                                        spreadsheet.worksheet.Cell(f + 18 + spreadsheet.NoSamples + 20, sample * 5 + 5).Value = Math.Round((double)spreadsheet.adc.nHs[sample, c + constituentOffset, pass, f], 2);
                                                     }
                                                 }
                                                 break;
@@ -826,10 +826,10 @@ namespace GarteTix
 
                             // The workbook is saved before returning, so results logged so far are
                             // kept when the run is stopped.
-                            if (ade.adc.stopped)
+                            if (spreadsheet.adc.stopped)
                             {
-                                ade.e.Result = ade.para;
-                                ade.workbook.SaveAs(ade.adc.XLSXfilename);
+                                spreadsheet.e.Result = spreadsheet.para;
+                                spreadsheet.workbook.SaveAs(spreadsheet.adc.XLSXfilename);
                                 return;
                             }
                         }
@@ -837,9 +837,9 @@ namespace GarteTix
 
                     // After each sample the worker reports its index and waits for the UI to clear
                     // adc.wait, polling every 30 ms, before starting the next sample.
-                    ade.adc.wait = true;
-                    (ade.sender as BackgroundWorker).ReportProgress(sample, sample);
-                    while (ade.adc.wait)
+                    spreadsheet.adc.wait = true;
+                    (spreadsheet.sender as BackgroundWorker).ReportProgress(sample, sample);
+                    while (spreadsheet.adc.wait)
                     {
                         Thread.Sleep(30);
                     }

@@ -235,15 +235,6 @@ namespace GarteTix
         }
 
         /// <summary>
-        /// One LOCAL prediction step (adf) of the spreadsheet run; adf reads the run's settings,
-        /// the spreadsheet field of MainWindow.108, as ade.
-        /// </summary>
-        private sealed partial class cy
-        {
-            public SpreadsheetContext ade { get { return spreadsheet; } }
-        }
-
-        /// <summary>
         /// Starts a LOCAL calibration run from the LOCAL input panel: reads the settings into a
         /// Parameter, pretreats the database (active set), test set and optional repeatability
         /// set alike, and runs worker3 with its three handlers.

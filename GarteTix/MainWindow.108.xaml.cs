@@ -259,7 +259,7 @@ namespace GarteTix
         {
             public Parameter para;
 
-            public MainWindow adc;
+            public MainWindow window;
 
             public int eqa_nw;
 

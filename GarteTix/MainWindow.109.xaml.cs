@@ -22,7 +22,7 @@ namespace GarteTix
             /// <summary>
             /// Runs the prediction for one test sample, given as a zero-based index. It selects the
             /// nearest calibration spectra for each checked constituent, fits local models, removes
-            /// outliers over repeated passes and writes results to the adc result arrays and the
+            /// outliers over repeated passes and writes results to the window's result arrays and the
             /// workbook.
             /// </summary>
             internal void PredictSample(int number)
@@ -36,56 +36,56 @@ namespace GarteTix
                 if (spreadsheet.para.nw == 0)
                 {
                     int count = 0;
-                    for (int n = 2; n < spreadsheet.adc.cbItems1.Count; n++)
+                    for (int n = 2; n < spreadsheet.window.cbItems1.Count; n++)
                     {
-                        if (spreadsheet.adc.cbItems1.ElementAt(n).IsChecked) count++;
+                        if (spreadsheet.window.cbItems1.ElementAt(n).IsChecked) count++;
                     }
-                    spreadsheet.adc.spc.nw = count;
+                    spreadsheet.window.spc.nw = count;
                     spreadsheet.eqa_nw = count;
-                    spreadsheet.adc.spc.ew = spreadsheet.adc.spc.nw;
-                    spreadsheet.eqa_nw = spreadsheet.adc.spc.nw;
-                    spreadsheet.eqa_nw2 = spreadsheet.adc.spc.nw;
-                    spreadsheet.adc.spc.wi = 1f;
-                    spreadsheet.spect = new float[spreadsheet.adc.spc.ns, count];
+                    spreadsheet.window.spc.ew = spreadsheet.window.spc.nw;
+                    spreadsheet.eqa_nw = spreadsheet.window.spc.nw;
+                    spreadsheet.eqa_nw2 = spreadsheet.window.spc.nw;
+                    spreadsheet.window.spc.wi = 1f;
+                    spreadsheet.spect = new float[spreadsheet.window.spc.ns, count];
                     spreadsheet.variables = new string[count];
 
                     int column = 0;
-                    for (int r = 0; r < spreadsheet.adc.spc.nc; r++)
+                    for (int r = 0; r < spreadsheet.window.spc.nc; r++)
                     {
                         // The offset of 2 skips the first two checkbox entries, so constituent r
                         // maps to cbItems1[r + 2]. The count above also skips those first two
                         // entries.
-                        if (spreadsheet.adc.cbItems1.ElementAt(r + 2).IsChecked)
+                        if (spreadsheet.window.cbItems1.ElementAt(r + 2).IsChecked)
                         {
-                            for (int t = 0; t < spreadsheet.adc.spc.ns; t++)
+                            for (int t = 0; t < spreadsheet.window.spc.ns; t++)
                             {
-                                spreadsheet.spect[t, column] = spreadsheet.adc.spc.l_lab[t, r];
+                                spreadsheet.spect[t, column] = spreadsheet.window.spc.l_lab[t, r];
                             }
-                            spreadsheet.variables[column] = spreadsheet.adc.spc.const_name[r];
+                            spreadsheet.variables[column] = spreadsheet.window.spc.const_name[r];
                             column++;
                         }
                     }
 
-                    spreadsheet.adc.tspc.nw = count;
-                    spreadsheet.tspect = new float[spreadsheet.adc.tspc.ns, count];
-                    spreadsheet.adc.tspc.ew = spreadsheet.adc.tspc.nw;
-                    spreadsheet.adc.tspc.wi = 1f;
+                    spreadsheet.window.tspc.nw = count;
+                    spreadsheet.tspect = new float[spreadsheet.window.tspc.ns, count];
+                    spreadsheet.window.tspc.ew = spreadsheet.window.tspc.nw;
+                    spreadsheet.window.tspc.wi = 1f;
 
-                    bool[] found = new bool[spreadsheet.adc.tspc.nw];
+                    bool[] found = new bool[spreadsheet.window.tspc.nw];
                     // Variables are matched by name, case sensitive or not depending on the first
                     // defaults entry. A test column whose name matches no calibration variable
                     // stays at zero in tspect.
                     for (int v = 0; v < spreadsheet.variables.Length; v++)
                     {
-                        for (int z = 0; z < spreadsheet.adc.tspc.nc; z++)
+                        for (int z = 0; z < spreadsheet.window.tspc.nc; z++)
                         {
-                            if ((spreadsheet.adc.defaults.ElementAt(0).ValidationCaseSensitive && spreadsheet.adc.tspc.const_name[z] == spreadsheet.variables[v])
-                                || (!spreadsheet.adc.defaults.ElementAt(0).ValidationCaseSensitive && spreadsheet.adc.tspc.const_name[z].ToLower() == spreadsheet.variables[v].ToLower()))
+                            if ((spreadsheet.window.defaults.ElementAt(0).ValidationCaseSensitive && spreadsheet.window.tspc.const_name[z] == spreadsheet.variables[v])
+                                || (!spreadsheet.window.defaults.ElementAt(0).ValidationCaseSensitive && spreadsheet.window.tspc.const_name[z].ToLower() == spreadsheet.variables[v].ToLower()))
                             {
                                 found[v] = true;
-                                for (int s = 0; s < spreadsheet.adc.tspc.ns; s++)
+                                for (int s = 0; s < spreadsheet.window.tspc.ns; s++)
                                 {
-                                    spreadsheet.tspect[s, v] = spreadsheet.adc.tspc.l_lab[s, z];
+                                    spreadsheet.tspect[s, v] = spreadsheet.window.tspc.l_lab[s, z];
                                 }
                             }
                         }
@@ -93,21 +93,21 @@ namespace GarteTix
 
                     // Matrix.Min over a bool array is false as soon as any variable is missing. In
                     // that case a table of found flags is built and progress -1000 is reported.
-                    // The worker then blocks until the UI clears adc.wait and returns without
+                    // The worker then blocks until the UI clears window.wait and returns without
                     // predicting.
                     if (!Matrix.Min<bool>(found))
                     {
-                        spreadsheet.adc.woutput = "Pos.\tfound\tVariable\n";
+                        spreadsheet.window.woutput = "Pos.\tfound\tVariable\n";
                         for (int k = 0; k < spreadsheet.variables.Length; k++)
                         {
-                            spreadsheet.adc.woutput = spreadsheet.adc.woutput + (k + 1).ToString() + "\t" + found[k].ToString() + "\t" + spreadsheet.variables[k] + "\n";
+                            spreadsheet.window.woutput = spreadsheet.window.woutput + (k + 1).ToString() + "\t" + found[k].ToString() + "\t" + spreadsheet.variables[k] + "\n";
                         }
-                        spreadsheet.adc.wait = true;
+                        spreadsheet.window.wait = true;
                         (spreadsheet.sender as BackgroundWorker).ReportProgress(-1000, -1000);
-                        while (spreadsheet.adc.wait)
+                        while (spreadsheet.window.wait)
                         {
                             // This loop polls every two seconds and has no timeout. It stays
-                            // blocked until another thread sets adc.wait to false.
+                            // blocked until another thread sets window.wait to false.
                             Thread.Sleep(2000);
                         }
                         spreadsheet.e.Result = spreadsheet.para;
@@ -115,10 +115,10 @@ namespace GarteTix
                     }
                 }
 
-                spreadsheet.adc.all = spreadsheet.adc.tspc.ns;
+                spreadsheet.window.all = spreadsheet.window.tspc.ns;
                 // Samples flagged in l_delete are skipped entirely, and no progress is reported
                 // for them.
-                if (spreadsheet.adc.tspc.l_delete[sample] == 0)
+                if (spreadsheet.window.tspc.l_delete[sample] == 0)
                 {
                     float[] spectrum = new float[spreadsheet.eqa_nw];
                     float[] spectrum2 = new float[spreadsheet.eqa_nw2];
@@ -134,20 +134,20 @@ namespace GarteTix
                         // This takes every rf-th point starting at preoffset. Example: with rf = 2
                         // and preoffset = 3, w = 0, 1, 2 read columns 3, 5, 7. The last index,
                         // (eqa_nw - 1) * rf + preoffset, must stay inside tspect.
-                        spectrum[w] = spreadsheet.tspect[sample, w * spreadsheet.rf + spreadsheet.adc.nmdl.preoffset];
+                        spectrum[w] = spreadsheet.tspect[sample, w * spreadsheet.rf + spreadsheet.window.nmdl.preoffset];
                         testInput[0][w] = spectrum[w];
                     }
 
                     int testCount = 0;
-                    for (int w = spreadsheet.adc.nmdl.preoffset; w < spreadsheet.adc.spc.nw; w++)
+                    for (int w = spreadsheet.window.nmdl.preoffset; w < spreadsheet.window.spc.nw; w++)
                     {
-                        var wavelength = spreadsheet.adc.spc.sw + w * spreadsheet.adc.spc.wi;
+                        var wavelength = spreadsheet.window.spc.sw + w * spreadsheet.window.spc.wi;
                         // A point is kept only if all of these hold. It lies on the rf grid, it is
                         // before postoffset, and its wavelength is within [swll, swlu]. It also
                         // must not fall strictly inside either excluded band (swell, swelu) or
                         // (swe2ll, swe2lu). A band edge itself is kept.
-                        bool inWindow = (w - spreadsheet.adc.nmdl.preoffset) % spreadsheet.rf == 0
-                            && w < spreadsheet.adc.spc.nw - spreadsheet.adc.nmdl.postoffset
+                        bool inWindow = (w - spreadsheet.window.nmdl.preoffset) % spreadsheet.rf == 0
+                            && w < spreadsheet.window.spc.nw - spreadsheet.window.nmdl.postoffset
                             && wavelength >= spreadsheet.para.swll && wavelength <= spreadsheet.para.swlu
                             && (!(wavelength > spreadsheet.para.swell) || !(wavelength < spreadsheet.para.swelu))
                             && (!(wavelength > spreadsheet.para.swe2ll) || !(wavelength < spreadsheet.para.swe2lu));
@@ -161,7 +161,7 @@ namespace GarteTix
                         }
                     }
 
-                    for (int c = 0; c < spreadsheet.adc.tspc.nc; c++)
+                    for (int c = 0; c < spreadsheet.window.tspc.nc; c++)
                     {
                         timing = timing + "Start Merkmal " + (c + 1 + constituentOffset).ToString() + ":  " + string.Format("{0:mm:ss.fff}", DateTime.Now) + "\n";
 
@@ -171,11 +171,11 @@ namespace GarteTix
                         // stays 0 and the first sheet is used.
                         foreach (IXLWorksheet sheet in spreadsheet.workbook.Worksheets)
                         {
-                            if (sheet.Name == spreadsheet.adc.tspc.const_name[c])
+                            if (sheet.Name == spreadsheet.window.tspc.const_name[c])
                             {
                                 sheetIndex = sheetPosition;
                             }
-                            else if (sheet.Name == spreadsheet.adc.tspc.const_name[c] + " " + spreadsheet.para.NoSamples.ToString())
+                            else if (sheet.Name == spreadsheet.window.tspc.const_name[c] + " " + spreadsheet.para.NoSamples.ToString())
                             {
                                 sheetIndex = sheetPosition;
                             }
@@ -183,18 +183,18 @@ namespace GarteTix
                         }
                         spreadsheet.worksheet = spreadsheet.workbook.Worksheets.ElementAt(sheetIndex);
 
-                        for (int nl = 0; nl < spreadsheet.adc.spc.nc; nl++)
+                        for (int nl = 0; nl < spreadsheet.window.spc.nc; nl++)
                         {
                             // This only predicts constituents that exist under the exact same name
                             // in the calibration set and whose checkbox, at offset 2, is checked.
-                            if (spreadsheet.adc.tspc.const_name[c] == spreadsheet.adc.spc.const_name[nl] && spreadsheet.adc.cbItems.ElementAt(nl + 2).IsChecked)
+                            if (spreadsheet.window.tspc.const_name[c] == spreadsheet.window.spc.const_name[nl] && spreadsheet.window.cbItems.ElementAt(nl + 2).IsChecked)
                             {
-                                spreadsheet.adc.const_name = spreadsheet.adc.tspc.const_name[c];
+                                spreadsheet.window.const_name = spreadsheet.window.tspc.const_name[c];
                                 for (int w = 0; w < spreadsheet.eqa_nw; w++)
                                 {
                                     testInput[0][w] = spectrum[w];
                                 }
-                                testOutput[0][0] = spreadsheet.adc.tspc.l_lab[sample, c];
+                                testOutput[0][0] = spreadsheet.window.tspc.l_lab[sample, c];
 
                                 int used = 0;
                                 // These start at ±1e6, so min and max are only meaningful if some
@@ -218,15 +218,15 @@ namespace GarteTix
                                         // On the second pass the base sheet is renamed with the
                                         // base count. This keeps each pass's sheet distinct, named
                                         // "name count".
-                                        if (pass == 1 && spreadsheet.worksheet.Name == spreadsheet.adc.tspc.const_name[c])
-                                            spreadsheet.worksheet.Name = spreadsheet.adc.tspc.const_name[c] + " " + spreadsheet.para.NoSamples.ToString();
+                                        if (pass == 1 && spreadsheet.worksheet.Name == spreadsheet.window.tspc.const_name[c])
+                                            spreadsheet.worksheet.Name = spreadsheet.window.tspc.const_name[c] + " " + spreadsheet.para.NoSamples.ToString();
 
                                         bool sheetExists = false;
                                         int existingIndex = 0;
                                         int position = 0;
                                         foreach (IXLWorksheet passSheet in spreadsheet.workbook.Worksheets)
                                         {
-                                            if (passSheet.Name == spreadsheet.adc.tspc.const_name[c] + " " + spreadsheet.NoSamples.ToString())
+                                            if (passSheet.Name == spreadsheet.window.tspc.const_name[c] + " " + spreadsheet.NoSamples.ToString())
                                             {
                                                 sheetExists = true;
                                                 existingIndex = position;
@@ -234,21 +234,21 @@ namespace GarteTix
                                             position++;
                                         }
                                         if (!sheetExists)
-                                            spreadsheet.worksheet = spreadsheet.workbook.Worksheets.Add(spreadsheet.adc.tspc.const_name[c] + " " + spreadsheet.NoSamples.ToString());
+                                            spreadsheet.worksheet = spreadsheet.workbook.Worksheets.Add(spreadsheet.window.tspc.const_name[c] + " " + spreadsheet.NoSamples.ToString());
                                         else
                                             spreadsheet.worksheet = spreadsheet.workbook.Worksheets.ElementAt(existingIndex);
                                     }
 
                                     used = 0;
                                     List<CVSample> samples = new List<CVSample>();
-                                    for (int s = 0; s < spreadsheet.adc.spc.ns; s++)
+                                    for (int s = 0; s < spreadsheet.window.spc.ns; s++)
                                     {
                                         // Calibration rows whose lab value equals missingValue,
                                         // within 1e-6, are excluded as candidates.
-                                        if (Math.Abs(spreadsheet.adc.spc.l_lab[s, nl] - spreadsheet.missingValue) > 1e-06)
+                                        if (Math.Abs(spreadsheet.window.spc.l_lab[s, nl] - spreadsheet.missingValue) > 1e-06)
                                         {
-                                            if (spreadsheet.adc.spc.l_lab[s, nl] > maxValue) maxValue = spreadsheet.adc.spc.l_lab[s, nl];
-                                            if (spreadsheet.adc.spc.l_lab[s, nl] < minValue) minValue = spreadsheet.adc.spc.l_lab[s, nl];
+                                            if (spreadsheet.window.spc.l_lab[s, nl] > maxValue) maxValue = spreadsheet.window.spc.l_lab[s, nl];
+                                            if (spreadsheet.window.spc.l_lab[s, nl] < minValue) minValue = spreadsheet.window.spc.l_lab[s, nl];
 
                                             // The static widths are set before each CVSample is
                                             // constructed, presumably to size Inn and Inn2. They
@@ -256,18 +256,18 @@ namespace GarteTix
                                             MainWindow.wnw = spreadsheet.eqa_nw;
                                             MainWindow.wnw2 = spreadsheet.eqa_nw2;
                                             CVSample candidate = new CVSample();
-                                            candidate.Name = spreadsheet.adc.spc.l_samplename[s];
+                                            candidate.Name = spreadsheet.window.spc.l_samplename[s];
                                             for (int w = 0; w < spreadsheet.eqa_nw; w++)
                                             {
-                                                candidate.Inn[w] = spreadsheet.spect[s, w * spreadsheet.rf + spreadsheet.adc.nmdl.preoffset];
+                                                candidate.Inn[w] = spreadsheet.spect[s, w * spreadsheet.rf + spreadsheet.window.nmdl.preoffset];
                                             }
 
                                             int candidateCount = 0;
-                                            for (int w = spreadsheet.adc.nmdl.preoffset; w < spreadsheet.adc.spc.nw; w++)
+                                            for (int w = spreadsheet.window.nmdl.preoffset; w < spreadsheet.window.spc.nw; w++)
                                             {
-                                                var wavelength = spreadsheet.adc.spc.sw + w * spreadsheet.adc.spc.wi;
-                                                bool inWindow = (w - spreadsheet.adc.nmdl.preoffset) % spreadsheet.rf == 0
-                                                    && w < spreadsheet.adc.spc.nw - spreadsheet.adc.nmdl.postoffset
+                                                var wavelength = spreadsheet.window.spc.sw + w * spreadsheet.window.spc.wi;
+                                                bool inWindow = (w - spreadsheet.window.nmdl.preoffset) % spreadsheet.rf == 0
+                                                    && w < spreadsheet.window.spc.nw - spreadsheet.window.nmdl.postoffset
                                                     && wavelength >= spreadsheet.para.swll && wavelength <= spreadsheet.para.swlu
                                                     && (!(wavelength > spreadsheet.para.swell) || !(wavelength < spreadsheet.para.swelu))
                                                     && (!(wavelength > spreadsheet.para.swe2ll) || !(wavelength < spreadsheet.para.swe2lu));
@@ -280,29 +280,29 @@ namespace GarteTix
                                                     candidateCount++;
                                                 }
                                             }
-                                            candidate.Out = spreadsheet.adc.spc.l_lab[s, nl];
+                                            candidate.Out = spreadsheet.window.spc.l_lab[s, nl];
                                             // used is reset per pass, so it counts candidates
                                             // added in the current pass.
                                             used++;
                                             candidate.Position = s + 1;
-                                            candidate.ID = spreadsheet.adc.spc.l_sampleid[s];
+                                            candidate.ID = spreadsheet.window.spc.l_sampleid[s];
                                             samples.Add(candidate);
                                         }
                                     }
 
                                     if (used < spreadsheet.NoSamples)
                                     {
-                                        AutoClosingMessageBox.Show("Constituent: " + spreadsheet.adc.spc.const_name[nl] + "\r\n\r\nToo few samples in database: " + used.ToString()
+                                        AutoClosingMessageBox.Show("Constituent: " + spreadsheet.window.spc.const_name[nl] + "\r\n\r\nToo few samples in database: " + used.ToString()
                                             + "\r\nMin no of samples is set to: " + spreadsheet.NoSamples.ToString(), "", 3000);
                                         // If there are too few candidates, the constituent is
                                         // unchecked for all later samples and no prediction is
                                         // made.
-                                        spreadsheet.adc.cbItems.ElementAt(nl + 2).IsChecked = false;
+                                        spreadsheet.window.cbItems.ElementAt(nl + 2).IsChecked = false;
                                     }
                                     else
                                     {
                                         if (sample == 0)
-                                            spreadsheet.adc.doc.WriteToDocument(spreadsheet.adc.docu, spreadsheet.adc.spc.const_name[nl] + "\t" + used.ToString() + "\t" + minValue.ToString("#.000") + "\t" + maxValue.ToString("#.000"), false);
+                                            spreadsheet.window.doc.WriteToDocument(spreadsheet.window.docu, spreadsheet.window.spc.const_name[nl] + "\t" + used.ToString() + "\t" + minValue.ToString("#.000") + "\t" + maxValue.ToString("#.000"), false);
 
                                         // Detailed logging covers only the first 100 samples. Each
                                         // sample gets a five-column block starting at column
@@ -311,9 +311,9 @@ namespace GarteTix
                                         {
                                             spreadsheet.worksheet.Cell(1, sample * 5 + 1).Value = "To predict:";
                                             spreadsheet.worksheet.Cell(1, sample * 5 + 3).Value = "Ref:";
-                                            spreadsheet.worksheet.Cell(1, sample * 5 + 4).Value = Math.Round((double)spreadsheet.adc.tspc.l_lab[sample, c], 3);
+                                            spreadsheet.worksheet.Cell(1, sample * 5 + 4).Value = Math.Round((double)spreadsheet.window.tspc.l_lab[sample, c], 3);
                                             spreadsheet.worksheet.Cell(2, sample * 5 + 3).Value = "Pre:";
-                                            spreadsheet.worksheet.Cell(2, sample * 5 + 1).Value = spreadsheet.adc.tspc.l_samplename[sample];
+                                            spreadsheet.worksheet.Cell(2, sample * 5 + 1).Value = spreadsheet.window.tspc.l_samplename[sample];
                                             spreadsheet.worksheet.Cell(3, sample * 5 + 3).Value = "gH:";
                                         }
 
@@ -326,16 +326,16 @@ namespace GarteTix
                                         // spectral difference weighted by r. Otherwise it is the
                                         // correlation of windowed spectra. Smaller is nearer for
                                         // the first two, and larger is nearer for correlation.
-                                        if (spreadsheet.adc.aktivepcamodel != null)
+                                        if (spreadsheet.window.aktivepcamodel != null)
                                         {
                                             for (int k = 0; k < samples.Count; k++)
                                             {
                                                 float distance = 0f;
-                                                for (int f = 0; f < spreadsheet.adc.nmdl5.Eigenvalues.Length; f++)
+                                                for (int f = 0; f < spreadsheet.window.nmdl5.Eigenvalues.Length; f++)
                                                 {
-                                                    distance += (float)((spreadsheet.adc.nmdl5.l_scores[sample][f][0] - samples[k].Inn[f]) * (spreadsheet.adc.nmdl5.l_scores[sample][f][0] - samples[k].Inn[f]) / spreadsheet.adc.nmdl5.Eigenvalues[f]);
+                                                    distance += (float)((spreadsheet.window.nmdl5.l_scores[sample][f][0] - samples[k].Inn[f]) * (spreadsheet.window.nmdl5.l_scores[sample][f][0] - samples[k].Inn[f]) / spreadsheet.window.nmdl5.Eigenvalues[f]);
                                                 }
-                                                samples[k].Pre = distance / spreadsheet.adc.nmdl5.Eigenvalues.Length;
+                                                samples[k].Pre = distance / spreadsheet.window.nmdl5.Eigenvalues.Length;
                                             }
                                             neighbours = samples.OrderBy(o => o.Pre).ToList();
                                             // A zero distance is taken as the test sample itself
@@ -347,16 +347,16 @@ namespace GarteTix
                                                 neighbours.RemoveAt(0);
                                             }
                                         }
-                                        else if (spreadsheet.adc.aktiveplsmodel != null)
+                                        else if (spreadsheet.window.aktiveplsmodel != null)
                                         {
                                             for (int k = 0; k < samples.Count; k++)
                                             {
                                                 float distance = 0f;
-                                                for (int f = 0; f < spreadsheet.adc.nmdl4.factor[0]; f++)
+                                                for (int f = 0; f < spreadsheet.window.nmdl4.factor[0]; f++)
                                                 {
-                                                    distance += (float)((samples[k].Inn[f] - spreadsheet.adc.tspc.l_spect[sample, f]) * (samples[k].Inn[f] - spreadsheet.adc.tspc.l_spect[sample, f])) * spreadsheet.adc.nmdl4.r[0][f];
+                                                    distance += (float)((samples[k].Inn[f] - spreadsheet.window.tspc.l_spect[sample, f]) * (samples[k].Inn[f] - spreadsheet.window.tspc.l_spect[sample, f])) * spreadsheet.window.nmdl4.r[0][f];
                                                 }
-                                                samples[k].Pre = distance / spreadsheet.adc.nmdl4.factor[0];
+                                                samples[k].Pre = distance / spreadsheet.window.nmdl4.factor[0];
                                             }
                                             neighbours = samples.OrderBy(o => o.Pre).ToList();
                                             if (Math.Abs(neighbours[0].Pre) < 1e-06)
@@ -368,7 +368,7 @@ namespace GarteTix
                                         {
                                             for (int k = 0; k < samples.Count; k++)
                                             {
-                                                samples[k].Pre = spreadsheet.adc.Correlation(samples[k].Inn2, spectrum2);
+                                                samples[k].Pre = spreadsheet.window.Correlation(samples[k].Inn2, spectrum2);
                                             }
                                             neighbours = samples.OrderByDescending(o => o.Pre).ToList();
                                             // A correlation of 1, within 1e-6, is treated as the
@@ -441,7 +441,7 @@ namespace GarteTix
                                             {
                                                 testInput[0][w] = spectrum[w];
                                             }
-                                            testOutput[0][0] = spreadsheet.adc.tspc.l_lab[sample, c];
+                                            testOutput[0][0] = spreadsheet.window.tspc.l_lab[sample, c];
 
                                             double[] specMean = null;
                                             double labMean = 0d;
@@ -449,7 +449,7 @@ namespace GarteTix
                                             // labMean is later added back to every prediction.
                                             if (spreadsheet.mode == 2)
                                             {
-                                                MainWindow.CVGroups centered = spreadsheet.adc.meanCenter(inputs, outputs, specMean, labMean, spreadsheet.eqa_nw);
+                                                MainWindow.CVGroups centered = spreadsheet.window.meanCenter(inputs, outputs, specMean, labMean, spreadsheet.eqa_nw);
                                                 inputs = centered.inputs3;
                                                 outputs = centered.outputs3;
                                                 specMean = centered.spec_mean3;
@@ -570,18 +570,18 @@ namespace GarteTix
                                                     // Only factor counts in [staf − 1, stof) contribute
                                                     // to the error. It is then averaged over stof − staf
                                                     // + 1 slots.
-                                                    if (factor >= spreadsheet.adc.staf - 1 && factor < spreadsheet.adc.stof) sumSquaredError += loss;
+                                                    if (factor >= spreadsheet.window.staf - 1 && factor < spreadsheet.window.stof) sumSquaredError += loss;
 
                                                     double globalH = 0d;
                                                     // neighbourH starts at 10000. It keeps that value,
                                                     // divided by factor, when no PCA or PLS model is
                                                     // active, and the global leverage stays 0.
                                                     float neighbourH = 10000f;
-                                                    if (spreadsheet.adc.aktivepcamodel != null)
+                                                    if (spreadsheet.window.aktivepcamodel != null)
                                                     {
                                                         for (int f = 0; f < factor; f++)
                                                         {
-                                                            globalH += (subTest[0][f] - trainMean[0][f]) * (subTest[0][f] - trainMean[0][f]) / spreadsheet.adc.nmdl5.Eigenvalues[f];
+                                                            globalH += (subTest[0][f] - trainMean[0][f]) * (subTest[0][f] - trainMean[0][f]) / spreadsheet.window.nmdl5.Eigenvalues[f];
                                                         }
                                                         globalH /= factor;
                                                         for (int row = 0; row < subInputs.GetLength(0); row++)
@@ -591,17 +591,17 @@ namespace GarteTix
                                                             {
                                                                 // This distance multiplies by the eigenvalue, while
                                                                 // the global leverage above divides by it.
-                                                                distance += (float)((subTest[0][f] - subInputs[row][f]) * (subTest[0][f] - subInputs[row][f])) * spreadsheet.adc.nmdl5.Eigenvalues[f];
+                                                                distance += (float)((subTest[0][f] - subInputs[row][f]) * (subTest[0][f] - subInputs[row][f])) * spreadsheet.window.nmdl5.Eigenvalues[f];
                                                             }
                                                             if (distance < neighbourH) neighbourH = distance;
                                                         }
                                                         neighbourH /= factor;
                                                     }
-                                                    else if (spreadsheet.adc.aktiveplsmodel != null)
+                                                    else if (spreadsheet.window.aktiveplsmodel != null)
                                                     {
                                                         for (int f = 0; f < factor; f++)
                                                         {
-                                                            globalH += (subTest[0][f] - trainMean[0][f]) * (subTest[0][f] - trainMean[0][f]) * spreadsheet.adc.nmdl4.r[0][f];
+                                                            globalH += (subTest[0][f] - trainMean[0][f]) * (subTest[0][f] - trainMean[0][f]) * spreadsheet.window.nmdl4.r[0][f];
                                                         }
                                                         globalH /= factor;
                                                         for (int row = 0; row < subInputs.GetLength(0); row++)
@@ -609,7 +609,7 @@ namespace GarteTix
                                                             float distance = 0f;
                                                             for (int f = 0; f < factor; f++)
                                                             {
-                                                                distance += (float)((subTest[0][f] - subInputs[row][f]) * (subTest[0][f] - subInputs[row][f])) * spreadsheet.adc.nmdl4.r[0][f];
+                                                                distance += (float)((subTest[0][f] - subInputs[row][f]) * (subTest[0][f] - subInputs[row][f])) * spreadsheet.window.nmdl4.r[0][f];
                                                             }
                                                             if (distance < neighbourH) neighbourH = distance;
                                                         }
@@ -617,35 +617,35 @@ namespace GarteTix
                                                     }
 
                                                     double[] testPrediction = regression.Transform(subTest);
-                                                    spreadsheet.adc.results[sample, c + constituentOffset, factor] = (float)(testPrediction[0] + labMean);
-                                                    spreadsheet.adc.results2[sample, c + constituentOffset, pass, factor] = (float)(testPrediction[0] + labMean);
-                                                    spreadsheet.adc.gHs[sample, c + constituentOffset, pass, factor] = (float)globalH;
-                                                    spreadsheet.adc.nHs[sample, c + constituentOffset, pass, factor] = (float)neighbourH;
+                                                    spreadsheet.window.results[sample, c + constituentOffset, factor] = (float)(testPrediction[0] + labMean);
+                                                    spreadsheet.window.results2[sample, c + constituentOffset, pass, factor] = (float)(testPrediction[0] + labMean);
+                                                    spreadsheet.window.gHs[sample, c + constituentOffset, pass, factor] = (float)globalH;
+                                                    spreadsheet.window.nHs[sample, c + constituentOffset, pass, factor] = (float)neighbourH;
                                                 }
 
-                                                sumSquaredError /= spreadsheet.adc.stof - spreadsheet.adc.staf + 1;
+                                                sumSquaredError /= spreadsheet.window.stof - spreadsheet.window.staf + 1;
                                                 float meanPrediction = 0f;
-                                                for (int f = spreadsheet.adc.staf - 1; f < spreadsheet.adc.stof; f++)
+                                                for (int f = spreadsheet.window.staf - 1; f < spreadsheet.window.stof; f++)
                                                 {
-                                                    meanPrediction += spreadsheet.adc.results[sample, c + constituentOffset, f];
+                                                    meanPrediction += spreadsheet.window.results[sample, c + constituentOffset, f];
                                                 }
-                                                meanPrediction /= spreadsheet.adc.stof - spreadsheet.adc.staf + 1;
+                                                meanPrediction /= spreadsheet.window.stof - spreadsheet.window.staf + 1;
 
                                                 if (spreadsheet.detLog && sample < 100)
                                                 {
                                                     spreadsheet.worksheet.Cell(2, sample * 5 + 4).Value = Math.Round((double)meanPrediction, 3);
-                                                    spreadsheet.worksheet.Cell(3, sample * 5 + 4).Value = Math.Round((double)spreadsheet.adc.gHs[sample, c + constituentOffset, pass, spreadsheet.adc.staf - 1], 3);
-                                                    spreadsheet.worksheet.Cell(4, sample * 5 + 4).Value = Math.Round((double)spreadsheet.adc.nHs[sample, c + constituentOffset, pass, spreadsheet.adc.staf - 1], 3);
+                                                    spreadsheet.worksheet.Cell(3, sample * 5 + 4).Value = Math.Round((double)spreadsheet.window.gHs[sample, c + constituentOffset, pass, spreadsheet.window.staf - 1], 3);
+                                                    spreadsheet.worksheet.Cell(4, sample * 5 + 4).Value = Math.Round((double)spreadsheet.window.nHs[sample, c + constituentOffset, pass, spreadsheet.window.staf - 1], 3);
                                                 }
                                                 // Slot 0 of the results holds the measured reference
                                                 // value, not a prediction.
-                                                spreadsheet.adc.results[sample, c + constituentOffset, 0] = (float)testOutput[0][0];
-                                                spreadsheet.adc.results2[sample, c + constituentOffset, pass, 0] = (float)testOutput[0][0];
+                                                spreadsheet.window.results[sample, c + constituentOffset, 0] = (float)testOutput[0][0];
+                                                spreadsheet.window.results2[sample, c + constituentOffset, pass, 0] = (float)testOutput[0][0];
 
                                                 for (int row = 0; row < trainInputs.GetLength(0); row++)
                                                 {
                                                     double sum = 0d;
-                                                    for (int f = spreadsheet.adc.staf - 1; f < spreadsheet.adc.stof; f++)
+                                                    for (int f = spreadsheet.window.staf - 1; f < spreadsheet.window.stof; f++)
                                                     {
                                                         sum += factorPredictions[row][f];
                                                     }
@@ -653,7 +653,7 @@ namespace GarteTix
                                                     // over the factor window. This replaces the distance
                                                     // or correlation it held before, and the outlier
                                                     // test uses it.
-                                                    neighbours[row].Pre = sum / (spreadsheet.adc.stof - spreadsheet.adc.staf + 1) + labMean;
+                                                    neighbours[row].Pre = sum / (spreadsheet.window.stof - spreadsheet.window.staf + 1) + labMean;
                                                 }
                                             }
                                             else if (spreadsheet.mode == 2)
@@ -665,9 +665,9 @@ namespace GarteTix
                                                 // The factor counts are clamped to the spectrum
                                                 // width, because PLS cannot extract more latent
                                                 // factors than there are variables. The clamp
-                                                // persists in spreadsheet and adc.
+                                                // persists in spreadsheet and window.
                                                 spreadsheet.factors = Math.Min(spreadsheet.factors, spreadsheet.eqa_nw);
-                                                spreadsheet.adc.stof = Math.Min(spreadsheet.adc.stof, spreadsheet.eqa_nw);
+                                                spreadsheet.window.stof = Math.Min(spreadsheet.window.stof, spreadsheet.eqa_nw);
                                                 pls.NumberOfLatentFactors = spreadsheet.factors;
                                                 MultivariateLinearRegression regression = pls.Learn(inputs, outputs);
 
@@ -676,12 +676,12 @@ namespace GarteTix
                                                 {
                                                     factorPredictions[k] = new double[spreadsheet.factors];
                                                 }
-                                                MainWindow.HValues trainH = spreadsheet.adc.getHValues(pls, trainInputs, spreadsheet.adc.stof, spreadsheet.adc.staf);
+                                                MainWindow.HValues trainH = spreadsheet.window.getHValues(pls, trainInputs, spreadsheet.window.stof, spreadsheet.window.staf);
                                                 // The test input is centred in place for the
                                                 // leverage calculation. The returned group is
                                                 // discarded.
-                                                spreadsheet.adc.meanCenter(testInput, testOutput, specMean, labMean, spreadsheet.eqa_nw);
-                                                hValues = spreadsheet.adc.getHValues(pls, testInput, trainInputs, spreadsheet.factors, spreadsheet.adc.stof);
+                                                spreadsheet.window.meanCenter(testInput, testOutput, specMean, labMean, spreadsheet.eqa_nw);
+                                                hValues = spreadsheet.window.getHValues(pls, testInput, trainInputs, spreadsheet.factors, spreadsheet.window.stof);
 
                                                 for (int factor = 0; factor < spreadsheet.factors; factor++)
                                                 {
@@ -692,51 +692,51 @@ namespace GarteTix
                                                         factorPredictions[row][factor] = predicted[row][0];
                                                     }
                                                     double loss = new SquareLoss(trainOutputs).Loss(predicted);
-                                                    if (factor >= spreadsheet.adc.staf - 1 && factor < spreadsheet.adc.stof) sumSquaredError += loss;
+                                                    if (factor >= spreadsheet.window.staf - 1 && factor < spreadsheet.window.stof) sumSquaredError += loss;
 
                                                     MultivariateLinearRegression testRegression = pls.CreateRegression(factor + 1);
                                                     double[][] testPrediction = testRegression.Transform(testInput);
-                                                    spreadsheet.adc.results[sample, c + constituentOffset, factor] = (float)(testPrediction[0][0] + labMean);
-                                                    spreadsheet.adc.results2[sample, c + constituentOffset, pass, factor] = (float)(testPrediction[0][0] + labMean);
+                                                    spreadsheet.window.results[sample, c + constituentOffset, factor] = (float)(testPrediction[0][0] + labMean);
+                                                    spreadsheet.window.results2[sample, c + constituentOffset, pass, factor] = (float)(testPrediction[0][0] + labMean);
                                                 }
 
                                                 float meanPrediction = 0f;
-                                                for (int f = spreadsheet.adc.staf - 1; f < spreadsheet.adc.stof; f++)
+                                                for (int f = spreadsheet.window.staf - 1; f < spreadsheet.window.stof; f++)
                                                 {
-                                                    meanPrediction += spreadsheet.adc.results[sample, c + constituentOffset, f];
+                                                    meanPrediction += spreadsheet.window.results[sample, c + constituentOffset, f];
                                                 }
-                                                meanPrediction /= spreadsheet.adc.stof - spreadsheet.adc.staf + 1;
+                                                meanPrediction /= spreadsheet.window.stof - spreadsheet.window.staf + 1;
 
-                                                MainWindow.HValues testH = spreadsheet.adc.getHValues(pls, testInput, inputs, spreadsheet.factors, spreadsheet.adc.staf);
+                                                MainWindow.HValues testH = spreadsheet.window.getHValues(pls, testInput, inputs, spreadsheet.factors, spreadsheet.window.staf);
                                                 if (spreadsheet.detLog && sample < 100)
                                                 {
                                                     spreadsheet.worksheet.Cell(2, sample * 5 + 4).Value = Math.Round((double)meanPrediction, 3);
-                                                    spreadsheet.worksheet.Cell(3, sample * 5 + 4).Value = Math.Round(testH.gHs[0][spreadsheet.adc.staf - 1], 3);
+                                                    spreadsheet.worksheet.Cell(3, sample * 5 + 4).Value = Math.Round(testH.gHs[0][spreadsheet.window.staf - 1], 3);
                                                 }
                                                 for (int factor = 0; factor < spreadsheet.factors; factor++)
                                                 {
-                                                    spreadsheet.adc.gHs[sample, c + constituentOffset, pass, factor] = (float)testH.gHs[0][factor];
-                                                    spreadsheet.adc.nHs[sample, c + constituentOffset, pass, factor] = (float)testH.nHs[0][factor];
+                                                    spreadsheet.window.gHs[sample, c + constituentOffset, pass, factor] = (float)testH.gHs[0][factor];
+                                                    spreadsheet.window.nHs[sample, c + constituentOffset, pass, factor] = (float)testH.nHs[0][factor];
                                                 }
-                                                spreadsheet.adc.results[sample, c + constituentOffset, 0] = (float)(testOutput[0][0] + labMean);
-                                                spreadsheet.adc.results2[sample, c + constituentOffset, pass, 0] = (float)(testOutput[0][0] + labMean);
+                                                spreadsheet.window.results[sample, c + constituentOffset, 0] = (float)(testOutput[0][0] + labMean);
+                                                spreadsheet.window.results2[sample, c + constituentOffset, pass, 0] = (float)(testOutput[0][0] + labMean);
 
-                                                sumSquaredError /= spreadsheet.adc.stof - spreadsheet.adc.staf + 1;
+                                                sumSquaredError /= spreadsheet.window.stof - spreadsheet.window.staf + 1;
                                                 for (int row = 0; row < trainInputs.GetLength(0); row++)
                                                 {
                                                     double sum = 0d;
-                                                    for (int f = spreadsheet.adc.staf - 1; f < spreadsheet.adc.stof; f++)
+                                                    for (int f = spreadsheet.window.staf - 1; f < spreadsheet.window.stof; f++)
                                                     {
                                                         sum += factorPredictions[row][f];
                                                     }
-                                                    neighbours[row].Pre = sum / (spreadsheet.adc.stof - spreadsheet.adc.staf + 1) + labMean;
-                                                    neighbours[row].gH = trainH.gHs[row][spreadsheet.adc.staf - 1];
+                                                    neighbours[row].Pre = sum / (spreadsheet.window.stof - spreadsheet.window.staf + 1) + labMean;
+                                                    neighbours[row].gH = trainH.gHs[row][spreadsheet.window.staf - 1];
                                                 }
                                             }
 
                                             // The stop flag is checked after each fit, so a stop
                                             // leaves the current sample partly filled.
-                                            if (spreadsheet.adc.stopped)
+                                            if (spreadsheet.window.stopped)
                                             {
                                                 spreadsheet.e.Result = spreadsheet.para;
                                                 return;
@@ -811,9 +811,9 @@ namespace GarteTix
                                                     for (int f = 1; f < spreadsheet.factors; f++)
                                                     {
                                                         spreadsheet.worksheet.Cell(f + 18 + spreadsheet.NoSamples + 20, sample * 5 + 2).Value = f + 1;
-                                                        spreadsheet.worksheet.Cell(f + 18 + spreadsheet.NoSamples + 20, sample * 5 + 3).Value = Math.Round((double)spreadsheet.adc.results[sample, c + constituentOffset, f], 2);
-                                                        spreadsheet.worksheet.Cell(f + 18 + spreadsheet.NoSamples + 20, sample * 5 + 4).Value = Math.Round((double)spreadsheet.adc.gHs[sample, c + constituentOffset, pass, f], 2);
-                                                        spreadsheet.worksheet.Cell(f + 18 + spreadsheet.NoSamples + 20, sample * 5 + 5).Value = Math.Round((double)spreadsheet.adc.nHs[sample, c + constituentOffset, pass, f], 2);
+                                                        spreadsheet.worksheet.Cell(f + 18 + spreadsheet.NoSamples + 20, sample * 5 + 3).Value = Math.Round((double)spreadsheet.window.results[sample, c + constituentOffset, f], 2);
+                                                        spreadsheet.worksheet.Cell(f + 18 + spreadsheet.NoSamples + 20, sample * 5 + 4).Value = Math.Round((double)spreadsheet.window.gHs[sample, c + constituentOffset, pass, f], 2);
+                                                        spreadsheet.worksheet.Cell(f + 18 + spreadsheet.NoSamples + 20, sample * 5 + 5).Value = Math.Round((double)spreadsheet.window.nHs[sample, c + constituentOffset, pass, f], 2);
                                                     }
                                                 }
                                                 break;
@@ -826,20 +826,20 @@ namespace GarteTix
 
                             // The workbook is saved before returning, so results logged so far are
                             // kept when the run is stopped.
-                            if (spreadsheet.adc.stopped)
+                            if (spreadsheet.window.stopped)
                             {
                                 spreadsheet.e.Result = spreadsheet.para;
-                                spreadsheet.workbook.SaveAs(spreadsheet.adc.XLSXfilename);
+                                spreadsheet.workbook.SaveAs(spreadsheet.window.XLSXfilename);
                                 return;
                             }
                         }
                     }
 
                     // After each sample the worker reports its index and waits for the UI to clear
-                    // adc.wait, polling every 30 ms, before starting the next sample.
-                    spreadsheet.adc.wait = true;
+                    // window.wait, polling every 30 ms, before starting the next sample.
+                    spreadsheet.window.wait = true;
                     (spreadsheet.sender as BackgroundWorker).ReportProgress(sample, sample);
-                    while (spreadsheet.adc.wait)
+                    while (spreadsheet.window.wait)
                     {
                         Thread.Sleep(30);
                     }

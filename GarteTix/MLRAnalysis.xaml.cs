@@ -145,12 +145,12 @@ namespace GarteTix
         // The spectra buffer is allocated ns by nw and filled later by the power transform, except
         // for Norris regression, which swaps it for the raw spectra.
         mlrRun.spect = new float[this.spc.ns, this.spc.nw];
-        mlrRun.l_tspec = (float[,]) null;
-        mlrRun.l_rspec = (float[,]) null;
-        mlrRun.tserie = (Serie) null;
-        mlrRun.rserie = (Serie) null;
+        mlrRun.l_tspec = null;
+        mlrRun.l_rspec = null;
+        mlrRun.tserie = null;
+        mlrRun.rserie = null;
         mlrRun.outlierpasses = (int) this.myMLROutl.Value.Value;
-        mlrRun.MLRTOutl = (double) this.myMLRTOutl.Value.Value;
+        mlrRun.MLRTOutl = this.myMLRTOutl.Value.Value;
         // Outlier passes without the t-value statistic ticked only raise an information message.
         // The run still goes ahead.
         if (mlrRun.outlierpasses > 0 && this.MLRTOutlCh.IsChecked == false)
@@ -162,20 +162,20 @@ namespace GarteTix
         // If the R factor text does not parse, TryParse leaves result1 at 0.
         float.TryParse(this.myMLRRFactor.SelectedValue.ToString().Trim(), out result1);
         mlrRun.MLRRfactor = result1;
-        mlrRun.MLRFvalue = (double) this.myMLRFvalue.Value.Value;
+        mlrRun.MLRFvalue = this.myMLRFvalue.Value.Value;
         // The distance setting is converted from x units to skipped data points by dividing by the
         // point spacing times rf. For example, a distance of 20 with wi = 2 and rf = 5 gives 20 /
         // (2 × 5) = 2.
-        mlrRun.MLRDist = (float) this.myMLRDistValue.Value.Value / ((float) this.spc.wi * (float) this.rf);
+        mlrRun.MLRDist = (float) this.myMLRDistValue.Value.Value / (this.spc.wi * (float) this.rf);
         // An empty lower limit falls back to the control's minimum and an empty upper limit to its
         // maximum. The exclusion limits all fall back to their minimum, so an empty pair gives a
         // zero-width band that excludes nothing.
-        mlrRun.swll = this.myMLRswll.Value.HasValue ? (double) this.myMLRswll.Value.Value : (double) this.myMLRswll.Minimum;
-        mlrRun.swlu = this.myMLRswlu.Value.HasValue ? (double) this.myMLRswlu.Value.Value : (double) this.myMLRswlu.Maximum;
-        mlrRun.swell = this.myMLRswell.Value.HasValue ? (double) this.myMLRswell.Value.Value : (double) this.myMLRswell.Minimum;
-        mlrRun.swelu = this.myMLRswelu.Value.HasValue ? (double) this.myMLRswelu.Value.Value : (double) this.myMLRswelu.Minimum;
-        mlrRun.swe2ll = this.myMLRswe2ll.Value.HasValue ? (double) this.myMLRswe2ll.Value.Value : (double) this.myMLRswe2ll.Minimum;
-        mlrRun.swe2lu = this.myMLRswe2lu.Value.HasValue ? (double) this.myMLRswe2lu.Value.Value : (double) this.myMLRswe2lu.Minimum;
+        mlrRun.swll = this.myMLRswll.Value.HasValue ? this.myMLRswll.Value.Value : this.myMLRswll.Minimum;
+        mlrRun.swlu = this.myMLRswlu.Value.HasValue ? this.myMLRswlu.Value.Value : this.myMLRswlu.Maximum;
+        mlrRun.swell = this.myMLRswell.Value.HasValue ? this.myMLRswell.Value.Value : this.myMLRswell.Minimum;
+        mlrRun.swelu = this.myMLRswelu.Value.HasValue ? this.myMLRswelu.Value.Value : this.myMLRswelu.Minimum;
+        mlrRun.swe2ll = this.myMLRswe2ll.Value.HasValue ? this.myMLRswe2ll.Value.Value : this.myMLRswe2ll.Minimum;
+        mlrRun.swe2lu = this.myMLRswe2lu.Value.HasValue ? this.myMLRswe2lu.Value.Value : this.myMLRswe2lu.Minimum;
         mlrRun.sm_limit0 = 0;
         mlrRun.gap_limit0 = 15;
         mlrRun.NRautomatic = false;
@@ -305,7 +305,7 @@ namespace GarteTix
           // and added to after the second.
           this.nmdl.ppreoffset = 0;
           this.nmdl.ppostoffset = 0;
-          mlrRun.spect = this.pretreat(mlrRun.spect, this.spc.ns, this.spc.nw, mlrRun.scatt, mlrRun.der, mlrRun.der0, mlrRun.der1, mlrRun.der2, mlrRun.der3, 0, (float[]) null, this.emsc_vector, this.spc.nw1);
+          mlrRun.spect = this.pretreat(mlrRun.spect, this.spc.ns, this.spc.nw, mlrRun.scatt, mlrRun.der, mlrRun.der0, mlrRun.der1, mlrRun.der2, mlrRun.der3, 0, null, this.emsc_vector, this.spc.nw1);
           this.nmdl.ppreoffset = this.nmdl.preoffset;
           this.nmdl.ppostoffset = this.nmdl.postoffset;
           // After MSC or EMSC, the calibration mean spectrum produced by pretreat is kept so that
@@ -334,7 +334,7 @@ namespace GarteTix
                 this.emsc_vector2[index9] = (float) Math.Sqrt((double) (this.emsc_vector2[index9] / ((float) this.spc.ns - 1f)));
               }
             }
-            mlrRun.spect = this.pretreat(mlrRun.spect, this.spc.ns, this.spc.nw, mlrRun.scatt2, mlrRun.d2er, mlrRun.d2er0, mlrRun.d2er1, mlrRun.d2er2, mlrRun.d2er3, 0, (float[]) null, this.emsc_vector2, this.spc.nw1);
+            mlrRun.spect = this.pretreat(mlrRun.spect, this.spc.ns, this.spc.nw, mlrRun.scatt2, mlrRun.d2er, mlrRun.d2er0, mlrRun.d2er1, mlrRun.d2er2, mlrRun.d2er3, 0, null, this.emsc_vector2, this.spc.nw1);
             this.nmdl.ppreoffset = this.nmdl.ppreoffset + this.nmdl.preoffset;
             this.nmdl.ppostoffset = this.nmdl.ppostoffset + this.nmdl.postoffset;
             if (mlrRun.scatt2 == 4 || mlrRun.scatt2 == 5)
@@ -350,7 +350,7 @@ namespace GarteTix
             mlrRun.spect = new float[this.spc.ns, this.spc.nw];
             this.nmdl.ppreoffset = 0;
             this.nmdl.ppostoffset = 0;
-            mlrRun.spect = this.pretreat(this.spc.l_spect, this.spc.ns, this.spc.nw, mlrRun.scatt, mlrRun.der, mlrRun.der0, mlrRun.der1, mlrRun.der2, mlrRun.der3, 0, (float[]) null, this.emsc_vector, this.spc.nw1);
+            mlrRun.spect = this.pretreat(this.spc.l_spect, this.spc.ns, this.spc.nw, mlrRun.scatt, mlrRun.der, mlrRun.der0, mlrRun.der1, mlrRun.der2, mlrRun.der3, 0, null, this.emsc_vector, this.spc.nw1);
             this.nmdl.ppreoffset = this.nmdl.preoffset;
             this.nmdl.ppostoffset = this.nmdl.postoffset;
             if (mlrRun.scatt == 4 || mlrRun.scatt == 5)
@@ -374,7 +374,7 @@ namespace GarteTix
                   this.emsc_vector2[index13] = (float) Math.Sqrt((double) (this.emsc_vector2[index13] / ((float) this.spc.ns - 1f)));
                 }
               }
-              mlrRun.spect = this.pretreat(mlrRun.spect, this.spc.ns, mlrRun.nw, mlrRun.scatt2, mlrRun.d2er, mlrRun.d2er0, mlrRun.d2er1, mlrRun.d2er2, mlrRun.d2er3, 0, (float[]) null, this.emsc_vector2, this.spc.nw1);
+              mlrRun.spect = this.pretreat(mlrRun.spect, this.spc.ns, mlrRun.nw, mlrRun.scatt2, mlrRun.d2er, mlrRun.d2er0, mlrRun.d2er1, mlrRun.d2er2, mlrRun.d2er3, 0, null, this.emsc_vector2, this.spc.nw1);
               this.nmdl.ppreoffset = this.nmdl.ppreoffset + this.nmdl.preoffset;
               this.nmdl.ppostoffset = this.nmdl.ppostoffset + this.nmdl.postoffset;
               if (mlrRun.scatt2 == 4 || mlrRun.scatt2 == 5)
@@ -483,17 +483,17 @@ namespace GarteTix
               else
               {
                 this.OnWarning(this.MLRTFileList.SelectedItem.ToString() + " and " + this.aktiveserie.Name + " don't match for number of data points.");
-                mlrRun.tserie = (Serie) null;
+                mlrRun.tserie = null;
               }
             }
             else
             {
               this.OnWarning(this.MLRTFileList.SelectedItem.ToString() + " not found");
-              mlrRun.tserie = (Serie) null;
+              mlrRun.tserie = null;
             }
           }
           else
-            mlrRun.tserie = (Serie) null;
+            mlrRun.tserie = null;
           // The next-term spinner starts at the first point left after preoffset (1-based) and
           // steps by rf.
           this.myNextWL1.Maximum = (double) this.spc.nw;
@@ -555,7 +555,7 @@ namespace GarteTix
             if (mlrRun.nw == 0)
             {
               this.OnWarning("Repeatability sample set not supported for non-spectral data sets.");
-              mlrRun.rserie = (Serie) null;
+              mlrRun.rserie = null;
             }
             else
             {
@@ -617,18 +617,18 @@ namespace GarteTix
                 else
                 {
                   this.OnWarning(this.MLRRFileList.SelectedItem.ToString() + " and " + this.aktiveserie.Name + " don't match for number of data points.");
-                  mlrRun.rserie = (Serie) null;
+                  mlrRun.rserie = null;
                 }
               }
               else
               {
                 this.OnWarning(this.MLRRFileList.SelectedItem.ToString() + " not found");
-                mlrRun.rserie = (Serie) null;
+                mlrRun.rserie = null;
               }
             }
           }
           else
-            mlrRun.rserie = (Serie) null;
+            mlrRun.rserie = null;
           // The offsets and eqa_nw are recomputed here because the test and repeatability
           // pretreatment overwrote nmdl.preoffset and postoffset. Norris forces both offsets to 0.
           if (mlrRun.MLRMethod == 5)

@@ -54,17 +54,17 @@ namespace GarteTix
             {
                 fld1.Blocks.Clear();
 
-                Section sss = new Section();
-                Paragraph www = new Paragraph();
+                Section section = new Section();
+                Paragraph paragraph = new Paragraph();
 
                 sp = @"%UserProfile%\Alligator\Revision.txt";
                 sp = Environment.ExpandEnvironmentVariables(sp);
-                string tts = File.ReadAllText(sp);
-                tts = tts.Replace("\t\t\t", "\t\t");
+                string revisionText = File.ReadAllText(sp);
+                revisionText = revisionText.Replace("\t\t\t", "\t\t");
 
-                www.Inlines.Add(new Run(tts));
-                sss.Blocks.Add(www);
-                fld1.Blocks.Add(sss);
+                paragraph.Inlines.Add(new Run(revisionText));
+                section.Blocks.Add(paragraph);
+                fld1.Blocks.Add(section);
             }
             catch (Exception ex1)
             {

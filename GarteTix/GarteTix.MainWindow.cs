@@ -275,18 +275,18 @@ namespace GarteTix
                                     // value per constituent, and its time is the import time.
                                     for (int i = 0; i < mdl.libsamples; i++)
                                     {
-                                        PCASample usa = new PCASample();
-                                        usa.Position = i + 1;
-                                        usa.Name = mdl.l_samplename[i];
-                                        usa.Id = mdl.l_sampleid[i];
-                                        usa.DateTime = DateTime.Now;
-                                        usa.Labs = new double[mdl.nc];
+                                        PCASample pcaSample = new PCASample();
+                                        pcaSample.Position = i + 1;
+                                        pcaSample.Name = mdl.l_samplename[i];
+                                        pcaSample.Id = mdl.l_sampleid[i];
+                                        pcaSample.DateTime = DateTime.Now;
+                                        pcaSample.Labs = new double[mdl.nc];
                                         for (int j = 0; j < mdl.nc; j++)
                                         {
-                                            usa.Labs[j] = mdl.l_lab[i, j];
+                                            pcaSample.Labs[j] = mdl.l_lab[i, j];
                                         }
 
-                                        pcamodel.samples.Add(usa);
+                                        pcamodel.samples.Add(pcaSample);
                                     }
                                     for (int i = 0; i < mdl.nc; i++)
                                     {
@@ -295,11 +295,11 @@ namespace GarteTix
                                         // than nc.
                                         if (mdl.const_name != null && mdl.const_name.Length > i)
                                         {
-                                            Constituent btk = new Constituent();
-                                            btk.Pos = i + 1;
-                                            btk.Name = mdl.const_name[i];
-                                            btk.Unit = "%";
-                                            pcamodel.constituents.Add(btk);
+                                            Constituent constituent = new Constituent();
+                                            constituent.Pos = i + 1;
+                                            constituent.Name = mdl.const_name[i];
+                                            constituent.Unit = "%";
+                                            pcamodel.constituents.Add(constituent);
                                         }
 
                                     }
@@ -424,18 +424,18 @@ namespace GarteTix
                                 pcamodel.Factor = mdl.pcafactor;
                                 for (int i = 0; i < mdl.libsamples; i++)
                                 {
-                                    PCASample usa = new PCASample();
-                                    usa.Position = i + 1;
-                                    usa.Name = mdl.l_samplename[i];
-                                    usa.Id = mdl.l_sampleid[i];
-                                    usa.DateTime = DateTime.Now;
-                                    usa.Labs = new double[mdl.nc];
+                                    PCASample pcaSample = new PCASample();
+                                    pcaSample.Position = i + 1;
+                                    pcaSample.Name = mdl.l_samplename[i];
+                                    pcaSample.Id = mdl.l_sampleid[i];
+                                    pcaSample.DateTime = DateTime.Now;
+                                    pcaSample.Labs = new double[mdl.nc];
                                     for (int j = 0; j < mdl.nc; j++)
                                     {
-                                        usa.Labs[j] = mdl.l_lab[i, j];
+                                        pcaSample.Labs[j] = mdl.l_lab[i, j];
                                     }
 
-                                    pcamodel.samples.Add(usa);
+                                    pcamodel.samples.Add(pcaSample);
                                 }
                                 for (int i = 0; i < mdl.nc; i++)
                                 {
@@ -772,32 +772,32 @@ namespace GarteTix
                         // names. Save adds the models, and "Don't save" discards them.
                         if (!failedonce)
                         {
-                            Question gghj = new Question();
-                            gghj.Title = "Add new PLS models to project?";
-                            gghj.SkipLbL.Content = "Group:";
-                            gghj.mySkip.Visibility = Visibility.Hidden;
-                            gghj.myName.Visibility = Visibility.Visible;
-                            gghj.myName.Text = "GRAMS import";
-                            gghj.myName.Focus();
-                            gghj.StartLbL.Content = "Description:";
-                            gghj.myStart.Visibility = Visibility.Hidden;
-                            gghj.myID.Visibility = Visibility.Visible;
-                            gghj.ListLbL.Visibility = Visibility.Visible;
-                            gghj.myListSC.Visibility = Visibility.Visible;
-                            gghj.myCancel.Content = "Don't save";
-                            gghj.myClose.Content = "Save";
+                            Question question = new Question();
+                            question.Title = "Add new PLS models to project?";
+                            question.SkipLbL.Content = "Group:";
+                            question.mySkip.Visibility = Visibility.Hidden;
+                            question.myName.Visibility = Visibility.Visible;
+                            question.myName.Text = "GRAMS import";
+                            question.myName.Focus();
+                            question.StartLbL.Content = "Description:";
+                            question.myStart.Visibility = Visibility.Hidden;
+                            question.myID.Visibility = Visibility.Visible;
+                            question.ListLbL.Visibility = Visibility.Visible;
+                            question.myListSC.Visibility = Visibility.Visible;
+                            question.myCancel.Content = "Don't save";
+                            question.myClose.Content = "Save";
                             for (int i = 0; i < calc.Count; i++)
                             {
-                                gghj.myList.Children.Add(new TextBox() { Text = calc.ElementAt(i).Name });
+                                question.myList.Children.Add(new TextBox() { Text = calc.ElementAt(i).Name });
                             }
-                            if (gghj.ShowDialog().GetValueOrDefault())
+                            if (question.ShowDialog().GetValueOrDefault())
                             {
                                 for (int j = 0; j < calc.Count; j++)
                                 {
-                                    calc.ElementAt(j).Group = gghj.myName.Text;
+                                    calc.ElementAt(j).Group = question.myName.Text;
                                     // An empty description keeps the "imported from" text set
                                     // above.
-                                    if (gghj.myID.Text.Length > 0) calc.ElementAt(j).Description = gghj.myID.Text;
+                                    if (question.myID.Text.Length > 0) calc.ElementAt(j).Description = question.myID.Text;
                                     projects.ElementAt(0).plsmodels.Add(calc.ElementAt(j));
 
                                     // Each added model gets a history entry with its name, UID,
@@ -971,23 +971,23 @@ namespace GarteTix
             // the factor at position factor-1 is the selected one.
             for (int j = 0; j < nmdl.factor[0]; j++)
             {
-                PLSFactor bfhj = new PLSFactor();
-                if (j == nmdl.factor[i] - 1) bfhj.Selected = true;
-                else bfhj.Selected = false;
-                bfhj.Scores = null;
-                bfhj.Fac = j;
-                bfhj.B0 = nmdl.b0[i][j];
+                PLSFactor plsFactor = new PLSFactor();
+                if (j == nmdl.factor[i] - 1) plsFactor.Selected = true;
+                else plsFactor.Selected = false;
+                plsFactor.Scores = null;
+                plsFactor.Fac = j;
+                plsFactor.B0 = nmdl.b0[i][j];
                 // PLSSS and RMSEPX are set to 1 because the CAL file gives
                 // no values for them.
-                bfhj.PLSSS = 1;
-                bfhj.RMSEPX = 1;
+                plsFactor.PLSSS = 1;
+                plsFactor.RMSEPX = 1;
                 for (int k = 0; k < nmdl.nw[i]; k++)
                 {
-                    bfhj.B[k] = nmdl.bs[i][j][k];
-                    bfhj.Loadings[k] = nmdl.loadings[i][j][k];
-                    bfhj.Weights[k] = nmdl.weights[i][j][k];
+                    plsFactor.B[k] = nmdl.bs[i][j][k];
+                    plsFactor.Loadings[k] = nmdl.loadings[i][j][k];
+                    plsFactor.Weights[k] = nmdl.weights[i][j][k];
                 }
-                newplsm.factors.Add(bfhj);
+                newplsm.factors.Add(plsFactor);
             }
 
             newplsm.UID = "";

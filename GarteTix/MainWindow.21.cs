@@ -276,7 +276,7 @@ namespace GarteTix
                 }
 
                 double[][] res2 = null;
-                int xxx = 0;
+                int chosenFactor = 0;
                 int max = maxFactor;
                 string[,] tt = null; double[] importance = new double[30];
                 window.wait = true;
@@ -435,13 +435,13 @@ namespace GarteTix
                         double[][] inputs3 = null;
                         int[] pos2 = null;
                         int[] pos3 = null;
-                        MainWindow.CVGroups rggg = window.getCVGroups(e, CVtype, eqa_nw, groups, j, CVcat);
-                        inputs2 = rggg.inputs2;
-                        inputs3 = rggg.inputs3;
-                        pos2 = rggg.pos2;
-                        pos3 = rggg.pos3;
-                        counter1 = rggg.count2;
-                        counter2 = rggg.count3;
+                        MainWindow.CVGroups cvGroups = window.getCVGroups(e, CVtype, eqa_nw, groups, j, CVcat);
+                        inputs2 = cvGroups.inputs2;
+                        inputs3 = cvGroups.inputs3;
+                        pos2 = cvGroups.pos2;
+                        pos3 = cvGroups.pos3;
+                        counter1 = cvGroups.count2;
+                        counter2 = cvGroups.count3;
                         // With one group the model is fitted on the same samples it is tested on.
                         if (groups == 1)
                         {
@@ -553,19 +553,19 @@ namespace GarteTix
                         // 1, so index 0 is never reached this way.
                         int sel = factorsused - 1;
                         double maxs = 0;
-                        int ff = 0;
+                        int peakFactor = 0;
                         for (int p = 0; p < factorsused; p++)
                         {
                             if (Q2[p, j + 1] > maxs)
                             {
                                 maxs = Q2[p, j + 1];
-                                ff = p;
+                                peakFactor = p;
                                 sel = p;
                             }
                         }
                         if (CVStopRule == 1)
                         {
-                            for (int p = ff; p > 1; p--)
+                            for (int p = peakFactor; p > 1; p--)
                             {
                                 if (Q2[p - 1, j + 1] / Q2[p, j + 1] > 0.99) sel = p - 1;
                                 else
@@ -576,7 +576,7 @@ namespace GarteTix
                         }
                         else if (CVStopRule == 2)
                         {
-                            for (int p = ff; p > 1; p--)
+                            for (int p = peakFactor; p > 1; p--)
                             {
                                 if (Q2[p - 1, j + 1] / Q2[p, j + 1] > 0.98) sel = p - 1;
                                 else
@@ -587,7 +587,7 @@ namespace GarteTix
                         }
                         else if (CVStopRule == 3)
                         {
-                            for (int p = ff; p > 1; p--)
+                            for (int p = peakFactor; p > 1; p--)
                             {
                                 if (Q2[p - 1, j + 1] / Q2[p, j + 1] > 0.95) sel = p - 1;
                                 else
@@ -598,7 +598,7 @@ namespace GarteTix
                         }
                         else if (CVStopRule == 4)
                         {
-                            for (int p = ff; p > 1; p--)
+                            for (int p = peakFactor; p > 1; p--)
                             {
                                 if (Q2[p - 1, j + 1] / Q2[p, j + 1] > 0.90) sel = p - 1;
                                 else
@@ -690,14 +690,14 @@ namespace GarteTix
                                             }
 
                                         }
-                                        double hjk = 0;
+                                        double hSum = 0;
                                         
                                         for (int y = 0; y < sel + 1; y++)
                                         {
 
-                                            hjk += scores2[y][h] * scores2[y][h] / pca.Eigenvalues.ElementAt(y);
+                                            hSum += scores2[y][h] * scores2[y][h] / pca.Eigenvalues.ElementAt(y);
                                         }
-                                        e.ElementAt(k6).gH = hjk / (sel + 1);
+                                        e.ElementAt(k6).gH = hSum / (sel + 1);
                                         break;
                                     }
                                 }
@@ -726,8 +726,8 @@ namespace GarteTix
                     bw.ReportProgress(-11);
                     while (window.wait) System.Threading.Thread.Sleep(300);
 
-                    // The global choice repeats the per-group stop rules on the averaged Q2. xxx
-                    // is zero-based, so xxx + 1 factors are used.
+                    // The global choice repeats the per-group stop rules on the averaged Q2. chosenFactor
+                    // is zero-based, so chosenFactor + 1 factors are used.
                     double maxQ2 = 0;
                     int maxQ2pos = 0;
                     for (int w = 0; w < factorsused; w++)
@@ -736,14 +736,14 @@ namespace GarteTix
                         {
                             maxQ2 = Q2[w, 0];
                             maxQ2pos = w;
-                            xxx = w;
+                            chosenFactor = w;
                         }
                     }
                     if (CVStopRule == 1)
                         {
                             for (int w = maxQ2pos; w > 1; w--)
                             {
-                                if (Q2[w - 1, 0] / Q2[w, 0] > 0.99) xxx = w - 1;
+                                if (Q2[w - 1, 0] / Q2[w, 0] > 0.99) chosenFactor = w - 1;
                                 else
                                 {
                                     break;
@@ -754,7 +754,7 @@ namespace GarteTix
                         {
                             for (int w = maxQ2pos; w > 1; w--)
                             {
-                                if (Q2[w - 1, 0] / Q2[w, 0] > 0.98) xxx = w - 1;
+                                if (Q2[w - 1, 0] / Q2[w, 0] > 0.98) chosenFactor = w - 1;
                                 else
                                 {
                                     break;
@@ -765,7 +765,7 @@ namespace GarteTix
                         {
                             for (int w = maxQ2pos; w > 1; w--)
                             {
-                                if (Q2[w - 1, 0] / Q2[w, 0] > 0.95) xxx = w - 1;
+                                if (Q2[w - 1, 0] / Q2[w, 0] > 0.95) chosenFactor = w - 1;
                                 else
                                 {
                                     break;
@@ -776,7 +776,7 @@ namespace GarteTix
                         {
                             for (int w = maxQ2pos; w > 1; w--)
                             {
-                                if (Q2[w - 1, 0] / Q2[w, 0] > 0.90) xxx = w - 1;
+                                if (Q2[w - 1, 0] / Q2[w, 0] > 0.90) chosenFactor = w - 1;
                                 else
                                 {
                                     break;
@@ -787,7 +787,7 @@ namespace GarteTix
                         {
                             for (int w = factorsused; w > 1; w--)
                             {
-                                if (Q2[w - 2, 0] / Q2[w - 1, 0] > 0.99) xxx = w - 2;
+                                if (Q2[w - 2, 0] / Q2[w - 1, 0] > 0.99) chosenFactor = w - 2;
                                 else
                                 {
                                     break;
@@ -798,7 +798,7 @@ namespace GarteTix
                         {
                             for (int w = factorsused; w > 1; w--)
                             {
-                                if (Q2[w - 2, 0] / Q2[w - 1, 0] > 0.98) xxx = w - 2;
+                                if (Q2[w - 2, 0] / Q2[w - 1, 0] > 0.98) chosenFactor = w - 2;
                                 else
                                 {
                                     break;
@@ -809,7 +809,7 @@ namespace GarteTix
                         {
                             for (int w = factorsused; w > 1; w--)
                             {
-                                if (Q2[w - 2, 0] / Q2[w - 1, 0] > 0.95) xxx = w - 2;
+                                if (Q2[w - 2, 0] / Q2[w - 1, 0] > 0.95) chosenFactor = w - 2;
                                 else
                                 {
                                     break;
@@ -820,7 +820,7 @@ namespace GarteTix
                         {
                             for (int w = factorsused; w > 1; w--)
                             {
-                                if (Q2[w - 2, 0] / Q2[w - 1, 0] > 0.90) xxx = w - 2;
+                                if (Q2[w - 2, 0] / Q2[w - 1, 0] > 0.90) chosenFactor = w - 2;
                                 else
                                 {
                                     break;
@@ -831,12 +831,12 @@ namespace GarteTix
                     if (CVStopRule != 9)
                     {
                         window.wait = true;
-                        // Progress code -100 - (xxx + 1) passes the chosen factor count to the UI.
-                        // Example: xxx = 3 sends -104.
-                        bw.ReportProgress(-100 - xxx - 1);
+                        // Progress code -100 - (chosenFactor + 1) passes the chosen factor count to the UI.
+                        // Example: chosenFactor = 3 sends -104.
+                        bw.ReportProgress(-100 - chosenFactor - 1);
                         while (window.wait) System.Threading.Thread.Sleep(300);
                     }
-                    ga += "choosen: " + (xxx + 1);
+                    ga += "choosen: " + (chosenFactor + 1);
                     if (window.stopped)
                             {
                                 args1.Cancel = true;
@@ -845,11 +845,11 @@ namespace GarteTix
                     if (u < outlpasses)
                     {
                         
-                        // Hotelling T² limit for k = xxx + 1 factors and n samples: F critical
+                        // Hotelling T² limit for k = chosenFactor + 1 factors and n samples: F critical
                         // value * k(n² - 1) / (n(n - k)). Example: n = 50 and k = 3 give F * 3 *
                         // 2499 / (50 * 47) = F * 3.19. The test needs n > k.
-                        FTest ftest = new FTest(0, xxx+1, e.Count - (xxx + 1));
-                        T2limit = ftest.CriticalValue * ((float)(xxx + 1) * (float)(e.Count * e.Count - 1)) / (e.Count * (e.Count - (xxx + 1)));
+                        FTest ftest = new FTest(0, chosenFactor+1, e.Count - (chosenFactor + 1));
+                        T2limit = ftest.CriticalValue * ((float)(chosenFactor + 1) * (float)(e.Count * e.Count - 1)) / (e.Count * (e.Count - (chosenFactor + 1)));
                             
                         for (int p = 0; p < e.Count; p++)
                         {
@@ -858,13 +858,13 @@ namespace GarteTix
                             // sample that fails both tests is listed twice.
                             if ((outlType % 2) >= 1 && e.ElementAt(p).gH > outlH)
                             {
-                                outliers += (u + 1) + "/" + outlpasses + "\t" + e.ElementAt(p).Name + "\t" + Math.Round(e.ElementAt(p).gH, 2) + "**\t" + Math.Round(e.ElementAt(p).gH * (xxx + 1), 2) + "\n";
+                                outliers += (u + 1) + "/" + outlpasses + "\t" + e.ElementAt(p).Name + "\t" + Math.Round(e.ElementAt(p).gH, 2) + "**\t" + Math.Round(e.ElementAt(p).gH * (chosenFactor + 1), 2) + "\n";
                                 outlierss.Add(e.ElementAt(p).Position);
                                 YT = true;
                             }
-                            if ((outlType % 4) >= 2 && e.ElementAt(p).gH * (xxx + 1) > T2limit)
+                            if ((outlType % 4) >= 2 && e.ElementAt(p).gH * (chosenFactor + 1) > T2limit)
                             {
-                                    outliers += (u + 1) + "/" + outlpasses + "\t" + e.ElementAt(p).Name + "\t" + Math.Round(e.ElementAt(p).gH, 2) + "\t" + Math.Round(e.ElementAt(p).gH * (xxx + 1), 2)  + "**\n";
+                                    outliers += (u + 1) + "/" + outlpasses + "\t" + e.ElementAt(p).Name + "\t" + Math.Round(e.ElementAt(p).gH, 2) + "\t" + Math.Round(e.ElementAt(p).gH * (chosenFactor + 1), 2)  + "**\n";
 
                                 outlierss.Add(e.ElementAt(p).Position);
                                 YT = true;
@@ -936,7 +936,7 @@ namespace GarteTix
                     mean /= factorsused + 1;
                     for (int p = factorsused; p > 0; p--)
                     {
-                        if (pca.Eigenvalues.ElementAt(p - 1) / mean < 2) xxx = p - 2;
+                        if (pca.Eigenvalues.ElementAt(p - 1) / mean < 2) chosenFactor = p - 2;
                         else
                         {
                             break;
@@ -964,16 +964,16 @@ namespace GarteTix
 
                 double[] zs = new double[rgh.GetLength(0)];
 
-                // The final gH uses only the selected xxx + 1 factors, the same definition as in
+                // The final gH uses only the selected chosenFactor + 1 factors, the same definition as in
                 // the outlier passes.
                 for (int h = 0; h < e.Count; h++)
                 {
-                    for (int h1 = 0; h1 < xxx + 1; h1++)
+                    for (int h1 = 0; h1 < chosenFactor + 1; h1++)
                     {
                         zs[h] += scores2[h1][h] * scores2[h1][h] / pca.Eigenvalues.ElementAt(h1);
 
                     }
-                    zs[h] = zs[h] / (xxx + 1);
+                    zs[h] = zs[h] / (chosenFactor + 1);
                     e.ElementAt(h).gH = zs[h];
                 }
 
@@ -1075,7 +1075,7 @@ namespace GarteTix
                 for (int i = 0; i < factorsused; i++)
                 {
                     window.woutput = "" + (i + 1) + "/" + factorsused + " \t" + Math.Round(pca.Components.ElementAt(i).CumulativeProportion * 100, 2) + "% \t" + Math.Round(pca.Eigenvalues.ElementAt(i), 2) + "\t" + Math.Round(pca.Eigenvalues.ElementAt(i) / total, 2) + "\n";
-                    if (i == xxx)
+                    if (i == chosenFactor)
                     {
                         window.doc.WriteToDocument(window.docu, (i + 1) + " \tx \t" + Math.Round(pca.Components.ElementAt(i).CumulativeProportion * 100, 2) + "% \t" + Math.Round(pca.Eigenvalues.ElementAt(i), 2) + "\t" + Math.Round(pca.Eigenvalues.ElementAt(i) / total, 2));
                     }
@@ -1097,7 +1097,7 @@ namespace GarteTix
                     f.Eigenvalue = pca.Eigenvalues.ElementAt(i);
                     f.nEigenvalue = pca.Eigenvalues.ElementAt(i) / total;
                     f.Weights = pca.ComponentVectors[i];
-                    if (i == xxx) f.Selected = true;
+                    if (i == chosenFactor) f.Selected = true;
                     f.Scores = scores2[i];
 
                     for (int j = 0; j < rgh[0].Length; j++)

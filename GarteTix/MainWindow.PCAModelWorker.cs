@@ -23,26 +23,26 @@ namespace GarteTix
 {
     public partial class MainWindow
     {
-        private sealed partial class cs
+        private sealed partial class PCACalibrationRun
         {
             /// <summary>
             /// Runs as the BackgroundWorker DoWork handler. It pretreats and cuts the spectra,
             /// cross-validates to pick the number of factors, drops outliers over several passes,
             /// then fits the final PCA model, stores it with its factor statistics and writes the
-            /// PDF report. Each "acp.wait = true; ReportProgress; sleep while acp.wait" block hands
+            /// PDF report. Each "window.wait = true; ReportProgress; sleep while window.wait" block hands
             /// control to the UI thread and blocks this worker until the progress handler clears
-            /// acp.wait.
+            /// window.wait.
             /// </summary>
-            internal void acq(object o, DoWorkEventArgs args1)
+            internal void OnDoWork(object o, DoWorkEventArgs args1)
             {
                 BackgroundWorker bw = o as BackgroundWorker;
-                nw = acp.spc.nw;
+                nw = window.spc.nw;
                 float[] osc = new float[nw];
                 float[] osc2 = new float[nw];
-                float[,] R1 = new float[acp.spc.ns, nw];
-                if (acp.nmdl5 == null) acp.nmdl5 = new PredictionNew();
-                if (acp.nmdl == null) acp.nmdl = new PredictionNew();
-                acp.mscmean = null;
+                float[,] R1 = new float[window.spc.ns, nw];
+                if (window.nmdl5 == null) window.nmdl5 = new PredictionNew();
+                if (window.nmdl == null) window.nmdl = new PredictionNew();
+                window.mscmean = null;
 
                 bool nnn = false;
                 // Auto-scale (scatt 8) needs the column mean and the sample standard deviation
@@ -50,69 +50,69 @@ namespace GarteTix
                 // the divisor is zero.
                 if (scatt == 8)
                 {
-                    acp.mscmean1 = new float[acp.spc.nw];
-                    for (int j = 0; j < acp.spc.nw; j++)
+                    window.mscmean1 = new float[window.spc.nw];
+                    for (int j = 0; j < window.spc.nw; j++)
                     {
-                        for (int i = 0; i < acp.spc.ns; i++)
+                        for (int i = 0; i < window.spc.ns; i++)
                         {
-                            acp.mscmean1[j] += acp.spc.l_spect[i, j];
+                            window.mscmean1[j] += window.spc.l_spect[i, j];
                         }
-                        acp.mscmean1[j] = acp.mscmean1[j] / acp.spc.ns;
+                        window.mscmean1[j] = window.mscmean1[j] / window.spc.ns;
                     }
-                    acp.emsc_vector = new float[acp.spc.nw];
-                    for (int j = 0; j < acp.spc.nw; j++)
+                    window.emsc_vector = new float[window.spc.nw];
+                    for (int j = 0; j < window.spc.nw; j++)
                     {
-                        for (int i = 0; i < acp.spc.ns; i++)
+                        for (int i = 0; i < window.spc.ns; i++)
                         {
-                            acp.emsc_vector[j] += (acp.spc.l_spect[i, j] - acp.mscmean1[j]) * (acp.spc.l_spect[i, j] - acp.mscmean1[j]);
+                            window.emsc_vector[j] += (window.spc.l_spect[i, j] - window.mscmean1[j]) * (window.spc.l_spect[i, j] - window.mscmean1[j]);
                         }
-                        acp.emsc_vector[j] = (float)Math.Sqrt(acp.emsc_vector[j] / (acp.spc.ns - 1));
+                        window.emsc_vector[j] = (float)Math.Sqrt(window.emsc_vector[j] / (window.spc.ns - 1));
                     }
                 }
 
                 // Every value is raised to PCASquare. A negative value only sets nnn and leaves
                 // that cell at 0, and the whole power transform is later thrown away.
-                for (int i = 0; i < acp.spc.ns; i++)
+                for (int i = 0; i < window.spc.ns; i++)
                 {
-                    for (int j = 0; j < acp.spc.nw; j++)
+                    for (int j = 0; j < window.spc.nw; j++)
                     {
-                        if (acp.spc.l_spect[i, j] < 0)
+                        if (window.spc.l_spect[i, j] < 0)
                         {
                             nnn = true;
                         }
-                        else R1[i, j] = (float)Math.Pow(acp.spc.l_spect[i, j], PCASquare);
+                        else R1[i, j] = (float)Math.Pow(window.spc.l_spect[i, j], PCASquare);
                     }
                 }
 
-                acp.nmdl.ppreoffset = 0;
-                acp.nmdl.ppostoffset = 0;
+                window.nmdl.ppreoffset = 0;
+                window.nmdl.ppostoffset = 0;
                 // pretreat sets preoffset and postoffset, the edge points a derivative window
                 // cannot fill. They are copied to ppreoffset and ppostoffset straight after each
                 // call so the model keeps the offsets that belong to the matrix actually used.
-                R1 = acp.pretreat(R1, acp.spc.ns, acp.spc.nw, scatt, der, der0, der1, der2, der3, 0, null, acp.emsc_vector, acp.spc.nw1);
-                acp.nmdl.ppreoffset = acp.nmdl.preoffset;
-                acp.nmdl.ppostoffset = acp.nmdl.postoffset;
+                R1 = window.pretreat(R1, window.spc.ns, window.spc.nw, scatt, der, der0, der1, der2, der3, 0, null, window.emsc_vector, window.spc.nw1);
+                window.nmdl.ppreoffset = window.nmdl.preoffset;
+                window.nmdl.ppostoffset = window.nmdl.postoffset;
                 // For MSC and EMSC the reference mean that pretreat produced becomes mscmean1.
-                if (scatt == 4 || scatt == 5) acp.mscmean1 = acp.mscmean;
+                if (scatt == 4 || scatt == 5) window.mscmean1 = window.mscmean;
 
                 // A negative value anywhere means the power transform is skipped for all spectra.
                 // The raw l_spect is pretreated again, so R1 and the offsets are rebuilt
                 // consistently.
                 if (nnn)
                 {
-                    R1 = new float[acp.spc.ns, acp.spc.nw];
+                    R1 = new float[window.spc.ns, window.spc.nw];
                     System.Windows.MessageBox.Show("Negative spectrum value.\r\nNo transformation of x data possible.");
-                    acp.nmdl.ppreoffset = 0;
-                    acp.nmdl.ppostoffset = 0;
-                    R1 = acp.pretreat(acp.spc.l_spect, acp.spc.ns, acp.spc.nw, scatt, der, der0, der1, der2, der3, 0, null, acp.emsc_vector, acp.spc.nw1);
-                    acp.nmdl.ppreoffset = acp.nmdl.preoffset;
-                    acp.nmdl.ppostoffset = acp.nmdl.postoffset;
-                    if (scatt == 4 || scatt == 5) acp.mscmean1 = acp.mscmean;
-                    nw = acp.spc.nw;
+                    window.nmdl.ppreoffset = 0;
+                    window.nmdl.ppostoffset = 0;
+                    R1 = window.pretreat(window.spc.l_spect, window.spc.ns, window.spc.nw, scatt, der, der0, der1, der2, der3, 0, null, window.emsc_vector, window.spc.nw1);
+                    window.nmdl.ppreoffset = window.nmdl.preoffset;
+                    window.nmdl.ppostoffset = window.nmdl.postoffset;
+                    if (scatt == 4 || scatt == 5) window.mscmean1 = window.mscmean;
+                    nw = window.spc.nw;
                     nnn = false;
                 }
 
-                float[,] R1_A = new float[acp.spc.ns, eqa_nw];
+                float[,] R1_A = new float[window.spc.ns, eqa_nw];
                 bool ooo = false;
                 eqa_nw = 0;
                 // Variable selection runs twice with the same condition: once to count the columns
@@ -121,31 +121,31 @@ namespace GarteTix
                 // postoffset tail, lies inside [swll, swlu], and lies outside the two exclusion
                 // windows (swell, swelu) and (swe2ll, swe2lu). Example: preoffset 2 and rf 3 give
                 // candidate indices 2, 5, 8 and so on.
-                for (int i = acp.nmdl.preoffset; i < nw; i++)
+                for (int i = window.nmdl.preoffset; i < nw; i++)
                 {
-                    if ((i - acp.nmdl.preoffset) % rf == 0 &&
-                            i < nw - acp.nmdl.postoffset &&
-                            acp.spc.sw + (i) * acp.spc.wi >= swll &&
-                            acp.spc.sw + (i) * acp.spc.wi <= swlu &&
-                            ((acp.spc.sw + (i) * acp.spc.wi <= swell || acp.spc.sw + (i) * acp.spc.wi >= swelu)) &&
-                            ((acp.spc.sw + (i) * acp.spc.wi <= swe2ll || acp.spc.sw + (i) * acp.spc.wi >= swe2lu)))
+                    if ((i - window.nmdl.preoffset) % rf == 0 &&
+                            i < nw - window.nmdl.postoffset &&
+                            window.spc.sw + (i) * window.spc.wi >= swll &&
+                            window.spc.sw + (i) * window.spc.wi <= swlu &&
+                            ((window.spc.sw + (i) * window.spc.wi <= swell || window.spc.sw + (i) * window.spc.wi >= swelu)) &&
+                            ((window.spc.sw + (i) * window.spc.wi <= swe2ll || window.spc.sw + (i) * window.spc.wi >= swe2lu)))
                     {
                         eqa_nw++;
                     }
                 }
-                R1_A = new float[acp.spc.ns, eqa_nw];
+                R1_A = new float[window.spc.ns, eqa_nw];
                 eqa_nw = 0;
                 List<int> selIdx = new List<int>();
-                for (int i = acp.nmdl.preoffset; i < nw; i++)
+                for (int i = window.nmdl.preoffset; i < nw; i++)
                 {
-                    if ((i - acp.nmdl.preoffset) % rf == 0 &&
-                            i < nw - acp.nmdl.postoffset &&
-                            acp.spc.sw + (i) * acp.spc.wi >= swll &&
-                            acp.spc.sw + (i) * acp.spc.wi <= swlu &&
-                            ((acp.spc.sw + (i) * acp.spc.wi <= swell || acp.spc.sw + (i) * acp.spc.wi >= swelu)) &&
-                            ((acp.spc.sw + (i) * acp.spc.wi <= swe2ll || acp.spc.sw + (i) * acp.spc.wi >= swe2lu)))
+                    if ((i - window.nmdl.preoffset) % rf == 0 &&
+                            i < nw - window.nmdl.postoffset &&
+                            window.spc.sw + (i) * window.spc.wi >= swll &&
+                            window.spc.sw + (i) * window.spc.wi <= swlu &&
+                            ((window.spc.sw + (i) * window.spc.wi <= swell || window.spc.sw + (i) * window.spc.wi >= swelu)) &&
+                            ((window.spc.sw + (i) * window.spc.wi <= swe2ll || window.spc.sw + (i) * window.spc.wi >= swe2lu)))
                     {
-                        for (int j = 0; j < acp.spc.ns; j++) R1_A[j, eqa_nw] = R1[j, i];
+                        for (int j = 0; j < window.spc.ns; j++) R1_A[j, eqa_nw] = R1[j, i];
                         selIdx.Add(i);
                         eqa_nw++;
                     }
@@ -161,7 +161,7 @@ namespace GarteTix
                 }
 
                 byte[] oi = new byte[nw];
-                string[] sn = new string[acp.spc.ns];
+                string[] sn = new string[window.spc.ns];
                 List<CVSample> e = new List<CVSample>();
                 string[] rrr = null;
 
@@ -170,18 +170,18 @@ namespace GarteTix
                 // end.
                 if (nw == 0)
                 {
-                    acp.spc.nw = acp.spc.nc - 1;
-                    eqa_nw = acp.spc.nw;
-                    R1 = new float[acp.spc.ns, acp.spc.nw];
-                    rrr = new string[acp.spc.nw];
+                    window.spc.nw = window.spc.nc - 1;
+                    eqa_nw = window.spc.nw;
+                    R1 = new float[window.spc.ns, window.spc.nw];
+                    rrr = new string[window.spc.nw];
                     int u = 0;
-                    for (int j = 0; j < acp.spc.nc; j++)
+                    for (int j = 0; j < window.spc.nc; j++)
                     {
-                        for (int i = 0; i < acp.spc.ns; i++)
+                        for (int i = 0; i < window.spc.ns; i++)
                         {
-                            R1[i, u] = (float)acp.spc.l_lab[i, j];
+                            R1[i, u] = (float)window.spc.l_lab[i, j];
                         }
-                        rrr[u] = acp.spc.const_name[j];
+                        rrr[u] = window.spc.const_name[j];
                         u++;
                     }
                 }
@@ -191,21 +191,21 @@ namespace GarteTix
                 // Only samples with l_delete == 0 go into the calibration. Position is the 1-based
                 // index in the full series; later code matches samples by it and uses it to look
                 // up Id and date.
-                for (int j = 0; j < acp.spc.ns; j++)
+                for (int j = 0; j < window.spc.ns; j++)
                 {
-                    if (acp.spc.l_delete[j] == 0)
+                    if (window.spc.l_delete[j] == 0)
                     {
 
-                        wnw = eqa_nw; wnc = acp.spc.nc;
+                        wnw = eqa_nw; wnc = window.spc.nc;
                         CVSample f = new CVSample();
-                        f.Name = acp.spc.l_samplename[j];
-                        f.Date = acp.spc.l_datetimes[j];
-                        for (int i = 0; i < acp.spc.nc; i++)
+                        f.Name = window.spc.l_samplename[j];
+                        f.Date = window.spc.l_datetimes[j];
+                        for (int i = 0; i < window.spc.nc; i++)
                         {
-                            f.Lab[i] = acp.spc.l_lab[j, i];
+                            f.Lab[i] = window.spc.l_lab[j, i];
                         }
-                        f.Nc = acp.spc.nc;
-                        sn[k] = acp.spc.l_samplename[j];
+                        f.Nc = window.spc.nc;
+                        sn[k] = window.spc.l_samplename[j];
                         for (int i = 0; i < eqa_nw; i++)
                         {
                             bool add = false;
@@ -276,12 +276,12 @@ namespace GarteTix
                 }
 
                 double[][] res2 = null;
-                int xxx = 0;
+                int chosenFactor = 0;
                 int max = maxFactor;
                 string[,] tt = null; double[] importance = new double[30];
-                acp.wait = true;
+                window.wait = true;
                 bw.ReportProgress(0);
-                while (acp.wait) System.Threading.Thread.Sleep(300);
+                while (window.wait) System.Threading.Thread.Sleep(300);
 
                 for (int u = 0; u < outlpasses + 1; u++)
                 {
@@ -419,9 +419,9 @@ namespace GarteTix
                         }
                     }
 
-                    acp.wait = true;
+                    window.wait = true;
                     bw.ReportProgress(0);
-                    while (acp.wait) System.Threading.Thread.Sleep(300);
+                    while (window.wait) System.Threading.Thread.Sleep(300);
 
                     int n = e.Count;
                     tt = new string[factorsused + 3, groups + 1];
@@ -435,13 +435,13 @@ namespace GarteTix
                         double[][] inputs3 = null;
                         int[] pos2 = null;
                         int[] pos3 = null;
-                        MainWindow.CVGroups rggg = acp.getCVGroups(e, CVtype, eqa_nw, groups, j, CVcat);
-                        inputs2 = rggg.inputs2;
-                        inputs3 = rggg.inputs3;
-                        pos2 = rggg.pos2;
-                        pos3 = rggg.pos3;
-                        counter1 = rggg.count2;
-                        counter2 = rggg.count3;
+                        MainWindow.CVGroups cvGroups = window.getCVGroups(e, CVtype, eqa_nw, groups, j, CVcat);
+                        inputs2 = cvGroups.inputs2;
+                        inputs3 = cvGroups.inputs3;
+                        pos2 = cvGroups.pos2;
+                        pos3 = cvGroups.pos3;
+                        counter1 = cvGroups.count2;
+                        counter2 = cvGroups.count3;
                         // With one group the model is fitted on the same samples it is tested on.
                         if (groups == 1)
                         {
@@ -536,9 +536,9 @@ namespace GarteTix
                             Q2[p, j + 1] = pres / totaa * 100;
                         }
 
-                        acp.wait = true;
+                        window.wait = true;
                         bw.ReportProgress(j + 1);
-                        while (acp.wait) System.Threading.Thread.Sleep(300);
+                        while (window.wait) System.Threading.Thread.Sleep(300);
                         for (int m = 0; m < factorsused; m++)
                         {
                             tt[0, 0] = "Factor";
@@ -553,19 +553,19 @@ namespace GarteTix
                         // 1, so index 0 is never reached this way.
                         int sel = factorsused - 1;
                         double maxs = 0;
-                        int ff = 0;
+                        int peakFactor = 0;
                         for (int p = 0; p < factorsused; p++)
                         {
                             if (Q2[p, j + 1] > maxs)
                             {
                                 maxs = Q2[p, j + 1];
-                                ff = p;
+                                peakFactor = p;
                                 sel = p;
                             }
                         }
                         if (CVStopRule == 1)
                         {
-                            for (int p = ff; p > 1; p--)
+                            for (int p = peakFactor; p > 1; p--)
                             {
                                 if (Q2[p - 1, j + 1] / Q2[p, j + 1] > 0.99) sel = p - 1;
                                 else
@@ -576,7 +576,7 @@ namespace GarteTix
                         }
                         else if (CVStopRule == 2)
                         {
-                            for (int p = ff; p > 1; p--)
+                            for (int p = peakFactor; p > 1; p--)
                             {
                                 if (Q2[p - 1, j + 1] / Q2[p, j + 1] > 0.98) sel = p - 1;
                                 else
@@ -587,7 +587,7 @@ namespace GarteTix
                         }
                         else if (CVStopRule == 3)
                         {
-                            for (int p = ff; p > 1; p--)
+                            for (int p = peakFactor; p > 1; p--)
                             {
                                 if (Q2[p - 1, j + 1] / Q2[p, j + 1] > 0.95) sel = p - 1;
                                 else
@@ -598,7 +598,7 @@ namespace GarteTix
                         }
                         else if (CVStopRule == 4)
                         {
-                            for (int p = ff; p > 1; p--)
+                            for (int p = peakFactor; p > 1; p--)
                             {
                                 if (Q2[p - 1, j + 1] / Q2[p, j + 1] > 0.90) sel = p - 1;
                                 else
@@ -690,14 +690,14 @@ namespace GarteTix
                                             }
 
                                         }
-                                        double hjk = 0;
+                                        double hSum = 0;
                                         
                                         for (int y = 0; y < sel + 1; y++)
                                         {
 
-                                            hjk += scores2[y][h] * scores2[y][h] / pca.Eigenvalues.ElementAt(y);
+                                            hSum += scores2[y][h] * scores2[y][h] / pca.Eigenvalues.ElementAt(y);
                                         }
-                                        e.ElementAt(k6).gH = hjk / (sel + 1);
+                                        e.ElementAt(k6).gH = hSum / (sel + 1);
                                         break;
                                     }
                                 }
@@ -722,12 +722,12 @@ namespace GarteTix
                             ga += w + 1 + "\t" + Math.Round(Q2[w, 0], 3) + "\t\r\n";
                     }
 
-                    acp.wait = true;
+                    window.wait = true;
                     bw.ReportProgress(-11);
-                    while (acp.wait) System.Threading.Thread.Sleep(300);
+                    while (window.wait) System.Threading.Thread.Sleep(300);
 
-                    // The global choice repeats the per-group stop rules on the averaged Q2. xxx
-                    // is zero-based, so xxx + 1 factors are used.
+                    // The global choice repeats the per-group stop rules on the averaged Q2. chosenFactor
+                    // is zero-based, so chosenFactor + 1 factors are used.
                     double maxQ2 = 0;
                     int maxQ2pos = 0;
                     for (int w = 0; w < factorsused; w++)
@@ -736,14 +736,14 @@ namespace GarteTix
                         {
                             maxQ2 = Q2[w, 0];
                             maxQ2pos = w;
-                            xxx = w;
+                            chosenFactor = w;
                         }
                     }
                     if (CVStopRule == 1)
                         {
                             for (int w = maxQ2pos; w > 1; w--)
                             {
-                                if (Q2[w - 1, 0] / Q2[w, 0] > 0.99) xxx = w - 1;
+                                if (Q2[w - 1, 0] / Q2[w, 0] > 0.99) chosenFactor = w - 1;
                                 else
                                 {
                                     break;
@@ -754,7 +754,7 @@ namespace GarteTix
                         {
                             for (int w = maxQ2pos; w > 1; w--)
                             {
-                                if (Q2[w - 1, 0] / Q2[w, 0] > 0.98) xxx = w - 1;
+                                if (Q2[w - 1, 0] / Q2[w, 0] > 0.98) chosenFactor = w - 1;
                                 else
                                 {
                                     break;
@@ -765,7 +765,7 @@ namespace GarteTix
                         {
                             for (int w = maxQ2pos; w > 1; w--)
                             {
-                                if (Q2[w - 1, 0] / Q2[w, 0] > 0.95) xxx = w - 1;
+                                if (Q2[w - 1, 0] / Q2[w, 0] > 0.95) chosenFactor = w - 1;
                                 else
                                 {
                                     break;
@@ -776,7 +776,7 @@ namespace GarteTix
                         {
                             for (int w = maxQ2pos; w > 1; w--)
                             {
-                                if (Q2[w - 1, 0] / Q2[w, 0] > 0.90) xxx = w - 1;
+                                if (Q2[w - 1, 0] / Q2[w, 0] > 0.90) chosenFactor = w - 1;
                                 else
                                 {
                                     break;
@@ -787,7 +787,7 @@ namespace GarteTix
                         {
                             for (int w = factorsused; w > 1; w--)
                             {
-                                if (Q2[w - 2, 0] / Q2[w - 1, 0] > 0.99) xxx = w - 2;
+                                if (Q2[w - 2, 0] / Q2[w - 1, 0] > 0.99) chosenFactor = w - 2;
                                 else
                                 {
                                     break;
@@ -798,7 +798,7 @@ namespace GarteTix
                         {
                             for (int w = factorsused; w > 1; w--)
                             {
-                                if (Q2[w - 2, 0] / Q2[w - 1, 0] > 0.98) xxx = w - 2;
+                                if (Q2[w - 2, 0] / Q2[w - 1, 0] > 0.98) chosenFactor = w - 2;
                                 else
                                 {
                                     break;
@@ -809,7 +809,7 @@ namespace GarteTix
                         {
                             for (int w = factorsused; w > 1; w--)
                             {
-                                if (Q2[w - 2, 0] / Q2[w - 1, 0] > 0.95) xxx = w - 2;
+                                if (Q2[w - 2, 0] / Q2[w - 1, 0] > 0.95) chosenFactor = w - 2;
                                 else
                                 {
                                     break;
@@ -820,7 +820,7 @@ namespace GarteTix
                         {
                             for (int w = factorsused; w > 1; w--)
                             {
-                                if (Q2[w - 2, 0] / Q2[w - 1, 0] > 0.90) xxx = w - 2;
+                                if (Q2[w - 2, 0] / Q2[w - 1, 0] > 0.90) chosenFactor = w - 2;
                                 else
                                 {
                                     break;
@@ -830,14 +830,14 @@ namespace GarteTix
                         
                     if (CVStopRule != 9)
                     {
-                        acp.wait = true;
-                        // Progress code -100 - (xxx + 1) passes the chosen factor count to the UI.
-                        // Example: xxx = 3 sends -104.
-                        bw.ReportProgress(-100 - xxx - 1);
-                        while (acp.wait) System.Threading.Thread.Sleep(300);
+                        window.wait = true;
+                        // Progress code -100 - (chosenFactor + 1) passes the chosen factor count to the UI.
+                        // Example: chosenFactor = 3 sends -104.
+                        bw.ReportProgress(-100 - chosenFactor - 1);
+                        while (window.wait) System.Threading.Thread.Sleep(300);
                     }
-                    ga += "choosen: " + (xxx + 1);
-                    if (acp.stopped)
+                    ga += "choosen: " + (chosenFactor + 1);
+                    if (window.stopped)
                             {
                                 args1.Cancel = true;
                                 return;
@@ -845,11 +845,11 @@ namespace GarteTix
                     if (u < outlpasses)
                     {
                         
-                        // Hotelling T² limit for k = xxx + 1 factors and n samples: F critical
+                        // Hotelling T² limit for k = chosenFactor + 1 factors and n samples: F critical
                         // value * k(n² - 1) / (n(n - k)). Example: n = 50 and k = 3 give F * 3 *
                         // 2499 / (50 * 47) = F * 3.19. The test needs n > k.
-                        FTest ftest = new FTest(0, xxx+1, e.Count - (xxx + 1));
-                        T2limit = ftest.CriticalValue * ((float)(xxx + 1) * (float)(e.Count * e.Count - 1)) / (e.Count * (e.Count - (xxx + 1)));
+                        FTest ftest = new FTest(0, chosenFactor+1, e.Count - (chosenFactor + 1));
+                        T2limit = ftest.CriticalValue * ((float)(chosenFactor + 1) * (float)(e.Count * e.Count - 1)) / (e.Count * (e.Count - (chosenFactor + 1)));
                             
                         for (int p = 0; p < e.Count; p++)
                         {
@@ -858,13 +858,13 @@ namespace GarteTix
                             // sample that fails both tests is listed twice.
                             if ((outlType % 2) >= 1 && e.ElementAt(p).gH > outlH)
                             {
-                                outliers += (u + 1) + "/" + outlpasses + "\t" + e.ElementAt(p).Name + "\t" + Math.Round(e.ElementAt(p).gH, 2) + "**\t" + Math.Round(e.ElementAt(p).gH * (xxx + 1), 2) + "\n";
+                                outliers += (u + 1) + "/" + outlpasses + "\t" + e.ElementAt(p).Name + "\t" + Math.Round(e.ElementAt(p).gH, 2) + "**\t" + Math.Round(e.ElementAt(p).gH * (chosenFactor + 1), 2) + "\n";
                                 outlierss.Add(e.ElementAt(p).Position);
                                 YT = true;
                             }
-                            if ((outlType % 4) >= 2 && e.ElementAt(p).gH * (xxx + 1) > T2limit)
+                            if ((outlType % 4) >= 2 && e.ElementAt(p).gH * (chosenFactor + 1) > T2limit)
                             {
-                                    outliers += (u + 1) + "/" + outlpasses + "\t" + e.ElementAt(p).Name + "\t" + Math.Round(e.ElementAt(p).gH, 2) + "\t" + Math.Round(e.ElementAt(p).gH * (xxx + 1), 2)  + "**\n";
+                                    outliers += (u + 1) + "/" + outlpasses + "\t" + e.ElementAt(p).Name + "\t" + Math.Round(e.ElementAt(p).gH, 2) + "\t" + Math.Round(e.ElementAt(p).gH * (chosenFactor + 1), 2)  + "**\n";
 
                                 outlierss.Add(e.ElementAt(p).Position);
                                 YT = true;
@@ -890,13 +890,13 @@ namespace GarteTix
                     }
                     else
                     {
-                        acp.wait = true;
+                        window.wait = true;
                         bw.ReportProgress(-1);
-                        while (acp.wait) System.Threading.Thread.Sleep(300);
+                        while (window.wait) System.Threading.Thread.Sleep(300);
                     }
                 }
                 if (outliers.Length > 5)
-                    acp.doc.WriteToDocument(acp.docu, "Outliers:\n\nPass\tName\tgH\tT2\n" + outliers, true);
+                    window.doc.WriteToDocument(window.docu, "Outliers:\n\nPass\tName\tgH\tT2\n" + outliers, true);
 
                 // The final model is fitted on all remaining samples, with no reference rows
                 // added.
@@ -921,9 +921,9 @@ namespace GarteTix
 
                 pca.Learn(rgh);
 
-                acp.wait = true;
+                window.wait = true;
                 bw.ReportProgress(1);
-                while (acp.wait) System.Threading.Thread.Sleep(300);
+                while (window.wait) System.Threading.Thread.Sleep(300);
                 // Rule 9 is applied to the final model's eigenvalues, because it needs no
                 // cross-validated Q2.
                 if (CVStopRule == 9)
@@ -936,7 +936,7 @@ namespace GarteTix
                     mean /= factorsused + 1;
                     for (int p = factorsused; p > 0; p--)
                     {
-                        if (pca.Eigenvalues.ElementAt(p - 1) / mean < 2) xxx = p - 2;
+                        if (pca.Eigenvalues.ElementAt(p - 1) / mean < 2) chosenFactor = p - 2;
                         else
                         {
                             break;
@@ -964,34 +964,34 @@ namespace GarteTix
 
                 double[] zs = new double[rgh.GetLength(0)];
 
-                // The final gH uses only the selected xxx + 1 factors, the same definition as in
+                // The final gH uses only the selected chosenFactor + 1 factors, the same definition as in
                 // the outlier passes.
                 for (int h = 0; h < e.Count; h++)
                 {
-                    for (int h1 = 0; h1 < xxx + 1; h1++)
+                    for (int h1 = 0; h1 < chosenFactor + 1; h1++)
                     {
                         zs[h] += scores2[h1][h] * scores2[h1][h] / pca.Eigenvalues.ElementAt(h1);
 
                     }
-                    zs[h] = zs[h] / (xxx + 1);
+                    zs[h] = zs[h] / (chosenFactor + 1);
                     e.ElementAt(h).gH = zs[h];
                 }
 
-                acp.woutput = "";
-                // The UID is the creation timestamp followed by acp.key[1].
-                model.UID = String.Format("{0:yyyyMMdd-HHmmss-}", DateTime.Now) + acp.key[1];
+                window.woutput = "";
+                // The UID is the creation timestamp followed by window.key[1].
+                model.UID = String.Format("{0:yyyyMMdd-HHmmss-}", DateTime.Now) + window.key[1];
                 model.Created = DateTime.Now;
                 model.Eqa_nw = eqa_nw;
-                model.Mn = acp.spc.mn;
+                model.Mn = window.spc.mn;
                 model.Ns = e.Count;
                 model.All = nd;
-                model.Nw = acp.spc.nw;
-                model.Sw = acp.spc.sw;
-                model.Ew = acp.spc.ew;
-                model.Dc = acp.spc.nw1;
+                model.Nw = window.spc.nw;
+                model.Sw = window.spc.sw;
+                model.Ew = window.spc.ew;
+                model.Dc = window.spc.nw1;
                 model.Scatter = scatt;
-                model.xUnit = acp.aktiveserie.xUnit;
-                model.yUnit = acp.aktiveserie.yUnit;
+                model.xUnit = window.aktiveserie.xUnit;
+                model.yUnit = window.aktiveserie.yUnit;
                 if (scatt == 0) model.ScatterDesc = " - ";
                 else if (scatt == 1) model.ScatterDesc = "SNV detrend ";
                 else if (scatt == 2 || scatt == 102) model.ScatterDesc = "SNV ";
@@ -1008,13 +1008,13 @@ namespace GarteTix
                 if (scatt == 4)
                 {
                     model.ScatterCorrection = new float[1][];
-                    model.ScatterCorrection[0] = acp.mscmean;
+                    model.ScatterCorrection[0] = window.mscmean;
                 }
                 else if (scatt == 5 || scatt == 8)
                 {
                     model.ScatterCorrection = new float[2][];
-                    model.ScatterCorrection[0] = acp.mscmean;
-                    model.ScatterCorrection[1] = acp.emsc_vector;
+                    model.ScatterCorrection[0] = window.mscmean;
+                    model.ScatterCorrection[1] = window.emsc_vector;
                 }
                 model.Mscmean = null;
                 model.Emscmean = null;
@@ -1036,10 +1036,10 @@ namespace GarteTix
                 model.CvType = CVtype;
                 model.Rf = rf;
 
-                for (int j = 0; j < acp.aktiveserie.constituents.Count; j++)
+                for (int j = 0; j < window.aktiveserie.constituents.Count; j++)
                 {
-                    Constituent c = new Constituent(j + 1, acp.aktiveserie.constituents.ElementAt(j).Name,
-                            acp.aktiveserie.constituents.ElementAt(j).Unit, acp.aktiveserie.constituents.ElementAt(j).Active, acp.aktiveserie.constituents.ElementAt(j).Categorical);
+                    Constituent c = new Constituent(j + 1, window.aktiveserie.constituents.ElementAt(j).Name,
+                            window.aktiveserie.constituents.ElementAt(j).Unit, window.aktiveserie.constituents.ElementAt(j).Active, window.aktiveserie.constituents.ElementAt(j).Categorical);
                     model.constituents.Add(c);
                 }
 
@@ -1047,20 +1047,20 @@ namespace GarteTix
                 {
                     PCASample f = new PCASample();
                     f.Name = e.ElementAt(i).Name;
-                    f.Constituents = new string[acp.aktiveserie.constituents.Count];
-                    for (int j = 0; j < acp.aktiveserie.constituents.Count; j++)
+                    f.Constituents = new string[window.aktiveserie.constituents.Count];
+                    for (int j = 0; j < window.aktiveserie.constituents.Count; j++)
                     {
-                        f.Constituents[j] = acp.aktiveserie.constituents.ElementAt(j).Name;
+                        f.Constituents[j] = window.aktiveserie.constituents.ElementAt(j).Name;
                     }
                     f.Labs = e.ElementAt(i).Lab;
                     f.Position = i + 1;
                     f.origPosition = e.ElementAt(i).Position;
-                    f.Id = acp.aktiveserie.samples.ElementAt(e.ElementAt(i).Position - 1).Id;
-                    f.DateTime = acp.aktiveserie.samples.ElementAt(e.ElementAt(i).Position - 1).Datetime;
+                    f.Id = window.aktiveserie.samples.ElementAt(e.ElementAt(i).Position - 1).Id;
+                    f.DateTime = window.aktiveserie.samples.ElementAt(e.ElementAt(i).Position - 1).Datetime;
 
                     model.samples.Add(f);
                 }
-                acp.doc.WriteToDocument(acp.docu, "Samples in final model: " + e.Count + "\n");
+                window.doc.WriteToDocument(window.docu, "Samples in final model: " + e.Count + "\n");
 
                 // Normalised eigenvalues divide by the sum of the eigenvalues over factorsused +
                 // 1, the same divisor that rule 9 uses.
@@ -1071,21 +1071,21 @@ namespace GarteTix
                 }
                 total /= factorsused + 1;
 
-                acp.doc.WriteToDocument(acp.docu, "Factor\tSelected\texplained Variance \tEigenvalue\tnormalized Eigenvalue");
+                window.doc.WriteToDocument(window.docu, "Factor\tSelected\texplained Variance \tEigenvalue\tnormalized Eigenvalue");
                 for (int i = 0; i < factorsused; i++)
                 {
-                    acp.woutput = "" + (i + 1) + "/" + factorsused + " \t" + Math.Round(pca.Components.ElementAt(i).CumulativeProportion * 100, 2) + "% \t" + Math.Round(pca.Eigenvalues.ElementAt(i), 2) + "\t" + Math.Round(pca.Eigenvalues.ElementAt(i) / total, 2) + "\n";
-                    if (i == xxx)
+                    window.woutput = "" + (i + 1) + "/" + factorsused + " \t" + Math.Round(pca.Components.ElementAt(i).CumulativeProportion * 100, 2) + "% \t" + Math.Round(pca.Eigenvalues.ElementAt(i), 2) + "\t" + Math.Round(pca.Eigenvalues.ElementAt(i) / total, 2) + "\n";
+                    if (i == chosenFactor)
                     {
-                        acp.doc.WriteToDocument(acp.docu, (i + 1) + " \tx \t" + Math.Round(pca.Components.ElementAt(i).CumulativeProportion * 100, 2) + "% \t" + Math.Round(pca.Eigenvalues.ElementAt(i), 2) + "\t" + Math.Round(pca.Eigenvalues.ElementAt(i) / total, 2));
+                        window.doc.WriteToDocument(window.docu, (i + 1) + " \tx \t" + Math.Round(pca.Components.ElementAt(i).CumulativeProportion * 100, 2) + "% \t" + Math.Round(pca.Eigenvalues.ElementAt(i), 2) + "\t" + Math.Round(pca.Eigenvalues.ElementAt(i) / total, 2));
                     }
                     else
                     {
-                        acp.doc.WriteToDocument(acp.docu, (i + 1) + " \t \t" + Math.Round(pca.Components.ElementAt(i).CumulativeProportion * 100, 2) + "% \t" + Math.Round(pca.Eigenvalues.ElementAt(i), 2) + "\t" + Math.Round(pca.Eigenvalues.ElementAt(i) / total, 2));
+                        window.doc.WriteToDocument(window.docu, (i + 1) + " \t \t" + Math.Round(pca.Components.ElementAt(i).CumulativeProportion * 100, 2) + "% \t" + Math.Round(pca.Eigenvalues.ElementAt(i), 2) + "\t" + Math.Round(pca.Eigenvalues.ElementAt(i) / total, 2));
                     }
-                    acp.wait = true;
+                    window.wait = true;
                     bw.ReportProgress(-2);
-                    while (acp.wait) System.Threading.Thread.Sleep(300);
+                    while (window.wait) System.Threading.Thread.Sleep(300);
 
                     PCAFactor f = new PCAFactor();
                     f.Factor = i + 1;
@@ -1097,7 +1097,7 @@ namespace GarteTix
                     f.Eigenvalue = pca.Eigenvalues.ElementAt(i);
                     f.nEigenvalue = pca.Eigenvalues.ElementAt(i) / total;
                     f.Weights = pca.ComponentVectors[i];
-                    if (i == xxx) f.Selected = true;
+                    if (i == chosenFactor) f.Selected = true;
                     f.Scores = scores2[i];
 
                     for (int j = 0; j < rgh[0].Length; j++)
@@ -1109,16 +1109,16 @@ namespace GarteTix
                         }
                         // CorrelNw holds the correlation of this factor's scores with each
                         // selected variable.
-                        f.CorrelNw[j] = acp.Correlation1(scores2[i], inp);
+                        f.CorrelNw[j] = window.Correlation1(scores2[i], inp);
                     }
-                    for (int j = 0; j < acp.aktiveserie.constituents.Count(); j++)
+                    for (int j = 0; j < window.aktiveserie.constituents.Count(); j++)
                     {
                         int counter = 0;
                         for (int k5 = 0; k5 < rgh.GetLength(0); k5++)
                         {
-                            // Lab values within 0.001 of acp.miss count as missing and are left
+                            // Lab values within 0.001 of window.miss count as missing and are left
                             // out. A correlation is only computed from at least two valid pairs.
-                            if (Math.Abs(e[k5].Lab[j] - acp.miss) > 0.001) counter++;
+                            if (Math.Abs(e[k5].Lab[j] - window.miss) > 0.001) counter++;
                         }
                         double[][] FF = new double[2][];
                         FF[0] = new double[counter];
@@ -1126,14 +1126,14 @@ namespace GarteTix
                         counter = 0;
                         for (int k5 = 0; k5 < rgh.GetLength(0); k5++)
                         {
-                            if (Math.Abs(e[k5].Lab[j] - acp.miss) > 0.001)
+                            if (Math.Abs(e[k5].Lab[j] - window.miss) > 0.001)
                             {
                                 FF[0][counter] = scores2[i][k5];
                                 FF[1][counter] = e[k5].Lab[j];
                                 counter++;
                             }
                         }
-                        if (counter > 1) f.CorrelLab[j] = acp.Correlation1(FF[0], FF[1]);
+                        if (counter > 1) f.CorrelLab[j] = window.Correlation1(FF[0], FF[1]);
 
                     }
                     f.RMSEPX = 0;
@@ -1184,24 +1184,24 @@ namespace GarteTix
 
                 }
 
-                model.Source = acp.aktiveserie.Name;
+                model.Source = window.aktiveserie.Name;
                 if (nw == 0)
                 {
                     model.Variables = rrr;
                 }
                 model.Alligator_version = "Created with Alligator version: " + version;
-                acp.newPCAModels.Add(model);
-                MigraDocCore.DocumentObjectModel.Paragraph par = acp.docu.Sections[0].AddParagraph();
+                window.newPCAModels.Add(model);
+                MigraDocCore.DocumentObjectModel.Paragraph par = window.docu.Sections[0].AddParagraph();
                 String cc = model.Position + "\t" + model.Name +
                         " \t" + model.UID;
                 par.AddText(cc);
 
 dt = DateTime.Now;
-                acp.doc.WriteToDocument(acp.docu, "\n\nDate: " + string.Format("{0:yyyy-MM-dd HH:mm:ss}", dt));
+                window.doc.WriteToDocument(window.docu, "\n\nDate: " + string.Format("{0:yyyy-MM-dd HH:mm:ss}", dt));
                 // The PDF name combines the series name and the same timestamp written into the
                 // report.
-                acp.PDFfilename = acp.pathname + "\\PCA_" + acp.aktiveserie.Name + "_" + string.Format("{0:yyyyMMdd-HHmmss}", dt) + ".pdf";
-                acp.doc.CloseDocument(acp.docu, acp.PDFfilename);
+                window.PDFfilename = window.pathname + "\\PCA_" + window.aktiveserie.Name + "_" + string.Format("{0:yyyyMMdd-HHmmss}", dt) + ".pdf";
+                window.doc.CloseDocument(window.docu, window.PDFfilename);
             }
         }
     }

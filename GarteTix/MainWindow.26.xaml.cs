@@ -42,7 +42,6 @@ using OxyPlot.Series;
 using System.Security.AccessControl;
 using System.Security.Policy;
 using System.IO.Ports;
-using Serie = OxyPlot.Series.LineSeries;
 
 namespace GarteTix
 {

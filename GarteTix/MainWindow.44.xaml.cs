@@ -17,7 +17,6 @@ using Accord.IO;
 using ClosedXML.Excel;
 using Exception = System.Exception;
 using IDataReader = System.Data.IDataReader;
-using Keys = System.Windows.Input.Key;
 using ListViewItem = System.Windows.Controls.ListViewItem;
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;

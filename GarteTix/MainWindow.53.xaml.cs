@@ -34,7 +34,6 @@ using OxyPlot.Legends;
 using Path = System.IO.Path;
 using LineSeries = OxyPlot.Series.LineSeries;
 using RectangleAnnotation = OxyPlot.Annotations.RectangleAnnotation;
-using SerialStandardDeviationErrorBarSeries = OxyPlot.Series.ErrorBarSeries;
 using RDotNet;
 using Microsoft.Win32;
 

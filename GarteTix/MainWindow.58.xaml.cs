@@ -26,8 +26,6 @@ using Accord.Neuro.Learning;
 using Accord.MachineLearning;
 using Accord.MachineLearning.VectorMachines;
 using Accord.MachineLearning.VectorMachines.Learning;
-using Workbook = ClosedXML.Excel.XLWorkbook;
-using Cell = ClosedXML.Excel.IXLCell;
 using Newtonsoft.Json;
 using System.Windows.Threading;
 using Accord.Neuro.Networks;

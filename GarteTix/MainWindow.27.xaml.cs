@@ -377,8 +377,8 @@ namespace GarteTix
                 tmp.xUnit[l] = localmodels.ElementAt(l).xUnit;
                 tmp.yUnit[l] = localmodels.ElementAt(l).yUnit;
 
-                tmp.eqa_secv[l][0] = (float)localmodels[l].Rmsep;
-                tmp.eqa_r2[l][0] = (float)localmodels[l].R2;
+                tmp.eqa_secv[l][0] = localmodels[l].Rmsep;
+                tmp.eqa_r2[l][0] = localmodels[l].R2;
 
                 tmp.subtype[l] = localmodels[l].SubType;
 
@@ -520,7 +520,7 @@ namespace GarteTix
                         // land in cell [2,4].
                         if (lsmm01.Startfactor == col + 1 &&
                             lsmm01.Stopfactor == row + 1 && lsmm01.NoSamples == n01)
-                            toplot[row - 1, f01 - col - 1] = (float)lsmm01.Rmsep;
+                            toplot[row - 1, f01 - col - 1] = lsmm01.Rmsep;
                     }
                 }
             }
@@ -575,7 +575,7 @@ namespace GarteTix
                         {
                             if (lsmm01.Startfactor == col + 1 &&
                                 lsmm01.Stopfactor == row + 1 && n01 == lsmm01.NoSamples)
-                                toplot[row - 1, f01 - col - 1] = (float)lsmm01.Rmsep;
+                                toplot[row - 1, f01 - col - 1] = lsmm01.Rmsep;
                         }
                     }
                 }

@@ -197,10 +197,10 @@ namespace GarteTix
             for (int i = 0; i < svmmodelss.ElementAt(index).submodels.Count; i++)
             {
                 toplot[i, 0] = i; //Pos
-                toplot[i, 1] = (float)svmmodelss.ElementAt(index).submodels[i].Sec; //X
-                toplot[i, 2] = (float)svmmodelss.ElementAt(index).submodels[i].Rmsecv; //Y1
-                toplot[i, 3] = (float)svmmodelss.ElementAt(index).submodels[i].BiasCV; // Y2
-                toplot[i, 4] = (float)svmmodelss.ElementAt(index).submodels[i].Rmsep; // Y3
+                toplot[i, 1] = svmmodelss.ElementAt(index).submodels[i].Sec; //X
+                toplot[i, 2] = svmmodelss.ElementAt(index).submodels[i].Rmsecv; //Y1
+                toplot[i, 3] = svmmodelss.ElementAt(index).submodels[i].BiasCV; // Y2
+                toplot[i, 4] = svmmodelss.ElementAt(index).submodels[i].Rmsep; // Y3
             }
             PaintSVMPlot(toPlotSECView, toplot);
             //---------------------------

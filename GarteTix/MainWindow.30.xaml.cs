@@ -140,7 +140,7 @@ namespace GarteTix {
                             // give Sw = 1, Ew = 6 and Nw = 6.
                             serie.Sw = (float)1;
                             serie.Ew = (float)aktiveplsmodel.factors.Count;
-                            serie.Nw = (int)aktiveplsmodel.factors.Count;
+                            serie.Nw = aktiveplsmodel.factors.Count;
                             serie.Mn = aktiveplsmodel.Mn;
                             serie.Name = aktiveplsmodel.Name + " (PLS scores)";
                             serie.Description = "PLS scores from " + aktiveplsmodel.UID;

@@ -314,7 +314,7 @@ namespace GarteTix
                         // entered, and checkname is set beside them.
                         for (int i = 0; i < project.modelsets.Count; i++)
                         {
-                            q.myList.Children.Add(new TextBox { Text = (project.modelsets.ElementAt(i) as ModelSet).Name, BorderThickness = new Thickness(0) });
+                            q.myList.Children.Add(new TextBox { Text = project.modelsets.ElementAt(i).Name, BorderThickness = new Thickness(0) });
                         }
                         q.myName.Focus();
                         if (q.ShowDialog() == true)

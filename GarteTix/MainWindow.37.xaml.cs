@@ -232,8 +232,8 @@ namespace GarteTix
                         if (dlg.FileName.ToLower().EndsWith(".std"))
                         {
                             Spectra spc = new Spectra();
-                            spc.sw = (float)wr.Sw;
-                            spc.ew = (float)wr.Ew;
+                            spc.sw = wr.Sw;
+                            spc.ew = wr.Ew;
                             spc.nw = wr.Nw;
                             spc.nw1 = wr.Dc;
                             spc.fileid = wr.Name;

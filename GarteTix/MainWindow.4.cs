@@ -393,7 +393,7 @@ namespace GarteTix
             ObservableCollection<MLRModel> selectedModels = new ObservableCollection<MLRModel>();
             if (myProjectMLRs.SelectedItem is MLRModel)
             {
-                var cell = (FrameworkElement)myProjectMLRs.Columns[1].GetCellContent(myProjectMLRs.SelectedItem);
+                var cell = myProjectMLRs.Columns[1].GetCellContent(myProjectMLRs.SelectedItem);
                 // GetCellContent returns null for rows that have not been realized, for example
                 // rows scrolled out of view under virtualization. The null-conditional operator
                 // keeps that case from throwing.

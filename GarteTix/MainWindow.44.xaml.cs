@@ -651,7 +651,7 @@ namespace GarteTix
                 serie.samples[serie.Ns - 1].Spect = new float[newPCAModels.ElementAt(0).factors.Count];
 
                 for (int j = 0; j < newPCAModels.ElementAt(0).factors.Count; j++)
-                    serie.samples[serie.Ns - 1].Spect[j] = (float)nmdl5.l_scores[serie.Ns - 1][j][0];
+                    serie.samples[serie.Ns - 1].Spect[j] = nmdl5.l_scores[serie.Ns - 1][j][0];
 
             }
 
@@ -738,7 +738,7 @@ namespace GarteTix
                 serie.samples.Add(Serializer.DeepClone(s));
                 serie.samples[serie.Ns - 1].Spect = new float[plsmodel.factors.Count];
                 for (int j = 0; j < plsmodel.factors.Count; j++)
-                    serie.samples[serie.Ns - 1].Spect[j] = (float)nmdl.l_scores[serie.Ns - 1][0][j];
+                    serie.samples[serie.Ns - 1].Spect[j] = nmdl.l_scores[serie.Ns - 1][0][j];
             }
 
             Question dlg = new Question();

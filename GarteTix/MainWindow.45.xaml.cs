@@ -101,14 +101,14 @@ namespace GarteTix
                         // Such a line keeps its left value as both the label code and the name.
                         if (words[i].Length > 3 && words[i].LastIndexOf("->") == words[i].IndexOf("->"))
                         {
-                            if (labels.Add((short)Int16.Parse(subwords[0])))
+                            if (labels.Add(Int16.Parse(subwords[0])))
                                 labelnames.Add(subwords[0]);
                         }
                         else if (words[i].Length > 3)
                         {
                             // With two arrows the middle value is the class code, and the left
                             // part is only the display name.
-                            if (labels.Add((short)Int16.Parse(subwords[2])))
+                            if (labels.Add(Int16.Parse(subwords[2])))
                                 labelnames.Add(subwords[0]);
                         }
                     }

@@ -148,7 +148,7 @@ namespace GarteTix
                     {
                         // MLR results are stored per factor count, so Factor is 1-based. A Factor
                         // of 0 gives index -1.
-                        calcerg[i][j + models.Count + localmodels.Count] = nmdl2.l_erg[i][j][(int)mlrmodels[j].Factor - 1];
+                        calcerg[i][j + models.Count + localmodels.Count] = nmdl2.l_erg[i][j][mlrmodels[j].Factor - 1];
                     }
                     for (int j = 0; j < svmmodels.Count; j++)
                     {
@@ -280,7 +280,7 @@ namespace GarteTix
                     // Only samples over the nH or gH limit take part in the neighbour search. The
                     // rest keep Select false and an empty distance row, so inr[j] stays 0 and the
                     // clustering step below never picks them.
-                    if (sa.nHvalue > (double)NHlimit || sa.Hvalue > GHlimit)
+                    if (sa.nHvalue > NHlimit || sa.Hvalue > GHlimit)
                     {
                         for (int k = 0; k < l_tempsamples.Count; k++)
                         {
@@ -293,7 +293,7 @@ namespace GarteTix
                             // distance. In the clustering step it still counts as "close" (0 <
                             // NHlimit), but its Select is false, so the Select checks there leave
                             // it out.
-                            if (l_tempsamples.ElementAt(k)[i].nHvalue < (double)NHlimit && l_tempsamples.ElementAt(k)[i].Hvalue < GHlimit) //skip already selected ones
+                            if (l_tempsamples.ElementAt(k)[i].nHvalue < NHlimit && l_tempsamples.ElementAt(k)[i].Hvalue < GHlimit) //skip already selected ones
                             {
                                 l_temp.Add((double)0);
                                 continue;
@@ -318,7 +318,7 @@ namespace GarteTix
                             }
 
                             l_temp.Add(value / models.ElementAt(i).Factor);
-                            if (value / models.ElementAt(i).Factor < (double)NHlimit) nrM++;
+                            if (value / models.ElementAt(i).Factor < NHlimit) nrM++;
                         }
                         // nH is only ever lowered, never raised. A nearer neighbour found among
                         // the flagged samples replaces the stored neighbour in nmdl as well, and
@@ -352,7 +352,7 @@ namespace GarteTix
                 // unselect every selected sample within NHlimit of it and point their nName at it,
                 // then recount. It stops when no selected sample has a close selected neighbour.
                 // Each pass sets at least one inr entry to 0 and rows to 10000, so the loop ends.
-                lmax = (Int32)inr.Max();
+                lmax = inr.Max();
                 while (lmax > 0)
                 {
                     System.Console.Out.Write("\nmax " + lmax + " - ");
@@ -367,7 +367,7 @@ namespace GarteTix
                             jselect = j;
                             for (int k = 0; k < newPCASamples.Count; k++)
                             {
-                                if (j != k && l_dM[jselect].ElementAt(k) < (double)NHlimit && newPCASamples.ElementAt(k).Select)
+                                if (j != k && l_dM[jselect].ElementAt(k) < NHlimit && newPCASamples.ElementAt(k).Select)
                                 {
                                     System.Console.Out.Write((k + 1) + " ");
                                     newPCASamples.ElementAt(k).Select = false;
@@ -407,7 +407,7 @@ namespace GarteTix
                                     }
                                     inr.Add(cnW);
                                 }
-                                lmax = (Int32)inr.Max();
+                                lmax = inr.Max();
                                 jselect = -1;
                                 wend = false;
                                 break;
@@ -415,7 +415,7 @@ namespace GarteTix
                             
                         }
                     }
-                    lmax = (Int32)inr.Max();
+                    lmax = inr.Max();
                 }
                 System.Console.Out.WriteLine("\n2  " + DateTime.Now.ToLongTimeString());
                 for (int j = 0; j < l_tempsamples.Count; j++)
@@ -479,7 +479,7 @@ namespace GarteTix
                                 minname = l_tempsamples.ElementAt(k)[i + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count].Name;
                             }
                             l_temp.Add(value / pcamodels.ElementAt(i).Factor);
-                            if (value / pcamodels.ElementAt(i).Factor < (double)NHlimit) nrM++;
+                            if (value / pcamodels.ElementAt(i).Factor < NHlimit) nrM++;
                         }
                         // The nearer neighbour is stored in l_nH and l_nName, which are both shown
                         // in the grid and read back when a group head is reset.
@@ -501,18 +501,18 @@ namespace GarteTix
                 int lmax;
                 bool wend = false;
 
-                lmax = (Int32)inr.Max();
+                lmax = inr.Max();
                 while (lmax > 0)
                 {
                     for (int j = 0; j < l_tempsamples.Count; j++)
                     {
 
-                        if (inr[j] == (Int32)inr.Max() && newPCASamples.ElementAt(j).Select)
+                        if (inr[j] == inr.Max() && newPCASamples.ElementAt(j).Select)
                         {
                             jselect = j;
                             for (int k = 0; k < newPCASamples.Count; k++)
                             {
-                                if (j != k && l_dM[jselect].ElementAt(k) < (double)NHlimit && newPCASamples.ElementAt(k).Select)
+                                if (j != k && l_dM[jselect].ElementAt(k) < NHlimit && newPCASamples.ElementAt(k).Select)
                                 {
                                     newPCASamples.ElementAt(k).Select = false;
                                     newPCASamples.ElementAt(k).nName = newPCASamples.ElementAt(j).Name + " (*)";
@@ -541,13 +541,13 @@ namespace GarteTix
                                 }
                                 inr.Add(cnW);
                             }
-                            lmax = (Int32)inr.Max();
+                            lmax = inr.Max();
                             jselect = -1;
                             wend = false;
                             break;
                         }
                     }
-                    lmax = (Int32)inr.Max();
+                    lmax = inr.Max();
                 }
                 System.Console.Out.WriteLine("2 " + DateTime.Now.ToLongTimeString());
                 for (int j = 0; j < l_tempsamples.Count; j++)
@@ -655,9 +655,9 @@ namespace GarteTix
                     {
                         if (models.ElementAt(j).factors.ElementAt(k).Selected) ifak = k;
                     }
-                    line[j * 5 + 2] = Math.Round((double)nmdl.l_erg[i][j][ifak], (int)defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString()) ?? "";
-                    line[j * 5 + 3] = Math.Round((double)nmdl.l_H[i][j][ifak], (int)defaults.ElementAt(0).DecimalsOutlier).ToString("N" + defaults.ElementAt(0).DecimalsOutlier.ToString()) ?? "";
-                    line[j * 5 + 4] = Math.Round((double)nmdl.l_nH[i][j][ifak], (int)defaults.ElementAt(0).DecimalsOutlier).ToString("N" + defaults.ElementAt(0).DecimalsOutlier.ToString()) ?? "";
+                    line[j * 5 + 2] = Math.Round((double)nmdl.l_erg[i][j][ifak], defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString()) ?? "";
+                    line[j * 5 + 3] = Math.Round((double)nmdl.l_H[i][j][ifak], defaults.ElementAt(0).DecimalsOutlier).ToString("N" + defaults.ElementAt(0).DecimalsOutlier.ToString()) ?? "";
+                    line[j * 5 + 4] = Math.Round((double)nmdl.l_nH[i][j][ifak], defaults.ElementAt(0).DecimalsOutlier).ToString("N" + defaults.ElementAt(0).DecimalsOutlier.ToString()) ?? "";
                     line[j * 5 + 5] = nmdl.l_Neighbor[i][j][ifak] ?? "";
                     line[j * 5 + 6] = "";
                     // Annotation letters: E is outside the model's Min to Max range, G is over the
@@ -682,9 +682,9 @@ namespace GarteTix
                     // left null.
                     if (nmdl3.l_erg[i] != null && nmdl3.l_erg[i][j] != null && nmdl3.l_erg[i][j][0] != null)
                     {
-                        line[j * 5 + 2 + 5 * models.Count] = Math.Round((double)nmdl3.l_erg[i][j][0], (int)defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString()) ?? "";
-                        line[j * 5 + 3 + 5 * models.Count] = Math.Round((double)nmdl3.l_H[i][j][0], (int)defaults.ElementAt(0).DecimalsOutlier).ToString("N" + defaults.ElementAt(0).DecimalsOutlier.ToString()) ?? "";
-                        line[j * 5 + 4 + 5 * models.Count] = Math.Round((double)nmdl3.l_nH[i][j][0], (int)defaults.ElementAt(0).DecimalsOutlier).ToString("N" + defaults.ElementAt(0).DecimalsOutlier.ToString()) ?? "";
+                        line[j * 5 + 2 + 5 * models.Count] = Math.Round((double)nmdl3.l_erg[i][j][0], defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString()) ?? "";
+                        line[j * 5 + 3 + 5 * models.Count] = Math.Round((double)nmdl3.l_H[i][j][0], defaults.ElementAt(0).DecimalsOutlier).ToString("N" + defaults.ElementAt(0).DecimalsOutlier.ToString()) ?? "";
+                        line[j * 5 + 4 + 5 * models.Count] = Math.Round((double)nmdl3.l_nH[i][j][0], defaults.ElementAt(0).DecimalsOutlier).ToString("N" + defaults.ElementAt(0).DecimalsOutlier.ToString()) ?? "";
                         line[j * 5 + 5 + 5 * models.Count] = nmdl3.l_Neighbor[i][j][0];
                         line[j * 5 + 6 + 5 * models.Count] = "";
                         if ((double)nmdl3.l_erg[i][j][0] > localmodels.ElementAt(j).Max) line[j * 5 + 6 + 5 * models.Count] += "E";
@@ -697,17 +697,17 @@ namespace GarteTix
                 }
                 for (int j = 0; j < mlrmodels.Count; j++)
                 {
-                    line[j * 2 + 2 + 5 * models.Count + 5 * localmodels.Count] = Math.Round((double)nmdl2.l_erg[i][j][(int)mlrmodels.ElementAt(j).Factor - 1], (int)defaults.ElementAt(0).DecimalsResults)
+                    line[j * 2 + 2 + 5 * models.Count + 5 * localmodels.Count] = Math.Round((double)nmdl2.l_erg[i][j][mlrmodels.ElementAt(j).Factor - 1], defaults.ElementAt(0).DecimalsResults)
                         .ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString()) ?? "";
                     line[j * 2 + 3 + 5 * models.Count + 5 * localmodels.Count] = "";
-                    if ((double)nmdl2.l_erg[i][j][(int)mlrmodels.ElementAt(j).Factor - 1] > mlrmodels.ElementAt(j).Max) line[j * 2 + 3 + 5 * models.Count + 5 * localmodels.Count] += "E";
-                    else if ((double)nmdl2.l_erg[i][j][(int)mlrmodels.ElementAt(j).Factor - 1] < mlrmodels.ElementAt(j).Min) line[j * 2 + 3 + 5 * models.Count + 5 * localmodels.Count] += "E";
+                    if ((double)nmdl2.l_erg[i][j][mlrmodels.ElementAt(j).Factor - 1] > mlrmodels.ElementAt(j).Max) line[j * 2 + 3 + 5 * models.Count + 5 * localmodels.Count] += "E";
+                    else if ((double)nmdl2.l_erg[i][j][mlrmodels.ElementAt(j).Factor - 1] < mlrmodels.ElementAt(j).Min) line[j * 2 + 3 + 5 * models.Count + 5 * localmodels.Count] += "E";
                     if (flag_filter_series && !ApplyFilter(preserie.samples[i].Spect, selectedfilter)) line[j * 2 + 3 + 5 * models.Count + 5 * localmodels.Count] += "F";
                     if (line[j * 2 + 3 + 5 * models.Count + 5 * localmodels.Count] == "") line[j * 2 + 3 + 5 * models.Count + 5 * localmodels.Count] = " ";
                 }
                 for (int j = 0; j < svmmodels.Count; j++)
                 {
-                    line[j * 2 + 2 + 5 * models.Count + 5 * localmodels.Count + 2 * mlrmodels.Count] = Math.Round((double)nmdl4.l_erg[i][j][0], (int)defaults.ElementAt(0).DecimalsResults)
+                    line[j * 2 + 2 + 5 * models.Count + 5 * localmodels.Count + 2 * mlrmodels.Count] = Math.Round((double)nmdl4.l_erg[i][j][0], defaults.ElementAt(0).DecimalsResults)
                         .ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString()) ?? "";
                     line[j * 2 + 3 + 5 * models.Count + 5 * localmodels.Count + 2 * mlrmodels.Count] = "";
                     if ((double)nmdl4.l_erg[i][j][0] > svmmodels.ElementAt(j).Max) line[j * 2 + 3 + 5 * models.Count + 5 * localmodels.Count + 2 * mlrmodels.Count] += "E";
@@ -718,7 +718,7 @@ namespace GarteTix
                 for (int j = 0; j < annmodels.Count; j++)
                 {
                     line[j * 2 + 2 + 5 * models.Count + 5 * localmodels.Count + 2 * mlrmodels.Count + 2 * svmmodels.Count]
-                        = Math.Round((double)nmdl6.l_erg[i][j][0], (int)defaults.ElementAt(0).DecimalsResults)
+                        = Math.Round((double)nmdl6.l_erg[i][j][0], defaults.ElementAt(0).DecimalsResults)
                         .ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString()) ?? "";
                     line[j * 2 + 3 + 5 * models.Count + 5 * localmodels.Count + 2 * mlrmodels.Count + 2 * svmmodels.Count] = "";
                     if ((double)nmdl6.l_erg[i][j][0] > annmodels.ElementAt(j).Max) line[j * 2 + 3 + 5 * models.Count + 5 * localmodels.Count + 2 * mlrmodels.Count + 2 * svmmodels.Count] += "E";
@@ -731,15 +731,15 @@ namespace GarteTix
                     // calcerg holds calc values after the PLS, local, MLR, SVM and ANN values, so
                     // the sum of those counts is the calc offset.
                     line[j + 2 + 5 * models.Count + 5 * localmodels.Count + 2 * mlrmodels.Count + 2 * svmmodels.Count + 2 * annmodels.Count]
-                        = Math.Round((double)calcerg[i][j + models.Count + mlrmodels.Count + svmmodels.Count + localmodels.Count + annmodels.Count], (int)defaults.ElementAt(0).DecimalsResults)
+                        = Math.Round((double)calcerg[i][j + models.Count + mlrmodels.Count + svmmodels.Count + localmodels.Count + annmodels.Count], defaults.ElementAt(0).DecimalsResults)
                         .ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString()) ?? "";
                 }
                 for (int j = 0; j < pcamodels.Count; j++)
                 {
                     // PCA gH and nH come from window-level arrays indexed by spectrum and then PCA
                     // model, not from nmdl.
-                    line[j * 4 + 2 + 5 * models.Count + 5 * localmodels.Count + 2 * mlrmodels.Count + 2 * svmmodels.Count + 2 * annmodels.Count + calcmodels.Count] = Math.Round((double)l_H[i][j], (int)defaults.ElementAt(0).DecimalsOutlier).ToString("N" + defaults.ElementAt(0).DecimalsOutlier.ToString()) ?? "";
-                    line[j * 4 + 3 + 5 * models.Count + 5 * localmodels.Count + 2 * mlrmodels.Count + 2 * svmmodels.Count + 2 * annmodels.Count + calcmodels.Count] = Math.Round((double)l_nH[i][j], (int)defaults.ElementAt(0).DecimalsOutlier).ToString("N" + defaults.ElementAt(0).DecimalsOutlier.ToString()) ?? "";
+                    line[j * 4 + 2 + 5 * models.Count + 5 * localmodels.Count + 2 * mlrmodels.Count + 2 * svmmodels.Count + 2 * annmodels.Count + calcmodels.Count] = Math.Round((double)l_H[i][j], defaults.ElementAt(0).DecimalsOutlier).ToString("N" + defaults.ElementAt(0).DecimalsOutlier.ToString()) ?? "";
+                    line[j * 4 + 3 + 5 * models.Count + 5 * localmodels.Count + 2 * mlrmodels.Count + 2 * svmmodels.Count + 2 * annmodels.Count + calcmodels.Count] = Math.Round((double)l_nH[i][j], defaults.ElementAt(0).DecimalsOutlier).ToString("N" + defaults.ElementAt(0).DecimalsOutlier.ToString()) ?? "";
                     line[j * 4 + 4 + 5 * models.Count + 5 * localmodels.Count + 2 * mlrmodels.Count + 2 * svmmodels.Count + 2 * annmodels.Count + calcmodels.Count] = l_nName[i][j] ?? "";
                     line[j * 4 + 5 + 5 * models.Count + 5 * localmodels.Count + 2 * mlrmodels.Count + 2 * svmmodels.Count + 2 * annmodels.Count + calcmodels.Count] = "";
                     if (l_H[i][j] > GHlimit) line[j * 4 + 5 + 5 * models.Count + 5 * localmodels.Count + 2 * mlrmodels.Count + 2 * svmmodels.Count + 2 * annmodels.Count + calcmodels.Count] += "G";
@@ -946,9 +946,9 @@ namespace GarteTix
                             }
                             for (int j = 0; j < mlrmodels.Count; j++)
                             {
-                                if (!bfilter && nmdl2.l_erg[i][j][(int)mlrmodels.ElementAt(j).Factor - 1] >= mlrmodels.ElementAt(j).Min && nmdl2.l_erg[i][j][(int)mlrmodels.ElementAt(j).Factor - 1] <= mlrmodels.ElementAt(j).Max)
+                                if (!bfilter && nmdl2.l_erg[i][j][mlrmodels.ElementAt(j).Factor - 1] >= mlrmodels.ElementAt(j).Min && nmdl2.l_erg[i][j][mlrmodels.ElementAt(j).Factor - 1] <= mlrmodels.ElementAt(j).Max)
                                 {
-                                    l_val[j + models.Count + localmodels.Count].Add((double)nmdl2.l_erg[i][j][(int)mlrmodels.ElementAt(j).Factor - 1]);
+                                    l_val[j + models.Count + localmodels.Count].Add((double)nmdl2.l_erg[i][j][mlrmodels.ElementAt(j).Factor - 1]);
                                 }
                                 else
                                 {
@@ -1014,24 +1014,24 @@ namespace GarteTix
                         // n cell shows 0/total.
                         if (l_val[j].Count == 0)
                         {
-                            line[j * 4 + 2] = Math.Round(miss, (int)defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString()) ?? "";
-                            line[j * 4 + 3] = Math.Round((double)0, (int)defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString()) ?? "";
+                            line[j * 4 + 2] = Math.Round(miss, defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString()) ?? "";
+                            line[j * 4 + 3] = Math.Round((double)0, defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString()) ?? "";
                             line[j * 4 + 4] = l_val[j].Count.ToString() + "/" + ncnt.ToString();
                             line[j * 4 + 5] = header_ave[j];
                         }
                         else if (l_val[j].Count == 1)
                         {
-                            line[j * 4 + 2] = Math.Round((double)l_val[j].Average(), (int)defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString()) ?? "";
-                            line[j * 4 + 3] = Math.Round((double)0, (int)defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString()) ?? "";
+                            line[j * 4 + 2] = Math.Round((double)l_val[j].Average(), defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString()) ?? "";
+                            line[j * 4 + 3] = Math.Round((double)0, defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString()) ?? "";
                             line[j * 4 + 4] = l_val[j].Count.ToString() + "/" + ncnt.ToString();
                             line[j * 4 + 5] = header_ave[j];
                         }
                         else
                         {
-                            line[j * 4 + 2] = Math.Round((double)l_val[j].Average(), (int)defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString()) ?? "";
+                            line[j * 4 + 2] = Math.Round((double)l_val[j].Average(), defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString()) ?? "";
                             // SD uses MathNet's sample standard deviation, so it needs at least
                             // two values. A single value is shown with SD 0.
-                            line[j * 4 + 3] = Math.Round((double)MathNet.Numerics.Statistics.Statistics.StandardDeviation(l_val[j]), (int)defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString()) ?? "";
+                            line[j * 4 + 3] = Math.Round((double)MathNet.Numerics.Statistics.Statistics.StandardDeviation(l_val[j]), defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString()) ?? "";
                             line[j * 4 + 4] = l_val[j].Count.ToString() + "/" + ncnt.ToString();
                             line[j * 4 + 5] = header_ave[j];
                         }
@@ -1040,8 +1040,8 @@ namespace GarteTix
                     {
                         if (l_val[j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count].Count == 0)
                         {
-                            line[(j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count) * 4 + 2] = Math.Round(miss, (int)defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsOutlier.ToString()) ?? "";
-                            line[(j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count) * 4 + 3] = Math.Round((double)0, (int)defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsOutlier.ToString()) ?? "";
+                            line[(j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count) * 4 + 2] = Math.Round(miss, defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsOutlier.ToString()) ?? "";
+                            line[(j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count) * 4 + 3] = Math.Round((double)0, defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsOutlier.ToString()) ?? "";
                             line[(j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count) * 4 + 4] =
                                 l_val[j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count].Count.ToString() + "/" + ncnt.ToString();
                             line[(j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count) * 4 + 5] = header_ave[j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count];
@@ -1050,9 +1050,9 @@ namespace GarteTix
                         {
                             line[(j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count) * 4 + 2] =
                                 Math.Round(Math.Sqrt((double)l_val[j + models.Count + localmodels.Count +
-                                mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count].Average()), (int)defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsOutlier.ToString()) ?? "";
+                                mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count].Average()), defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsOutlier.ToString()) ?? "";
                             line[(j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count) * 4 + 3] =
-                                Math.Round((double)0, (int)defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsOutlier.ToString()) ?? "";
+                                Math.Round((double)0, defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsOutlier.ToString()) ?? "";
                             line[(j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count) * 4 + 4] =
                                 l_val[j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count].Count.ToString() + "/" + ncnt.ToString();
                             line[(j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count) * 4 + 5] =
@@ -1062,11 +1062,11 @@ namespace GarteTix
                         {
                             line[(j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count) * 4 + 2] =
                                 Math.Round(Math.Sqrt((double)l_val[j + models.Count + localmodels.Count + 
-                                mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count].Average()), (int)defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsOutlier.ToString()) ?? "";
+                                mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count].Average()), defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsOutlier.ToString()) ?? "";
                             // This SD is taken over the squared H values, not over the
                             // square-rooted value shown beside it.
                             line[(j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count) * 4 + 3] =
-                                Math.Round((double)MathNet.Numerics.Statistics.Statistics.StandardDeviation(l_val[j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count]), (int)defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsOutlier.ToString()) ?? "";
+                                Math.Round((double)MathNet.Numerics.Statistics.Statistics.StandardDeviation(l_val[j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count]), defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsOutlier.ToString()) ?? "";
                             line[(j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count) * 4 + 4] =
                                 l_val[j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count].Count.ToString() + "/" + ncnt.ToString();
                             line[(j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count) * 4 + 5] = 

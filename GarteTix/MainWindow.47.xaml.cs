@@ -69,7 +69,7 @@ namespace GarteTix {
                 List<double> _scores = new List<double>();
                 PCASample s = l_PCASamples.ElementAt(i);
                 s.t = 2;
-                int k = (int)s.origPosition - 1;
+                int k = s.origPosition - 1;
                 // The plot coordinates are the scores on the chosen factors divided by the square
                 // root of the eigenvalue. For example, a score of 3 with an eigenvalue of 4 gives
                 // X = 1.5. The spinner values count from 1, hence the -1.
@@ -118,8 +118,8 @@ namespace GarteTix {
                     //if Distance between any 2 observed spectra < threshold
                     //deactivate point i, with a maximum of value of t = 0
                     double _temp = 0;
-                    int ki = (int)newPCASamples.ElementAt(i).origPosition - 1;
-                    int kj = (int)newPCASamples.ElementAt(j).origPosition - 1;
+                    int ki = newPCASamples.ElementAt(i).origPosition - 1;
+                    int kj = newPCASamples.ElementAt(j).origPosition - 1;
                     for (int p = 0; p < PCAFactorSelected.Factor; p++)
                     {
                         _temp += (nmdl5.l_scores[ki][p][0] - nmdl5.l_scores[kj][p][0]) * (nmdl5.l_scores[ki][p][0] - nmdl5.l_scores[kj][p][0]) / newPCAModels.ElementAt(0).factors.ElementAt(p).Eigenvalue;

@@ -50,7 +50,7 @@ namespace GarteTix
             {
                 // The cast to String is on an object-typed key, so any non-null key, of whatever
                 // type, keeps its series.
-                if ((String)model.Series[i - 1].TrackerKey == null) model.Series.RemoveAt(i - 1);
+                if (model.Series[i - 1].TrackerKey == null) model.Series.RemoveAt(i - 1);
             }
             model.InvalidatePlot(true);
             myANNxyPlot.InvalidatePlot(true);
@@ -58,7 +58,7 @@ namespace GarteTix
             // Same rule as the xy plot: keep series 0 and every series with a tracker key.
             for (int i = model.Series.Count; i > 1; i--)
             {
-                if ((String)model.Series[i - 1].TrackerKey == null) model.Series.RemoveAt(i - 1);
+                if (model.Series[i - 1].TrackerKey == null) model.Series.RemoveAt(i - 1);
             }
             model.InvalidatePlot(true);
             myANNxePlot.InvalidatePlot(true);

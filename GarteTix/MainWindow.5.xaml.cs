@@ -580,8 +580,8 @@ namespace GarteTix
 
         private void OnSamplesTsne1(object sender, RoutedEventArgs e)
         {
-            perplexity = (double)myPerplexity.Value.Value;
-            theta = (double)myTheta.Value.Value;
+            perplexity = myPerplexity.Value.Value;
+            theta = myTheta.Value.Value;
             drreduc = (int)myDataReduction.Value.Value;
 
             // An existing tspect is reused, so the projection works on whatever spectra were last

@@ -41,7 +41,7 @@ namespace GarteTix {
             // Get a vector of the regression coefficients
             double[] weights = mlr.Weights;
             // Compute the predicted values for the model inputs
-            double[] y = (double[])mlr.Transform(inputs);
+            double[] y = mlr.Transform(inputs);
             // Now we will compute the model error using a loss function
             double error = new SquareLoss(output).Loss(y);
 

@@ -179,9 +179,9 @@ namespace GarteTix
                 // constituent aborts, because the window removal tracks one criterion series.
                 bool test = false;
                 for (int i = 0; i < spc.nc; i++)
-                    if ((cbItems.ElementAt(i + 2) as SelectableObject<string>).IsChecked == true)
+                    if (cbItems.ElementAt(i + 2).IsChecked == true)
                     {
-                        if ((cbItems.ElementAt(i + 2) as SelectableObject<string>).IsChecked == true && test == true)
+                        if (cbItems.ElementAt(i + 2).IsChecked == true && test == true)
                         {
                             OnWarning("Only one consitutent at a time may be used with BVSPLS.\r\nUnselect additional consitutents, before you proceed.");
                             return;
@@ -798,7 +798,7 @@ namespace GarteTix
 
                         // The kept best models replace the last iteration's models for display.
                         newPLSModels = new ObservableCollection<PLSModel>();
-                        for (int i = 0; i < nnewPLSModels.Count; i++) newPLSModels.Add(nnewPLSModels[i] as PLSModel);
+                        for (int i = 0; i < nnewPLSModels.Count; i++) newPLSModels.Add(nnewPLSModels[i]);
 
 
                     }

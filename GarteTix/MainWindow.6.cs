@@ -442,8 +442,8 @@ namespace GarteTix
                     return;
                 }
                 TModel tmodel = new TModel();
-                tmodel.Sw = (float)this.mdl.sws;
-                tmodel.Ew = (float)this.mdl.ews;
+                tmodel.Sw = this.mdl.sws;
+                tmodel.Ew = this.mdl.ews;
                 tmodel.Nw = this.mdl.nws;
                 tmodel.Dc = (int)this.mdl.nws1;
                 tmodel.Sn = this.mdl.sns;

@@ -405,7 +405,7 @@ namespace GarteTix
                     for (int sw = 0; sw < Math.Min(serie.Nw, serie.samples.ElementAt(sc).Spect.Length); sw++)
                         tobj.l_spect[sc, sw] = serie.samples.ElementAt(sc).Spect[sw];
                     for (int cc = 0; cc < Math.Min(serie.Nc, serie.samples.ElementAt(sc).Lab.Length); cc++)
-                        tobj.l_lab[sc, cc] = (float)serie.samples.ElementAt(sc).Lab[cc];
+                        tobj.l_lab[sc, cc] = serie.samples.ElementAt(sc).Lab[cc];
 
                     tobj.l_samplename[sc] = serie.samples.ElementAt(sc).Name;
                     tobj.l_sampleid[sc] = serie.samples.ElementAt(sc).Id;

@@ -130,7 +130,7 @@ namespace GarteTix
                 // The model is picked by the grid's selected index; with nothing selected the
                 // index is -1 and ElementAt throws.
                 int indx = myNewPLSModelData.SelectedIndex;
-                prn = newPLSModels.ElementAt(indx) as PLSModel;
+                prn = newPLSModels.ElementAt(indx);
             }
             else if (TabControl_PLSs.Visibility == Visibility.Visible)
             {

@@ -860,8 +860,7 @@ namespace GarteTix
 
         private List<CVSample> getNoneNullRef(float[,] spect, Spectra spc, PredictionNew nmdl, int eqa_nw, int rf, int constituent)
         {
-            List<CVSample> list = new List<CVSample>();
-            return list;
+            return new List<CVSample>();
         }
 
         /// <summary>

@@ -158,8 +158,7 @@ namespace GarteTix
                     hashSet.Add("");
                     for (int j = 0; j < this.tmodels.Count; j++)
                     {
-                        TModel tmodel5 = this.tmodels.ElementAt(j);
-                        hashSet.Add(tmodel5.Group.Trim());
+                        hashSet.Add(this.tmodels.ElementAt(j).Group.Trim());
                     }
                     question.myGroups.ItemsSource = hashSet;
                     if (tmodel.Group != null)
@@ -527,13 +526,11 @@ namespace GarteTix
             string text = "Coefficients " + this.separator + "Wavelength [nm]\n";
             for (int i = 0; i < this.aktivetmodel.Nw; i++)
             {
-                string text2 = text;
-                string separator = this.separator;
                 double num = this.aktivetmodel.Sw;
                 // Wavelengths are spaced linearly from Sw to Ew. For example, Sw = 400, Ew = 2498
                 // and Nw = 1050 give a step of 2, so i = 1 gives 402.
                 num += (double)i * (this.aktivetmodel.Ew - this.aktivetmodel.Sw) / (double)(this.aktivetmodel.Nw - 1);
-                text = text2 + separator + num.ToString();
+                text = text + this.separator + num.ToString();
             }
             text += "\nBias";
             for (int i = 0; i < this.aktivetmodel.Bias.Length; i++)

@@ -487,52 +487,52 @@ namespace GarteTix
 
             myLOCALSubmodelList.AutoGenerateColumns = false;
             myLOCALSubmodelList.ItemsSource = fnmodel.submodels;
-            int f01 = 0; int n01 = 0;
-            LOCALSubmodel lsm01 = null;
-            // f01 is the largest Stopfactor across the submodels. If more than one submodel is
-            // Selected, the last one supplies lsm01 and the sample count.
-            foreach (LOCALSubmodel lsmm01 in fnmodel.submodels)
+            int maxStopFactor = 0; int sampleCount = 0;
+            LOCALSubmodel selectedSubmodel = null;
+            // maxStopFactor is the largest Stopfactor across the submodels. If more than one submodel is
+            // Selected, the last one supplies selectedSubmodel and the sample count.
+            foreach (LOCALSubmodel submodel in fnmodel.submodels)
             {
-                if (lsmm01.Stopfactor > f01)
-                    f01 = lsmm01.Stopfactor;
-                if (lsmm01.Selected)
+                if (submodel.Stopfactor > maxStopFactor)
+                    maxStopFactor = submodel.Stopfactor;
+                if (submodel.Selected)
                 {
-                    lsm01 = lsmm01;
-                    n01 = lsmm01.NoSamples;
+                    selectedSubmodel = submodel;
+                    sampleCount = submodel.NoSamples;
                 }
             }
-            // The map is (f01-1) square, so f01 = 6 gives a 5x5 grid. An f01 of 0, meaning no
+            // The map is (maxStopFactor-1) square, so maxStopFactor = 6 gives a 5x5 grid. A maxStopFactor of 0, meaning no
             // submodels, throws here.
-            toplot = new float[f01 - 1, f01 - 1];
-            // The sample-count selector is synced to the selected submodel. An f01 of 0, meaning
+            toplot = new float[maxStopFactor - 1, maxStopFactor - 1];
+            // The sample-count selector is synced to the selected submodel. A maxStopFactor of 0, meaning
             // no submodels, throws here.
-            myLOCALNoSamples.SelectedValue = n01;
+            myLOCALNoSamples.SelectedValue = sampleCount;
             // Only col < row is filled, so every cell has Startfactor below Stopfactor and the
             // other triangle stays 0.
-            for (int row = 1; row < f01; row++)
+            for (int row = 1; row < maxStopFactor; row++)
             {
                 for (int col = 1; col < row; col++)
                 {
-                    foreach (LOCALSubmodel lsmm01 in fnmodel.submodels)
+                    foreach (LOCALSubmodel submodel in fnmodel.submodels)
                     {
                         // Stop factor row+1 goes to row row-1, and start factor col+1 goes to the
-                        // mirrored column f01-col-1. For example, with f01 = 6, start 2 and stop 4
+                        // mirrored column maxStopFactor-col-1. For example, with maxStopFactor = 6, start 2 and stop 4
                         // land in cell [2,4].
-                        if (lsmm01.Startfactor == col + 1 &&
-                            lsmm01.Stopfactor == row + 1 && lsmm01.NoSamples == n01)
-                            toplot[row - 1, f01 - col - 1] = lsmm01.Rmsep;
+                        if (submodel.Startfactor == col + 1 &&
+                            submodel.Stopfactor == row + 1 && submodel.NoSamples == sampleCount)
+                            toplot[row - 1, maxStopFactor - col - 1] = submodel.Rmsep;
                     }
                 }
             }
-            // Axes run from factor 2 up to f01, matching the +1 offsets used in the lookup.
-            Paint2DCorrelation(myLOCALPlot2, toplot, f01 - 1, 2, f01);
+            // Axes run from factor 2 up to maxStopFactor, matching the +1 offsets used in the lookup.
+            Paint2DCorrelation(myLOCALPlot2, toplot, maxStopFactor - 1, 2, maxStopFactor);
 
             PaintValOnCanvas(myLOCALxyPlot, tspect, fnmodel.samples);
             PaintValOnCanvas(myLOCALxePlot, tspect, fnmodel.samples);
 
             myLOCALSampleList.AutoGenerateColumns = false;
-            // lsm01 is null when no submodel is Selected.
-            myLOCALSampleList.ItemsSource = lsm01?.samples;
+            // selectedSubmodel is null when no submodel is Selected.
+            myLOCALSampleList.ItemsSource = selectedSubmodel?.samples;
         }
 
         /// <summary>
@@ -551,35 +551,35 @@ namespace GarteTix
                 LOCALModel fnmodel = myLOCALModelList.SelectedItem as LOCALModel;
                 if (fnmodel == null) return;
                 int i = myLOCALModelList.SelectedIndex;
-                int f01 = 0; int n01 = 0;
-                LOCALSubmodel lsm01 = null;
-                foreach (LOCALSubmodel lsmm01 in fnmodel.submodels)
+                int maxStopFactor = 0; int sampleCount = 0;
+                LOCALSubmodel selectedSubmodel = null;
+                foreach (LOCALSubmodel submodel in fnmodel.submodels)
                 {
-                    if (lsmm01.Stopfactor > f01)
-                        f01 = lsmm01.Stopfactor;
-                    if (lsmm01.Selected)
+                    if (submodel.Stopfactor > maxStopFactor)
+                        maxStopFactor = submodel.Stopfactor;
+                    if (submodel.Selected)
                     {
-                        lsm01 = lsmm01;
+                        selectedSubmodel = submodel;
                     }
                 }
-                toplot = new float[f01 - 1, f01 - 1];
+                toplot = new float[maxStopFactor - 1, maxStopFactor - 1];
                 // The count comes from the selector rather than from the selected submodel, so the
                 // map can show sample counts other than the one selected. A null SelectedValue
                 // throws on unboxing.
-                n01 = (int)myLOCALNoSamples.SelectedValue;
-                for (int row = 1; row < f01; row++)
+                sampleCount = (int)myLOCALNoSamples.SelectedValue;
+                for (int row = 1; row < maxStopFactor; row++)
                 {
                     for (int col = 1; col < row; col++)
                     {
-                        foreach (LOCALSubmodel lsmm01 in fnmodel.submodels)
+                        foreach (LOCALSubmodel submodel in fnmodel.submodels)
                         {
-                            if (lsmm01.Startfactor == col + 1 &&
-                                lsmm01.Stopfactor == row + 1 && n01 == lsmm01.NoSamples)
-                                toplot[row - 1, f01 - col - 1] = lsmm01.Rmsep;
+                            if (submodel.Startfactor == col + 1 &&
+                                submodel.Stopfactor == row + 1 && sampleCount == submodel.NoSamples)
+                                toplot[row - 1, maxStopFactor - col - 1] = submodel.Rmsep;
                         }
                     }
                 }
-                Paint2DCorrelation(myLOCALPlot2, toplot, f01 - 1, 2, f01);
+                Paint2DCorrelation(myLOCALPlot2, toplot, maxStopFactor - 1, 2, maxStopFactor);
 
                 // Outlines the model's chosen start/stop cell, with a half-unit margin centring
                 // the box on the integer factor position. The fill is fully transparent so the
@@ -596,15 +596,15 @@ namespace GarteTix
                 };
 
                 // The plots use the Selected submodel's samples whatever sample count is chosen.
-                // lsm01 is null when none is Selected.
-                if (lsm01 != null)
+                // selectedSubmodel is null when none is Selected.
+                if (selectedSubmodel != null)
                 {
-                    PaintValOnCanvas(myLOCALxyPlot, tspect, lsm01.samples);
-                    PaintValOnCanvas(myLOCALxePlot, tspect, lsm01.samples);
+                    PaintValOnCanvas(myLOCALxyPlot, tspect, selectedSubmodel.samples);
+                    PaintValOnCanvas(myLOCALxePlot, tspect, selectedSubmodel.samples);
                 }
 
                 myLOCALSampleList.AutoGenerateColumns = false;
-                myLOCALSampleList.ItemsSource = lsm01?.samples;
+                myLOCALSampleList.ItemsSource = selectedSubmodel?.samples;
             }
         }
     }

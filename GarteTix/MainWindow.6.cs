@@ -21,36 +21,36 @@ namespace GarteTix
             else
             {
                 TModel tmodel = new TModel();
-                int num = 0;
+                int addedCount = 0;
                 foreach (object obj in this.myProjectTMs.SelectedItems)
                 {
-                    TModel tmodel2 = (TModel)obj;
-                    if (num == 0)
+                    TModel source = (TModel)obj;
+                    if (addedCount == 0)
                     {
-                        tmodel.Sw = tmodel2.Sw;
-                        tmodel.Ew = tmodel2.Ew;
-                        tmodel.Nw = tmodel2.Nw;
-                        tmodel.Dc = tmodel2.Dc;
+                        tmodel.Sw = source.Sw;
+                        tmodel.Ew = source.Ew;
+                        tmodel.Nw = source.Nw;
+                        tmodel.Dc = source.Dc;
                         tmodel.Name = "";
-                        tmodel.Group = tmodel2.Group;
+                        tmodel.Group = source.Group;
                         tmodel.Description = "Added transfer model: ";
-                        tmodel.Sn = tmodel2.Sn;
-                        tmodel.Mn = tmodel2.Mn;
+                        tmodel.Sn = source.Sn;
+                        tmodel.Mn = source.Mn;
                         tmodel.Bias = new double[tmodel.Nw];
                         tmodel.Slope = new double[tmodel.Nw];
                         tmodel.Sq = new double[tmodel.Nw];
                         tmodel.R2 = new double[tmodel.Nw];
                         tmodel.Rse = new double[tmodel.Nw];
-                        tmodel.Ns = tmodel2.Ns;
+                        tmodel.Ns = source.Ns;
                         // This replaces the placeholder text set above, so the description starts
                         // with the first model's own description and each model name is then
                         // appended.
-                        tmodel.Description = tmodel2.Description;
+                        tmodel.Description = source.Description;
                     }
                     // Only additive models may be summed. A non-zero quadratic vector, or a PDS
                     // matrix with more entries than Nw (a window wider than one point), marks a
                     // model as not additive.
-                    if (Math.Abs(tmodel2.Sq.Sum()) > 1E-05 || (tmodel2.PDS != null && tmodel2.Factors > 0 && tmodel2.PDS.Length > tmodel2.Nw))
+                    if (Math.Abs(source.Sq.Sum()) > 1E-05 || (source.PDS != null && source.Factors > 0 && source.PDS.Length > source.Nw))
                     {
                         // When PETER is false, a non-additive model stops the whole merge and
                         // nothing is added. Otherwise the user is only warned and the model is
@@ -60,25 +60,25 @@ namespace GarteTix
                             this.ShowMessageAsync("Error", string.Concat(new string[]
                             {
                                 "Transfer model needs to be of type 'additive' (single sample):\n",
-                                tmodel2.Name,
+                                source.Name,
                                 " - ",
-                                tmodel2.Type
+                                source.Type
                             }), MessageDialogStyle.Affirmative, null);
                             return;
                         }
-                        await this.ShowMessageAsync("Warning", "Transfer model not of type 'additive' (single sample):\n" + tmodel2.Name + " - " + tmodel2.Type, MessageDialogStyle.Affirmative, null);
+                        await this.ShowMessageAsync("Warning", "Transfer model not of type 'additive' (single sample):\n" + source.Name + " - " + source.Type, MessageDialogStyle.Affirmative, null);
                     }
                     // The first model is compared with its own copied Nw, so this check can only
                     // stop the loop from the second model on. It ensures that every Bias index
                     // below stays inside both arrays.
-                    if (tmodel2.Nw != tmodel.Nw)
+                    if (source.Nw != tmodel.Nw)
                     {
                         this.ShowMessageAsync("Warning", string.Concat(new string[]
                         {
                             "Lengths of transfer models don't agree:\n",
-                            tmodel2.Nw.ToString(),
+                            source.Nw.ToString(),
                             " (",
-                            tmodel2.Name,
+                            source.Name,
                             ") - ",
                             tmodel.Nw.ToString()
                         }), MessageDialogStyle.Affirmative, null);
@@ -86,57 +86,57 @@ namespace GarteTix
                     }
                     // A mismatch blanks the field for the combined model, and the field stays
                     // blank for all later models.
-                    if (tmodel.Sn != tmodel2.Sn)
+                    if (tmodel.Sn != source.Sn)
                     {
                         tmodel.Sn = "";
                     }
-                    if (tmodel.Mn != tmodel2.Mn)
+                    if (tmodel.Mn != source.Mn)
                     {
                         tmodel.Mn = "";
                     }
-                    if (tmodel.Group != tmodel2.Group)
+                    if (tmodel.Group != source.Group)
                     {
                         tmodel.Group = "";
                     }
                     // An Ns of -1 from any input model carries over to the result. That value
                     // later prevents a UID from being assigned.
-                    if (tmodel2.Ns == -1)
+                    if (source.Ns == -1)
                     {
-                        tmodel.Ns = tmodel2.Ns;
+                        tmodel.Ns = source.Ns;
                     }
                     for (int i = 0; i < tmodel.Nw; i++)
                     {
                         // Bias vectors are summed point by point. For example, biases of 0.010 and
                         // -0.003 at one wavelength give 0.007 in the combined model.
-                        tmodel.Bias[i] += tmodel2.Bias[i];
+                        tmodel.Bias[i] += source.Bias[i];
                     }
                     // Slope, Sq, R2 and Rse are taken only from models without a UID. The last
                     // such model in selection order wins. If every model has a UID, these arrays
                     // keep the zeros from their allocation.
-                    if (tmodel2.UID == null)
+                    if (source.UID == null)
                     {
                         for (int i = 0; i < tmodel.Nw; i++)
                         {
-                            tmodel.Slope[i] = tmodel2.Slope[i];
+                            tmodel.Slope[i] = source.Slope[i];
                         }
                         for (int i = 0; i < tmodel.Nw; i++)
                         {
-                            tmodel.Sq[i] = tmodel2.Sq[i];
+                            tmodel.Sq[i] = source.Sq[i];
                         }
                         for (int i = 0; i < tmodel.Nw; i++)
                         {
-                            tmodel.R2[i] = tmodel2.R2[i];
+                            tmodel.R2[i] = source.R2[i];
                         }
                         for (int i = 0; i < tmodel.Nw; i++)
                         {
-                            tmodel.Rse[i] = tmodel2.Rse[i];
+                            tmodel.Rse[i] = source.Rse[i];
                         }
                     }
-                    num++;
-                    tmodel.Description += tmodel2.Name;
+                    addedCount++;
+                    tmodel.Description += source.Name;
                     tmodel.Description += ", ";
                 }
-                if (num > 0)
+                if (addedCount > 0)
                 {
                     tmodel.Created = DateTime.Now;
                     Question question = new Question();
@@ -214,11 +214,11 @@ namespace GarteTix
             else
             {
                 Serie serie = new Serie();
-                int num = 0;
+                int sampleCount = 0;
                 foreach (object obj in this.myProjectTMs.SelectedItems)
                 {
                     TModel tmodel = (TModel)obj;
-                    if (num == 0)
+                    if (sampleCount == 0)
                     {
                         serie.Sw = tmodel.Sw;
                         serie.Ew = tmodel.Ew;
@@ -260,10 +260,10 @@ namespace GarteTix
                     {
                         sample.Spect[i] += (float)tmodel.Bias[i];
                     }
-                    num++;
+                    sampleCount++;
                     // Positions count every spectrum added, not every model. A model with all
                     // three parts therefore takes three consecutive positions.
-                    sample.Position = num;
+                    sample.Position = sampleCount;
                     serie.samples.Add(sample);
                     serie.Description = serie.Description + tmodel.Name + ", ";
                     // A slope of all ones is the identity and adds nothing, so its sum equals Nw.
@@ -290,8 +290,8 @@ namespace GarteTix
                         {
                             sample2.Spect[j] += (float)tmodel.Slope[j];
                         }
-                        num++;
-                        sample2.Position = num;
+                        sampleCount++;
+                        sample2.Position = sampleCount;
                         serie.samples.Add(sample2);
                     }
                     // A quadratic spectrum is produced only for models that have a UID. Models
@@ -317,12 +317,12 @@ namespace GarteTix
                         {
                             sample3.Spect[k] += (float)tmodel.Sq[k];
                         }
-                        num++;
-                        sample3.Position = num;
+                        sampleCount++;
+                        sample3.Position = sampleCount;
                         serie.samples.Add(sample3);
                     }
                 }
-                if (num > 0)
+                if (sampleCount > 0)
                 {
                     serie.Created = DateTime.Now;
                     Question question = new Question();
@@ -431,11 +431,11 @@ namespace GarteTix
                 {
                     this.mdl.zeroing = true;
                 }
-                int num = this.mdl.readSTD(FileName);
+                int readResult = this.mdl.readSTD(FileName);
                 // The wavelength count is published before the read result is checked, so it is
                 // set even when reading fails.
                 MainWindow.wnw = this.mdl.nws;
-                if (num < 0)
+                if (readResult < 0)
                 {
                     global::System.Windows.MessageBox.Show("error reading model " + FileName);
                     return;
@@ -500,10 +500,10 @@ namespace GarteTix
             }
             if (FileName.ToLower().EndsWith(".tmodel") || (this.SuperUser && FileName.ToLower().EndsWith(".tmodel-enc")))
             {
-                TModel tmodel2 = (TModel)DeSerializeObject(FileName, new TModel());
-                if (tmodel2 != null)
+                TModel loaded = (TModel)DeSerializeObject(FileName, new TModel());
+                if (loaded != null)
                 {
-                    this.projects.ElementAt(0).tmodels.Add(tmodel2);
+                    this.projects.ElementAt(0).tmodels.Add(loaded);
                     return;
                 }
                 global::System.Windows.MessageBox.Show("Corrupted file: " + FileName);
@@ -526,11 +526,11 @@ namespace GarteTix
             string text = "Coefficients " + this.separator + "Wavelength [nm]\n";
             for (int i = 0; i < this.aktivetmodel.Nw; i++)
             {
-                double num = this.aktivetmodel.Sw;
+                double wavelength = this.aktivetmodel.Sw;
                 // Wavelengths are spaced linearly from Sw to Ew. For example, Sw = 400, Ew = 2498
                 // and Nw = 1050 give a step of 2, so i = 1 gives 402.
-                num += (double)i * (this.aktivetmodel.Ew - this.aktivetmodel.Sw) / (double)(this.aktivetmodel.Nw - 1);
-                text = text + this.separator + num.ToString();
+                wavelength += (double)i * (this.aktivetmodel.Ew - this.aktivetmodel.Sw) / (double)(this.aktivetmodel.Nw - 1);
+                text = text + this.separator + wavelength.ToString();
             }
             text += "\nBias";
             for (int i = 0; i < this.aktivetmodel.Bias.Length; i++)
@@ -581,13 +581,13 @@ namespace GarteTix
                 // The PDS matrix has Nw rows and one column per window point, so Length / Nw is
                 // the window width. For example, a width of 5 gives a half-width of 2 and rows for
                 // offsets -2 through 2.
-                int num = (this.aktivetmodel.PDS.Length / this.aktivetmodel.Nw - 1) / 2;
-                for (int j = -num; j < num + 1; j++)
+                int halfWidth = (this.aktivetmodel.PDS.Length / this.aktivetmodel.Nw - 1) / 2;
+                for (int j = -halfWidth; j < halfWidth + 1; j++)
                 {
                     text = text + "\nPos x " + j.ToString();
                     for (int k = 0; k < this.aktivetmodel.Sq.Length; k++)
                     {
-                        text = text + this.separator + this.aktivetmodel.PDS[k, j + num].ToString();
+                        text = text + this.separator + this.aktivetmodel.PDS[k, j + halfWidth].ToString();
                     }
                 }
             }

@@ -32,20 +32,20 @@ namespace GarteTix
         {
             if (sender == lDBList)
             {
-                // The header positions split the list into plain series (before i1), PCA models
-                // (between i1 and i2) and PLS models (after i2). The range tests below only work
+                // The header positions split the list into plain series (before pcaHeader), PCA models
+                // (between pcaHeader and plsHeader) and PLS models (after plsHeader). The range tests below only work
                 // if the PCA header comes before the PLS header. If a header is missing, its index
                 // stays -1.
-                int i1 = -1, i2 = -1;
+                int pcaHeader = -1, plsHeader = -1;
                 for (int j = 0; j < lDBList.Items.Count; j++)
                 {
-                    if ((lDBList.Items[j] as string) == "----- [PCA model scores] -----") i1 = j;
-                    else if ((lDBList.Items[j] as string) == "----- [PLS model scores] -----") i2 = j;
+                    if ((lDBList.Items[j] as string) == "----- [PCA model scores] -----") pcaHeader = j;
+                    else if ((lDBList.Items[j] as string) == "----- [PLS model scores] -----") plsHeader = j;
                 }
                 // The two header rows only separate the list. Picking one puts the selection back
                 // on the list's current item and runs the handler again, so a header never becomes
                 // the active series.
-                if (lDBList.SelectedIndex > -1 && (lDBList.SelectedIndex == i1 || lDBList.SelectedIndex == i2))
+                if (lDBList.SelectedIndex > -1 && (lDBList.SelectedIndex == pcaHeader || lDBList.SelectedIndex == plsHeader))
                 {
                     lDBList.SelectedItem = lDBList.Items.CurrentItem;
                     OnSerieChanged(sender, e);
@@ -63,7 +63,7 @@ namespace GarteTix
                         // " is the group and the rest is the model name. Both must match, so two
                         // models with the same name in different groups stay distinct.
                         string st1 = (lDBList.SelectedItem as string).Substring((lDBList.SelectedItem as string).IndexOf(" - ") + 3), groupstr = (lDBList.SelectedItem as string).Substring(0, (lDBList.SelectedItem as string).IndexOf(" - "));
-                        if (lDBList.SelectedIndex > i1 && lDBList.SelectedIndex < i2)
+                        if (lDBList.SelectedIndex > pcaHeader && lDBList.SelectedIndex < plsHeader)
                         {
                             for (int j = 0; j < pcamodels.Count; j++)
                             {
@@ -109,7 +109,7 @@ namespace GarteTix
                                 }
                             }
                         }
-                        else if (lDBList.SelectedIndex > i2)
+                        else if (lDBList.SelectedIndex > plsHeader)
                         {
                             for (int j = 0; j < plsmodels.Count; j++)
                             {
@@ -160,13 +160,13 @@ namespace GarteTix
             }
             else if (sender == SCFileList)
             {
-                int i1 = -1, i2 = -1;
+                int pcaHeader = -1, plsHeader = -1;
                 for (int j = 0; j < SCFileList.Items.Count; j++)
                 {
-                    if ((SCFileList.Items[j] as string) == "----- [PCA model scores] -----") i1 = j;
-                    else if ((SCFileList.Items[j] as string) == "----- [PLS model scores] -----") i2 = j;
+                    if ((SCFileList.Items[j] as string) == "----- [PCA model scores] -----") pcaHeader = j;
+                    else if ((SCFileList.Items[j] as string) == "----- [PLS model scores] -----") plsHeader = j;
                 }
-                if (SCFileList.SelectedIndex > -1 && (SCFileList.SelectedIndex == i1 || SCFileList.SelectedIndex == i2))
+                if (SCFileList.SelectedIndex > -1 && (SCFileList.SelectedIndex == pcaHeader || SCFileList.SelectedIndex == plsHeader))
                 {
                     // Same header skip as for lDBList: the selection goes back to the current item
                     // and the handler runs again.
@@ -182,7 +182,7 @@ namespace GarteTix
                     if ((SCFileList.SelectedItem as string).IndexOf(" - ") > -1)
                     {
                         string st1 = (SCFileList.SelectedItem as string).Substring((SCFileList.SelectedItem as string).IndexOf(" - ") + 3), groupstr = (SCFileList.SelectedItem as string).Substring(0, (SCFileList.SelectedItem as string).IndexOf(" - "));
-                        if (SCFileList.SelectedIndex > i1 && SCFileList.SelectedIndex < i2)
+                        if (SCFileList.SelectedIndex > pcaHeader && SCFileList.SelectedIndex < plsHeader)
                         {
                             for (int j = 0; j < pcamodels.Count; j++)
                             {
@@ -213,7 +213,7 @@ namespace GarteTix
                                 }
                             }
                         }
-                        else if (SCFileList.SelectedIndex > i2)
+                        else if (SCFileList.SelectedIndex > plsHeader)
                         {
                             for (int j = 0; j < plsmodels.Count; j++)
                             {
@@ -252,13 +252,13 @@ namespace GarteTix
             }
             else if (sender == ANNCFileList)
             {
-                int i1 = -1, i2 = -1;
+                int pcaHeader = -1, plsHeader = -1;
                 for (int j = 0; j < ANNCFileList.Items.Count; j++)
                 {
-                    if ((ANNCFileList.Items[j] as string) == "----- [PCA model scores] -----") i1 = j;
-                    else if ((ANNCFileList.Items[j] as string) == "----- [PLS model scores] -----") i2 = j;
+                    if ((ANNCFileList.Items[j] as string) == "----- [PCA model scores] -----") pcaHeader = j;
+                    else if ((ANNCFileList.Items[j] as string) == "----- [PLS model scores] -----") plsHeader = j;
                 }
-                if (ANNCFileList.SelectedIndex > -1 && (ANNCFileList.SelectedIndex == i1 || ANNCFileList.SelectedIndex == i2))
+                if (ANNCFileList.SelectedIndex > -1 && (ANNCFileList.SelectedIndex == pcaHeader || ANNCFileList.SelectedIndex == plsHeader))
                 {
                     // Same header skip as the other training lists.
                     ANNCFileList.SelectedItem = ANNCFileList.Items.CurrentItem;
@@ -271,7 +271,7 @@ namespace GarteTix
                     if ((ANNCFileList.SelectedItem as string).IndexOf(" - ") > -1)
                     {
                         string st1 = (ANNCFileList.SelectedItem as string).Substring((ANNCFileList.SelectedItem as string).IndexOf(" - ") + 3), groupstr = (ANNCFileList.SelectedItem as string).Substring(0, (ANNCFileList.SelectedItem as string).IndexOf(" - "));
-                        if (ANNCFileList.SelectedIndex > i1 && ANNCFileList.SelectedIndex < i2)
+                        if (ANNCFileList.SelectedIndex > pcaHeader && ANNCFileList.SelectedIndex < plsHeader)
                         {
                             for (int j = 0; j < pcamodels.Count; j++)
                             {
@@ -301,7 +301,7 @@ namespace GarteTix
                                 }
                             }
                         }
-                        else if (ANNCFileList.SelectedIndex > i2)
+                        else if (ANNCFileList.SelectedIndex > plsHeader)
                         {
                             for (int j = 0; j < plsmodels.Count; j++)
                             {

@@ -301,7 +301,7 @@ namespace GarteTix
             mscmean2 = null;
             if (scatterCorrectionKind == 5)
             {
-                int i1 = -1;
+                int emscSetIndex = -1;
                 String ser1 = "";
                 if (PLSEMSCFileList.SelectedIndex >= 0)
                 {
@@ -309,13 +309,13 @@ namespace GarteTix
 
                     for (int i = 0; i < series.Count; i++)
                     {
-                        if (series.ElementAt(i).Name == PLSEMSCFileList.SelectedItem.ToString()) i1 = i;
+                        if (series.ElementAt(i).Name == PLSEMSCFileList.SelectedItem.ToString()) emscSetIndex = i;
                     }
                 }
 
-                if (i1 > -1)
+                if (emscSetIndex > -1)
                 {
-                    Spectra avespec = Serie2spc(series.ElementAt(i1));
+                    Spectra avespec = Serie2spc(series.ElementAt(emscSetIndex));
                     emsc_vector = new float[avespec.nw];
                     for (int i = 0; i < avespec.nw; i++)
                     {
@@ -358,7 +358,7 @@ namespace GarteTix
 
             if (signalCorrectionKind > 0)
             {
-                int i1 = -1;
+                int scModelIndex = -1;
                 String ser2 = "";
                 if (PLSEPOFileList.SelectedIndex >= 0)
                 {
@@ -366,19 +366,19 @@ namespace GarteTix
 
                     for (int i = 0; i < project.scmodels.Count; i++)
                     {
-                        if (project.scmodels[i].Name == PLSEPOFileList.SelectedItem.ToString()) i1 = i;
+                        if (project.scmodels[i].Name == PLSEPOFileList.SelectedItem.ToString()) scModelIndex = i;
                     }
                 }
 
-                if (i1 > -1)
+                if (scModelIndex > -1)
                 {
-                    sc = project.scmodels[i1];
+                    sc = project.scmodels[scModelIndex];
                     // sc is a shared field, so when both signal corrections are active, the second
                     // model selected replaces this one.
                     sc.Factor = (float)myPLSEPOfactor.Value;
 
                     string message = "Please verify that the prior pre-treatments of the signal correction model and their sequence agree with the settings for calibration development here:" + "\r\n\r\n" +
-                    "Pre-treatments in signal correction model:" + "\r\n" + project.scmodels[i1]._pretreatments + "\r\n\r\n" +
+                    "Pre-treatments in signal correction model:" + "\r\n" + project.scmodels[scModelIndex]._pretreatments + "\r\n\r\n" +
                     "Pre-treatments selected:" + "\r\n";
 
                     if (myPLSScatterCorrection.SelectedIndex > 0) message += myPLSScatterCorrection.SelectedValue.ToString() + "\n";
@@ -396,7 +396,7 @@ namespace GarteTix
             // pretreatments for spectra2
             if (scatterCorrection2Kind == 5)
             {
-                int i1 = -1;
+                int emscSetIndex = -1;
                 String ser1 = "";
                 if (PLS2EMSCFileList.SelectedIndex >= 0)
                 {
@@ -404,13 +404,13 @@ namespace GarteTix
 
                     for (int i = 0; i < series.Count; i++)
                     {
-                        if (series.ElementAt(i).Name == PLS2EMSCFileList.SelectedItem.ToString()) i1 = i;
+                        if (series.ElementAt(i).Name == PLS2EMSCFileList.SelectedItem.ToString()) emscSetIndex = i;
                     }
                 }
 
-                if (i1 > -1)
+                if (emscSetIndex > -1)
                 {
-                    Spectra avespec = Serie2spc(series.ElementAt(i1));
+                    Spectra avespec = Serie2spc(series.ElementAt(emscSetIndex));
                     emsc_vector2 = new float[avespec.nw];
                     for (int i = 0; i < avespec.nw; i++)
                     {
@@ -430,7 +430,7 @@ namespace GarteTix
 
             if (signalCorrection2Kind > 0)
             {
-                int i1 = -1;
+                int scModelIndex = -1;
                 String ser2 = "";
                 if (PLS2EPOFileList.SelectedIndex >= 0)
                 {
@@ -438,17 +438,17 @@ namespace GarteTix
 
                     for (int i = 0; i < project.scmodels.Count; i++)
                     {
-                        if (project.scmodels[i].Name == PLS2EPOFileList.SelectedItem.ToString()) i1 = i;
+                        if (project.scmodels[i].Name == PLS2EPOFileList.SelectedItem.ToString()) scModelIndex = i;
                     }
                 }
 
-                if (i1 > -1)
+                if (scModelIndex > -1)
                 {
-                    sc = project.scmodels[i1];
+                    sc = project.scmodels[scModelIndex];
                     sc.Factor = (float)myPLS2EPOfactor.Value;
 
                     string message = "Please verify that the prior pre-treatments of the signal correction model and their sequence agree with the settings for calibration development here:" + "\r\n\r\n" +
-                        "Pre-treatments in signal correction model:" + "\r\n" + project.scmodels[i1]._pretreatments + "\r\n\r\n" +
+                        "Pre-treatments in signal correction model:" + "\r\n" + project.scmodels[scModelIndex]._pretreatments + "\r\n\r\n" +
                         "Pre-treatments selected:" + "\r\n";
 
                     if (myPLSScatterCorrection.SelectedIndex > 0) message += myPLSScatterCorrection.SelectedValue.ToString() + "\n";
@@ -629,19 +629,19 @@ namespace GarteTix
                 }
                 else
                 {
-                    int i1 = -1;
+                    int rserieIndex = -1;
                     for (int i = 0; i < series.Count; i++)
                     {
-                        if (series.ElementAt(i).Name == PLSRFileList.SelectedItem.ToString()) i1 = i;
+                        if (series.ElementAt(i).Name == PLSRFileList.SelectedItem.ToString()) rserieIndex = i;
                     }
-                    if (i1 > -1)
+                    if (rserieIndex > -1)
                     {
                         float rdilutionfactor = 0.0f;
                         // If the selected dilution factor does not parse, PLSRfactor stays 0.
                         float.TryParse(myPLSRFactor.SelectedValue.ToString(), out rdilutionfactor);
                         parameter.PLSRfactor = rdilutionfactor;
 
-                        rserie = series.ElementAt(i1);
+                        rserie = series.ElementAt(rserieIndex);
                         // The repeatability set is power-transformed and pretreated like the
                         // calibration set only when its wavelength count matches. A mismatch is
                         // accepted only when reusing a model, and then the power transform is not
@@ -749,14 +749,14 @@ namespace GarteTix
 
             if (PLSTFileList.SelectedIndex > 0)
             {
-                int i1 = -1;
+                int tserieIndex = -1;
                 for (int i = 0; i < series.Count; i++)
                 {
-                    if (series.ElementAt(i).Name == PLSTFileList.SelectedItem.ToString()) i1 = i;
+                    if (series.ElementAt(i).Name == PLSTFileList.SelectedItem.ToString()) tserieIndex = i;
                 }
-                if (i1 > -1)
+                if (tserieIndex > -1)
                 {
-                    tserie = series.ElementAt(i1);
+                    tserie = series.ElementAt(tserieIndex);
 
                     if (spc.nw == tserie.Nw)
                     {

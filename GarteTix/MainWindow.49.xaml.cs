@@ -21,11 +21,11 @@ namespace GarteTix
     public partial class MainWindow : MetroWindow
     {
         /// <summary>
-        /// Builds the validation report. When flag is true it writes the LaTeX report; when false
+        /// Builds the validation report. When latex is true it writes the LaTeX report; when false
         /// it saves the flow document as RTF. The tab-separated CSV summary is written in both
         /// cases.
         /// </summary>
-        private void OnDocumentValTeX(bool flag)
+        private void OnDocumentValTeX(bool latex)
         {
             try
             {
@@ -42,10 +42,10 @@ namespace GarteTix
                 DateTime dt = DateTime.Now;
                 bool waiting = false;
                 bool tex_out_flag = false;
-                if (flag)
+                if (latex)
                     tex_out_flag = true;
                 bool rtf_out_flag = false;
-                if (!flag)
+                if (!latex)
                     rtf_out_flag = true;
                 int run = 0;
                 List<string> groupData0 = new List<string>();

@@ -662,7 +662,7 @@ namespace GarteTix
             string smo = "";
             for (int id = 0; id < myProjectSVMs.SelectedItems.Count; id++)
             {
-                bool flag = false;
+                bool alreadyOpen = false;
                 for (int i = 0; i < TabControl_SVMs.Items.Count; i++)
                 {
                     // l_svmUID[i] holds one UID per row in the tab's "Models_in_set" grid, so
@@ -683,13 +683,13 @@ namespace GarteTix
                         // match, so a renamed model opens a new tab.
                         if ((myProjectSVMs.SelectedItems[id] as SVMModel).UID == l_svmUID[i][ii] && (myProjectSVMs.SelectedItems[id] as SVMModel).Name == (tmod.Items[ii] as SVMModel).Name && (myProjectSVMs.SelectedItems[id] as SVMModel).Created == (tmod.Items[ii] as SVMModel).Created)
                         {
-                            flag = true;
+                            alreadyOpen = true;
                         }
                     }
                     // When the first selected model that is already open is found, its tab is
                     // brought forward and nothing else is opened, even if other models in the
                     // selection are new.
-                    if (flag)
+                    if (alreadyOpen)
                     {
                         TabItem tab0 = (TabItem)TabControl_SVMs.Items.GetItemAt(i);
                         tab0.IsSelected = true;

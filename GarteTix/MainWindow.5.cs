@@ -531,15 +531,15 @@ namespace GarteTix
                                 // stay in the set.
                                 if (MessageBox.Show("Master numbers of model set '" + modelsets.ElementAt(selindex).Mn + "' \r\nand model to be added '" + mymodel.ElementAt(addmn).Mn + "' don't match.\r\n\r\nContinue anyway?", "Question", MessageBoxButton.YesNo, MessageBoxImage.Warning, MessageBoxResult.No) == MessageBoxResult.No) return;
                             }
-                            bool flag = false;
+                            bool alreadyInSet = false;
                             for (int ifg = 0; ifg < modelsets.ElementAt(selindex).annmodels.Count; ifg++)
                             {
                                 // Duplicates are detected by UID, not by reference or name.
-                                if (modelsets.ElementAt(selindex).annmodels[ifg].UID == mymodel[addmn].UID) flag = true;
+                                if (modelsets.ElementAt(selindex).annmodels[ifg].UID == mymodel[addmn].UID) alreadyInSet = true;
                             }
                             // Despite the wording "Operation stopped", the loop goes on with the
                             // next selected model.
-                            if (flag == false) modelsets.ElementAt(selindex).annmodels.Add(mymodel.ElementAt(addmn));
+                            if (alreadyInSet == false) modelsets.ElementAt(selindex).annmodels.Add(mymodel.ElementAt(addmn));
                             else OnWarning("ANN model '" + mymodel.ElementAt(addmn).Name + "' already part of model set '" + modelsets.ElementAt(selindex).Name + "'.\nOperation stopped.");
                         }
                         myProjectModelSets.ItemsSource = modelsets;

@@ -321,13 +321,13 @@ namespace GarteTix
                                             sqliteDatabaseCommand.ExecuteNonQuery();
                                         }
                                     }
-                                    byte[] array = new byte[series.ElementAt(i).Nw * 4];
-                                    Buffer.BlockCopy(series.ElementAt(i).samples.ElementAt(j).Spect, 0, array, 0, array.Length);
+                                    byte[] spectrumBytes = new byte[series.ElementAt(i).Nw * 4];
+                                    Buffer.BlockCopy(series.ElementAt(i).samples.ElementAt(j).Spect, 0, spectrumBytes, 0, spectrumBytes.Length);
                                     sqliteDatabaseCommand = new SQLiteCommand("insert into `spectra` (`projectID`, `serieID`, `sampleID`, `Spectrum`) values (@1, @2, @3, @4)", connect2);
                                     sqliteDatabaseCommand.Parameters.Add("@1", System.Data.DbType.Int32).Value = saveprojectID;
                                     sqliteDatabaseCommand.Parameters.Add("@2", System.Data.DbType.Int32).Value = serieID;
                                     sqliteDatabaseCommand.Parameters.Add("@3", System.Data.DbType.Int32).Value = sampleID;
-                                    sqliteDatabaseCommand.Parameters.Add("@4", System.Data.DbType.Binary).Value = array;
+                                    sqliteDatabaseCommand.Parameters.Add("@4", System.Data.DbType.Binary).Value = spectrumBytes;
                                     sqliteDatabaseCommand.ExecuteNonQuery();
                                 }
                                 else

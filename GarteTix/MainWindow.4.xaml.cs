@@ -421,9 +421,9 @@ namespace GarteTix {
 					sm.Add(s);
 					// The key is start;end;xUnit;points;yUnit. The HashSet keeps one row per
 					// distinct wavelength range among the matching series.
-					var xawpynw = s.Sw.ToString("0.##") + ";" + s.Ew.ToString("0.##") + ";" + s.xUnit + ";" +
+					var rangeKey = s.Sw.ToString("0.##") + ";" + s.Ew.ToString("0.##") + ";" + s.xUnit + ";" +
 					              s.Nw.ToString("0") + ";" + s.yUnit;
-					rs.Add(xawpynw);
+					rs.Add(rangeKey);
 				}
 			}
 

@@ -340,12 +340,12 @@ namespace GarteTix
                             // UI handler builds the same "-N" suffix when it loads the plot image,
                             // so the two must stay in step. namen is indexed by the validation
                             // index i, which assumes both lists are in the same order.
-                            bool flug = false;
+                            bool duplicateName = false;
                             for (int jh = 0; jh < namen.Length; jh++)
                                 if (i != jh && namen[i] == namen[jh])
-                                    flug = true;
+                                    duplicateName = true;
 
-                            if (flug)
+                            if (duplicateName)
                             {
                                 ausgabe = ausgabe + "-" + (i + 1).ToString();
                             }
@@ -1458,12 +1458,12 @@ namespace GarteTix
                         p1.BreakPageBefore = false;
 
                         BitmapImage logo = null;
-                        bool flug = false;
+                        bool duplicateName = false;
                         for (int i = 0; i < grnamen.Length; i++)
                             if (i != index && grnamen[i] == grnamen[index])
-                                flug = true;
+                                duplicateName = true;
 
-                        if (flug)
+                        if (duplicateName)
                         {
                             // The "var-" prefixed PNG path must match what PaintXY saves,
                             // including the "-(index+1)" suffix for duplicate names.

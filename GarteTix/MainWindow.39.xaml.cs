@@ -696,22 +696,22 @@ namespace GarteTix
                                 }
                                 else
                                 {
-                                    PredictionOld modle = new PredictionOld();
-                                    modle.readEQA(nami);
-                                    treeitem1[4] = modle.mn;
+                                    PredictionOld model = new PredictionOld();
+                                    model.readEQA(nami);
+                                    treeitem1[4] = model.mn;
                                 }
                             }
                             else
                             if (nami.ToLower().EndsWith(".tmodel"))
                             {
-                                TModel modle = DeSerializeObject(nami, new TModel()) as TModel;
-                                treeitem1[6] = modle.Sn;
+                                TModel model = DeSerializeObject(nami, new TModel()) as TModel;
+                                treeitem1[6] = model.Sn;
                             }
                             else if (nami.ToLower().EndsWith(".std"))
                             {
-                                PredictionOld modle = new PredictionOld();
-                                modle.readSTD(nami);
-                                treeitem1[6] = modle.sns;
+                                PredictionOld model = new PredictionOld();
+                                model.readSTD(nami);
+                                treeitem1[6] = model.sns;
                             }
                         }
                         count1++;

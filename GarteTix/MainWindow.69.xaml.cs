@@ -1148,22 +1148,22 @@ namespace GarteTix
                                     double r2c = Accord.Statistics.Tools.Determination(support_predictions, support_outputs);
                                             
                                     double rmsec = 0;
-                                    string wwwoutputf = "";
+                                    string residualListing = "";
                                     for (int j = 0; j < support_outputs.Length; j++)
                                     {
                                         rmsec += (support_predictions[j] - support_outputs[j]) * (support_predictions[j] - support_outputs[j]);
-                                        wwwoutputf +=  j + ": \t" + Math.Round(support_predictions[j], defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults) + " \t" + Math.Round(support_outputs[j], defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults) + " \t" + Math.Round(support_predictions[j] - support_outputs[j], defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults) + "\r\n";
+                                        residualListing +=  j + ": \t" + Math.Round(support_predictions[j], defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults) + " \t" + Math.Round(support_outputs[j], defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults) + " \t" + Math.Round(support_predictions[j] - support_outputs[j], defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults) + "\r\n";
                                     }
                                     rmsec = Math.Sqrt(rmsec / support_outputs.Length);
 
                                     double r2cv = Accord.Statistics.Tools.Determination(learning_predictions, learning_outputs);
 
                                     double rmsecv = 0;
-                                    wwwoutputf = "";
+                                    residualListing = "";
                                     for (int j = 0; j < learning_outputs.Length; j++)
                                     {
                                         rmsecv += (learning_predictions[j] - learning_outputs[j]) * (learning_predictions[j] - learning_outputs[j]);
-                                        wwwoutputf +=  j + 100 + ": \t" + Math.Round(learning_predictions[j], defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults) + " \t" + Math.Round(learning_outputs[j], defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults) + " \t" + Math.Round(learning_predictions[j] - learning_outputs[j], defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults) + "\r\n";
+                                        residualListing +=  j + 100 + ": \t" + Math.Round(learning_predictions[j], defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults) + " \t" + Math.Round(learning_outputs[j], defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults) + " \t" + Math.Round(learning_predictions[j] - learning_outputs[j], defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults) + "\r\n";
                                     }
                                     rmsecv = Math.Sqrt(rmsecv / learning_outputs.Length);
 
@@ -1300,22 +1300,22 @@ namespace GarteTix
                                     r2c = Accord.Statistics.Tools.Determination(support_predictions, learning_outputs);
 
                                     double rmsec2 = 0;
-                                    wwwoutputf = "";
+                                    residualListing = "";
                                     for (int j = 0; j < learning_outputs.Length; j++)
                                     {
                                         rmsec2 += (support_predictions[j] - learning_outputs[j]) * (support_predictions[j] - learning_outputs[j]);
-                                        wwwoutputf += j + 100 + ": \t" + Math.Round(support_predictions[j], defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults) + " \t" + Math.Round(learning_outputs[j], defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults) + " \t" + Math.Round(support_predictions[j] - learning_outputs[j], defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults) + "\r\n";
+                                        residualListing += j + 100 + ": \t" + Math.Round(support_predictions[j], defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults) + " \t" + Math.Round(learning_outputs[j], defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults) + " \t" + Math.Round(support_predictions[j] - learning_outputs[j], defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults) + "\r\n";
                                     }
                                     rmsec2 = Math.Sqrt(rmsec2 / learning_outputs.Length);
 
                                     r2cv = Accord.Statistics.Tools.Determination(support_predictions1, support_outputs);
 
                                     double rmsecv2 = 0;
-                                    wwwoutputf = "";
+                                    residualListing = "";
                                     for (int j = 0; j < support_outputs.Length; j++)
                                     {
                                         rmsecv2 += (support_predictions1[j] - support_outputs[j]) * (support_predictions1[j] - support_outputs[j]);
-                                        wwwoutputf += j + ": \t" + Math.Round(support_predictions1[j], defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults) + " \t" + Math.Round(support_outputs[j], defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults) + " \t" + Math.Round(support_predictions1[j] - support_outputs[j], defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults) + "\r\n";
+                                        residualListing += j + ": \t" + Math.Round(support_predictions1[j], defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults) + " \t" + Math.Round(support_outputs[j], defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults) + " \t" + Math.Round(support_predictions1[j] - support_outputs[j], defaults[0].DecimalsResults).ToString("N" + defaults[0].DecimalsResults) + "\r\n";
                                     }
                                     rmsecv2 = Math.Sqrt(rmsecv2 / support_outputs.Length);
 

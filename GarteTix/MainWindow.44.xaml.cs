@@ -329,8 +329,8 @@ namespace GarteTix
 
                     string serieID = "";
                     string sampleID = "";
-                    string oout = "";
-                    oout += DateTime.Now.ToString("mm:ss.fff") + "\n";
+                    string timingLog = "";
+                    timingLog += DateTime.Now.ToString("mm:ss.fff") + "\n";
                     // The name and group go in as parameters, but projectID is concatenated into
                     // the SQL text. If several rows match, the last one read sets serieID. If none
                     // match, serieID stays "", and the later queries end in "serieID = ;".
@@ -408,15 +408,15 @@ namespace GarteTix
                         var hex = new byte[aktiveserie.Nw * 4];
                         for (int i = 0; i < aktiveserie.samples.Count; i++)
                         {
-                            oout += "St: \t" + DateTime.Now.ToString("mm:ss.fff") + "\n";
+                            timingLog += "St: \t" + DateTime.Now.ToString("mm:ss.fff") + "\n";
                             aworker.ReportProgress(i + 1);
                             sampleID = sampleIDs[i];
-                            oout += "1: \t" + DateTime.Now.ToString("mm:ss.fff") + "\n";
+                            timingLog += "1: \t" + DateTime.Now.ToString("mm:ss.fff") + "\n";
                             cmdString = "Select `id`,`projectID`,`serieID`,`sampleID`,`Spectrum` from `spectra`  WHERE projectID = " + projectID +
                                                   " AND serieID = " + serieID + " AND sampleID = " + sampleID + ";";
                             cmd1 = new SQLiteCommand(cmdString, connection);
                             data1 = cmd1.ExecuteReader();
-                            oout += "2: \t" + DateTime.Now.ToString("mm:ss.fff") + "\n";
+                            timingLog += "2: \t" + DateTime.Now.ToString("mm:ss.fff") + "\n";
                             // Every sample gets a fresh zeroed spectrum first. A sample with no
                             // spectra row therefore ends up with all zeros.
                             project.series.ElementAt(pos).samples.ElementAt(i).Spect = new float[aktiveserie.Nw];
@@ -428,12 +428,12 @@ namespace GarteTix
                                 Buffer.BlockCopy(hex, 0, project.series.ElementAt(pos).samples.ElementAt(i).Spect, 0, hex.Length);
                             }
                             data1.Close();
-                            oout += "3: \t" + DateTime.Now.ToString("mm:ss.fff") + "\n";
+                            timingLog += "3: \t" + DateTime.Now.ToString("mm:ss.fff") + "\n";
                             cmdString = "Select `id`,`projectID`,`serieID`,`sampleID`,`Position`,`Value` from `labs`  WHERE projectID = " + projectID +
                                                   " AND serieID = " + serieID + " AND sampleID = " + sampleID + ";";
                             cmd1 = new SQLiteCommand(cmdString, connection);
                             data1 = cmd1.ExecuteReader();
-                            oout += "4: \t" + DateTime.Now.ToString("mm:ss.fff") + "\n";
+                            timingLog += "4: \t" + DateTime.Now.ToString("mm:ss.fff") + "\n";
                             bool labCreated = false;
                             while (data1.Read())
                             {
@@ -454,7 +454,7 @@ namespace GarteTix
                                 project.series.ElementAt(pos).samples.ElementAt(i).Lab[ind] = labs;
                             }
                             data1.Close();
-                            oout += "E: \t" + DateTime.Now.ToString("mm:ss.fff") + "\n";
+                            timingLog += "E: \t" + DateTime.Now.ToString("mm:ss.fff") + "\n";
                         }
 
                         if (command != null) command.Dispose();

@@ -202,7 +202,7 @@ namespace GarteTix
 
                 bw.WorkerReportsProgress = true;
 
-                string rrr = "";
+                string reportText = "";
 
                 // The worker never builds models itself. Each ReportProgress call hands a step to
                 // the UI thread and then spins until the ProgressChanged handler clears
@@ -228,7 +228,7 @@ namespace GarteTix
                     }
                     else
                     {
-                        rrr += "Model on full region:\t\t" + Math.Round(bvs_results[0, parameter], 3) + "\n";
+                        reportText += "Model on full region:\t\t" + Math.Round(bvs_results[0, parameter], 3) + "\n";
                         best = newPLSModels[0];
 
                         // The selected factor count of the full model is passed to the UI as -1000
@@ -341,8 +341,8 @@ namespace GarteTix
                             // otherwise a range.
                             if (ind >= 0 && !oneTerm)
                             {
-                                if (ww == 1) rrr += sweeps.ToString() + "\tEliminate " + aktiveserie.xUnit + "\t " + (spc.sw + ind * rf * spc.wi).ToString() + "\t" + (Math.Round(bvs_results[0, parameter], 3)).ToString() + "\t" + (Math.Round(bvs_results[ind + 1, parameter], 3)).ToString() + "\t" + (Math.Round(100 * (1 - bvs_results[ind + 1, parameter] / bvs_results[0, parameter]), 2)).ToString() + "\n";
-                                else rrr += sweeps.ToString() + "\tEliminate  " + aktiveserie.xUnit + "\t " + (spc.sw + ind * ww * rf * spc.wi).ToString() + " - " + (spc.sw + ((ind + 1) * ww - 1) * rf * spc.wi).ToString() + "\t" + (Math.Round(bvs_results[0, parameter], 3)).ToString() + " \t" + (Math.Round(bvs_results[ind + 1, parameter], 3)).ToString() + "\t" + Math.Round(100 * (1 - bvs_results[ind + 1, parameter] / bvs_results[0, parameter]), 2).ToString() + "\n";
+                                if (ww == 1) reportText += sweeps.ToString() + "\tEliminate " + aktiveserie.xUnit + "\t " + (spc.sw + ind * rf * spc.wi).ToString() + "\t" + (Math.Round(bvs_results[0, parameter], 3)).ToString() + "\t" + (Math.Round(bvs_results[ind + 1, parameter], 3)).ToString() + "\t" + (Math.Round(100 * (1 - bvs_results[ind + 1, parameter] / bvs_results[0, parameter]), 2)).ToString() + "\n";
+                                else reportText += sweeps.ToString() + "\tEliminate  " + aktiveserie.xUnit + "\t " + (spc.sw + ind * ww * rf * spc.wi).ToString() + " - " + (spc.sw + ((ind + 1) * ww - 1) * rf * spc.wi).ToString() + "\t" + (Math.Round(bvs_results[0, parameter], 3)).ToString() + " \t" + (Math.Round(bvs_results[ind + 1, parameter], 3)).ToString() + "\t" + Math.Round(100 * (1 - bvs_results[ind + 1, parameter] / bvs_results[0, parameter]), 2).ToString() + "\n";
                                 for (int k = 0; k < ww; k++) if (k + ww * ind < bvs_io_2.Length) { bvs_io_2[k + ww * ind] = 1; }
                                 // Unless oneTerm is set, the windows directly beside ind are
                                 // removed too when each alone gave more than a 0.5% reduction. For
@@ -351,8 +351,8 @@ namespace GarteTix
                                 {
                                     if ((k == ind - 1 || k == ind + 1) && 100 * (1 - bvs_results[k + 1, parameter] / bvs_results[0, parameter]) > 0.5)
                                     {
-                                        if (ww == 1) rrr += sweeps.ToString() + "\tEliminate " + aktiveserie.xUnit + "\t " + (spc.sw + k * rf * spc.wi).ToString() + "\t" + (Math.Round(bvs_results[0, parameter], 3)).ToString() + "\t" + (Math.Round(bvs_results[k + 1, parameter], 3)).ToString() + "\t" + Math.Round(100 * (1 - bvs_results[k + 1, parameter] / bvs_results[0, parameter]), 2).ToString() + "\n"; 
-                                        else rrr += sweeps.ToString() + "\tEliminate " + aktiveserie.xUnit + "\t " + (spc.sw + k * ww * rf * spc.wi).ToString() + " - " + (spc.sw + ((k + 1) * ww - 1) * rf * spc.wi).ToString() + "\t" + (Math.Round(bvs_results[0, parameter], 3)).ToString() + " \t" + (Math.Round(bvs_results[k + 1, parameter], 3)).ToString() + "\t" + Math.Round(100 * (1 - bvs_results[k + 1, parameter] / bvs_results[0, parameter]), 2).ToString() + "\n";
+                                        if (ww == 1) reportText += sweeps.ToString() + "\tEliminate " + aktiveserie.xUnit + "\t " + (spc.sw + k * rf * spc.wi).ToString() + "\t" + (Math.Round(bvs_results[0, parameter], 3)).ToString() + "\t" + (Math.Round(bvs_results[k + 1, parameter], 3)).ToString() + "\t" + Math.Round(100 * (1 - bvs_results[k + 1, parameter] / bvs_results[0, parameter]), 2).ToString() + "\n"; 
+                                        else reportText += sweeps.ToString() + "\tEliminate " + aktiveserie.xUnit + "\t " + (spc.sw + k * ww * rf * spc.wi).ToString() + " - " + (spc.sw + ((k + 1) * ww - 1) * rf * spc.wi).ToString() + "\t" + (Math.Round(bvs_results[0, parameter], 3)).ToString() + " \t" + (Math.Round(bvs_results[k + 1, parameter], 3)).ToString() + "\t" + Math.Round(100 * (1 - bvs_results[k + 1, parameter] / bvs_results[0, parameter]), 2).ToString() + "\n";
                                         for (int i = 0; i < ww; i++) if (i + ww * k < bvs_io_2.Length) { bvs_io_2[i + ww * k] = 1; }
                                     }
                                 }
@@ -367,8 +367,8 @@ namespace GarteTix
                             }
                             else if (ind >= 0)
                             {
-                                if (ww == 1) rrr += sweeps.ToString() + "\tEliminate " + aktiveserie.xUnit + "\t " + (spc.sw + ind * rf * spc.wi).ToString() + "\t" + (Math.Round(bvs_results[0, parameter], 3)).ToString() + "\t" + (Math.Round(bvs_results[ind + 1, parameter], 3)).ToString() + "\t" + (Math.Round(100 * (1 - bvs_results[ind + 1, parameter] / bvs_results[0, parameter]), 2)).ToString() + "\n";
-                                else rrr += sweeps.ToString() + "\tEliminate " + aktiveserie.xUnit + "\t " + (spc.sw + ind * ww * rf * spc.wi).ToString() + " - " + (spc.sw + ((ind + 1) * ww - 1) * rf * spc.wi).ToString() + "\t" + (Math.Round(bvs_results[0, parameter], 3)).ToString() + " \t" + (Math.Round(bvs_results[ind + 1, parameter], 3)).ToString() + "\t" + Math.Round(100 * (1 - bvs_results[ind + 1, parameter] / bvs_results[0, parameter]), 2).ToString() + "\n";
+                                if (ww == 1) reportText += sweeps.ToString() + "\tEliminate " + aktiveserie.xUnit + "\t " + (spc.sw + ind * rf * spc.wi).ToString() + "\t" + (Math.Round(bvs_results[0, parameter], 3)).ToString() + "\t" + (Math.Round(bvs_results[ind + 1, parameter], 3)).ToString() + "\t" + (Math.Round(100 * (1 - bvs_results[ind + 1, parameter] / bvs_results[0, parameter]), 2)).ToString() + "\n";
+                                else reportText += sweeps.ToString() + "\tEliminate " + aktiveserie.xUnit + "\t " + (spc.sw + ind * ww * rf * spc.wi).ToString() + " - " + (spc.sw + ((ind + 1) * ww - 1) * rf * spc.wi).ToString() + "\t" + (Math.Round(bvs_results[0, parameter], 3)).ToString() + " \t" + (Math.Round(bvs_results[ind + 1, parameter], 3)).ToString() + "\t" + Math.Round(100 * (1 - bvs_results[ind + 1, parameter] / bvs_results[0, parameter]), 2).ToString() + "\n";
                                 for (int i = 0; i < ww; i++) if (i + ww * ind < bvs_io_2.Length) { bvs_io_2[i + ww * ind] = 1; }
 
                                 bvs_results[0, 0] = bvs_results[ind + 1, 0];
@@ -396,7 +396,7 @@ namespace GarteTix
                     // builds a normal model. Every branch that answers a worker wait clears
                     // script_wait.
                     int mm = args.ProgressPercentage;
-                    myTextBlock2.Text = rrr;
+                    myTextBlock2.Text = reportText;
                     if (mm < -1000)
                     {
                         if (!EXPERT)
@@ -463,13 +463,13 @@ namespace GarteTix
                         // The header is prepended last because the criterion only names the error
                         // column.
                         if (myBVST.SelectedValue.ToString() == "RMSECV")
-                            rrr = "\tEliminated\t\tSECV\t\treduction\nPass\tdp\twl\twas\tis\t(%)\n" + rrr;
+                            reportText = "\tEliminated\t\tSECV\t\treduction\nPass\tdp\twl\twas\tis\t(%)\n" + reportText;
                         else if (myBVST.SelectedValue.ToString() == "RMSEP")
-                            rrr = "\tEliminated\t\tRMSEP\t\treduction\nPass\tdp\twl\twas\tis\t(%)\n" + rrr;
+                            reportText = "\tEliminated\t\tRMSEP\t\treduction\nPass\tdp\twl\twas\tis\t(%)\n" + reportText;
                         else
-                            rrr = "\tEliminated\t\terror\t\treduction\nPass\tdp\twl\twas\tis\t(%)\n" + rrr;
+                            reportText = "\tEliminated\t\terror\t\treduction\nPass\tdp\twl\twas\tis\t(%)\n" + reportText;
 
-                        doc.WriteToDocument(docu, rrr.Replace("Model on full region:\t\t", "\tfull region\t\t").Replace("Eliminate datapoints ", "").Replace("Eliminate datapoint ", ""), false);
+                        doc.WriteToDocument(docu, reportText.Replace("Model on full region:\t\t", "\tfull region\t\t").Replace("Eliminate datapoints ", "").Replace("Eliminate datapoint ", ""), false);
 
                         // The first spectrum goes into the report with the removal mask and skip
                         // factor, so the removed regions can be marked.
@@ -617,7 +617,7 @@ namespace GarteTix
                     for (int j = 0; j < eqa_nw; j++)
                         rpls_weights[i, j] = 1;
 
-                string rrr = "";
+                string reportText = "";
 
                 bw.DoWork += (o, args1) =>
                 {
@@ -647,7 +647,7 @@ namespace GarteTix
                                 nnewPLSModels[i].rPLS_w[j] = rpls_weights[i, j];
                             }
 
-                            rrr += "start\t" + newPLSModels[i].Name + "\t" + newPLSModels[i].Sec.ToString("0.000") + "\t" + newPLSModels[i].Rmsecv.ToString("0.000") + "\t" + newPLSModels[i].Rmsep.ToString("0.000") + "\t\n";
+                            reportText += "start\t" + newPLSModels[i].Name + "\t" + newPLSModels[i].Sec.ToString("0.000") + "\t" + newPLSModels[i].Rmsecv.ToString("0.000") + "\t" + newPLSModels[i].Rmsep.ToString("0.000") + "\t\n";
                         }
 
                         // New weights are the absolute z-score of each regression coefficient of
@@ -745,7 +745,7 @@ namespace GarteTix
                                         nnewPLSModels[i].rPLS_w[j] = rpls_weights[i, j];
                                     }
 
-                                    rrr += run.ToString() + "\t" + newPLSModels[i].Name + "\t" + newPLSModels[i].Sec.ToString("0.000") + "\t" + newPLSModels[i].Rmsecv.ToString("0.000") + "\t" + newPLSModels[i].Rmsep.ToString("0.000") + "\t\n";
+                                    reportText += run.ToString() + "\t" + newPLSModels[i].Name + "\t" + newPLSModels[i].Sec.ToString("0.000") + "\t" + newPLSModels[i].Rmsecv.ToString("0.000") + "\t" + newPLSModels[i].Rmsep.ToString("0.000") + "\t\n";
                                 }
                                 else if (parameter == 2 && nnewPLSModels[i].Rmsep > newPLSModels[i].Rmsep)
                                 {
@@ -756,7 +756,7 @@ namespace GarteTix
                                         nnewPLSModels[i].rPLS_w[j] = rpls_weights[i, j];
                                     }
 
-                                    rrr += run.ToString() + "\t" + newPLSModels[i].Name + "\t" + newPLSModels[i].Sec.ToString("0.000") + "\t" + newPLSModels[i].Rmsecv.ToString("0.000") + "\t" + newPLSModels[i].Rmsep.ToString("0.000") + "\t\n";
+                                    reportText += run.ToString() + "\t" + newPLSModels[i].Name + "\t" + newPLSModels[i].Sec.ToString("0.000") + "\t" + newPLSModels[i].Rmsecv.ToString("0.000") + "\t" + newPLSModels[i].Rmsep.ToString("0.000") + "\t\n";
                                 }
                             }
 
@@ -861,8 +861,8 @@ namespace GarteTix
                         doc.WriteToDocument(docu, "Iterations: \t" + maxruns.ToString() + "\n", false);
                         doc.WriteToDocument(docu, "\nrPLS steps:\n\n", false);
 
-                        rrr = "Pass\tConstituent\tSEC\tRMSECV\tSEP\t\n" + rrr;
-                        doc.WriteToDocument(docu, rrr, false);
+                        reportText = "Pass\tConstituent\tSEC\tRMSECV\tSEP\t\n" + reportText;
+                        doc.WriteToDocument(docu, reportText, false);
 
                         doc.WriteToDocument(docu, "\n\nDate: " + string.Format("{0:yyyy-MM-dd HH:mm:ss}", dt) + "", false);
                         doc.CloseDocument(docu, pathname + "\\PLS_" + aktiveserie.Name + "_" + string.Format("{0:yyyyMMdd-HHmmss}", dt) + ".pdf");

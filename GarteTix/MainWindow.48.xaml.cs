@@ -24,36 +24,36 @@ namespace GarteTix
         {
             // Function that is called when the pre-treatmeant plot axes are changed.
             int d = aktiveserie.samples.Count;
-            // The reference index iii runs from 0 to e_. The value e_ itself, one past the last
+            // The reference index runs from 0 to setCount. The value setCount itself, one past the last
             // set, selects the per-sample mean of all selected sets as the reference.
-            int e_ = Valseries.SelectedItems.Count;
-            float[,] inp = new float[d, e_];
+            int setCount = Valseries.SelectedItems.Count;
+            float[,] inp = new float[d, setCount];
             int Icols = CB_PrePlotConstitutent.SelectedIndex;
-            int iii = CB_PrePlotX.SelectedIndex;
+            int referenceIndex = CB_PrePlotX.SelectedIndex;
             // Nothing is computed until both a constituent and a reference are chosen.
-            if (Icols < 0 || iii < 0) return;
+            if (Icols < 0 || referenceIndex < 0) return;
             float[] mean = new float[d];
-            float[] colmean = new float[e_];
+            float[] colmean = new float[setCount];
             // mean[i] is the average prediction for sample i across all selected sets. It is only
             // used when the mean is the reference.
             for (int i = 0; i < d; i++)
             {
-                for (int j = 0; j < e_; j++)
+                for (int j = 0; j < setCount; j++)
                 {
                     mean[i] += ll_erg[Icols][i][j];
                 }
             }
             for (int i = 0; i < d; i++)
             {
-                mean[i] = mean[i] / e_;
+                mean[i] = mean[i] / setCount;
             }
             // One string row per compared set, plus a closing calibration row, bound to dgNetPre
             // below.
             var eqa = new List<string[]>();
-            string[] rows = new string[e_];
+            string[] rows = new string[setCount];
             // colmean holds column sums, not averages. Bias later divides the difference of two
             // sums by d.
-            for (int j = 0; j < e_; j++)
+            for (int j = 0; j < setCount; j++)
             {
                 for (int i = 0; i < d; i++)
                 {
@@ -63,10 +63,10 @@ namespace GarteTix
             }
             // denom[j] is the sum of squared differences between set j and the reference. For
             // example, differences 1, -1 and 2 over d = 3 give denom 6 and RMSED sqrt(6/3) = 1.41.
-            float[] denom = new float[e_];
-            if (iii == e_)
+            float[] denom = new float[setCount];
+            if (referenceIndex == setCount)
             {
-                for (int j = 0; j < e_; j++)
+                for (int j = 0; j < setCount; j++)
                 {
                     for (int i = 0; i < d; i++)
                     {
@@ -76,17 +76,17 @@ namespace GarteTix
             }
             else
             {
-                for (int j = 0; j < e_; j++)
+                for (int j = 0; j < setCount; j++)
                 {
                     for (int i = 0; i < d; i++)
                     {
-                        denom[j] += (inp[i, iii] - inp[i, j]) * (inp[i, iii] - inp[i, j]);
+                        denom[j] += (inp[i, referenceIndex] - inp[i, j]) * (inp[i, referenceIndex] - inp[i, j]);
                     }
                 }
             }
             // A straight line of set j on the reference is fitted to get slope, RSQ and the slope-
             // and bias-corrected SE.
-            for (int j = 0; j < e_; j++)
+            for (int j = 0; j < setCount; j++)
             {
                 double[] xs = new double[d];
                 double[] ys = new double[d];
@@ -96,8 +96,8 @@ namespace GarteTix
                 float coefdet = 1;
                 for (int i = 0; i < d; i++)
                 {
-                    if (iii == e_) xs[i] = mean[i];
-                    else xs[i] = inp[i, iii];
+                    if (referenceIndex == setCount) xs[i] = mean[i];
+                    else xs[i] = inp[i, referenceIndex];
                     ys[i] = inp[i, j];
                 }
                 // Sums of squares and cross-products about the means feed the SE: sqrt((SQyy -
@@ -140,24 +140,24 @@ namespace GarteTix
                 values[3] = Math.Round(Math.Sqrt(denom[j] / d), defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString());
                 // Bias is (sum of set j - sum of reference) / d, i.e. the difference of the means.
                 // With the mean as reference, the reference sum is the average of all column sums.
-                if (iii == e_)
+                if (referenceIndex == setCount)
                 {
-                    values[4] = Math.Round(((colmean[j] - colmean.Sum() / e_) / d), defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString());
+                    values[4] = Math.Round(((colmean[j] - colmean.Sum() / setCount) / d), defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString());
                 }
                 else
                 {
-                    values[4] = Math.Round(((colmean[j] - colmean[iii]) / d), defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString());
+                    values[4] = Math.Round(((colmean[j] - colmean[referenceIndex]) / d), defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString());
                 }
                 // SED removes the squared bias from the mean squared difference, then rescales by
                 // d/(d-1).
-                if (iii == e_) values[5] = Math.Round(Math.Sqrt((denom[j] / d - (colmean[j] - colmean.Sum() / e_) / d * ((colmean[j] - colmean.Sum() / e_) / d)) * ((double)d / (d - 1))), defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString());
-                else values[5] = Math.Round(Math.Sqrt((denom[j] / d - (colmean[j] - colmean[iii]) / d * ((colmean[j] - colmean[iii]) / d)) * ((double)d / (d - 1))), defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString());
+                if (referenceIndex == setCount) values[5] = Math.Round(Math.Sqrt((denom[j] / d - (colmean[j] - colmean.Sum() / setCount) / d * ((colmean[j] - colmean.Sum() / setCount) / d)) * ((double)d / (d - 1))), defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString());
+                else values[5] = Math.Round(Math.Sqrt((denom[j] / d - (colmean[j] - colmean[referenceIndex]) / d * ((colmean[j] - colmean[referenceIndex]) / d)) * ((double)d / (d - 1))), defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString());
                 values[6] = Math.Round(slope, 2).ToString("N2");
                 values[7] = Math.Round(Math.Sqrt((SQyy - SQxy * SQxy / SQxx) / (d - 2)), defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString());
                 values[8] = Math.Round(coefdet, 2).ToString("N3");
                 // The reference set compared with itself is left out of the table. With the mean
                 // as reference no set is skipped.
-                if (j != iii) eqa.Add(values);
+                if (j != referenceIndex) eqa.Add(values);
             }
             // The closing row shows the model's own cross-validation or prediction error for
             // comparison. Its label sits in the Bias column.
@@ -191,9 +191,9 @@ namespace GarteTix
                 eqa.Add(values);
             }
 
-            // The plot receives every set, including the reference, with iii telling it which one
+            // The plot receives every set, including the reference, with referenceIndex telling it which one
             // is the reference.
-            PaintNetOnCanvas(myPrePlot, inp, d, e_, rows, iii);
+            PaintNetOnCanvas(myPrePlot, inp, d, setCount, rows, referenceIndex);
             // Columns are removed from the end so the remaining indices stay valid.
             for (int i = dgNetPre.Columns.Count; i > 0; i--) dgNetPre.Columns.RemoveAt(i - 1);
             dgNetPre.Columns.Add(AddDataGridTextColumn("Sample set", 150, true, "[0]", -1));
@@ -222,31 +222,31 @@ namespace GarteTix
             string data = "";
             data = "Constituent\tSample set\tGroup\tUnit\tRMSED\tbias\tSED\tslope\tSE\tR²\n";
             int d = aktiveserie.samples.Count;
-            int e_ = Valseries.SelectedItems.Count;
-            float[,] inp = new float[d, e_];
+            int setCount = Valseries.SelectedItems.Count;
+            float[,] inp = new float[d, setCount];
             // Each constituent recomputes all sums from scratch. inp is shared between them, but
             // every cell is overwritten before it is read.
             for (int Icol = 0; Icol < (CB_PrePlotConstitutent.ItemsSource as List<string>).Count; Icol++)
             {
                 // A blank line separates the constituents in the pasted text.
                 data = data + "\n";
-                int iii = CB_PrePlotX.SelectedIndex;
-                if (Icol < 0 || iii < 0) return;
+                int referenceIndex = CB_PrePlotX.SelectedIndex;
+                if (Icol < 0 || referenceIndex < 0) return;
                 float[] mean = new float[d];
-                float[] colmean = new float[e_];
+                float[] colmean = new float[setCount];
                 for (int i = 0; i < d; i++)
                 {
-                    for (int j = 0; j < e_; j++)
+                    for (int j = 0; j < setCount; j++)
                     {
                         mean[i] += ll_erg[Icol][i][j];
                     }
                 }
                 for (int i = 0; i < d; i++)
                 {
-                    mean[i] = mean[i] / e_;
+                    mean[i] = mean[i] / setCount;
                 }
-                string[] rows = new string[e_];
-                for (int j = 0; j < e_; j++)
+                string[] rows = new string[setCount];
+                for (int j = 0; j < setCount; j++)
                 {
                     for (int i = 0; i < d; i++)
                     {
@@ -254,10 +254,10 @@ namespace GarteTix
                         colmean[j] += inp[i, j];
                     }
                 }
-                float[] denom = new float[e_];
-                if (iii == e_)
+                float[] denom = new float[setCount];
+                if (referenceIndex == setCount)
                 {
-                    for (int j = 0; j < e_; j++)
+                    for (int j = 0; j < setCount; j++)
                     {
                         for (int i = 0; i < d; i++)
                         {
@@ -267,15 +267,15 @@ namespace GarteTix
                 }
                 else
                 {
-                    for (int j = 0; j < e_; j++)
+                    for (int j = 0; j < setCount; j++)
                     {
                         for (int i = 0; i < d; i++)
                         {
-                            denom[j] += (inp[i, iii] - inp[i, j]) * (inp[i, iii] - inp[i, j]);
+                            denom[j] += (inp[i, referenceIndex] - inp[i, j]) * (inp[i, referenceIndex] - inp[i, j]);
                         }
                     }
                 }
-                for (int j = 0; j < e_; j++)
+                for (int j = 0; j < setCount; j++)
                 {
                     double[] xs = new double[d];
                     double[] ys = new double[d];
@@ -283,8 +283,8 @@ namespace GarteTix
                     float coefdet = 1;
                     for (int i = 0; i < d; i++)
                     {
-                        if (iii == e_) xs[i] = mean[i];
-                        else xs[i] = inp[i, iii];
+                        if (referenceIndex == setCount) xs[i] = mean[i];
+                        else xs[i] = inp[i, referenceIndex];
                         ys[i] = inp[i, j];
                     }
                     double SQyy = 0;
@@ -319,23 +319,23 @@ namespace GarteTix
                     else if (nmdl != null) values[3] = nmdl.Unit[Icol];
                     else if (nmdl3 != null) values[3] = nmdl3.Unit[Icol];
                     values[4] = Math.Round(Math.Sqrt(denom[j] / d), defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString());
-                    if (iii == e_)
+                    if (referenceIndex == setCount)
                     {
-                        values[5] = Math.Round(((colmean[j] - colmean.Sum() / e_) / d), defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString());
+                        values[5] = Math.Round(((colmean[j] - colmean.Sum() / setCount) / d), defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString());
                     }
                     else
                     {
-                        values[5] = Math.Round(((colmean[j] - colmean[iii]) / d), defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString());
+                        values[5] = Math.Round(((colmean[j] - colmean[referenceIndex]) / d), defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString());
                     }
                     // Unlike the table, this SED is the root of the mean squared difference minus
                     // the squared bias, with no d/(d-1) factor.
-                    if (iii == e_) values[6] = Math.Round(Math.Sqrt(denom[j] / d - (colmean[j] - colmean.Sum() / e_) / d * ((colmean[j] - colmean.Sum() / e_) / d)), defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString());
-                    else values[6] = Math.Round(Math.Sqrt(denom[j] / d - (colmean[j] - colmean[iii]) / d * ((colmean[j] - colmean[iii]) / d)), defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString());
+                    if (referenceIndex == setCount) values[6] = Math.Round(Math.Sqrt(denom[j] / d - (colmean[j] - colmean.Sum() / setCount) / d * ((colmean[j] - colmean.Sum() / setCount) / d)), defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString());
+                    else values[6] = Math.Round(Math.Sqrt(denom[j] / d - (colmean[j] - colmean[referenceIndex]) / d * ((colmean[j] - colmean[referenceIndex]) / d)), defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString());
                     values[7] = Math.Round(slope, 2).ToString("N2");
                     values[8] = Math.Round(Math.Sqrt((SQyy - SQxy * SQxy / SQxx) / (d - 2)), defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString());
                     values[9] = Math.Round(coefdet, 2).ToString("N3");
                     // The reference set is skipped here just as in the table.
-                    if (j != iii) data = data + String.Join("\t", values) + "\n";
+                    if (j != referenceIndex) data = data + String.Join("\t", values) + "\n";
                 }
                 if (mdl != null)
                 {

@@ -156,8 +156,8 @@ namespace GarteTix
                         AffirmativeButtonText = "Yes",
                         NegativeButtonText = "No"
                     };
-                    string outt = "Shall the model '" + selectedModels.ElementAt(i).Name + "' be removed permanently from the project?";
-                    MessageDialogResult res = await DialogManager.ShowMessageAsync(this, "LOCAL model " + selectedModels.ElementAt(i).Name, outt, MessageDialogStyle.AffirmativeAndNegative, mySettings);
+                    string prompt = "Shall the model '" + selectedModels.ElementAt(i).Name + "' be removed permanently from the project?";
+                    MessageDialogResult res = await DialogManager.ShowMessageAsync(this, "LOCAL model " + selectedModels.ElementAt(i).Name, prompt, MessageDialogStyle.AffirmativeAndNegative, mySettings);
                     if (res == MessageDialogResult.Affirmative)
                     {
                         // Each confirmation dialog is awaited in turn, so the models are asked

@@ -415,10 +415,10 @@ namespace GarteTix
                             AffirmativeButtonText = "Yes",
                             NegativeButtonText = "No"
                         };
-                        string outt = "Shall the model '" + selectedModels.ElementAt(i).Name + "' be removed permanently from the project?";
+                        string prompt = "Shall the model '" + selectedModels.ElementAt(i).Name + "' be removed permanently from the project?";
                         // Each confirmation is awaited in turn, so the dialogs appear one after
                         // another, one per selected model.
-                        var res = await DialogManager.ShowMessageAsync(this, "SVM model " + selectedModels.ElementAt(i).Name, outt, MessageDialogStyle.AffirmativeAndNegative, mySettings);
+                        var res = await DialogManager.ShowMessageAsync(this, "SVM model " + selectedModels.ElementAt(i).Name, prompt, MessageDialogStyle.AffirmativeAndNegative, mySettings);
                         if (res == MessageDialogResult.Affirmative)
                         {
                             SVMModel modelToDelete = selectedModels.ElementAt(i);

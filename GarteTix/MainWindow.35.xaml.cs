@@ -341,8 +341,8 @@ namespace GarteTix
                                         AffirmativeButtonText = "Yes",
                                         NegativeButtonText = "No"
                                     };
-                                    var outt = "Master numbers of model set '" + modelset.Mn + "' \r\nand model to be added '" + selectedModels.ElementAt(i).Mn + "' don't match.\r\n\r\nContinue anyway?";
-                                    var res = await DialogManager.ShowMessageAsync(this, "Warning", outt, MessageDialogStyle.AffirmativeAndNegative, mySettings);
+                                    var prompt = "Master numbers of model set '" + modelset.Mn + "' \r\nand model to be added '" + selectedModels.ElementAt(i).Mn + "' don't match.\r\n\r\nContinue anyway?";
+                                    var res = await DialogManager.ShowMessageAsync(this, "Warning", prompt, MessageDialogStyle.AffirmativeAndNegative, mySettings);
                                     // Answering No returns at once. The new set is then never
                                     // added, and models after this one are not processed.
                                     if (res == MessageDialogResult.Negative) return;

@@ -29,8 +29,6 @@ using Accord.Neuro.Networks;
 using Accord.Neuro;
 using Renci.SshNet;
 using Renci.SshNet.Sftp;
-using IO = System.IO;
-using NetO = System.Net;
 using RDotNet;
 using MigraDocCore.DocumentObjectModel;
 using HelixToolkit.Wpf;

@@ -49,7 +49,6 @@ using Ellipse = System.Windows.Shapes.Ellipse;
 using File = System.IO.File;
 using Label = System.Windows.Controls.Label;
 using LinearAxis = OxyPlot.Axes.LinearAxis;
-using Line = OxyPlot.Series.LineSeries;
 using LineSeries = OxyPlot.Series.LineSeries;
 using ListBox = System.Windows.Controls.ListBox;
 using ListBoxItem = System.Windows.Controls.ListBoxItem;
@@ -455,7 +454,7 @@ namespace GarteTix
                             dPoints.Add(new DataPoint(
                                 firstx + index2 * (lastx - firstx) / (nw - 1), toplot[index1, index2]));
                         }
-                        var lineSeries = new Line { LineStyle = LineStyle.Solid };
+                        var lineSeries = new LineSeries { LineStyle = LineStyle.Solid };
                         lineSeries.StrokeThickness = stsize;
                         // All lines from one call share a single colour, which cycles through the
                         // five default colours from call to call.

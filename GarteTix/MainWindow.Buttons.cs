@@ -132,8 +132,7 @@ namespace GarteTix
                             DataGridTextColumn col = new DataGridTextColumn();
                             // Each column binds to one index of Lab. Column i therefore shows
                             // constituent i, in the order of the constituents list.
-                            Binding binding = new Binding("Lab[" + i + "]") { Converter = new DecimalConverter(defaults[0].DecimalsResults) };
-                            col.Binding = binding;
+                            col.Binding = new Binding("Lab[" + i + "]") { Converter = new DecimalConverter(defaults[0].DecimalsResults) };
                             col.Header = aktiveserie.constituents.ElementAt(i).Name + "\n[" + aktiveserie.constituents.ElementAt(i).Unit + "]";
                             col.Width = 80;
 

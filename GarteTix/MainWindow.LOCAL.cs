@@ -83,13 +83,11 @@ namespace GarteTix
             for (int k = 0; k < localmodelss.Count; k++) if (localmodelss[k].Variables == null || localmodelss[k].Variables.Length == 0) allval = false;
             if (allval)
             {
-                ContextMenu cm3 = this.FindResource("LOCALModelsCM2") as ContextMenu;
-                l1.ContextMenu = cm3;
+                l1.ContextMenu = this.FindResource("LOCALModelsCM2") as ContextMenu;
             }
             else
             {
-                ContextMenu cm3 = this.FindResource("LOCALModelsCM") as ContextMenu;
-                l1.ContextMenu = cm3;
+                l1.ContextMenu = this.FindResource("LOCALModelsCM") as ContextMenu;
             }
 
             l1.CanUserAddRows = false;
@@ -280,8 +278,7 @@ namespace GarteTix
             l9.Columns.Add(AddDataGridTextColumn("gH", 60, true, "Hvalue", defaults[0].DecimalsOutlier));
             l9.Columns.Add(AddDataGridTextColumn("nH", 60, true, "nHvalue", defaults[0].DecimalsOutlier));
 
-            ContextMenu cm9 = this.FindResource("LOCALSLCM") as ContextMenu;
-            l9.ContextMenu = cm9;
+            l9.ContextMenu = this.FindResource("LOCALSLCM") as ContextMenu;
             l9.CanUserAddRows = false;
             l9.HorizontalAlignment = HorizontalAlignment.Stretch;
             l9.VerticalAlignment = VerticalAlignment.Stretch;

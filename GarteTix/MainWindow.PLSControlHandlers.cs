@@ -105,13 +105,11 @@ namespace GarteTix
               if (plsmodelss[i].Variables == null || plsmodelss[i].Variables.Length == 0) flag = false;
             if (flag)
             {
-                ContextMenu cm = FindResource("ModelsCM2") as ContextMenu;
-                dg.ContextMenu = cm;
+                dg.ContextMenu = FindResource("ModelsCM2") as ContextMenu;
             }
             else
             {
-                ContextMenu cm = FindResource("ModelsCM") as ContextMenu;
-                dg.ContextMenu = cm;
+                dg.ContextMenu = FindResource("ModelsCM") as ContextMenu;
             }
             dg.CanUserAddRows = false;
             dg.AutoGenerateColumns = false;
@@ -270,8 +268,7 @@ namespace GarteTix
             dg2.Columns.Add(AddDataGridTextColumn("X res", 60, true, "Ex", defaults[0].DecimalsOutlier));
             dg2.Columns.Add(AddDataGridTextColumn("Cook's D", 60, true, "CD", defaults[0].DecimalsOutlier));
             dg2.SelectionChanged += OnPLSSampleListSelChanged;
-            ContextMenu cm1 = FindResource("PLSSLCM") as ContextMenu;
-            dg2.ContextMenu = cm1;
+            dg2.ContextMenu = FindResource("PLSSLCM") as ContextMenu;
             dg2.CanUserAddRows = false;
 
             TabItem tabi3 = new TabItem();

@@ -1344,8 +1344,7 @@ namespace GarteTix {
                             newDAmodel.UID = string.Format("{0:yyyyMMdd-HHmmss-}", DateTime.Now) + aktiveserie.Ns + "-" + key[1];
                             newDAmodel.Dc = spc.nw1;
                             newDAmodel.ScatterDesc = ((para.scatt == 0) ? " - " : ((para.scatt == 1) ? "SNV detrend " : ((para.scatt == 2 || para.scatt == 102) ? "SNV " : ((para.scatt == 3) ? "detrend " : ((para.scatt == 4) ? "MSC " : ((para.scatt == 5) ? "EMSC " : ((para.scatt == 6) ? "Continuum removal " : ((para.scatt == 7) ? "Normalize " : ((para.scatt != 8) ? ((para.scatt == 9) ? "EPO " : "") : "Auto-scale ")))))))));
-                            DAModel dAModel = newDAmodel;
-                            dAModel.ScatterDesc = dAModel.ScatterDesc + ((para.scatt2 != 0) ? "\n" : "") + ((para.scatt2 == 1) ? "SNV detrend " : ((para.scatt2 == 2 || para.scatt2 == 102) ? "SNV " : ((para.scatt2 == 3) ? "detrend " : ((para.scatt2 == 4) ? "MSC " : ((para.scatt2 == 5) ? "EMSC " : ((para.scatt2 == 6) ? "Continuum removal " : ((para.scatt2 == 7) ? "Normalize " : ((para.scatt2 != 8) ? "" : "Auto-scale "))))))));
+                            newDAmodel.ScatterDesc = newDAmodel.ScatterDesc + ((para.scatt2 != 0) ? "\n" : "") + ((para.scatt2 == 1) ? "SNV detrend " : ((para.scatt2 == 2 || para.scatt2 == 102) ? "SNV " : ((para.scatt2 == 3) ? "detrend " : ((para.scatt2 == 4) ? "MSC " : ((para.scatt2 == 5) ? "EMSC " : ((para.scatt2 == 6) ? "Continuum removal " : ((para.scatt2 == 7) ? "Normalize " : ((para.scatt2 != 8) ? "" : "Auto-scale "))))))));
                             newDAmodel.Scatter2 = (para.scatt2 == 2) ? 102 : para.scatt2;
                             newDAmodel.Derivative = "";
                             if (para.der == 0) {
@@ -1358,17 +1357,13 @@ namespace GarteTix {
                                 newDAmodel.Derivative = "SG: " + para.der0 + "," + para.der1 + "," + para.der2 + "," + para.der3;
                             }
                             if (para.d2er != 0) {
-                                DAModel dAModel3 = newDAmodel;
-                                dAModel3.Derivative = dAModel3.Derivative + "\n";
+                                newDAmodel.Derivative = newDAmodel.Derivative + "\n";
                                 if (para.d2er == 1) {
-                                    DAModel dAModel4 = newDAmodel;
-                                    dAModel4.Derivative = dAModel4.Derivative + "ISI: " + para.d2er0 + "," + para.d2er1 + "," + para.d2er2 + "," + para.d2er3;
+                                    newDAmodel.Derivative = newDAmodel.Derivative + "ISI: " + para.d2er0 + "," + para.d2er1 + "," + para.d2er2 + "," + para.d2er3;
                                 } else if (para.d2er == 2) {
-                                    DAModel dAModel5 = newDAmodel;
-                                    dAModel5.Derivative = dAModel5.Derivative + "Norris: " + para.d2er0 + "," + para.d2er1 + "," + para.d2er2;
+                                    newDAmodel.Derivative = newDAmodel.Derivative + "Norris: " + para.d2er0 + "," + para.d2er1 + "," + para.d2er2;
                                 } else if (para.d2er == 3) {
-                                    DAModel dAModel6 = newDAmodel;
-                                    dAModel6.Derivative = dAModel6.Derivative + "SG: " + para.d2er0 + "," + para.d2er1 + "," + para.d2er2 + "," + para.d2er3;
+                                    newDAmodel.Derivative = newDAmodel.Derivative + "SG: " + para.d2er0 + "," + para.d2er1 + "," + para.d2er2 + "," + para.d2er3;
                                 }
                             }
                             newDAmodel.Signal = para.signal;
@@ -1542,8 +1537,7 @@ namespace GarteTix {
                             }
                             HashSet<int> labels_p2 = new HashSet<int>();
                             List<string> groupnamess2 = new List<string>();
-                            int[] array2 = outputsst;
-                            foreach (int item2 in array2) {
+                            foreach (int item2 in outputsst) {
                                 labels_p2.Add(item2);
                             }
                             string[] rme_substemp2 = newDAmodel.Substitution.Split('\n');

@@ -22,18 +22,18 @@ namespace GarteTix {
             // Auto-scale stores a per-wavelength mean and sample standard deviation (n-1). For
             // example, the values 1, 2, 3 give mean 2 and deviation 1.
             mscmean1 = new float[spc.nw];
-            for (int num9 = 0; num9 < spc.nw; num9++) {
-                for (int num10 = 0; num10 < spc.ns; num10++) {
-                    mscmean1[num9] += spc.l_spect[num10, num9];
+            for (int w = 0; w < spc.nw; w++) {
+                for (int s = 0; s < spc.ns; s++) {
+                    mscmean1[w] += spc.l_spect[s, w];
                 }
-                mscmean1[num9] /= spc.ns;
+                mscmean1[w] /= spc.ns;
             }
             emsc_vector = new float[spc.nw];
-            for (int num11 = 0; num11 < spc.nw; num11++) {
-                for (int num12 = 0; num12 < spc.ns; num12++) {
-                    emsc_vector[num11] += (spc.l_spect[num12, num11] - mscmean1[num11]) * (spc.l_spect[num12, num11] - mscmean1[num11]);
+            for (int w = 0; w < spc.nw; w++) {
+                for (int s = 0; s < spc.ns; s++) {
+                    emsc_vector[w] += (spc.l_spect[s, w] - mscmean1[w]) * (spc.l_spect[s, w] - mscmean1[w]);
                 }
-                emsc_vector[num11] = (float)Math.Sqrt(emsc_vector[num11] / (float)(spc.ns - 1));
+                emsc_vector[w] = (float)Math.Sqrt(emsc_vector[w] / (float)(spc.ns - 1));
             }
         }
 
@@ -206,8 +206,8 @@ namespace GarteTix {
                 if (fo > -1) {
                     Spectra emscfile = Serie2spc(series.ElementAt(fo));
                     emsc_vector = new float[emscfile.nw];
-                    for (int num8 = 0; num8 < emscfile.nw; num8++) {
-                        emsc_vector[num8] = emscfile.l_spect[0, num8];
+                    for (int w = 0; w < emscfile.nw; w++) {
+                        emsc_vector[w] = emscfile.l_spect[0, w];
                     }
                 } else {
                     OnWarning("Sample set " + er + " not found: MSC instead of EMSC");
@@ -218,19 +218,19 @@ namespace GarteTix {
                 AutoScaleVectors();
             }
             if (signal > 0) {
-                int num13 = -1;
+                int index = -1;
                 string text8 = "";
                 if (DAEPOFileList.SelectedIndex >= 0) {
                     text8 = DAEPOFileList.SelectedItem.ToString();
-                    for (int num14 = 0; num14 < project.scmodels.Count; num14++) {
-                        if (project.scmodels[num14].Name == DAEPOFileList.SelectedItem.ToString())
-                            num13 = num14;
+                    for (int m = 0; m < project.scmodels.Count; m++) {
+                        if (project.scmodels[m].Name == DAEPOFileList.SelectedItem.ToString())
+                            index = m;
                     }
                 }
-                if (num13 > -1) {
-                    sc = project.scmodels[num13];
+                if (index > -1) {
+                    sc = project.scmodels[index];
                     sc.Factor = (float)myDAEPOfactor.Value;
-                    OnInformation("Please verify that the prior pre-treatments of the signal correction model and their sequence agree with the settings for model development here:\r\n\r\nPre-treatments in signal correction model:\r\n" + project.scmodels[num13]._pretreatments + "\r\n\r\nPre-treatments selected:\r\n" + ((myDAScatterCorrection.SelectedIndex > 0) ? (myDAScatterCorrection.SelectedValue.ToString() + "\n") : "") + ((der_sel > 0) ? (myDADerivativeKind.SelectedValue.ToString() + ", " + der0 + "," + der1 + "," + der2 + "," + der3 + "\n") : ""));
+                    OnInformation("Please verify that the prior pre-treatments of the signal correction model and their sequence agree with the settings for model development here:\r\n\r\nPre-treatments in signal correction model:\r\n" + project.scmodels[index]._pretreatments + "\r\n\r\nPre-treatments selected:\r\n" + ((myDAScatterCorrection.SelectedIndex > 0) ? (myDAScatterCorrection.SelectedValue.ToString() + "\n") : "") + ((der_sel > 0) ? (myDADerivativeKind.SelectedValue.ToString() + ", " + der0 + "," + der1 + "," + der2 + "," + der3 + "\n") : ""));
                 } else {
                     OnWarning("Model " + text8 + " not found or not selected.");
                     signal = 0;
@@ -238,20 +238,20 @@ namespace GarteTix {
                 }
             }
             if (scatt2 == 5) {
-                int num15 = -1;
+                int index = -1;
                 string text9 = "";
                 if (DA2EMSCFileList.SelectedIndex >= 0) {
                     text9 = DA2EMSCFileList.SelectedItem.ToString();
-                    for (int num16 = 0; num16 < series.Count; num16++) {
-                        if (series.ElementAt(num16).Name == DA2EMSCFileList.SelectedItem.ToString())
-                            num15 = num16;
+                    for (int k = 0; k < series.Count; k++) {
+                        if (series.ElementAt(k).Name == DA2EMSCFileList.SelectedItem.ToString())
+                            index = k;
                     }
                 }
-                if (num15 > -1) {
-                    Spectra emscfile2 = Serie2spc(series.ElementAt(num15));
+                if (index > -1) {
+                    Spectra emscfile2 = Serie2spc(series.ElementAt(index));
                     emsc_vector2 = new float[emscfile2.nw];
-                    for (int num17 = 0; num17 < emscfile2.nw; num17++) {
-                        emsc_vector2[num17] = emscfile2.l_spect[0, num17];
+                    for (int w = 0; w < emscfile2.nw; w++) {
+                        emsc_vector2[w] = emscfile2.l_spect[0, w];
                     }
                 } else {
                     OnWarning("Sample set " + text9 + " not found: MSC instead of EMSC");
@@ -269,19 +269,19 @@ namespace GarteTix {
             }
             var sc2 = sc;
             if (signal2 > 0) {
-                int num18 = -1;
+                int index = -1;
                 string text10 = "";
                 if (DA2EPOFileList.SelectedIndex >= 0) {
                     text10 = DA2EPOFileList.SelectedItem.ToString();
-                    for (int num19 = 0; num19 < project.scmodels.Count; num19++) {
-                        if (project.scmodels[num19].Name == DA2EPOFileList.SelectedItem.ToString())
-                            num18 = num19;
+                    for (int m = 0; m < project.scmodels.Count; m++) {
+                        if (project.scmodels[m].Name == DA2EPOFileList.SelectedItem.ToString())
+                            index = m;
                     }
                 }
-                if (num18 > -1) {
-                    sc2 = project.scmodels[num18];
+                if (index > -1) {
+                    sc2 = project.scmodels[index];
                     sc2.Factor = (float)myDA2EPOfactor.Value;
-                    OnInformation("Please verify that the prior pre-treatments of the signal correction model and their sequence agree with the settings for model development here:\r\n\r\nPre-treatments in signal correction model:\r\n" + project.scmodels[num18]._pretreatments + "\r\n\r\nPre-treatments selected:\r\n" + ((myDAScatterCorrection.SelectedIndex > 0) ? (myDAScatterCorrection.SelectedValue.ToString() + "\n") : "") + ((der_sel > 0) ? (myDADerivativeKind.SelectedValue.ToString() + ", " + der0 + "," + der1 + "," + der2 + "," + der3 + "\n") : "") + ((myDA2ScatterCorrection.SelectedIndex > 0) ? (myDA2ScatterCorrection.SelectedValue.ToString() + "\n") : "") + ((der2_sel > 0) ? (my2DerivativeKind.SelectedValue.ToString() + ", " + der20 + "," + der21 + "," + der22 + "," + der23 + "\n") : ""));
+                    OnInformation("Please verify that the prior pre-treatments of the signal correction model and their sequence agree with the settings for model development here:\r\n\r\nPre-treatments in signal correction model:\r\n" + project.scmodels[index]._pretreatments + "\r\n\r\nPre-treatments selected:\r\n" + ((myDAScatterCorrection.SelectedIndex > 0) ? (myDAScatterCorrection.SelectedValue.ToString() + "\n") : "") + ((der_sel > 0) ? (myDADerivativeKind.SelectedValue.ToString() + ", " + der0 + "," + der1 + "," + der2 + "," + der3 + "\n") : "") + ((myDA2ScatterCorrection.SelectedIndex > 0) ? (myDA2ScatterCorrection.SelectedValue.ToString() + "\n") : "") + ((der2_sel > 0) ? (my2DerivativeKind.SelectedValue.ToString() + ", " + der20 + "," + der21 + "," + der22 + "," + der23 + "\n") : ""));
                 } else {
                     OnWarning("Model " + text10 + " not found or not selected.");
                     signal2 = 0;
@@ -290,14 +290,14 @@ namespace GarteTix {
             }
             bool negative = false;
             int eqa_nw = spc.nw;
-            for (int num20 = 0; num20 < spc.ns; num20++) {
-                for (int num21 = 0; num21 < spc.nw; num21++) {
+            for (int s = 0; s < spc.ns; s++) {
+                for (int w = 0; w < spc.nw; w++) {
                     // Negative values are left as 0 and not raised to PLSSquare. Any negative
                     // value triggers a full redo from the raw spectra further down.
-                    if ((double)spc.l_spect[num20, num21] < 0.0) {
+                    if ((double)spc.l_spect[s, w] < 0.0) {
                         negative = true;
                     } else {
-                        spect[num20, num21] = (float)Math.Pow(spc.l_spect[num20, num21], para.PLSSquare);
+                        spect[s, w] = (float)Math.Pow(spc.l_spect[s, w], para.PLSSquare);
                     }
                 }
             }
@@ -317,18 +317,18 @@ namespace GarteTix {
                     // The second auto-scale is computed on the already pretreated spectra, not on
                     // the raw ones.
                     mscmean2 = new float[spc.nw];
-                    for (int num22 = 0; num22 < spc.nw; num22++) {
-                        for (int num23 = 0; num23 < spc.ns; num23++) {
-                            mscmean2[num22] += spect[num23, num22];
+                    for (int w = 0; w < spc.nw; w++) {
+                        for (int s = 0; s < spc.ns; s++) {
+                            mscmean2[w] += spect[s, w];
                         }
-                        mscmean2[num22] /= spc.ns;
+                        mscmean2[w] /= spc.ns;
                     }
                     emsc_vector2 = new float[spc.nw];
-                    for (int num24 = 0; num24 < spc.nw; num24++) {
-                        for (int num25 = 0; num25 < spc.ns; num25++) {
-                            emsc_vector2[num24] += (spect[num25, num24] - mscmean2[num24]) * (spect[num25, num24] - mscmean2[num24]);
+                    for (int w = 0; w < spc.nw; w++) {
+                        for (int s = 0; s < spc.ns; s++) {
+                            emsc_vector2[w] += (spect[s, w] - mscmean2[w]) * (spect[s, w] - mscmean2[w]);
                         }
-                        emsc_vector2[num24] = (float)Math.Sqrt(emsc_vector2[num24] / (float)(spc.ns - 1));
+                        emsc_vector2[w] = (float)Math.Sqrt(emsc_vector2[w] / (float)(spc.ns - 1));
                     }
                 }
                 spect = pretreat(spect, spc.ns, spc.nw, scatt2, der2_sel, der20, der21, der22, der23, 0, null, emsc_vector2, spc.nw1);
@@ -352,16 +352,16 @@ namespace GarteTix {
                 para.nw = spc.nw;
                 negative = false;
             }
-            for (int num26 = 0; num26 < spc.nw; num26++) {
+            for (int w = 0; w < spc.nw; w++) {
                 // The wavelength of column i is sw + i*wi. Columns outside [swll, swlu] or
                 // strictly inside either exclusion window are set to zero rather than removed, so
                 // column indices still line up with the offsets and the skip factor.
-                if ((double)(spc.sw + (float)num26 * spc.wi) < para.swll || (double)(spc.sw + (float)num26 * spc.wi) > para.swlu) {
-                    for (int num27 = 0; num27 < spc.ns; num27++)
-                        spect[num27, num26] = 0f;
-                } else if (((double)(spc.sw + (float)num26 * spc.wi) > para.swell && (double)(spc.sw + (float)num26 * spc.wi) < para.swelu) || ((double)(spc.sw + (float)num26 * spc.wi) > para.swe2ll && (double)(spc.sw + (float)num26 * spc.wi) < para.swe2lu)) {
-                    for (int num28 = 0; num28 < spc.ns; num28++)
-                        spect[num28, num26] = 0f;
+                if ((double)(spc.sw + (float)w * spc.wi) < para.swll || (double)(spc.sw + (float)w * spc.wi) > para.swlu) {
+                    for (int s = 0; s < spc.ns; s++)
+                        spect[s, w] = 0f;
+                } else if (((double)(spc.sw + (float)w * spc.wi) > para.swell && (double)(spc.sw + (float)w * spc.wi) < para.swelu) || ((double)(spc.sw + (float)w * spc.wi) > para.swe2ll && (double)(spc.sw + (float)w * spc.wi) < para.swe2lu)) {
+                    for (int s = 0; s < spc.ns; s++)
+                        spect[s, w] = 0f;
                 }
             }
             eqa_nw = 0;
@@ -369,8 +369,8 @@ namespace GarteTix {
             // postoffset points are skipped, then every rf-th column is taken. For example, with
             // nw = 100, preoffset = 2, postoffset = 2 and rf = 3, the kept columns are 2, 5, ...,
             // 95, which makes 32.
-            for (int num29 = nmdl.preoffset; num29 < spc.nw; num29++) {
-                if ((num29 - nmdl.preoffset) % rf == 0 && num29 < spc.nw - nmdl.postoffset)
+            for (int w = nmdl.preoffset; w < spc.nw; w++) {
+                if ((w - nmdl.preoffset) % rf == 0 && w < spc.nw - nmdl.postoffset)
                     eqa_nw++;
             }
             if (eqa_nw < 1 && spc.nw > 0) {
@@ -382,25 +382,25 @@ namespace GarteTix {
                     OnWarning("Repeatability sample set not supported for non-spectral data sets.");
                     rserie = null;
                 } else {
-                    int num30 = -1;
-                    for (int num31 = 0; num31 < series.Count; num31++) {
-                        if (series.ElementAt(num31).Name == DARFileList.SelectedItem.ToString())
-                            num30 = num31;
+                    int index = -1;
+                    for (int k = 0; k < series.Count; k++) {
+                        if (series.ElementAt(k).Name == DARFileList.SelectedItem.ToString())
+                            index = k;
                     }
-                    if (num30 > -1) {
+                    if (index > -1) {
                         float rfactor = 0f;
                         float.TryParse(myDARFactor.SelectedValue.ToString(), out rfactor);
                         para.PLSRfactor = rfactor;
-                        rserie = series.ElementAt(num30);
+                        rserie = series.ElementAt(index);
                         if (spc.nw == rserie.Nw) {
                             negative = false;
                             l_rspec = new float[rserie.samples.Count, rserie.Nw];
-                            for (int num32 = 0; num32 < rserie.samples.Count; num32++) {
-                                for (int num33 = 0; num33 < rserie.Nw; num33++) {
-                                    if (rserie.samples.ElementAt(num32).Spect[num33] < 0f) {
+                            for (int s = 0; s < rserie.samples.Count; s++) {
+                                for (int w = 0; w < rserie.Nw; w++) {
+                                    if (rserie.samples.ElementAt(s).Spect[w] < 0f) {
                                         negative = true;
                                     } else {
-                                        l_rspec[num32, num33] = (float)Math.Pow(rserie.samples.ElementAt(num32).Spect[num33], para.PLSSquare);
+                                        l_rspec[s, w] = (float)Math.Pow(rserie.samples.ElementAt(s).Spect[w], para.PLSSquare);
                                     }
                                 }
                             }
@@ -414,13 +414,13 @@ namespace GarteTix {
                             nmdl.ppostoffset = nmdl.postoffset;
                             if (scatt2 > 0 || der2_sel > 0)
                                 l_rspec = pretreat(l_rspec, rserie.samples.Count, spc.nw, scatt2, der2_sel, der20, der21, der22, der23, 0, mscmean2, emsc_vector2, rserie.Dc);
-                            for (int num34 = 0; num34 < spc.nw; num34++) {
-                                if ((double)(spc.sw + (float)num34 * spc.wi) < para.swll || (double)(spc.sw + (float)num34 * spc.wi) > para.swlu) {
-                                    for (int num35 = 0; num35 < rserie.Ns; num35++)
-                                        l_rspec[num35, num34] = 0f;
-                                } else if (((double)(spc.sw + (float)num34 * spc.wi) > para.swell && (double)(spc.sw + (float)num34 * spc.wi) < para.swelu) || ((double)(spc.sw + (float)num34 * spc.wi) > para.swe2ll && (double)(spc.sw + (float)num34 * spc.wi) < para.swe2lu)) {
-                                    for (int num36 = 0; num36 < rserie.Ns; num36++)
-                                        l_rspec[num36, num34] = 0f;
+                            for (int w = 0; w < spc.nw; w++) {
+                                if ((double)(spc.sw + (float)w * spc.wi) < para.swll || (double)(spc.sw + (float)w * spc.wi) > para.swlu) {
+                                    for (int s = 0; s < rserie.Ns; s++)
+                                        l_rspec[s, w] = 0f;
+                                } else if (((double)(spc.sw + (float)w * spc.wi) > para.swell && (double)(spc.sw + (float)w * spc.wi) < para.swelu) || ((double)(spc.sw + (float)w * spc.wi) > para.swe2ll && (double)(spc.sw + (float)w * spc.wi) < para.swe2lu)) {
+                                    for (int s = 0; s < rserie.Ns; s++)
+                                        l_rspec[s, w] = 0f;
                                 }
                             }
                             if (negative) {
@@ -438,22 +438,22 @@ namespace GarteTix {
                 }
             }
             if (DATFileList.SelectedIndex > 0) {
-                int num37 = -1;
-                for (int num38 = 0; num38 < series.Count; num38++) {
-                    if (series.ElementAt(num38).Name == DATFileList.SelectedItem.ToString())
-                        num37 = num38;
+                int index = -1;
+                for (int k = 0; k < series.Count; k++) {
+                    if (series.ElementAt(k).Name == DATFileList.SelectedItem.ToString())
+                        index = k;
                 }
-                if (num37 > -1) {
-                    tserie = series.ElementAt(num37);
+                if (index > -1) {
+                    tserie = series.ElementAt(index);
                     if (spc.nw == tserie.Nw) {
                         negative = false;
                         l_tspec = new float[tserie.samples.Count, tserie.Nw];
-                        for (int num39 = 0; num39 < tserie.samples.Count; num39++) {
-                            for (int num40 = 0; num40 < tserie.Nw; num40++) {
-                                if (tserie.samples.ElementAt(num39).Spect[num40] < 0.0) {
+                        for (int s = 0; s < tserie.samples.Count; s++) {
+                            for (int w = 0; w < tserie.Nw; w++) {
+                                if (tserie.samples.ElementAt(s).Spect[w] < 0.0) {
                                     negative = true;
                                 } else {
-                                    l_tspec[num39, num40] = (float)Math.Pow(tserie.samples.ElementAt(num39).Spect[num40], para.PLSSquare);
+                                    l_tspec[s, w] = (float)Math.Pow(tserie.samples.ElementAt(s).Spect[w], para.PLSSquare);
                                 }
                             }
                         }
@@ -467,13 +467,13 @@ namespace GarteTix {
                         nmdl.ppostoffset = nmdl.postoffset;
                         if (scatt2 > 0 || der2_sel > 0)
                             l_tspec = pretreat(l_tspec, tserie.samples.Count, spc.nw, scatt2, der2_sel, der20, der21, der22, der23, 0, mscmean2, emsc_vector2, tserie.Dc);
-                        for (int num41 = 0; num41 < spc.nw; num41++) {
-                            if ((double)(spc.sw + (float)num41 * spc.wi) < para.swll || (double)(spc.sw + (float)num41 * spc.wi) > para.swlu) {
-                                for (int num42 = 0; num42 < tserie.Ns; num42++)
-                                    l_tspec[num42, num41] = 0f;
-                            } else if (((double)(spc.sw + (float)num41 * spc.wi) > para.swell && (double)(spc.sw + (float)num41 * spc.wi) < para.swelu) || ((double)(spc.sw + (float)num41 * spc.wi) > para.swe2ll && (double)(spc.sw + (float)num41 * spc.wi) < para.swe2lu)) {
-                                for (int num43 = 0; num43 < tserie.Ns; num43++)
-                                    l_tspec[num43, num41] = 0f;
+                        for (int w = 0; w < spc.nw; w++) {
+                            if ((double)(spc.sw + (float)w * spc.wi) < para.swll || (double)(spc.sw + (float)w * spc.wi) > para.swlu) {
+                                for (int s = 0; s < tserie.Ns; s++)
+                                    l_tspec[s, w] = 0f;
+                            } else if (((double)(spc.sw + (float)w * spc.wi) > para.swell && (double)(spc.sw + (float)w * spc.wi) < para.swelu) || ((double)(spc.sw + (float)w * spc.wi) > para.swe2ll && (double)(spc.sw + (float)w * spc.wi) < para.swe2lu)) {
+                                for (int s = 0; s < tserie.Ns; s++)
+                                    l_tspec[s, w] = 0f;
                             }
                         }
                         if (negative) {
@@ -502,8 +502,8 @@ namespace GarteTix {
             RunningOutputGrid.Visibility = Visibility.Visible;
             myDGBlock.Visibility = Visibility.Visible;
             if (type == 0) {
-                for (int num44 = myDGBlock.Columns.Count; num44 > 0; num44--) {
-                    myDGBlock.Columns.RemoveAt(num44 - 1);
+                for (int col = myDGBlock.Columns.Count; col > 0; col--) {
+                    myDGBlock.Columns.RemoveAt(col - 1);
                 }
                 myDGBlock.Columns.Add(AddDataGridTextColumn("Constituent", 100, isReadOnly: true, "[0]"));
                 myDGBlock.Columns.Add(AddDataGridTextColumn("Factor", 100, isReadOnly: true, "[1]"));
@@ -681,8 +681,8 @@ namespace GarteTix {
                     int pos = 0;
                     all = spc.nc;
                     eqa_nw = 0;
-                    for (int num45 = nmdl.ppreoffset; num45 < nw; num45++) {
-                        if ((num45 - nmdl.ppreoffset) % rf == 0 && num45 < nw - nmdl.ppostoffset)
+                    for (int w = nmdl.ppreoffset; w < nw; w++) {
+                        if ((w - nmdl.ppreoffset) % rf == 0 && w < nw - nmdl.ppostoffset)
                             eqa_nw++;
                     }
                     // Modes of 100 and above use every column without skipping or offsets.
@@ -699,15 +699,15 @@ namespace GarteTix {
                         float Min = 1000000f;
                         float Max = -1000000f;
                         double loss_centre = para.CDOutl;
-                        for (int num46 = 0; num46 < spc.ns; num46++) {
+                        for (int s = 0; s < spc.ns; s++) {
                             // A reference value counts as missing when it lies within 1E-06 of
                             // missingValue. Deleted samples are excluded as well.
-                            if (Math.Abs(spc.l_lab[num46, var] - missingValue) > 1E-06 && spc.l_delete[num46] == 0) {
+                            if (Math.Abs(spc.l_lab[s, var] - missingValue) > 1E-06 && spc.l_delete[s] == 0) {
                                 ns++;
-                                if (spc.l_lab[num46, var] > Max) {
-                                    Max = spc.l_lab[num46, var];
-                                } else if (spc.l_lab[num46, var] < Min) {
-                                    Min = spc.l_lab[num46, var];
+                                if (spc.l_lab[s, var] > Max) {
+                                    Max = spc.l_lab[s, var];
+                                } else if (spc.l_lab[s, var] < Min) {
+                                    Min = spc.l_lab[s, var];
                                 }
                             }
                         }
@@ -737,8 +737,8 @@ namespace GarteTix {
                             // become the input columns, and the repeat set is dropped.
                             if (para.nw == 0) {
                                 int iVs = 0;
-                                for (int num47 = 0; num47 < cbItems1.Count; num47++) {
-                                    if (cbItems1.ElementAt(num47).IsChecked)
+                                for (int v = 0; v < cbItems1.Count; v++) {
+                                    if (cbItems1.ElementAt(v).IsChecked)
                                         iVs++;
                                 }
                                 nw = iVs;
@@ -748,12 +748,12 @@ namespace GarteTix {
                                 spect = new float[spc.ns, nw];
                                 iV = new string[nw];
                                 int iVcs = 0;
-                                for (int num48 = 0; num48 < spc.nc; num48++) {
-                                    if (cbItems1.ElementAt(num48 + 2).IsChecked) {
-                                        for (int num49 = 0; num49 < spc.ns; num49++) {
-                                            spect[num49, iVcs] = spc.l_lab[num49, num48];
+                                for (int c = 0; c < spc.nc; c++) {
+                                    if (cbItems1.ElementAt(c + 2).IsChecked) {
+                                        for (int s = 0; s < spc.ns; s++) {
+                                            spect[s, iVcs] = spc.l_lab[s, c];
                                         }
-                                        iV[iVcs] = spc.const_name[num48];
+                                        iV[iVcs] = spc.const_name[c];
                                         iVcs++;
                                     }
                                 }
@@ -763,41 +763,41 @@ namespace GarteTix {
                             if (mode >= 100)
                                 Oi = new byte[(int)((spc.ew - spc.sw) / spc.wi) + 1];
                             ns = 0;
-                            for (int num50 = 0; num50 < spc.ns; num50++) {
-                                if (!(Math.Abs(spc.l_lab[num50, var] - missingValue) > 1E-06) || spc.l_delete[num50] != 0)
+                            for (int s = 0; s < spc.ns; s++) {
+                                if (!(Math.Abs(spc.l_lab[s, var] - missingValue) > 1E-06) || spc.l_delete[s] != 0)
                                     continue;
                                 wnw = eqa_nw;
                                 wnc = spc.nc;
                                 CVSample cVSample = new CVSample();
-                                cVSample.Name = spc.l_samplename[num50];
-                                cVSample.Date = spc.l_datetimes[num50];
-                                sname[ns] = spc.l_samplename[num50];
-                                for (int num51 = 0; num51 < eqa_nw; num51++) {
-                                    if (para.bvs && bvs_io[num51] == 0)
-                                        cVSample.Inn[num51] = spect[num50, num51 * rf + nmdl.ppreoffset];
+                                cVSample.Name = spc.l_samplename[s];
+                                cVSample.Date = spc.l_datetimes[s];
+                                sname[ns] = spc.l_samplename[s];
+                                for (int w = 0; w < eqa_nw; w++) {
+                                    if (para.bvs && bvs_io[w] == 0)
+                                        cVSample.Inn[w] = spect[s, w * rf + nmdl.ppreoffset];
                                     else if (para.rpls)
-                                        cVSample.Inn[num51] = spect[num50, num51 * rf + nmdl.ppreoffset] * rpls_weights[var, num51];
+                                        cVSample.Inn[w] = spect[s, w * rf + nmdl.ppreoffset] * rpls_weights[var, w];
                                     else if (para.mode >= 100)
-                                        cVSample.Inn[num51] = spect[num50, num51];
+                                        cVSample.Inn[w] = spect[s, w];
                                     else if (!para.bvs)
-                                        cVSample.Inn[num51] = spect[num50, num51 * rf + nmdl.ppreoffset];
-                                    Oi[num51 * rf + nmdl.ppreoffset] = 1;
+                                        cVSample.Inn[w] = spect[s, w * rf + nmdl.ppreoffset];
+                                    Oi[w * rf + nmdl.ppreoffset] = 1;
                                 }
                                 double outi = 0.0;
                                 if (!para.logValue)
-                                    outi = spc.l_lab[num50, var];
+                                    outi = spc.l_lab[s, var];
                                 else
-                                    outi = Math.Log(spc.l_lab[num50, var], 10.0);
+                                    outi = Math.Log(spc.l_lab[s, var], 10.0);
                                 cVSample.Out = outi;
-                                for (int num52 = 0; num52 < spc.nc; num52++) {
-                                    cVSample.Lab[num52] = spc.l_lab[num50, num52];
+                                for (int c = 0; c < spc.nc; c++) {
+                                    cVSample.Lab[c] = spc.l_lab[s, c];
                                 }
                                 outputs[ns] = new double[1]
                                 {
-                                    spc.l_lab[num50, var]
+                                    spc.l_lab[s, var]
                                 };
                                 ns++;
-                                cVSample.Position = num50 + 1;
+                                cVSample.Position = s + 1;
                                 samples.Add(cVSample);
                             }
                             double[][] tinputs = new double[0][];
@@ -807,13 +807,13 @@ namespace GarteTix {
                             string ttt = "";
                             if (tserie != null) {
                                 int tv = -1;
-                                for (int num53 = 0; num53 < tserie.Nc; num53++) {
+                                for (int c = 0; c < tserie.Nc; c++) {
                                     // A case-insensitive name match is tried only when the project
                                     // settings allow it. The last matching constituent wins.
-                                    if (tserie.constituents.ElementAt(num53).Name == cbItems.ElementAt(var + 2).ObjectData.ToString())
-                                        tv = num53;
-                                    else if (!defaults.ElementAt(0).ValidationCaseSensitive && tserie.constituents.ElementAt(num53).Name.ToLower() == cbItems.ElementAt(var + 2).ObjectData.ToString().ToLower())
-                                        tv = num53;
+                                    if (tserie.constituents.ElementAt(c).Name == cbItems.ElementAt(var + 2).ObjectData.ToString())
+                                        tv = c;
+                                    else if (!defaults.ElementAt(0).ValidationCaseSensitive && tserie.constituents.ElementAt(c).Name.ToLower() == cbItems.ElementAt(var + 2).ObjectData.ToString().ToLower())
+                                        tv = c;
                                 }
                                 // For non-spectral data, test inputs are gathered by matching
                                 // variable names. If any name is missing, the run stops after
@@ -821,20 +821,20 @@ namespace GarteTix {
                                 if (para.nw == 0) {
                                     l_tspec = new float[tserie.Ns, eqa_nw];
                                     bool[] found = new bool[eqa_nw];
-                                    for (int num54 = 0; num54 < eqa_nw; num54++) {
-                                        for (int num55 = 0; num55 < tserie.Nc; num55++) {
-                                            if ((defaults.ElementAt(0).ValidationCaseSensitive && tserie.constituents[num55].Name == iV[num54]) || (!defaults.ElementAt(0).ValidationCaseSensitive && tserie.constituents[num55].Name.ToLower() == iV[num54].ToLower())) {
-                                                found[num54] = true;
-                                                for (int num56 = 0; num56 < tserie.Ns; num56++) {
-                                                    l_tspec[num56, num54] = tserie.samples[num56].Lab[num55];
+                                    for (int v = 0; v < eqa_nw; v++) {
+                                        for (int c = 0; c < tserie.Nc; c++) {
+                                            if ((defaults.ElementAt(0).ValidationCaseSensitive && tserie.constituents[c].Name == iV[v]) || (!defaults.ElementAt(0).ValidationCaseSensitive && tserie.constituents[c].Name.ToLower() == iV[v].ToLower())) {
+                                                found[v] = true;
+                                                for (int s = 0; s < tserie.Ns; s++) {
+                                                    l_tspec[s, v] = tserie.samples[s].Lab[c];
                                                 }
                                             }
                                         }
                                     }
                                     if (!found.Min()) {
                                         woutput = "Pos.\tfound\tvariable\n";
-                                        for (int num57 = 0; num57 < iV.Length; num57++) {
-                                            woutput = woutput + (num57 + 1) + "\t" + found[num57] + "\t" + iV[num57] + "\n";
+                                        for (int v = 0; v < iV.Length; v++) {
+                                            woutput = woutput + (v + 1) + "\t" + found[v] + "\t" + iV[v] + "\n";
                                         }
                                         // This is the handshake used throughout the worker. It
                                         // sets wait, reports a negative progress code, and polls
@@ -851,8 +851,8 @@ namespace GarteTix {
                                     }
                                 }
                                 if (tv > -1) {
-                                    for (int num58 = 0; num58 < tserie.Ns; num58++) {
-                                        if (Math.Abs(tserie.samples.ElementAt(num58).Lab[tv] - missingValue) > 1E-06 && !tserie.samples.ElementAt(num58).Deleted) {
+                                    for (int s = 0; s < tserie.Ns; s++) {
+                                        if (Math.Abs(tserie.samples.ElementAt(s).Lab[tv] - missingValue) > 1E-06 && !tserie.samples.ElementAt(s).Deleted) {
                                             tns++;
                                         }
                                     }
@@ -861,18 +861,18 @@ namespace GarteTix {
                                     outputssv = new int[tns];
                                     ttt = tserie.constituents[tv].Annotation;
                                     int tbns = 0;
-                                    for (int num59 = 0; num59 < tserie.Ns; num59++) {
-                                        if (Math.Abs(tserie.samples.ElementAt(num59).Lab[tv] - missingValue) > 1E-06 && !tserie.samples.ElementAt(num59).Deleted) {
+                                    for (int s = 0; s < tserie.Ns; s++) {
+                                        if (Math.Abs(tserie.samples.ElementAt(s).Lab[tv] - missingValue) > 1E-06 && !tserie.samples.ElementAt(s).Deleted) {
                                             tinputs[tbns] = new double[eqa_nw];
                                             toutputs[tbns] = new double[1];
-                                            for (int num60 = 0; num60 < eqa_nw; num60++) {
+                                            for (int w = 0; w < eqa_nw; w++) {
                                                 if (para.rpls)
-                                                    tinputs[tbns][num60] = l_tspec[num59, num60 * rf + nmdl.ppreoffset] * rpls_weights[var, num60];
+                                                    tinputs[tbns][w] = l_tspec[s, w * rf + nmdl.ppreoffset] * rpls_weights[var, w];
                                                 else
-                                                    tinputs[tbns][num60] = l_tspec[num59, num60 * rf + nmdl.ppreoffset];
+                                                    tinputs[tbns][w] = l_tspec[s, w * rf + nmdl.ppreoffset];
                                             }
-                                            toutputs[tbns][0] = tserie.samples.ElementAt(num59).Lab[tv];
-                                            outputssv[tbns] = (int)tserie.samples.ElementAt(num59).Lab[tv];
+                                            toutputs[tbns][0] = tserie.samples.ElementAt(s).Lab[tv];
+                                            outputssv[tbns] = (int)tserie.samples.ElementAt(s).Lab[tv];
                                             if (para.logValue)
                                                 toutputs[tbns][0] = Math.Log(toutputs[tbns][0], 10.0);
                                             tbns++;
@@ -885,40 +885,40 @@ namespace GarteTix {
                             if (rserie != null) {
                                 rinputs2 = new double[rserie.Ns][];
                                 routputs3 = new double[rserie.Ns][];
-                                for (int num61 = 0; num61 < rserie.Ns; num61++) {
-                                    rinputs2[num61] = new double[eqa_nw];
-                                    routputs3[num61] = new double[1];
-                                    for (int num62 = 0; num62 < eqa_nw; num62++) {
-                                        rinputs2[num61][num62] = l_rspec[num61, num62 * rf + nmdl.ppreoffset];
+                                for (int s = 0; s < rserie.Ns; s++) {
+                                    rinputs2[s] = new double[eqa_nw];
+                                    routputs3[s] = new double[1];
+                                    for (int w = 0; w < eqa_nw; w++) {
+                                        rinputs2[s][w] = l_rspec[s, w * rf + nmdl.ppreoffset];
                                     }
-                                    routputs3[num61][0] = 0.0;
+                                    routputs3[s][0] = 0.0;
                                 }
                                 HashSet<string> names = new HashSet<string>();
-                                for (int num63 = 0; num63 < rserie.samples.Count; num63++) {
-                                    names.Add(rserie.samples.ElementAt(num63).Name);
+                                for (int s = 0; s < rserie.samples.Count; s++) {
+                                    names.Add(rserie.samples.ElementAt(s).Name);
                                 }
                                 // For each distinct sample name, the mean of all its repeat scans
                                 // is subtracted from each scan, leaving only the scatter between
                                 // repeats. For example, two scans of 1.0 and 1.2 at one point
                                 // become -0.1 and +0.1.
-                                for (int num64 = 0; num64 < names.Count; num64++) {
+                                for (int k = 0; k < names.Count; k++) {
                                     double[] minx = new double[eqa_nw];
                                     int minxy = 0;
-                                    for (int num65 = 0; num65 < rinputs2.GetLength(0); num65++) {
-                                        if (names.ElementAt(num64) == rserie.samples.ElementAt(num65).Name) {
-                                            for (int num66 = 0; num66 < eqa_nw; num66++) {
-                                                minx[num66] += rinputs2[num65][num66];
+                                    for (int s = 0; s < rinputs2.GetLength(0); s++) {
+                                        if (names.ElementAt(k) == rserie.samples.ElementAt(s).Name) {
+                                            for (int w = 0; w < eqa_nw; w++) {
+                                                minx[w] += rinputs2[s][w];
                                             }
                                             minxy++;
                                         }
                                     }
-                                    for (int num67 = 0; num67 < eqa_nw; num67++) {
-                                        minx[num67] /= minxy;
+                                    for (int w = 0; w < eqa_nw; w++) {
+                                        minx[w] /= minxy;
                                     }
-                                    for (int num68 = 0; num68 < rinputs2.GetLength(0); num68++) {
-                                        if (names.ElementAt(num64) == rserie.samples.ElementAt(num68).Name) {
-                                            for (int num69 = 0; num69 < eqa_nw; num69++) {
-                                                rinputs2[num68][num69] -= minx[num69];
+                                    for (int s = 0; s < rinputs2.GetLength(0); s++) {
+                                        if (names.ElementAt(k) == rserie.samples.ElementAt(s).Name) {
+                                            for (int w = 0; w < eqa_nw; w++) {
+                                                rinputs2[s][w] -= minx[w];
                                             }
                                         }
                                     }
@@ -932,21 +932,21 @@ namespace GarteTix {
                             // Labels are cut to int before grouping, so fractional reference
                             // values collapse to their integer part. For example, 2.7 and 2.2 both
                             // land in group 2.
-                            for (int num70 = 0; num70 < ns; num70++) {
-                                labs.Add((int)samples.ElementAt(num70).Out);
+                            for (int s = 0; s < ns; s++) {
+                                labs.Add((int)samples.ElementAt(s).Out);
                             }
                             List<int[]> sclasses = new List<int[]>();
-                            for (int num71 = 0; num71 < labs.Count; num71++) {
+                            for (int k = 0; k < labs.Count; k++) {
                                 sclasses.Add(new int[2]
                                 {
-                                    labs.ElementAt(num71),
+                                    labs.ElementAt(k),
                                     0
                                 });
                             }
-                            for (int num72 = 0; num72 < ns; num72++) {
-                                for (int num73 = 0; num73 < sclasses.Count; num73++) {
-                                    if ((int)samples.ElementAt(num72).Out == sclasses.ElementAt(num73)[0])
-                                        sclasses.ElementAt(num73)[1]++;
+                            for (int s = 0; s < ns; s++) {
+                                for (int k = 0; k < sclasses.Count; k++) {
+                                    if ((int)samples.ElementAt(s).Out == sclasses.ElementAt(k)[0])
+                                        sclasses.ElementAt(k)[1]++;
                                 }
                             }
                             // Groups are sorted by ascending sample count, so group index 0 is
@@ -978,9 +978,9 @@ namespace GarteTix {
                             }
                             bool fewsamples = false;
                             string output2 = "Group\tcount\n";
-                            for (int num74 = 0; num74 < sclasses.Count; num74++) {
-                                output2 += sclasses.ElementAt(num74)[0] + "\t" + sclasses.ElementAt(num74)[1] + "\n";
-                                if (sclasses.ElementAt(num74)[1] < 10)
+                            for (int k = 0; k < sclasses.Count; k++) {
+                                output2 += sclasses.ElementAt(k)[0] + "\t" + sclasses.ElementAt(k)[1] + "\n";
+                                if (sclasses.ElementAt(k)[1] < 10)
                                     fewsamples = true;
                             }
                             if (fewsamples) {
@@ -992,40 +992,40 @@ namespace GarteTix {
                                     Thread.Sleep(3000);
                                 }
                             }
-                            for (int num75 = 0; num75 < ns; num75++) {
-                                inputs[num75] = new double[eqa_nw];
-                                for (int num76 = 0; num76 < eqa_nw; num76++) {
-                                    inputs[num75][num76] = samples.ElementAt(num75).Inn[num76];
+                            for (int s = 0; s < ns; s++) {
+                                inputs[s] = new double[eqa_nw];
+                                for (int w = 0; w < eqa_nw; w++) {
+                                    inputs[s][w] = samples.ElementAt(s).Inn[w];
                                 }
                                 // This maps each sample's raw integer label to its position in the
                                 // sorted sclasses list; these positions are the class labels given
                                 // to SIMCA and SVM. For example, with counts {5: 40, 2: 12}, the
                                 // sorted order is 2 then 5, so label 2 becomes 0 and label 5
                                 // becomes 1.
-                                for (int num77 = 0; num77 < sclasses.Count; num77++) {
-                                    if ((int)samples.ElementAt(num75).Out == sclasses.ElementAt(num77)[0])
-                                        outputsst[num75] = num77;
+                                for (int k = 0; k < sclasses.Count; k++) {
+                                    if ((int)samples.ElementAt(s).Out == sclasses.ElementAt(k)[0])
+                                        outputsst[s] = k;
                                 }
                             }
                             string subs = "";
                             if (aktiveserie.constituents[var].Annotation != null && aktiveserie.constituents[var].Annotation != "") {
                                 string[] subsannots = aktiveserie.constituents[var].Annotation.Split('\n');
                                 for (int g = 0; g < subsannots.Length; g++) {
-                                    for (int num78 = 0; num78 < sclasses.Count; num78++) {
+                                    for (int k = 0; k < sclasses.Count; k++) {
                                         // Annotation lines are read as "name -> value". The text
                                         // after "-> " is compared with the raw group label, and a
                                         // match gets " -> index" appended. For example, "red -> 2"
                                         // becomes "red -> 2 -> 0" when label 2 sorts first. Lines
                                         // of 3 characters or fewer are skipped.
-                                        if (subsannots[g].Length > 3 && subsannots[g].Substring(subsannots[g].IndexOf("->") + 3) == sclasses.ElementAt(num78)[0].ToString())
-                                            subsannots[g] += " -> " + num78;
+                                        if (subsannots[g].Length > 3 && subsannots[g].Substring(subsannots[g].IndexOf("->") + 3) == sclasses.ElementAt(k)[0].ToString())
+                                            subsannots[g] += " -> " + k;
                                     }
                                 }
                                 subs = string.Join("\n", subsannots);
                             } else {
                                 string subs2 = "";
-                                for (int num79 = 0; num79 < sclasses.Count; num79++) {
-                                    subs2 = subs2 + sclasses.ElementAt(num79)[0] + " -> " + num79 + "\n";
+                                for (int k = 0; k < sclasses.Count; k++) {
+                                    subs2 = subs2 + sclasses.ElementAt(k)[0] + " -> " + k + "\n";
                                 }
                                 subs = subs2;
                             }
@@ -1033,10 +1033,10 @@ namespace GarteTix {
                             // unused, max]. Min and max start at ±99999.9 so the first sample
                             // replaces them.
                             double[][][] subsquare = new double[labs.Count][][];
-                            for (int num80 = 0; num80 < labs.Count; num80++) {
-                                subsquare[num80] = new double[eqa_nw][];
-                                for (int num81 = 0; num81 < eqa_nw; num81++) {
-                                    subsquare[num80][num81] = new double[5]
+                            for (int k = 0; k < labs.Count; k++) {
+                                subsquare[k] = new double[eqa_nw][];
+                                for (int w = 0; w < eqa_nw; w++) {
+                                    subsquare[k][w] = new double[5]
                                     {
                                         99999.9,
                                         0.0,
@@ -1046,52 +1046,52 @@ namespace GarteTix {
                                     };
                                 }
                                 int cc = 0;
-                                for (int num82 = 0; num82 < ns; num82++) {
-                                    if (labs.ElementAt(num80) != (int)samples.ElementAt(num82).Out)
+                                for (int s = 0; s < ns; s++) {
+                                    if (labs.ElementAt(k) != (int)samples.ElementAt(s).Out)
                                         continue;
                                     cc++;
-                                    for (int num83 = 0; num83 < eqa_nw; num83++) {
-                                        subsquare[num80][num83][2] += inputs[num82][num83];
-                                        if (subsquare[num80][num83][0] > inputs[num82][num83])
-                                            subsquare[num80][num83][0] = inputs[num82][num83];
-                                        if (subsquare[num80][num83][4] < inputs[num82][num83])
-                                            subsquare[num80][num83][4] = inputs[num82][num83];
+                                    for (int w = 0; w < eqa_nw; w++) {
+                                        subsquare[k][w][2] += inputs[s][w];
+                                        if (subsquare[k][w][0] > inputs[s][w])
+                                            subsquare[k][w][0] = inputs[s][w];
+                                        if (subsquare[k][w][4] < inputs[s][w])
+                                            subsquare[k][w][4] = inputs[s][w];
                                     }
                                 }
-                                for (int num84 = 0; num84 < eqa_nw; num84++) {
-                                    subsquare[num80][num84][2] /= cc;
+                                for (int w = 0; w < eqa_nw; w++) {
+                                    subsquare[k][w][2] /= cc;
                                 }
                             }
                             if (tserie != null) {
                                 // Test samples start at -9999, so any test value that matches no
                                 // calibration group can never count as a correct prediction.
-                                for (int num85 = 0; num85 < outputssv.Length; num85++) {
-                                    outputssv[num85] = -9999;
+                                for (int s = 0; s < outputssv.Length; s++) {
+                                    outputssv[s] = -9999;
                                 }
                                 string[] subsannots2 = (aktiveserie.constituents[var].Annotation ?? "").Split('\n');
                                 if (ttt != null && ttt != "") {
                                     string[] tesannots = ttt.Split('\n');
                                     for (int g2 = 0; g2 < tesannots.Length; g2++) {
-                                        for (int num86 = 0; num86 < sclasses.Count; num86++) {
-                                            if (tesannots[g2].Length > 3 && tesannots[g2].Substring(tesannots[g2].IndexOf("->") + 3) == sclasses.ElementAt(num86)[0].ToString())
-                                                tesannots[g2] = tesannots[g2] + " -> " + num86;
+                                        for (int k = 0; k < sclasses.Count; k++) {
+                                            if (tesannots[g2].Length > 3 && tesannots[g2].Substring(tesannots[g2].IndexOf("->") + 3) == sclasses.ElementAt(k)[0].ToString())
+                                                tesannots[g2] = tesannots[g2] + " -> " + k;
                                             // Test labels are mapped to calibration group indices
                                             // here, or in the branch below without a test
                                             // annotation.
-                                            for (int num87 = 0; num87 < outputssv.Length; num87++) {
-                                                if ((int)toutputs[num87][0] == sclasses.ElementAt(num86)[0])
-                                                    outputssv[num87] = num86;
+                                            for (int s = 0; s < outputssv.Length; s++) {
+                                                if ((int)toutputs[s][0] == sclasses.ElementAt(k)[0])
+                                                    outputssv[s] = k;
                                             }
                                         }
                                     }
                                     subs = string.Join("\n", tesannots);
                                 } else {
                                     string subs3 = "";
-                                    for (int num88 = 0; num88 < sclasses.Count; num88++) {
-                                        subs3 = subs3 + sclasses.ElementAt(num88)[0] + " -> " + num88 + "\n";
-                                        for (int num87 = 0; num87 < outputssv.Length; num87++) {
-                                            if ((int)toutputs[num87][0] == sclasses.ElementAt(num88)[0])
-                                                outputssv[num87] = num88;
+                                    for (int k = 0; k < sclasses.Count; k++) {
+                                        subs3 = subs3 + sclasses.ElementAt(k)[0] + " -> " + k + "\n";
+                                        for (int s = 0; s < outputssv.Length; s++) {
+                                            if ((int)toutputs[s][0] == sclasses.ElementAt(k)[0])
+                                                outputssv[s] = k;
                                         }
                                     }
                                     subs = subs3;
@@ -1107,20 +1107,20 @@ namespace GarteTix {
                             if (para.algorithm == "SIMCA") {
                                 newDAmodel.SubType = "SIMCA";
                                 List<Accord.Statistics.Analysis.PrincipalComponentAnalysis> pcalist = new List<Accord.Statistics.Analysis.PrincipalComponentAnalysis>();
-                                for (int num89 = 0; num89 < sclasses.Count; num89++) {
+                                for (int k = 0; k < sclasses.Count; k++) {
                                     int nns = 0;
-                                    for (int num90 = 0; num90 < ns; num90++) {
-                                        if (outputsst[num90] == num89)
+                                    for (int s = 0; s < ns; s++) {
+                                        if (outputsst[s] == k)
                                             nns++;
                                     }
                                     double[][] inputs2 = new double[nns][];
                                     nns = 0;
-                                    for (int num91 = 0; num91 < ns; num91++) {
-                                        if (outputsst[num91] != num89)
+                                    for (int s = 0; s < ns; s++) {
+                                        if (outputsst[s] != k)
                                             continue;
                                         inputs2[nns] = new double[eqa_nw];
-                                        for (int num92 = 0; num92 < eqa_nw; num92++) {
-                                            inputs2[nns][num92] = samples.ElementAt(num91).Inn[num92];
+                                        for (int w = 0; w < eqa_nw; w++) {
+                                            inputs2[nns][w] = samples.ElementAt(s).Inn[w];
                                         }
                                         nns++;
                                     }
@@ -1133,16 +1133,16 @@ namespace GarteTix {
                                     pcalist.Add(item2);
                                 }
                                 l_H = new float[ns][];
-                                for (int num93 = 0; num93 < ns; num93++) {
-                                    l_H[num93] = new float[sclasses.Count];
+                                for (int s = 0; s < ns; s++) {
+                                    l_H[s] = new float[sclasses.Count];
                                     for (int group = 0; group < sclasses.Count; group++) {
                                         double[] proj2 = new double[pcalist.ElementAt(group).Eigenvalues.Length];
                                         // This projects the centered sample onto each principal
                                         // component of the group's own PCA. Every group is
                                         // centered with its own means.
-                                        for (int num94 = 0; num94 < proj2.Length; num94++) {
-                                            for (int num95 = 0; num95 < eqa_nw; num95++) {
-                                                proj2[num94] += (inputs[num93][num95] - pcalist.ElementAt(group).Means[num95]) * pcalist.ElementAt(group).ComponentVectors[num94][num95];
+                                        for (int j = 0; j < proj2.Length; j++) {
+                                            for (int w = 0; w < eqa_nw; w++) {
+                                                proj2[j] += (inputs[s][w] - pcalist.ElementAt(group).Means[w]) * pcalist.ElementAt(group).ComponentVectors[j][w];
                                             }
                                         }
                                         double h = 0.0;
@@ -1151,50 +1151,50 @@ namespace GarteTix {
                                         // the last one, then averages over that count. For
                                         // example, with 4 components and scores 2, 1, 0.5 on
                                         // eigenvalues 4, 1, 0.25, h = (1 + 1 + 1) / 3 = 1.
-                                        for (int num96 = 0; num96 < pcalist.ElementAt(group).Eigenvalues.Length - 1; num96++) {
-                                            h += proj2[num96] * proj2[num96] / pcalist.ElementAt(group).Eigenvalues[num96];
+                                        for (int j = 0; j < pcalist.ElementAt(group).Eigenvalues.Length - 1; j++) {
+                                            h += proj2[j] * proj2[j] / pcalist.ElementAt(group).Eigenvalues[j];
                                         }
-                                        l_H[num93][group] = (float)(h / (double)(pcalist.ElementAt(group).Eigenvalues.Length - 1));
+                                        l_H[s][group] = (float)(h / (double)(pcalist.ElementAt(group).Eigenvalues.Length - 1));
                                     }
                                 }
                                 predicted = new int[ns];
-                                for (int num97 = 0; num97 < ns; num97++) {
+                                for (int s = 0; s < ns; s++) {
                                     int gn = 0;
                                     // Each sample goes to the group with the smallest distance. On
                                     // a tie the lower group index wins, which is the smaller group
                                     // because of the sort order.
                                     for (int group2 = 1; group2 < sclasses.Count; group2++) {
-                                        if (l_H[num97][group2] < l_H[num97][gn])
+                                        if (l_H[s][group2] < l_H[s][gn])
                                             gn = group2;
                                     }
-                                    predicted[num97] = gn;
+                                    predicted[s] = gn;
                                 }
                                 if (tserie != null) {
                                     predictedsv = new int[tns];
                                     l_H = new float[tns][];
-                                    for (int num98 = 0; num98 < tns; num98++) {
-                                        l_H[num98] = new float[sclasses.Count];
+                                    for (int s = 0; s < tns; s++) {
+                                        l_H[s] = new float[sclasses.Count];
                                         for (int group3 = 0; group3 < sclasses.Count; group3++) {
                                             double[] proj3 = new double[pcalist.ElementAt(group3).Eigenvalues.Length];
-                                            for (int num99 = 0; num99 < proj3.Length; num99++) {
-                                                for (int num100 = 0; num100 < eqa_nw; num100++) {
-                                                    proj3[num99] += (tinputs[num98][num100] - pcalist.ElementAt(group3).Means[num100]) * pcalist.ElementAt(group3).ComponentVectors[num99][num100];
+                                            for (int j = 0; j < proj3.Length; j++) {
+                                                for (int w = 0; w < eqa_nw; w++) {
+                                                    proj3[j] += (tinputs[s][w] - pcalist.ElementAt(group3).Means[w]) * pcalist.ElementAt(group3).ComponentVectors[j][w];
                                                 }
                                             }
                                             double h2 = 0.0;
-                                            for (int num101 = 0; num101 < pcalist.ElementAt(group3).Eigenvalues.Length - 1; num101++) {
-                                                h2 += proj3[num101] * proj3[num101] / pcalist.ElementAt(group3).Eigenvalues[num101];
+                                            for (int j = 0; j < pcalist.ElementAt(group3).Eigenvalues.Length - 1; j++) {
+                                                h2 += proj3[j] * proj3[j] / pcalist.ElementAt(group3).Eigenvalues[j];
                                             }
-                                            l_H[num98][group3] = (float)(h2 / (double)(pcalist.ElementAt(group3).Eigenvalues.Length - 1));
+                                            l_H[s][group3] = (float)(h2 / (double)(pcalist.ElementAt(group3).Eigenvalues.Length - 1));
                                         }
                                     }
-                                    for (int num102 = 0; num102 < tns; num102++) {
+                                    for (int s = 0; s < tns; s++) {
                                         int gn2 = 0;
                                         for (int group4 = 1; group4 < sclasses.Count; group4++) {
-                                            if (l_H[num102][group4] < l_H[num102][gn2])
+                                            if (l_H[s][group4] < l_H[s][gn2])
                                                 gn2 = group4;
                                         }
-                                        predictedsv[num102] = gn2;
+                                        predictedsv[s] = gn2;
                                     }
                                 }
                                 newDAmodel.l_pca = pcalist;
@@ -1227,19 +1227,19 @@ namespace GarteTix {
                                 predicted = svm.Decide(inputs);
                                 if (tserie != null) {
                                     predictedsv = svm.Decide(tinputs);
-                                    for (int num103 = 0; num103 < tinputs.Length; num103++) {
-                                        for (int num104 = 0; num104 < labs.Count; num104++) {
+                                    for (int s = 0; s < tinputs.Length; s++) {
+                                        for (int k = 0; k < labs.Count; k++) {
                                             int tooffs = 0;
-                                            for (int num105 = 0; num105 < eqa_nw; num105++) {
+                                            for (int w = 0; w < eqa_nw; w++) {
                                                 // This counts how many test values fall outside each
                                                 // group's calibration min/max range. The result goes
                                                 // to the console only.
-                                                if (subsquare[num104][num105][0] > tinputs[num103][num105])
+                                                if (subsquare[k][w][0] > tinputs[s][w])
                                                     tooffs++;
-                                                if (subsquare[num104][num105][4] < tinputs[num103][num105])
+                                                if (subsquare[k][w][4] < tinputs[s][w])
                                                     tooffs++;
                                             }
-                                            Console.Out.WriteLine((num103 + 1) + " \t" + toutputs[num103][0] + " \t" + labs.ElementAt(num104) + " \t" + tooffs);
+                                            Console.Out.WriteLine((s + 1) + " \t" + toutputs[s][0] + " \t" + labs.ElementAt(k) + " \t" + tooffs);
                                         }
                                         Console.Out.WriteLine();
                                     }
@@ -1252,48 +1252,48 @@ namespace GarteTix {
                             }
                             HashSet<int> labs_s = new HashSet<int>();
                             List<string> groupnamess = new List<string>();
-                            for (int num106 = 0; num106 < outputsst.Length; num106++) {
-                                labs_s.Add(outputsst[num106]);
+                            for (int s = 0; s < outputsst.Length; s++) {
+                                labs_s.Add(outputsst[s]);
                             }
                             HashSet<int> fpredicted = new HashSet<int>();
                             string[] rme_substemp = subs.Split('\n');
-                            for (int num107 = 0; num107 < labs_s.Count; num107++) {
-                                groupnamess.Add(labs_s.ElementAt(num107).ToString());
-                                for (int num108 = 0; num108 < rme_substemp.Length; num108++) {
+                            for (int k = 0; k < labs_s.Count; k++) {
+                                groupnamess.Add(labs_s.ElementAt(k).ToString());
+                                for (int i = 0; i < rme_substemp.Length; i++) {
                                     // The group index is matched against the text after the last
                                     // "->", and the display name is the text before the first
                                     // "->". If a line holds only one arrow, the name part itself
                                     // is parsed as the original label, so it must be an integer
                                     // there. If it holds two arrows, the middle part is taken as
                                     // the original label.
-                                    if (rme_substemp[num108].Length > 3 && groupnamess[num107] == rme_substemp[num108].Substring(rme_substemp[num108].LastIndexOf("->") + 3)) {
-                                        groupnamess[num107] = rme_substemp[num108].Substring(0, rme_substemp[num108].IndexOf("->"));
-                                        if (rme_substemp[num108].LastIndexOf("->") == rme_substemp[num108].IndexOf("->"))
-                                            fpredicted.Add(int.Parse(groupnamess[num107]));
+                                    if (rme_substemp[i].Length > 3 && groupnamess[k] == rme_substemp[i].Substring(rme_substemp[i].LastIndexOf("->") + 3)) {
+                                        groupnamess[k] = rme_substemp[i].Substring(0, rme_substemp[i].IndexOf("->"));
+                                        if (rme_substemp[i].LastIndexOf("->") == rme_substemp[i].IndexOf("->"))
+                                            fpredicted.Add(int.Parse(groupnamess[k]));
                                         else {
-                                            Console.Out.WriteLine(rme_substemp[num108]);
-                                            Console.Out.WriteLine(rme_substemp[num108].IndexOf("->") + " " + rme_substemp[num108].LastIndexOf("->") + " " + rme_substemp[num108].Substring(rme_substemp[num108].IndexOf("->") + 3, rme_substemp[num108].LastIndexOf("->") - rme_substemp[num108].IndexOf("->") - 3));
-                                            fpredicted.Add(int.Parse(rme_substemp[num108].Substring(rme_substemp[num108].IndexOf("->") + 3, rme_substemp[num108].LastIndexOf("->") - rme_substemp[num108].IndexOf("->") - 3)));
+                                            Console.Out.WriteLine(rme_substemp[i]);
+                                            Console.Out.WriteLine(rme_substemp[i].IndexOf("->") + " " + rme_substemp[i].LastIndexOf("->") + " " + rme_substemp[i].Substring(rme_substemp[i].IndexOf("->") + 3, rme_substemp[i].LastIndexOf("->") - rme_substemp[i].IndexOf("->") - 3));
+                                            fpredicted.Add(int.Parse(rme_substemp[i].Substring(rme_substemp[i].IndexOf("->") + 3, rme_substemp[i].LastIndexOf("->") - rme_substemp[i].IndexOf("->") - 3)));
                                         }
                                         break;
                                     }
                                 }
                             }
                             int pred = 0;
-                            for (int num109 = 0; num109 < spc.ns; num109++) {
-                                if (Math.Abs(spc.l_lab[num109, var] - missingValue) > 1E-06 && spc.l_delete[num109] == 0) {
+                            for (int s = 0; s < spc.ns; s++) {
+                                if (Math.Abs(spc.l_lab[s, var] - missingValue) > 1E-06 && spc.l_delete[s] == 0) {
                                     PCASample pCASample = new PCASample();
-                                    pCASample.Name = spc.l_samplename[num109];
-                                    pCASample.Lab = (int)spc.l_lab[num109, var];
+                                    pCASample.Name = spc.l_samplename[s];
+                                    pCASample.Lab = (int)spc.l_lab[s, var];
                                     pCASample.Pre = predicted[pred];
-                                    for (int num110 = 0; num110 < labs_s.Count; num110++) {
-                                        if (pCASample.Pre == labs_s.ElementAt(num110)) {
-                                            pCASample.nName = groupnamess.ElementAt(num110);
+                                    for (int k = 0; k < labs_s.Count; k++) {
+                                        if (pCASample.Pre == labs_s.ElementAt(k)) {
+                                            pCASample.nName = groupnamess.ElementAt(k);
                                             // The internal class index is replaced by the original
                                             // group label that was recovered from the substitution
                                             // text. The lookup relies on labs_s and fpredicted
                                             // keeping matching insertion order.
-                                            pCASample.Pre = fpredicted.ElementAt(num110);
+                                            pCASample.Pre = fpredicted.ElementAt(k);
                                             break;
                                         }
                                     }
@@ -1386,13 +1386,13 @@ namespace GarteTix {
                                 // Each column of the signal correction loadings V is scaled by
                                 // Factor and stored as one vector of length Nw.
                                 newDAmodel.SignalCorrection = new float[sc.V.GetLength(1)][];
-                                for (int num111 = 0; num111 < sc.V.GetLength(1); num111++) {
-                                    newDAmodel.SignalCorrection[num111] = new float[newDAmodel.Nw];
+                                for (int j = 0; j < sc.V.GetLength(1); j++) {
+                                    newDAmodel.SignalCorrection[j] = new float[newDAmodel.Nw];
                                     float[] svars = new float[newDAmodel.Nw];
-                                    for (int num112 = 0; num112 < newDAmodel.Nw; num112++) {
-                                        svars[num112] = sc.V[num112, num111] * sc.Factor;
+                                    for (int w = 0; w < newDAmodel.Nw; w++) {
+                                        svars[w] = sc.V[w, j] * sc.Factor;
                                     }
-                                    newDAmodel.SignalCorrection[num111] = svars;
+                                    newDAmodel.SignalCorrection[j] = svars;
                                 }
                             }
                             newDAmodel.Mscmean = null;
@@ -1411,13 +1411,13 @@ namespace GarteTix {
                             }
                             if (para.signal2 == 1) {
                                 newDAmodel.SignalCorrection2 = new float[sc2.V.GetLength(1)][];
-                                for (int num113 = 0; num113 < sc2.V.GetLength(1); num113++) {
-                                    newDAmodel.SignalCorrection2[num113] = new float[newDAmodel.Nw];
+                                for (int j = 0; j < sc2.V.GetLength(1); j++) {
+                                    newDAmodel.SignalCorrection2[j] = new float[newDAmodel.Nw];
                                     float[] svars2 = new float[newDAmodel.Nw];
-                                    for (int num114 = 0; num114 < newDAmodel.Nw; num114++) {
-                                        svars2[num114] = sc2.V[num114, num113] * sc2.Factor;
+                                    for (int w = 0; w < newDAmodel.Nw; w++) {
+                                        svars2[w] = sc2.V[w, j] * sc2.Factor;
                                     }
-                                    newDAmodel.SignalCorrection2[num113] = svars2;
+                                    newDAmodel.SignalCorrection2[j] = svars2;
                                 }
                             }
                             newDAmodel.Mscmean2 = null;
@@ -1472,24 +1472,24 @@ namespace GarteTix {
             // shows the confusion table, and positive values update the outlier grid. Every branch
             // that a waiting worker depends on clears wait.
             newModel.ProgressChanged += delegate (object o, ProgressChangedEventArgs e) {
-                int num115 = e.ProgressPercentage;
-                switch (num115) {
+                int code = e.ProgressPercentage;
+                switch (code) {
                     case -10:
                         OnError(woutput);
                         wait = false;
                         break;
                     case -2: {
                             myDGBlock.Visibility = Visibility.Visible;
-                            for (int num120 = myDGBlock.Columns.Count; num120 > 0; num120--) {
-                                myDGBlock.Columns.RemoveAt(num120 - 1);
+                            for (int col = myDGBlock.Columns.Count; col > 0; col--) {
+                                myDGBlock.Columns.RemoveAt(col - 1);
                             }
                             myDGBlock.Columns.Add(AddDataGridTextColumn("Constituent", 120, isReadOnly: true, "[0]"));
                             myDGBlock.Columns.Add(AddDataGridTextColumn("Action", 220, isReadOnly: true, "[1]"));
                             List<string[]> list13 = new List<string[]>();
                             string[] array = woutput.Split('\n');
-                            for (int num121 = 0; num121 < array.Length; num121++) {
-                                if (array[num121].Length > 0) {
-                                    list13.Add(array[num121].Split('\t'));
+                            for (int i = 0; i < array.Length; i++) {
+                                if (array[i].Length > 0) {
+                                    list13.Add(array[i].Split('\t'));
                                 }
                             }
                             myDGBlock.ItemsSource = null;
@@ -1503,13 +1503,13 @@ namespace GarteTix {
                         wait = false;
                         break;
                     default:
-                        if (num115 > 0) {
+                        if (code > 0) {
                             pb.Maximum = all;
                             pb.Value = e.ProgressPercentage + 1;
                             TaskbarItemInfo.ProgressValue = (e.ProgressPercentage + 1.0) / (double)all;
                             myDGBlock.Visibility = Visibility.Visible;
-                            for (int num116 = myDGBlock.Columns.Count; num116 > 0; num116--) {
-                                myDGBlock.Columns.RemoveAt(num116 - 1);
+                            for (int col = myDGBlock.Columns.Count; col > 0; col--) {
+                                myDGBlock.Columns.RemoveAt(col - 1);
                             }
                             myDGBlock.Columns.Add(AddDataGridTextColumn("Outlier\nPass", 50, isReadOnly: true, "[0]", -2));
                             myDGBlock.Columns.Add(AddDataGridTextColumn("Name", 120, isReadOnly: true, "[1]"));
@@ -1520,20 +1520,20 @@ namespace GarteTix {
                             myDGBlock.Columns.Add(AddDataGridTextColumn("global H", 60, isReadOnly: true, "[6]", 1));
                             List<string[]> list15 = new List<string[]>();
                             string[] array = woutput.Split('\n');
-                            for (int num117 = 0; num117 < array.Length; num117++) {
-                                if (array[num117].Length > 0) {
-                                    list15.Add(array[num117].Split('\t'));
+                            for (int i = 0; i < array.Length; i++) {
+                                if (array[i].Length > 0) {
+                                    list15.Add(array[i].Split('\t'));
                                 }
                             }
                             myDGBlock.ItemsSource = null;
                             myDGBlock.AutoGenerateColumns = false;
                             myDGBlock.ItemsSource = list15;
                             wait = false;
-                        } else if (num115 == 0) {
-                            int num118 = DAResultsTab.Columns.Count;
-                            while (num118 > 0) {
-                                DAResultsTab.Columns.RemoveAt(num118 - 1);
-                                num118--;
+                        } else if (code == 0) {
+                            int col = DAResultsTab.Columns.Count;
+                            while (col > 0) {
+                                DAResultsTab.Columns.RemoveAt(col - 1);
+                                col--;
                             }
                             HashSet<int> labels_p2 = new HashSet<int>();
                             List<string> groupnamess2 = new List<string>();
@@ -1541,18 +1541,18 @@ namespace GarteTix {
                                 labels_p2.Add(item2);
                             }
                             string[] rme_substemp2 = newDAmodel.Substitution.Split('\n');
-                            int num119;
-                            for (int num122 = 0; num122 < labels_p2.Count; num122++) {
-                                groupnamess2.Add(labels_p2.ElementAt(num122).ToString());
-                                for (num119 = 0; num119 < rme_substemp2.Length; num119++) {
-                                    if (rme_substemp2[num119].Length > 3 && groupnamess2[num122] == rme_substemp2[num119].Substring(rme_substemp2[num119].LastIndexOf("->") + 3)) {
-                                        groupnamess2[num122] = rme_substemp2[num119].Substring(0, rme_substemp2[num119].IndexOf("->"));
+                            int i;
+                            for (int k = 0; k < labels_p2.Count; k++) {
+                                groupnamess2.Add(labels_p2.ElementAt(k).ToString());
+                                for (i = 0; i < rme_substemp2.Length; i++) {
+                                    if (rme_substemp2[i].Length > 3 && groupnamess2[k] == rme_substemp2[i].Substring(rme_substemp2[i].LastIndexOf("->") + 3)) {
+                                        groupnamess2[k] = rme_substemp2[i].Substring(0, rme_substemp2[i].IndexOf("->"));
                                     }
                                 }
                             }
-                            for (num119 = 0; num119 < labels_p2.Count; num119++) {
+                            for (i = 0; i < labels_p2.Count; i++) {
                                 // Bindings start at [1] because [0] holds the group name.
-                                DAResultsTab.Columns.Add(AddDataGridTextColumn(groupnamess2[num119], 50, isReadOnly: true, "[" + (num119 + 1) + "]", 0, "", boldFormat: true));
+                                DAResultsTab.Columns.Add(AddDataGridTextColumn(groupnamess2[i], 50, isReadOnly: true, "[" + (i + 1) + "]", 0, "", boldFormat: true));
                             }
                             DAResultsTab.Columns.Add(AddDataGridTextColumn("Good", 40, isReadOnly: true, "[" + (labels_p2.Count + 1) + "]", 0, "", boldFormat: true));
                             DAResultsTab.Columns.Add(AddDataGridTextColumn("Failed", 40, isReadOnly: true, "[" + (labels_p2.Count + 2) + "]", 0, "", boldFormat: true));
@@ -1578,82 +1578,82 @@ namespace GarteTix {
                             // Sensitivity is diagonal × 100 / row sum. For example, 18 of 20 gives
                             // 90.
                             string[] array3 = new string[labels_p2.Count + 1 + 3];
-                            for (int num123 = 0; num123 < labels_p2.Count; num123++) {
-                                hastable2[num123] = new int[labels_p2.Count + 1];
-                                hastable2[num123][0] = 0;
-                                for (int num124 = 0; num124 < outputsst.Length; num124++) {
-                                    for (int num125 = 0; num125 < labels_p2.Count; num125++) {
-                                        if (outputsst[num124] == labels_p2.ElementAt(num123) && predicted[num124] == labels_p2.ElementAt(num125)) {
-                                            hastable2[num123][num125 + 1]++;
+                            for (int k = 0; k < labels_p2.Count; k++) {
+                                hastable2[k] = new int[labels_p2.Count + 1];
+                                hastable2[k][0] = 0;
+                                for (int s = 0; s < outputsst.Length; s++) {
+                                    for (int j = 0; j < labels_p2.Count; j++) {
+                                        if (outputsst[s] == labels_p2.ElementAt(k) && predicted[s] == labels_p2.ElementAt(j)) {
+                                            hastable2[k][j + 1]++;
                                         }
                                     }
                                 }
                                 array3 = new string[labels_p2.Count + 1 + 3];
-                                for (int num126 = 0; num126 < labels_p2.Count; num126++) {
-                                    if (hastable2[num123][num126 + 1] > 0)
-                                        array3[num126 + 1] = hastable2[num123][num126 + 1].ToString();
+                                for (int j = 0; j < labels_p2.Count; j++) {
+                                    if (hastable2[k][j + 1] > 0)
+                                        array3[j + 1] = hastable2[k][j + 1].ToString();
                                 }
-                                array3[0] = groupnamess2[num123].ToString();
-                                array3[labels_p2.Count + 1] = hastable2[num123][num123 + 1].ToString();
-                                array3[labels_p2.Count + 2] = (Accord.Math.Matrix.Sum(hastable2[num123]) - hastable2[num123][num123 + 1]).ToString() ?? "";
-                                array3[labels_p2.Count + 3] = (hastable2[num123][num123 + 1] * 100d / Accord.Math.Matrix.Sum(hastable2[num123])).ToString("0") ?? "";
+                                array3[0] = groupnamess2[k].ToString();
+                                array3[labels_p2.Count + 1] = hastable2[k][k + 1].ToString();
+                                array3[labels_p2.Count + 2] = (Accord.Math.Matrix.Sum(hastable2[k]) - hastable2[k][k + 1]).ToString() ?? "";
+                                array3[labels_p2.Count + 3] = (hastable2[k][k + 1] * 100d / Accord.Math.Matrix.Sum(hastable2[k])).ToString("0") ?? "";
                                 results4.Add(array3);
                             }
                             array3 = new string[labels_p2.Count + 1 + 3];
                             array3[0] = "Good";
                             int[] tsumh = new int[labels_p2.Count];
-                            for (int num127 = 0; num127 < labels_p2.Count; num127++) {
-                                array3[num127 + 1] = hastable2[num127][num127 + 1].ToString();
-                                for (int num128 = 0; num128 < labels_p2.Count; num128++) {
-                                    tsumh[num127] += hastable2[num128][num127 + 1];
+                            for (int k = 0; k < labels_p2.Count; k++) {
+                                array3[k + 1] = hastable2[k][k + 1].ToString();
+                                for (int j = 0; j < labels_p2.Count; j++) {
+                                    tsumh[k] += hastable2[j][k + 1];
                                 }
                             }
                             results4.Add(array3);
                             array3 = new string[labels_p2.Count + 1 + 3];
                             array3[0] = "Failed";
-                            for (int num129 = 0; num129 < labels_p2.Count; num129++) {
-                                array3[num129 + 1] = (tsumh[num129] - hastable2[num129][num129 + 1]).ToString();
+                            for (int k = 0; k < labels_p2.Count; k++) {
+                                array3[k + 1] = (tsumh[k] - hastable2[k][k + 1]).ToString();
                             }
                             results4.Add(array3);
                             array3 = new string[labels_p2.Count + 1 + 3];
                             array3[0] = "Specificity";
-                            for (int num130 = 0; num130 < labels_p2.Count; num130++) {
+                            for (int k = 0; k < labels_p2.Count; k++) {
                                 // Specificity is diagonal × 100 / column total. It is left blank
                                 // when no sample was predicted into that group.
-                                array3[num130 + 1] = (hastable2[num130][num130 + 1] * 100d / tsumh[num130]).ToString("0");
-                                if (tsumh[num130] == 0)
-                                    array3[num130 + 1] = "";
+                                array3[k + 1] = (hastable2[k][k + 1] * 100d / tsumh[k]).ToString("0");
+                                if (tsumh[k] == 0)
+                                    array3[k + 1] = "";
                             }
                             results4.Add(array3);
                             DAResultsTab.AutoGenerateColumns = false;
                             DAResultsTab.ItemsSource = results4;
-                            int num131 = 0;
+                            int count = 0;
                             int totalcorrect2 = 0;
-                            for (int num132 = 0; num132 < outputsst.Length; num132++) {
-                                num131++;
-                                if (outputsst[num132] == predicted[num132])
+                            for (int s = 0; s < outputsst.Length; s++) {
+                                count++;
+                                if (outputsst[s] == predicted[s])
                                     totalcorrect2++;
                             }
-                            Console.Out.WriteLine("Trefferquote: " + totalcorrect2 + "  aus " + num131 + ", " + (100d * totalcorrect2 / num131).ToString("#.00"));
-                            DAstat.Text = (100d * totalcorrect2 / num131).ToString("#.00") ?? "";
+                            Console.Out.WriteLine("Trefferquote: " + totalcorrect2 + "  aus " + count + ", " + (100d * totalcorrect2 / count).ToString("#.00"));
+                            DAstat.Text = (100d * totalcorrect2 / count).ToString("#.00") ?? "";
                             newDAmodel.Good = totalcorrect2;
-                            newDAmodel.Failed = num131 - totalcorrect2;
-                            newDAmodel.Accuracy = 100f * totalcorrect2 / num131;
+                            newDAmodel.Failed = count - totalcorrect2;
+                            newDAmodel.Accuracy = 100f * totalcorrect2 / count;
                             newDAmodel.Validated = "";
                             if (tserie != null) {
-                                num131 = 0;
+                                count = 0;
                                 totalcorrect2 = 0;
-                                for (int num133 = 0; num133 < outputssv.Length; num133++) {
-                                    num131++;
-                                    if (outputssv[num133] == predictedsv[num133])
+                                for (int s = 0; s < outputssv.Length; s++) {
+                                    count++;
+                                    if (outputssv[s] == predictedsv[s])
                                         totalcorrect2++;
                                 }
                                 // Test accuracy is shown only when there is more than one test
                                 // sample.
-                                if (num131 > 1) {
-                                    Console.Out.WriteLine("Trfferquote: " + totalcorrect2 + "  aus " + num131 + ", " + (100d * totalcorrect2 / num131).ToString("#.00"));
-                                    DAstatval.Text = (100d * totalcorrect2 / num131).ToString("#.00") ?? "";
-                                    newDAmodel.Validated = " " + tserie.Name + " (n=" + num131 + ", Acc=" + Math.Round(100.0 * (double)totalcorrect2 / (double)num131, 2) + ")\n";
+                                if (count > 1) {
+                                    Console.Out.WriteLine("Trfferquote: " + totalcorrect2 + "  aus " + count + ", " + (100d * totalcorrect2 / count).ToString("#.00"));
+                                    DAstatval.Text = (100d * totalcorrect2 / count).ToString("#.00") ?? "";
+                                    newDAmodel.Validated = " " + tserie.Name + " (n=" + count + ", Acc=" + Math.Round(100.0 * (double)totalcorrect2 / (double)count, 2) + ")\n";
                                 } else
                                     DAstatval.Text = "";
                             }
@@ -1662,9 +1662,9 @@ namespace GarteTix {
                             myTextPlot.Visibility = Visibility.Visible;
                             // wresults is transposed into tspect before plotting.
                             tspect = new float[wresults.GetLength(1), wresults.GetLength(0)];
-                            for (int num134 = 0; num134 < wresults.GetLength(0); num134++) {
-                                for (int num135 = 0; num135 < wresults.GetLength(1); num135++) {
-                                    tspect[num135, num134] = (float)wresults[num134, num135];
+                            for (int i = 0; i < wresults.GetLength(0); i++) {
+                                for (int j = 0; j < wresults.GetLength(1); j++) {
+                                    tspect[j, i] = (float)wresults[i, j];
                                 }
                             }
                             PaintOnCanvas(myTextPlot, wresults.GetLength(1), wresults.GetLength(0), 1f, wresults.GetLength(0), const_name);

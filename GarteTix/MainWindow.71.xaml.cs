@@ -219,9 +219,9 @@ namespace GarteTix {
             }
             if (signal > 0) {
                 int index = -1;
-                string text8 = "";
+                string selected = "";
                 if (DAEPOFileList.SelectedIndex >= 0) {
-                    text8 = DAEPOFileList.SelectedItem.ToString();
+                    selected = DAEPOFileList.SelectedItem.ToString();
                     for (int m = 0; m < project.scmodels.Count; m++) {
                         if (project.scmodels[m].Name == DAEPOFileList.SelectedItem.ToString())
                             index = m;
@@ -232,16 +232,16 @@ namespace GarteTix {
                     sc.Factor = (float)myDAEPOfactor.Value;
                     OnInformation("Please verify that the prior pre-treatments of the signal correction model and their sequence agree with the settings for model development here:\r\n\r\nPre-treatments in signal correction model:\r\n" + project.scmodels[index]._pretreatments + "\r\n\r\nPre-treatments selected:\r\n" + ((myDAScatterCorrection.SelectedIndex > 0) ? (myDAScatterCorrection.SelectedValue.ToString() + "\n") : "") + ((der_sel > 0) ? (myDADerivativeKind.SelectedValue.ToString() + ", " + der0 + "," + der1 + "," + der2 + "," + der3 + "\n") : ""));
                 } else {
-                    OnWarning("Model " + text8 + " not found or not selected.");
+                    OnWarning("Model " + selected + " not found or not selected.");
                     signal = 0;
                     para.signal = 0;
                 }
             }
             if (scatt2 == 5) {
                 int index = -1;
-                string text9 = "";
+                string selected = "";
                 if (DA2EMSCFileList.SelectedIndex >= 0) {
-                    text9 = DA2EMSCFileList.SelectedItem.ToString();
+                    selected = DA2EMSCFileList.SelectedItem.ToString();
                     for (int k = 0; k < series.Count; k++) {
                         if (series.ElementAt(k).Name == DA2EMSCFileList.SelectedItem.ToString())
                             index = k;
@@ -254,7 +254,7 @@ namespace GarteTix {
                         emsc_vector2[w] = emscfile2.l_spect[0, w];
                     }
                 } else {
-                    OnWarning("Sample set " + text9 + " not found: MSC instead of EMSC");
+                    OnWarning("Sample set " + selected + " not found: MSC instead of EMSC");
                     scatt2 = 4;
                     para.scatt2 = 4;
                 }
@@ -270,9 +270,9 @@ namespace GarteTix {
             var sc2 = sc;
             if (signal2 > 0) {
                 int index = -1;
-                string text10 = "";
+                string selected = "";
                 if (DA2EPOFileList.SelectedIndex >= 0) {
-                    text10 = DA2EPOFileList.SelectedItem.ToString();
+                    selected = DA2EPOFileList.SelectedItem.ToString();
                     for (int m = 0; m < project.scmodels.Count; m++) {
                         if (project.scmodels[m].Name == DA2EPOFileList.SelectedItem.ToString())
                             index = m;
@@ -283,7 +283,7 @@ namespace GarteTix {
                     sc2.Factor = (float)myDA2EPOfactor.Value;
                     OnInformation("Please verify that the prior pre-treatments of the signal correction model and their sequence agree with the settings for model development here:\r\n\r\nPre-treatments in signal correction model:\r\n" + project.scmodels[index]._pretreatments + "\r\n\r\nPre-treatments selected:\r\n" + ((myDAScatterCorrection.SelectedIndex > 0) ? (myDAScatterCorrection.SelectedValue.ToString() + "\n") : "") + ((der_sel > 0) ? (myDADerivativeKind.SelectedValue.ToString() + ", " + der0 + "," + der1 + "," + der2 + "," + der3 + "\n") : "") + ((myDA2ScatterCorrection.SelectedIndex > 0) ? (myDA2ScatterCorrection.SelectedValue.ToString() + "\n") : "") + ((der2_sel > 0) ? (my2DerivativeKind.SelectedValue.ToString() + ", " + der20 + "," + der21 + "," + der22 + "," + der23 + "\n") : ""));
                 } else {
-                    OnWarning("Model " + text10 + " not found or not selected.");
+                    OnWarning("Model " + selected + " not found or not selected.");
                     signal2 = 0;
                     para.signal2 = 0;
                 }
@@ -655,8 +655,7 @@ namespace GarteTix {
                     if ((double)para.swe2ll - (double)para.swe2lu <= -0.1)
                         doc.WriteToDocument(docu, "\texcluded:\t" + para.swe2ll + " - " + para.swe2lu + " " + aktiveserie.xUnit);
                     var paragraph = docu.Sections[0].AddParagraph();
-                    string text12 = "\n\nPos.\tName\t\tUID\n";
-                    paragraph.AddText(text12);
+                    paragraph.AddText("\n\nPos.\tName\t\tUID\n");
                     DateTime dtnow = DateTime.Now;
                     string inputsource = para.name;
                     int Faktors = para.Faktors;
@@ -1485,16 +1484,16 @@ namespace GarteTix {
                             }
                             myDGBlock.Columns.Add(AddDataGridTextColumn("Constituent", 120, isReadOnly: true, "[0]"));
                             myDGBlock.Columns.Add(AddDataGridTextColumn("Action", 220, isReadOnly: true, "[1]"));
-                            List<string[]> list13 = new List<string[]>();
-                            string[] array = woutput.Split('\n');
-                            for (int i = 0; i < array.Length; i++) {
-                                if (array[i].Length > 0) {
-                                    list13.Add(array[i].Split('\t'));
+                            List<string[]> rows = new List<string[]>();
+                            string[] lines = woutput.Split('\n');
+                            for (int i = 0; i < lines.Length; i++) {
+                                if (lines[i].Length > 0) {
+                                    rows.Add(lines[i].Split('\t'));
                                 }
                             }
                             myDGBlock.ItemsSource = null;
                             myDGBlock.AutoGenerateColumns = false;
-                            myDGBlock.ItemsSource = list13;
+                            myDGBlock.ItemsSource = rows;
                             wait = false;
                             break;
                         }
@@ -1518,16 +1517,16 @@ namespace GarteTix {
                             myDGBlock.Columns.Add(AddDataGridTextColumn("Diff", 60, isReadOnly: true, "[4]", 1));
                             myDGBlock.Columns.Add(AddDataGridTextColumn("t value", 60, isReadOnly: true, "[5]", 1));
                             myDGBlock.Columns.Add(AddDataGridTextColumn("global H", 60, isReadOnly: true, "[6]", 1));
-                            List<string[]> list15 = new List<string[]>();
-                            string[] array = woutput.Split('\n');
-                            for (int i = 0; i < array.Length; i++) {
-                                if (array[i].Length > 0) {
-                                    list15.Add(array[i].Split('\t'));
+                            List<string[]> rows = new List<string[]>();
+                            string[] lines = woutput.Split('\n');
+                            for (int i = 0; i < lines.Length; i++) {
+                                if (lines[i].Length > 0) {
+                                    rows.Add(lines[i].Split('\t'));
                                 }
                             }
                             myDGBlock.ItemsSource = null;
                             myDGBlock.AutoGenerateColumns = false;
-                            myDGBlock.ItemsSource = list15;
+                            myDGBlock.ItemsSource = rows;
                             wait = false;
                         } else if (code == 0) {
                             int col = DAResultsTab.Columns.Count;
@@ -1577,7 +1576,7 @@ namespace GarteTix {
                             // the diagonal, Failed is the row sum minus the diagonal, and
                             // Sensitivity is diagonal × 100 / row sum. For example, 18 of 20 gives
                             // 90.
-                            string[] array3 = new string[labels_p2.Count + 1 + 3];
+                            string[] row = new string[labels_p2.Count + 1 + 3];
                             for (int k = 0; k < labels_p2.Count; k++) {
                                 hastable2[k] = new int[labels_p2.Count + 1];
                                 hastable2[k][0] = 0;
@@ -1588,43 +1587,43 @@ namespace GarteTix {
                                         }
                                     }
                                 }
-                                array3 = new string[labels_p2.Count + 1 + 3];
+                                row = new string[labels_p2.Count + 1 + 3];
                                 for (int j = 0; j < labels_p2.Count; j++) {
                                     if (hastable2[k][j + 1] > 0)
-                                        array3[j + 1] = hastable2[k][j + 1].ToString();
+                                        row[j + 1] = hastable2[k][j + 1].ToString();
                                 }
-                                array3[0] = groupnamess2[k].ToString();
-                                array3[labels_p2.Count + 1] = hastable2[k][k + 1].ToString();
-                                array3[labels_p2.Count + 2] = (Accord.Math.Matrix.Sum(hastable2[k]) - hastable2[k][k + 1]).ToString() ?? "";
-                                array3[labels_p2.Count + 3] = (hastable2[k][k + 1] * 100d / Accord.Math.Matrix.Sum(hastable2[k])).ToString("0") ?? "";
-                                results4.Add(array3);
+                                row[0] = groupnamess2[k].ToString();
+                                row[labels_p2.Count + 1] = hastable2[k][k + 1].ToString();
+                                row[labels_p2.Count + 2] = (Accord.Math.Matrix.Sum(hastable2[k]) - hastable2[k][k + 1]).ToString() ?? "";
+                                row[labels_p2.Count + 3] = (hastable2[k][k + 1] * 100d / Accord.Math.Matrix.Sum(hastable2[k])).ToString("0") ?? "";
+                                results4.Add(row);
                             }
-                            array3 = new string[labels_p2.Count + 1 + 3];
-                            array3[0] = "Good";
+                            row = new string[labels_p2.Count + 1 + 3];
+                            row[0] = "Good";
                             int[] tsumh = new int[labels_p2.Count];
                             for (int k = 0; k < labels_p2.Count; k++) {
-                                array3[k + 1] = hastable2[k][k + 1].ToString();
+                                row[k + 1] = hastable2[k][k + 1].ToString();
                                 for (int j = 0; j < labels_p2.Count; j++) {
                                     tsumh[k] += hastable2[j][k + 1];
                                 }
                             }
-                            results4.Add(array3);
-                            array3 = new string[labels_p2.Count + 1 + 3];
-                            array3[0] = "Failed";
+                            results4.Add(row);
+                            row = new string[labels_p2.Count + 1 + 3];
+                            row[0] = "Failed";
                             for (int k = 0; k < labels_p2.Count; k++) {
-                                array3[k + 1] = (tsumh[k] - hastable2[k][k + 1]).ToString();
+                                row[k + 1] = (tsumh[k] - hastable2[k][k + 1]).ToString();
                             }
-                            results4.Add(array3);
-                            array3 = new string[labels_p2.Count + 1 + 3];
-                            array3[0] = "Specificity";
+                            results4.Add(row);
+                            row = new string[labels_p2.Count + 1 + 3];
+                            row[0] = "Specificity";
                             for (int k = 0; k < labels_p2.Count; k++) {
                                 // Specificity is diagonal × 100 / column total. It is left blank
                                 // when no sample was predicted into that group.
-                                array3[k + 1] = (hastable2[k][k + 1] * 100d / tsumh[k]).ToString("0");
+                                row[k + 1] = (hastable2[k][k + 1] * 100d / tsumh[k]).ToString("0");
                                 if (tsumh[k] == 0)
-                                    array3[k + 1] = "";
+                                    row[k + 1] = "";
                             }
-                            results4.Add(array3);
+                            results4.Add(row);
                             DAResultsTab.AutoGenerateColumns = false;
                             DAResultsTab.ItemsSource = results4;
                             int count = 0;

@@ -189,7 +189,7 @@ namespace GarteTix
                         }
                         for (int j = 0; j < spci.nw; j++)
                         {
-                            sample.Spect[j] = (float)spci.l_spect[i, j];
+                            sample.Spect[j] = spci.l_spect[i, j];
                         }
                         serie.samples.Add(sample);
                     }
@@ -352,7 +352,7 @@ namespace GarteTix
                                         {
                                             for (int j = 0; j < spci.nw; j++)
                                             {
-                                                sample.Spect[j] = (float)spci.l_spect[i, j];
+                                                sample.Spect[j] = spci.l_spect[i, j];
                                             }
                                         }
                                         serie.samples.Add(sample);
@@ -588,7 +588,7 @@ namespace GarteTix
                                         {
                                             for (int j = 0; j < spci.nw; j++)
                                             {
-                                                sample.Spect[j] = (float)spci.l_spect[i, j];
+                                                sample.Spect[j] = spci.l_spect[i, j];
                                             }
                                         }
                                         serie.samples.Add(sample);
@@ -855,7 +855,7 @@ namespace GarteTix
                     }
                     for (int j = 0; j < spci.nw; j++)
                     {
-                        sample.Spect[j] = (float)spci.l_spect[i, j];
+                        sample.Spect[j] = spci.l_spect[i, j];
                     }
                     serie.samples.Add(sample);
                 }

@@ -136,7 +136,7 @@ namespace GarteTix
             int startC = (int)mysC.Value.Value; int stepsC = (int)mysCsteps.Value.Value;
             // Despite its name this holds gamma = 1/(2·σ²), the kernel width converted to Gaussian
             // form. For example σ = 2 gives 1/(2·4) = 0.125.
-            double sigma = 1.0 / (((double)mysSigma.Value.Value) * ((double)mysSigma.Value.Value) * 2.0);
+            double sigma = 1.0 / (mysSigma.Value.Value * mysSigma.Value.Value * 2.0);
             int stepsS = (int)mysGsteps.Value.Value;
             // This is the base of the grid's power steps, chosen by mysGranularity. Index 0 gives
             // 2, index 1 gives 10 and index 2 gives 100. It must match the mapping in
@@ -152,7 +152,7 @@ namespace GarteTix
                     int flag = -1;
                     for (int i1 = 0; i1 < (myNewSVMModelData.SelectedItem as SVMModel).submodels.Count; i1++)
                         if ((myNewSVMModelData.SelectedItem as SVMModel).submodels.ElementAt(i1).NumC == j + startC && (myNewSVMModelData.SelectedItem as SVMModel).submodels.ElementAt(i1).NumG == jj) flag = i1;
-                    if (flag > -1) toplot[j, jj] = (float)(newSVMModels.ElementAt(i).submodels.ElementAt(flag).Rmsecv);
+                    if (flag > -1) toplot[j, jj] = newSVMModels.ElementAt(i).submodels.ElementAt(flag).Rmsecv;
                 }
             PaintHeatmap(this.myNSVMPlot2, toplot, stepsC, startC, stepsS, (int)sigma, a);
 
@@ -160,10 +160,10 @@ namespace GarteTix
             for (int j = 0; j < (myNewSVMModelData.SelectedItem as SVMModel).submodels.Count; j++)
             {
                 toplot[j, 0] = j;
-                toplot[j, 1] = (float)((myNewSVMModelData.SelectedItem as SVMModel).submodels[j].Sec);
-                toplot[j, 2] = (float)((myNewSVMModelData.SelectedItem as SVMModel).submodels[j].Rmsecv);
-                toplot[j, 3] = (float)((myNewSVMModelData.SelectedItem as SVMModel).submodels[j].BiasCV);
-                toplot[j, 4] = (float)((myNewSVMModelData.SelectedItem as SVMModel).submodels[j].Rmsep);
+                toplot[j, 1] = (myNewSVMModelData.SelectedItem as SVMModel).submodels[j].Sec;
+                toplot[j, 2] = (myNewSVMModelData.SelectedItem as SVMModel).submodels[j].Rmsecv;
+                toplot[j, 3] = (myNewSVMModelData.SelectedItem as SVMModel).submodels[j].BiasCV;
+                toplot[j, 4] = (myNewSVMModelData.SelectedItem as SVMModel).submodels[j].Rmsep;
 			}
             PaintSVMPlot(this.myNSVMPlot1, toplot);
 

@@ -650,9 +650,9 @@ namespace GarteTix {
                     doc.WriteToDocument(docu, "\n");
                     doc.WriteToDocument(docu, "Wavelength range");
                     doc.WriteToDocument(docu, "\tused:\t" + para.swll + " - " + para.swlu + " " + aktiveserie.xUnit);
-                    if ((double)para.swell - (double)para.swelu <= -0.1)
+                    if (para.swell - para.swelu <= -0.1)
                         doc.WriteToDocument(docu, "\texcluded:\t" + para.swell + " - " + para.swelu + " " + aktiveserie.xUnit);
-                    if ((double)para.swe2ll - (double)para.swe2lu <= -0.1)
+                    if (para.swe2ll - para.swe2lu <= -0.1)
                         doc.WriteToDocument(docu, "\texcluded:\t" + para.swe2ll + " - " + para.swe2lu + " " + aktiveserie.xUnit);
                     var paragraph = docu.Sections[0].AddParagraph();
                     paragraph.AddText("\n\nPos.\tName\t\tUID\n");
@@ -1207,7 +1207,7 @@ namespace GarteTix {
                                     Learner = (Accord.MachineLearning.InnerParameters<Accord.MachineLearning.VectorMachines.SupportVectorMachine<Accord.Statistics.Kernels.Gaussian>, double[]> param) => new SequentialMinimalOptimization<Gaussian>
                                     {
                                         UseKernelEstimation = true,
-                                        Complexity = Math.Pow((double)para.power, (double)para.numC),
+                                        Complexity = Math.Pow((double)para.power, para.numC),
                                         Epsilon = para.numEpsilon,
                                         Tolerance = para.numT
                                     }

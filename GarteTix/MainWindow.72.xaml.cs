@@ -331,7 +331,7 @@ namespace GarteTix {
 				// spectrum across Nw points.
 				for (int j = 0; j < source.Ns; j++) {
 					for (int i = 0; i < source.Nw; i++) {
-						sspc.l_spect[j, i] = (float)source.samples.ElementAt(j).Spect[i];
+						sspc.l_spect[j, i] = source.samples.ElementAt(j).Spect[i];
 					}
 				}
 
@@ -714,14 +714,14 @@ namespace GarteTix {
 				off = (int)Math.Round(Convert.ToDouble(target.Sw - source.Sw) * (source.Nw - 1) / Convert.ToDouble(source.Ew - source.Sw));
 			for (int i = 0; i < target.Nw; i++) {
 				for (int j = 0; j < target.Ns; j++) {
-					tspc.l_spect[j, i] = (float)target.samples.ElementAt(j).Spect[i];
+					tspc.l_spect[j, i] = target.samples.ElementAt(j).Spect[i];
 				}
 			}
 			for (int i = 0; i < target.Nw; i++) {
 				for (int j = 0; j < target.Ns; j++) {
 					// Only target.Nw points of the source are copied. In the subset case they are
 					// taken from the matching position of the source spectrum.
-					tspc.l_spect[target.Ns + j, i] = (float)source.samples.ElementAt(j).Spect[i + off];
+					tspc.l_spect[target.Ns + j, i] = source.samples.ElementAt(j).Spect[i + off];
 				}
 			}
 			PaintOnCanvas(myBothPlot, tspc.l_spect, 2 * target.Ns, target.Nw, target.Sw, target.Ew);

@@ -164,7 +164,7 @@ namespace GarteTix
                             // point is used in its place.
                             if (w + 1 + f >= source.Nw)
                             {
-                                corrspec[w] = frac * System.Linq.Enumerable.ElementAt(source.samples, s).Spect[(int)source.Nw-1]
+                                corrspec[w] = frac * System.Linq.Enumerable.ElementAt(source.samples, s).Spect[source.Nw-1]
                                     + (1 - frac) * System.Linq.Enumerable.ElementAt(source.samples, s).Spect[w + f];
                             }
                             else
@@ -285,8 +285,8 @@ namespace GarteTix
             // The model is also written out as a standard file: row 0 holds the bias, row 1 the
             // slope, and row 2 the point index.
             Spectra tmp = new Spectra();
-            tmp.sw = (float)newtmodel.Sw;
-            tmp.ew = (float)newtmodel.Ew;
+            tmp.sw = newtmodel.Sw;
+            tmp.ew = newtmodel.Ew;
             tmp.nw = newtmodel.Nw;
             tmp.nw1 = newtmodel.Dc;
             tmp.fileid = newtmodel.Name;
@@ -333,8 +333,8 @@ namespace GarteTix
             myNewTransferSaveBtn.IsEnabled = false;
 
             Spectra tmp = new Spectra();
-            tmp.sw = (float)newtmodel.Sw;
-            tmp.ew = (float)newtmodel.Ew;
+            tmp.sw = newtmodel.Sw;
+            tmp.ew = newtmodel.Ew;
             tmp.nw = newtmodel.Nw;
             tmp.nw1 = newtmodel.Dc;
             tmp.fileid = newtmodel.Name;
@@ -392,7 +392,7 @@ namespace GarteTix
                 tspect[0, k] = plsmodels.ElementAt(i).factors.ElementAt(plsmodels.ElementAt(i).Factor - 1).B[k];                
             }
 
-            PaintOnCanvas(myBData, 1, (int)plsmodels.ElementAt(i).Eqa_nw, firstx, lastx , "B vector");
+            PaintOnCanvas(myBData, 1, plsmodels.ElementAt(i).Eqa_nw, firstx, lastx , "B vector");
             
 
         }
@@ -427,7 +427,7 @@ namespace GarteTix
                 }
             }
 
-            PaintOnCanvas(myPLSLoadingsData, (int)plsmodels.ElementAt(i).Factor, (int)plsmodels.ElementAt(i).Eqa_nw, firstx, lastx, "PLS Loadings");
+            PaintOnCanvas(myPLSLoadingsData, plsmodels.ElementAt(i).Factor, plsmodels.ElementAt(i).Eqa_nw, firstx, lastx, "PLS Loadings");
 
         }
 
@@ -463,7 +463,7 @@ namespace GarteTix
                     // The summary rows are 0 = mean, 1 = max, 2 = min, 3 = mean - SD, 4 = mean +
                     // SD. The minimum starts at 9999.9, so larger values never register as a
                     // minimum.
-                    tspect = new float[5, (int)spcc.nw];
+                    tspect = new float[5, spcc.nw];
                     for (int j = 0; j < spcc.nw; j++) tspect[2, j] = 9999.9f;
                     for (int j = 0; j < aktiveserie.Ns; j++)
                     {
@@ -509,7 +509,7 @@ namespace GarteTix
                         tspect[3, i] = tspect[0, i] - (float)Math.Sqrt(tspect[3, i] / selected);
                         tspect[4, i] = tspect[0, i] + (float)Math.Sqrt(tspect[4, i] / selected);
                     }
-                    PaintOnCanvas(mySpectraData, 5, (int)spcc.nw, spcc.sw, spcc.ew);
+                    PaintOnCanvas(mySpectraData, 5, spcc.nw, spcc.sw, spcc.ew);
                 }
                 else {
                     stsp2.Visibility = Visibility.Visible;
@@ -522,7 +522,7 @@ namespace GarteTix
                             tspect[j, i] = spcc.l_spect[j, i];
                         }
                     }
-                PaintOnCanvas(mySpectraData, (int)spcc.ns, (int)spcc.nw, spcc.sw, spcc.ew);
+                PaintOnCanvas(mySpectraData, spcc.ns, spcc.nw, spcc.sw, spcc.ew);
                 }
             }
             catch (OutOfMemoryException)

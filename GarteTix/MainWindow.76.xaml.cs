@@ -172,10 +172,10 @@ namespace GarteTix
             {
                 // The Y range is taken over both columns, so for plots that keep it, predicted and
                 // reference values share one extent.
-                if (tspect[index, 0] > (double)maxiY) maxiY = tspect[index, 0];
-                if (tspect[index, 1] > (double)maxiY) maxiY = tspect[index, 1];
-                if (tspect[index, 0] < (double)miniY) miniY = tspect[index, 0];
-                if (tspect[index, 1] < (double)miniY) miniY = tspect[index, 1];
+                if (tspect[index, 0] > maxiY) maxiY = tspect[index, 0];
+                if (tspect[index, 1] > maxiY) maxiY = tspect[index, 1];
+                if (tspect[index, 0] < miniY) miniY = tspect[index, 0];
+                if (tspect[index, 1] < miniY) miniY = tspect[index, 1];
             }
             if (sender.Equals(myNMPCA2D) || (sender.Equals(mySpectraData) && !xvsy))
             {
@@ -183,8 +183,8 @@ namespace GarteTix
                 // 0. Their Y range still covers both columns.
                 for (var index = 0; index < ns; ++index)
                 {
-                    if (tspect[index, 0] > (double)maxiX) maxiX = tspect[index, 0];
-                    if (tspect[index, 0] < (double)miniX) miniX = tspect[index, 0];
+                    if (tspect[index, 0] > maxiX) maxiX = tspect[index, 0];
+                    if (tspect[index, 0] < miniX) miniX = tspect[index, 0];
                 }
             }
             else if (sender.Equals(mySVMxePlot) || sender.Equals(myANNxePlot) || (sender.Equals(mySpectraData) && xvsy))
@@ -197,18 +197,18 @@ namespace GarteTix
                 maxiY = -1000000.0;
                 for (var index = 0; index < ns; ++index)
                 {
-                    if (tspect[index, 0] > (double)maxiX) maxiX = tspect[index, 0];
-                    if (tspect[index, 1] > (double)maxiY) maxiY = tspect[index, 1];
-                    if (tspect[index, 0] < (double)miniX) miniX = tspect[index, 0];
-                    if (tspect[index, 1] < (double)miniY) miniY = tspect[index, 1];
+                    if (tspect[index, 0] > maxiX) maxiX = tspect[index, 0];
+                    if (tspect[index, 1] > maxiY) maxiY = tspect[index, 1];
+                    if (tspect[index, 0] < miniX) miniX = tspect[index, 0];
+                    if (tspect[index, 1] < miniY) miniY = tspect[index, 1];
                 }
             }
             if (sender.Equals(mySpectraData) && xvsy && myRB11.IsChecked.GetValueOrDefault() && myRB21.IsChecked.GetValueOrDefault())
             {
                 // When both axes show absorbance, each axis is widened toward the other's bounds
                 // so the two share a common extent.
-                if ((double)miniX < (double)miniY) miniY = miniX;
-                if ((double)maxiY > (double)maxiX) maxiX = maxiY;
+                if (miniX < miniY) miniY = miniX;
+                if (maxiY > maxiX) maxiX = maxiY;
             }
             if (sender.Equals(myTextPlot) || sender.Equals(myPLSPlot) || sender.Equals(mySVMxyPlot) || sender.Equals(myANNxyPlot) || sender.Equals(myNMPLS2D))
             {
@@ -228,10 +228,10 @@ namespace GarteTix
             // Each axis is padded by 5% of its span on both ends. For example, data from 10 to 30
             // gives an axis from 9 to 31. If all values are equal, the span is 0 and no padding is
             // added.
-            model1.Axes.ElementAt(0).Maximum = maxiX + 0.05 * (maxiX - (double)miniX);
-            model1.Axes.ElementAt(0).Minimum = miniX - 0.05 * (maxiX - (double)miniX);
-            model1.Axes.ElementAt(1).Maximum = maxiY + 0.05 * (maxiY - (double)miniY);
-            model1.Axes.ElementAt(1).Minimum = miniY - 0.05 * (maxiY - (double)miniY);
+            model1.Axes.ElementAt(0).Maximum = maxiX + 0.05 * (maxiX - miniX);
+            model1.Axes.ElementAt(0).Minimum = miniX - 0.05 * (maxiX - miniX);
+            model1.Axes.ElementAt(1).Maximum = maxiY + 0.05 * (maxiY - miniY);
+            model1.Axes.ElementAt(1).Minimum = miniY - 0.05 * (maxiY - miniY);
             model1.Axes.ElementAt(0).Title = "X";
             model1.Axes.ElementAt(1).Title = "Y";
             if (sender.Equals(myPLSPlot))
@@ -297,7 +297,7 @@ namespace GarteTix
             {
                 for (var index2 = 0; index2 < nl; ++index2)
                 {
-                    array[index1] = array[index1] + (float)tspect[index1, index2];
+                    array[index1] = array[index1] + tspect[index1, index2];
                 }
             }
             for (var index = 0; index < ns; ++index)
@@ -382,14 +382,14 @@ namespace GarteTix
             // The X axis reuses the Y range. This works because both the averages and any column
             // pos lie within the minimum and maximum of the same data.
             model1.Axes.ElementAt(0).Maximum = maxy + 0.05 * (maxy - miny);
-            model1.Axes.ElementAt(0).Minimum = miny - 0.05 * (maxy - (double)miny);
+            model1.Axes.ElementAt(0).Minimum = miny - 0.05 * (maxy - miny);
             if (sender.Equals(myNMPCA2D))
             {
                 model1.Axes.ElementAt(0).Maximum = maxx + 0.05 * (maxx - minx);
-                model1.Axes.ElementAt(0).Minimum = minx - 0.05 * (maxx - (double)minx);
+                model1.Axes.ElementAt(0).Minimum = minx - 0.05 * (maxx - minx);
             }
             model1.Axes.ElementAt(1).Maximum = maxy + 0.05 * (maxy - miny);
-            model1.Axes.ElementAt(1).Minimum = miny - 0.05 * (maxy - (double)miny);
+            model1.Axes.ElementAt(1).Minimum = miny - 0.05 * (maxy - miny);
             model1.Axes.ElementAt(0).Title = " ";
             model1.Axes.ElementAt(1).Title = " ";
             sender.Model = model1;
@@ -424,7 +424,7 @@ namespace GarteTix
                 else
                 {
                     counter = counter + 1;
-                    model1 = (PlotModel)sender.Model;
+                    model1 = sender.Model;
                     // The previous axis limits seed the range, so on overlays the Y range can only
                     // stay the same or grow.
                     maxy = model1.Axes.ElementAt(1).Maximum;

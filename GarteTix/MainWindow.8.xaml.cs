@@ -205,12 +205,12 @@ namespace GarteTix
                 {
                     // The clone keeps the chosen set's sample intact. Only the copy receives the
                     // realigned Lab values.
-                    source.samples.Insert(count, (Sample)Serializer.DeepClone(s));
+                    source.samples.Insert(count, Serializer.DeepClone(s));
                     source.samples.ElementAt(count).Lab = LabList.ToArray();
                 }
                 else
                 {
-                    source.samples.Add((Sample)Serializer.DeepClone(s));
+                    source.samples.Add(Serializer.DeepClone(s));
                     source.samples.ElementAt(source.samples.Count - 1).Lab = LabList.ToArray();
                 }
                 source.samples[ss_dlg.start ? count : source.samples.Count - 1].Selected = true;

@@ -370,7 +370,7 @@ namespace GarteTix
                                     // The validation text records the series name, its sample
                                     // count, RMSEP, H and nH, and the date.
                                     plsmodels.ElementAt(m).Validated = " " + (Valseries.SelectedItem as Serie).Name + " (n=" + (Valseries.SelectedItem as Serie).Ns.ToString() + ", RMSEP=" +
-                                        Math.Round((double)val.RMSEP, 2) + ", H=" + Math.Round((double)val.H, 1) + ", nH=" + Math.Round((double)val.nH, 1) + " - " + now.ToShortDateString() + " - " + now.ToShortDateString() + ")\n";
+                                        Math.Round(val.RMSEP, 2) + ", H=" + Math.Round((double)val.H, 1) + ", nH=" + Math.Round((double)val.nH, 1) + " - " + now.ToShortDateString() + " - " + now.ToShortDateString() + ")\n";
 
                                     Message newmessage = new Message(plsmodels.ElementAt(m).Name, plsmodels.ElementAt(m).UID,
                                         "", "changed no of factors to " + val.Factors.ToString(), key[0] + "." + key[1], Environment.UserName);
@@ -394,7 +394,7 @@ namespace GarteTix
                                     }
 
                                     localmodels.ElementAt(m).Validated = " " + (Valseries.SelectedItem as Serie).Name + "(n=" + (Valseries.SelectedItem as Serie).Ns.ToString() + ", RMSEP=" +
-                                       Math.Round((double)val.RMSEP, 2) + ", H=" + Math.Round((double)val.H, 1) + " - " + now.ToShortDateString() + " - " + now.ToShortDateString() + ")\n";
+                                       Math.Round(val.RMSEP, 2) + ", H=" + Math.Round((double)val.H, 1) + " - " + now.ToShortDateString() + " - " + now.ToShortDateString() + ")\n";
 
                                     // Start and stop factor changes are written to the history as
                                     // two separate entries.
@@ -419,7 +419,7 @@ namespace GarteTix
                                     (plsmodels.ElementAt(m).factors.ElementAt(val.Factors - 1)).Selected = true;
 
                                     plsmodels.ElementAt(m).Validated = " " + (Valseries.SelectedItem as Serie).Name + "(n=" + (Valseries.SelectedItem as Serie).Ns.ToString() + ", RMSEP=" +
-                                        Math.Round((double)val.RMSEP, 2) + ", H=" + Math.Round((double)val.H, 1) + ", nH=" + Math.Round((double)val.nH, 1) + " - " + now.ToShortDateString() + " - " + now.ToShortDateString() + ")\n";
+                                        Math.Round(val.RMSEP, 2) + ", H=" + Math.Round((double)val.H, 1) + ", nH=" + Math.Round((double)val.nH, 1) + " - " + now.ToShortDateString() + " - " + now.ToShortDateString() + ")\n";
 
                                     Message newmessage = new Message(plsmodels.ElementAt(m).Name, plsmodels.ElementAt(m).UID,
                                         "", "changed no of factors to " + val.Factors.ToString(), key[0] + "." + key[1], Environment.UserName);
@@ -443,7 +443,7 @@ namespace GarteTix
                                     }
 
                                     localmodels.ElementAt(m).Validated = " " + (Valseries.SelectedItem as Serie).Name + "(n=" + (Valseries.SelectedItem as Serie).Ns.ToString() + ", RMSEP=" +
-                                       Math.Round((double)val.RMSEP, 2) + ", H=" + Math.Round((double)val.H, 1) + " - " + now.ToShortDateString() + " - " + now.ToShortDateString() + ")\n";
+                                       Math.Round(val.RMSEP, 2) + ", H=" + Math.Round((double)val.H, 1) + " - " + now.ToShortDateString() + " - " + now.ToShortDateString() + ")\n";
 
                                     Message newmessage = new Message(localmodels.ElementAt(m).Name, localmodels.ElementAt(m).UID,
                                         "", "changed no of start factors to " + startindx.ToString(), key[0] + "." + key[1], Environment.UserName);

@@ -99,9 +99,9 @@ namespace GarteTix
 						// so the grid shows blanks instead of a number.
 						if (nmdl3.l_erg[i] != null && nmdl3.l_erg[i][j] != null && nmdl3.l_erg[i][j][0] is object)
 						{
-							row[j * 5 + 2] = Math.Round((float)nmdl3.l_erg[i][j][0], defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults) + "";
-							row[j * 5 + 3] = Math.Round((float)nmdl3.l_H[i][j][0], defaults.ElementAt(0).DecimalsOutlier).ToString("N" + defaults.ElementAt(0).DecimalsOutlier) + "";
-							row[j * 5 + 4] = Math.Round((float)nmdl3.l_nH[i][j][0], defaults.ElementAt(0).DecimalsOutlier).ToString("N" + defaults.ElementAt(0).DecimalsOutlier) + "";
+							row[j * 5 + 2] = Math.Round(nmdl3.l_erg[i][j][0], defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults) + "";
+							row[j * 5 + 3] = Math.Round(nmdl3.l_H[i][j][0], defaults.ElementAt(0).DecimalsOutlier).ToString("N" + defaults.ElementAt(0).DecimalsOutlier) + "";
+							row[j * 5 + 4] = Math.Round(nmdl3.l_nH[i][j][0], defaults.ElementAt(0).DecimalsOutlier).ToString("N" + defaults.ElementAt(0).DecimalsOutlier) + "";
 							row[j * 5 + 5] = nmdl3.l_Neighbor[i][j][0];
 
 							// A cell gets "G" when the gH distance exceeds GHlimit and "N" when nH

@@ -19,10 +19,10 @@ namespace GarteTix {
         /// </summary>
         private void NummericChanged(object sender, RoutedEventArgs e) {
             if ((sender as NumericUpDown).Name == "tsnenup1") {
-                perplexity = (double)((sender as NumericUpDown).Value ?? perplexity);
+                perplexity = (sender as NumericUpDown).Value ?? perplexity;
             }
             else if ((sender as NumericUpDown).Name == "tsnenup2") {
-                theta = (double)((sender as NumericUpDown).Value ?? theta);
+                theta = (sender as NumericUpDown).Value ?? theta;
             }
             else if ((sender as NumericUpDown).Name == "tsnenup3") {
                 // The value is truncated toward zero by the cast, so 2.9 becomes 2.

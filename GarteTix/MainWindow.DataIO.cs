@@ -31,7 +31,7 @@ namespace GarteTix
                     FileStream temp = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                     using (GZipStream stream = new GZipStream(temp, CompressionMode.Decompress))
                     {
-                        obj = (object)xmlSerializer.Deserialize(stream);
+                        obj = xmlSerializer.Deserialize(stream);
                     }
                     return obj;
                 }
@@ -168,7 +168,7 @@ namespace GarteTix
                                             {
                                                 XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
                                                 stream.Seek(0, SeekOrigin.Begin);
-                                                obj = (object)xmlSerializer.Deserialize(stream);
+                                                obj = xmlSerializer.Deserialize(stream);
                                                 return obj;
                                             }
                                             catch (Exception e23)
@@ -282,7 +282,7 @@ namespace GarteTix
                                             {
                                                 XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
                                                 stream.Seek(0, SeekOrigin.Begin);
-                                                obj = (object)xmlSerializer.Deserialize(stream);
+                                                obj = xmlSerializer.Deserialize(stream);
                                                 return obj;
                                             }
                                             catch (Exception e23)
@@ -380,7 +380,7 @@ namespace GarteTix
                                             {
                                                 XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
                                                 stream.Seek(0, SeekOrigin.Begin);
-                                                obj = (object)xmlSerializer.Deserialize(stream);
+                                                obj = xmlSerializer.Deserialize(stream);
                                             }
                                             catch (Exception e23)
                                             {
@@ -478,7 +478,7 @@ namespace GarteTix
                                             {
                                                 XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
                                                 stream.Seek(0, SeekOrigin.Begin);
-                                                obj = (object)xmlSerializer.Deserialize(stream);
+                                                obj = xmlSerializer.Deserialize(stream);
                                             }
                                             catch (Exception e23)
                                             {
@@ -574,7 +574,7 @@ namespace GarteTix
                                             {
                                                 XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
                                                 stream.Seek(0, SeekOrigin.Begin);
-                                                obj = (object)xmlSerializer.Deserialize(stream);
+                                                obj = xmlSerializer.Deserialize(stream);
                                                 return obj;
                                             }
                                             catch (Exception e23)
@@ -652,7 +652,7 @@ namespace GarteTix
                                             {
                                                 XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
                                                 stream.Seek(0, SeekOrigin.Begin);
-                                                obj = (object)xmlSerializer.Deserialize(stream);
+                                                obj = xmlSerializer.Deserialize(stream);
                                                 return obj;
                                             }
                                             catch (Exception e23)
@@ -1246,7 +1246,7 @@ namespace GarteTix
                                 FileStream temp = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                                 using (DeflateStream deflate = new DeflateStream(temp, CompressionMode.Decompress))
                                 {
-                                    obj = (object)xmlSerializer.Deserialize(deflate);
+                                    obj = xmlSerializer.Deserialize(deflate);
                                 }
                                 return obj;
                             }
@@ -1271,7 +1271,7 @@ namespace GarteTix
                         string logtext76 = ex2.Message;
                         XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
                         FileStream temp = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-                        obj = (object)xmlSerializer.Deserialize(temp);
+                        obj = xmlSerializer.Deserialize(temp);
                         temp.Close();
                         return obj;
                     }
@@ -1280,7 +1280,7 @@ namespace GarteTix
                 {
                     XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
                     FileStream temp = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-                    obj = (object)xmlSerializer.Deserialize(temp);
+                    obj = xmlSerializer.Deserialize(temp);
                     temp.Close();
                     return obj;
                 }

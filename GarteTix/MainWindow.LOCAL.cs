@@ -195,7 +195,7 @@ namespace GarteTix
                         // right: with a max factor count of 6, i=5 and j=2 land at [4, 3]. Cells
                         // with no match keep 0.
                         if (submodel.Startfactor == j + 1 && submodel.Stopfactor == i + 1 && submodel.NoSamples == noSamples)
-                            toplot[i-1, (int)mylMaxFactors.Value - j - 1] = (float)submodel.Rmsep;
+                            toplot[i-1, (int)mylMaxFactors.Value - j - 1] = submodel.Rmsep;
                     }
                 }
             }

@@ -118,7 +118,7 @@ namespace GarteTix
                             {
                                 raws[j] = RMSSamples.ElementAt(i).Spect.ElementAt(j);
                             }
-                            raws = (float[])nmdl.ISIableit(raws, d1, d2, d3, d4, len_wnw);
+                            raws = nmdl.ISIableit(raws, d1, d2, d3, d4, len_wnw);
                             for (int j = 0; j < len_wnw; j++)
                             {
                                 Spect[i, j] = raws[j];

@@ -116,7 +116,7 @@ namespace GarteTix
                 {
                     MLRModel m = ms.mlrmodels[i];
                     names.Add(m.Name);
-                    string text = AddValidation(m, m.Name, m.UID, group, nmdl2, i, (int)m.Factor - 1);
+                    string text = AddValidation(m, m.Name, m.UID, group, nmdl2, i, m.Factor - 1);
                     if (text != null) m.Validated += text;
                 }
             }
@@ -345,7 +345,7 @@ namespace GarteTix
                 OnValListShow();
 
                 OnValPlotShow();
-                var cm = (ContextMenu) (FindResource("ValDataCM") as ContextMenu);
+                var cm = FindResource("ValDataCM") as ContextMenu;
                 // The seventh item of the ValDataCM context menu is enabled once there are
                 // validation results.
                 var mi = cm.Items[6] as MenuItem;

@@ -11,9 +11,6 @@ using System.Windows.Controls.Primitives;
 
 namespace GarteTix
 {
-    /// <summary>
-    /// MainWindow members that the other fragments call but that no fragment declared.
-    /// </summary>
     public partial class MainWindow
     {
         /// <summary>

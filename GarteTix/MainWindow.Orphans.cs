@@ -14,8 +14,7 @@ using MahApps.Metro.Controls;
 namespace GarteTix
 {
     /// <summary>
-    /// MainWindow members that fragments call or read but that no fragment declared (orphan
-    /// names of the calibration, subset selection and preparation views).
+    /// MainWindow members used by the calibration, subset selection and preparation views.
     /// </summary>
     public partial class MainWindow : MetroWindow
     {

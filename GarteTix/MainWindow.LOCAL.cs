@@ -83,13 +83,11 @@ namespace GarteTix
             for (int k = 0; k < localmodelss.Count; k++) if (localmodelss[k].Variables == null || localmodelss[k].Variables.Length == 0) allval = false;
             if (allval)
             {
-                ContextMenu cm3 = this.FindResource("LOCALModelsCM2") as ContextMenu;
-                l1.ContextMenu = cm3;
+                l1.ContextMenu = this.FindResource("LOCALModelsCM2") as ContextMenu;
             }
             else
             {
-                ContextMenu cm3 = this.FindResource("LOCALModelsCM") as ContextMenu;
-                l1.ContextMenu = cm3;
+                l1.ContextMenu = this.FindResource("LOCALModelsCM") as ContextMenu;
             }
 
             l1.CanUserAddRows = false;
@@ -197,7 +195,7 @@ namespace GarteTix
                         // right: with a max factor count of 6, i=5 and j=2 land at [4, 3]. Cells
                         // with no match keep 0.
                         if (submodel.Startfactor == j + 1 && submodel.Stopfactor == i + 1 && submodel.NoSamples == noSamples)
-                            toplot[i-1, (int)mylMaxFactors.Value - j - 1] = (float)submodel.Rmsep;
+                            toplot[i-1, (int)mylMaxFactors.Value - j - 1] = submodel.Rmsep;
                     }
                 }
             }
@@ -280,8 +278,7 @@ namespace GarteTix
             l9.Columns.Add(AddDataGridTextColumn("gH", 60, true, "Hvalue", defaults[0].DecimalsOutlier));
             l9.Columns.Add(AddDataGridTextColumn("nH", 60, true, "nHvalue", defaults[0].DecimalsOutlier));
 
-            ContextMenu cm9 = this.FindResource("LOCALSLCM") as ContextMenu;
-            l9.ContextMenu = cm9;
+            l9.ContextMenu = this.FindResource("LOCALSLCM") as ContextMenu;
             l9.CanUserAddRows = false;
             l9.HorizontalAlignment = HorizontalAlignment.Stretch;
             l9.VerticalAlignment = VerticalAlignment.Stretch;

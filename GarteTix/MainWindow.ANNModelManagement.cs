@@ -48,8 +48,6 @@ namespace GarteTix
             // ones, are removed.
             for (int i = model.Series.Count; i > 1; i--)
             {
-                // The cast to String is on an object-typed key, so any non-null key, of whatever
-                // type, keeps its series.
                 if (model.Series[i - 1].TrackerKey == null) model.Series.RemoveAt(i - 1);
             }
             model.InvalidatePlot(true);

@@ -14,10 +14,8 @@ using System.Windows.Media;
 using Color = System.Windows.Media.Color;
 using HorizontalAlignment = System.Windows.HorizontalAlignment;
 using VerticalAlignment = System.Windows.VerticalAlignment;
-using MD = MigraDocCore.DocumentObjectModel;
 using RDotNet;
 
-using SyMo = IronPython.Hosting.Python;
 using System.Linq;
 using System.Speech.Synthesis;
 using Renci.SshNet;

@@ -11,7 +11,6 @@ using MathNet.Numerics.LinearAlgebra.Double;
 using MathNet.Numerics.LinearAlgebra.Double.Solvers;
 using Microsoft.Win32;
 using OxyPlot;
-using az = Accord.Statistics.Analysis;
 
 namespace GarteTix
 {

@@ -26,8 +26,6 @@ using Accord.Statistics.Models.Regression.Linear;
 using Accord.Statistics.Testing;
 using Accord.Math.Optimization.Losses;
 
-using OxePlot = OxyPlot;
-using OxePlotSeries = OxyPlot.Series;
 using System.Speech.Recognition;
 
 namespace GarteTix
@@ -563,7 +561,7 @@ namespace GarteTix
                     Paint2DCorrelation(myNLOCALData2, toplot, (int)mylMaxFactors.Value - 1, 2.0, (double)(int)mylMaxFactors.Value);
                     // Frames the cell of the chosen stop and start factors; the fully transparent
                     // fill leaves the colour of the map visible.
-                    OxePlot.Annotations.RectangleAnnotation a = new OxePlot.Annotations.RectangleAnnotation()
+                    OxyPlot.Annotations.RectangleAnnotation a = new OxyPlot.Annotations.RectangleAnnotation()
                     {
                         MinimumX = tmpLOCAL.StopFactor - 0.5,
                         MaximumX = tmpLOCAL.StopFactor + 0.5,
@@ -571,7 +569,7 @@ namespace GarteTix
                         MaximumY = tmpLOCAL.StartFactor + 0.5,
                         StrokeThickness = 2,
                         Text = "",
-                        Fill = OxePlot.OxyColor.FromArgb(0, 0, 0, 0)
+                        Fill = OxyPlot.OxyColor.FromArgb(0, 0, 0, 0)
                     };
                     myNLOCALData2.Model.Annotations.Add(a);
 

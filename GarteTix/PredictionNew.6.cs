@@ -46,7 +46,6 @@ using PdfSharpCore.Pdf.Content.Objects;
 using PdfSharpCore.Pdf.IO;
 using Document = MigraDocCore.DocumentObjectModel.Document;
 using Orientation = MigraDocCore.DocumentObjectModel.Orientation;
-using Bold = MigraDocCore.DocumentObjectModel.Font;
 using Table = MigraDocCore.DocumentObjectModel.Tables.Table;
 using System.Runtime.CompilerServices;
 

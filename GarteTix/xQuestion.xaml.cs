@@ -12,7 +12,6 @@ using System.Text.RegularExpressions;
 using System.Windows.Shapes;
 using System.Diagnostics;
 using MathNet.Numerics;
-using Rectangle = OxyPlot.Annotations.RectangleAnnotation;
 using ClosedXML.Excel;
 using System.Windows.Documents;
 using Renci.SshNet.Sftp;

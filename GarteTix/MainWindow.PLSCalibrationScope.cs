@@ -6,7 +6,7 @@ namespace GarteTix;
 public partial class MainWindow
 {
     /// <summary>
-    /// State of one PLS calibration pass for a constituent (abt in MainWindow_PLSCalibration.cs,
+    /// State of one PLS calibration pass for a constituent (AddFactorStatistics in MainWindow_PLSCalibration.cs,
     /// the fold steps in MainWindow.107.xaml.cs): the centred data, the fitted factors and the
     /// tables the per-factor work fills.
     /// </summary>

@@ -21,7 +21,7 @@ public partial class MainWindow
         /// NewPLSModel.factors. Index 0 means a one-factor model. Runs may overlap, so the appends
         /// are kept in order further down.
         /// </summary>
-        internal void abt(int factor)
+        internal void AddFactorStatistics(int factor)
         {
             // When the run has been stopped, the worker result is set to para and nothing is added
             // for this factor.

@@ -376,7 +376,7 @@ namespace GarteTix
                 {
                     tserie.Name = inf.name;
                     tserie.Description = inf.id;
-                    tserie.Group = (string)inf.myGroup.Text;
+                    tserie.Group = inf.myGroup.Text;
 
                     // The new series is added only when the dialog is confirmed, and the creation
                     // is written to the history with the user name.

@@ -309,11 +309,11 @@ namespace GarteTix
 					{
 						worksheet.Cell(3 + i, 1).Value = i + 1;
 						Sample sample = ss.samples.ElementAt(i);
-						worksheet.Cell(3 + i, 2).Value = (string)sample.Name;
-						worksheet.Cell(3 + i, 3).Value = (string)sample.Datetime.ToString();
-						worksheet.Cell(3 + i, 4).Value = (string)sample.Id;
-						worksheet.Cell(3 + i, 5).Value = (string)sample.Code;
-						worksheet.Cell(3 + i, 6).Value = (string)sample.Sn != null ? (string)sample.Sn : "";
+						worksheet.Cell(3 + i, 2).Value = sample.Name;
+						worksheet.Cell(3 + i, 3).Value = sample.Datetime.ToString();
+						worksheet.Cell(3 + i, 4).Value = sample.Id;
+						worksheet.Cell(3 + i, 5).Value = sample.Code;
+						worksheet.Cell(3 + i, 6).Value = sample.Sn != null ? sample.Sn : "";
 						for (int j = 0; j < ss.Nc; j++)
 						{
 							// Lab cells equal to the missing-value marker, within 0.001, are left
@@ -561,11 +561,11 @@ namespace GarteTix
 							{
 								worksheet.Cell(3 + i, 1).Value = i+1;
 								Sample sample = ss.samples.ElementAt(i);
-								worksheet.Cell(3 + i, 2).Value = (string)sample.Name;
-								worksheet.Cell(3 + i, 3).Value = (string)sample.Datetime.ToString();
-								worksheet.Cell(3 + i, 4).Value = (string)sample.Id;
-								worksheet.Cell(3 + i, 5).Value = (string)sample.Code;
-								worksheet.Cell(3 + i, 6).Value = (string)sample.Sn != null ? (string)sample.Sn : "";
+								worksheet.Cell(3 + i, 2).Value = sample.Name;
+								worksheet.Cell(3 + i, 3).Value = sample.Datetime.ToString();
+								worksheet.Cell(3 + i, 4).Value = sample.Id;
+								worksheet.Cell(3 + i, 5).Value = sample.Code;
+								worksheet.Cell(3 + i, 6).Value = sample.Sn != null ? sample.Sn : "";
 								for (int j = 0; j < ss.Nc; j++)
 								{
 									if(Math.Abs(sample.Lab[j] - miss) > 0.001)

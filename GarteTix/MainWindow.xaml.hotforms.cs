@@ -44,8 +44,7 @@ namespace GarteTix
 			this.D2Kind = 0;
 			this.aktiveplsmodel = (this.myModelData.SelectedItem as PLSModel);
 			if (this.aktiveplsmodel == null) return;
-			bool flag = this.aktiveplsmodel.UID != null;
-			if (flag)
+			if (this.aktiveplsmodel.UID != null)
 			{
 				this.WaitGrid.Visibility = Visibility.Visible;
 				this.giftext.Text = "Calculating graphics ...";
@@ -120,8 +119,7 @@ namespace GarteTix
 						array[i] = new double[this.aktiveplsmodel.factors.Count];
 						for (j = 0; j < this.aktiveplsmodel.factors.Count; j++)
 						{
-							bool flag2 = this.aktiveplsmodel.factors[j].Scores != null;
-							if (flag2) array[i][j] = this.aktiveplsmodel.factors[j].Scores[i];
+							if (this.aktiveplsmodel.factors[j].Scores != null) array[i][j] = this.aktiveplsmodel.factors[j].Scores[i];
 						}
 					}
 					double[] array2 = new double[this.aktiveplsmodel.factors.Count];
@@ -138,15 +136,13 @@ namespace GarteTix
 						double num = 0.0;
 						for (j = 0; j < this.aktiveplsmodel.Factor; j++)
 						{
-							bool flag3 = array2[j] != 0.0;
-							if (flag3) num += array[i][j] * array[i][j] / array2[j];
+							if (array2[j] != 0.0) num += array[i][j] * array[i][j] / array2[j];
 						}
 						// DisplayOutlier is read bit by bit. Bit 0 is gH, bit 1 nH, bit 2 T2, bit
 						// 3 and bit 4 enable columns 10 and 11 with their plots, and bit 5 is
 						// Cook's distance. For example, 45 = 32+8+4+1 shows CD, column 10, T2 and
 						// gH. The nearest-neighbour search runs only when bit 1 is set.
-						bool flag4 = this.defaults.ElementAt(0).DisplayOutlier % 4 >= 2;
-						if (flag4)
+						if (this.defaults.ElementAt(0).DisplayOutlier % 4 >= 2)
 						{
 							double num2 = 100000.0;
 							string nName = "";
@@ -159,23 +155,19 @@ namespace GarteTix
 								double num3 = 0.0;
 								for (k = 0; k < this.aktiveplsmodel.Factor; k++)
 								{
-									bool flag5 = array2[k] != 0.0;
-									if (flag5) num3 += (array[i][k] - array[l][k]) * (array[i][k] - array[l][k]) / array2[k];
+									if (array2[k] != 0.0) num3 += (array[i][k] - array[l][k]) * (array[i][k] - array[l][k]) / array2[k];
 								}
-								bool flag6 = l != i && num3 < num2;
-								if (flag6)
+								if (l != i && num3 < num2)
 								{
 									num2 = num3;
-									bool flag7 = this.aktiveplsmodel.samples != null && this.aktiveplsmodel.samples.Count > l;
-									if (flag7) nName = this.aktiveplsmodel.samples.ElementAt(l).Name;
+									if (this.aktiveplsmodel.samples != null && this.aktiveplsmodel.samples.Count > l) nName = this.aktiveplsmodel.samples.ElementAt(l).Name;
 								}
 							}
 							this.newPCASamples[i].nHvalue = num2 / this.aktiveplsmodel.Factor;
 							this.newPCASamples[i].nName = nName;
 						}
 						this.newPCASamples[i].Position = i + 1;
-						bool flag8 = this.aktiveplsmodel.samples != null && this.aktiveplsmodel.samples.Count > i;
-						if (flag8)
+						if (this.aktiveplsmodel.samples != null && this.aktiveplsmodel.samples.Count > i)
 						{
 							this.newPCASamples[i].Name = this.aktiveplsmodel.samples.ElementAt(i).Name;
 							this.newPCASamples[i].Pre = this.aktiveplsmodel.samples[i].Pre;
@@ -323,16 +315,14 @@ namespace GarteTix
 						// With more than one cross-validation group, the band rows are built from
 						// the group coefficient vectors. Row 0 is B of the chosen factor count,
 						// row 1 their mean and row 2 the summed squared deviations from it.
-						bool flag9 = this.aktiveplsmodel.Cvg > 1;
-						if (flag9)
+						if (this.aktiveplsmodel.Cvg > 1)
 						{
 							this.tspect = new float[3, (int)this.lastx];
 							for (int k = 0; k < (int)this.lastx; k++)
 							{
 								this.tspect[0, k] = (float)this.aktiveplsmodel.factors.ElementAt(this.aktiveplsmodel.Factor - 1).B[k];
 							}
-							bool flag10 = this.aktiveplsmodel.factors.ElementAt(this.aktiveplsmodel.Factor - 1).bs.Count > 1;
-							if (flag10)
+							if (this.aktiveplsmodel.factors.ElementAt(this.aktiveplsmodel.Factor - 1).bs.Count > 1)
 							{
 								for (int l = 0; l < this.aktiveplsmodel.Cvg; l++)
 								{
@@ -355,8 +345,7 @@ namespace GarteTix
 							}
 							for (int k = 0; k < (int)this.lastx; k++)
 							{
-								bool flag11 = this.aktiveplsmodel.Cvg <= 2;
-								if (flag11)
+								if (this.aktiveplsmodel.Cvg <= 2)
 								{
 									// For two or fewer groups the root is divided by Cvg as well.
 									// Otherwise only the square root of the sum is used.
@@ -386,8 +375,7 @@ namespace GarteTix
 							}
 						}
 						this.wait = true;
-						bool flag12 = this.aktiveplsmodel.Cvg > 1;
-						if (flag12)
+						if (this.aktiveplsmodel.Cvg > 1)
 						{
 							// Code 31 paints three curves (B and band), code 3 only B.
 							backgroundWorker2.ReportProgress(31);
@@ -424,8 +412,7 @@ namespace GarteTix
 						{
 							for (int k = 0; k < ns; k++)
 							{
-								bool flag13 = this.aktiveplsmodel.factors.ElementAt(f).Scores != null;
-								if (flag13) this.tspect[k, f] = (float)this.aktiveplsmodel.factors.ElementAt(f).Scores.ElementAt(k);
+								if (this.aktiveplsmodel.factors.ElementAt(f).Scores != null) this.tspect[k, f] = (float)this.aktiveplsmodel.factors.ElementAt(f).Scores.ElementAt(k);
 							}
 						}
 						this.wait = true;
@@ -436,8 +423,7 @@ namespace GarteTix
 						this.tspect = new float[1, this.aktiveplsmodel.Eqa_nw];
 						for (int k = 0; k < this.aktiveplsmodel.Eqa_nw; k++)
 						{
-							bool flag14 = this.aktiveplsmodel.rPLS_w != null;
-							if (flag14) this.tspect[0, k] = (float)this.aktiveplsmodel.rPLS_w[k];
+							if (this.aktiveplsmodel.rPLS_w != null) this.tspect[0, k] = (float)this.aktiveplsmodel.rPLS_w[k];
 						}
 						this.wait = true;
 						backgroundWorker2.ReportProgress(7);
@@ -455,33 +441,22 @@ namespace GarteTix
 							// of their sums of squares. A missing factor or a zero PLSSS leaves
 							// that coordinate at 0.
 							Point3D point3D = default(Point3D);
-							bool flag15 = this.aktiveplsmodel.factors[0].Scores != null && this.aktiveplsmodel.factors[0].PLSSS != 0.0;
-							if (flag15) point3D.X = (float)(this.aktiveplsmodel.factors[0].Scores[m] / Math.Sqrt(this.aktiveplsmodel.factors[0].PLSSS));
-							bool flag16 = this.aktiveplsmodel.factors.Count > 1 && this.aktiveplsmodel.factors[1].Scores != null && this.aktiveplsmodel.factors[1].PLSSS != 0.0;
-							if (flag16) point3D.Y = (float)(this.aktiveplsmodel.factors[1].Scores[m] / Math.Sqrt(this.aktiveplsmodel.factors[1].PLSSS));
-							bool flag17 = this.aktiveplsmodel.factors.Count > 2 && this.aktiveplsmodel.factors[2].Scores != null && this.aktiveplsmodel.factors[2].PLSSS != 0.0;
-							if (flag17) point3D.Z = (float)(this.aktiveplsmodel.factors[2].Scores[m] / Math.Sqrt(this.aktiveplsmodel.factors[2].PLSSS));
-							bool flag18 = point3D.X > num7;
-							if (flag18) num7 = point3D.X;
-							bool flag19 = point3D.X < num6;
-							if (flag19) num6 = point3D.X;
-							bool flag20 = point3D.Y > num7;
-							if (flag20) num9 = point3D.Y;
-							bool flag21 = point3D.Y < num6;
-							if (flag21) num8 = point3D.Y;
-							bool flag22 = point3D.Z > num11;
-							if (flag22) num11 = point3D.Z;
-							bool flag23 = point3D.Z < num10;
-							if (flag23) num10 = point3D.Z;
+							if (this.aktiveplsmodel.factors[0].Scores != null && this.aktiveplsmodel.factors[0].PLSSS != 0.0) point3D.X = (float)(this.aktiveplsmodel.factors[0].Scores[m] / Math.Sqrt(this.aktiveplsmodel.factors[0].PLSSS));
+							if (this.aktiveplsmodel.factors.Count > 1 && this.aktiveplsmodel.factors[1].Scores != null && this.aktiveplsmodel.factors[1].PLSSS != 0.0) point3D.Y = (float)(this.aktiveplsmodel.factors[1].Scores[m] / Math.Sqrt(this.aktiveplsmodel.factors[1].PLSSS));
+							if (this.aktiveplsmodel.factors.Count > 2 && this.aktiveplsmodel.factors[2].Scores != null && this.aktiveplsmodel.factors[2].PLSSS != 0.0) point3D.Z = (float)(this.aktiveplsmodel.factors[2].Scores[m] / Math.Sqrt(this.aktiveplsmodel.factors[2].PLSSS));
+							if (point3D.X > num7) num7 = point3D.X;
+							if (point3D.X < num6) num6 = point3D.X;
+							if (point3D.Y > num7) num9 = point3D.Y;
+							if (point3D.Y < num6) num8 = point3D.Y;
+							if (point3D.Z > num11) num11 = point3D.Z;
+							if (point3D.Z < num10) num10 = point3D.Z;
 							Points3D[m] = point3D;
-							bool flag24 = this.aktiveplsmodel.samples != null && this.aktiveplsmodel.samples.Count > m;
-							if (flag24)
+							if (this.aktiveplsmodel.samples != null && this.aktiveplsmodel.samples.Count > m)
 							{
 								Values3D[m] = this.aktiveplsmodel.samples.ElementAt(m).Lab;
 								// Marks samples whose stored Hvalue exceeds the gH limit, for
 								// highlighting in the 3D view.
-								bool flag25 = this.aktiveplsmodel.samples.ElementAt(m).Hvalue > GHlimit;
-								if (flag25) Select3D[m] = 1;
+								if (this.aktiveplsmodel.samples.ElementAt(m).Hvalue > GHlimit) Select3D[m] = 1;
 							}
 						}
 						this.wait = true;
@@ -492,8 +467,7 @@ namespace GarteTix
 					{
 						this.pb.Value = (double)args.ProgressPercentage;
 						this.pb.Maximum = 6.0;
-						bool flag9 = args.ProgressPercentage == 1;
-						if (flag9)
+						if (args.ProgressPercentage == 1)
 						{
 							// Square plot side: the smaller of half the width minus 150 and the
 							// height minus 380.
@@ -504,8 +478,7 @@ namespace GarteTix
 						}
 						else
 						{
-							bool flag10 = args.ProgressPercentage == 2;
-							if (flag10)
+							if (args.ProgressPercentage == 2)
 							{
 								double num5 = Math.Min((base.Width - 150.0) / 2.0, base.ActualHeight - 380.0);
 								this.myPLSXePlot.Height = num5;
@@ -514,8 +487,7 @@ namespace GarteTix
 							}
 							else
 							{
-								bool flag11 = this.defaults.ElementAt(0).DisplayOutlier % 16 >= 8 && args.ProgressPercentage == 21;
-								if (flag11)
+								if (this.defaults.ElementAt(0).DisplayOutlier % 16 >= 8 && args.ProgressPercentage == 21)
 								{
 									double num6 = Math.Min((base.Width - 150.0) / 2.0, base.ActualHeight - 380.0);
 									this.myPLSlePlot.Height = num6;
@@ -525,8 +497,7 @@ namespace GarteTix
 								else
 								{
 									// Plot 22 needs both bit 3 and bit 4 of DisplayOutlier.
-									bool flag12 = this.defaults.ElementAt(0).DisplayOutlier % 16 >= 8 && this.defaults.ElementAt(0).DisplayOutlier % 32 >= 16 && args.ProgressPercentage == 22;
-									if (flag12)
+									if (this.defaults.ElementAt(0).DisplayOutlier % 16 >= 8 && this.defaults.ElementAt(0).DisplayOutlier % 32 >= 16 && args.ProgressPercentage == 22)
 									{
 										double num7 = Math.Min((base.Width - 150.0) / 2.0, base.ActualHeight - 380.0);
 										this.myPLSlXPlot.Height = num7;
@@ -535,42 +506,36 @@ namespace GarteTix
 									}
 									else
 									{
-										bool flag13 = args.ProgressPercentage == 3;
-										if (flag13)
+										if (args.ProgressPercentage == 3)
 										{
 											this.PaintOnCanvas(this.myBData, 1, (int)this.lastx, 1f, this.lastx);
 										}
 										else
 										{
-											bool flag14 = args.ProgressPercentage == 31;
-											if (flag14)
+											if (args.ProgressPercentage == 31)
 											{
 												this.PaintOnCanvas(this.myBData, 3, (int)this.lastx, 1f, this.lastx);
 											}
 											else
 											{
-												bool flag15 = args.ProgressPercentage == 4;
-												if (flag15)
+												if (args.ProgressPercentage == 4)
 												{
 													this.PaintOnCanvas(this.myPLSLoadingsData, (int)this.lastx, loadingLength, 1f, (float)loadingLength);
 												}
 												else
 												{
-													bool flag16 = args.ProgressPercentage == 5;
-													if (flag16)
+													if (args.ProgressPercentage == 5)
 													{
 														this.PaintOnCanvas(this.myPLSScores, this.newPCASamples.Count, (int)this.lastx, 1f, this.lastx);
 													}
 													else
 													{
-														bool flag17 = args.ProgressPercentage == 7;
-														if (flag17)
+														if (args.ProgressPercentage == 7)
 														{
 															this.PaintOnCanvas(this.myrPLSWeights, 1, (int)this.lastx, 1f, this.lastx);
 															// The weights tab is shown only when rPLS weights
 															// exist and do not sum to 0.
-															bool flag18 = this.aktiveplsmodel.rPLS_w == null || this.aktiveplsmodel.rPLS_w.Sum() == 0.0;
-															if (flag18)
+															if (this.aktiveplsmodel.rPLS_w == null || this.aktiveplsmodel.rPLS_w.Sum() == 0.0)
 															{
 																this.myrPLSWeightsTI.Visibility = Visibility.Hidden;
 																this.myrPLSWeights.Visibility = Visibility.Hidden;
@@ -583,8 +548,7 @@ namespace GarteTix
 														}
 														else
 														{
-															bool flag19 = args.ProgressPercentage == 6;
-															if (flag19)
+															if (args.ProgressPercentage == 6)
 															{
 																// Clearing before assigning makes the 3D view pick
 																// up new arrays even if the same references are set.
@@ -626,8 +590,7 @@ namespace GarteTix
 			{
 				// Model without UID: only factor 0 is listed, marked as selected, and its
 				// coefficients are drawn over Eqa_nw points.
-				bool flag26 = this.aktiveplsmodel.UID == null;
-				if (flag26)
+				if (this.aktiveplsmodel.UID == null)
 				{
 					List<string[]> list2 = new List<string[]>(0);
 					string[] item3 = new string[]

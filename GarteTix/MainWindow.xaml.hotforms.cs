@@ -48,10 +48,10 @@ namespace GarteTix
 			{
 				this.WaitGrid.Visibility = Visibility.Visible;
 				this.giftext.Text = "Calculating graphics ...";
-				List<string[]> list = new List<string[]>(0);
+				List<string[]> factorRows = new List<string[]>(0);
 				for (int i = 0; i < this.aktiveplsmodel.factors.Count; i++)
 				{
-					string[] item2 = new string[]
+					string[] factorRow = new string[]
 					{
 						(i + 1).ToString() ?? "",
 						this.aktiveplsmodel.factors.ElementAt(i).Selected ? (true.ToString() ?? "") : null,
@@ -66,12 +66,12 @@ namespace GarteTix
 						this.aktiveplsmodel.factors.ElementAt(i).Rep.ToString("N" + this.defaults[0].DecimalsResults.ToString()) ?? "",
 						this.aktiveplsmodel.factors.ElementAt(i).Sdb.ToString("0.00") ?? ""
 					};
-					list.Add(item2);
+					factorRows.Add(factorRow);
 				}
 				{
 					// All optional columns are made visible first and then hidden again, so
 					// settings from a previously selected model do not carry over.
-					this.myPLSFactorList.ItemsSource = list as IEnumerable;
+					this.myPLSFactorList.ItemsSource = factorRows as IEnumerable;
 					this.myPLSFactorList.Columns[4].Visibility = Visibility.Visible;
 					this.myPLSFactorList.Columns[5].Visibility = Visibility.Visible;
 					this.myPLSFactorList.Columns[8].Visibility = Visibility.Visible;
@@ -112,20 +112,20 @@ namespace GarteTix
 					this.newPCASamples = new ObservableCollection<PCASample>();
 					// Samples by factors score matrix. Factors without scores stay at 0 and so add
 					// nothing to the distances below.
-					double[][] array = new double[this.aktiveplsmodel.Ns][];
+					double[][] factorScores = new double[this.aktiveplsmodel.Ns][];
 					int j;
 					for (int i = 0; i < this.aktiveplsmodel.Ns; i++)
 					{
-						array[i] = new double[this.aktiveplsmodel.factors.Count];
+						factorScores[i] = new double[this.aktiveplsmodel.factors.Count];
 						for (j = 0; j < this.aktiveplsmodel.factors.Count; j++)
 						{
-							if (this.aktiveplsmodel.factors[j].Scores != null) array[i][j] = this.aktiveplsmodel.factors[j].Scores[i];
+							if (this.aktiveplsmodel.factors[j].Scores != null) factorScores[i][j] = this.aktiveplsmodel.factors[j].Scores[i];
 						}
 					}
-					double[] array2 = new double[this.aktiveplsmodel.factors.Count];
+					double[] factorSumsOfSquares = new double[this.aktiveplsmodel.factors.Count];
 					for (j = 0; j < this.aktiveplsmodel.factors.Count; j++)
 					{
-						array2[j] = this.aktiveplsmodel.factors[j].PLSSS;
+						factorSumsOfSquares[j] = this.aktiveplsmodel.factors[j].PLSSS;
 					}
 					for (int i = 0; i < this.aktiveplsmodel.Ns; i++)
 					{
@@ -133,10 +133,10 @@ namespace GarteTix
 						// Squared scores are divided by each factor's sum of squares (PLSSS) over
 						// the first Factor factors. Factors with PLSSS of 0 add nothing. This sum
 						// is used as T2, and divided by Factor it becomes the gH value.
-						double num = 0.0;
+						double hotellingT2 = 0.0;
 						for (j = 0; j < this.aktiveplsmodel.Factor; j++)
 						{
-							if (array2[j] != 0.0) num += array[i][j] * array[i][j] / array2[j];
+							if (factorSumsOfSquares[j] != 0.0) hotellingT2 += factorScores[i][j] * factorScores[i][j] / factorSumsOfSquares[j];
 						}
 						// DisplayOutlier is read bit by bit. Bit 0 is gH, bit 1 nH, bit 2 T2, bit
 						// 3 and bit 4 enable columns 10 and 11 with their plots, and bit 5 is
@@ -144,7 +144,7 @@ namespace GarteTix
 						// gH. The nearest-neighbour search runs only when bit 1 is set.
 						if (this.defaults.ElementAt(0).DisplayOutlier % 4 >= 2)
 						{
-							double num2 = 100000.0;
+							double nearestDistance = 100000.0;
 							string nName = "";
 							int k;
 							// nH is the smallest scaled squared score distance to any other
@@ -152,18 +152,18 @@ namespace GarteTix
 							// is 1, because the sample itself is skipped.
 							for (int l = 0; l < this.aktiveplsmodel.Ns; l++)
 							{
-								double num3 = 0.0;
+								double distance = 0.0;
 								for (k = 0; k < this.aktiveplsmodel.Factor; k++)
 								{
-									if (array2[k] != 0.0) num3 += (array[i][k] - array[l][k]) * (array[i][k] - array[l][k]) / array2[k];
+									if (factorSumsOfSquares[k] != 0.0) distance += (factorScores[i][k] - factorScores[l][k]) * (factorScores[i][k] - factorScores[l][k]) / factorSumsOfSquares[k];
 								}
-								if (l != i && num3 < num2)
+								if (l != i && distance < nearestDistance)
 								{
-									num2 = num3;
+									nearestDistance = distance;
 									if (this.aktiveplsmodel.samples != null && this.aktiveplsmodel.samples.Count > l) nName = this.aktiveplsmodel.samples.ElementAt(l).Name;
 								}
 							}
-							this.newPCASamples[i].nHvalue = num2 / this.aktiveplsmodel.Factor;
+							this.newPCASamples[i].nHvalue = nearestDistance / this.aktiveplsmodel.Factor;
 							this.newPCASamples[i].nName = nName;
 						}
 						this.newPCASamples[i].Position = i + 1;
@@ -179,11 +179,11 @@ namespace GarteTix
 							this.newPCASamples[i].Ex = this.aktiveplsmodel.samples[i].Ex / this.aktiveplsmodel.factors[this.aktiveplsmodel.Factor - 1].RMSEPX;
 							this.newPCASamples[i].CV_Pre = this.aktiveplsmodel.samples[i].CV_Pre;
 						}
-						this.newPCASamples[i].Hvalue = num / (double)this.aktiveplsmodel.Factor;
-						this.newPCASamples[i].T2 = num;
+						this.newPCASamples[i].Hvalue = hotellingT2 / (double)this.aktiveplsmodel.Factor;
+						this.newPCASamples[i].T2 = hotellingT2;
 						// Leverage L = T2/(Ns-1) + 1/Ns. For example, T2 = 3 with Ns = 31 gives
 						// 0.1 + 0.032 = 0.132.
-						this.newPCASamples[i].L = num / (double)(this.aktiveplsmodel.Ns - 1) + 1.0 / (double)this.aktiveplsmodel.Ns;
+						this.newPCASamples[i].L = hotellingT2 / (double)(this.aktiveplsmodel.Ns - 1) + 1.0 / (double)this.aktiveplsmodel.Ns;
 						// Cook's distance = Diff² / (Factor·Sec) · L / (1-L)². With Diff = 0.5,
 						// Factor = 3, Sec = 0.25 and L = 0.132, this is 0.333 · 0.175 ≈ 0.058. L
 						// near 1 makes it blow up.
@@ -357,13 +357,13 @@ namespace GarteTix
 								}
 							}
 							// Turns mean and spread into a ±1.96 band. Row 1 becomes the upper
-							// bound and row 2 the lower. num4 holds the spread because row 2 is
+							// bound and row 2 the lower. The spread is saved first because row 2 is
 							// overwritten first.
 							for (int k = 0; k < (int)this.lastx; k++)
 							{
-								float num4 = this.tspect[2, k];
-								this.tspect[2, k] = this.tspect[1, k] - 1.96f * num4;
-								this.tspect[1, k] += 1.96f * num4;
+								float spread = this.tspect[2, k];
+								this.tspect[2, k] = this.tspect[1, k] - 1.96f * spread;
+								this.tspect[1, k] += 1.96f * spread;
 							}
 						}
 						else
@@ -387,12 +387,12 @@ namespace GarteTix
 						while (this.wait) Thread.Sleep(300);
 						this.firstx = 1f;
 						this.lastx = (float)this.aktiveplsmodel.factors.Count;
-						int num5 = this.aktiveplsmodel.factors.Count;
+						int factorCount = this.aktiveplsmodel.factors.Count;
 						// Loadings length is taken from factor 0, so all factors are assumed to
 						// have the same number of points.
 						loadingLength = this.aktiveplsmodel.factors.ElementAt(0).Loadings.Length;
-						this.tspect = new float[num5, loadingLength];
-						for (int f = 0; f < num5; f++)
+						this.tspect = new float[factorCount, loadingLength];
+						for (int f = 0; f < factorCount; f++)
 						{
 							for (int k = 0; k < loadingLength; k++)
 							{
@@ -429,12 +429,12 @@ namespace GarteTix
 						backgroundWorker2.ReportProgress(7);
 						while (this.wait) Thread.Sleep(300);
 						ObservableCollection<PCASample> observableCollection = new ObservableCollection<PCASample>();
-						double num6 = 1000000.0;
-						double num7 = -1000000.0;
-						double num8 = 1000000.0;
-						double num9 = -1000000.0;
-						double num10 = 1000000.0;
-						double num11 = -1000000.0;
+						double minX = 1000000.0;
+						double maxX = -1000000.0;
+						double minY = 1000000.0;
+						double maxY = -1000000.0;
+						double minZ = 1000000.0;
+						double maxZ = -1000000.0;
 						for (int m = 0; m < this.aktiveplsmodel.Ns; m++)
 						{
 							// Axes are the first three factors' scores divided by the square root
@@ -444,12 +444,12 @@ namespace GarteTix
 							if (this.aktiveplsmodel.factors[0].Scores != null && this.aktiveplsmodel.factors[0].PLSSS != 0.0) point3D.X = (float)(this.aktiveplsmodel.factors[0].Scores[m] / Math.Sqrt(this.aktiveplsmodel.factors[0].PLSSS));
 							if (this.aktiveplsmodel.factors.Count > 1 && this.aktiveplsmodel.factors[1].Scores != null && this.aktiveplsmodel.factors[1].PLSSS != 0.0) point3D.Y = (float)(this.aktiveplsmodel.factors[1].Scores[m] / Math.Sqrt(this.aktiveplsmodel.factors[1].PLSSS));
 							if (this.aktiveplsmodel.factors.Count > 2 && this.aktiveplsmodel.factors[2].Scores != null && this.aktiveplsmodel.factors[2].PLSSS != 0.0) point3D.Z = (float)(this.aktiveplsmodel.factors[2].Scores[m] / Math.Sqrt(this.aktiveplsmodel.factors[2].PLSSS));
-							if (point3D.X > num7) num7 = point3D.X;
-							if (point3D.X < num6) num6 = point3D.X;
-							if (point3D.Y > num7) num9 = point3D.Y;
-							if (point3D.Y < num6) num8 = point3D.Y;
-							if (point3D.Z > num11) num11 = point3D.Z;
-							if (point3D.Z < num10) num10 = point3D.Z;
+							if (point3D.X > maxX) maxX = point3D.X;
+							if (point3D.X < minX) minX = point3D.X;
+							if (point3D.Y > maxX) maxY = point3D.Y;
+							if (point3D.Y < minX) minY = point3D.Y;
+							if (point3D.Z > maxZ) maxZ = point3D.Z;
+							if (point3D.Z < minZ) minZ = point3D.Z;
 							Points3D[m] = point3D;
 							if (this.aktiveplsmodel.samples != null && this.aktiveplsmodel.samples.Count > m)
 							{
@@ -471,27 +471,27 @@ namespace GarteTix
 						{
 							// Square plot side: the smaller of half the width minus 150 and the
 							// height minus 380.
-							double num4 = Math.Min((base.Width - 150.0) / 2.0, base.ActualHeight - 380.0);
-							this.myPLSXyPlot.Height = num4;
-							this.myPLSXyPlot.Width = num4;
+							double plotSide = Math.Min((base.Width - 150.0) / 2.0, base.ActualHeight - 380.0);
+							this.myPLSXyPlot.Height = plotSide;
+							this.myPLSXyPlot.Width = plotSide;
 							this.PaintValOnCanvas(this.myPLSXyPlot, this.newPCASamples);
 						}
 						else
 						{
 							if (args.ProgressPercentage == 2)
 							{
-								double num5 = Math.Min((base.Width - 150.0) / 2.0, base.ActualHeight - 380.0);
-								this.myPLSXePlot.Height = num5;
-								this.myPLSXePlot.Width = num5;
+								double plotSide = Math.Min((base.Width - 150.0) / 2.0, base.ActualHeight - 380.0);
+								this.myPLSXePlot.Height = plotSide;
+								this.myPLSXePlot.Width = plotSide;
 								this.PaintValOnCanvas(this.myPLSXePlot, this.newPCASamples);
 							}
 							else
 							{
 								if (this.defaults.ElementAt(0).DisplayOutlier % 16 >= 8 && args.ProgressPercentage == 21)
 								{
-									double num6 = Math.Min((base.Width - 150.0) / 2.0, base.ActualHeight - 380.0);
-									this.myPLSlePlot.Height = num6;
-									this.myPLSlePlot.Width = num6;
+									double plotSide = Math.Min((base.Width - 150.0) / 2.0, base.ActualHeight - 380.0);
+									this.myPLSlePlot.Height = plotSide;
+									this.myPLSlePlot.Width = plotSide;
 									this.PaintValOnCanvas(this.myPLSlePlot, this.newPCASamples);
 								}
 								else
@@ -499,9 +499,9 @@ namespace GarteTix
 									// Plot 22 needs both bit 3 and bit 4 of DisplayOutlier.
 									if (this.defaults.ElementAt(0).DisplayOutlier % 16 >= 8 && this.defaults.ElementAt(0).DisplayOutlier % 32 >= 16 && args.ProgressPercentage == 22)
 									{
-										double num7 = Math.Min((base.Width - 150.0) / 2.0, base.ActualHeight - 380.0);
-										this.myPLSlXPlot.Height = num7;
-										this.myPLSlXPlot.Width = num7;
+										double plotSide = Math.Min((base.Width - 150.0) / 2.0, base.ActualHeight - 380.0);
+										this.myPLSlXPlot.Height = plotSide;
+										this.myPLSlXPlot.Width = plotSide;
 										this.PaintValOnCanvas(this.myPLSlXPlot, this.newPCASamples);
 									}
 									else
@@ -592,8 +592,8 @@ namespace GarteTix
 				// coefficients are drawn over Eqa_nw points.
 				if (this.aktiveplsmodel.UID == null)
 				{
-					List<string[]> list2 = new List<string[]>(0);
-					string[] item3 = new string[]
+					List<string[]> factorRows = new List<string[]>(0);
+					string[] factorRow = new string[]
 					{
 						(this.myModelData.SelectedItem as PLSModel).factors.ElementAt(0).Fac.ToString() ?? "",
 						true.ToString() ?? "",
@@ -603,8 +603,8 @@ namespace GarteTix
 						(this.myModelData.SelectedItem as PLSModel).factors.ElementAt(0).R2.ToString("0.0000") ?? "",
 						""
 					};
-					list2.Add(item3);
-					this.myPLSFactorList.ItemsSource = list2;
+					factorRows.Add(factorRow);
+					this.myPLSFactorList.ItemsSource = factorRows;
 					this.firstx = 1f;
 					this.lastx = (float)(this.myModelData.SelectedItem as PLSModel).Eqa_nw;
 					this.tspect = new float[1, (this.myModelData.SelectedItem as PLSModel).Eqa_nw];

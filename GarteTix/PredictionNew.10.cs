@@ -711,12 +711,12 @@ namespace GarteTix
             {
                 // 100000 acts as "no neighbour found". It stays in nHs when every reference
                 // distance is 0.00001 or less, or larger than 100000.
-                double numerator1 = 100000;
-                int num1 = 0;
+                double nearestDistance = 100000;
+                int nearestSample = 0;
                 for (int f = 1; f < factors; f++)
                 {
-                    numerator1 = 100000;
-                    num1 = 0;
+                    nearestDistance = 100000;
+                    nearestSample = 0;
                     for (int j = 0; j < inputs.GetLength(0); j++)
                     {
                         double ss = 0;
@@ -731,19 +731,19 @@ namespace GarteTix
                         // Distances at or below 0.00001 are skipped, so a reference sample
                         // identical to the test sample, such as the sample itself, is not chosen
                         // as its neighbour.
-                        if (ss > 0.00001 && ss < numerator1)
+                        if (ss > 0.00001 && ss < nearestDistance)
                         {
-                            numerator1 = ss;
-                            num1 = j;
+                            nearestDistance = ss;
+                            nearestSample = j;
                         }
                     }
-                    hValues.nHs[p][f] = numerator1;
+                    hValues.nHs[p][f] = nearestDistance;
 
                 }
 
 
-                numerator1 = 100000;
-                num1 = 0;
+                nearestDistance = 100000;
+                nearestSample = 0;
 
                 // Nearest reference sample over factors startfactors - 1 onward. This search has
                 // no lower cut-off, so an identical sample gives 0 here.
@@ -755,16 +755,16 @@ namespace GarteTix
                         ss += (normzscore[p][f] - xnormzscore[j][f]) * (normzscore[p][f] - xnormzscore[j][f]) / denominator[f];
                     }
 
-                    if (ss < numerator1)
+                    if (ss < nearestDistance)
                     {
-                        numerator1 = ss;
-                        num1 = j;
+                        nearestDistance = ss;
+                        nearestSample = j;
                     }
                 }
                 // Averaged over the same factor count as gH. nN[p][0] stays 0 when no reference
                 // sample is closer than 100000.
-                hValues.nH[p][0] = numerator1 / (factors - startfactors + 1);
-                hValues.nN[p][0] = num1;
+                hValues.nH[p][0] = nearestDistance / (factors - startfactors + 1);
+                hValues.nN[p][0] = nearestSample;
 
             }
             #endregion
@@ -948,12 +948,12 @@ namespace GarteTix
 
             for (int p = 0; p < inputt.GetLength(0); p++)
             {
-                double numerator1 = 100000;
-                int num1 = 0;
+                double nearestDistance = 100000;
+                int nearestSample = 0;
                 for (int f = 1; f < factors; f++)
                 {
-                    numerator1 = 100000;
-                    num1 = 0;
+                    nearestDistance = 100000;
+                    nearestSample = 0;
                     for (int j = 0; j < inputs.GetLength(0); j++)
                     {
                         double ss = 0;
@@ -965,19 +965,19 @@ namespace GarteTix
 
                         // Skips near-zero distances so that a copy of the test sample is not
                         // counted as its own neighbour. 100000 remains when nothing qualifies.
-                        if (ss > 0.00001 && ss < numerator1)
+                        if (ss > 0.00001 && ss < nearestDistance)
                         {
-                            numerator1 = ss;
-                            num1 = j;
+                            nearestDistance = ss;
+                            nearestSample = j;
                         }
                     }
-                    hValues.nHs[p][f] = numerator1;
+                    hValues.nHs[p][f] = nearestDistance;
 
                 }
 
 
-                numerator1 = 100000;
-                num1 = 0;
+                nearestDistance = 100000;
+                nearestSample = 0;
 
                 for (int j = 0; j < inputs.GetLength(0); j++)
                 {
@@ -987,16 +987,16 @@ namespace GarteTix
                         ss += (normzscore[p][f] - xnormzscore[j][f]) * (normzscore[p][f] - xnormzscore[j][f]) / denominator[f];
                     }
 
-                    if (ss < numerator1)
+                    if (ss < nearestDistance)
                     {
-                        numerator1 = ss;
-                        num1 = j;
+                        nearestDistance = ss;
+                        nearestSample = j;
                     }
                 }
                 // The nearest distance is averaged over the start-factor window. The matching
                 // reference index is kept in nN[p][0].
-                hValues.nH[p][0] = numerator1 / (factors - startfactors + 1);
-                hValues.nN[p][0] = num1;
+                hValues.nH[p][0] = nearestDistance / (factors - startfactors + 1);
+                hValues.nN[p][0] = nearestSample;
 
             }
             #endregion

@@ -306,40 +306,40 @@ namespace GarteTix
                         // points, Dc field 1500 and unit " nm". Without " / " the Dc field shows
                         // "-".
                         string arg = TrimTargetCB.SelectedValue.ToString();
-                        string msg = arg.Substring(0, arg.IndexOf('-'));
+                        string startValue = arg.Substring(0, arg.IndexOf('-'));
                         // The substring runs from after the first '-' up to the comma. The cut at
                         // the first space then leaves only the end value, e.g. "2500".
-                        string text = arg.Substring(arg.IndexOf('-') + 1, arg.IndexOf(',') - arg.IndexOf('-'));
-                        text = text.Substring(0, text.IndexOf(" "));
+                        string endValue = arg.Substring(arg.IndexOf('-') + 1, arg.IndexOf(',') - arg.IndexOf('-'));
+                        endValue = endValue.Substring(0, endValue.IndexOf(" "));
                         // The point count is the text between ", " and " dp". The -3 drops the
                         // comma's trailing space and the space before "dp".
-                        string text2 = arg.Substring(arg.IndexOf(',') + 2, arg.IndexOf("dp") - arg.IndexOf(',') - 3);
-                        string text3 = "-";
+                        string pointCount = arg.Substring(arg.IndexOf(',') + 2, arg.IndexOf("dp") - arg.IndexOf(',') - 3);
+                        string secondStart = "-";
                         if (arg.Contains(" / "))
                         {
                             // With two segments, the end value and the second segment's start are
                             // read from the part after the last "/ ". The part before the slash
                             // only supplies the overall start.
-                            text3 = arg.Substring(arg.LastIndexOf("/ ") + 2);
-                            text = text3.Substring(text3.LastIndexOf("-") + 1, text3.IndexOf(',') - text3.IndexOf('-'));
-                            text = text.Substring(0, text.IndexOf(" "));
-                            text3 = text3.Substring(0, text3.IndexOf("-"));
+                            secondStart = arg.Substring(arg.LastIndexOf("/ ") + 2);
+                            endValue = secondStart.Substring(secondStart.LastIndexOf("-") + 1, secondStart.IndexOf(',') - secondStart.IndexOf('-'));
+                            endValue = endValue.Substring(0, endValue.IndexOf(" "));
+                            secondStart = secondStart.Substring(0, secondStart.IndexOf("-"));
                         }
                         // The unit is the text from the first space after the last '-' up to the
                         // comma, so it keeps its leading space (" nm").
-                        string text4 = arg.Substring(arg.LastIndexOf("-"));
-                        text4 = text4.Substring(text4.IndexOf(' '), text4.IndexOf(',') - text4.IndexOf(' '));
-                        TrimSw.Text = msg;
-                        TrimSwLbl2.Content = text4;
-                        TrimEw.Text = text;
-                        TrimEwLbl2.Content = text4;
-                        TrimWiLbl2.Content = text4;
-                        TrimNw.Text = text2;
-                        TrimDc.Text = text3;
-                        // text3 is always at least "-", so this check always passes.
-                        if (text3.Length > 0)
+                        string unit = arg.Substring(arg.LastIndexOf("-"));
+                        unit = unit.Substring(unit.IndexOf(' '), unit.IndexOf(',') - unit.IndexOf(' '));
+                        TrimSw.Text = startValue;
+                        TrimSwLbl2.Content = unit;
+                        TrimEw.Text = endValue;
+                        TrimEwLbl2.Content = unit;
+                        TrimWiLbl2.Content = unit;
+                        TrimNw.Text = pointCount;
+                        TrimDc.Text = secondStart;
+                        // secondStart is always at least "-", so this check always passes.
+                        if (secondStart.Length > 0)
                         {
-                            TrimDcLbl2.Content = text4;
+                            TrimDcLbl2.Content = unit;
                         }
                         myTrimFinishBtn.IsEnabled = false;
                         // These fields stay read-only, so the parsed values go straight to

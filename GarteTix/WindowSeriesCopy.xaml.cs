@@ -328,49 +328,49 @@ namespace GarteTix
                     // all series need to have the same range on x axis
                     // all series need to have the same number of constituents
                     // all series need to have the same constituents in the same order
-                    bool flag = false;
-                    string text = "";
+                    bool mismatch = false;
+                    string lastMismatch = "";
 
-                    // Every set is compared only against the first one. text is overwritten by
+                    // Every set is compared only against the first one. lastMismatch is overwritten by
                     // each later mismatch, so the warning names only the last difference found.
                     for (int k = 1; k < selected.Count; k++)
                     {
                         if (selected[k].Nw != selected[0].Nw)
                         {
-                            flag = true;
-                            text = "number of datapoints";
+                            mismatch = true;
+                            lastMismatch = "number of datapoints";
                         }
                         else if (Math.Abs(selected[k].Sw - selected[0].Sw) > 0.1)
                         {
-                            flag = true;
-                            text = "first datapoint";
+                            mismatch = true;
+                            lastMismatch = "first datapoint";
                         }
                         else if (Math.Abs(selected[k].Ew - selected[0].Ew) > 0.1)
                         {
-                            flag = true;
-                            text = "last datapoint";
+                            mismatch = true;
+                            lastMismatch = "last datapoint";
                         }
                         if (selected[k].xUnit != selected[0].xUnit)
                         {
-                            flag = true;
-                            text = "unit on x axis";
+                            mismatch = true;
+                            lastMismatch = "unit on x axis";
                         }
                         if (selected[k].yUnit != selected[0].yUnit)
                         {
-                            flag = true;
-                            text = "unit on y axis";
+                            mismatch = true;
+                            lastMismatch = "unit on y axis";
                         }
                         if (selected[k].Dc != selected[0].Dc)
                         {
-                            flag = true;
-                            text = "number of segments in spectra";
+                            mismatch = true;
+                            lastMismatch = "number of segments in spectra";
                         }
                         // Constituent names are compared only when the counts match, position by
                         // position, so the same names in a different order are rejected.
                         if (selected[k].Nc != selected[0].Nc)
                         {
-                            flag = true;
-                            text = "number of constituents";
+                            mismatch = true;
+                            lastMismatch = "number of constituents";
                         }
                         else
                         {
@@ -378,13 +378,13 @@ namespace GarteTix
                             {
                                 if (selected[k].constituents[j].Name != selected[0].constituents[j].Name)
                                 {
-                                    flag = true;
-                                    text = "constituent name at position " + (j + 1).ToString() + ": " + selected[0].constituents[j].Name;
+                                    mismatch = true;
+                                    lastMismatch = "constituent name at position " + (j + 1).ToString() + ": " + selected[0].constituents[j].Name;
                                 }
                             }
                         }
                     }
-                    if (flag == true)
+                    if (mismatch == true)
                     {
                         OnWarning("At least one sample set has either:\n" +
                                         "- different length of spectra or\n" +
@@ -393,7 +393,7 @@ namespace GarteTix
                                         "- deviating sequence of constituent or\n" +
                                         "- a deviating first datapoint or \n" +
                                         "- a deviating last datapoint\n- " +
-                                        "spectral units.\n\nAll these information need to be indentical to merge sample sets, otherwise open one sample set and append sample sets one by one.\n\nCheck: " + text);
+                                        "spectral units.\n\nAll these information need to be indentical to merge sample sets, otherwise open one sample set and append sample sets one by one.\n\nCheck: " + lastMismatch);
                     }
                     else
                     {

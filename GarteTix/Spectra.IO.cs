@@ -62,7 +62,7 @@ namespace GarteTix
             else if (jumps.Count > 1) type_uneven = true;
         }
 
-        static float num(string s) { return float.Parse(s.Trim(), inv); }
+        static float ParseFloat(string s) { return float.Parse(s.Trim(), inv); }
 
         // ---------------------------------------------------------------- Galactic SPC (new format, LSB)
 
@@ -182,7 +182,7 @@ namespace GarteTix
                         sample.Selected = true;
                         sample.Deleted = false;
                         sample.Datetime = fromUnix(spc.ll_dates[i]);
-                        sample.Lab = f.Skip(1).Select(num).ToArray();
+                        sample.Lab = f.Skip(1).Select(ParseFloat).ToArray();
                         sample.Spect = new float[spc.nw];
                         for (int j = 0; j < spc.nw; j++) sample.Spect[j] = spc.l_spect[i, j];
                         serie.samples.Add(sample);
@@ -254,7 +254,7 @@ namespace GarteTix
                 string[] h = lines[0].Split('\t'), g = lines[1].Split('\t');
                 if (h[0] != "SVF") return -2;
                 fileid = h[1]; mn = h[2]; sn = h[3]; instr = h[4];
-                sw = num(g[0]); ew = num(g[1]); nw = int.Parse(g[2]); nw1 = int.Parse(g[3]);
+                sw = ParseFloat(g[0]); ew = ParseFloat(g[1]); nw = int.Parse(g[2]); nw1 = int.Parse(g[3]);
                 numseg = nw1 > 0 ? 2 : 1;
                 wi = (ew - sw) / (nw - 1);
                 string[] c = lines[2].Length > 0 ? lines[2].Split('\t') : new string[0];
@@ -270,8 +270,8 @@ namespace GarteTix
                     l_samplename[i] = f[0]; l_sampleid[i] = f[1]; l_pcode[i] = int.Parse(f[2]); l_source[i] = f[3];
                     l_delete[i] = int.Parse(f[4]);
                     l_datetimes[i] = DateTime.ParseExact(f[5], "yyyy-MM-dd HH:mm:ss", inv);
-                    for (int j = 0; j < nc; j++) l_lab[i, j] = num(f[6 + j]);
-                    for (int j = 0; j < nw; j++) l_spect[i, j] = num(f[6 + nc + j]);
+                    for (int j = 0; j < nc; j++) l_lab[i, j] = ParseFloat(f[6 + j]);
+                    for (int j = 0; j < nw; j++) l_spect[i, j] = ParseFloat(f[6 + nc + j]);
                 }
                 return ns;
             }
@@ -331,11 +331,11 @@ namespace GarteTix
                             case "SPECTROMETERDATASYSTEM": instr = val; break;
                             case "XUNITS": xUnit = jcUnit(val, 1); break;
                             case "YUNITS": yUnit = jcUnit(val, 1); break;
-                            case "FIRSTX": sw = num(val); break;
-                            case "LASTX": ew = num(val); break;
-                            case "DELTAX": wi = Math.Abs(num(val)); break;
+                            case "FIRSTX": sw = ParseFloat(val); break;
+                            case "LASTX": ew = ParseFloat(val); break;
+                            case "DELTAX": wi = Math.Abs(ParseFloat(val)); break;
                             case "NPOINTS": nw = int.Parse(val); break;
-                            case "YFACTOR": yf = num(val); break;
+                            case "YFACTOR": yf = ParseFloat(val); break;
                             case "CONCENTRATIONS": conc = true; break;
                             case "XYDATA":
                                 if (!link) return -9;
@@ -355,7 +355,7 @@ namespace GarteTix
                     {
                         string[] p = line.Trim('(', ')').Split(',');
                         if (blk == 0) { nc = j + 1; if (full) { const_name[j] = p[0].Trim(); units[j] = p.Length > 2 ? p[2].Trim() : ""; } }
-                        if (full) l_lab[blk, j] = num(p[1]);
+                        if (full) l_lab[blk, j] = ParseFloat(p[1]);
                         j++;
                     }
                     else if (data && line.Length > 0)
@@ -386,7 +386,7 @@ namespace GarteTix
             {
                 string[] lines = File.ReadAllLines(path).Where(l => l.Trim().Length > 0).ToArray();
                 char sep = lines.Any(l => l.Contains('\t')) ? '\t' : lines.Any(l => l.Contains(';')) ? ';' : ',';
-                Func<string, float> val = s => num(sep == ',' ? s : s.Replace(',', '.'));
+                Func<string, float> val = s => ParseFloat(sep == ',' ? s : s.Replace(',', '.'));
                 float dummy;
                 int d = Array.FindIndex(lines, l => float.TryParse((sep == ',' ? l : l.Replace(',', '.')).Split(sep)[0], NumberStyles.Float, inv, out dummy));
                 if (d < 0) return -2;

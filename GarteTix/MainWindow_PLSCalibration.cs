@@ -384,18 +384,18 @@ public partial class MainWindow
             {
                 plsfactor.RMSEPX = -1f;
             }
-            var text = "";
+            var summaryLine = "";
             if (abs.abr.abq.tserie != null && vCount > 0)
             {
-                text = text + abs.abr.abq.abp.abo.spc.const_name[abs.abr.ii] + "\tfinal \tfinal \t" + (factor + 1) + "\t" + abs.allsamples + " \t" + Math.Round(plsfactor.Sec, MainWindow.project.defaults[0].DecimalsResults).ToString("N" + MainWindow.project.defaults[0].DecimalsResults) + " \t" + Math.Round(plsfactor.Rmsep, MainWindow.project.defaults[0].DecimalsResults).ToString("N" + MainWindow.project.defaults[0].DecimalsResults) + " \t" + Math.Round(plsfactor.R2v, 3).ToString("N3");
+                summaryLine = summaryLine + abs.abr.abq.abp.abo.spc.const_name[abs.abr.ii] + "\tfinal \tfinal \t" + (factor + 1) + "\t" + abs.allsamples + " \t" + Math.Round(plsfactor.Sec, MainWindow.project.defaults[0].DecimalsResults).ToString("N" + MainWindow.project.defaults[0].DecimalsResults) + " \t" + Math.Round(plsfactor.Rmsep, MainWindow.project.defaults[0].DecimalsResults).ToString("N" + MainWindow.project.defaults[0].DecimalsResults) + " \t" + Math.Round(plsfactor.R2v, 3).ToString("N3");
             }
             else if (abs.abr.abq.CVtype == 0)
             {
-                text = text + abs.abr.abq.abp.abo.spc.const_name[abs.abr.ii] + "\tfinal \tfinal \t" + (factor + 1) + "\t" + abs.allsamples + " \t" + Math.Round(plsfactor.Sec, MainWindow.project.defaults[0].DecimalsResults).ToString("N" + MainWindow.project.defaults[0].DecimalsResults) + "\t \t" + Math.Round(plsfactor.R2c, 3).ToString("N3");
+                summaryLine = summaryLine + abs.abr.abq.abp.abo.spc.const_name[abs.abr.ii] + "\tfinal \tfinal \t" + (factor + 1) + "\t" + abs.allsamples + " \t" + Math.Round(plsfactor.Sec, MainWindow.project.defaults[0].DecimalsResults).ToString("N" + MainWindow.project.defaults[0].DecimalsResults) + "\t \t" + Math.Round(plsfactor.R2c, 3).ToString("N3");
             }
             else
             {
-                text = text + abs.abr.abq.abp.abo.spc.const_name[abs.abr.ii] + "\tfinal \tfinal \t" + (factor + 1) + "\t" + abs.allsamples + "\t" + Math.Round(plsfactor.Sec, MainWindow.project.defaults[0].DecimalsResults).ToString("N" + MainWindow.project.defaults[0].DecimalsResults) + " \t" + Math.Round(plsfactor.Rmsecv, MainWindow.project.defaults[0].DecimalsResults).ToString("N" + MainWindow.project.defaults[0].DecimalsResults) + " \t" + Math.Round(plsfactor.R2, 3).ToString("N3");
+                summaryLine = summaryLine + abs.abr.abq.abp.abo.spc.const_name[abs.abr.ii] + "\tfinal \tfinal \t" + (factor + 1) + "\t" + abs.allsamples + "\t" + Math.Round(plsfactor.Sec, MainWindow.project.defaults[0].DecimalsResults).ToString("N" + MainWindow.project.defaults[0].DecimalsResults) + " \t" + Math.Round(plsfactor.Rmsecv, MainWindow.project.defaults[0].DecimalsResults).ToString("N" + MainWindow.project.defaults[0].DecimalsResults) + " \t" + Math.Round(plsfactor.R2, 3).ToString("N3");
             }
             // This blocks until every earlier factor has been added, so the list stays in factor
             // order and the RMSEP comparison below sees all earlier factors.
@@ -406,7 +406,7 @@ public partial class MainWindow
                     Thread.Sleep(100);
                 }
             }
-            abs.abr.abq.abp.abo.woutput = text;
+            abs.abr.abq.abp.abo.woutput = summaryLine;
             if (abs.abr.abq.verbosity < 2)
             {
                 // At low verbosity the worker hands woutput to the progress handler and spins

@@ -157,11 +157,11 @@ namespace GarteTix
             if (aktiveserie.Type == "arbitrary")
             {
                 (scDG.Items[12] as MenuItem).Header = "Variables";
-                var item1 = scDG.Items[12] as MenuItem;
-                for (int k= 0; k < item1.Items.Count; k++)
+                var constituentMenu = scDG.Items[12] as MenuItem;
+                for (int k= 0; k < constituentMenu.Items.Count; k++)
                 {
-                    if (item1.Items[k] is MenuItem)
-                        (item1.Items[k] as MenuItem).Header=(item1.Items[k] as MenuItem).Header.ToString().Replace("constituent","variable");
+                    if (constituentMenu.Items[k] is MenuItem)
+                        (constituentMenu.Items[k] as MenuItem).Header=(constituentMenu.Items[k] as MenuItem).Header.ToString().Replace("constituent","variable");
                 }
             }
             Grid.SetColumn(myTable, 1);

@@ -370,7 +370,7 @@ namespace GarteTix
                             // the value-writing loop below.
                             if (colhn.StartsWith("Col.") && colhn.Contains("\n"))
                                 colhn = colhn.Substring(colhn.IndexOf("\n") + 1);
-                            if (!dlg.CaseSesitive)
+                            if (!dlg.CaseSensitive)
                             {
                                 constn = constn.ToLower();
                                 colhn = colhn.ToLower();
@@ -440,7 +440,7 @@ namespace GarteTix
                 // not read dialog controls.
                 bool ColHeaders = dlg.ColHeadersLbL.IsChecked.Value;
                 bool RowHeaders = dlg.RowHeadersLbL.IsChecked.Value;
-                bool CaseSesitive = dlg.CaseSesitive;
+                bool CaseSensitive = dlg.CaseSensitive;
                 bool SampleMatch = dlg.SampleMatch;
                 bool LabMatch = dlg.LabMatch;
                 List<string> ColHeaderNames = new List<string>();
@@ -460,7 +460,7 @@ namespace GarteTix
                                 continue;
                             string s1 = aktiveserie.samples.ElementAt(i).Name.Trim();
                             string s2 = lsl.ElementAt(j).Pos.Trim();
-                            if (!CaseSesitive)
+                            if (!CaseSensitive)
                             {
                                 s1 = s1.ToLower();
                                 s2 = s2.ToLower();
@@ -483,7 +483,7 @@ namespace GarteTix
                                             string c2 = ColHeaderNames[k];
                                             if (c2.StartsWith("Col.") && c2.Contains("\n"))
                                                 c2 = c2.Substring(c2.IndexOf("\n") + 1);
-                                            if (!CaseSesitive)
+                                            if (!CaseSensitive)
                                             {
                                                 c1 = c1.ToLower();
                                                 c2 = c2.ToLower();
@@ -547,7 +547,7 @@ namespace GarteTix
                                             string c2 = ColHeaderNames[k];
                                             if (c2.StartsWith("Col.") && c2.Contains("\n"))
                                                 c2 = c2.Substring(c2.IndexOf("\n") + 1);
-                                            if (!CaseSesitive)
+                                            if (!CaseSensitive)
                                             {
                                                 c1 = c1.ToLower();
                                                 c2 = c2.ToLower();

@@ -35,7 +35,7 @@ namespace GarteTix
         public Boolean RowHeaders = false;
         public Boolean LabMatch = false;
         public Boolean SampleMatch = false;
-        public Boolean CaseSesitive = false;
+        public Boolean CaseSensitive = false;
         public ObservableCollection<LabListe> lsl = new ObservableCollection<LabListe>();
 
         public ReferenceDataAdd()
@@ -354,8 +354,8 @@ namespace GarteTix
 
         public void OnCase(object sender, RoutedEventArgs e)
         {
-            if (CaseLbL.IsChecked == true) CaseSesitive = true;
-            else CaseSesitive = false;
+            if (CaseLbL.IsChecked == true) CaseSensitive = true;
+            else CaseSensitive = false;
         }
 
 

@@ -432,15 +432,15 @@ namespace GarteTix
                                 {
                                     cal.Inn[j] = (double)X[m, j];
                                 }
-                                float num1 = 0;
+                                float distanceSum = 0;
                                 for (int j = 0; j < factor[k]; j++)
                                 {
                                     // Weighted squared score distance over the first factor[k]
                                     // scores, averaged per score. A smaller value means a closer
                                     // sample.
-                                    num1 = num1 + (float)((l_scores[i][k][j] - cal.Inn[j]) * (l_scores[i][k][j] - cal.Inn[j])) * r[k][j];
+                                    distanceSum = distanceSum + (float)((l_scores[i][k][j] - cal.Inn[j]) * (l_scores[i][k][j] - cal.Inn[j])) * r[k][j];
                                 }
-                                cal.Pre = num1 / factor[k];
+                                cal.Pre = distanceSum / factor[k];
 
 
                             }
@@ -452,14 +452,14 @@ namespace GarteTix
                                 {
                                     cal.Inn[j] = (double)X[m, j];
                                 }
-                                float num1 = 0;
+                                float distanceSum = 0;
                                 for (int j = 0; j < factor[k]; j++)
                                 {
                                     // Each score difference is scaled by its eigenvalue, so
                                     // high-variance components count less.
-                                    num1 = num1 + (float)((l_scores[i][k][j] - cal.Inn[j]) * (l_scores[i][k][j] - cal.Inn[j])) / Eigenvalues[j];
+                                    distanceSum = distanceSum + (float)((l_scores[i][k][j] - cal.Inn[j]) * (l_scores[i][k][j] - cal.Inn[j])) / Eigenvalues[j];
                                 }
-                                cal.Pre = num1 / factor[k];
+                                cal.Pre = distanceSum / factor[k];
 
 
                             }

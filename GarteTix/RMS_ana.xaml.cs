@@ -30,8 +30,8 @@ namespace GarteTix
                 // The arrow characters live inside the header text, so the header string itself is
                 // the only sort state; renaming a header or using these glyphs elsewhere changes
                 // the toggle.
-                string ascChar = "▼";
-                string desChar = "▲";
+                string descendingMark = "▼";
+                string ascendingMark = "▲";
                 for (int j = 0; j < dataGrid.Columns.Count; ++j)
                 {
                     // Clear current sort descriptions
@@ -39,13 +39,13 @@ namespace GarteTix
                     {
                         // Strips both arrows from every other column so at most one header shows a
                         // direction.
-                        string text1 = dataGrid.Columns[j].Header.ToString().Replace(" " + desChar, "");
-                        dataGrid.Columns[j].Header = text1.Replace(" " + ascChar, "");
+                        string header = dataGrid.Columns[j].Header.ToString().Replace(" " + ascendingMark, "");
+                        dataGrid.Columns[j].Header = header.Replace(" " + descendingMark, "");
                     }
                 }
 
                 // Apply new sorting descriptions.
-                if (dataGrid.Columns[pos].Header.ToString().Contains(" " + desChar))
+                if (dataGrid.Columns[pos].Header.ToString().Contains(" " + ascendingMark))
                 {
                     // A header that currently carries "▲" is switched to descending order and then
                     // gets "▼".
@@ -62,13 +62,13 @@ namespace GarteTix
                     // on the first line; the opposite arrow is then removed.
                     if (dataGrid.Columns[pos].Header.ToString().Contains("\r\n"))
                     {
-                        string text1 = dataGrid.Columns[pos].Header.ToString().Replace("\r\n", " " + ascChar + "\r\n");
-                        dataGrid.Columns[pos].Header = text1.Replace(" " + desChar, "");
+                        string header = dataGrid.Columns[pos].Header.ToString().Replace("\r\n", " " + descendingMark + "\r\n");
+                        dataGrid.Columns[pos].Header = header.Replace(" " + ascendingMark, "");
                     }
                     else
                     {
-                        string text1 = dataGrid.Columns[pos].Header.ToString().Replace(" " + desChar, "");
-                        dataGrid.Columns[pos].Header = text1 + " " + ascChar;
+                        string header = dataGrid.Columns[pos].Header.ToString().Replace(" " + ascendingMark, "");
+                        dataGrid.Columns[pos].Header = header + " " + descendingMark;
                     }
                 }
                 else
@@ -86,13 +86,13 @@ namespace GarteTix
 
                     if (dataGrid.Columns[pos].Header.ToString().Contains("\r\n"))
                     {
-                        string text1 = dataGrid.Columns[pos].Header.ToString().Replace("\r\n", " " + desChar + "\r\n");
-                        dataGrid.Columns[pos].Header = text1.Replace(" " + ascChar, "");
+                        string header = dataGrid.Columns[pos].Header.ToString().Replace("\r\n", " " + ascendingMark + "\r\n");
+                        dataGrid.Columns[pos].Header = header.Replace(" " + descendingMark, "");
                     }
                     else
                     {
-                        string text1 = dataGrid.Columns[pos].Header.ToString().Replace(" " + ascChar, "");
-                        dataGrid.Columns[pos].Header = text1 + " " + desChar;
+                        string header = dataGrid.Columns[pos].Header.ToString().Replace(" " + descendingMark, "");
+                        dataGrid.Columns[pos].Header = header + " " + ascendingMark;
                     }
                 }
                 // Assigning a new ItemsSource would make the grid regenerate columns if

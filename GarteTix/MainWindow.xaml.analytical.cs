@@ -382,8 +382,8 @@ namespace GarteTix
                     }
                 }
 
-                OrdinaryLeastSquares reg_ = new OrdinaryLeastSquares();
-                SimpleLinearRegression reg__ = null;
+                OrdinaryLeastSquares leastSquares = new OrdinaryLeastSquares();
+                SimpleLinearRegression regression = null;
                 double[] Vector = new double[n], Vector2 = new double[n];
 
                 rmsep = rmsep / n;
@@ -421,22 +421,22 @@ namespace GarteTix
                 // Standard deviation of the lab values, with n - 1 in the denominator.
                 stdl = Math.Sqrt(stdl / (n - 1));
 
-                reg__ = reg_.Learn(Vector, Vector2);
-                double pl1 = reg__.Slope;
-                double pl2 = reg__.Intercept;
-                double pl3 = reg__.CoefficientOfDetermination(Vector, Vector2);
+                regression = leastSquares.Learn(Vector, Vector2);
+                double pl1 = regression.Slope;
+                double pl2 = regression.Intercept;
+                double pl3 = regression.CoefficientOfDetermination(Vector, Vector2);
                 double[] Output = new double[Vector.Length];
-                Output = reg__.Transform(Vector);
+                Output = regression.Transform(Vector);
 
 
                 // rot is the square loss of the lab-on-prediction fit; Rpd and Rer divide by its
                 // square root.
-                SquareLoss mark = new SquareLoss(Vector2);
-                var rot = mark.Loss(Output);
+                SquareLoss squareLoss = new SquareLoss(Vector2);
+                var rot = squareLoss.Loss(Output);
                 // The slope is taken from the reverse fit (prediction on lab value), so it differs
                 // from pl1.
-                reg__ = reg_.Learn(Vector2, Vector);
-                double pl5 = reg__.Slope;
+                regression = leastSquares.Learn(Vector2, Vector);
+                double pl5 = regression.Slope;
 
                 tmpLOCAL.Rmsep = (float)Math.Sqrt(kurt / n);
                 tmpLOCAL.Bias = (float)pl;

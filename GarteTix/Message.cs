@@ -39,16 +39,16 @@ namespace GarteTix
                     bool retval = false;
                     string retvalname = "";
 
-                    string[] temp_ = temp[0].Split(';');
-                    string[] temp__ = temp[1].Split(';');
+                    string[] firstParts = temp[0].Split(';');
+                    string[] secondParts = temp[1].Split(';');
 
-                    for (int j = 0; j < temp_.Length; j++)
+                    for (int j = 0; j < firstParts.Length; j++)
                         for (int i = 0; i < MainWindow.clients.Count; i++)
                         {
                             string[] checkcode = MainWindow.clients.ElementAt(i).Code.Split('.');
                             if (checkcode.Length > 1)
                             {
-                                if (checkcode[0] + "." + checkcode[1] == temp_[j] + "." + temp__[j])
+                                if (checkcode[0] + "." + checkcode[1] == firstParts[j] + "." + secondParts[j])
                                 {
                                     retval = true;
                                     // Every match is appended, duplicates included. Substring(2)

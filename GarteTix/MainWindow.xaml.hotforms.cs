@@ -92,9 +92,9 @@ namespace GarteTix
 					this.tspect = new float[3, this.aktiveplsmodel.factors.Count];
 					for (int i = 0; i < this.aktiveplsmodel.factors.Count; i++)
 					{
-						this.tspect[0, i] = (float)this.aktiveplsmodel.factors.ElementAt(i).Rmsecv;
-						this.tspect[1, i] = (float)this.aktiveplsmodel.factors.ElementAt(i).Sec;
-						this.tspect[2, i] = (float)this.aktiveplsmodel.factors.ElementAt(i).Rmsep;
+						this.tspect[0, i] = this.aktiveplsmodel.factors.ElementAt(i).Rmsecv;
+						this.tspect[1, i] = this.aktiveplsmodel.factors.ElementAt(i).Sec;
+						this.tspect[2, i] = this.aktiveplsmodel.factors.ElementAt(i).Rmsep;
 					}
 					// Rows 0..2 of tspect are RMSECV, SEC and RMSEP per factor count, so the graph
 					// gets three curves over x = 1..factors.Count. tspect is reassigned right
@@ -105,8 +105,8 @@ namespace GarteTix
 					this.tspect = new float[2, this.aktiveplsmodel.factors.Count];
 					for (int i = 0; i < this.aktiveplsmodel.factors.Count; i++)
 					{
-						this.tspect[0, i] = (float)this.aktiveplsmodel.factors.ElementAt(i).R2;
-						this.tspect[1, i] = (float)this.aktiveplsmodel.factors.ElementAt(i).R2c;
+						this.tspect[0, i] = this.aktiveplsmodel.factors.ElementAt(i).R2;
+						this.tspect[1, i] = this.aktiveplsmodel.factors.ElementAt(i).R2c;
 					}
 					this.PaintOnCanvas(this.myPLSExpGraph, 2, (int)this.lastx, this.firstx, this.lastx);
 					this.newPCASamples = new ObservableCollection<PCASample>();
@@ -175,7 +175,7 @@ namespace GarteTix
 							this.newPCASamples[i].Diff = this.newPCASamples[i].Pre - this.newPCASamples[i].Lab;
 							// Residual in units of the SEC of the chosen factor count. Factor must
 							// be at least 1 because it is used as an index via Factor - 1.
-							this.newPCASamples[i].t = (this.newPCASamples[i].Pre - this.newPCASamples[i].Lab) / (float)this.aktiveplsmodel.factors.ElementAt(this.aktiveplsmodel.Factor - 1).Sec;
+							this.newPCASamples[i].t = (this.newPCASamples[i].Pre - this.newPCASamples[i].Lab) / this.aktiveplsmodel.factors.ElementAt(this.aktiveplsmodel.Factor - 1).Sec;
 							this.newPCASamples[i].Ex = this.aktiveplsmodel.samples[i].Ex / this.aktiveplsmodel.factors[this.aktiveplsmodel.Factor - 1].RMSEPX;
 							this.newPCASamples[i].CV_Pre = this.aktiveplsmodel.samples[i].CV_Pre;
 						}

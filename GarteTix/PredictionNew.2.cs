@@ -174,8 +174,8 @@ namespace GarteTix
                             // The start value 10000 is the "not found yet" distance. It is not
                             // reset per factor, which is sound because e only grows, so the
                             // minimum can only rise.
-                            float ny = 10000.0f;
-                            string on = "";
+                            float nearestDistance = 10000.0f;
+                            string nearestName = "";
                             // nx counts only unmasked points. Coefficient, weight, mean and
                             // loading arrays are packed to unmasked points, while norm and specta
                             // keep the full wavelength grid.
@@ -232,24 +232,24 @@ namespace GarteTix
                             // nh index
                             if (this.calsamples[j].Length == 0)
                             {
-                                ny = 0.0f;
+                                nearestDistance = 0.0f;
                             }
                             else
                             {
                                 for (int si = 0; si < this.calsamples[j].Length; si++)
                                 {
                                     e[si] = e[si] + (scores[ii] - this.cscores[j][ii][si]) * (scores[ii] - this.cscores[j][ii][si]) * this.r[j][ii];
-                                    if (e[si] < ny)
+                                    if (e[si] < nearestDistance)
                                     {
-                                        ny = e[si];
-                                        on = this.calsamples[j][si];
+                                        nearestDistance = e[si];
+                                        nearestName = this.calsamples[j][si];
                                     }
                                 }
                             }
                             // Like H, the nearest-neighbour distance is divided by the number of
                             // factors used.
-                            this.l_nH[i][j][ii] = ny / (ii + 1);
-                            this.l_Neighbor[i][j][ii] = on;
+                            this.l_nH[i][j][ii] = nearestDistance / (ii + 1);
+                            this.l_Neighbor[i][j][ii] = nearestName;
                         }
                         // Standard Uncertainty
                         float[] fitted = new float[dcj];
@@ -452,8 +452,8 @@ namespace GarteTix
             for (int i = 0; i < spc.ns; i++)
             {
                 this.l_scores[i] = new float[this.Eigenvalues.Length][];
-                double tyobi = 100000.0;
-                string on = "";
+                double nearestDistance = 100000.0;
+                string nearestName = "";
                 float[] q = new float[this.calsamples[0].Length];
                 for (int ii = 0; ii < this.Eigenvalues.Length; ii++)
                 {
@@ -467,21 +467,21 @@ namespace GarteTix
                 }
                 for (int ir = 0; ir < this.Eigenvalues.Length; ir++)
                 {
-                    // tyobi is reset for every component count. q still accumulates, so each
+                    // The nearest distance is reset for every component count. q still accumulates, so each
                     // minimum uses all components up to ir. Note that cscores here is indexed
                     // [sample][component], unlike the PLS path.
-                    tyobi = 100000.0;
+                    nearestDistance = 100000.0;
                     for (int yr = 0; yr < this.calsamples[0].Length; yr++)
                     {
                         q[yr] = q[yr] + (float)((calc[i][ir] - this.cscores[0][yr][ir]) * (calc[i][ir] - this.cscores[0][yr][ir]) / this.Eigenvalues[ir]);
-                        if (q[yr] < tyobi)
+                        if (q[yr] < nearestDistance)
                         {
-                            tyobi = q[yr];
-                            on = this.calsamples[0][yr];
+                            nearestDistance = q[yr];
+                            nearestName = this.calsamples[0][yr];
                         }
                     }
-                    this.l_nH[i][ir][0] = (float)(tyobi / (ir + 1));
-                    this.l_Neighbor[i][ir][0] = on;
+                    this.l_nH[i][ir][0] = (float)(nearestDistance / (ir + 1));
+                    this.l_Neighbor[i][ir][0] = nearestName;
                 }
             }
             return 0;

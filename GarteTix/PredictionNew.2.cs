@@ -66,20 +66,20 @@ namespace GarteTix
                     this.l_scores[i][j] = new float[this.fact[j]];
                     this.e[i][j] = new double[this.fact[j]];
                     // check alligator
-                    bool nalligatorver = false;
+                    bool newAlligatorVersion = false;
                     try
                     {
                         // Takes the version text starting two characters before the first dot,
                         // then compares its dot-separated parts in order. Any parse failure or
-                        // missing part leaves nalligatorver false, so spectral residuals are not
+                        // missing part leaves newAlligatorVersion false, so spectral residuals are not
                         // deflated.
-                        string verdummy = this.Alligator_version[j].Substring(this.Alligator_version[j].IndexOf(".") - 2);
-                        string[] verdummy2 = verdummy.Trim().Split('.');
-                        if (Int32.Parse(verdummy2[0]) > 0) nalligatorver = true;
-                        else if (Int32.Parse(verdummy2[1]) != 12) nalligatorver = Int32.Parse(verdummy2[1]) > 12;
-                        else if (Int32.Parse(verdummy2[2]) != 5) nalligatorver = Int32.Parse(verdummy2[2]) > 5;
-                        else if (Int32.Parse(verdummy2[3]) > 40) nalligatorver = true;
-                        else nalligatorver = false;
+                        string versionText = this.Alligator_version[j].Substring(this.Alligator_version[j].IndexOf(".") - 2);
+                        string[] versionParts = versionText.Trim().Split('.');
+                        if (Int32.Parse(versionParts[0]) > 0) newAlligatorVersion = true;
+                        else if (Int32.Parse(versionParts[1]) != 12) newAlligatorVersion = Int32.Parse(versionParts[1]) > 12;
+                        else if (Int32.Parse(versionParts[2]) != 5) newAlligatorVersion = Int32.Parse(versionParts[2]) > 5;
+                        else if (Int32.Parse(versionParts[3]) > 40) newAlligatorVersion = true;
+                        else newAlligatorVersion = false;
                     }
                     catch (Exception)
                     {
@@ -196,7 +196,7 @@ namespace GarteTix
                             // factor and sets the length of the residual vectors.
                             dcj = nx;
                             // new neighbor calculation
-                            if (nalligatorver)
+                            if (newAlligatorVersion)
                             {
                                 nx = 0;
                                 for (int ij = 0; ij < this.nw[j]; ij++)

@@ -347,13 +347,13 @@ namespace GarteTix
                 // std file calibration
                 if (this.std_flag[cnumber])
                 {
-                    STDans dummy = this.matchstdspc(spect, ssw, sew, swi, nssw, cnumber, nssw, ssw, sew, swi, ndcj);
-                    spect = dummy.specta;
-                    nssw = dummy.wave;
-                    ssw = dummy.ssw;
-                    sew = dummy.sew;
-                    swi = dummy.swi;
-                    ndcj = dummy.dcj;
+                    STDans result = this.matchstdspc(spect, ssw, sew, swi, nssw, cnumber, nssw, ssw, sew, swi, ndcj);
+                    spect = result.specta;
+                    nssw = result.wave;
+                    ssw = result.ssw;
+                    sew = result.sew;
+                    swi = result.swi;
+                    ndcj = result.dcj;
                 }
                 // SpLine
                 if (Math.Abs(this.sw[cnumber] - ssw) < 0.01 && Math.Abs(sew - this.ew[cnumber]) < 0.01 && Math.Abs(swi - this.wi[cnumber]) < 0.01)
@@ -362,9 +362,9 @@ namespace GarteTix
                 }
                 else
                 {
-                    STDans dummy = this.SpLine(spect, ssw, swi, nssw, this.sw[cnumber], this.wi[cnumber], this.nw[cnumber], ndcj);
-                    spect = dummy.specta;
-                    ndcj = dummy.dcj;
+                    STDans result = this.SpLine(spect, ssw, swi, nssw, this.sw[cnumber], this.wi[cnumber], this.nw[cnumber], ndcj);
+                    spect = result.specta;
+                    ndcj = result.dcj;
                     nssw = this.nw[cnumber];
                     ssw = this.sw[cnumber];
                     sew = this.ew[cnumber];
@@ -509,7 +509,7 @@ namespace GarteTix
                     spect[j] = spc.l_spect[i, j];
                 for (int j = 0; j < this.nc; j++)
                 {
-                    float dummy = 0.0f;
+                    float prediction = 0.0f;
                     this.l_erg[i][j] = new float[this.fact[j]];
                     this.l_H[i][j] = new float[this.fact[j]];
                     this.l_nH[i][j] = new float[this.fact[j]];
@@ -560,7 +560,7 @@ namespace GarteTix
                             float[] norm = this.pretreatment(specta, nssw, j, ndcj);
                             // Factor calculation
                             this.H = 0.0f;
-                            dummy = this.b0[j][0];
+                            prediction = this.b0[j][0];
                             // Diagnostic output is written for the first two samples only.
                             if (i < 2) Console.Out.WriteLine(this.b0[j][0]);
                             for (int factor = 0; factor < this.fact[j]; factor++)
@@ -568,12 +568,12 @@ namespace GarteTix
                                 if (i < 2) Console.Out.WriteLine((i + 1).ToString() + "\t" + (factor + 1).ToString() + "\t" + this.dp[j][factor].ToString() + "\t" + norm[this.dp[j][factor] - 1].ToString() + " \t" + this.XMean[j][factor].ToString() + " \t" + this.bs[j][factor][0].ToString());
                                 // Each stored result after factor k includes terms 0 to k. This
                                 // matches the running-result layout used by PLS.
-                                dummy += (norm[this.dp[j][factor] - 1] - this.XMean[j][factor]) * this.bs[j][factor][0];
+                                prediction += (norm[this.dp[j][factor] - 1] - this.XMean[j][factor]) * this.bs[j][factor][0];
                                 // Leverage terms are added only where XSd exists and is non-zero.
                                 // In the ratio branch H stays 0.
                                 if (this.XSd != null && this.XSd[j] != null && this.XSd[j][factor] != 0.0f)
                                     this.H += (norm[this.dp[j][factor] - 1] - this.XMean[j][factor]) * (norm[this.dp[j][factor] - 1] - this.XMean[j][factor]) / (this.XSd[j][factor] * this.XSd[j][factor]);
-                                this.l_erg[i][j][factor] = dummy;
+                                this.l_erg[i][j][factor] = prediction;
                                 this.l_H[i][j][factor] = this.H / (factor + 1);
                                 if (this.logValue[j])
                                     this.l_erg[i][j][factor] = (float)Math.Pow(10.0, this.l_erg[i][j][factor]);
@@ -587,33 +587,33 @@ namespace GarteTix
                         {
                             ndcj = this.nw1[j];
                             this.H = 0.0f;
-                            dummy = this.b0[j][0];
+                            prediction = this.b0[j][0];
                             for (int factor = 0; factor < this.fact[j]; factor++)
                             {
-                                float[] dumb = new float[nssw];
+                                float[] spectCopy = new float[nssw];
                                 for (int ii = 0; ii < nssw; ii++)
-                                    dumb[ii] = specta[ii];
+                                    spectCopy[ii] = specta[ii];
                                 // pretreat is called on two separate copies of the spectrum,
                                 // because the numerator and denominator use different derivative,
                                 // gap and smoothing settings and pretreat may change its input.
-                                float[] dummy1 = this.pretreat(specta, 1, nssw, this.scatt[j], this.der[j, 0], this.nder[j][factor], this.ngap[j][factor], this.nsm[j][factor], 0, 0, null, null, ndcj);
-                                float[] dummy2 = this.pretreat(dumb, 1, nssw, this.scatt[j], this.der[j, 0], this.dnder[j][factor], this.dngap[j][factor], this.dnsm[j][factor], 0, 0, null, null, ndcj);
+                                float[] numeratorSpectrum = this.pretreat(specta, 1, nssw, this.scatt[j], this.der[j, 0], this.nder[j][factor], this.ngap[j][factor], this.nsm[j][factor], 0, 0, null, null, ndcj);
+                                float[] denominatorSpectrum = this.pretreat(spectCopy, 1, nssw, this.scatt[j], this.der[j, 0], this.dnder[j][factor], this.dngap[j][factor], this.dnsm[j][factor], 0, 0, null, null, ndcj);
                                 // Ratio model term: numerator point dp divided by denominator
                                 // point dndp, times the coefficient. A zero denominator gives
                                 // infinity or NaN.
-                                dummy += dummy1[this.dp[j][factor] - 1] / dummy2[this.dndp[j][factor] - 1] * this.bs[j][factor][0];
+                                prediction += numeratorSpectrum[this.dp[j][factor] - 1] / denominatorSpectrum[this.dndp[j][factor] - 1] * this.bs[j][factor][0];
                             }
                             if (this.logValue[j])
-                                dummy = (float)Math.Pow(10.0, dummy);
-                            dummy = dummy * this.slope[j] - this.eqa_mean[j] * (this.slope[j] - 1.0f);
-                            dummy += this.bias[j];
-                            if (this.zeroing && dummy < 0.0)
-                                dummy = 0.001f;
-                            this.l_erg[i][j][0] = dummy;
+                                prediction = (float)Math.Pow(10.0, prediction);
+                            prediction = prediction * this.slope[j] - this.eqa_mean[j] * (this.slope[j] - 1.0f);
+                            prediction += this.bias[j];
+                            if (this.zeroing && prediction < 0.0)
+                                prediction = 0.001f;
+                            this.l_erg[i][j][0] = prediction;
                             this.l_H[i][j][0] = this.H / this.fact[j];
                             // The ratio model has one result for all terms. It is stored in the
                             // first and last slot, and intermediate slots stay 0.
-                            this.l_erg[i][j][this.fact[j] - 1] = dummy;
+                            this.l_erg[i][j][this.fact[j] - 1] = prediction;
                             this.l_H[i][j][this.fact[j] - 1] = this.H / this.fact[j];
                         }
                     }
@@ -626,17 +626,17 @@ namespace GarteTix
                         eqa_command = this.SY_PrepareIF(eqa_command);
                         try
                         {
-                            dummy = (float)this.SY_Execute(eqa_command);
+                            prediction = (float)this.SY_Execute(eqa_command);
                         }
                         catch (Exception)
                         {
-                            dummy = 999.999f;
+                            prediction = 999.999f;
                         }
-                        dummy = dummy * this.slope[j] - this.eqa_mean[j] * (this.slope[j] - 1.0f);
-                        dummy += this.bias[j];
-                        if (this.zeroing && dummy < 0.0)
-                            dummy = 0.001f;
-                        this.l_erg[i][j][0] = dummy;
+                        prediction = prediction * this.slope[j] - this.eqa_mean[j] * (this.slope[j] - 1.0f);
+                        prediction += this.bias[j];
+                        if (this.zeroing && prediction < 0.0)
+                            prediction = 0.001f;
+                        this.l_erg[i][j][0] = prediction;
                     }
                 }
             }

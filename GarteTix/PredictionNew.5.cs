@@ -130,62 +130,62 @@ namespace GarteTix
                         // The "- 1" and "+ 2" offsets rely on SY_Prepare having padded operators
                         // with spaces, so ">=" arrives as " >= " after the "> =" and ">  ="
                         // rejoin.
-                        string temp1 = ifsave.Substring(0, ifsave.IndexOf(">") - 1);
-                        string temp2 = (ifsave.Substring(ifsave.IndexOf(">") + 2));
-                        double result1 = SY_Execute(temp1);
-                        double result2 = SY_Execute(temp2);
+                        string leftSide = ifsave.Substring(0, ifsave.IndexOf(">") - 1);
+                        string rightSide = (ifsave.Substring(ifsave.IndexOf(">") + 2));
+                        double leftValue = SY_Execute(leftSide);
+                        double rightValue = SY_Execute(rightSide);
 
-                        if (result1 >= result2)
+                        if (leftValue >= rightValue)
                             calc = ifsave2;
                         else
                             calc = elsesave;
                     }
                     else if (ifsave.Contains("<="))
                     {
-                        string temp1 = ifsave.Substring(0, ifsave.IndexOf("<") - 1);
-                        string temp2 = (ifsave.Substring(ifsave.IndexOf("<") + 2));
-                        double result1 = SY_Execute(temp1);
-                        double result2 = SY_Execute(temp2);
+                        string leftSide = ifsave.Substring(0, ifsave.IndexOf("<") - 1);
+                        string rightSide = (ifsave.Substring(ifsave.IndexOf("<") + 2));
+                        double leftValue = SY_Execute(leftSide);
+                        double rightValue = SY_Execute(rightSide);
 
-                        if (result1 <= result2)
+                        if (leftValue <= rightValue)
                             calc = ifsave2;
                         else
                             calc = elsesave;
                     }
                     else if (ifsave.Contains(">"))
                     {
-                        string temp1 = ifsave.Substring(0, ifsave.IndexOf(">") - 1);
+                        string leftSide = ifsave.Substring(0, ifsave.IndexOf(">") - 1);
                         // A single ">" skips one character; the padding space that follows is
                         // dropped later when SY_Execute trims and splits.
-                        string temp2 = (ifsave.Substring(ifsave.IndexOf(">") + 1));
-                        double result1 = SY_Execute(temp1);
-                        double result2 = SY_Execute(temp2);
+                        string rightSide = (ifsave.Substring(ifsave.IndexOf(">") + 1));
+                        double leftValue = SY_Execute(leftSide);
+                        double rightValue = SY_Execute(rightSide);
 
-                        if (result1 > result2)
+                        if (leftValue > rightValue)
                             calc = ifsave2;
                         else
                             calc = elsesave;
                     }
                     else if (ifsave.Contains("<"))
                     {
-                        string temp1 = ifsave.Substring(0, ifsave.IndexOf("<") - 1);
-                        string temp2 = (ifsave.Substring(ifsave.IndexOf("<") + 1));
-                        double result1 = SY_Execute(temp1);
-                        double result2 = SY_Execute(temp2);
+                        string leftSide = ifsave.Substring(0, ifsave.IndexOf("<") - 1);
+                        string rightSide = (ifsave.Substring(ifsave.IndexOf("<") + 1));
+                        double leftValue = SY_Execute(leftSide);
+                        double rightValue = SY_Execute(rightSide);
 
-                        if (result1 < result2)
+                        if (leftValue < rightValue)
                             calc = ifsave2;
                         else
                             calc = elsesave;
                     }
                     else if (ifsave.Contains("=="))
                     {
-                        string temp1 = ifsave.Substring(0, ifsave.IndexOf("==") - 1);
-                        string temp2 = (ifsave.Substring(ifsave.IndexOf("==") + 2));
-                        double result1 = SY_Execute(temp1);
-                        double result2 = SY_Execute(temp2);
+                        string leftSide = ifsave.Substring(0, ifsave.IndexOf("==") - 1);
+                        string rightSide = (ifsave.Substring(ifsave.IndexOf("==") + 2));
+                        double leftValue = SY_Execute(leftSide);
+                        double rightValue = SY_Execute(rightSide);
 
-                        if (result1 == result2)
+                        if (leftValue == rightValue)
                             calc = ifsave2;
                         else
                             calc = elsesave;

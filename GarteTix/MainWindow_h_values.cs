@@ -249,11 +249,11 @@ namespace GarteTix
             {
                 // 100000 is a sentinel. If no test spectrum qualifies, that value is stored
                 // unchanged as the distance.
-                double temp = 100000;
+                double nearestDistance = 100000;
                 int ii = 0;
                 for (int f = 1; f < factors; f++)
                 {
-                    temp = 100000;
+                    nearestDistance = 100000;
                     ii = 0;
                     for (int l = 0; l < inputs.GetLength(0); l++)
                     {
@@ -269,16 +269,16 @@ namespace GarteTix
                         // per-factor values.
                         if (sum > 0.00001)
                         {
-                            if (sum < temp)
+                            if (sum < nearestDistance)
                             {
-                                temp = sum;
+                                nearestDistance = sum;
                                 ii = l;
                             }
                         }
                     }
-                    hValues.nHs[j][f] = temp;
+                    hValues.nHs[j][f] = nearestDistance;
                 }
-                temp = 100000;
+                nearestDistance = 100000;
                 ii = 0;
                 // The distance over the chosen factor range has no near-zero skip. An identical
                 // spectrum in the test set gives nH 0 with its own index.
@@ -289,13 +289,13 @@ namespace GarteTix
                     {
                         sum = sum + (s[j][m] - tscore[l][m]) * (s[j][m] - tscore[l][m]) / gxy[m];
                     }
-                    if (sum < temp)
+                    if (sum < nearestDistance)
                     {
-                        temp = sum;
+                        nearestDistance = sum;
                         ii = l;
                     }
                 }
-                hValues.nH[j][0] = temp / (factors - startfactors + 1);        // takes the factors > start position - equal to the "sum of squares" of the distance values
+                hValues.nH[j][0] = nearestDistance / (factors - startfactors + 1);        // takes the factors > start position - equal to the "sum of squares" of the distance values
                 // nN stores an index into the test set inputs, not into the training set.
                 hValues.nN[j][0] = ii;
             }
@@ -479,13 +479,13 @@ namespace GarteTix
 
             for (int j = 0; j < inputt.GetLength(0); j++)    // calculate nH of each spectrum, a search loop
             {
-                double temp = 100000;
+                double nearestDistance = 100000;
                 int ii = 0;
 
                 // create gHs for each factor
                 for (int f = 1; f < factors; f++)
                 {
-                    temp = 100000;
+                    nearestDistance = 100000;
                     ii = 0;
                     for (int l = 0; l < inputs.GetLength(0); l++)
                     {
@@ -500,15 +500,15 @@ namespace GarteTix
                         // the neighbour. When nothing qualifies, the 100000 sentinel is kept.
                         if (sum > 0.00001)
                         {
-                            if (sum < temp)
+                            if (sum < nearestDistance)
                             {
-                                temp = sum;
+                                nearestDistance = sum;
                                 ii = l;
 
                             }
                         }
                     }
-                    hValues.nHs[j][f] = temp;
+                    hValues.nHs[j][f] = nearestDistance;
                 }
 
                 // create a nH value for calibration spectra
@@ -516,7 +516,7 @@ namespace GarteTix
                 // it creates testing median distance when testing set is kept separate from training set
 
                 // use a single best gH value for each training set, number of factors are variable
-                temp = 100000;
+                nearestDistance = 100000;
                 ii = 0;
                 for (int l = 0; l < inputs.GetLength(0); l++)
                 {
@@ -527,15 +527,15 @@ namespace GarteTix
                         sum = sum + (s[j][m] - tscore[l][m]) * (s[j][m] - tscore[l][m]) / gxy[m];
                     }
                     // Strict less-than keeps the first test spectrum of any tie.
-                    if (sum < temp)
+                    if (sum < nearestDistance)
                     {
-                        temp = sum;
+                        nearestDistance = sum;
                         ii = l;           // this is the nearest neighbor spectrum
                     }
                 }
                 // Mean scaled squared distance over the chosen factor range. For example, terms 1
                 // and 3 over 2 factors give 2.
-                hValues.nH[j][0] = temp / (factors - startfactors + 1);        // takes the factors > start position - equal to the "sum of squares" of the distance values
+                hValues.nH[j][0] = nearestDistance / (factors - startfactors + 1);        // takes the factors > start position - equal to the "sum of squares" of the distance values
                 hValues.nN[j][0] = ii;
 
             }

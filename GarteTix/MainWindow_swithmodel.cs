@@ -298,17 +298,17 @@ namespace GarteTix
                 // spectrum. Position is kept from the source here, since no sample is dropped.
                 for (int i = 0; i < aktiveserie.Ns; i++)
                 {
-                    Sample tmp1 = new Sample();
-                    tmp1.Name = aktiveserie.samples[i].Name;
-                    tmp1.Id = aktiveserie.samples[i].Id;
-                    tmp1.Lab = aktiveserie.samples[i].Lab;
-                    tmp1.Datetime = aktiveserie.samples[i].Datetime;
-                    tmp1.Code = aktiveserie.samples[i].Code;
-                    tmp1.Deleted = aktiveserie.samples[i].Deleted;
-                    tmp1.Position = aktiveserie.samples[i].Position;
-                    tmp1.Selected = aktiveserie.samples[i].Selected;
-                    tmp1.Sn = aktiveserie.samples[i].Sn;
-                    tserie.samples.Add(tmp1);
+                    Sample sampleCopy = new Sample();
+                    sampleCopy.Name = aktiveserie.samples[i].Name;
+                    sampleCopy.Id = aktiveserie.samples[i].Id;
+                    sampleCopy.Lab = aktiveserie.samples[i].Lab;
+                    sampleCopy.Datetime = aktiveserie.samples[i].Datetime;
+                    sampleCopy.Code = aktiveserie.samples[i].Code;
+                    sampleCopy.Deleted = aktiveserie.samples[i].Deleted;
+                    sampleCopy.Position = aktiveserie.samples[i].Position;
+                    sampleCopy.Selected = aktiveserie.samples[i].Selected;
+                    sampleCopy.Sn = aktiveserie.samples[i].Sn;
+                    tserie.samples.Add(sampleCopy);
                     // s is reused: it first sizes the array and is then reset to 0 to act as the
                     // write index for this sample.
                     float[] val = new float[s];

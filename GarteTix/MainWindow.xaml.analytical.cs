@@ -120,33 +120,33 @@ namespace GarteTix
                 if (hh == 0)
                 {
                     startdt = DateTime.Now;
-                    TextBox tmp1 = new TextBox();
-                    Grid.SetColumn(tmp1, 0);
-                    Grid.SetRow(tmp1, 0);
-                    tmp1.Text = "Start:";
-                    tmp1.FontWeight = FontWeights.Bold;
-                    myTextGrid2.Children.Add(tmp1);
+                    TextBox startHeader = new TextBox();
+                    Grid.SetColumn(startHeader, 0);
+                    Grid.SetRow(startHeader, 0);
+                    startHeader.Text = "Start:";
+                    startHeader.FontWeight = FontWeights.Bold;
+                    myTextGrid2.Children.Add(startHeader);
 
-                    TextBox tmp2 = new TextBox();
-                    Grid.SetColumn(tmp2, 1);
-                    Grid.SetRow(tmp2, 0);
-                    tmp2.Text = "Time per sample:";
-                    tmp2.FontWeight = FontWeights.Bold;
-                    myTextGrid2.Children.Add(tmp2);
+                    TextBox timePerSampleHeader = new TextBox();
+                    Grid.SetColumn(timePerSampleHeader, 1);
+                    Grid.SetRow(timePerSampleHeader, 0);
+                    timePerSampleHeader.Text = "Time per sample:";
+                    timePerSampleHeader.FontWeight = FontWeights.Bold;
+                    myTextGrid2.Children.Add(timePerSampleHeader);
 
-                    TextBox tmp3 = new TextBox();
-                    Grid.SetColumn(tmp3, 2);
-                    Grid.SetRow(tmp3, 0);
-                    tmp3.Text = "Estimated end time:";
-                    tmp3.FontWeight = FontWeights.Bold;
-                    myTextGrid2.Children.Add(tmp3);
+                    TextBox endTimeHeader = new TextBox();
+                    Grid.SetColumn(endTimeHeader, 2);
+                    Grid.SetRow(endTimeHeader, 0);
+                    endTimeHeader.Text = "Estimated end time:";
+                    endTimeHeader.FontWeight = FontWeights.Bold;
+                    myTextGrid2.Children.Add(endTimeHeader);
 
-                    TextBox tmp4 = new TextBox();
-                    Grid.SetColumn(tmp4, 0);
-                    Grid.SetRow(tmp4, 1);
-                    tmp4.Text = startdt.ToShortTimeString();
-                    tmp4.FontWeight = FontWeights.Bold;
-                    myTextGrid2.Children.Add(tmp4);
+                    TextBox startBox = new TextBox();
+                    Grid.SetColumn(startBox, 0);
+                    Grid.SetRow(startBox, 1);
+                    startBox.Text = startdt.ToShortTimeString();
+                    startBox.FontWeight = FontWeights.Bold;
+                    myTextGrid2.Children.Add(startBox);
                 }
 
                 // The time estimate refreshes for the first 10 samples and then every 10th.
@@ -155,22 +155,22 @@ namespace GarteTix
                 if (hh < 10 || hh % 10 == 0)
                 {
                     if (myTextGrid2.Children.Count > 6) myTextGrid2.Children.RemoveRange(6, 2);
-                    TextBox tmp5 = new TextBox();
-                    Grid.SetColumn(tmp5, 1);
-                    Grid.SetRow(tmp5, 1);
+                    TextBox timePerSampleBox = new TextBox();
+                    Grid.SetColumn(timePerSampleBox, 1);
+                    Grid.SetRow(timePerSampleBox, 1);
                     // Average seconds per sample so far. For example, 30 s after 3 samples gives
                     // 10 s, and the end time is start + 10 * all seconds.
                     double estdt = (DateTime.Now - startdt).TotalSeconds / (hh + 1);
-                    tmp5.Text = (estdt).ToString("N1") + " s";
-                    tmp5.FontWeight = FontWeights.Bold;
-                    myTextGrid2.Children.Add(tmp5);
+                    timePerSampleBox.Text = (estdt).ToString("N1") + " s";
+                    timePerSampleBox.FontWeight = FontWeights.Bold;
+                    myTextGrid2.Children.Add(timePerSampleBox);
 
-                    TextBox tmp6 = new TextBox();
-                    Grid.SetColumn(tmp6, 2);
-                    Grid.SetRow(tmp6, 1);
-                    tmp6.Text = startdt.AddSeconds(estdt * all).ToShortTimeString() ?? "";
-                    tmp6.FontWeight = FontWeights.Bold;
-                    myTextGrid2.Children.Add(tmp6);
+                    TextBox endTimeBox = new TextBox();
+                    Grid.SetColumn(endTimeBox, 2);
+                    Grid.SetRow(endTimeBox, 1);
+                    endTimeBox.Text = startdt.AddSeconds(estdt * all).ToShortTimeString() ?? "";
+                    endTimeBox.FontWeight = FontWeights.Bold;
+                    myTextGrid2.Children.Add(endTimeBox);
 
                 }
 

@@ -314,19 +314,19 @@ namespace GarteTix
                 colmn.Binding = new System.Windows.Data.Binding("Memships[" + j + "]");
                 Netdg2.Columns.Add(colmn);
             }
-            ObservableCollection<Client2> _2 = new ObservableCollection<Client2>();
+            ObservableCollection<Client2> clientRows = new ObservableCollection<Client2>();
             for (int i = 0; i < clients.Count; i++)
             {
-                bool[] tmp = new bool[usergroups.Count];
+                bool[] memberships = new bool[usergroups.Count];
                 for (int j = 0; j < usergroups.Count; j++)
                 {
                     // Membership is a substring test on the group's ';'-joined code string.
                     // Clients with an empty code never count as members.
-                    if (usergroups.Count > j && usergroups[j] != null && i != 1 && usergroups[j].Clients.Contains(clients[i].Code) && clients[i].Code.Length>0) tmp[j] = true;
+                    if (usergroups.Count > j && usergroups[j] != null && i != 1 && usergroups[j].Clients.Contains(clients[i].Code) && clients[i].Code.Length>0) memberships[j] = true;
                 }
-                _2.Add(new Client2(clients[i].Name,clients[i].Code1, clients[i].SN, tmp));
+                clientRows.Add(new Client2(clients[i].Name,clients[i].Code1, clients[i].SN, memberships));
             }
-            Netdg2.ItemsSource = _2;
+            Netdg2.ItemsSource = clientRows;
         }
         private void OnAddClient(object sender, RoutedEventArgs e)
         {
@@ -610,7 +610,7 @@ namespace GarteTix
                 // binding uses the count taken before the Add.
                 colmn.Binding = new System.Windows.Data.Binding("Memships[" + usergroups.Count + "]");
                 Netdg2.Columns.Add(colmn);
-                ObservableCollection<Client2> _2 = new ObservableCollection<Client2>();
+                ObservableCollection<Client2> clientRows = new ObservableCollection<Client2>();
                 for (int i=0;i<clients.Count;i++)
                 {
                     // Each row's Memships is grown by one entry, keeping the old flags and leaving
@@ -624,13 +624,13 @@ namespace GarteTix
                             (Netdg2.Items[i] as Client2).Memships[j] = old[j];
                         }
                     }
-                    _2.Add(Netdg2.Items[i] as Client2);
+                    clientRows.Add(Netdg2.Items[i] as Client2);
                 }
                 Netdg2.AutoGenerateColumns = false;
                 // Resetting ItemsSource to null first makes the grid rebind to the rows with their
                 // grown arrays.
                 Netdg2.ItemsSource = null;
-                Netdg2.ItemsSource = _2;
+                Netdg2.ItemsSource = clientRows;
                 UserGroup a = new UserGroup(inputdialog.myName.Text,"");
                 usergroups.Add(a);
             }

@@ -264,18 +264,18 @@ namespace GarteTix
 
         private void OnNewLOCALModelMouseUp(object sender, MouseButtonEventArgs e)
         {
-            int i_ = myNewLOCALModelData.SelectedIndex;
+            int modelIndex = myNewLOCALModelData.SelectedIndex;
             int tmpratioi = 0;
             int minS = 1000000;
 
-            for (int j = 0; j < newLOCALModels.ElementAt(i_).submodels.Count; j++)
+            for (int j = 0; j < newLOCALModels.ElementAt(modelIndex).submodels.Count; j++)
             {
-                if (minS > newLOCALModels.ElementAt(i_).submodels[j].NoSamples) minS = newLOCALModels.ElementAt(i_).submodels[j].NoSamples;
+                if (minS > newLOCALModels.ElementAt(modelIndex).submodels[j].NoSamples) minS = newLOCALModels.ElementAt(modelIndex).submodels[j].NoSamples;
             }
 
             // The same size-ratio mapping, measured against the smallest submodel. With no
             // submodels, minS keeps its sentinel, the ratio is near 0, and index 0 is used.
-            float tmpratio = (float)newLOCALModels.ElementAt(i_).NoSamples / (float)minS;
+            float tmpratio = (float)newLOCALModels.ElementAt(modelIndex).NoSamples / (float)minS;
 
             if (Math.Abs(tmpratio - 1) < 0.1) tmpratioi = 0;
             else if (Math.Abs(tmpratio - 1.5) < 0.1) tmpratioi = 1;
@@ -615,19 +615,19 @@ namespace GarteTix
 
         private void OnNewLOCALSubmodelMouseUp(object sender, RoutedEventArgs e)
         {
-            int i_ = myNewLOCALModelData.SelectedIndex;
+            int modelIndex = myNewLOCALModelData.SelectedIndex;
             int tmpratioi = 0;
             // The sentinel assumes every submodel has fewer than 10000 samples.
             int minS = 10000;
 
-            for (int j = 0; j < newLOCALModels.ElementAt(i_).submodels.Count; j++)
+            for (int j = 0; j < newLOCALModels.ElementAt(modelIndex).submodels.Count; j++)
             {
-                if (minS > newLOCALModels.ElementAt(i_).submodels[j].NoSamples) minS = newLOCALModels.ElementAt(i_).submodels[j].NoSamples;
+                if (minS > newLOCALModels.ElementAt(modelIndex).submodels[j].NoSamples) minS = newLOCALModels.ElementAt(modelIndex).submodels[j].NoSamples;
             }
 
             // The ratio is taken from the clicked submodel rather than the model, and uses the
             // same size steps as the mapping above.
-            float tmpratio = (float)newLOCALModels.ElementAt(i_).submodels.ElementAt(myNewLOCALSubmodelData.SelectedIndex).NoSamples / (float)minS;
+            float tmpratio = (float)newLOCALModels.ElementAt(modelIndex).submodels.ElementAt(myNewLOCALSubmodelData.SelectedIndex).NoSamples / (float)minS;
             if (Math.Abs(tmpratio - 1) < 0.1) tmpratioi = 0;
             else if (Math.Abs(tmpratio - 1.5) < 0.1) tmpratioi = 1;
             else if (Math.Abs(tmpratio - 2.0) < 0.1) tmpratioi = 2;

@@ -81,24 +81,24 @@ namespace GarteTix
             {
                 PCASample nSample = new PCASample();
                 nSample.Position = qm + 1;
-                double tscch = 0;
+                double hotellingT2 = 0;
                 for (int qf = 0; qf < newPLSModels.ElementAt(currentRowIndex).Factor; qf++)
                 {
                     // Adds score squared over the factor's sum of squares (PLSSS), summed over the
                     // model's Factor count. This is the Mahalanobis-style distance in scaled score
                     // space. Example: scores 2 and 1 with PLSSS 8 and 4 give 4/8 + 1/4 = 0.75.
-                    tscch += (newPLSModels.ElementAt(currentRowIndex).factors.ElementAt(qf).Scores.ElementAt(qm)) * (newPLSModels.ElementAt(currentRowIndex).factors.ElementAt(qf).Scores.ElementAt(qm)) / newPLSModels.ElementAt(currentRowIndex).factors.ElementAt(qf).PLSSS;
+                    hotellingT2 += (newPLSModels.ElementAt(currentRowIndex).factors.ElementAt(qf).Scores.ElementAt(qm)) * (newPLSModels.ElementAt(currentRowIndex).factors.ElementAt(qf).Scores.ElementAt(qm)) / newPLSModels.ElementAt(currentRowIndex).factors.ElementAt(qf).PLSSS;
                 }
                 // H is the summed distance divided by the factor count, so 0.75 over 2 factors
                 // gives 0.375. T2 keeps the undivided sum.
-                nSample.Hvalue = tscch / newPLSModels.ElementAt(currentRowIndex).Factor;
-                nSample.T2 = tscch;
+                nSample.Hvalue = hotellingT2 / newPLSModels.ElementAt(currentRowIndex).Factor;
+                nSample.T2 = hotellingT2;
                 // The residual uses the prediction of the last factor (index Factor - 1), which is
                 // the prediction at the model's full rank.
                 nSample.Diff = newPLSModels.ElementAt(currentRowIndex).samples.ElementAt(qm).Lab - newPLSModels.ElementAt(currentRowIndex).factors.ElementAt(newPLSModels.ElementAt(currentRowIndex).Factor - 1).samples.ElementAt(qm).Pre;
                 // Leverage is T2/(Ns-1) + 1/Ns. The float cast stops 1/Ns from collapsing to zero
                 // under integer division. Example: T2 = 0.75 with Ns = 11 gives 0.075 + 0.0909.
-                nSample.L = tscch / (newPLSModels.ElementAt(currentRowIndex).Ns - 1) + 1 / (float)newPLSModels.ElementAt(currentRowIndex).Ns;
+                nSample.L = hotellingT2 / (newPLSModels.ElementAt(currentRowIndex).Ns - 1) + 1 / (float)newPLSModels.ElementAt(currentRowIndex).Ns;
                 nSample.Name = newPLSModels.ElementAt(currentRowIndex).samples.ElementAt(qm).Name;
                 nSample.Lab = newPLSModels.ElementAt(currentRowIndex).samples.ElementAt(qm).Lab;
                 nSample.Labs = newPLSModels.ElementAt(currentRowIndex).samples.ElementAt(qm).Labs;
@@ -148,22 +148,22 @@ namespace GarteTix
                     string minSampName = "";
                     for (int j = 0; j < newPLSModels.ElementAt(currentRowIndex).Ns; j++)
                     {
-                        double tscch = 0;
+                        double distance = 0;
                         for (int qf = 0; qf < newPLSModels.ElementAt(currentRowIndex).Factor; qf++)
                         {
                             // Squared scaled distance between sample i and sample j. The j == i
                             // term is 0 and is still stored in nHL, so the matrix diagonal is
                             // zero.
-                            tscch += (newPLSModels.ElementAt(currentRowIndex).factors.ElementAt(qf).Scores.ElementAt(i) - newPLSModels.ElementAt(currentRowIndex).factors.ElementAt(qf).Scores.ElementAt(j)) * (newPLSModels.ElementAt(currentRowIndex).factors.ElementAt(qf).Scores.ElementAt(i) - newPLSModels.ElementAt(currentRowIndex).factors.ElementAt(qf).Scores.ElementAt(j)) / newPLSModels.ElementAt(currentRowIndex).factors.ElementAt(qf).PLSSS;
+                            distance += (newPLSModels.ElementAt(currentRowIndex).factors.ElementAt(qf).Scores.ElementAt(i) - newPLSModels.ElementAt(currentRowIndex).factors.ElementAt(qf).Scores.ElementAt(j)) * (newPLSModels.ElementAt(currentRowIndex).factors.ElementAt(qf).Scores.ElementAt(i) - newPLSModels.ElementAt(currentRowIndex).factors.ElementAt(qf).Scores.ElementAt(j)) / newPLSModels.ElementAt(currentRowIndex).factors.ElementAt(qf).PLSSS;
                         }
-                        if (j != i && tscch < minScore)
+                        if (j != i && distance < minScore)
                         {
-                            minScore = tscch;
+                            minScore = distance;
                             minSampName = newPLSModels.ElementAt(currentRowIndex).samples.ElementAt(j).Name;
                         }
                         // nHL[i][j] holds the neighbour H value (distance divided by Factor) for
                         // every pair. It is compared against the user's limit below.
-                        nnnHL.Add(tscch / newPLSModels.ElementAt(currentRowIndex).Factor);
+                        nnnHL.Add(distance / newPLSModels.ElementAt(currentRowIndex).Factor);
                     }
                     jsamp.nHvalue = minScore / newPLSModels.ElementAt(currentRowIndex).Factor;
                     jsamp.nName = minSampName;
@@ -186,8 +186,8 @@ namespace GarteTix
                 // nhlimit of any kept sample, then keeps the remaining candidate with the highest
                 // H. The loop stops once no candidate is left. Every pass clears at least one
                 // candidate, so the loop ends.
-                bool run290 = true;
-                while (run290)
+                bool candidatesLeft = true;
+                while (candidatesLeft)
                 {
                     for (int i = 0; i < PLSSamples.Count; i++)
                     {
@@ -218,10 +218,10 @@ namespace GarteTix
                         // near-ties can add several samples at once.
                         if (PLSSamples[i].Select && PLSSamples[i].t == 0 && Math.Abs(PLSSamples[i].Hvalue - maxHl) < 0.001) { PLSSamples[i].Select = false; PLSSamples[i].t = 2; max -= 1; };
                     }
-                    run290 = false;
+                    candidatesLeft = false;
                     for (int i = 0; i < PLSSamples.Count; i++)
                     {
-                        if (PLSSamples[i].Select) run290 = true;
+                        if (PLSSamples[i].Select) candidatesLeft = true;
                     }
                 }
                 // Select is rewritten to mean "in subset", that is t == 2, so the grid and plot

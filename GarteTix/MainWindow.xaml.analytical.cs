@@ -68,23 +68,23 @@ namespace GarteTix
                         {
                             if (tspc.const_name[i] == spc.const_name[j] && cbItems.ElementAt(j + 2).IsChecked == true)
                             {
-                                string tmpss = "";
+                                string rowText = "";
                                 sum = 0;
-                                tmpss = tspc.const_name[i] + "\t";
-                                tmpss = tmpss + Testserie.constituents.ElementAt(i).Unit + "\t";
+                                rowText = tspc.const_name[i] + "\t";
+                                rowText = rowText + Testserie.constituents.ElementAt(i).Unit + "\t";
 
 
                                 // Averages the predictions over the factor range staf..stof and
                                 // compares the result with the lab value stored at factor slot 0.
                                 for (int k = staf - 1; k < stof; k++) sum += results[hh, i, k];
                                 sum = sum / (stof - staf + 1);
-                                tmpss = tmpss + Math.Round(results[hh, i, 0], 2).ToString() + "\t";
-                                tmpss = tmpss + Math.Round(sum, 2).ToString() + "\t";
+                                rowText = rowText + Math.Round(results[hh, i, 0], 2).ToString() + "\t";
+                                rowText = rowText + Math.Round(sum, 2).ToString() + "\t";
                                 // A lab value of about zero (|x| <= 0.00001) counts as missing, so
                                 // the difference column is left empty.
-                                if (Math.Abs(results[hh, i, 0]) > 0.00001) tmpss += Math.Round(sum - results[hh, i, 0], 2).ToString();
-                                else tmpss = tmpss + "" ?? "";
-                                str.Add(tmpss.Split('\t'));
+                                if (Math.Abs(results[hh, i, 0]) > 0.00001) rowText += Math.Round(sum - results[hh, i, 0], 2).ToString();
+                                else rowText = rowText + "" ?? "";
+                                str.Add(rowText.Split('\t'));
 
                                 fr = 0;
                                 rmsep = 0;

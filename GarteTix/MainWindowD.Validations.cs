@@ -94,8 +94,7 @@ namespace GarteTix {
 
             // The time and title are built after the table rows, so Insert(0) is used to put them
             // at the top: the title is inserted last and ends up on the first line.
-            DateTime foo = DateTime.Now;
-            string print = "Time: " + string.Format("{0:yyyyMMdd-HH:mm:ss}", foo);
+            string print = "Time: " + string.Format("{0:yyyyMMdd-HH:mm:ss}", DateTime.Now);
             lines.Insert(0, print);
             // With no sample set selected the cast gives null and the sample set name is left
             // empty. The model name comes from the first model list whose selection

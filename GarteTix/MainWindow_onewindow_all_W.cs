@@ -160,38 +160,38 @@ namespace GarteTix // MainWindow 3D
                     int ind = Valmodels.Items.IndexOf(Valmodels.SelectedItem);
                     if (ind >= 0 && CB_Pre3DConstitutent.SelectedIndex >= 0)
                     {
-                        var l1 = Valmodels.SelectedItem as ModelSet;
-                        var out1 = l1.models;
-                        var out2 = l1.pcamodels;
+                        var modelSet = Valmodels.SelectedItem as ModelSet;
+                        var plsModels = modelSet.models;
+                        var pcaModels = modelSet.pcamodels;
 
                         // The constituent combo lists the PLS models of the set first, then its
-                        // PCA models. An index below out1.Count picks a PLS model. A larger index
-                        // is shifted down by out1.Count to pick a PCA model.
+                        // PCA models. An index below plsModels.Count picks a PLS model. A larger index
+                        // is shifted down by plsModels.Count to pick a PCA model.
                         int indc = CB_Pre3DConstitutent.SelectedIndex;
-                        if (indc < out1.Count)
+                        if (indc < plsModels.Count)
                         {
-                            for (int i = 0; i < out1.ElementAt(CB_Pre3DConstitutent.SelectedIndex).Ns; i++)
+                            for (int i = 0; i < plsModels.ElementAt(CB_Pre3DConstitutent.SelectedIndex).Ns; i++)
                             {
-                                if (Math.Abs(hitPoint.Value.X - (float)(out1.ElementAt(CB_Pre3DConstitutent.SelectedIndex).factors.ElementAt((int)myPre3Dx.Value.Value - 1).Scores.ElementAt(i) / Math.Sqrt(out1.ElementAt(CB_Pre3DConstitutent.SelectedIndex).factors.ElementAt((int)myPre3Dx.Value.Value - 1).PLSSS))) < 0.2 &&
-                                Math.Abs(hitPoint.Value.Y - (float)(out1.ElementAt(CB_Pre3DConstitutent.SelectedIndex).factors.ElementAt((int)myPre3Dy.Value.Value - 1).Scores.ElementAt(i) / Math.Sqrt(out1.ElementAt(CB_Pre3DConstitutent.SelectedIndex).factors.ElementAt((int)myPre3Dy.Value.Value - 1).PLSSS))) < 0.2 &&
-                                Math.Abs(hitPoint.Value.Z - (float)(out1.ElementAt(CB_Pre3DConstitutent.SelectedIndex).factors.ElementAt((int)myPre3Dz.Value.Value - 1).Scores.ElementAt(i) / Math.Sqrt(out1.ElementAt(CB_Pre3DConstitutent.SelectedIndex).factors.ElementAt((int)myPre3Dz.Value.Value - 1).PLSSS))) < 0.2)
+                                if (Math.Abs(hitPoint.Value.X - (float)(plsModels.ElementAt(CB_Pre3DConstitutent.SelectedIndex).factors.ElementAt((int)myPre3Dx.Value.Value - 1).Scores.ElementAt(i) / Math.Sqrt(plsModels.ElementAt(CB_Pre3DConstitutent.SelectedIndex).factors.ElementAt((int)myPre3Dx.Value.Value - 1).PLSSS))) < 0.2 &&
+                                Math.Abs(hitPoint.Value.Y - (float)(plsModels.ElementAt(CB_Pre3DConstitutent.SelectedIndex).factors.ElementAt((int)myPre3Dy.Value.Value - 1).Scores.ElementAt(i) / Math.Sqrt(plsModels.ElementAt(CB_Pre3DConstitutent.SelectedIndex).factors.ElementAt((int)myPre3Dy.Value.Value - 1).PLSSS))) < 0.2 &&
+                                Math.Abs(hitPoint.Value.Z - (float)(plsModels.ElementAt(CB_Pre3DConstitutent.SelectedIndex).factors.ElementAt((int)myPre3Dz.Value.Value - 1).Scores.ElementAt(i) / Math.Sqrt(plsModels.ElementAt(CB_Pre3DConstitutent.SelectedIndex).factors.ElementAt((int)myPre3Dz.Value.Value - 1).PLSSS))) < 0.2)
                                 {
                                     // The " (cal)" and " (pre)" suffixes tell calibration samples
                                     // apart from series samples, because both are numbered from 1.
                                     myPreHitPosition.Text = (i + 1).ToString() + " (cal)";
-                                    myPreHitSample.Text = out1.ElementAt(CB_Pre3DConstitutent.SelectedIndex).samples.ElementAt(i).Name;
-                                    myPreHitSampleId.Text = out1.ElementAt(CB_Pre3DConstitutent.SelectedIndex).samples.ElementAt(i).Id;
-                                    myPreHitSampleDate.Text = out1.ElementAt(CB_Pre3DConstitutent.SelectedIndex).samples.ElementAt(i).DateTime.ToString();
+                                    myPreHitSample.Text = plsModels.ElementAt(CB_Pre3DConstitutent.SelectedIndex).samples.ElementAt(i).Name;
+                                    myPreHitSampleId.Text = plsModels.ElementAt(CB_Pre3DConstitutent.SelectedIndex).samples.ElementAt(i).Id;
+                                    myPreHitSampleDate.Text = plsModels.ElementAt(CB_Pre3DConstitutent.SelectedIndex).samples.ElementAt(i).DateTime.ToString();
 
                                     myPreHitLab.AutoGenerateColumns = false;
                                     List<string[]> myvec = new List<string[]>();
                                     // Only the lab value of the model's own constituent is shown,
                                     // with the model's unit in the third column.
                                     string[] row = new string[3];
-                                    row[0] = out1.ElementAt(CB_Pre3DConstitutent.SelectedIndex).Name;
-                                    row[1] = Math.Round(out1.ElementAt(CB_Pre3DConstitutent.SelectedIndex).samples.ElementAt(i).Lab, defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString());
-                                    row[2] = out1.ElementAt(CB_Pre3DConstitutent.SelectedIndex).Unit;
-                                    if (Math.Abs(out1.ElementAt(CB_Pre3DConstitutent.SelectedIndex).samples.ElementAt(i).Lab - miss) > 0.000001) myvec.Add(row);
+                                    row[0] = plsModels.ElementAt(CB_Pre3DConstitutent.SelectedIndex).Name;
+                                    row[1] = Math.Round(plsModels.ElementAt(CB_Pre3DConstitutent.SelectedIndex).samples.ElementAt(i).Lab, defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString());
+                                    row[2] = plsModels.ElementAt(CB_Pre3DConstitutent.SelectedIndex).Unit;
+                                    if (Math.Abs(plsModels.ElementAt(CB_Pre3DConstitutent.SelectedIndex).samples.ElementAt(i).Lab - miss) > 0.000001) myvec.Add(row);
 
                                     myPreHitLab.ItemsSource = myvec;
                                 }
@@ -229,26 +229,26 @@ namespace GarteTix // MainWindow 3D
                         else
                         {
                             // indc now indexes the PCA models of the set.
-                            indc = indc - out1.Count;
-                            if (indc < out2.Count)
+                            indc = indc - plsModels.Count;
+                            if (indc < pcaModels.Count)
                             {
-                                for (int i = 0; i < out2.ElementAt(indc).samples.Count; i++)
+                                for (int i = 0; i < pcaModels.ElementAt(indc).samples.Count; i++)
                                 {
-                                    if (Math.Abs(hitPoint.Value.X - (float)(out2.ElementAt(indc).factors.ElementAt((int)myPre3Dx.Value.Value - 1).Scores.ElementAt(i) / Math.Sqrt(out2.ElementAt(indc).factors.ElementAt((int)myPre3Dx.Value.Value - 1).Eigenvalue))) < 0.2 &&
-                                    Math.Abs(hitPoint.Value.Y - (float)(out2.ElementAt(indc).factors.ElementAt((int)myPre3Dy.Value.Value - 1).Scores.ElementAt(i) / Math.Sqrt(out2.ElementAt(indc).factors.ElementAt((int)myPre3Dy.Value.Value - 1).Eigenvalue))) < 0.2 &&
-                                    Math.Abs(hitPoint.Value.Z - (float)(out2.ElementAt(indc).factors.ElementAt((int)myPre3Dz.Value.Value - 1).Scores.ElementAt(i) / Math.Sqrt(out2.ElementAt(indc).factors.ElementAt((int)myPre3Dz.Value.Value - 1).Eigenvalue))) < 0.2)
+                                    if (Math.Abs(hitPoint.Value.X - (float)(pcaModels.ElementAt(indc).factors.ElementAt((int)myPre3Dx.Value.Value - 1).Scores.ElementAt(i) / Math.Sqrt(pcaModels.ElementAt(indc).factors.ElementAt((int)myPre3Dx.Value.Value - 1).Eigenvalue))) < 0.2 &&
+                                    Math.Abs(hitPoint.Value.Y - (float)(pcaModels.ElementAt(indc).factors.ElementAt((int)myPre3Dy.Value.Value - 1).Scores.ElementAt(i) / Math.Sqrt(pcaModels.ElementAt(indc).factors.ElementAt((int)myPre3Dy.Value.Value - 1).Eigenvalue))) < 0.2 &&
+                                    Math.Abs(hitPoint.Value.Z - (float)(pcaModels.ElementAt(indc).factors.ElementAt((int)myPre3Dz.Value.Value - 1).Scores.ElementAt(i) / Math.Sqrt(pcaModels.ElementAt(indc).factors.ElementAt((int)myPre3Dz.Value.Value - 1).Eigenvalue))) < 0.2)
                                     {
                                         myPreHitPosition.Text = (i + 1).ToString() + " (cal)";
-                                        myPreHitSample.Text = out2.ElementAt(indc).samples.ElementAt(i).Name;
+                                        myPreHitSample.Text = pcaModels.ElementAt(indc).samples.ElementAt(i).Name;
 
                                         List<string[]> myvec = new List<string[]>();
-                                        for (int k = 0; k < out2.ElementAt(indc).constituents.Count; k++)
+                                        for (int k = 0; k < pcaModels.ElementAt(indc).constituents.Count; k++)
                                         {
                                             string[] row = new string[3];
-                                            row[0] = out2.ElementAt(indc).constituents.ElementAt(k).Name;
-                                            row[1] = Math.Round(out2.ElementAt(indc).samples.ElementAt(i).Labs[k], defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString());
-                                            row[2] = out2.ElementAt(indc).constituents.ElementAt(k).Unit;
-                                            if (Math.Abs(out2.ElementAt(indc).samples.ElementAt(i).Labs[k] - miss) > 0.000001) myvec.Add(row);
+                                            row[0] = pcaModels.ElementAt(indc).constituents.ElementAt(k).Name;
+                                            row[1] = Math.Round(pcaModels.ElementAt(indc).samples.ElementAt(i).Labs[k], defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString());
+                                            row[2] = pcaModels.ElementAt(indc).constituents.ElementAt(k).Unit;
+                                            if (Math.Abs(pcaModels.ElementAt(indc).samples.ElementAt(i).Labs[k] - miss) > 0.000001) myvec.Add(row);
                                         }
 
                                         myPreHitLab.AutoGenerateColumns = false;
@@ -264,9 +264,9 @@ namespace GarteTix // MainWindow 3D
                                     // For PCA prediction the factor index is the second subscript
                                     // and the third is fixed at 0. X, Y and Z all read
                                     // nmdl5.
-                                    if (Math.Abs(hitPoint.Value.X - (float)(nmdl5.l_scores[i][(int)myPre3Dx.Value.Value - 1][0] / Math.Sqrt(out2.ElementAt(indc).factors.ElementAt((int)myPre3Dx.Value.Value - 1).Eigenvalue))) < 0.2 &&
-                                    Math.Abs(hitPoint.Value.Y - (float)(nmdl5.l_scores[i][(int)myPre3Dy.Value.Value - 1][0] / Math.Sqrt(out2.ElementAt(indc).factors.ElementAt((int)myPre3Dy.Value.Value - 1).Eigenvalue))) < 0.2 &&
-                                    Math.Abs(hitPoint.Value.Z - (float)(nmdl5.l_scores[i][(int)myPre3Dz.Value.Value - 1][0] / Math.Sqrt(out2.ElementAt(indc).factors.ElementAt((int)myPre3Dz.Value.Value - 1).Eigenvalue))) < 0.2)
+                                    if (Math.Abs(hitPoint.Value.X - (float)(nmdl5.l_scores[i][(int)myPre3Dx.Value.Value - 1][0] / Math.Sqrt(pcaModels.ElementAt(indc).factors.ElementAt((int)myPre3Dx.Value.Value - 1).Eigenvalue))) < 0.2 &&
+                                    Math.Abs(hitPoint.Value.Y - (float)(nmdl5.l_scores[i][(int)myPre3Dy.Value.Value - 1][0] / Math.Sqrt(pcaModels.ElementAt(indc).factors.ElementAt((int)myPre3Dy.Value.Value - 1).Eigenvalue))) < 0.2 &&
+                                    Math.Abs(hitPoint.Value.Z - (float)(nmdl5.l_scores[i][(int)myPre3Dz.Value.Value - 1][0] / Math.Sqrt(pcaModels.ElementAt(indc).factors.ElementAt((int)myPre3Dz.Value.Value - 1).Eigenvalue))) < 0.2)
                                     {
                                         myPreHitPosition.Text = (i + 1).ToString() + " (pre)";
                                         myPreHitSample.Text = serie.samples.ElementAt(i).Name;

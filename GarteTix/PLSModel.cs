@@ -381,12 +381,12 @@ namespace GarteTix
         {
             get
             {
-                float errrr = -99.9f;
+                float selectedValue = -99.9f;
                 for (int i = 0; i < factors.Count; i++)
                 {
-                    if (factors.ElementAt(i).Selected == true) errrr = factors.ElementAt(i).Sec;
+                    if (factors.ElementAt(i).Selected == true) selectedValue = factors.ElementAt(i).Sec;
                 }
-                return errrr;
+                return selectedValue;
             }
             set { }
         }
@@ -395,12 +395,12 @@ namespace GarteTix
         {
             get
             {
-                float errrr = -99.9f;
+                float selectedValue = -99.9f;
                 for (int i = 0; i < factors.Count; i++)
                 {
-                    if (factors.ElementAt(i).Selected == true) errrr = factors.ElementAt(i).R2c;
+                    if (factors.ElementAt(i).Selected == true) selectedValue = factors.ElementAt(i).R2c;
                 }
-                return errrr;
+                return selectedValue;
             }
             set { }
         }
@@ -410,12 +410,12 @@ namespace GarteTix
         {
             get
             {
-                float errrr = -99.9f;
+                float selectedValue = -99.9f;
                 for (int i = 0; i < factors.Count; i++)
                 {
-                    if (factors.ElementAt(i).Selected == true) errrr = factors.ElementAt(i).Rmsecv;
+                    if (factors.ElementAt(i).Selected == true) selectedValue = factors.ElementAt(i).Rmsecv;
                 }
-                return errrr;
+                return selectedValue;
             }
             set { }
         }
@@ -424,12 +424,12 @@ namespace GarteTix
         {
             get
             {
-                float errrr = -99.9f;
+                float selectedValue = -99.9f;
                 for (int i = 0; i < factors.Count; i++)
                 {
-                    if (factors.ElementAt(i).Selected == true) errrr = factors.ElementAt(i).R2;
+                    if (factors.ElementAt(i).Selected == true) selectedValue = factors.ElementAt(i).R2;
                 }
-                return errrr;
+                return selectedValue;
             }
             set { }
         }
@@ -438,12 +438,12 @@ namespace GarteTix
         {
             get
             {
-                float errrr = -99.9f;
+                float selectedValue = -99.9f;
                 for (int i = 0; i < factors.Count; i++)
                 {
-                    if (factors.ElementAt(i).Selected == true) errrr = factors.ElementAt(i).Rmsep;
+                    if (factors.ElementAt(i).Selected == true) selectedValue = factors.ElementAt(i).Rmsep;
                 }
-                return errrr;
+                return selectedValue;
             }
             set { }
         }
@@ -452,12 +452,12 @@ namespace GarteTix
         {
             get
             {
-                float errrr = -99.9f;
+                float selectedValue = -99.9f;
                 for (int i = 0; i < factors.Count; i++)
                 {
-                    if (factors.ElementAt(i).Selected == true) errrr = factors.ElementAt(i).Sep;
+                    if (factors.ElementAt(i).Selected == true) selectedValue = factors.ElementAt(i).Sep;
                 }
-                return errrr;
+                return selectedValue;
             }
             set { }
         }
@@ -468,12 +468,12 @@ namespace GarteTix
         {
             get
             {
-                float errrr = -99.9f;
+                float selectedValue = -99.9f;
                 for (int i = 0; i < factors.Count; i++)
                 {
-                    if (factors.ElementAt(i).Selected == true) errrr = factors.ElementAt(i).R2v;
+                    if (factors.ElementAt(i).Selected == true) selectedValue = factors.ElementAt(i).R2v;
                 }
-                return errrr;
+                return selectedValue;
             }
             set { }
         }
@@ -484,12 +484,12 @@ namespace GarteTix
         {
             get
             {
-                float errrr = -99.9f;
+                float selectedValue = -99.9f;
                 for (int i = 0; i < factors.Count; i++)
                 {
-                    if (factors.ElementAt(i).Selected == true) errrr = factors.ElementAt(i).Rep;
+                    if (factors.ElementAt(i).Selected == true) selectedValue = factors.ElementAt(i).Rep;
                 }
-                return errrr;
+                return selectedValue;
             }
             set { }
         }

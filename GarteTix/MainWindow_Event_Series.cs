@@ -72,13 +72,13 @@ namespace GarteTix
             //select in tabcontrol if item exist
             for (int i = 0; i < TabControl_Samples.Items.Count; i++)
             {
-                var wert = (System.Windows.Controls.TabItem)TabControl_Samples.Items.GetItemAt(i);
+                var tabItem = (System.Windows.Controls.TabItem)TabControl_Samples.Items.GetItemAt(i);
 
                 // Tabs are matched by header text, so two series with the same name select the
                 // same tab.
-                if (wert.Header.ToString() == aktiveserie.Name)
+                if (tabItem.Header.ToString() == aktiveserie.Name)
                 {
-                    wert.IsSelected = true;
+                    tabItem.IsSelected = true;
                     OnSamplesSelect();
                     return;
                 }

@@ -179,20 +179,20 @@ namespace GarteTix
 
                         for (int j1 = 0; j1 < d3array[i].Length; j1++)
                         {
-                            int hias = 0;
+                            int outsideCount = 0;
                             for (int k = 0; k < input.Length; k++)
                             {
                                 // Counts the features that fall below column 0 or above column 4
                                 // of reference row j1. A value in that band adds nothing, and each
                                 // feature adds at most one.
                                 if (d3array[i][j1][k][0] > input[k])
-                                    hias++;
+                                    outsideCount++;
 
                                 if (d3array[i][j1][k][4] < input[k])
-                                    hias++;
+                                    outsideCount++;
                             }
 
-                            l_H[j][i][j1] = hias;
+                            l_H[j][i][j1] = outsideCount;
                         }
                         
                         l_erg[j][i][0] = (float)decision;

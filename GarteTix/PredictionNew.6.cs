@@ -85,7 +85,7 @@ namespace GarteTix
         
 		// This equals n*m, the full reach of the derivative stencil. It is subtracted from the
 		// loop bound so that X[i + n*m] stays below waves.
-		int imprfctns = preoffset + postoffset;
+		int stencilReach = preoffset + postoffset;
 		
 		// Orders outside 0 to 4 match no case and leave dX all zero. The smoothing passes then
 		// average zeros.
@@ -102,23 +102,23 @@ namespace GarteTix
             // The result is stored shifted by preoffset, so that it sits near the middle of the
             // pair it was taken from.
             case 1: // calc dY = X[i] - X[i+m]
-                for (i = ppreoffset; i < waves - ppostoffset - imprfctns; i++)
+                for (i = ppreoffset; i < waves - ppostoffset - stencilReach; i++)
                 {
                     dX[preoffset + i] = X[i] - X[mm + i];
                 }
                 break;
             // The coefficients are the binomial row 1, -2, 1, with alternating signs. The highest
-            // index read is i + 2m, which the imprfctns term in the bound keeps inside the
+            // index read is i + 2m, which the stencilReach term in the bound keeps inside the
             // spectrum.
             case 2: // calc dY = X[i] - 2X[i+m] + X[i+2m]
-                for (i = ppreoffset; i < waves - ppostoffset - imprfctns; i++)
+                for (i = ppreoffset; i < waves - ppostoffset - stencilReach; i++)
                 {
                     dX[preoffset + i] = X[i] - 2 * X[mm + i] + X[2 * mm + i];
                 }
                 break;
             // The coefficients are the binomial row 1, -3, 3, -1. The stencil reaches i + 3m.
             case 3: // calc dY = X[i] - 3X[i+m] + 3X[i+2m] - X[i+3m]
-                for (i = ppreoffset; i < waves - ppostoffset - imprfctns; i++)
+                for (i = ppreoffset; i < waves - ppostoffset - stencilReach; i++)
                 {
                     dX[preoffset + i] = X[i] - 3 * X[mm + i] + 3 * X[2 * mm + i] - X[3 * mm + i];
                 }
@@ -126,7 +126,7 @@ namespace GarteTix
             // The coefficients are the binomial row 1, -4, 6, -4, 1. The stencil reaches i + 4m,
             // the widest reach the bound has to cover.
             case 4: // calc dY = X[i] - 4X[i+m] + 6X[i+2m] - 4X[i+3m] + X[i+4m]
-                for (i = ppreoffset; i < waves - ppostoffset - imprfctns; i++)
+                for (i = ppreoffset; i < waves - ppostoffset - stencilReach; i++)
                 {
                     dX[preoffset + i] = X[i] - 4 * X[mm + i] + 6 * X[2 * mm + i] - 4 * X[3 * mm + i] + X[4 * mm + i];
                 }

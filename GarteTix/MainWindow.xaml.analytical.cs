@@ -26,8 +26,6 @@ using Accord.Statistics.Models.Regression.Linear;
 using Accord.Statistics.Testing;
 using Accord.Math.Optimization.Losses;
 
-using OxePlot = OxyPlot;
-using OxePlotSeries = OxyPlot.Series;
 using System.Speech.Recognition;
 
 namespace GarteTix
@@ -70,23 +68,23 @@ namespace GarteTix
                         {
                             if (tspc.const_name[i] == spc.const_name[j] && cbItems.ElementAt(j + 2).IsChecked == true)
                             {
-                                string tmpss = "";
+                                string rowText = "";
                                 sum = 0;
-                                tmpss = tspc.const_name[i] + "\t";
-                                tmpss = tmpss + Testserie.constituents.ElementAt(i).Unit + "\t";
+                                rowText = tspc.const_name[i] + "\t";
+                                rowText = rowText + Testserie.constituents.ElementAt(i).Unit + "\t";
 
 
                                 // Averages the predictions over the factor range staf..stof and
                                 // compares the result with the lab value stored at factor slot 0.
                                 for (int k = staf - 1; k < stof; k++) sum += results[hh, i, k];
                                 sum = sum / (stof - staf + 1);
-                                tmpss = tmpss + Math.Round(results[hh, i, 0], 2).ToString() + "\t";
-                                tmpss = tmpss + Math.Round(sum, 2).ToString() + "\t";
+                                rowText = rowText + Math.Round(results[hh, i, 0], 2).ToString() + "\t";
+                                rowText = rowText + Math.Round(sum, 2).ToString() + "\t";
                                 // A lab value of about zero (|x| <= 0.00001) counts as missing, so
                                 // the difference column is left empty.
-                                if (Math.Abs(results[hh, i, 0]) > 0.00001) tmpss += Math.Round(sum - results[hh, i, 0], 2).ToString();
-                                else tmpss = tmpss + "" ?? "";
-                                str.Add(tmpss.Split('\t'));
+                                if (Math.Abs(results[hh, i, 0]) > 0.00001) rowText += Math.Round(sum - results[hh, i, 0], 2).ToString();
+                                else rowText = rowText + "" ?? "";
+                                str.Add(rowText.Split('\t'));
 
                                 fr = 0;
                                 rmsep = 0;
@@ -122,33 +120,33 @@ namespace GarteTix
                 if (hh == 0)
                 {
                     startdt = DateTime.Now;
-                    TextBox tmp1 = new TextBox();
-                    Grid.SetColumn(tmp1, 0);
-                    Grid.SetRow(tmp1, 0);
-                    tmp1.Text = "Start:";
-                    tmp1.FontWeight = FontWeights.Bold;
-                    myTextGrid2.Children.Add(tmp1);
+                    TextBox startHeader = new TextBox();
+                    Grid.SetColumn(startHeader, 0);
+                    Grid.SetRow(startHeader, 0);
+                    startHeader.Text = "Start:";
+                    startHeader.FontWeight = FontWeights.Bold;
+                    myTextGrid2.Children.Add(startHeader);
 
-                    TextBox tmp2 = new TextBox();
-                    Grid.SetColumn(tmp2, 1);
-                    Grid.SetRow(tmp2, 0);
-                    tmp2.Text = "Time per sample:";
-                    tmp2.FontWeight = FontWeights.Bold;
-                    myTextGrid2.Children.Add(tmp2);
+                    TextBox timePerSampleHeader = new TextBox();
+                    Grid.SetColumn(timePerSampleHeader, 1);
+                    Grid.SetRow(timePerSampleHeader, 0);
+                    timePerSampleHeader.Text = "Time per sample:";
+                    timePerSampleHeader.FontWeight = FontWeights.Bold;
+                    myTextGrid2.Children.Add(timePerSampleHeader);
 
-                    TextBox tmp3 = new TextBox();
-                    Grid.SetColumn(tmp3, 2);
-                    Grid.SetRow(tmp3, 0);
-                    tmp3.Text = "Estimated end time:";
-                    tmp3.FontWeight = FontWeights.Bold;
-                    myTextGrid2.Children.Add(tmp3);
+                    TextBox endTimeHeader = new TextBox();
+                    Grid.SetColumn(endTimeHeader, 2);
+                    Grid.SetRow(endTimeHeader, 0);
+                    endTimeHeader.Text = "Estimated end time:";
+                    endTimeHeader.FontWeight = FontWeights.Bold;
+                    myTextGrid2.Children.Add(endTimeHeader);
 
-                    TextBox tmp4 = new TextBox();
-                    Grid.SetColumn(tmp4, 0);
-                    Grid.SetRow(tmp4, 1);
-                    tmp4.Text = startdt.ToShortTimeString();
-                    tmp4.FontWeight = FontWeights.Bold;
-                    myTextGrid2.Children.Add(tmp4);
+                    TextBox startBox = new TextBox();
+                    Grid.SetColumn(startBox, 0);
+                    Grid.SetRow(startBox, 1);
+                    startBox.Text = startdt.ToShortTimeString();
+                    startBox.FontWeight = FontWeights.Bold;
+                    myTextGrid2.Children.Add(startBox);
                 }
 
                 // The time estimate refreshes for the first 10 samples and then every 10th.
@@ -157,22 +155,22 @@ namespace GarteTix
                 if (hh < 10 || hh % 10 == 0)
                 {
                     if (myTextGrid2.Children.Count > 6) myTextGrid2.Children.RemoveRange(6, 2);
-                    TextBox tmp5 = new TextBox();
-                    Grid.SetColumn(tmp5, 1);
-                    Grid.SetRow(tmp5, 1);
+                    TextBox timePerSampleBox = new TextBox();
+                    Grid.SetColumn(timePerSampleBox, 1);
+                    Grid.SetRow(timePerSampleBox, 1);
                     // Average seconds per sample so far. For example, 30 s after 3 samples gives
                     // 10 s, and the end time is start + 10 * all seconds.
                     double estdt = (DateTime.Now - startdt).TotalSeconds / (hh + 1);
-                    tmp5.Text = (estdt).ToString("N1") + " s";
-                    tmp5.FontWeight = FontWeights.Bold;
-                    myTextGrid2.Children.Add(tmp5);
+                    timePerSampleBox.Text = (estdt).ToString("N1") + " s";
+                    timePerSampleBox.FontWeight = FontWeights.Bold;
+                    myTextGrid2.Children.Add(timePerSampleBox);
 
-                    TextBox tmp6 = new TextBox();
-                    Grid.SetColumn(tmp6, 2);
-                    Grid.SetRow(tmp6, 1);
-                    tmp6.Text = startdt.AddSeconds(estdt * all).ToShortTimeString() ?? "";
-                    tmp6.FontWeight = FontWeights.Bold;
-                    myTextGrid2.Children.Add(tmp6);
+                    TextBox endTimeBox = new TextBox();
+                    Grid.SetColumn(endTimeBox, 2);
+                    Grid.SetRow(endTimeBox, 1);
+                    endTimeBox.Text = startdt.AddSeconds(estdt * all).ToShortTimeString() ?? "";
+                    endTimeBox.FontWeight = FontWeights.Bold;
+                    myTextGrid2.Children.Add(endTimeBox);
 
                 }
 
@@ -266,18 +264,18 @@ namespace GarteTix
 
         private void OnNewLOCALModelMouseUp(object sender, MouseButtonEventArgs e)
         {
-            int i_ = myNewLOCALModelData.SelectedIndex;
+            int modelIndex = myNewLOCALModelData.SelectedIndex;
             int tmpratioi = 0;
             int minS = 1000000;
 
-            for (int j = 0; j < newLOCALModels.ElementAt(i_).submodels.Count; j++)
+            for (int j = 0; j < newLOCALModels.ElementAt(modelIndex).submodels.Count; j++)
             {
-                if (minS > newLOCALModels.ElementAt(i_).submodels[j].NoSamples) minS = newLOCALModels.ElementAt(i_).submodels[j].NoSamples;
+                if (minS > newLOCALModels.ElementAt(modelIndex).submodels[j].NoSamples) minS = newLOCALModels.ElementAt(modelIndex).submodels[j].NoSamples;
             }
 
             // The same size-ratio mapping, measured against the smallest submodel. With no
             // submodels, minS keeps its sentinel, the ratio is near 0, and index 0 is used.
-            float tmpratio = (float)newLOCALModels.ElementAt(i_).NoSamples / (float)minS;
+            float tmpratio = (float)newLOCALModels.ElementAt(modelIndex).NoSamples / (float)minS;
 
             if (Math.Abs(tmpratio - 1) < 0.1) tmpratioi = 0;
             else if (Math.Abs(tmpratio - 1.5) < 0.1) tmpratioi = 1;
@@ -384,8 +382,8 @@ namespace GarteTix
                     }
                 }
 
-                OrdinaryLeastSquares reg_ = new OrdinaryLeastSquares();
-                SimpleLinearRegression reg__ = null;
+                OrdinaryLeastSquares leastSquares = new OrdinaryLeastSquares();
+                SimpleLinearRegression regression = null;
                 double[] Vector = new double[n], Vector2 = new double[n];
 
                 rmsep = rmsep / n;
@@ -423,22 +421,22 @@ namespace GarteTix
                 // Standard deviation of the lab values, with n - 1 in the denominator.
                 stdl = Math.Sqrt(stdl / (n - 1));
 
-                reg__ = reg_.Learn(Vector, Vector2);
-                double pl1 = reg__.Slope;
-                double pl2 = reg__.Intercept;
-                double pl3 = reg__.CoefficientOfDetermination(Vector, Vector2);
+                regression = leastSquares.Learn(Vector, Vector2);
+                double pl1 = regression.Slope;
+                double pl2 = regression.Intercept;
+                double pl3 = regression.CoefficientOfDetermination(Vector, Vector2);
                 double[] Output = new double[Vector.Length];
-                Output = reg__.Transform(Vector);
+                Output = regression.Transform(Vector);
 
 
                 // rot is the square loss of the lab-on-prediction fit; Rpd and Rer divide by its
                 // square root.
-                SquareLoss mark = new SquareLoss(Vector2);
-                var rot = mark.Loss(Output);
+                SquareLoss squareLoss = new SquareLoss(Vector2);
+                var rot = squareLoss.Loss(Output);
                 // The slope is taken from the reverse fit (prediction on lab value), so it differs
                 // from pl1.
-                reg__ = reg_.Learn(Vector2, Vector);
-                double pl5 = reg__.Slope;
+                regression = leastSquares.Learn(Vector2, Vector);
+                double pl5 = regression.Slope;
 
                 tmpLOCAL.Rmsep = (float)Math.Sqrt(kurt / n);
                 tmpLOCAL.Bias = (float)pl;
@@ -563,7 +561,7 @@ namespace GarteTix
                     Paint2DCorrelation(myNLOCALData2, toplot, (int)mylMaxFactors.Value - 1, 2.0, (double)(int)mylMaxFactors.Value);
                     // Frames the cell of the chosen stop and start factors; the fully transparent
                     // fill leaves the colour of the map visible.
-                    OxePlot.Annotations.RectangleAnnotation a = new OxePlot.Annotations.RectangleAnnotation()
+                    OxyPlot.Annotations.RectangleAnnotation a = new OxyPlot.Annotations.RectangleAnnotation()
                     {
                         MinimumX = tmpLOCAL.StopFactor - 0.5,
                         MaximumX = tmpLOCAL.StopFactor + 0.5,
@@ -571,7 +569,7 @@ namespace GarteTix
                         MaximumY = tmpLOCAL.StartFactor + 0.5,
                         StrokeThickness = 2,
                         Text = "",
-                        Fill = OxePlot.OxyColor.FromArgb(0, 0, 0, 0)
+                        Fill = OxyPlot.OxyColor.FromArgb(0, 0, 0, 0)
                     };
                     myNLOCALData2.Model.Annotations.Add(a);
 
@@ -617,19 +615,19 @@ namespace GarteTix
 
         private void OnNewLOCALSubmodelMouseUp(object sender, RoutedEventArgs e)
         {
-            int i_ = myNewLOCALModelData.SelectedIndex;
+            int modelIndex = myNewLOCALModelData.SelectedIndex;
             int tmpratioi = 0;
             // The sentinel assumes every submodel has fewer than 10000 samples.
             int minS = 10000;
 
-            for (int j = 0; j < newLOCALModels.ElementAt(i_).submodels.Count; j++)
+            for (int j = 0; j < newLOCALModels.ElementAt(modelIndex).submodels.Count; j++)
             {
-                if (minS > newLOCALModels.ElementAt(i_).submodels[j].NoSamples) minS = newLOCALModels.ElementAt(i_).submodels[j].NoSamples;
+                if (minS > newLOCALModels.ElementAt(modelIndex).submodels[j].NoSamples) minS = newLOCALModels.ElementAt(modelIndex).submodels[j].NoSamples;
             }
 
             // The ratio is taken from the clicked submodel rather than the model, and uses the
             // same size steps as the mapping above.
-            float tmpratio = (float)newLOCALModels.ElementAt(i_).submodels.ElementAt(myNewLOCALSubmodelData.SelectedIndex).NoSamples / (float)minS;
+            float tmpratio = (float)newLOCALModels.ElementAt(modelIndex).submodels.ElementAt(myNewLOCALSubmodelData.SelectedIndex).NoSamples / (float)minS;
             if (Math.Abs(tmpratio - 1) < 0.1) tmpratioi = 0;
             else if (Math.Abs(tmpratio - 1.5) < 0.1) tmpratioi = 1;
             else if (Math.Abs(tmpratio - 2.0) < 0.1) tmpratioi = 2;

@@ -44,15 +44,14 @@ namespace GarteTix
 			this.D2Kind = 0;
 			this.aktiveplsmodel = (this.myModelData.SelectedItem as PLSModel);
 			if (this.aktiveplsmodel == null) return;
-			bool flag = this.aktiveplsmodel.UID != null;
-			if (flag)
+			if (this.aktiveplsmodel.UID != null)
 			{
 				this.WaitGrid.Visibility = Visibility.Visible;
 				this.giftext.Text = "Calculating graphics ...";
-				List<string[]> list = new List<string[]>(0);
+				List<string[]> factorRows = new List<string[]>(0);
 				for (int i = 0; i < this.aktiveplsmodel.factors.Count; i++)
 				{
-					string[] item2 = new string[]
+					string[] factorRow = new string[]
 					{
 						(i + 1).ToString() ?? "",
 						this.aktiveplsmodel.factors.ElementAt(i).Selected ? (true.ToString() ?? "") : null,
@@ -67,12 +66,12 @@ namespace GarteTix
 						this.aktiveplsmodel.factors.ElementAt(i).Rep.ToString("N" + this.defaults[0].DecimalsResults.ToString()) ?? "",
 						this.aktiveplsmodel.factors.ElementAt(i).Sdb.ToString("0.00") ?? ""
 					};
-					list.Add(item2);
+					factorRows.Add(factorRow);
 				}
 				{
 					// All optional columns are made visible first and then hidden again, so
 					// settings from a previously selected model do not carry over.
-					this.myPLSFactorList.ItemsSource = list as IEnumerable;
+					this.myPLSFactorList.ItemsSource = factorRows as IEnumerable;
 					this.myPLSFactorList.Columns[4].Visibility = Visibility.Visible;
 					this.myPLSFactorList.Columns[5].Visibility = Visibility.Visible;
 					this.myPLSFactorList.Columns[8].Visibility = Visibility.Visible;
@@ -93,9 +92,9 @@ namespace GarteTix
 					this.tspect = new float[3, this.aktiveplsmodel.factors.Count];
 					for (int i = 0; i < this.aktiveplsmodel.factors.Count; i++)
 					{
-						this.tspect[0, i] = (float)this.aktiveplsmodel.factors.ElementAt(i).Rmsecv;
-						this.tspect[1, i] = (float)this.aktiveplsmodel.factors.ElementAt(i).Sec;
-						this.tspect[2, i] = (float)this.aktiveplsmodel.factors.ElementAt(i).Rmsep;
+						this.tspect[0, i] = this.aktiveplsmodel.factors.ElementAt(i).Rmsecv;
+						this.tspect[1, i] = this.aktiveplsmodel.factors.ElementAt(i).Sec;
+						this.tspect[2, i] = this.aktiveplsmodel.factors.ElementAt(i).Rmsep;
 					}
 					// Rows 0..2 of tspect are RMSECV, SEC and RMSEP per factor count, so the graph
 					// gets three curves over x = 1..factors.Count. tspect is reassigned right
@@ -106,28 +105,27 @@ namespace GarteTix
 					this.tspect = new float[2, this.aktiveplsmodel.factors.Count];
 					for (int i = 0; i < this.aktiveplsmodel.factors.Count; i++)
 					{
-						this.tspect[0, i] = (float)this.aktiveplsmodel.factors.ElementAt(i).R2;
-						this.tspect[1, i] = (float)this.aktiveplsmodel.factors.ElementAt(i).R2c;
+						this.tspect[0, i] = this.aktiveplsmodel.factors.ElementAt(i).R2;
+						this.tspect[1, i] = this.aktiveplsmodel.factors.ElementAt(i).R2c;
 					}
 					this.PaintOnCanvas(this.myPLSExpGraph, 2, (int)this.lastx, this.firstx, this.lastx);
 					this.newPCASamples = new ObservableCollection<PCASample>();
 					// Samples by factors score matrix. Factors without scores stay at 0 and so add
 					// nothing to the distances below.
-					double[][] array = new double[this.aktiveplsmodel.Ns][];
+					double[][] factorScores = new double[this.aktiveplsmodel.Ns][];
 					int j;
 					for (int i = 0; i < this.aktiveplsmodel.Ns; i++)
 					{
-						array[i] = new double[this.aktiveplsmodel.factors.Count];
+						factorScores[i] = new double[this.aktiveplsmodel.factors.Count];
 						for (j = 0; j < this.aktiveplsmodel.factors.Count; j++)
 						{
-							bool flag2 = this.aktiveplsmodel.factors[j].Scores != null;
-							if (flag2) array[i][j] = this.aktiveplsmodel.factors[j].Scores[i];
+							if (this.aktiveplsmodel.factors[j].Scores != null) factorScores[i][j] = this.aktiveplsmodel.factors[j].Scores[i];
 						}
 					}
-					double[] array2 = new double[this.aktiveplsmodel.factors.Count];
+					double[] factorSumsOfSquares = new double[this.aktiveplsmodel.factors.Count];
 					for (j = 0; j < this.aktiveplsmodel.factors.Count; j++)
 					{
-						array2[j] = this.aktiveplsmodel.factors[j].PLSSS;
+						factorSumsOfSquares[j] = this.aktiveplsmodel.factors[j].PLSSS;
 					}
 					for (int i = 0; i < this.aktiveplsmodel.Ns; i++)
 					{
@@ -135,20 +133,18 @@ namespace GarteTix
 						// Squared scores are divided by each factor's sum of squares (PLSSS) over
 						// the first Factor factors. Factors with PLSSS of 0 add nothing. This sum
 						// is used as T2, and divided by Factor it becomes the gH value.
-						double num = 0.0;
+						double hotellingT2 = 0.0;
 						for (j = 0; j < this.aktiveplsmodel.Factor; j++)
 						{
-							bool flag3 = array2[j] != 0.0;
-							if (flag3) num += array[i][j] * array[i][j] / array2[j];
+							if (factorSumsOfSquares[j] != 0.0) hotellingT2 += factorScores[i][j] * factorScores[i][j] / factorSumsOfSquares[j];
 						}
 						// DisplayOutlier is read bit by bit. Bit 0 is gH, bit 1 nH, bit 2 T2, bit
 						// 3 and bit 4 enable columns 10 and 11 with their plots, and bit 5 is
 						// Cook's distance. For example, 45 = 32+8+4+1 shows CD, column 10, T2 and
 						// gH. The nearest-neighbour search runs only when bit 1 is set.
-						bool flag4 = this.defaults.ElementAt(0).DisplayOutlier % 4 >= 2;
-						if (flag4)
+						if (this.defaults.ElementAt(0).DisplayOutlier % 4 >= 2)
 						{
-							double num2 = 100000.0;
+							double nearestDistance = 100000.0;
 							string nName = "";
 							int k;
 							// nH is the smallest scaled squared score distance to any other
@@ -156,26 +152,22 @@ namespace GarteTix
 							// is 1, because the sample itself is skipped.
 							for (int l = 0; l < this.aktiveplsmodel.Ns; l++)
 							{
-								double num3 = 0.0;
+								double distance = 0.0;
 								for (k = 0; k < this.aktiveplsmodel.Factor; k++)
 								{
-									bool flag5 = array2[k] != 0.0;
-									if (flag5) num3 += (array[i][k] - array[l][k]) * (array[i][k] - array[l][k]) / array2[k];
+									if (factorSumsOfSquares[k] != 0.0) distance += (factorScores[i][k] - factorScores[l][k]) * (factorScores[i][k] - factorScores[l][k]) / factorSumsOfSquares[k];
 								}
-								bool flag6 = l != i && num3 < num2;
-								if (flag6)
+								if (l != i && distance < nearestDistance)
 								{
-									num2 = num3;
-									bool flag7 = this.aktiveplsmodel.samples != null && this.aktiveplsmodel.samples.Count > l;
-									if (flag7) nName = this.aktiveplsmodel.samples.ElementAt(l).Name;
+									nearestDistance = distance;
+									if (this.aktiveplsmodel.samples != null && this.aktiveplsmodel.samples.Count > l) nName = this.aktiveplsmodel.samples.ElementAt(l).Name;
 								}
 							}
-							this.newPCASamples[i].nHvalue = num2 / this.aktiveplsmodel.Factor;
+							this.newPCASamples[i].nHvalue = nearestDistance / this.aktiveplsmodel.Factor;
 							this.newPCASamples[i].nName = nName;
 						}
 						this.newPCASamples[i].Position = i + 1;
-						bool flag8 = this.aktiveplsmodel.samples != null && this.aktiveplsmodel.samples.Count > i;
-						if (flag8)
+						if (this.aktiveplsmodel.samples != null && this.aktiveplsmodel.samples.Count > i)
 						{
 							this.newPCASamples[i].Name = this.aktiveplsmodel.samples.ElementAt(i).Name;
 							this.newPCASamples[i].Pre = this.aktiveplsmodel.samples[i].Pre;
@@ -183,15 +175,15 @@ namespace GarteTix
 							this.newPCASamples[i].Diff = this.newPCASamples[i].Pre - this.newPCASamples[i].Lab;
 							// Residual in units of the SEC of the chosen factor count. Factor must
 							// be at least 1 because it is used as an index via Factor - 1.
-							this.newPCASamples[i].t = (this.newPCASamples[i].Pre - this.newPCASamples[i].Lab) / (float)this.aktiveplsmodel.factors.ElementAt(this.aktiveplsmodel.Factor - 1).Sec;
+							this.newPCASamples[i].t = (this.newPCASamples[i].Pre - this.newPCASamples[i].Lab) / this.aktiveplsmodel.factors.ElementAt(this.aktiveplsmodel.Factor - 1).Sec;
 							this.newPCASamples[i].Ex = this.aktiveplsmodel.samples[i].Ex / this.aktiveplsmodel.factors[this.aktiveplsmodel.Factor - 1].RMSEPX;
 							this.newPCASamples[i].CV_Pre = this.aktiveplsmodel.samples[i].CV_Pre;
 						}
-						this.newPCASamples[i].Hvalue = num / (double)this.aktiveplsmodel.Factor;
-						this.newPCASamples[i].T2 = num;
+						this.newPCASamples[i].Hvalue = hotellingT2 / (double)this.aktiveplsmodel.Factor;
+						this.newPCASamples[i].T2 = hotellingT2;
 						// Leverage L = T2/(Ns-1) + 1/Ns. For example, T2 = 3 with Ns = 31 gives
 						// 0.1 + 0.032 = 0.132.
-						this.newPCASamples[i].L = num / (double)(this.aktiveplsmodel.Ns - 1) + 1.0 / (double)this.aktiveplsmodel.Ns;
+						this.newPCASamples[i].L = hotellingT2 / (double)(this.aktiveplsmodel.Ns - 1) + 1.0 / (double)this.aktiveplsmodel.Ns;
 						// Cook's distance = Diff² / (Factor·Sec) · L / (1-L)². With Diff = 0.5,
 						// Factor = 3, Sec = 0.25 and L = 0.132, this is 0.333 · 0.175 ≈ 0.058. L
 						// near 1 makes it blow up.
@@ -323,16 +315,14 @@ namespace GarteTix
 						// With more than one cross-validation group, the band rows are built from
 						// the group coefficient vectors. Row 0 is B of the chosen factor count,
 						// row 1 their mean and row 2 the summed squared deviations from it.
-						bool flag9 = this.aktiveplsmodel.Cvg > 1;
-						if (flag9)
+						if (this.aktiveplsmodel.Cvg > 1)
 						{
 							this.tspect = new float[3, (int)this.lastx];
 							for (int k = 0; k < (int)this.lastx; k++)
 							{
 								this.tspect[0, k] = (float)this.aktiveplsmodel.factors.ElementAt(this.aktiveplsmodel.Factor - 1).B[k];
 							}
-							bool flag10 = this.aktiveplsmodel.factors.ElementAt(this.aktiveplsmodel.Factor - 1).bs.Count > 1;
-							if (flag10)
+							if (this.aktiveplsmodel.factors.ElementAt(this.aktiveplsmodel.Factor - 1).bs.Count > 1)
 							{
 								for (int l = 0; l < this.aktiveplsmodel.Cvg; l++)
 								{
@@ -355,8 +345,7 @@ namespace GarteTix
 							}
 							for (int k = 0; k < (int)this.lastx; k++)
 							{
-								bool flag11 = this.aktiveplsmodel.Cvg <= 2;
-								if (flag11)
+								if (this.aktiveplsmodel.Cvg <= 2)
 								{
 									// For two or fewer groups the root is divided by Cvg as well.
 									// Otherwise only the square root of the sum is used.
@@ -368,13 +357,13 @@ namespace GarteTix
 								}
 							}
 							// Turns mean and spread into a ±1.96 band. Row 1 becomes the upper
-							// bound and row 2 the lower. num4 holds the spread because row 2 is
+							// bound and row 2 the lower. The spread is saved first because row 2 is
 							// overwritten first.
 							for (int k = 0; k < (int)this.lastx; k++)
 							{
-								float num4 = this.tspect[2, k];
-								this.tspect[2, k] = this.tspect[1, k] - 1.96f * num4;
-								this.tspect[1, k] += 1.96f * num4;
+								float spread = this.tspect[2, k];
+								this.tspect[2, k] = this.tspect[1, k] - 1.96f * spread;
+								this.tspect[1, k] += 1.96f * spread;
 							}
 						}
 						else
@@ -386,8 +375,7 @@ namespace GarteTix
 							}
 						}
 						this.wait = true;
-						bool flag12 = this.aktiveplsmodel.Cvg > 1;
-						if (flag12)
+						if (this.aktiveplsmodel.Cvg > 1)
 						{
 							// Code 31 paints three curves (B and band), code 3 only B.
 							backgroundWorker2.ReportProgress(31);
@@ -399,12 +387,12 @@ namespace GarteTix
 						while (this.wait) Thread.Sleep(300);
 						this.firstx = 1f;
 						this.lastx = (float)this.aktiveplsmodel.factors.Count;
-						int num5 = this.aktiveplsmodel.factors.Count;
+						int factorCount = this.aktiveplsmodel.factors.Count;
 						// Loadings length is taken from factor 0, so all factors are assumed to
 						// have the same number of points.
 						loadingLength = this.aktiveplsmodel.factors.ElementAt(0).Loadings.Length;
-						this.tspect = new float[num5, loadingLength];
-						for (int f = 0; f < num5; f++)
+						this.tspect = new float[factorCount, loadingLength];
+						for (int f = 0; f < factorCount; f++)
 						{
 							for (int k = 0; k < loadingLength; k++)
 							{
@@ -424,8 +412,7 @@ namespace GarteTix
 						{
 							for (int k = 0; k < ns; k++)
 							{
-								bool flag13 = this.aktiveplsmodel.factors.ElementAt(f).Scores != null;
-								if (flag13) this.tspect[k, f] = (float)this.aktiveplsmodel.factors.ElementAt(f).Scores.ElementAt(k);
+								if (this.aktiveplsmodel.factors.ElementAt(f).Scores != null) this.tspect[k, f] = (float)this.aktiveplsmodel.factors.ElementAt(f).Scores.ElementAt(k);
 							}
 						}
 						this.wait = true;
@@ -436,52 +423,40 @@ namespace GarteTix
 						this.tspect = new float[1, this.aktiveplsmodel.Eqa_nw];
 						for (int k = 0; k < this.aktiveplsmodel.Eqa_nw; k++)
 						{
-							bool flag14 = this.aktiveplsmodel.rPLS_w != null;
-							if (flag14) this.tspect[0, k] = (float)this.aktiveplsmodel.rPLS_w[k];
+							if (this.aktiveplsmodel.rPLS_w != null) this.tspect[0, k] = (float)this.aktiveplsmodel.rPLS_w[k];
 						}
 						this.wait = true;
 						backgroundWorker2.ReportProgress(7);
 						while (this.wait) Thread.Sleep(300);
 						ObservableCollection<PCASample> observableCollection = new ObservableCollection<PCASample>();
-						double num6 = 1000000.0;
-						double num7 = -1000000.0;
-						double num8 = 1000000.0;
-						double num9 = -1000000.0;
-						double num10 = 1000000.0;
-						double num11 = -1000000.0;
+						double minX = 1000000.0;
+						double maxX = -1000000.0;
+						double minY = 1000000.0;
+						double maxY = -1000000.0;
+						double minZ = 1000000.0;
+						double maxZ = -1000000.0;
 						for (int m = 0; m < this.aktiveplsmodel.Ns; m++)
 						{
 							// Axes are the first three factors' scores divided by the square root
 							// of their sums of squares. A missing factor or a zero PLSSS leaves
 							// that coordinate at 0.
 							Point3D point3D = default(Point3D);
-							bool flag15 = this.aktiveplsmodel.factors[0].Scores != null && this.aktiveplsmodel.factors[0].PLSSS != 0.0;
-							if (flag15) point3D.X = (float)(this.aktiveplsmodel.factors[0].Scores[m] / Math.Sqrt(this.aktiveplsmodel.factors[0].PLSSS));
-							bool flag16 = this.aktiveplsmodel.factors.Count > 1 && this.aktiveplsmodel.factors[1].Scores != null && this.aktiveplsmodel.factors[1].PLSSS != 0.0;
-							if (flag16) point3D.Y = (float)(this.aktiveplsmodel.factors[1].Scores[m] / Math.Sqrt(this.aktiveplsmodel.factors[1].PLSSS));
-							bool flag17 = this.aktiveplsmodel.factors.Count > 2 && this.aktiveplsmodel.factors[2].Scores != null && this.aktiveplsmodel.factors[2].PLSSS != 0.0;
-							if (flag17) point3D.Z = (float)(this.aktiveplsmodel.factors[2].Scores[m] / Math.Sqrt(this.aktiveplsmodel.factors[2].PLSSS));
-							bool flag18 = point3D.X > num7;
-							if (flag18) num7 = point3D.X;
-							bool flag19 = point3D.X < num6;
-							if (flag19) num6 = point3D.X;
-							bool flag20 = point3D.Y > num7;
-							if (flag20) num9 = point3D.Y;
-							bool flag21 = point3D.Y < num6;
-							if (flag21) num8 = point3D.Y;
-							bool flag22 = point3D.Z > num11;
-							if (flag22) num11 = point3D.Z;
-							bool flag23 = point3D.Z < num10;
-							if (flag23) num10 = point3D.Z;
+							if (this.aktiveplsmodel.factors[0].Scores != null && this.aktiveplsmodel.factors[0].PLSSS != 0.0) point3D.X = (float)(this.aktiveplsmodel.factors[0].Scores[m] / Math.Sqrt(this.aktiveplsmodel.factors[0].PLSSS));
+							if (this.aktiveplsmodel.factors.Count > 1 && this.aktiveplsmodel.factors[1].Scores != null && this.aktiveplsmodel.factors[1].PLSSS != 0.0) point3D.Y = (float)(this.aktiveplsmodel.factors[1].Scores[m] / Math.Sqrt(this.aktiveplsmodel.factors[1].PLSSS));
+							if (this.aktiveplsmodel.factors.Count > 2 && this.aktiveplsmodel.factors[2].Scores != null && this.aktiveplsmodel.factors[2].PLSSS != 0.0) point3D.Z = (float)(this.aktiveplsmodel.factors[2].Scores[m] / Math.Sqrt(this.aktiveplsmodel.factors[2].PLSSS));
+							if (point3D.X > maxX) maxX = point3D.X;
+							if (point3D.X < minX) minX = point3D.X;
+							if (point3D.Y > maxX) maxY = point3D.Y;
+							if (point3D.Y < minX) minY = point3D.Y;
+							if (point3D.Z > maxZ) maxZ = point3D.Z;
+							if (point3D.Z < minZ) minZ = point3D.Z;
 							Points3D[m] = point3D;
-							bool flag24 = this.aktiveplsmodel.samples != null && this.aktiveplsmodel.samples.Count > m;
-							if (flag24)
+							if (this.aktiveplsmodel.samples != null && this.aktiveplsmodel.samples.Count > m)
 							{
 								Values3D[m] = this.aktiveplsmodel.samples.ElementAt(m).Lab;
 								// Marks samples whose stored Hvalue exceeds the gH limit, for
 								// highlighting in the 3D view.
-								bool flag25 = this.aktiveplsmodel.samples.ElementAt(m).Hvalue > GHlimit;
-								if (flag25) Select3D[m] = 1;
+								if (this.aktiveplsmodel.samples.ElementAt(m).Hvalue > GHlimit) Select3D[m] = 1;
 							}
 						}
 						this.wait = true;
@@ -492,85 +467,75 @@ namespace GarteTix
 					{
 						this.pb.Value = (double)args.ProgressPercentage;
 						this.pb.Maximum = 6.0;
-						bool flag9 = args.ProgressPercentage == 1;
-						if (flag9)
+						if (args.ProgressPercentage == 1)
 						{
 							// Square plot side: the smaller of half the width minus 150 and the
 							// height minus 380.
-							double num4 = Math.Min((base.Width - 150.0) / 2.0, base.ActualHeight - 380.0);
-							this.myPLSXyPlot.Height = num4;
-							this.myPLSXyPlot.Width = num4;
+							double plotSide = Math.Min((base.Width - 150.0) / 2.0, base.ActualHeight - 380.0);
+							this.myPLSXyPlot.Height = plotSide;
+							this.myPLSXyPlot.Width = plotSide;
 							this.PaintValOnCanvas(this.myPLSXyPlot, this.newPCASamples);
 						}
 						else
 						{
-							bool flag10 = args.ProgressPercentage == 2;
-							if (flag10)
+							if (args.ProgressPercentage == 2)
 							{
-								double num5 = Math.Min((base.Width - 150.0) / 2.0, base.ActualHeight - 380.0);
-								this.myPLSXePlot.Height = num5;
-								this.myPLSXePlot.Width = num5;
+								double plotSide = Math.Min((base.Width - 150.0) / 2.0, base.ActualHeight - 380.0);
+								this.myPLSXePlot.Height = plotSide;
+								this.myPLSXePlot.Width = plotSide;
 								this.PaintValOnCanvas(this.myPLSXePlot, this.newPCASamples);
 							}
 							else
 							{
-								bool flag11 = this.defaults.ElementAt(0).DisplayOutlier % 16 >= 8 && args.ProgressPercentage == 21;
-								if (flag11)
+								if (this.defaults.ElementAt(0).DisplayOutlier % 16 >= 8 && args.ProgressPercentage == 21)
 								{
-									double num6 = Math.Min((base.Width - 150.0) / 2.0, base.ActualHeight - 380.0);
-									this.myPLSlePlot.Height = num6;
-									this.myPLSlePlot.Width = num6;
+									double plotSide = Math.Min((base.Width - 150.0) / 2.0, base.ActualHeight - 380.0);
+									this.myPLSlePlot.Height = plotSide;
+									this.myPLSlePlot.Width = plotSide;
 									this.PaintValOnCanvas(this.myPLSlePlot, this.newPCASamples);
 								}
 								else
 								{
 									// Plot 22 needs both bit 3 and bit 4 of DisplayOutlier.
-									bool flag12 = this.defaults.ElementAt(0).DisplayOutlier % 16 >= 8 && this.defaults.ElementAt(0).DisplayOutlier % 32 >= 16 && args.ProgressPercentage == 22;
-									if (flag12)
+									if (this.defaults.ElementAt(0).DisplayOutlier % 16 >= 8 && this.defaults.ElementAt(0).DisplayOutlier % 32 >= 16 && args.ProgressPercentage == 22)
 									{
-										double num7 = Math.Min((base.Width - 150.0) / 2.0, base.ActualHeight - 380.0);
-										this.myPLSlXPlot.Height = num7;
-										this.myPLSlXPlot.Width = num7;
+										double plotSide = Math.Min((base.Width - 150.0) / 2.0, base.ActualHeight - 380.0);
+										this.myPLSlXPlot.Height = plotSide;
+										this.myPLSlXPlot.Width = plotSide;
 										this.PaintValOnCanvas(this.myPLSlXPlot, this.newPCASamples);
 									}
 									else
 									{
-										bool flag13 = args.ProgressPercentage == 3;
-										if (flag13)
+										if (args.ProgressPercentage == 3)
 										{
 											this.PaintOnCanvas(this.myBData, 1, (int)this.lastx, 1f, this.lastx);
 										}
 										else
 										{
-											bool flag14 = args.ProgressPercentage == 31;
-											if (flag14)
+											if (args.ProgressPercentage == 31)
 											{
 												this.PaintOnCanvas(this.myBData, 3, (int)this.lastx, 1f, this.lastx);
 											}
 											else
 											{
-												bool flag15 = args.ProgressPercentage == 4;
-												if (flag15)
+												if (args.ProgressPercentage == 4)
 												{
 													this.PaintOnCanvas(this.myPLSLoadingsData, (int)this.lastx, loadingLength, 1f, (float)loadingLength);
 												}
 												else
 												{
-													bool flag16 = args.ProgressPercentage == 5;
-													if (flag16)
+													if (args.ProgressPercentage == 5)
 													{
 														this.PaintOnCanvas(this.myPLSScores, this.newPCASamples.Count, (int)this.lastx, 1f, this.lastx);
 													}
 													else
 													{
-														bool flag17 = args.ProgressPercentage == 7;
-														if (flag17)
+														if (args.ProgressPercentage == 7)
 														{
 															this.PaintOnCanvas(this.myrPLSWeights, 1, (int)this.lastx, 1f, this.lastx);
 															// The weights tab is shown only when rPLS weights
 															// exist and do not sum to 0.
-															bool flag18 = this.aktiveplsmodel.rPLS_w == null || this.aktiveplsmodel.rPLS_w.Sum() == 0.0;
-															if (flag18)
+															if (this.aktiveplsmodel.rPLS_w == null || this.aktiveplsmodel.rPLS_w.Sum() == 0.0)
 															{
 																this.myrPLSWeightsTI.Visibility = Visibility.Hidden;
 																this.myrPLSWeights.Visibility = Visibility.Hidden;
@@ -583,8 +548,7 @@ namespace GarteTix
 														}
 														else
 														{
-															bool flag19 = args.ProgressPercentage == 6;
-															if (flag19)
+															if (args.ProgressPercentage == 6)
 															{
 																// Clearing before assigning makes the 3D view pick
 																// up new arrays even if the same references are set.
@@ -626,11 +590,10 @@ namespace GarteTix
 			{
 				// Model without UID: only factor 0 is listed, marked as selected, and its
 				// coefficients are drawn over Eqa_nw points.
-				bool flag26 = this.aktiveplsmodel.UID == null;
-				if (flag26)
+				if (this.aktiveplsmodel.UID == null)
 				{
-					List<string[]> list2 = new List<string[]>(0);
-					string[] item3 = new string[]
+					List<string[]> factorRows = new List<string[]>(0);
+					string[] factorRow = new string[]
 					{
 						(this.myModelData.SelectedItem as PLSModel).factors.ElementAt(0).Fac.ToString() ?? "",
 						true.ToString() ?? "",
@@ -640,8 +603,8 @@ namespace GarteTix
 						(this.myModelData.SelectedItem as PLSModel).factors.ElementAt(0).R2.ToString("0.0000") ?? "",
 						""
 					};
-					list2.Add(item3);
-					this.myPLSFactorList.ItemsSource = list2;
+					factorRows.Add(factorRow);
+					this.myPLSFactorList.ItemsSource = factorRows;
 					this.firstx = 1f;
 					this.lastx = (float)(this.myModelData.SelectedItem as PLSModel).Eqa_nw;
 					this.tspect = new float[1, (this.myModelData.SelectedItem as PLSModel).Eqa_nw];

@@ -66,20 +66,20 @@ namespace GarteTix
                     this.l_scores[i][j] = new float[this.fact[j]];
                     this.e[i][j] = new double[this.fact[j]];
                     // check alligator
-                    bool nalligatorver = false;
+                    bool newAlligatorVersion = false;
                     try
                     {
                         // Takes the version text starting two characters before the first dot,
                         // then compares its dot-separated parts in order. Any parse failure or
-                        // missing part leaves nalligatorver false, so spectral residuals are not
+                        // missing part leaves newAlligatorVersion false, so spectral residuals are not
                         // deflated.
-                        string verdummy = this.Alligator_version[j].Substring(this.Alligator_version[j].IndexOf(".") - 2);
-                        string[] verdummy2 = verdummy.Trim().Split('.');
-                        if (Int32.Parse(verdummy2[0]) > 0) nalligatorver = true;
-                        else if (Int32.Parse(verdummy2[1]) != 12) nalligatorver = Int32.Parse(verdummy2[1]) > 12;
-                        else if (Int32.Parse(verdummy2[2]) != 5) nalligatorver = Int32.Parse(verdummy2[2]) > 5;
-                        else if (Int32.Parse(verdummy2[3]) > 40) nalligatorver = true;
-                        else nalligatorver = false;
+                        string versionText = this.Alligator_version[j].Substring(this.Alligator_version[j].IndexOf(".") - 2);
+                        string[] versionParts = versionText.Trim().Split('.');
+                        if (Int32.Parse(versionParts[0]) > 0) newAlligatorVersion = true;
+                        else if (Int32.Parse(versionParts[1]) != 12) newAlligatorVersion = Int32.Parse(versionParts[1]) > 12;
+                        else if (Int32.Parse(versionParts[2]) != 5) newAlligatorVersion = Int32.Parse(versionParts[2]) > 5;
+                        else if (Int32.Parse(versionParts[3]) > 40) newAlligatorVersion = true;
+                        else newAlligatorVersion = false;
                     }
                     catch (Exception)
                     {
@@ -174,8 +174,8 @@ namespace GarteTix
                             // The start value 10000 is the "not found yet" distance. It is not
                             // reset per factor, which is sound because e only grows, so the
                             // minimum can only rise.
-                            float ny = 10000.0f;
-                            string on = "";
+                            float nearestDistance = 10000.0f;
+                            string nearestName = "";
                             // nx counts only unmasked points. Coefficient, weight, mean and
                             // loading arrays are packed to unmasked points, while norm and specta
                             // keep the full wavelength grid.
@@ -196,7 +196,7 @@ namespace GarteTix
                             // factor and sets the length of the residual vectors.
                             dcj = nx;
                             // new neighbor calculation
-                            if (nalligatorver)
+                            if (newAlligatorVersion)
                             {
                                 nx = 0;
                                 for (int ij = 0; ij < this.nw[j]; ij++)
@@ -232,24 +232,24 @@ namespace GarteTix
                             // nh index
                             if (this.calsamples[j].Length == 0)
                             {
-                                ny = 0.0f;
+                                nearestDistance = 0.0f;
                             }
                             else
                             {
                                 for (int si = 0; si < this.calsamples[j].Length; si++)
                                 {
                                     e[si] = e[si] + (scores[ii] - this.cscores[j][ii][si]) * (scores[ii] - this.cscores[j][ii][si]) * this.r[j][ii];
-                                    if (e[si] < ny)
+                                    if (e[si] < nearestDistance)
                                     {
-                                        ny = e[si];
-                                        on = this.calsamples[j][si];
+                                        nearestDistance = e[si];
+                                        nearestName = this.calsamples[j][si];
                                     }
                                 }
                             }
                             // Like H, the nearest-neighbour distance is divided by the number of
                             // factors used.
-                            this.l_nH[i][j][ii] = ny / (ii + 1);
-                            this.l_Neighbor[i][j][ii] = on;
+                            this.l_nH[i][j][ii] = nearestDistance / (ii + 1);
+                            this.l_Neighbor[i][j][ii] = nearestName;
                         }
                         // Standard Uncertainty
                         float[] fitted = new float[dcj];
@@ -347,13 +347,13 @@ namespace GarteTix
                 // std file calibration
                 if (this.std_flag[cnumber])
                 {
-                    STDans dummy = this.matchstdspc(spect, ssw, sew, swi, nssw, cnumber, nssw, ssw, sew, swi, ndcj);
-                    spect = dummy.specta;
-                    nssw = dummy.wave;
-                    ssw = dummy.ssw;
-                    sew = dummy.sew;
-                    swi = dummy.swi;
-                    ndcj = dummy.dcj;
+                    STDans result = this.matchstdspc(spect, ssw, sew, swi, nssw, cnumber, nssw, ssw, sew, swi, ndcj);
+                    spect = result.specta;
+                    nssw = result.wave;
+                    ssw = result.ssw;
+                    sew = result.sew;
+                    swi = result.swi;
+                    ndcj = result.dcj;
                 }
                 // SpLine
                 if (Math.Abs(this.sw[cnumber] - ssw) < 0.01 && Math.Abs(sew - this.ew[cnumber]) < 0.01 && Math.Abs(swi - this.wi[cnumber]) < 0.01)
@@ -362,9 +362,9 @@ namespace GarteTix
                 }
                 else
                 {
-                    STDans dummy = this.SpLine(spect, ssw, swi, nssw, this.sw[cnumber], this.wi[cnumber], this.nw[cnumber], ndcj);
-                    spect = dummy.specta;
-                    ndcj = dummy.dcj;
+                    STDans result = this.SpLine(spect, ssw, swi, nssw, this.sw[cnumber], this.wi[cnumber], this.nw[cnumber], ndcj);
+                    spect = result.specta;
+                    ndcj = result.dcj;
                     nssw = this.nw[cnumber];
                     ssw = this.sw[cnumber];
                     sew = this.ew[cnumber];
@@ -452,8 +452,8 @@ namespace GarteTix
             for (int i = 0; i < spc.ns; i++)
             {
                 this.l_scores[i] = new float[this.Eigenvalues.Length][];
-                double tyobi = 100000.0;
-                string on = "";
+                double nearestDistance = 100000.0;
+                string nearestName = "";
                 float[] q = new float[this.calsamples[0].Length];
                 for (int ii = 0; ii < this.Eigenvalues.Length; ii++)
                 {
@@ -467,21 +467,21 @@ namespace GarteTix
                 }
                 for (int ir = 0; ir < this.Eigenvalues.Length; ir++)
                 {
-                    // tyobi is reset for every component count. q still accumulates, so each
+                    // The nearest distance is reset for every component count. q still accumulates, so each
                     // minimum uses all components up to ir. Note that cscores here is indexed
                     // [sample][component], unlike the PLS path.
-                    tyobi = 100000.0;
+                    nearestDistance = 100000.0;
                     for (int yr = 0; yr < this.calsamples[0].Length; yr++)
                     {
                         q[yr] = q[yr] + (float)((calc[i][ir] - this.cscores[0][yr][ir]) * (calc[i][ir] - this.cscores[0][yr][ir]) / this.Eigenvalues[ir]);
-                        if (q[yr] < tyobi)
+                        if (q[yr] < nearestDistance)
                         {
-                            tyobi = q[yr];
-                            on = this.calsamples[0][yr];
+                            nearestDistance = q[yr];
+                            nearestName = this.calsamples[0][yr];
                         }
                     }
-                    this.l_nH[i][ir][0] = (float)(tyobi / (ir + 1));
-                    this.l_Neighbor[i][ir][0] = on;
+                    this.l_nH[i][ir][0] = (float)(nearestDistance / (ir + 1));
+                    this.l_Neighbor[i][ir][0] = nearestName;
                 }
             }
             return 0;
@@ -509,7 +509,7 @@ namespace GarteTix
                     spect[j] = spc.l_spect[i, j];
                 for (int j = 0; j < this.nc; j++)
                 {
-                    float dummy = 0.0f;
+                    float prediction = 0.0f;
                     this.l_erg[i][j] = new float[this.fact[j]];
                     this.l_H[i][j] = new float[this.fact[j]];
                     this.l_nH[i][j] = new float[this.fact[j]];
@@ -560,7 +560,7 @@ namespace GarteTix
                             float[] norm = this.pretreatment(specta, nssw, j, ndcj);
                             // Factor calculation
                             this.H = 0.0f;
-                            dummy = this.b0[j][0];
+                            prediction = this.b0[j][0];
                             // Diagnostic output is written for the first two samples only.
                             if (i < 2) Console.Out.WriteLine(this.b0[j][0]);
                             for (int factor = 0; factor < this.fact[j]; factor++)
@@ -568,12 +568,12 @@ namespace GarteTix
                                 if (i < 2) Console.Out.WriteLine((i + 1).ToString() + "\t" + (factor + 1).ToString() + "\t" + this.dp[j][factor].ToString() + "\t" + norm[this.dp[j][factor] - 1].ToString() + " \t" + this.XMean[j][factor].ToString() + " \t" + this.bs[j][factor][0].ToString());
                                 // Each stored result after factor k includes terms 0 to k. This
                                 // matches the running-result layout used by PLS.
-                                dummy += (norm[this.dp[j][factor] - 1] - this.XMean[j][factor]) * this.bs[j][factor][0];
+                                prediction += (norm[this.dp[j][factor] - 1] - this.XMean[j][factor]) * this.bs[j][factor][0];
                                 // Leverage terms are added only where XSd exists and is non-zero.
                                 // In the ratio branch H stays 0.
                                 if (this.XSd != null && this.XSd[j] != null && this.XSd[j][factor] != 0.0f)
                                     this.H += (norm[this.dp[j][factor] - 1] - this.XMean[j][factor]) * (norm[this.dp[j][factor] - 1] - this.XMean[j][factor]) / (this.XSd[j][factor] * this.XSd[j][factor]);
-                                this.l_erg[i][j][factor] = dummy;
+                                this.l_erg[i][j][factor] = prediction;
                                 this.l_H[i][j][factor] = this.H / (factor + 1);
                                 if (this.logValue[j])
                                     this.l_erg[i][j][factor] = (float)Math.Pow(10.0, this.l_erg[i][j][factor]);
@@ -587,33 +587,33 @@ namespace GarteTix
                         {
                             ndcj = this.nw1[j];
                             this.H = 0.0f;
-                            dummy = this.b0[j][0];
+                            prediction = this.b0[j][0];
                             for (int factor = 0; factor < this.fact[j]; factor++)
                             {
-                                float[] dumb = new float[nssw];
+                                float[] spectCopy = new float[nssw];
                                 for (int ii = 0; ii < nssw; ii++)
-                                    dumb[ii] = specta[ii];
+                                    spectCopy[ii] = specta[ii];
                                 // pretreat is called on two separate copies of the spectrum,
                                 // because the numerator and denominator use different derivative,
                                 // gap and smoothing settings and pretreat may change its input.
-                                float[] dummy1 = this.pretreat(specta, 1, nssw, this.scatt[j], this.der[j, 0], this.nder[j][factor], this.ngap[j][factor], this.nsm[j][factor], 0, 0, null, null, ndcj);
-                                float[] dummy2 = this.pretreat(dumb, 1, nssw, this.scatt[j], this.der[j, 0], this.dnder[j][factor], this.dngap[j][factor], this.dnsm[j][factor], 0, 0, null, null, ndcj);
+                                float[] numeratorSpectrum = this.pretreat(specta, 1, nssw, this.scatt[j], this.der[j, 0], this.nder[j][factor], this.ngap[j][factor], this.nsm[j][factor], 0, 0, null, null, ndcj);
+                                float[] denominatorSpectrum = this.pretreat(spectCopy, 1, nssw, this.scatt[j], this.der[j, 0], this.dnder[j][factor], this.dngap[j][factor], this.dnsm[j][factor], 0, 0, null, null, ndcj);
                                 // Ratio model term: numerator point dp divided by denominator
                                 // point dndp, times the coefficient. A zero denominator gives
                                 // infinity or NaN.
-                                dummy += dummy1[this.dp[j][factor] - 1] / dummy2[this.dndp[j][factor] - 1] * this.bs[j][factor][0];
+                                prediction += numeratorSpectrum[this.dp[j][factor] - 1] / denominatorSpectrum[this.dndp[j][factor] - 1] * this.bs[j][factor][0];
                             }
                             if (this.logValue[j])
-                                dummy = (float)Math.Pow(10.0, dummy);
-                            dummy = dummy * this.slope[j] - this.eqa_mean[j] * (this.slope[j] - 1.0f);
-                            dummy += this.bias[j];
-                            if (this.zeroing && dummy < 0.0)
-                                dummy = 0.001f;
-                            this.l_erg[i][j][0] = dummy;
+                                prediction = (float)Math.Pow(10.0, prediction);
+                            prediction = prediction * this.slope[j] - this.eqa_mean[j] * (this.slope[j] - 1.0f);
+                            prediction += this.bias[j];
+                            if (this.zeroing && prediction < 0.0)
+                                prediction = 0.001f;
+                            this.l_erg[i][j][0] = prediction;
                             this.l_H[i][j][0] = this.H / this.fact[j];
                             // The ratio model has one result for all terms. It is stored in the
                             // first and last slot, and intermediate slots stay 0.
-                            this.l_erg[i][j][this.fact[j] - 1] = dummy;
+                            this.l_erg[i][j][this.fact[j] - 1] = prediction;
                             this.l_H[i][j][this.fact[j] - 1] = this.H / this.fact[j];
                         }
                     }
@@ -626,17 +626,17 @@ namespace GarteTix
                         eqa_command = this.SY_PrepareIF(eqa_command);
                         try
                         {
-                            dummy = (float)this.SY_Execute(eqa_command);
+                            prediction = (float)this.SY_Execute(eqa_command);
                         }
                         catch (Exception)
                         {
-                            dummy = 999.999f;
+                            prediction = 999.999f;
                         }
-                        dummy = dummy * this.slope[j] - this.eqa_mean[j] * (this.slope[j] - 1.0f);
-                        dummy += this.bias[j];
-                        if (this.zeroing && dummy < 0.0)
-                            dummy = 0.001f;
-                        this.l_erg[i][j][0] = dummy;
+                        prediction = prediction * this.slope[j] - this.eqa_mean[j] * (this.slope[j] - 1.0f);
+                        prediction += this.bias[j];
+                        if (this.zeroing && prediction < 0.0)
+                            prediction = 0.001f;
+                        this.l_erg[i][j][0] = prediction;
                     }
                 }
             }

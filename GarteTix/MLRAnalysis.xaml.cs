@@ -120,13 +120,13 @@ namespace GarteTix
       mlrRun.nw = this.spc.nw;
       // At least one constituent must be ticked as regressant. Otherwise the method only warns and
       // returns, and no state is reset.
-      int num = 0;
+      int checkedConstituents = 0;
       foreach (SelectableObject<string> selectableObject in this.cbMLRObjects.Items)
       {
         if (selectableObject.IsChecked)
-          ++num;
+          ++checkedConstituents;
       }
-      if (num == 0)
+      if (checkedConstituents == 0)
       {
         this.OnWarning("No constituent as regressant selected.\n\nSelect at least one constituent.");
       }

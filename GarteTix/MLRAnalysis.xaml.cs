@@ -158,10 +158,10 @@ namespace GarteTix
         mlrRun.MLRMethod = this.myMLRMethod.SelectedIndex;
         mlrRun.MLRFactors = (int) this.myMLRFactors.Value.Value;
         mlrRun.MLRSquare = (float) this.myMLRSquare.Value.Value;
-        float result1 = 0.0f;
-        // If the R factor text does not parse, TryParse leaves result1 at 0.
-        float.TryParse(this.myMLRRFactor.SelectedValue.ToString().Trim(), out result1);
-        mlrRun.MLRRfactor = result1;
+        float rFactor = 0.0f;
+        // If the R factor text does not parse, TryParse leaves rFactor at 0.
+        float.TryParse(this.myMLRRFactor.SelectedValue.ToString().Trim(), out rFactor);
+        mlrRun.MLRRfactor = rFactor;
         mlrRun.MLRFvalue = this.myMLRFvalue.Value.Value;
         // The distance setting is converted from x units to skipped data points by dividing by the
         // point spacing times rf. For example, a distance of 20 with wi = 2 and rf = 5 gives 20 /

@@ -184,56 +184,56 @@ namespace GarteTix
         // a warning.
         if (mlrRun.scatt == 5)
         {
-          int num1 = -1;
-          string str = "";
+          int emscSetIndex = -1;
+          string emscSetName = "";
           if (this.MLREMSCFileList.SelectedIndex >= 0)
           {
-            str = this.MLREMSCFileList.SelectedItem.ToString();
+            emscSetName = this.MLREMSCFileList.SelectedItem.ToString();
             // The loop does not stop at the first match, so if several sets share a name the last
             // one wins.
             for (int index = 0; index < this.series.Count; ++index)
             {
               if (this.series.ElementAt<Serie>(index).Name == this.MLREMSCFileList.SelectedItem.ToString())
-                num1 = index;
+                emscSetIndex = index;
             }
           }
-          if (num1 > -1)
+          if (emscSetIndex > -1)
           {
-            Spectra spectra = this.Serie2spc(this.series.ElementAt<Serie>(num1));
+            Spectra spectra = this.Serie2spc(this.series.ElementAt<Serie>(emscSetIndex));
             this.emsc_vector = new float[spectra.nw];
             for (int index = 0; index < spectra.nw; ++index)
               this.emsc_vector[index] = spectra.l_spect[0, index];
           }
           else
           {
-            this.OnWarning("Sample set : " + str + " not found: MSC instead of EMSC");
+            this.OnWarning("Sample set : " + emscSetName + " not found: MSC instead of EMSC");
             mlrRun.scatt = 4;
           }
         }
         // The second-stage EMSC reference is resolved in the same way and also falls back to MSC.
         if (mlrRun.scatt2 == 5)
         {
-          int num2 = -1;
-          string str = "";
+          int emsc2SetIndex = -1;
+          string emsc2SetName = "";
           if (this.MLR2EMSCFileList.SelectedIndex >= 0)
           {
-            str = this.MLR2EMSCFileList.SelectedItem.ToString();
+            emsc2SetName = this.MLR2EMSCFileList.SelectedItem.ToString();
             for (int index = 0; index < this.series.Count; ++index)
             {
               if (this.series.ElementAt<Serie>(index).Name == this.MLR2EMSCFileList.SelectedItem.ToString())
-                num2 = index;
+                emsc2SetIndex = index;
             }
           }
-          if (num2 > -1)
+          if (emsc2SetIndex > -1)
           {
-            Spectra spectra = this.Serie2spc(this.series.ElementAt<Serie>(num2));
+            Spectra spectra = this.Serie2spc(this.series.ElementAt<Serie>(emsc2SetIndex));
             this.emsc_vector2 = new float[spectra.nw];
             for (int index = 0; index < spectra.nw; ++index)
               this.emsc_vector2[index] = spectra.l_spect[0, index];
           }
           else
           {
-            this.OnWarning("Sample set " + str + " not found: MSC instead of EMSC");
+            this.OnWarning("Sample set " + emsc2SetName + " not found: MSC instead of EMSC");
             mlrRun.scatt2 = 4;
           }
         }

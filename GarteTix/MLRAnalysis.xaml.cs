@@ -243,7 +243,7 @@ namespace GarteTix
           mlrRun.scatt = 102;
         if (mlrRun.scatt2 == 2)
           mlrRun.scatt2 = 102;
-        bool flag = false;
+        bool negativeValueFound = false;
         // Method 6 is automatic Norris regression: it runs as method 5 with NRautomatic set, so
         // the "== 5" checks below apply to both.
         if (mlrRun.MLRMethod == 6)
@@ -295,7 +295,7 @@ namespace GarteTix
             for (int index6 = 0; index6 < this.spc.nw; ++index6)
             {
               if ((double) this.spc.l_spect[index5, index6] < 0.0)
-                flag = true;
+                negativeValueFound = true;
               else
                 mlrRun.spect[index5, index6] = (float) Math.Pow((double) this.spc.l_spect[index5, index6], (double) mlrRun.MLRSquare);
             }
@@ -343,7 +343,7 @@ namespace GarteTix
           // On a negative value, the whole pretreatment chain is repeated on the raw spectra
           // without the power transform. The dialog appears only when the power setting is
           // enabled.
-          if (flag)
+          if (negativeValueFound)
           {
             if (this.myMLRSquare.IsEnabled)
               DialogManager.ShowMessageAsync((MetroWindow) this, "Information", "Negative spectrum value\r\nNo transformation of x data possible.", MessageDialogStyle.Affirmative, (MetroDialogSettings) null);
@@ -381,7 +381,7 @@ namespace GarteTix
                 this.mscmean2 = this.mscmean;
             }
             mlrRun.nw = this.spc.nw;
-            flag = false;
+            negativeValueFound = false;
           }
         }
         // Points outside the used range or inside either exclusion band are zeroed instead of
@@ -429,24 +429,24 @@ namespace GarteTix
               mlrRun.tserie = this.series.ElementAt<Serie>(num4);
               if (this.spc.nw == mlrRun.tserie.Nw)
               {
-                flag = false;
+                negativeValueFound = false;
                 mlrRun.l_tspec = new float[mlrRun.tserie.samples.Count, mlrRun.tserie.Nw];
                 for (int index19 = 0; index19 < mlrRun.tserie.samples.Count; ++index19)
                 {
                   for (int index20 = 0; index20 < mlrRun.tserie.Nw; ++index20)
                   {
                     if (mlrRun.tserie.samples.ElementAt<Sample>(index19).Spect[index20] < 0.0)
-                      flag = true;
+                      negativeValueFound = true;
                     else
                       mlrRun.l_tspec[index19, index20] = (float) Math.Pow((double) mlrRun.tserie.samples.ElementAt<Sample>(index19).Spect[index20], (double) mlrRun.MLRSquare);
                   }
                 }
                 // For every method except Norris, the test set goes through both stages using the
-                // calibration mean and EMSC vectors. Resetting flag here means a negative test
+                // calibration mean and EMSC vectors. Resetting negativeValueFound here means a negative test
                 // value only stops the run under Norris.
                 if (mlrRun.MLRMethod != 5)
                 {
-                  flag = false;
+                  negativeValueFound = false;
                   this.nmdl.ppreoffset = 0;
                   this.nmdl.ppostoffset = 0;
                   mlrRun.l_tspec = this.pretreat(mlrRun.l_tspec, mlrRun.tserie.samples.Count, this.spc.nw, mlrRun.scatt, mlrRun.der, mlrRun.der0, mlrRun.der1, mlrRun.der2, mlrRun.der3, 0, this.mscmean1, this.emsc_vector, mlrRun.tserie.Dc);
@@ -474,7 +474,7 @@ namespace GarteTix
                     }
                   }
                 }
-                if (flag)
+                if (negativeValueFound)
                 {
                   this.OnError("Negative spectrum value in test set.\r\nNo transformation of x data possible for the test set.");
                   return;
@@ -570,14 +570,14 @@ namespace GarteTix
                 mlrRun.rserie = this.series.ElementAt<Serie>(num5);
                 if (this.spc.nw == mlrRun.rserie.Nw)
                 {
-                  flag = false;
+                  negativeValueFound = false;
                   mlrRun.l_rspec = new float[mlrRun.rserie.samples.Count, mlrRun.rserie.Nw];
                   for (int index24 = 0; index24 < mlrRun.rserie.samples.Count; ++index24)
                   {
                     for (int index25 = 0; index25 < mlrRun.rserie.Nw; ++index25)
                     {
                       if (mlrRun.rserie.samples.ElementAt<Sample>(index24).Spect[index25] < 0.0)
-                        flag = true;
+                        negativeValueFound = true;
                       else
                         mlrRun.l_rspec[index24, index25] = (float) Math.Pow((double) mlrRun.rserie.samples.ElementAt<Sample>(index24).Spect[index25], (double) mlrRun.MLRSquare);
                     }
@@ -608,7 +608,7 @@ namespace GarteTix
                   }
                   // A negative value in the repeatability set is always fatal because the flag is
                   // not reset before this check.
-                  if (flag)
+                  if (negativeValueFound)
                   {
                     this.OnError("Negative spectrum value in repeatability set.\r\nNo transformation of x data possible for the repeatability set.");
                     return;

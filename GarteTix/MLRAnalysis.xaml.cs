@@ -418,15 +418,15 @@ namespace GarteTix
           // points as the calibration set, otherwise it is dropped with a warning.
           if (this.MLRTFileList.SelectedIndex > 0)
           {
-            int num4 = -1;
+            int testSetIndex = -1;
             for (int index = 0; index < this.series.Count; ++index)
             {
               if (this.series.ElementAt<Serie>(index).Name == this.MLRTFileList.SelectedItem.ToString())
-                num4 = index;
+                testSetIndex = index;
             }
-            if (num4 > -1)
+            if (testSetIndex > -1)
             {
-              mlrRun.tserie = this.series.ElementAt<Serie>(num4);
+              mlrRun.tserie = this.series.ElementAt<Serie>(testSetIndex);
               if (this.spc.nw == mlrRun.tserie.Nw)
               {
                 negativeValueFound = false;
@@ -559,15 +559,15 @@ namespace GarteTix
             }
             else
             {
-              int num5 = -1;
+              int repeatabilitySetIndex = -1;
               for (int index = 0; index < this.series.Count; ++index)
               {
                 if (this.series.ElementAt<Serie>(index).Name == this.MLRRFileList.SelectedItem.ToString())
-                  num5 = index;
+                  repeatabilitySetIndex = index;
               }
-              if (num5 > -1)
+              if (repeatabilitySetIndex > -1)
               {
-                mlrRun.rserie = this.series.ElementAt<Serie>(num5);
+                mlrRun.rserie = this.series.ElementAt<Serie>(repeatabilitySetIndex);
                 if (this.spc.nw == mlrRun.rserie.Nw)
                 {
                   negativeValueFound = false;

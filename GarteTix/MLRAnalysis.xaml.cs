@@ -274,30 +274,30 @@ namespace GarteTix
           if (mlrRun.scatt == 8)
           {
             this.mscmean1 = new float[this.spc.nw];
-            for (int index1 = 0; index1 < this.spc.nw; ++index1)
+            for (int pointIndex = 0; pointIndex < this.spc.nw; ++pointIndex)
             {
-              for (int index2 = 0; index2 < this.spc.ns; ++index2)
-                this.mscmean1[index1] += this.spc.l_spect[index2, index1];
-              this.mscmean1[index1] = this.mscmean1[index1] / (float) this.spc.ns;
+              for (int sampleIndex = 0; sampleIndex < this.spc.ns; ++sampleIndex)
+                this.mscmean1[pointIndex] += this.spc.l_spect[sampleIndex, pointIndex];
+              this.mscmean1[pointIndex] = this.mscmean1[pointIndex] / (float) this.spc.ns;
             }
             this.emsc_vector = new float[this.spc.nw];
-            for (int index3 = 0; index3 < this.spc.nw; ++index3)
+            for (int pointIndex = 0; pointIndex < this.spc.nw; ++pointIndex)
             {
-              for (int index4 = 0; index4 < this.spc.ns; ++index4)
-                this.emsc_vector[index3] += (this.spc.l_spect[index4, index3] - this.mscmean1[index3]) * (this.spc.l_spect[index4, index3] - this.mscmean1[index3]);
-              this.emsc_vector[index3] = (float) Math.Sqrt((double) (this.emsc_vector[index3] / ((float) this.spc.ns - 1f)));
+              for (int sampleIndex = 0; sampleIndex < this.spc.ns; ++sampleIndex)
+                this.emsc_vector[pointIndex] += (this.spc.l_spect[sampleIndex, pointIndex] - this.mscmean1[pointIndex]) * (this.spc.l_spect[sampleIndex, pointIndex] - this.mscmean1[pointIndex]);
+              this.emsc_vector[pointIndex] = (float) Math.Sqrt((double) (this.emsc_vector[pointIndex] / ((float) this.spc.ns - 1f)));
             }
           }
           // Each value is raised to the MLRSquare power before pretreatment. Negative values are
           // left at 0 and raise the flag, which triggers a rerun without the power transform.
-          for (int index5 = 0; index5 < this.spc.ns; ++index5)
+          for (int sampleIndex = 0; sampleIndex < this.spc.ns; ++sampleIndex)
           {
-            for (int index6 = 0; index6 < this.spc.nw; ++index6)
+            for (int pointIndex = 0; pointIndex < this.spc.nw; ++pointIndex)
             {
-              if ((double) this.spc.l_spect[index5, index6] < 0.0)
+              if ((double) this.spc.l_spect[sampleIndex, pointIndex] < 0.0)
                 negativeValueFound = true;
               else
-                mlrRun.spect[index5, index6] = (float) Math.Pow((double) this.spc.l_spect[index5, index6], (double) mlrRun.MLRSquare);
+                mlrRun.spect[sampleIndex, pointIndex] = (float) Math.Pow((double) this.spc.l_spect[sampleIndex, pointIndex], (double) mlrRun.MLRSquare);
             }
           }
           // pretreat reports its edge losses in nmdl.preoffset and postoffset. ppre/ppost
@@ -320,18 +320,18 @@ namespace GarteTix
             if (mlrRun.scatt2 == 8)
             {
               this.mscmean2 = new float[this.spc.nw];
-              for (int index7 = 0; index7 < this.spc.nw; ++index7)
+              for (int pointIndex = 0; pointIndex < this.spc.nw; ++pointIndex)
               {
-                for (int index8 = 0; index8 < this.spc.ns; ++index8)
-                  this.mscmean2[index7] += mlrRun.spect[index8, index7];
-                this.mscmean2[index7] = this.mscmean2[index7] / (float) this.spc.ns;
+                for (int sampleIndex = 0; sampleIndex < this.spc.ns; ++sampleIndex)
+                  this.mscmean2[pointIndex] += mlrRun.spect[sampleIndex, pointIndex];
+                this.mscmean2[pointIndex] = this.mscmean2[pointIndex] / (float) this.spc.ns;
               }
               this.emsc_vector2 = new float[this.spc.nw];
-              for (int index9 = 0; index9 < this.spc.nw; ++index9)
+              for (int pointIndex = 0; pointIndex < this.spc.nw; ++pointIndex)
               {
-                for (int index10 = 0; index10 < this.spc.ns; ++index10)
-                  this.emsc_vector2[index9] += (mlrRun.spect[index10, index9] - this.mscmean2[index9]) * (mlrRun.spect[index10, index9] - this.mscmean2[index9]);
-                this.emsc_vector2[index9] = (float) Math.Sqrt((double) (this.emsc_vector2[index9] / ((float) this.spc.ns - 1f)));
+                for (int sampleIndex = 0; sampleIndex < this.spc.ns; ++sampleIndex)
+                  this.emsc_vector2[pointIndex] += (mlrRun.spect[sampleIndex, pointIndex] - this.mscmean2[pointIndex]) * (mlrRun.spect[sampleIndex, pointIndex] - this.mscmean2[pointIndex]);
+                this.emsc_vector2[pointIndex] = (float) Math.Sqrt((double) (this.emsc_vector2[pointIndex] / ((float) this.spc.ns - 1f)));
               }
             }
             mlrRun.spect = this.pretreat(mlrRun.spect, this.spc.ns, this.spc.nw, mlrRun.scatt2, mlrRun.d2er, mlrRun.d2er0, mlrRun.d2er1, mlrRun.d2er2, mlrRun.d2er3, 0, null, this.emsc_vector2, this.spc.nw1);
@@ -360,18 +360,18 @@ namespace GarteTix
               if (mlrRun.scatt2 == 8)
               {
                 this.mscmean2 = new float[this.spc.nw];
-                for (int index11 = 0; index11 < this.spc.nw; ++index11)
+                for (int pointIndex = 0; pointIndex < this.spc.nw; ++pointIndex)
                 {
-                  for (int index12 = 0; index12 < this.spc.ns; ++index12)
-                    this.mscmean2[index11] += mlrRun.spect[index12, index11];
-                  this.mscmean2[index11] = this.mscmean2[index11] / (float) this.spc.ns;
+                  for (int sampleIndex = 0; sampleIndex < this.spc.ns; ++sampleIndex)
+                    this.mscmean2[pointIndex] += mlrRun.spect[sampleIndex, pointIndex];
+                  this.mscmean2[pointIndex] = this.mscmean2[pointIndex] / (float) this.spc.ns;
                 }
                 this.emsc_vector2 = new float[this.spc.nw];
-                for (int index13 = 0; index13 < this.spc.nw; ++index13)
+                for (int pointIndex = 0; pointIndex < this.spc.nw; ++pointIndex)
                 {
-                  for (int index14 = 0; index14 < this.spc.ns; ++index14)
-                    this.emsc_vector2[index13] += (mlrRun.spect[index14, index13] - this.mscmean2[index13]) * (mlrRun.spect[index14, index13] - this.mscmean2[index13]);
-                  this.emsc_vector2[index13] = (float) Math.Sqrt((double) (this.emsc_vector2[index13] / ((float) this.spc.ns - 1f)));
+                  for (int sampleIndex = 0; sampleIndex < this.spc.ns; ++sampleIndex)
+                    this.emsc_vector2[pointIndex] += (mlrRun.spect[sampleIndex, pointIndex] - this.mscmean2[pointIndex]) * (mlrRun.spect[sampleIndex, pointIndex] - this.mscmean2[pointIndex]);
+                  this.emsc_vector2[pointIndex] = (float) Math.Sqrt((double) (this.emsc_vector2[pointIndex] / ((float) this.spc.ns - 1f)));
                 }
               }
               mlrRun.spect = this.pretreat(mlrRun.spect, this.spc.ns, mlrRun.nw, mlrRun.scatt2, mlrRun.d2er, mlrRun.d2er0, mlrRun.d2er1, mlrRun.d2er2, mlrRun.d2er3, 0, null, this.emsc_vector2, this.spc.nw1);
@@ -386,26 +386,26 @@ namespace GarteTix
         }
         // Points outside the used range or inside either exclusion band are zeroed instead of
         // removed, so column indices still map to wavelengths as sw + index × wi.
-        for (int index15 = 0; index15 < this.spc.nw; ++index15)
+        for (int pointIndex = 0; pointIndex < this.spc.nw; ++pointIndex)
         {
-          if ((double) this.spc.sw + (double) index15 * (double) this.spc.wi < mlrRun.swll || (double) this.spc.sw + (double) index15 * (double) this.spc.wi > mlrRun.swlu)
+          if ((double) this.spc.sw + (double) pointIndex * (double) this.spc.wi < mlrRun.swll || (double) this.spc.sw + (double) pointIndex * (double) this.spc.wi > mlrRun.swlu)
           {
-            for (int index16 = 0; index16 < this.spc.ns; ++index16)
-              mlrRun.spect[index16, index15] = 0.0f;
+            for (int sampleIndex = 0; sampleIndex < this.spc.ns; ++sampleIndex)
+              mlrRun.spect[sampleIndex, pointIndex] = 0.0f;
           }
-          else if ((double) this.spc.sw + (double) index15 * (double) this.spc.wi > mlrRun.swell && (double) this.spc.sw + (double) index15 * (double) this.spc.wi < mlrRun.swelu || (double) this.spc.sw + (double) index15 * (double) this.spc.wi > mlrRun.swe2ll && (double) this.spc.sw + (double) index15 * (double) this.spc.wi < mlrRun.swe2lu)
+          else if ((double) this.spc.sw + (double) pointIndex * (double) this.spc.wi > mlrRun.swell && (double) this.spc.sw + (double) pointIndex * (double) this.spc.wi < mlrRun.swelu || (double) this.spc.sw + (double) pointIndex * (double) this.spc.wi > mlrRun.swe2ll && (double) this.spc.sw + (double) pointIndex * (double) this.spc.wi < mlrRun.swe2lu)
           {
-            for (int index17 = 0; index17 < this.spc.ns; ++index17)
-              mlrRun.spect[index17, index15] = 0.0f;
+            for (int sampleIndex = 0; sampleIndex < this.spc.ns; ++sampleIndex)
+              mlrRun.spect[sampleIndex, pointIndex] = 0.0f;
           }
         }
         // eqa_nw counts the points left after the pretreatment offsets and skipping. For example,
         // nw = 100, preoffset = 5, postoffset = 5 and rf = 3 leaves indices 5, 8, …, 92, which is
         // 30 points.
         mlrRun.eqa_nw = 0;
-        for (int index18 = this.nmdl.preoffset; index18 < this.spc.nw; ++index18)
+        for (int pointIndex = this.nmdl.preoffset; pointIndex < this.spc.nw; ++pointIndex)
         {
-          if ((index18 - this.nmdl.preoffset) % this.rf == 0 && index18 < this.spc.nw - this.nmdl.postoffset)
+          if ((pointIndex - this.nmdl.preoffset) % this.rf == 0 && pointIndex < this.spc.nw - this.nmdl.postoffset)
             ++mlrRun.eqa_nw;
         }
         if (mlrRun.eqa_nw < 1 && this.spc.nw > 0)
@@ -431,14 +431,14 @@ namespace GarteTix
               {
                 negativeValueFound = false;
                 mlrRun.l_tspec = new float[mlrRun.tserie.samples.Count, mlrRun.tserie.Nw];
-                for (int index19 = 0; index19 < mlrRun.tserie.samples.Count; ++index19)
+                for (int sampleIndex = 0; sampleIndex < mlrRun.tserie.samples.Count; ++sampleIndex)
                 {
-                  for (int index20 = 0; index20 < mlrRun.tserie.Nw; ++index20)
+                  for (int pointIndex = 0; pointIndex < mlrRun.tserie.Nw; ++pointIndex)
                   {
-                    if (mlrRun.tserie.samples.ElementAt<Sample>(index19).Spect[index20] < 0.0)
+                    if (mlrRun.tserie.samples.ElementAt<Sample>(sampleIndex).Spect[pointIndex] < 0.0)
                       negativeValueFound = true;
                     else
-                      mlrRun.l_tspec[index19, index20] = (float) Math.Pow((double) mlrRun.tserie.samples.ElementAt<Sample>(index19).Spect[index20], (double) mlrRun.MLRSquare);
+                      mlrRun.l_tspec[sampleIndex, pointIndex] = (float) Math.Pow((double) mlrRun.tserie.samples.ElementAt<Sample>(sampleIndex).Spect[pointIndex], (double) mlrRun.MLRSquare);
                   }
                 }
                 // For every method except Norris, the test set goes through both stages using the
@@ -460,17 +460,17 @@ namespace GarteTix
                   }
                   // Only the first exclusion band is applied to the test set. The calibration and
                   // repeatability sets also zero the second band.
-                  for (int index21 = 0; index21 < this.spc.nw; ++index21)
+                  for (int pointIndex = 0; pointIndex < this.spc.nw; ++pointIndex)
                   {
-                    if ((double) this.spc.sw + (double) index21 * (double) this.spc.wi < mlrRun.swll || (double) this.spc.sw + (double) index21 * (double) this.spc.wi > mlrRun.swlu)
+                    if ((double) this.spc.sw + (double) pointIndex * (double) this.spc.wi < mlrRun.swll || (double) this.spc.sw + (double) pointIndex * (double) this.spc.wi > mlrRun.swlu)
                     {
-                      for (int index22 = 0; index22 < mlrRun.tserie.Ns; ++index22)
-                        mlrRun.l_tspec[index22, index21] = 0.0f;
+                      for (int sampleIndex = 0; sampleIndex < mlrRun.tserie.Ns; ++sampleIndex)
+                        mlrRun.l_tspec[sampleIndex, pointIndex] = 0.0f;
                     }
-                    else if ((double) this.spc.sw + (double) index21 * (double) this.spc.wi > mlrRun.swell && (double) this.spc.sw + (double) index21 * (double) this.spc.wi < mlrRun.swelu)
+                    else if ((double) this.spc.sw + (double) pointIndex * (double) this.spc.wi > mlrRun.swell && (double) this.spc.sw + (double) pointIndex * (double) this.spc.wi < mlrRun.swelu)
                     {
-                      for (int index23 = 0; index23 < mlrRun.tserie.Ns; ++index23)
-                        mlrRun.l_tspec[index23, index21] = 0.0f;
+                      for (int sampleIndex = 0; sampleIndex < mlrRun.tserie.Ns; ++sampleIndex)
+                        mlrRun.l_tspec[sampleIndex, pointIndex] = 0.0f;
                     }
                   }
                 }
@@ -572,14 +572,14 @@ namespace GarteTix
                 {
                   negativeValueFound = false;
                   mlrRun.l_rspec = new float[mlrRun.rserie.samples.Count, mlrRun.rserie.Nw];
-                  for (int index24 = 0; index24 < mlrRun.rserie.samples.Count; ++index24)
+                  for (int sampleIndex = 0; sampleIndex < mlrRun.rserie.samples.Count; ++sampleIndex)
                   {
-                    for (int index25 = 0; index25 < mlrRun.rserie.Nw; ++index25)
+                    for (int pointIndex = 0; pointIndex < mlrRun.rserie.Nw; ++pointIndex)
                     {
-                      if (mlrRun.rserie.samples.ElementAt<Sample>(index24).Spect[index25] < 0.0)
+                      if (mlrRun.rserie.samples.ElementAt<Sample>(sampleIndex).Spect[pointIndex] < 0.0)
                         negativeValueFound = true;
                       else
-                        mlrRun.l_rspec[index24, index25] = (float) Math.Pow((double) mlrRun.rserie.samples.ElementAt<Sample>(index24).Spect[index25], (double) mlrRun.MLRSquare);
+                        mlrRun.l_rspec[sampleIndex, pointIndex] = (float) Math.Pow((double) mlrRun.rserie.samples.ElementAt<Sample>(sampleIndex).Spect[pointIndex], (double) mlrRun.MLRSquare);
                     }
                   }
                   this.nmdl.ppreoffset = 0;
@@ -593,17 +593,17 @@ namespace GarteTix
                     this.nmdl.ppreoffset = this.nmdl.ppreoffset + this.nmdl.preoffset;
                     this.nmdl.ppostoffset = this.nmdl.ppostoffset + this.nmdl.postoffset;
                   }
-                  for (int index26 = 0; index26 < this.spc.nw; ++index26)
+                  for (int pointIndex = 0; pointIndex < this.spc.nw; ++pointIndex)
                   {
-                    if ((double) this.spc.sw + (double) index26 * (double) this.spc.wi < mlrRun.swll || (double) this.spc.sw + (double) index26 * (double) this.spc.wi > mlrRun.swlu)
+                    if ((double) this.spc.sw + (double) pointIndex * (double) this.spc.wi < mlrRun.swll || (double) this.spc.sw + (double) pointIndex * (double) this.spc.wi > mlrRun.swlu)
                     {
-                      for (int index27 = 0; index27 < mlrRun.rserie.Ns; ++index27)
-                        mlrRun.l_rspec[index27, index26] = 0.0f;
+                      for (int sampleIndex = 0; sampleIndex < mlrRun.rserie.Ns; ++sampleIndex)
+                        mlrRun.l_rspec[sampleIndex, pointIndex] = 0.0f;
                     }
-                    else if ((double) this.spc.sw + (double) index26 * (double) this.spc.wi > mlrRun.swell && (double) this.spc.sw + (double) index26 * (double) this.spc.wi < mlrRun.swelu || (double) this.spc.sw + (double) index26 * (double) this.spc.wi > mlrRun.swe2ll && (double) this.spc.sw + (double) index26 * (double) this.spc.wi < mlrRun.swe2lu)
+                    else if ((double) this.spc.sw + (double) pointIndex * (double) this.spc.wi > mlrRun.swell && (double) this.spc.sw + (double) pointIndex * (double) this.spc.wi < mlrRun.swelu || (double) this.spc.sw + (double) pointIndex * (double) this.spc.wi > mlrRun.swe2ll && (double) this.spc.sw + (double) pointIndex * (double) this.spc.wi < mlrRun.swe2lu)
                     {
-                      for (int index28 = 0; index28 < mlrRun.rserie.Ns; ++index28)
-                        mlrRun.l_rspec[index28, index26] = 0.0f;
+                      for (int sampleIndex = 0; sampleIndex < mlrRun.rserie.Ns; ++sampleIndex)
+                        mlrRun.l_rspec[sampleIndex, pointIndex] = 0.0f;
                     }
                   }
                   // A negative value in the repeatability set is always fatal because the flag is

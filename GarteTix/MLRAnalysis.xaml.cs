@@ -656,9 +656,7 @@ namespace GarteTix
           this.doc.WriteToDocument(this.docu, "\n\n", false);
           this.doc.WriteToDocument(this.docu, "Calibration set: \t" + this.aktiveserie.Name, false);
           this.doc.WriteToDocument(this.docu, "\tNo. of samples: \t" + this.aktiveserie.Ns.ToString(), false);
-          Documentation doc1 = this.doc;
-          Document docu1 = this.docu;
-          string[] strArray1 = new string[9]
+          string[] calibrationRangeParts = new string[9]
           {
             "\tWavelength range: \t",
             this.aktiveserie.Sw.ToString(),
@@ -670,28 +668,16 @@ namespace GarteTix
             null,
             null
           };
-          int index29 = 7;
-          int num7 = this.aktiveserie.Nw;
-          string str1 = num7.ToString();
-          strArray1[index29] = str1;
-          strArray1[8] = " dp";
-          string str2 = string.Concat(strArray1);
-          doc1.WriteToDocument(docu1, str2, false);
+          calibrationRangeParts[7] = this.aktiveserie.Nw.ToString();
+          calibrationRangeParts[8] = " dp";
+          this.doc.WriteToDocument(this.docu, string.Concat(calibrationRangeParts), false);
           if (mlrRun.tserie != null)
           {
-            Documentation doc2 = this.doc;
-            Document docu2 = this.docu;
-            num7 = mlrRun.tserie.Ns;
-            string str3 = "\tTest set: \t" + mlrRun.tserie.Name + "\t n = " + num7.ToString();
-            doc2.WriteToDocument(docu2, str3, false);
+            this.doc.WriteToDocument(this.docu, "\tTest set: \t" + mlrRun.tserie.Name + "\t n = " + mlrRun.tserie.Ns.ToString(), false);
           }
           if (mlrRun.rserie != null)
           {
-            Documentation doc3 = this.doc;
-            Document docu3 = this.docu;
-            num7 = mlrRun.rserie.Ns;
-            string str4 = "\tRepeatability set: \t" + mlrRun.rserie.Name + "\t n = " + num7.ToString();
-            doc3.WriteToDocument(docu3, str4, false);
+            this.doc.WriteToDocument(this.docu, "\tRepeatability set: \t" + mlrRun.rserie.Name + "\t n = " + mlrRun.rserie.Ns.ToString(), false);
           }
           this.doc.WriteToDocument(this.docu, "\n\n", false);
           this.doc.WriteToDocument(this.docu, "Options' setting: ", false);

@@ -681,102 +681,100 @@ namespace GarteTix
           }
           this.doc.WriteToDocument(this.docu, "\n\n", false);
           this.doc.WriteToDocument(this.docu, "Options' setting: ", false);
-          string str5 = "";
+          string settingLabel = "";
           // The report labels follow the scatter indices: 0 none, 1 SNV detrend, 2/102 SNV, 3
           // detrend, 4 MSC, 5 EMSC, 6 continuum removal, 7 normalize, 8 auto-scale.
           if (mlrRun.scatt == 0)
-            str5 = "(none)";
+            settingLabel = "(none)";
           else if (mlrRun.scatt == 1)
-            str5 = "SNV detrend";
+            settingLabel = "SNV detrend";
           else if (mlrRun.scatt == 2 || mlrRun.scatt == 102)
-            str5 = "SNV";
+            settingLabel = "SNV";
           else if (mlrRun.scatt == 3)
-            str5 = "detrend";
+            settingLabel = "detrend";
           else if (mlrRun.scatt == 4)
-            str5 = "MSC";
+            settingLabel = "MSC";
           else if (mlrRun.scatt == 5)
-            str5 = "EMSC";
+            settingLabel = "EMSC";
           else if (mlrRun.scatt == 6)
-            str5 = "Continuum removal";
+            settingLabel = "Continuum removal";
           else if (mlrRun.scatt == 7)
-            str5 = "Normalize";
+            settingLabel = "Normalize";
           else if (mlrRun.scatt == 8)
-            str5 = "Auto-scale";
-          this.doc.WriteToDocument(this.docu, "\tScatter: \t" + str5, false);
-          string str6 = "";
+            settingLabel = "Auto-scale";
+          this.doc.WriteToDocument(this.docu, "\tScatter: \t" + settingLabel, false);
+          string derivativeLabel = "";
           if (mlrRun.der == 0)
           {
-            string str7 = "(none)";
-            this.doc.WriteToDocument(this.docu, "\tDerivative: \t" + str7, false);
+            this.doc.WriteToDocument(this.docu, "\tDerivative: \t(none)", false);
           }
           else
           {
             if (mlrRun.der == 1)
-              str6 = "ISI";
+              derivativeLabel = "ISI";
             else if (mlrRun.der == 2)
-              str6 = "Norris";
+              derivativeLabel = "Norris";
             else if (mlrRun.der == 3)
-              str6 = "Savitzky-Golay";
-            this.doc.WriteToDocument(this.docu, "\tDerivative: \t" + str6 + "," + mlrRun.der0.ToString() + "," + mlrRun.der1.ToString() + "," + mlrRun.der2.ToString() + "," + mlrRun.der3.ToString(), false);
+              derivativeLabel = "Savitzky-Golay";
+            this.doc.WriteToDocument(this.docu, "\tDerivative: \t" + derivativeLabel + "," + mlrRun.der0.ToString() + "," + mlrRun.der1.ToString() + "," + mlrRun.der2.ToString() + "," + mlrRun.der3.ToString(), false);
           }
           if (mlrRun.scatt2 > 0 || mlrRun.d2er > 0)
           {
             if (mlrRun.scatt2 == 0)
-              str5 = "(none)";
+              settingLabel = "(none)";
             else if (mlrRun.scatt2 == 1)
-              str5 = "SNV detrend";
+              settingLabel = "SNV detrend";
             else if (mlrRun.scatt2 == 2 || mlrRun.scatt2 == 102)
-              str5 = "SNV";
+              settingLabel = "SNV";
             else if (mlrRun.scatt2 == 3)
-              str5 = "detrend";
+              settingLabel = "detrend";
             else if (mlrRun.scatt2 == 4)
-              str5 = "MSC";
+              settingLabel = "MSC";
             else if (mlrRun.scatt2 == 5)
-              str5 = "EMSC";
+              settingLabel = "EMSC";
             else if (mlrRun.scatt2 == 6)
-              str5 = "Continuum removal";
+              settingLabel = "Continuum removal";
             else if (mlrRun.scatt2 == 7)
-              str5 = "Normalize";
+              settingLabel = "Normalize";
             else if (mlrRun.scatt2 == 8)
-              str5 = "Auto-scale";
-            this.doc.WriteToDocument(this.docu, "\t2. Scatter: \t" + str5, false);
-            string str8 = "";
+              settingLabel = "Auto-scale";
+            this.doc.WriteToDocument(this.docu, "\t2. Scatter: \t" + settingLabel, false);
+            string derivative2Label = "";
             if (mlrRun.d2er == 0)
             {
-              string str9 = "(none)";
-              this.doc.WriteToDocument(this.docu, "\t2. Derivative: \t" + str9, false);
+              this.doc.WriteToDocument(this.docu, "\t2. Derivative: \t(none)", false);
             }
             else
             {
               if (mlrRun.d2er == 1)
-                str8 = "ISI";
+                derivative2Label = "ISI";
               else if (mlrRun.d2er == 2)
-                str8 = "Norris";
+                derivative2Label = "Norris";
               else if (mlrRun.d2er == 3)
-                str8 = "Savitzky-Golay";
-              this.doc.WriteToDocument(this.docu, "\t2. Derivative: \t" + str8 + "," + mlrRun.d2er0.ToString() + "," + mlrRun.d2er1.ToString() + "," + mlrRun.d2er2.ToString() + "," + mlrRun.d2er3.ToString(), false);
+                derivative2Label = "Savitzky-Golay";
+              this.doc.WriteToDocument(this.docu, "\t2. Derivative: \t" + derivative2Label + "," + mlrRun.d2er0.ToString() + "," + mlrRun.d2er1.ToString() + "," + mlrRun.d2er2.ToString() + "," + mlrRun.d2er3.ToString(), false);
             }
           }
           this.doc.WriteToDocument(this.docu, "\tSkip, use every ith datapoint: \t" + this.rf.ToString(), false);
           this.doc.WriteToDocument(this.docu, "MLR: ", false);
-          str5 = "";
+          settingLabel = "";
           // Method 6 never reaches this point because it was remapped to 5, so automatic Norris is
           // reported as Norris regression.
           if (mlrRun.MLRMethod == 0)
-            str5 = "Manually";
+            settingLabel = "Manually";
           else if (mlrRun.MLRMethod == 1)
-            str5 = "Step-up";
+            settingLabel = "Step-up";
           else if (mlrRun.MLRMethod == 2)
-            str5 = "Forward";
+            settingLabel = "Forward";
           else if (mlrRun.MLRMethod == 3)
-            str5 = "Stepwise";
+            settingLabel = "Stepwise";
           else if (mlrRun.MLRMethod == 4)
-            str5 = "Backwards";
+            settingLabel = "Backwards";
           else if (mlrRun.MLRMethod == 5)
-            str5 = "Norris regression";
+            settingLabel = "Norris regression";
           else if (mlrRun.MLRMethod == 7)
-            str5 = "Best triplet";
-          this.doc.WriteToDocument(this.docu, "\tMethod: \t" + str5, false);
+            settingLabel = "Best triplet";
+          this.doc.WriteToDocument(this.docu, "\tMethod: \t" + settingLabel, false);
           this.doc.WriteToDocument(this.docu, "\tmax no of terms: \t" + mlrRun.MLRFactors.ToString(), false);
           this.doc.WriteToDocument(this.docu, "\tmin F value: \t" + mlrRun.MLRFvalue.ToString(), false);
           this.doc.WriteToDocument(this.docu, "\n", false);

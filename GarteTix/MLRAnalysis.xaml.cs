@@ -781,70 +781,37 @@ namespace GarteTix
           this.doc.WriteToDocument(this.docu, "Outlier runs: \t" + mlrRun.outlierpasses.ToString() + "\t (T limit: " + mlrRun.MLRTOutl.ToString() + ")", false);
           this.doc.WriteToDocument(this.docu, "\n", false);
           this.doc.WriteToDocument(this.docu, "Wavelength range:", false);
-          Documentation doc4 = this.doc;
-          Document docu4 = this.docu;
-          string[] strArray2 = new string[6];
-          strArray2[0] = "\tused: \t";
-          string[] strArray3 = strArray2;
-          int index30 = 1;
-          double num8 = Math.Round(mlrRun.swll, 1);
-          string str10 = num8.ToString();
-          strArray3[index30] = str10;
-          strArray2[2] = " - ";
-          string[] strArray4 = strArray2;
-          int index31 = 3;
-          num8 = Math.Round(mlrRun.swlu, 1);
-          string str11 = num8.ToString();
-          strArray4[index31] = str11;
-          strArray2[4] = " ";
-          strArray2[5] = this.aktiveserie.xUnit;
-          string str12 = string.Concat(strArray2);
-          doc4.WriteToDocument(docu4, str12, false);
+          string[] usedRangeParts = new string[6];
+          usedRangeParts[0] = "\tused: \t";
+          usedRangeParts[1] = Math.Round(mlrRun.swll, 1).ToString();
+          usedRangeParts[2] = " - ";
+          usedRangeParts[3] = Math.Round(mlrRun.swlu, 1).ToString();
+          usedRangeParts[4] = " ";
+          usedRangeParts[5] = this.aktiveserie.xUnit;
+          this.doc.WriteToDocument(this.docu, string.Concat(usedRangeParts), false);
           // An exclusion band is reported only when its limits differ, which matches a zero-width
           // band excluding nothing.
           if (mlrRun.swell - mlrRun.swelu != 0.0)
           {
-            Documentation doc5 = this.doc;
-            Document docu5 = this.docu;
-            string[] strArray5 = new string[6];
-            strArray5[0] = "\texcluded: \t";
-            string[] strArray6 = strArray5;
-            int index32 = 1;
-            num8 = Math.Round(mlrRun.swell, 1);
-            string str13 = num8.ToString();
-            strArray6[index32] = str13;
-            strArray5[2] = " - ";
-            string[] strArray7 = strArray5;
-            int index33 = 3;
-            num8 = Math.Round(mlrRun.swelu, 1);
-            string str14 = num8.ToString();
-            strArray7[index33] = str14;
-            strArray5[4] = " ";
-            strArray5[5] = this.aktiveserie.xUnit;
-            string str15 = string.Concat(strArray5);
-            doc5.WriteToDocument(docu5, str15, false);
+            string[] excludedRangeParts = new string[6];
+            excludedRangeParts[0] = "\texcluded: \t";
+            excludedRangeParts[1] = Math.Round(mlrRun.swell, 1).ToString();
+            excludedRangeParts[2] = " - ";
+            excludedRangeParts[3] = Math.Round(mlrRun.swelu, 1).ToString();
+            excludedRangeParts[4] = " ";
+            excludedRangeParts[5] = this.aktiveserie.xUnit;
+            this.doc.WriteToDocument(this.docu, string.Concat(excludedRangeParts), false);
           }
           if (mlrRun.swe2ll - mlrRun.swe2lu != 0.0)
           {
-            Documentation doc6 = this.doc;
-            Document docu6 = this.docu;
-            string[] strArray8 = new string[6];
-            strArray8[0] = "\texcluded: \t";
-            string[] strArray9 = strArray8;
-            int index34 = 1;
-            num8 = Math.Round(mlrRun.swe2ll, 1);
-            string str16 = num8.ToString();
-            strArray9[index34] = str16;
-            strArray8[2] = " - ";
-            string[] strArray10 = strArray8;
-            int index35 = 3;
-            num8 = Math.Round(mlrRun.swe2lu, 1);
-            string str17 = num8.ToString();
-            strArray10[index35] = str17;
-            strArray8[4] = " ";
-            strArray8[5] = this.aktiveserie.xUnit;
-            string str18 = string.Concat(strArray8);
-            doc6.WriteToDocument(docu6, str18, false);
+            string[] excluded2RangeParts = new string[6];
+            excluded2RangeParts[0] = "\texcluded: \t";
+            excluded2RangeParts[1] = Math.Round(mlrRun.swe2ll, 1).ToString();
+            excluded2RangeParts[2] = " - ";
+            excluded2RangeParts[3] = Math.Round(mlrRun.swe2lu, 1).ToString();
+            excluded2RangeParts[4] = " ";
+            excluded2RangeParts[5] = this.aktiveserie.xUnit;
+            this.doc.WriteToDocument(this.docu, string.Concat(excluded2RangeParts), false);
           }
           mlrRun.MLRTOutlChChecked = false;
           if (this.MLRTOutlCh.IsChecked == true)

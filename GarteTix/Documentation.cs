@@ -29,25 +29,25 @@ namespace GarteTix
         }
 
         /// <summary>
-        /// i selects the heading style: 0 is a centred 16 pt bold title, 1 is a 14 pt bold heading,
+        /// headingStyle selects the style: 0 is a centred 16 pt bold title, 1 is a 14 pt bold heading,
         /// and 11 is a 14 pt bold heading that opens a new section. Any other value leaves an empty
         /// paragraph.
         /// </summary>
-        public void WriteToDocument(Document document,string header,int i)
+        public void WriteToDocument(Document document,string header,int headingStyle)
         {
             if (section == null) section = document.AddSection();
             Paragraph paragraph = section.AddParagraph();
-            if (i == 0) {
+            if (headingStyle == 0) {
                 paragraph.Format.Alignment = ParagraphAlignment.Center;
                 paragraph.Format.Font.Size = 16;
                 paragraph.AddFormattedText(header,TextFormat.Bold);
             }
-            else if (i == 1)
+            else if (headingStyle == 1)
             {
                 paragraph.Format.Font.Size = 14;
                 paragraph.AddFormattedText(header,TextFormat.Bold);
             }
-            else if (i == 11)
+            else if (headingStyle == 11)
             {
                 // The heading goes first in a fresh section, so the page setup that follows can
                 // differ from the previous one.

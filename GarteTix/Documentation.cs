@@ -163,22 +163,22 @@ namespace GarteTix
         /// Each row must have at least 12 entries. Column 0 is the x label, 1, 10 and 11 are
         /// plotted directly, and 6 and 7 are averaged.
         /// </summary>
-        public void WriteToDocument(Document document, System.Collections.Generic.List<double[]> array0, bool newsec)
+        public void WriteToDocument(Document document, System.Collections.Generic.List<double[]> modelRows, bool newsec)
         {
             if (newsec) section = document.AddSection();
             double min = 10000;
             double max = -10000;
-            for (int k = 0; k < array0.Count; k++)
+            for (int k = 0; k < modelRows.Count; k++)
             {
                 //Calculate bounds from vector of Z-values
-                if (array0[k][1] < min) min = array0[k][1];
-                if (array0[k][1] > max) max = array0[k][1];
-                if (array0[k][10] < min) min = array0[k][10];
-                if (array0[k][10] > max) max = array0[k][10];
-                if (array0[k][11] < min) min = array0[k][11];
-                if (array0[k][11] > max) max = array0[k][11];
-                if (array0[k][6] < min) min = array0[k][6];
-                if (array0[k][7] < min) min = array0[k][7];
+                if (modelRows[k][1] < min) min = modelRows[k][1];
+                if (modelRows[k][1] > max) max = modelRows[k][1];
+                if (modelRows[k][10] < min) min = modelRows[k][10];
+                if (modelRows[k][10] > max) max = modelRows[k][10];
+                if (modelRows[k][11] < min) min = modelRows[k][11];
+                if (modelRows[k][11] > max) max = modelRows[k][11];
+                if (modelRows[k][6] < min) min = modelRows[k][6];
+                if (modelRows[k][7] < min) min = modelRows[k][7];
             }
             if (max == Math.Ceiling(max)) max = Math.Ceiling(max) + 1;
             else max = Math.Ceiling(max);
@@ -189,11 +189,11 @@ namespace GarteTix
             chart.Width = Unit.FromCentimeter(16);
             chart.Height = Unit.FromCentimeter(12);
 
-            double[] yValues = new double[array0.Count];
-            for (int j = 0; j < array0.Count; j++)
+            double[] yValues = new double[modelRows.Count];
+            for (int j = 0; j < modelRows.Count; j++)
             {
                 //Prepare data
-                yValues[j] = (array0[j][1]);
+                yValues[j] = (modelRows[j][1]);
             }
             // Series are added in legend order: RMSEC, RMSECV, bias, RMSEP.
             Series series = chart.SeriesCollection.AddSeries();
@@ -203,10 +203,10 @@ namespace GarteTix
             series.HasDataLabel = true;
             series.MarkerStyle = MarkerStyle.None;
             series.Name = "RMSEC";
-            for (int j = 0; j < array0.Count; j++)
+            for (int j = 0; j < modelRows.Count; j++)
             {
                 //Prepare data
-                yValues[j] = (array0[j][10]);
+                yValues[j] = (modelRows[j][10]);
             }
             Series series2 = chart.SeriesCollection.AddSeries();
             series2.ChartType = ChartType.Line;
@@ -216,10 +216,10 @@ namespace GarteTix
             series2.MarkerStyle = MarkerStyle.None;
             series2.Name = "RMSECV";
 
-            for (int j = 0; j < array0.Count; j++)
+            for (int j = 0; j < modelRows.Count; j++)
             {
                 //Prepare data
-                yValues[j] = (array0[j][6]+array0[j][7])/2;
+                yValues[j] = (modelRows[j][6]+modelRows[j][7])/2;
             }
             Series series4 = chart.SeriesCollection.AddSeries();
             series4.ChartType = ChartType.Line;
@@ -229,10 +229,10 @@ namespace GarteTix
             series4.MarkerStyle = MarkerStyle.None;
             series4.Name = "bias (SECV)";
 
-            for (int j = 0; j < array0.Count; j++)
+            for (int j = 0; j < modelRows.Count; j++)
             {
                 //Prepare data
-                yValues[j] = (array0[j][11]);
+                yValues[j] = (modelRows[j][11]);
             }
             Series series3 = chart.SeriesCollection.AddSeries();
             series3.ChartType = ChartType.Line;
@@ -244,9 +244,9 @@ namespace GarteTix
 
             
             XSeries xseries = chart.XValues.AddXSeries();
-            for (int j = 0; j < array0.Count; j++)
+            for (int j = 0; j < modelRows.Count; j++)
             {
-                xseries.Add(array0[j][0].ToString());
+                xseries.Add(modelRows[j][0].ToString());
             }
 
             chart.XAxis.MajorTickMark = TickMarkType.Outside;

@@ -196,51 +196,51 @@ namespace GarteTix
                 yValues[j] = (modelRows[j][1]);
             }
             // Series are added in legend order: RMSEC, RMSECV, bias, RMSEP.
-            Series series = chart.SeriesCollection.AddSeries();
-            series.ChartType = ChartType.Line;
-            series.Add(yValues);
-            series.LineFormat.Color = new Color(255, 00, 00);
-            series.HasDataLabel = true;
-            series.MarkerStyle = MarkerStyle.None;
-            series.Name = "RMSEC";
+            Series rmsecSeries = chart.SeriesCollection.AddSeries();
+            rmsecSeries.ChartType = ChartType.Line;
+            rmsecSeries.Add(yValues);
+            rmsecSeries.LineFormat.Color = new Color(255, 00, 00);
+            rmsecSeries.HasDataLabel = true;
+            rmsecSeries.MarkerStyle = MarkerStyle.None;
+            rmsecSeries.Name = "RMSEC";
             for (int j = 0; j < modelRows.Count; j++)
             {
                 //Prepare data
                 yValues[j] = (modelRows[j][10]);
             }
-            Series series2 = chart.SeriesCollection.AddSeries();
-            series2.ChartType = ChartType.Line;
-            series2.Add(yValues);
-            series2.LineFormat.Color = new Color(00, 00, 255);
-            series2.HasDataLabel = true;
-            series2.MarkerStyle = MarkerStyle.None;
-            series2.Name = "RMSECV";
+            Series rmsecvSeries = chart.SeriesCollection.AddSeries();
+            rmsecvSeries.ChartType = ChartType.Line;
+            rmsecvSeries.Add(yValues);
+            rmsecvSeries.LineFormat.Color = new Color(00, 00, 255);
+            rmsecvSeries.HasDataLabel = true;
+            rmsecvSeries.MarkerStyle = MarkerStyle.None;
+            rmsecvSeries.Name = "RMSECV";
 
             for (int j = 0; j < modelRows.Count; j++)
             {
                 //Prepare data
                 yValues[j] = (modelRows[j][6]+modelRows[j][7])/2;
             }
-            Series series4 = chart.SeriesCollection.AddSeries();
-            series4.ChartType = ChartType.Line;
-            series4.Add(yValues);
-            series4.LineFormat.Color = new Color(00, 255, 00);
-            series4.HasDataLabel = true;
-            series4.MarkerStyle = MarkerStyle.None;
-            series4.Name = "bias (SECV)";
+            Series biasSeries = chart.SeriesCollection.AddSeries();
+            biasSeries.ChartType = ChartType.Line;
+            biasSeries.Add(yValues);
+            biasSeries.LineFormat.Color = new Color(00, 255, 00);
+            biasSeries.HasDataLabel = true;
+            biasSeries.MarkerStyle = MarkerStyle.None;
+            biasSeries.Name = "bias (SECV)";
 
             for (int j = 0; j < modelRows.Count; j++)
             {
                 //Prepare data
                 yValues[j] = (modelRows[j][11]);
             }
-            Series series3 = chart.SeriesCollection.AddSeries();
-            series3.ChartType = ChartType.Line;
-            series3.Add(yValues);
-            series3.LineFormat.Color = new Color(00, 125, 125);
-            series3.HasDataLabel = true;
-            series3.MarkerStyle = MarkerStyle.None;
-            series3.Name = "RMSEP";
+            Series rmsepSeries = chart.SeriesCollection.AddSeries();
+            rmsepSeries.ChartType = ChartType.Line;
+            rmsepSeries.Add(yValues);
+            rmsepSeries.LineFormat.Color = new Color(00, 125, 125);
+            rmsepSeries.HasDataLabel = true;
+            rmsepSeries.MarkerStyle = MarkerStyle.None;
+            rmsepSeries.Name = "RMSEP";
 
             
             XSeries xseries = chart.XValues.AddXSeries();

@@ -293,27 +293,27 @@ namespace GarteTix
 
 
         /// <summary>
-        /// Only the first element of each inner array is counted.
+        /// Only the first element of each row of valueRows is counted.
         /// </summary>
-        public void WriteToDocument(Document document, double[][] array0)
+        public void WriteToDocument(Document document, double[][] valueRows)
         {
 
             Paragraph paragraph = document.LastSection.AddParagraph("Histogram", "Heading1");
             Chart chart = new Chart();
             chart.Left = 0;
             
-            double[] array = new double[array0.GetLength(0)];
-            for (int k = 0; k < array0.GetLength(0); k++)
+            double[] values = new double[valueRows.GetLength(0)];
+            for (int k = 0; k < valueRows.GetLength(0); k++)
             {
-                array[k] = array0[k][0];
+                values[k] = valueRows[k][0];
             }
             double min = 10000;
             double max = -10000;
-            for (int k = 0; k < array.Length; k++)
+            for (int k = 0; k < values.Length; k++)
             {
                 //Calculate bounds from vector of Z-values
-                if (array[k] < min) min = array[k];
-                if (array[k] > max) max = array[k];
+                if (values[k] < min) min = values[k];
+                if (values[k] > max) max = values[k];
             }
             //Initialize the bounds by rounding floor/cieling to integer level depending on whether they are whole or not
             if (min == Math.Floor(min)) min = Math.Floor(min) - 1;
@@ -328,12 +328,12 @@ namespace GarteTix
             double bin = (max - min) / 11;
 
             double[] dist = new double[11];
-            for (int k = 0; k < array.Length; k++)
+            for (int k = 0; k < values.Length; k++)
             {
                 for (int j = 0; j < dist.Length; j++)
                 {
                     //Distribute the histogram value counter to the bins
-                    if (array[k] >= min + bin * j && array[k] < min + bin * (j + 1)) dist[j]++;
+                    if (values[k] >= min + bin * j && values[k] < min + bin * (j + 1)) dist[j]++;
                 }
             }
 

@@ -86,10 +86,10 @@ namespace GarteTix
                     // columns.
                     MigraDocCore.DocumentObjectModel.Tables.Column column = table.AddColumn(Unit.FromCentimeter(3));
                 }
-                MigraDocCore.DocumentObjectModel.Tables.Row row1 = table.AddRow();
+                MigraDocCore.DocumentObjectModel.Tables.Row row = table.AddRow();
                 for (int k = 0; k < substrings.Length; k++)
                 {
-                    MigraDocCore.DocumentObjectModel.Tables.Cell cell = row1.Cells[k];
+                    MigraDocCore.DocumentObjectModel.Tables.Cell cell = row.Cells[k];
                     cell.AddParagraph(substrings[k]);
                 }
                 document.LastSection.Add(table);

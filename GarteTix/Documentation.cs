@@ -84,7 +84,7 @@ namespace GarteTix
                 {
                     // One fixed 3 cm column per tab-separated field, so "a\tb\tc" gives three
                     // columns.
-                    MigraDocCore.DocumentObjectModel.Tables.Column column = table.AddColumn(Unit.FromCentimeter(3));
+                    table.AddColumn(Unit.FromCentimeter(3));
                 }
                 MigraDocCore.DocumentObjectModel.Tables.Row row = table.AddRow();
                 for (int k = 0; k < substrings.Length; k++)

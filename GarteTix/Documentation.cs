@@ -479,24 +479,24 @@ namespace GarteTix
                 }
                 catch
                 {
-                    Microsoft.Win32.SaveFileDialog d = new Microsoft.Win32.SaveFileDialog();
-                    d.Filter = "PDF |*.pdf";
-                    d.CheckFileExists = false;
-                    d.FileName = filename;
-                    d.Title = "Can't access file: "+filename+". Please choose another loccation.";
-                    if (d.ShowDialog() == true)
+                    Microsoft.Win32.SaveFileDialog saveDialog = new Microsoft.Win32.SaveFileDialog();
+                    saveDialog.Filter = "PDF |*.pdf";
+                    saveDialog.CheckFileExists = false;
+                    saveDialog.FileName = filename;
+                    saveDialog.Title = "Can't access file: "+filename+". Please choose another loccation.";
+                    if (saveDialog.ShowDialog() == true)
                     {
-                        pdf.PdfDocument.Save(d.FileName);
+                        pdf.PdfDocument.Save(saveDialog.FileName);
                     }
                     else MessageBox.Show("No output saved");
                 }
             }
-            catch (Exception ic)
+            catch (Exception ex)
             {
-                string wt = ic.Message + "\n\n" + ic.StackTrace.ToString();
+                string wt = ex.Message + "\n\n" + ex.StackTrace.ToString();
                 // Errors from rendering or from the retry save end up here and are shown to the
                 // user.
-                MessageBox.Show(ic.GetBaseException().ToString() + "\n" + ic.Message.ToString());
+                MessageBox.Show(ex.GetBaseException().ToString() + "\n" + ex.Message.ToString());
 
             }
         }

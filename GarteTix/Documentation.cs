@@ -29,25 +29,25 @@ namespace GarteTix
         }
 
         /// <summary>
-        /// i selects the heading style: 0 is a centred 16 pt bold title, 1 is a 14 pt bold heading,
+        /// headingStyle selects the style: 0 is a centred 16 pt bold title, 1 is a 14 pt bold heading,
         /// and 11 is a 14 pt bold heading that opens a new section. Any other value leaves an empty
         /// paragraph.
         /// </summary>
-        public void WriteToDocument(Document document,string header,int i)
+        public void WriteToDocument(Document document,string header,int headingStyle)
         {
             if (section == null) section = document.AddSection();
             Paragraph paragraph = section.AddParagraph();
-            if (i == 0) {
+            if (headingStyle == 0) {
                 paragraph.Format.Alignment = ParagraphAlignment.Center;
                 paragraph.Format.Font.Size = 16;
                 paragraph.AddFormattedText(header,TextFormat.Bold);
             }
-            else if (i == 1)
+            else if (headingStyle == 1)
             {
                 paragraph.Format.Font.Size = 14;
                 paragraph.AddFormattedText(header,TextFormat.Bold);
             }
-            else if (i == 11)
+            else if (headingStyle == 11)
             {
                 // The heading goes first in a fresh section, so the page setup that follows can
                 // differ from the previous one.
@@ -84,12 +84,12 @@ namespace GarteTix
                 {
                     // One fixed 3 cm column per tab-separated field, so "a\tb\tc" gives three
                     // columns.
-                    MigraDocCore.DocumentObjectModel.Tables.Column column = table.AddColumn(Unit.FromCentimeter(3));
+                    table.AddColumn(Unit.FromCentimeter(3));
                 }
-                MigraDocCore.DocumentObjectModel.Tables.Row row1 = table.AddRow();
+                MigraDocCore.DocumentObjectModel.Tables.Row row = table.AddRow();
                 for (int k = 0; k < substrings.Length; k++)
                 {
-                    MigraDocCore.DocumentObjectModel.Tables.Cell cell = row1.Cells[k];
+                    MigraDocCore.DocumentObjectModel.Tables.Cell cell = row.Cells[k];
                     cell.AddParagraph(substrings[k]);
                 }
                 document.LastSection.Add(table);
@@ -163,22 +163,22 @@ namespace GarteTix
         /// Each row must have at least 12 entries. Column 0 is the x label, 1, 10 and 11 are
         /// plotted directly, and 6 and 7 are averaged.
         /// </summary>
-        public void WriteToDocument(Document document, System.Collections.Generic.List<double[]> array0, bool newsec)
+        public void WriteToDocument(Document document, System.Collections.Generic.List<double[]> modelRows, bool newsec)
         {
             if (newsec) section = document.AddSection();
             double min = 10000;
             double max = -10000;
-            for (int k = 0; k < array0.Count; k++)
+            for (int k = 0; k < modelRows.Count; k++)
             {
                 //Calculate bounds from vector of Z-values
-                if (array0[k][1] < min) min = array0[k][1];
-                if (array0[k][1] > max) max = array0[k][1];
-                if (array0[k][10] < min) min = array0[k][10];
-                if (array0[k][10] > max) max = array0[k][10];
-                if (array0[k][11] < min) min = array0[k][11];
-                if (array0[k][11] > max) max = array0[k][11];
-                if (array0[k][6] < min) min = array0[k][6];
-                if (array0[k][7] < min) min = array0[k][7];
+                if (modelRows[k][1] < min) min = modelRows[k][1];
+                if (modelRows[k][1] > max) max = modelRows[k][1];
+                if (modelRows[k][10] < min) min = modelRows[k][10];
+                if (modelRows[k][10] > max) max = modelRows[k][10];
+                if (modelRows[k][11] < min) min = modelRows[k][11];
+                if (modelRows[k][11] > max) max = modelRows[k][11];
+                if (modelRows[k][6] < min) min = modelRows[k][6];
+                if (modelRows[k][7] < min) min = modelRows[k][7];
             }
             if (max == Math.Ceiling(max)) max = Math.Ceiling(max) + 1;
             else max = Math.Ceiling(max);
@@ -189,64 +189,64 @@ namespace GarteTix
             chart.Width = Unit.FromCentimeter(16);
             chart.Height = Unit.FromCentimeter(12);
 
-            double[] yValues = new double[array0.Count];
-            for (int j = 0; j < array0.Count; j++)
+            double[] yValues = new double[modelRows.Count];
+            for (int j = 0; j < modelRows.Count; j++)
             {
                 //Prepare data
-                yValues[j] = (array0[j][1]);
+                yValues[j] = (modelRows[j][1]);
             }
             // Series are added in legend order: RMSEC, RMSECV, bias, RMSEP.
-            Series series = chart.SeriesCollection.AddSeries();
-            series.ChartType = ChartType.Line;
-            series.Add(yValues);
-            series.LineFormat.Color = new Color(255, 00, 00);
-            series.HasDataLabel = true;
-            series.MarkerStyle = MarkerStyle.None;
-            series.Name = "RMSEC";
-            for (int j = 0; j < array0.Count; j++)
+            Series rmsecSeries = chart.SeriesCollection.AddSeries();
+            rmsecSeries.ChartType = ChartType.Line;
+            rmsecSeries.Add(yValues);
+            rmsecSeries.LineFormat.Color = new Color(255, 00, 00);
+            rmsecSeries.HasDataLabel = true;
+            rmsecSeries.MarkerStyle = MarkerStyle.None;
+            rmsecSeries.Name = "RMSEC";
+            for (int j = 0; j < modelRows.Count; j++)
             {
                 //Prepare data
-                yValues[j] = (array0[j][10]);
+                yValues[j] = (modelRows[j][10]);
             }
-            Series series2 = chart.SeriesCollection.AddSeries();
-            series2.ChartType = ChartType.Line;
-            series2.Add(yValues);
-            series2.LineFormat.Color = new Color(00, 00, 255);
-            series2.HasDataLabel = true;
-            series2.MarkerStyle = MarkerStyle.None;
-            series2.Name = "RMSECV";
+            Series rmsecvSeries = chart.SeriesCollection.AddSeries();
+            rmsecvSeries.ChartType = ChartType.Line;
+            rmsecvSeries.Add(yValues);
+            rmsecvSeries.LineFormat.Color = new Color(00, 00, 255);
+            rmsecvSeries.HasDataLabel = true;
+            rmsecvSeries.MarkerStyle = MarkerStyle.None;
+            rmsecvSeries.Name = "RMSECV";
 
-            for (int j = 0; j < array0.Count; j++)
+            for (int j = 0; j < modelRows.Count; j++)
             {
                 //Prepare data
-                yValues[j] = (array0[j][6]+array0[j][7])/2;
+                yValues[j] = (modelRows[j][6]+modelRows[j][7])/2;
             }
-            Series series4 = chart.SeriesCollection.AddSeries();
-            series4.ChartType = ChartType.Line;
-            series4.Add(yValues);
-            series4.LineFormat.Color = new Color(00, 255, 00);
-            series4.HasDataLabel = true;
-            series4.MarkerStyle = MarkerStyle.None;
-            series4.Name = "bias (SECV)";
+            Series biasSeries = chart.SeriesCollection.AddSeries();
+            biasSeries.ChartType = ChartType.Line;
+            biasSeries.Add(yValues);
+            biasSeries.LineFormat.Color = new Color(00, 255, 00);
+            biasSeries.HasDataLabel = true;
+            biasSeries.MarkerStyle = MarkerStyle.None;
+            biasSeries.Name = "bias (SECV)";
 
-            for (int j = 0; j < array0.Count; j++)
+            for (int j = 0; j < modelRows.Count; j++)
             {
                 //Prepare data
-                yValues[j] = (array0[j][11]);
+                yValues[j] = (modelRows[j][11]);
             }
-            Series series3 = chart.SeriesCollection.AddSeries();
-            series3.ChartType = ChartType.Line;
-            series3.Add(yValues);
-            series3.LineFormat.Color = new Color(00, 125, 125);
-            series3.HasDataLabel = true;
-            series3.MarkerStyle = MarkerStyle.None;
-            series3.Name = "RMSEP";
+            Series rmsepSeries = chart.SeriesCollection.AddSeries();
+            rmsepSeries.ChartType = ChartType.Line;
+            rmsepSeries.Add(yValues);
+            rmsepSeries.LineFormat.Color = new Color(00, 125, 125);
+            rmsepSeries.HasDataLabel = true;
+            rmsepSeries.MarkerStyle = MarkerStyle.None;
+            rmsepSeries.Name = "RMSEP";
 
             
             XSeries xseries = chart.XValues.AddXSeries();
-            for (int j = 0; j < array0.Count; j++)
+            for (int j = 0; j < modelRows.Count; j++)
             {
-                xseries.Add(array0[j][0].ToString());
+                xseries.Add(modelRows[j][0].ToString());
             }
 
             chart.XAxis.MajorTickMark = TickMarkType.Outside;
@@ -293,27 +293,27 @@ namespace GarteTix
 
 
         /// <summary>
-        /// Only the first element of each inner array is counted.
+        /// Only the first element of each row of valueRows is counted.
         /// </summary>
-        public void WriteToDocument(Document document, double[][] array0)
+        public void WriteToDocument(Document document, double[][] valueRows)
         {
 
             Paragraph paragraph = document.LastSection.AddParagraph("Histogram", "Heading1");
             Chart chart = new Chart();
             chart.Left = 0;
             
-            double[] array = new double[array0.GetLength(0)];
-            for (int k = 0; k < array0.GetLength(0); k++)
+            double[] values = new double[valueRows.GetLength(0)];
+            for (int k = 0; k < valueRows.GetLength(0); k++)
             {
-                array[k] = array0[k][0];
+                values[k] = valueRows[k][0];
             }
             double min = 10000;
             double max = -10000;
-            for (int k = 0; k < array.Length; k++)
+            for (int k = 0; k < values.Length; k++)
             {
                 //Calculate bounds from vector of Z-values
-                if (array[k] < min) min = array[k];
-                if (array[k] > max) max = array[k];
+                if (values[k] < min) min = values[k];
+                if (values[k] > max) max = values[k];
             }
             //Initialize the bounds by rounding floor/cieling to integer level depending on whether they are whole or not
             if (min == Math.Floor(min)) min = Math.Floor(min) - 1;
@@ -328,12 +328,12 @@ namespace GarteTix
             double bin = (max - min) / 11;
 
             double[] dist = new double[11];
-            for (int k = 0; k < array.Length; k++)
+            for (int k = 0; k < values.Length; k++)
             {
                 for (int j = 0; j < dist.Length; j++)
                 {
                     //Distribute the histogram value counter to the bins
-                    if (array[k] >= min + bin * j && array[k] < min + bin * (j + 1)) dist[j]++;
+                    if (values[k] >= min + bin * j && values[k] < min + bin * (j + 1)) dist[j]++;
                 }
             }
 
@@ -479,24 +479,24 @@ namespace GarteTix
                 }
                 catch
                 {
-                    Microsoft.Win32.SaveFileDialog d = new Microsoft.Win32.SaveFileDialog();
-                    d.Filter = "PDF |*.pdf";
-                    d.CheckFileExists = false;
-                    d.FileName = filename;
-                    d.Title = "Can't access file: "+filename+". Please choose another loccation.";
-                    if (d.ShowDialog() == true)
+                    Microsoft.Win32.SaveFileDialog saveDialog = new Microsoft.Win32.SaveFileDialog();
+                    saveDialog.Filter = "PDF |*.pdf";
+                    saveDialog.CheckFileExists = false;
+                    saveDialog.FileName = filename;
+                    saveDialog.Title = "Can't access file: "+filename+". Please choose another loccation.";
+                    if (saveDialog.ShowDialog() == true)
                     {
-                        pdf.PdfDocument.Save(d.FileName);
+                        pdf.PdfDocument.Save(saveDialog.FileName);
                     }
                     else MessageBox.Show("No output saved");
                 }
             }
-            catch (Exception ic)
+            catch (Exception ex)
             {
-                string wt = ic.Message + "\n\n" + ic.StackTrace.ToString();
+                string wt = ex.Message + "\n\n" + ex.StackTrace.ToString();
                 // Errors from rendering or from the retry save end up here and are shown to the
                 // user.
-                MessageBox.Show(ic.GetBaseException().ToString() + "\n" + ic.Message.ToString());
+                MessageBox.Show(ex.GetBaseException().ToString() + "\n" + ex.Message.ToString());
 
             }
         }

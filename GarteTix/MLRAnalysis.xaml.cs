@@ -120,13 +120,13 @@ namespace GarteTix
       mlrRun.nw = this.spc.nw;
       // At least one constituent must be ticked as regressant. Otherwise the method only warns and
       // returns, and no state is reset.
-      int num = 0;
+      int checkedConstituents = 0;
       foreach (SelectableObject<string> selectableObject in this.cbMLRObjects.Items)
       {
         if (selectableObject.IsChecked)
-          ++num;
+          ++checkedConstituents;
       }
-      if (num == 0)
+      if (checkedConstituents == 0)
       {
         this.OnWarning("No constituent as regressant selected.\n\nSelect at least one constituent.");
       }
@@ -158,10 +158,10 @@ namespace GarteTix
         mlrRun.MLRMethod = this.myMLRMethod.SelectedIndex;
         mlrRun.MLRFactors = (int) this.myMLRFactors.Value.Value;
         mlrRun.MLRSquare = (float) this.myMLRSquare.Value.Value;
-        float result1 = 0.0f;
-        // If the R factor text does not parse, TryParse leaves result1 at 0.
-        float.TryParse(this.myMLRRFactor.SelectedValue.ToString().Trim(), out result1);
-        mlrRun.MLRRfactor = result1;
+        float rFactor = 0.0f;
+        // If the R factor text does not parse, TryParse leaves rFactor at 0.
+        float.TryParse(this.myMLRRFactor.SelectedValue.ToString().Trim(), out rFactor);
+        mlrRun.MLRRfactor = rFactor;
         mlrRun.MLRFvalue = this.myMLRFvalue.Value.Value;
         // The distance setting is converted from x units to skipped data points by dividing by the
         // point spacing times rf. For example, a distance of 20 with wi = 2 and rf = 5 gives 20 /
@@ -184,56 +184,56 @@ namespace GarteTix
         // a warning.
         if (mlrRun.scatt == 5)
         {
-          int num1 = -1;
-          string str = "";
+          int emscSetIndex = -1;
+          string emscSetName = "";
           if (this.MLREMSCFileList.SelectedIndex >= 0)
           {
-            str = this.MLREMSCFileList.SelectedItem.ToString();
+            emscSetName = this.MLREMSCFileList.SelectedItem.ToString();
             // The loop does not stop at the first match, so if several sets share a name the last
             // one wins.
             for (int index = 0; index < this.series.Count; ++index)
             {
               if (this.series.ElementAt<Serie>(index).Name == this.MLREMSCFileList.SelectedItem.ToString())
-                num1 = index;
+                emscSetIndex = index;
             }
           }
-          if (num1 > -1)
+          if (emscSetIndex > -1)
           {
-            Spectra spectra = this.Serie2spc(this.series.ElementAt<Serie>(num1));
+            Spectra spectra = this.Serie2spc(this.series.ElementAt<Serie>(emscSetIndex));
             this.emsc_vector = new float[spectra.nw];
             for (int index = 0; index < spectra.nw; ++index)
               this.emsc_vector[index] = spectra.l_spect[0, index];
           }
           else
           {
-            this.OnWarning("Sample set : " + str + " not found: MSC instead of EMSC");
+            this.OnWarning("Sample set : " + emscSetName + " not found: MSC instead of EMSC");
             mlrRun.scatt = 4;
           }
         }
         // The second-stage EMSC reference is resolved in the same way and also falls back to MSC.
         if (mlrRun.scatt2 == 5)
         {
-          int num2 = -1;
-          string str = "";
+          int emsc2SetIndex = -1;
+          string emsc2SetName = "";
           if (this.MLR2EMSCFileList.SelectedIndex >= 0)
           {
-            str = this.MLR2EMSCFileList.SelectedItem.ToString();
+            emsc2SetName = this.MLR2EMSCFileList.SelectedItem.ToString();
             for (int index = 0; index < this.series.Count; ++index)
             {
               if (this.series.ElementAt<Serie>(index).Name == this.MLR2EMSCFileList.SelectedItem.ToString())
-                num2 = index;
+                emsc2SetIndex = index;
             }
           }
-          if (num2 > -1)
+          if (emsc2SetIndex > -1)
           {
-            Spectra spectra = this.Serie2spc(this.series.ElementAt<Serie>(num2));
+            Spectra spectra = this.Serie2spc(this.series.ElementAt<Serie>(emsc2SetIndex));
             this.emsc_vector2 = new float[spectra.nw];
             for (int index = 0; index < spectra.nw; ++index)
               this.emsc_vector2[index] = spectra.l_spect[0, index];
           }
           else
           {
-            this.OnWarning("Sample set " + str + " not found: MSC instead of EMSC");
+            this.OnWarning("Sample set " + emsc2SetName + " not found: MSC instead of EMSC");
             mlrRun.scatt2 = 4;
           }
         }
@@ -243,7 +243,7 @@ namespace GarteTix
           mlrRun.scatt = 102;
         if (mlrRun.scatt2 == 2)
           mlrRun.scatt2 = 102;
-        bool flag = false;
+        bool negativeValueFound = false;
         // Method 6 is automatic Norris regression: it runs as method 5 with NRautomatic set, so
         // the "== 5" checks below apply to both.
         if (mlrRun.MLRMethod == 6)
@@ -274,30 +274,30 @@ namespace GarteTix
           if (mlrRun.scatt == 8)
           {
             this.mscmean1 = new float[this.spc.nw];
-            for (int index1 = 0; index1 < this.spc.nw; ++index1)
+            for (int pointIndex = 0; pointIndex < this.spc.nw; ++pointIndex)
             {
-              for (int index2 = 0; index2 < this.spc.ns; ++index2)
-                this.mscmean1[index1] += this.spc.l_spect[index2, index1];
-              this.mscmean1[index1] = this.mscmean1[index1] / (float) this.spc.ns;
+              for (int sampleIndex = 0; sampleIndex < this.spc.ns; ++sampleIndex)
+                this.mscmean1[pointIndex] += this.spc.l_spect[sampleIndex, pointIndex];
+              this.mscmean1[pointIndex] = this.mscmean1[pointIndex] / (float) this.spc.ns;
             }
             this.emsc_vector = new float[this.spc.nw];
-            for (int index3 = 0; index3 < this.spc.nw; ++index3)
+            for (int pointIndex = 0; pointIndex < this.spc.nw; ++pointIndex)
             {
-              for (int index4 = 0; index4 < this.spc.ns; ++index4)
-                this.emsc_vector[index3] += (this.spc.l_spect[index4, index3] - this.mscmean1[index3]) * (this.spc.l_spect[index4, index3] - this.mscmean1[index3]);
-              this.emsc_vector[index3] = (float) Math.Sqrt((double) (this.emsc_vector[index3] / ((float) this.spc.ns - 1f)));
+              for (int sampleIndex = 0; sampleIndex < this.spc.ns; ++sampleIndex)
+                this.emsc_vector[pointIndex] += (this.spc.l_spect[sampleIndex, pointIndex] - this.mscmean1[pointIndex]) * (this.spc.l_spect[sampleIndex, pointIndex] - this.mscmean1[pointIndex]);
+              this.emsc_vector[pointIndex] = (float) Math.Sqrt((double) (this.emsc_vector[pointIndex] / ((float) this.spc.ns - 1f)));
             }
           }
           // Each value is raised to the MLRSquare power before pretreatment. Negative values are
           // left at 0 and raise the flag, which triggers a rerun without the power transform.
-          for (int index5 = 0; index5 < this.spc.ns; ++index5)
+          for (int sampleIndex = 0; sampleIndex < this.spc.ns; ++sampleIndex)
           {
-            for (int index6 = 0; index6 < this.spc.nw; ++index6)
+            for (int pointIndex = 0; pointIndex < this.spc.nw; ++pointIndex)
             {
-              if ((double) this.spc.l_spect[index5, index6] < 0.0)
-                flag = true;
+              if ((double) this.spc.l_spect[sampleIndex, pointIndex] < 0.0)
+                negativeValueFound = true;
               else
-                mlrRun.spect[index5, index6] = (float) Math.Pow((double) this.spc.l_spect[index5, index6], (double) mlrRun.MLRSquare);
+                mlrRun.spect[sampleIndex, pointIndex] = (float) Math.Pow((double) this.spc.l_spect[sampleIndex, pointIndex], (double) mlrRun.MLRSquare);
             }
           }
           // pretreat reports its edge losses in nmdl.preoffset and postoffset. ppre/ppost
@@ -320,18 +320,18 @@ namespace GarteTix
             if (mlrRun.scatt2 == 8)
             {
               this.mscmean2 = new float[this.spc.nw];
-              for (int index7 = 0; index7 < this.spc.nw; ++index7)
+              for (int pointIndex = 0; pointIndex < this.spc.nw; ++pointIndex)
               {
-                for (int index8 = 0; index8 < this.spc.ns; ++index8)
-                  this.mscmean2[index7] += mlrRun.spect[index8, index7];
-                this.mscmean2[index7] = this.mscmean2[index7] / (float) this.spc.ns;
+                for (int sampleIndex = 0; sampleIndex < this.spc.ns; ++sampleIndex)
+                  this.mscmean2[pointIndex] += mlrRun.spect[sampleIndex, pointIndex];
+                this.mscmean2[pointIndex] = this.mscmean2[pointIndex] / (float) this.spc.ns;
               }
               this.emsc_vector2 = new float[this.spc.nw];
-              for (int index9 = 0; index9 < this.spc.nw; ++index9)
+              for (int pointIndex = 0; pointIndex < this.spc.nw; ++pointIndex)
               {
-                for (int index10 = 0; index10 < this.spc.ns; ++index10)
-                  this.emsc_vector2[index9] += (mlrRun.spect[index10, index9] - this.mscmean2[index9]) * (mlrRun.spect[index10, index9] - this.mscmean2[index9]);
-                this.emsc_vector2[index9] = (float) Math.Sqrt((double) (this.emsc_vector2[index9] / ((float) this.spc.ns - 1f)));
+                for (int sampleIndex = 0; sampleIndex < this.spc.ns; ++sampleIndex)
+                  this.emsc_vector2[pointIndex] += (mlrRun.spect[sampleIndex, pointIndex] - this.mscmean2[pointIndex]) * (mlrRun.spect[sampleIndex, pointIndex] - this.mscmean2[pointIndex]);
+                this.emsc_vector2[pointIndex] = (float) Math.Sqrt((double) (this.emsc_vector2[pointIndex] / ((float) this.spc.ns - 1f)));
               }
             }
             mlrRun.spect = this.pretreat(mlrRun.spect, this.spc.ns, this.spc.nw, mlrRun.scatt2, mlrRun.d2er, mlrRun.d2er0, mlrRun.d2er1, mlrRun.d2er2, mlrRun.d2er3, 0, null, this.emsc_vector2, this.spc.nw1);
@@ -343,7 +343,7 @@ namespace GarteTix
           // On a negative value, the whole pretreatment chain is repeated on the raw spectra
           // without the power transform. The dialog appears only when the power setting is
           // enabled.
-          if (flag)
+          if (negativeValueFound)
           {
             if (this.myMLRSquare.IsEnabled)
               DialogManager.ShowMessageAsync((MetroWindow) this, "Information", "Negative spectrum value\r\nNo transformation of x data possible.", MessageDialogStyle.Affirmative, (MetroDialogSettings) null);
@@ -360,18 +360,18 @@ namespace GarteTix
               if (mlrRun.scatt2 == 8)
               {
                 this.mscmean2 = new float[this.spc.nw];
-                for (int index11 = 0; index11 < this.spc.nw; ++index11)
+                for (int pointIndex = 0; pointIndex < this.spc.nw; ++pointIndex)
                 {
-                  for (int index12 = 0; index12 < this.spc.ns; ++index12)
-                    this.mscmean2[index11] += mlrRun.spect[index12, index11];
-                  this.mscmean2[index11] = this.mscmean2[index11] / (float) this.spc.ns;
+                  for (int sampleIndex = 0; sampleIndex < this.spc.ns; ++sampleIndex)
+                    this.mscmean2[pointIndex] += mlrRun.spect[sampleIndex, pointIndex];
+                  this.mscmean2[pointIndex] = this.mscmean2[pointIndex] / (float) this.spc.ns;
                 }
                 this.emsc_vector2 = new float[this.spc.nw];
-                for (int index13 = 0; index13 < this.spc.nw; ++index13)
+                for (int pointIndex = 0; pointIndex < this.spc.nw; ++pointIndex)
                 {
-                  for (int index14 = 0; index14 < this.spc.ns; ++index14)
-                    this.emsc_vector2[index13] += (mlrRun.spect[index14, index13] - this.mscmean2[index13]) * (mlrRun.spect[index14, index13] - this.mscmean2[index13]);
-                  this.emsc_vector2[index13] = (float) Math.Sqrt((double) (this.emsc_vector2[index13] / ((float) this.spc.ns - 1f)));
+                  for (int sampleIndex = 0; sampleIndex < this.spc.ns; ++sampleIndex)
+                    this.emsc_vector2[pointIndex] += (mlrRun.spect[sampleIndex, pointIndex] - this.mscmean2[pointIndex]) * (mlrRun.spect[sampleIndex, pointIndex] - this.mscmean2[pointIndex]);
+                  this.emsc_vector2[pointIndex] = (float) Math.Sqrt((double) (this.emsc_vector2[pointIndex] / ((float) this.spc.ns - 1f)));
                 }
               }
               mlrRun.spect = this.pretreat(mlrRun.spect, this.spc.ns, mlrRun.nw, mlrRun.scatt2, mlrRun.d2er, mlrRun.d2er0, mlrRun.d2er1, mlrRun.d2er2, mlrRun.d2er3, 0, null, this.emsc_vector2, this.spc.nw1);
@@ -381,31 +381,31 @@ namespace GarteTix
                 this.mscmean2 = this.mscmean;
             }
             mlrRun.nw = this.spc.nw;
-            flag = false;
+            negativeValueFound = false;
           }
         }
         // Points outside the used range or inside either exclusion band are zeroed instead of
         // removed, so column indices still map to wavelengths as sw + index × wi.
-        for (int index15 = 0; index15 < this.spc.nw; ++index15)
+        for (int pointIndex = 0; pointIndex < this.spc.nw; ++pointIndex)
         {
-          if ((double) this.spc.sw + (double) index15 * (double) this.spc.wi < mlrRun.swll || (double) this.spc.sw + (double) index15 * (double) this.spc.wi > mlrRun.swlu)
+          if ((double) this.spc.sw + (double) pointIndex * (double) this.spc.wi < mlrRun.swll || (double) this.spc.sw + (double) pointIndex * (double) this.spc.wi > mlrRun.swlu)
           {
-            for (int index16 = 0; index16 < this.spc.ns; ++index16)
-              mlrRun.spect[index16, index15] = 0.0f;
+            for (int sampleIndex = 0; sampleIndex < this.spc.ns; ++sampleIndex)
+              mlrRun.spect[sampleIndex, pointIndex] = 0.0f;
           }
-          else if ((double) this.spc.sw + (double) index15 * (double) this.spc.wi > mlrRun.swell && (double) this.spc.sw + (double) index15 * (double) this.spc.wi < mlrRun.swelu || (double) this.spc.sw + (double) index15 * (double) this.spc.wi > mlrRun.swe2ll && (double) this.spc.sw + (double) index15 * (double) this.spc.wi < mlrRun.swe2lu)
+          else if ((double) this.spc.sw + (double) pointIndex * (double) this.spc.wi > mlrRun.swell && (double) this.spc.sw + (double) pointIndex * (double) this.spc.wi < mlrRun.swelu || (double) this.spc.sw + (double) pointIndex * (double) this.spc.wi > mlrRun.swe2ll && (double) this.spc.sw + (double) pointIndex * (double) this.spc.wi < mlrRun.swe2lu)
           {
-            for (int index17 = 0; index17 < this.spc.ns; ++index17)
-              mlrRun.spect[index17, index15] = 0.0f;
+            for (int sampleIndex = 0; sampleIndex < this.spc.ns; ++sampleIndex)
+              mlrRun.spect[sampleIndex, pointIndex] = 0.0f;
           }
         }
         // eqa_nw counts the points left after the pretreatment offsets and skipping. For example,
         // nw = 100, preoffset = 5, postoffset = 5 and rf = 3 leaves indices 5, 8, …, 92, which is
         // 30 points.
         mlrRun.eqa_nw = 0;
-        for (int index18 = this.nmdl.preoffset; index18 < this.spc.nw; ++index18)
+        for (int pointIndex = this.nmdl.preoffset; pointIndex < this.spc.nw; ++pointIndex)
         {
-          if ((index18 - this.nmdl.preoffset) % this.rf == 0 && index18 < this.spc.nw - this.nmdl.postoffset)
+          if ((pointIndex - this.nmdl.preoffset) % this.rf == 0 && pointIndex < this.spc.nw - this.nmdl.postoffset)
             ++mlrRun.eqa_nw;
         }
         if (mlrRun.eqa_nw < 1 && this.spc.nw > 0)
@@ -418,35 +418,35 @@ namespace GarteTix
           // points as the calibration set, otherwise it is dropped with a warning.
           if (this.MLRTFileList.SelectedIndex > 0)
           {
-            int num4 = -1;
+            int testSetIndex = -1;
             for (int index = 0; index < this.series.Count; ++index)
             {
               if (this.series.ElementAt<Serie>(index).Name == this.MLRTFileList.SelectedItem.ToString())
-                num4 = index;
+                testSetIndex = index;
             }
-            if (num4 > -1)
+            if (testSetIndex > -1)
             {
-              mlrRun.tserie = this.series.ElementAt<Serie>(num4);
+              mlrRun.tserie = this.series.ElementAt<Serie>(testSetIndex);
               if (this.spc.nw == mlrRun.tserie.Nw)
               {
-                flag = false;
+                negativeValueFound = false;
                 mlrRun.l_tspec = new float[mlrRun.tserie.samples.Count, mlrRun.tserie.Nw];
-                for (int index19 = 0; index19 < mlrRun.tserie.samples.Count; ++index19)
+                for (int sampleIndex = 0; sampleIndex < mlrRun.tserie.samples.Count; ++sampleIndex)
                 {
-                  for (int index20 = 0; index20 < mlrRun.tserie.Nw; ++index20)
+                  for (int pointIndex = 0; pointIndex < mlrRun.tserie.Nw; ++pointIndex)
                   {
-                    if (mlrRun.tserie.samples.ElementAt<Sample>(index19).Spect[index20] < 0.0)
-                      flag = true;
+                    if (mlrRun.tserie.samples.ElementAt<Sample>(sampleIndex).Spect[pointIndex] < 0.0)
+                      negativeValueFound = true;
                     else
-                      mlrRun.l_tspec[index19, index20] = (float) Math.Pow((double) mlrRun.tserie.samples.ElementAt<Sample>(index19).Spect[index20], (double) mlrRun.MLRSquare);
+                      mlrRun.l_tspec[sampleIndex, pointIndex] = (float) Math.Pow((double) mlrRun.tserie.samples.ElementAt<Sample>(sampleIndex).Spect[pointIndex], (double) mlrRun.MLRSquare);
                   }
                 }
                 // For every method except Norris, the test set goes through both stages using the
-                // calibration mean and EMSC vectors. Resetting flag here means a negative test
+                // calibration mean and EMSC vectors. Resetting negativeValueFound here means a negative test
                 // value only stops the run under Norris.
                 if (mlrRun.MLRMethod != 5)
                 {
-                  flag = false;
+                  negativeValueFound = false;
                   this.nmdl.ppreoffset = 0;
                   this.nmdl.ppostoffset = 0;
                   mlrRun.l_tspec = this.pretreat(mlrRun.l_tspec, mlrRun.tserie.samples.Count, this.spc.nw, mlrRun.scatt, mlrRun.der, mlrRun.der0, mlrRun.der1, mlrRun.der2, mlrRun.der3, 0, this.mscmean1, this.emsc_vector, mlrRun.tserie.Dc);
@@ -460,21 +460,21 @@ namespace GarteTix
                   }
                   // Only the first exclusion band is applied to the test set. The calibration and
                   // repeatability sets also zero the second band.
-                  for (int index21 = 0; index21 < this.spc.nw; ++index21)
+                  for (int pointIndex = 0; pointIndex < this.spc.nw; ++pointIndex)
                   {
-                    if ((double) this.spc.sw + (double) index21 * (double) this.spc.wi < mlrRun.swll || (double) this.spc.sw + (double) index21 * (double) this.spc.wi > mlrRun.swlu)
+                    if ((double) this.spc.sw + (double) pointIndex * (double) this.spc.wi < mlrRun.swll || (double) this.spc.sw + (double) pointIndex * (double) this.spc.wi > mlrRun.swlu)
                     {
-                      for (int index22 = 0; index22 < mlrRun.tserie.Ns; ++index22)
-                        mlrRun.l_tspec[index22, index21] = 0.0f;
+                      for (int sampleIndex = 0; sampleIndex < mlrRun.tserie.Ns; ++sampleIndex)
+                        mlrRun.l_tspec[sampleIndex, pointIndex] = 0.0f;
                     }
-                    else if ((double) this.spc.sw + (double) index21 * (double) this.spc.wi > mlrRun.swell && (double) this.spc.sw + (double) index21 * (double) this.spc.wi < mlrRun.swelu)
+                    else if ((double) this.spc.sw + (double) pointIndex * (double) this.spc.wi > mlrRun.swell && (double) this.spc.sw + (double) pointIndex * (double) this.spc.wi < mlrRun.swelu)
                     {
-                      for (int index23 = 0; index23 < mlrRun.tserie.Ns; ++index23)
-                        mlrRun.l_tspec[index23, index21] = 0.0f;
+                      for (int sampleIndex = 0; sampleIndex < mlrRun.tserie.Ns; ++sampleIndex)
+                        mlrRun.l_tspec[sampleIndex, pointIndex] = 0.0f;
                     }
                   }
                 }
-                if (flag)
+                if (negativeValueFound)
                 {
                   this.OnError("Negative spectrum value in test set.\r\nNo transformation of x data possible for the test set.");
                   return;
@@ -559,27 +559,27 @@ namespace GarteTix
             }
             else
             {
-              int num5 = -1;
+              int repeatabilitySetIndex = -1;
               for (int index = 0; index < this.series.Count; ++index)
               {
                 if (this.series.ElementAt<Serie>(index).Name == this.MLRRFileList.SelectedItem.ToString())
-                  num5 = index;
+                  repeatabilitySetIndex = index;
               }
-              if (num5 > -1)
+              if (repeatabilitySetIndex > -1)
               {
-                mlrRun.rserie = this.series.ElementAt<Serie>(num5);
+                mlrRun.rserie = this.series.ElementAt<Serie>(repeatabilitySetIndex);
                 if (this.spc.nw == mlrRun.rserie.Nw)
                 {
-                  flag = false;
+                  negativeValueFound = false;
                   mlrRun.l_rspec = new float[mlrRun.rserie.samples.Count, mlrRun.rserie.Nw];
-                  for (int index24 = 0; index24 < mlrRun.rserie.samples.Count; ++index24)
+                  for (int sampleIndex = 0; sampleIndex < mlrRun.rserie.samples.Count; ++sampleIndex)
                   {
-                    for (int index25 = 0; index25 < mlrRun.rserie.Nw; ++index25)
+                    for (int pointIndex = 0; pointIndex < mlrRun.rserie.Nw; ++pointIndex)
                     {
-                      if (mlrRun.rserie.samples.ElementAt<Sample>(index24).Spect[index25] < 0.0)
-                        flag = true;
+                      if (mlrRun.rserie.samples.ElementAt<Sample>(sampleIndex).Spect[pointIndex] < 0.0)
+                        negativeValueFound = true;
                       else
-                        mlrRun.l_rspec[index24, index25] = (float) Math.Pow((double) mlrRun.rserie.samples.ElementAt<Sample>(index24).Spect[index25], (double) mlrRun.MLRSquare);
+                        mlrRun.l_rspec[sampleIndex, pointIndex] = (float) Math.Pow((double) mlrRun.rserie.samples.ElementAt<Sample>(sampleIndex).Spect[pointIndex], (double) mlrRun.MLRSquare);
                     }
                   }
                   this.nmdl.ppreoffset = 0;
@@ -593,22 +593,22 @@ namespace GarteTix
                     this.nmdl.ppreoffset = this.nmdl.ppreoffset + this.nmdl.preoffset;
                     this.nmdl.ppostoffset = this.nmdl.ppostoffset + this.nmdl.postoffset;
                   }
-                  for (int index26 = 0; index26 < this.spc.nw; ++index26)
+                  for (int pointIndex = 0; pointIndex < this.spc.nw; ++pointIndex)
                   {
-                    if ((double) this.spc.sw + (double) index26 * (double) this.spc.wi < mlrRun.swll || (double) this.spc.sw + (double) index26 * (double) this.spc.wi > mlrRun.swlu)
+                    if ((double) this.spc.sw + (double) pointIndex * (double) this.spc.wi < mlrRun.swll || (double) this.spc.sw + (double) pointIndex * (double) this.spc.wi > mlrRun.swlu)
                     {
-                      for (int index27 = 0; index27 < mlrRun.rserie.Ns; ++index27)
-                        mlrRun.l_rspec[index27, index26] = 0.0f;
+                      for (int sampleIndex = 0; sampleIndex < mlrRun.rserie.Ns; ++sampleIndex)
+                        mlrRun.l_rspec[sampleIndex, pointIndex] = 0.0f;
                     }
-                    else if ((double) this.spc.sw + (double) index26 * (double) this.spc.wi > mlrRun.swell && (double) this.spc.sw + (double) index26 * (double) this.spc.wi < mlrRun.swelu || (double) this.spc.sw + (double) index26 * (double) this.spc.wi > mlrRun.swe2ll && (double) this.spc.sw + (double) index26 * (double) this.spc.wi < mlrRun.swe2lu)
+                    else if ((double) this.spc.sw + (double) pointIndex * (double) this.spc.wi > mlrRun.swell && (double) this.spc.sw + (double) pointIndex * (double) this.spc.wi < mlrRun.swelu || (double) this.spc.sw + (double) pointIndex * (double) this.spc.wi > mlrRun.swe2ll && (double) this.spc.sw + (double) pointIndex * (double) this.spc.wi < mlrRun.swe2lu)
                     {
-                      for (int index28 = 0; index28 < mlrRun.rserie.Ns; ++index28)
-                        mlrRun.l_rspec[index28, index26] = 0.0f;
+                      for (int sampleIndex = 0; sampleIndex < mlrRun.rserie.Ns; ++sampleIndex)
+                        mlrRun.l_rspec[sampleIndex, pointIndex] = 0.0f;
                     }
                   }
                   // A negative value in the repeatability set is always fatal because the flag is
                   // not reset before this check.
-                  if (flag)
+                  if (negativeValueFound)
                   {
                     this.OnError("Negative spectrum value in repeatability set.\r\nNo transformation of x data possible for the repeatability set.");
                     return;
@@ -656,9 +656,7 @@ namespace GarteTix
           this.doc.WriteToDocument(this.docu, "\n\n", false);
           this.doc.WriteToDocument(this.docu, "Calibration set: \t" + this.aktiveserie.Name, false);
           this.doc.WriteToDocument(this.docu, "\tNo. of samples: \t" + this.aktiveserie.Ns.ToString(), false);
-          Documentation doc1 = this.doc;
-          Document docu1 = this.docu;
-          string[] strArray1 = new string[9]
+          string[] calibrationRangeParts = new string[9]
           {
             "\tWavelength range: \t",
             this.aktiveserie.Sw.ToString(),
@@ -670,197 +668,150 @@ namespace GarteTix
             null,
             null
           };
-          int index29 = 7;
-          int num7 = this.aktiveserie.Nw;
-          string str1 = num7.ToString();
-          strArray1[index29] = str1;
-          strArray1[8] = " dp";
-          string str2 = string.Concat(strArray1);
-          doc1.WriteToDocument(docu1, str2, false);
+          calibrationRangeParts[7] = this.aktiveserie.Nw.ToString();
+          calibrationRangeParts[8] = " dp";
+          this.doc.WriteToDocument(this.docu, string.Concat(calibrationRangeParts), false);
           if (mlrRun.tserie != null)
           {
-            Documentation doc2 = this.doc;
-            Document docu2 = this.docu;
-            num7 = mlrRun.tserie.Ns;
-            string str3 = "\tTest set: \t" + mlrRun.tserie.Name + "\t n = " + num7.ToString();
-            doc2.WriteToDocument(docu2, str3, false);
+            this.doc.WriteToDocument(this.docu, "\tTest set: \t" + mlrRun.tserie.Name + "\t n = " + mlrRun.tserie.Ns.ToString(), false);
           }
           if (mlrRun.rserie != null)
           {
-            Documentation doc3 = this.doc;
-            Document docu3 = this.docu;
-            num7 = mlrRun.rserie.Ns;
-            string str4 = "\tRepeatability set: \t" + mlrRun.rserie.Name + "\t n = " + num7.ToString();
-            doc3.WriteToDocument(docu3, str4, false);
+            this.doc.WriteToDocument(this.docu, "\tRepeatability set: \t" + mlrRun.rserie.Name + "\t n = " + mlrRun.rserie.Ns.ToString(), false);
           }
           this.doc.WriteToDocument(this.docu, "\n\n", false);
           this.doc.WriteToDocument(this.docu, "Options' setting: ", false);
-          string str5 = "";
+          string settingLabel = "";
           // The report labels follow the scatter indices: 0 none, 1 SNV detrend, 2/102 SNV, 3
           // detrend, 4 MSC, 5 EMSC, 6 continuum removal, 7 normalize, 8 auto-scale.
           if (mlrRun.scatt == 0)
-            str5 = "(none)";
+            settingLabel = "(none)";
           else if (mlrRun.scatt == 1)
-            str5 = "SNV detrend";
+            settingLabel = "SNV detrend";
           else if (mlrRun.scatt == 2 || mlrRun.scatt == 102)
-            str5 = "SNV";
+            settingLabel = "SNV";
           else if (mlrRun.scatt == 3)
-            str5 = "detrend";
+            settingLabel = "detrend";
           else if (mlrRun.scatt == 4)
-            str5 = "MSC";
+            settingLabel = "MSC";
           else if (mlrRun.scatt == 5)
-            str5 = "EMSC";
+            settingLabel = "EMSC";
           else if (mlrRun.scatt == 6)
-            str5 = "Continuum removal";
+            settingLabel = "Continuum removal";
           else if (mlrRun.scatt == 7)
-            str5 = "Normalize";
+            settingLabel = "Normalize";
           else if (mlrRun.scatt == 8)
-            str5 = "Auto-scale";
-          this.doc.WriteToDocument(this.docu, "\tScatter: \t" + str5, false);
-          string str6 = "";
+            settingLabel = "Auto-scale";
+          this.doc.WriteToDocument(this.docu, "\tScatter: \t" + settingLabel, false);
+          string derivativeLabel = "";
           if (mlrRun.der == 0)
           {
-            string str7 = "(none)";
-            this.doc.WriteToDocument(this.docu, "\tDerivative: \t" + str7, false);
+            this.doc.WriteToDocument(this.docu, "\tDerivative: \t(none)", false);
           }
           else
           {
             if (mlrRun.der == 1)
-              str6 = "ISI";
+              derivativeLabel = "ISI";
             else if (mlrRun.der == 2)
-              str6 = "Norris";
+              derivativeLabel = "Norris";
             else if (mlrRun.der == 3)
-              str6 = "Savitzky-Golay";
-            this.doc.WriteToDocument(this.docu, "\tDerivative: \t" + str6 + "," + mlrRun.der0.ToString() + "," + mlrRun.der1.ToString() + "," + mlrRun.der2.ToString() + "," + mlrRun.der3.ToString(), false);
+              derivativeLabel = "Savitzky-Golay";
+            this.doc.WriteToDocument(this.docu, "\tDerivative: \t" + derivativeLabel + "," + mlrRun.der0.ToString() + "," + mlrRun.der1.ToString() + "," + mlrRun.der2.ToString() + "," + mlrRun.der3.ToString(), false);
           }
           if (mlrRun.scatt2 > 0 || mlrRun.d2er > 0)
           {
             if (mlrRun.scatt2 == 0)
-              str5 = "(none)";
+              settingLabel = "(none)";
             else if (mlrRun.scatt2 == 1)
-              str5 = "SNV detrend";
+              settingLabel = "SNV detrend";
             else if (mlrRun.scatt2 == 2 || mlrRun.scatt2 == 102)
-              str5 = "SNV";
+              settingLabel = "SNV";
             else if (mlrRun.scatt2 == 3)
-              str5 = "detrend";
+              settingLabel = "detrend";
             else if (mlrRun.scatt2 == 4)
-              str5 = "MSC";
+              settingLabel = "MSC";
             else if (mlrRun.scatt2 == 5)
-              str5 = "EMSC";
+              settingLabel = "EMSC";
             else if (mlrRun.scatt2 == 6)
-              str5 = "Continuum removal";
+              settingLabel = "Continuum removal";
             else if (mlrRun.scatt2 == 7)
-              str5 = "Normalize";
+              settingLabel = "Normalize";
             else if (mlrRun.scatt2 == 8)
-              str5 = "Auto-scale";
-            this.doc.WriteToDocument(this.docu, "\t2. Scatter: \t" + str5, false);
-            string str8 = "";
+              settingLabel = "Auto-scale";
+            this.doc.WriteToDocument(this.docu, "\t2. Scatter: \t" + settingLabel, false);
+            string derivative2Label = "";
             if (mlrRun.d2er == 0)
             {
-              string str9 = "(none)";
-              this.doc.WriteToDocument(this.docu, "\t2. Derivative: \t" + str9, false);
+              this.doc.WriteToDocument(this.docu, "\t2. Derivative: \t(none)", false);
             }
             else
             {
               if (mlrRun.d2er == 1)
-                str8 = "ISI";
+                derivative2Label = "ISI";
               else if (mlrRun.d2er == 2)
-                str8 = "Norris";
+                derivative2Label = "Norris";
               else if (mlrRun.d2er == 3)
-                str8 = "Savitzky-Golay";
-              this.doc.WriteToDocument(this.docu, "\t2. Derivative: \t" + str8 + "," + mlrRun.d2er0.ToString() + "," + mlrRun.d2er1.ToString() + "," + mlrRun.d2er2.ToString() + "," + mlrRun.d2er3.ToString(), false);
+                derivative2Label = "Savitzky-Golay";
+              this.doc.WriteToDocument(this.docu, "\t2. Derivative: \t" + derivative2Label + "," + mlrRun.d2er0.ToString() + "," + mlrRun.d2er1.ToString() + "," + mlrRun.d2er2.ToString() + "," + mlrRun.d2er3.ToString(), false);
             }
           }
           this.doc.WriteToDocument(this.docu, "\tSkip, use every ith datapoint: \t" + this.rf.ToString(), false);
           this.doc.WriteToDocument(this.docu, "MLR: ", false);
-          str5 = "";
+          settingLabel = "";
           // Method 6 never reaches this point because it was remapped to 5, so automatic Norris is
           // reported as Norris regression.
           if (mlrRun.MLRMethod == 0)
-            str5 = "Manually";
+            settingLabel = "Manually";
           else if (mlrRun.MLRMethod == 1)
-            str5 = "Step-up";
+            settingLabel = "Step-up";
           else if (mlrRun.MLRMethod == 2)
-            str5 = "Forward";
+            settingLabel = "Forward";
           else if (mlrRun.MLRMethod == 3)
-            str5 = "Stepwise";
+            settingLabel = "Stepwise";
           else if (mlrRun.MLRMethod == 4)
-            str5 = "Backwards";
+            settingLabel = "Backwards";
           else if (mlrRun.MLRMethod == 5)
-            str5 = "Norris regression";
+            settingLabel = "Norris regression";
           else if (mlrRun.MLRMethod == 7)
-            str5 = "Best triplet";
-          this.doc.WriteToDocument(this.docu, "\tMethod: \t" + str5, false);
+            settingLabel = "Best triplet";
+          this.doc.WriteToDocument(this.docu, "\tMethod: \t" + settingLabel, false);
           this.doc.WriteToDocument(this.docu, "\tmax no of terms: \t" + mlrRun.MLRFactors.ToString(), false);
           this.doc.WriteToDocument(this.docu, "\tmin F value: \t" + mlrRun.MLRFvalue.ToString(), false);
           this.doc.WriteToDocument(this.docu, "\n", false);
           this.doc.WriteToDocument(this.docu, "Outlier runs: \t" + mlrRun.outlierpasses.ToString() + "\t (T limit: " + mlrRun.MLRTOutl.ToString() + ")", false);
           this.doc.WriteToDocument(this.docu, "\n", false);
           this.doc.WriteToDocument(this.docu, "Wavelength range:", false);
-          Documentation doc4 = this.doc;
-          Document docu4 = this.docu;
-          string[] strArray2 = new string[6];
-          strArray2[0] = "\tused: \t";
-          string[] strArray3 = strArray2;
-          int index30 = 1;
-          double num8 = Math.Round(mlrRun.swll, 1);
-          string str10 = num8.ToString();
-          strArray3[index30] = str10;
-          strArray2[2] = " - ";
-          string[] strArray4 = strArray2;
-          int index31 = 3;
-          num8 = Math.Round(mlrRun.swlu, 1);
-          string str11 = num8.ToString();
-          strArray4[index31] = str11;
-          strArray2[4] = " ";
-          strArray2[5] = this.aktiveserie.xUnit;
-          string str12 = string.Concat(strArray2);
-          doc4.WriteToDocument(docu4, str12, false);
+          string[] usedRangeParts = new string[6];
+          usedRangeParts[0] = "\tused: \t";
+          usedRangeParts[1] = Math.Round(mlrRun.swll, 1).ToString();
+          usedRangeParts[2] = " - ";
+          usedRangeParts[3] = Math.Round(mlrRun.swlu, 1).ToString();
+          usedRangeParts[4] = " ";
+          usedRangeParts[5] = this.aktiveserie.xUnit;
+          this.doc.WriteToDocument(this.docu, string.Concat(usedRangeParts), false);
           // An exclusion band is reported only when its limits differ, which matches a zero-width
           // band excluding nothing.
           if (mlrRun.swell - mlrRun.swelu != 0.0)
           {
-            Documentation doc5 = this.doc;
-            Document docu5 = this.docu;
-            string[] strArray5 = new string[6];
-            strArray5[0] = "\texcluded: \t";
-            string[] strArray6 = strArray5;
-            int index32 = 1;
-            num8 = Math.Round(mlrRun.swell, 1);
-            string str13 = num8.ToString();
-            strArray6[index32] = str13;
-            strArray5[2] = " - ";
-            string[] strArray7 = strArray5;
-            int index33 = 3;
-            num8 = Math.Round(mlrRun.swelu, 1);
-            string str14 = num8.ToString();
-            strArray7[index33] = str14;
-            strArray5[4] = " ";
-            strArray5[5] = this.aktiveserie.xUnit;
-            string str15 = string.Concat(strArray5);
-            doc5.WriteToDocument(docu5, str15, false);
+            string[] excludedRangeParts = new string[6];
+            excludedRangeParts[0] = "\texcluded: \t";
+            excludedRangeParts[1] = Math.Round(mlrRun.swell, 1).ToString();
+            excludedRangeParts[2] = " - ";
+            excludedRangeParts[3] = Math.Round(mlrRun.swelu, 1).ToString();
+            excludedRangeParts[4] = " ";
+            excludedRangeParts[5] = this.aktiveserie.xUnit;
+            this.doc.WriteToDocument(this.docu, string.Concat(excludedRangeParts), false);
           }
           if (mlrRun.swe2ll - mlrRun.swe2lu != 0.0)
           {
-            Documentation doc6 = this.doc;
-            Document docu6 = this.docu;
-            string[] strArray8 = new string[6];
-            strArray8[0] = "\texcluded: \t";
-            string[] strArray9 = strArray8;
-            int index34 = 1;
-            num8 = Math.Round(mlrRun.swe2ll, 1);
-            string str16 = num8.ToString();
-            strArray9[index34] = str16;
-            strArray8[2] = " - ";
-            string[] strArray10 = strArray8;
-            int index35 = 3;
-            num8 = Math.Round(mlrRun.swe2lu, 1);
-            string str17 = num8.ToString();
-            strArray10[index35] = str17;
-            strArray8[4] = " ";
-            strArray8[5] = this.aktiveserie.xUnit;
-            string str18 = string.Concat(strArray8);
-            doc6.WriteToDocument(docu6, str18, false);
+            string[] excluded2RangeParts = new string[6];
+            excluded2RangeParts[0] = "\texcluded: \t";
+            excluded2RangeParts[1] = Math.Round(mlrRun.swe2ll, 1).ToString();
+            excluded2RangeParts[2] = " - ";
+            excluded2RangeParts[3] = Math.Round(mlrRun.swe2lu, 1).ToString();
+            excluded2RangeParts[4] = " ";
+            excluded2RangeParts[5] = this.aktiveserie.xUnit;
+            this.doc.WriteToDocument(this.docu, string.Concat(excluded2RangeParts), false);
           }
           mlrRun.MLRTOutlChChecked = false;
           if (this.MLRTOutlCh.IsChecked == true)

@@ -63,7 +63,7 @@ public partial class MainWindow
     /// </summary>
     private sealed class cd
     {
-        public cc abp;
+        public PLSCalibrationWorker abp;
         public int mode;
         public int eqa_nw;
         public int verbosity;
@@ -77,9 +77,9 @@ public partial class MainWindow
     /// <summary>
     /// The worker call the run belongs to and the window it reports to.
     /// </summary>
-    private sealed class cc
+    private sealed class PLSCalibrationWorker
     {
-        public MainWindow abo;
+        public MainWindow window;
         public object sender;
         public DoWorkEventArgs e;
         public Parameter para;

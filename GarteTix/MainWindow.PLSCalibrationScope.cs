@@ -54,16 +54,16 @@ public partial class MainWindow
     /// </summary>
     private sealed class ce
     {
-        public cd abq;
+        public PLSCalibrationSettings abq;
         public int ii;
     }
 
     /// <summary>
     /// The settings of the PLS run and the cross-validation predictions of all factors.
     /// </summary>
-    private sealed class cd
+    private sealed class PLSCalibrationSettings
     {
-        public PLSCalibrationWorker abp;
+        public PLSCalibrationWorker worker;
         public int mode;
         public int eqa_nw;
         public int verbosity;

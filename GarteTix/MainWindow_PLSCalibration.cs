@@ -25,9 +25,9 @@ public partial class MainWindow
         {
             // When the run has been stopped, the worker result is set to para and nothing is added
             // for this factor.
-            if (abs.abr.abq.abp.window.stopped)
+            if (abs.abr.abq.worker.window.stopped)
             {
-                abs.abr.abq.abp.e.Result = abs.abr.abq.abp.para;
+                abs.abr.abq.worker.e.Result = abs.abr.abq.worker.para;
                 return;
             }
             var plsfactor = new PLSFactor();
@@ -268,7 +268,7 @@ public partial class MainWindow
                 // Nearest-neighbour distance is computed only when the DisplayOutlier bit with
                 // value 2 is set and verbosity is below 3. The loop compares every pair of
                 // samples, so the cost grows with n².
-                if (abs.abr.abq.verbosity < 3 && abs.abr.abq.abp.window.defaults.ElementAt(0).DisplayOutlier % 4 >= 2)
+                if (abs.abr.abq.verbosity < 3 && abs.abr.abq.worker.window.defaults.ElementAt(0).DisplayOutlier % 4 >= 2)
                 {
                     var minDistance = 100000.0;
                     for (var o = 0; o < inputs_orig.GetLength(0); o++)
@@ -300,9 +300,9 @@ public partial class MainWindow
                 {
                     column[s] = inputs[s][w];
                 }
-                plsfactor.CorrelNw[w] = abs.abr.abq.abp.window.Correlation1(factorScores, column);
+                plsfactor.CorrelNw[w] = abs.abr.abq.worker.window.Correlation1(factorScores, column);
             }
-            for (var c = 0; c < abs.abr.abq.abp.window.spc.nc; c++)
+            for (var c = 0; c < abs.abr.abq.worker.window.spc.nc; c++)
             {
                 var count = 0;
                 for (var s = 0; s < cvsamples.Count; s++)
@@ -310,7 +310,7 @@ public partial class MainWindow
                     // Lab values within 0.001 of the missing marker are left out of the
                     // correlation. Index s is assumed to match the sample order used for the
                     // scores.
-                    if (Math.Abs(cvsamples[s].Lab[c] - abs.abr.abq.abp.window.miss) > 0.001)
+                    if (Math.Abs(cvsamples[s].Lab[c] - abs.abr.abq.worker.window.miss) > 0.001)
                     {
                         count++;
                     }
@@ -321,7 +321,7 @@ public partial class MainWindow
                 count = 0;
                 for (var s = 0; s < cvsamples.Count; s++)
                 {
-                    if (Math.Abs(cvsamples[s].Lab[c] - abs.abr.abq.abp.window.miss) > 0.001)
+                    if (Math.Abs(cvsamples[s].Lab[c] - abs.abr.abq.worker.window.miss) > 0.001)
                     {
                         labPairs[0][count] = factorScores[s];
                         labPairs[1][count] = cvsamples[s].Lab[c];
@@ -332,18 +332,18 @@ public partial class MainWindow
                 // CorrelLab[c] keeps its previous value.
                 if (count > 1)
                 {
-                    plsfactor.CorrelLab[c] = abs.abr.abq.abp.window.Correlation1(labPairs[0], labPairs[1]);
+                    plsfactor.CorrelLab[c] = abs.abr.abq.worker.window.Correlation1(labPairs[0], labPairs[1]);
                 }
             }
             // Row 0 of cvdata is not written here; row factor + 1 holds this factor.
             cvdata[factor + 1, 0] = (factor + 1).ToString() ?? "";
-            cvdata[factor + 1, 2] = plsfactor.Sec.ToString("N" + abs.abr.abq.abp.window.defaults[0].DecimalsResults) ?? "";
-            cvdata[factor + 1, 3] = plsfactor.Rmsecv.ToString("N" + abs.abr.abq.abp.window.defaults[0].DecimalsResults) ?? "";
+            cvdata[factor + 1, 2] = plsfactor.Sec.ToString("N" + abs.abr.abq.worker.window.defaults[0].DecimalsResults) ?? "";
+            cvdata[factor + 1, 3] = plsfactor.Rmsecv.ToString("N" + abs.abr.abq.worker.window.defaults[0].DecimalsResults) ?? "";
             cvdata[factor + 1, 4] = plsfactor.R2.ToString("N4") ?? "";
             cvdata[factor + 1, 5] = plsfactor.Mean_nH.ToString("0.##") ?? "";
             if (abs.abr.abq.tserie != null && vCount > 0)
             {
-                cvdata[factor + 1, 6] = plsfactor.Rmsep.ToString("N" + abs.abr.abq.abp.window.defaults[0].DecimalsResults) ?? "";
+                cvdata[factor + 1, 6] = plsfactor.Rmsep.ToString("N" + abs.abr.abq.worker.window.defaults[0].DecimalsResults) ?? "";
                 cvdata[factor + 1, 7] = plsfactor.R2v.ToString("N4") ?? "";
             }
             if (factors_choosen == factor)
@@ -387,15 +387,15 @@ public partial class MainWindow
             var summaryLine = "";
             if (abs.abr.abq.tserie != null && vCount > 0)
             {
-                summaryLine = summaryLine + abs.abr.abq.abp.window.spc.const_name[abs.abr.ii] + "\tfinal \tfinal \t" + (factor + 1) + "\t" + abs.allsamples + " \t" + Math.Round(plsfactor.Sec, MainWindow.project.defaults[0].DecimalsResults).ToString("N" + MainWindow.project.defaults[0].DecimalsResults) + " \t" + Math.Round(plsfactor.Rmsep, MainWindow.project.defaults[0].DecimalsResults).ToString("N" + MainWindow.project.defaults[0].DecimalsResults) + " \t" + Math.Round(plsfactor.R2v, 3).ToString("N3");
+                summaryLine = summaryLine + abs.abr.abq.worker.window.spc.const_name[abs.abr.ii] + "\tfinal \tfinal \t" + (factor + 1) + "\t" + abs.allsamples + " \t" + Math.Round(plsfactor.Sec, MainWindow.project.defaults[0].DecimalsResults).ToString("N" + MainWindow.project.defaults[0].DecimalsResults) + " \t" + Math.Round(plsfactor.Rmsep, MainWindow.project.defaults[0].DecimalsResults).ToString("N" + MainWindow.project.defaults[0].DecimalsResults) + " \t" + Math.Round(plsfactor.R2v, 3).ToString("N3");
             }
             else if (abs.abr.abq.CVtype == 0)
             {
-                summaryLine = summaryLine + abs.abr.abq.abp.window.spc.const_name[abs.abr.ii] + "\tfinal \tfinal \t" + (factor + 1) + "\t" + abs.allsamples + " \t" + Math.Round(plsfactor.Sec, MainWindow.project.defaults[0].DecimalsResults).ToString("N" + MainWindow.project.defaults[0].DecimalsResults) + "\t \t" + Math.Round(plsfactor.R2c, 3).ToString("N3");
+                summaryLine = summaryLine + abs.abr.abq.worker.window.spc.const_name[abs.abr.ii] + "\tfinal \tfinal \t" + (factor + 1) + "\t" + abs.allsamples + " \t" + Math.Round(plsfactor.Sec, MainWindow.project.defaults[0].DecimalsResults).ToString("N" + MainWindow.project.defaults[0].DecimalsResults) + "\t \t" + Math.Round(plsfactor.R2c, 3).ToString("N3");
             }
             else
             {
-                summaryLine = summaryLine + abs.abr.abq.abp.window.spc.const_name[abs.abr.ii] + "\tfinal \tfinal \t" + (factor + 1) + "\t" + abs.allsamples + "\t" + Math.Round(plsfactor.Sec, MainWindow.project.defaults[0].DecimalsResults).ToString("N" + MainWindow.project.defaults[0].DecimalsResults) + " \t" + Math.Round(plsfactor.Rmsecv, MainWindow.project.defaults[0].DecimalsResults).ToString("N" + MainWindow.project.defaults[0].DecimalsResults) + " \t" + Math.Round(plsfactor.R2, 3).ToString("N3");
+                summaryLine = summaryLine + abs.abr.abq.worker.window.spc.const_name[abs.abr.ii] + "\tfinal \tfinal \t" + (factor + 1) + "\t" + abs.allsamples + "\t" + Math.Round(plsfactor.Sec, MainWindow.project.defaults[0].DecimalsResults).ToString("N" + MainWindow.project.defaults[0].DecimalsResults) + " \t" + Math.Round(plsfactor.Rmsecv, MainWindow.project.defaults[0].DecimalsResults).ToString("N" + MainWindow.project.defaults[0].DecimalsResults) + " \t" + Math.Round(plsfactor.R2, 3).ToString("N3");
             }
             // This blocks until every earlier factor has been added, so the list stays in factor
             // order and the RMSEP comparison below sees all earlier factors.
@@ -406,14 +406,14 @@ public partial class MainWindow
                     Thread.Sleep(100);
                 }
             }
-            abs.abr.abq.abp.window.woutput = summaryLine;
+            abs.abr.abq.worker.window.woutput = summaryLine;
             if (abs.abr.abq.verbosity < 2)
             {
                 // At low verbosity the worker hands woutput to the progress handler and spins
                 // until the handler clears wait. This keeps the next line from overwriting it.
-                abs.abr.abq.abp.window.wait = true;
-                ((System.ComponentModel.BackgroundWorker)abs.abr.abq.abp.sender).ReportProgress(0, 0);
-                while (abs.abr.abq.abp.window.wait)
+                abs.abr.abq.worker.window.wait = true;
+                ((System.ComponentModel.BackgroundWorker)abs.abr.abq.worker.sender).ReportProgress(0, 0);
+                while (abs.abr.abq.worker.window.wait)
                 {
                     Thread.Sleep(30);
                 }

@@ -44,7 +44,7 @@ public partial class MainWindow
     /// </summary>
     private sealed class cf
     {
-        public ce abr;
+        public PLSCalibrationConstituent abr;
         public int allsamples;
         public float min, max;
     }
@@ -52,9 +52,9 @@ public partial class MainWindow
     /// <summary>
     /// One constituent (ii) of the run.
     /// </summary>
-    private sealed class ce
+    private sealed class PLSCalibrationConstituent
     {
-        public PLSCalibrationSettings abq;
+        public PLSCalibrationSettings settings;
         public int ii;
     }
 

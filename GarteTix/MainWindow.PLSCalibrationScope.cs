@@ -12,7 +12,7 @@ public partial class MainWindow
     /// </summary>
     private sealed partial class cg
     {
-        public cf abs;
+        public PLSConstituentSamples abs;
         public double[][] inputs;
         public double[][] outputs;
         public double[][] inputs_orig;
@@ -42,9 +42,9 @@ public partial class MainWindow
     /// <summary>
     /// The samples of one constituent: their count and lab value range.
     /// </summary>
-    private sealed class cf
+    private sealed class PLSConstituentSamples
     {
-        public PLSCalibrationConstituent abr;
+        public PLSCalibrationConstituent constituent;
         public int allsamples;
         public float min, max;
     }

@@ -10,9 +10,9 @@ public partial class MainWindow
     /// the fold steps in MainWindow.PLSFoldScopes.cs): the centred data, the fitted factors and the
     /// tables the per-factor work fills.
     /// </summary>
-    private sealed partial class cg
+    private sealed partial class PLSCalibrationPass
     {
-        public PLSConstituentSamples abs;
+        public PLSConstituentSamples samples;
         public double[][] inputs;
         public double[][] outputs;
         public double[][] inputs_orig;

@@ -11,10 +11,10 @@ public partial class MainWindow
     private sealed class ch
     {
         public int outl;
-        public cg abu;
+        public PLSCalibrationPass abu;
     }
     
-    private sealed partial class cg
+    private sealed partial class PLSCalibrationPass
     {
         /// <summary>
         /// Computes the statistics for one zero-based factor index and appends them to
@@ -25,9 +25,9 @@ public partial class MainWindow
         {
             // When the run has been stopped, the worker result is set to para and nothing is added
             // for this factor.
-            if (abs.constituent.settings.worker.window.stopped)
+            if (samples.constituent.settings.worker.window.stopped)
             {
-                abs.constituent.settings.worker.e.Result = abs.constituent.settings.worker.para;
+                samples.constituent.settings.worker.e.Result = samples.constituent.settings.worker.para;
                 return;
             }
             var plsfactor = new PLSFactor();
@@ -38,7 +38,7 @@ public partial class MainWindow
             var valPredictions = (double[][])null;
             var r2Val = 0.0;
             var yMean = 0.0;
-            if (10 == abs.constituent.settings.mode)
+            if (10 == samples.constituent.settings.mode)
             {
                 // Mode 10 refits the analysis on every call and then takes a regression with
                 // factor + 1 components from it. Other modes read precomputed results from plsh.
@@ -48,7 +48,7 @@ public partial class MainWindow
                 };
                 // The number of latent factors is capped at eqa_nw, the count of inputs, because
                 // the fit cannot extract more factors than that.
-                partialLeastSquaresAnalysis.NumberOfLatentFactors = Math.Min(factorsused, abs.constituent.settings.eqa_nw);
+                partialLeastSquaresAnalysis.NumberOfLatentFactors = Math.Min(factorsused, samples.constituent.settings.eqa_nw);
                 partialLeastSquaresAnalysis.Learn(inputs, outputs, null);
                 var multipleLinearRegression = partialLeastSquaresAnalysis.CreateRegression(factor + 1);
                 coefficients = multipleLinearRegression.Coefficients;
@@ -57,11 +57,11 @@ public partial class MainWindow
                 yMean = partialLeastSquaresAnalysis.Dependents.Means[0];
                 r2Cal = multipleLinearRegression.CoefficientOfDetermination(inputs_orig, outputs_orig);
                 calPredictions = multipleLinearRegression.Transform(inputs_orig);
-                if (abs.constituent.settings.rserie != null)
+                if (samples.constituent.settings.rserie != null)
                 {
                     refPredictions = multipleLinearRegression.Transform(inputsr);
                 }
-                if (abs.constituent.settings.tserie != null && vCount > 0)
+                if (samples.constituent.settings.tserie != null && vCount > 0)
                 {
                     // The validation arrays are centred in place once, on the first factor only.
                     // Later calls reuse the already-centred arrays, so running this block again
@@ -87,16 +87,16 @@ public partial class MainWindow
                 r2Cal = plsh.CoefficientOfDetermination(inputs_orig, outputs_orig, factor);
                 calPredictions = plsh.Transform(inputs_orig, factor);
                 plsfactor.PLSSS = sssum[factor];
-                coefficients = new double[abs.constituent.settings.eqa_nw, 1];
-                for (var m = 0; m < abs.constituent.settings.eqa_nw; m++)
+                coefficients = new double[samples.constituent.settings.eqa_nw, 1];
+                for (var m = 0; m < samples.constituent.settings.eqa_nw; m++)
                 {
                     coefficients[m, 0] = plsh.bs[factor, m];
                 }
-                if (abs.constituent.settings.rserie != null)
+                if (samples.constituent.settings.rserie != null)
                 {
                     refPredictions = plsh.Transform(inputsr, factor);
                 }
-                if (abs.constituent.settings.tserie != null && vCount > 0)
+                if (samples.constituent.settings.tserie != null && vCount > 0)
                 {
                     valPredictions = plsh.Transform(inputsv, factor);
                     r2Val = plsh.CoefficientOfDetermination(inputsv, outputsv, factor)[0];
@@ -105,7 +105,7 @@ public partial class MainWindow
             plsfactor.Selected = false;
             plsfactor.Fac = factor + 1;
             var rep = 0.0;
-            if (abs.constituent.settings.rserie != null)
+            if (samples.constituent.settings.rserie != null)
             {
                 // This is the RMS of the reference predictions themselves, with no lab value
                 // subtracted. It is kept in Rep.
@@ -115,7 +115,7 @@ public partial class MainWindow
                 }
                 rep = Math.Sqrt(rep / inputsr.GetLength(0));
             }
-            if (abs.constituent.settings.tserie != null && vCount > 0)
+            if (samples.constituent.settings.tserie != null && vCount > 0)
             {
                 var bias = 0.0;
                 for (var v = 0; v < inputsv.GetLength(0); v++)
@@ -136,7 +136,7 @@ public partial class MainWindow
             }
             // The selection is fixed here only when cross-validation is on or there is no test
             // series. Otherwise the factor with the lowest RMSEP is chosen near the end.
-            if (factor == factors_choosen && (abs.constituent.settings.CVtype != 0 || abs.constituent.settings.tserie == null))
+            if (factor == factors_choosen && (samples.constituent.settings.CVtype != 0 || samples.constituent.settings.tserie == null))
             {
                 plsfactor.Selected = true;
             }
@@ -147,7 +147,7 @@ public partial class MainWindow
                 residuals[r] = outputs_orig[r][0] - calPredictions[r][0];
             }
             var offset = 0.0;
-            for (var w = 0; w < abs.constituent.settings.eqa_nw; w++)
+            for (var w = 0; w < samples.constituent.settings.eqa_nw; w++)
             {
                 offset += spec_mean[w] * coefficients[w, 0];
             }
@@ -161,14 +161,14 @@ public partial class MainWindow
             // This is 1 - (SEC/sd)², clamped at zero, so that a poor fit never reports a negative
             // R².
             plsfactor.R2c = (float)Math.Max(0.0, 1.0 - plsfactor.Sec / (float)sd * plsfactor.Sec / (float)sd);
-            if (abs.constituent.settings.CVtype != 0)
+            if (samples.constituent.settings.CVtype != 0)
             {
                 var cvSquareSum = 0.0;
                 for (var s = 0; s < inputs_orig.GetLength(0); s++)
                 {
                     // Adding lab_mean back to the centred outputs puts them on the same scale as
                     // CV_predictions before the difference is taken.
-                    cvSquareSum += (outputs_orig[s][0] + lab_mean - abs.constituent.settings.CV_predictions[s, factor]) * (outputs_orig[s][0] + lab_mean - abs.constituent.settings.CV_predictions[s, factor]);
+                    cvSquareSum += (outputs_orig[s][0] + lab_mean - samples.constituent.settings.CV_predictions[s, factor]) * (outputs_orig[s][0] + lab_mean - samples.constituent.settings.CV_predictions[s, factor]);
                 }
                 result[factor, 1] = Math.Sqrt(msec * inputs_orig.GetLength(0) / (inputs_orig.GetLength(0) - factor - 2));
                 result[factor, 2] = r2Cal[0];
@@ -176,7 +176,7 @@ public partial class MainWindow
                 // RPD, RER and R2 read result[factor, 0], which this method never fills. It has to
                 // be set before this call.
                 plsfactor.Rpd = (float)(sd / result[factor, 0]);
-                plsfactor.Rer = (float)((abs.max - abs.min) / result[factor, 0]);
+                plsfactor.Rer = (float)((samples.max - samples.min) / result[factor, 0]);
                 plsfactor.R2 = (float)Math.Max(0.0, 1.0 - result[factor, 0] / (float)sd * result[factor, 0] / (float)sd);
             }
             plsfactor.Weights = factorWeights;
@@ -188,8 +188,8 @@ public partial class MainWindow
                 factorScores[s] = scores[s][factor];
             }
             plsfactor.Scores = factorScores;
-            var bCoefficients = new float[abs.constituent.settings.eqa_nw];
-            for (var w = 0; w < abs.constituent.settings.eqa_nw; w++)
+            var bCoefficients = new float[samples.constituent.settings.eqa_nw];
+            for (var w = 0; w < samples.constituent.settings.eqa_nw; w++)
             {
                 bCoefficients[w] = (float)coefficients[w, 0];
             }
@@ -202,35 +202,35 @@ public partial class MainWindow
                 for (var g = 0; g < groups; g++)
                 {
                     var plsfactorBs = new PLSFactorBs();
-                    for (var w = 0; w < abs.constituent.settings.eqa_nw; w++)
+                    for (var w = 0; w < samples.constituent.settings.eqa_nw; w++)
                     {
                         plsfactorBs.B[w] = (float)Bs[g, factor, w];
                     }
                     plsfactor.bs.Add(plsfactorBs);
                 }
-                var meanB = new float[abs.constituent.settings.eqa_nw];
+                var meanB = new float[samples.constituent.settings.eqa_nw];
                 for (var g = 0; g < groups; g++)
                 {
-                    for (var w = 0; w < abs.constituent.settings.eqa_nw; w++)
+                    for (var w = 0; w < samples.constituent.settings.eqa_nw; w++)
                     {
                         meanB[w] += (float)Bs[g, factor, w];
                     }
                 }
-                for (var w = 0; w < abs.constituent.settings.eqa_nw; w++)
+                for (var w = 0; w < samples.constituent.settings.eqa_nw; w++)
                 {
                     meanB[w] /= groups;
                 }
                 var sdb = 0f;
                 for (var g = 0; g < groups; g++)
                 {
-                    for (var w = 0; w < abs.constituent.settings.eqa_nw; w++)
+                    for (var w = 0; w < samples.constituent.settings.eqa_nw; w++)
                     {
                         sdb += ((float)Bs[g, factor, w] - meanB[w]) * ((float)Bs[g, factor, w] - meanB[w]);
                     }
                 }
                 // Sdb is the pooled RMS spread of the group coefficients around their mean, taken
                 // over every wavelength and group.
-                sdb = (float)Math.Sqrt(sdb / (abs.constituent.settings.eqa_nw * groups));
+                sdb = (float)Math.Sqrt(sdb / (samples.constituent.settings.eqa_nw * groups));
                 plsfactor.Sdb = (float)Math.Round(sdb, 3);
             }
             var nhSum = 0.0;
@@ -254,9 +254,9 @@ public partial class MainWindow
                     Position = NewPLSModel.samples.ElementAt(s).Position,
                     origPosition = NewPLSModel.samples.ElementAt(s).origPosition
                 };
-                if (abs.constituent.settings.CVtype != 0)
+                if (samples.constituent.settings.CVtype != 0)
                 {
-                    pcasample.CV_Pre = abs.constituent.settings.CV_predictions[s, factor];
+                    pcasample.CV_Pre = samples.constituent.settings.CV_predictions[s, factor];
                 }
                 pcasample.Pre = calPredictions[s][0] + lab_mean;
                 pcasample.Lab = outputs_orig[s][0] + lab_mean;
@@ -268,7 +268,7 @@ public partial class MainWindow
                 // Nearest-neighbour distance is computed only when the DisplayOutlier bit with
                 // value 2 is set and verbosity is below 3. The loop compares every pair of
                 // samples, so the cost grows with n².
-                if (abs.constituent.settings.verbosity < 3 && abs.constituent.settings.worker.window.defaults.ElementAt(0).DisplayOutlier % 4 >= 2)
+                if (samples.constituent.settings.verbosity < 3 && samples.constituent.settings.worker.window.defaults.ElementAt(0).DisplayOutlier % 4 >= 2)
                 {
                     var minDistance = 100000.0;
                     for (var o = 0; o < inputs_orig.GetLength(0); o++)
@@ -300,9 +300,9 @@ public partial class MainWindow
                 {
                     column[s] = inputs[s][w];
                 }
-                plsfactor.CorrelNw[w] = abs.constituent.settings.worker.window.Correlation1(factorScores, column);
+                plsfactor.CorrelNw[w] = samples.constituent.settings.worker.window.Correlation1(factorScores, column);
             }
-            for (var c = 0; c < abs.constituent.settings.worker.window.spc.nc; c++)
+            for (var c = 0; c < samples.constituent.settings.worker.window.spc.nc; c++)
             {
                 var count = 0;
                 for (var s = 0; s < cvsamples.Count; s++)
@@ -310,7 +310,7 @@ public partial class MainWindow
                     // Lab values within 0.001 of the missing marker are left out of the
                     // correlation. Index s is assumed to match the sample order used for the
                     // scores.
-                    if (Math.Abs(cvsamples[s].Lab[c] - abs.constituent.settings.worker.window.miss) > 0.001)
+                    if (Math.Abs(cvsamples[s].Lab[c] - samples.constituent.settings.worker.window.miss) > 0.001)
                     {
                         count++;
                     }
@@ -321,7 +321,7 @@ public partial class MainWindow
                 count = 0;
                 for (var s = 0; s < cvsamples.Count; s++)
                 {
-                    if (Math.Abs(cvsamples[s].Lab[c] - abs.constituent.settings.worker.window.miss) > 0.001)
+                    if (Math.Abs(cvsamples[s].Lab[c] - samples.constituent.settings.worker.window.miss) > 0.001)
                     {
                         labPairs[0][count] = factorScores[s];
                         labPairs[1][count] = cvsamples[s].Lab[c];
@@ -332,18 +332,18 @@ public partial class MainWindow
                 // CorrelLab[c] keeps its previous value.
                 if (count > 1)
                 {
-                    plsfactor.CorrelLab[c] = abs.constituent.settings.worker.window.Correlation1(labPairs[0], labPairs[1]);
+                    plsfactor.CorrelLab[c] = samples.constituent.settings.worker.window.Correlation1(labPairs[0], labPairs[1]);
                 }
             }
             // Row 0 of cvdata is not written here; row factor + 1 holds this factor.
             cvdata[factor + 1, 0] = (factor + 1).ToString() ?? "";
-            cvdata[factor + 1, 2] = plsfactor.Sec.ToString("N" + abs.constituent.settings.worker.window.defaults[0].DecimalsResults) ?? "";
-            cvdata[factor + 1, 3] = plsfactor.Rmsecv.ToString("N" + abs.constituent.settings.worker.window.defaults[0].DecimalsResults) ?? "";
+            cvdata[factor + 1, 2] = plsfactor.Sec.ToString("N" + samples.constituent.settings.worker.window.defaults[0].DecimalsResults) ?? "";
+            cvdata[factor + 1, 3] = plsfactor.Rmsecv.ToString("N" + samples.constituent.settings.worker.window.defaults[0].DecimalsResults) ?? "";
             cvdata[factor + 1, 4] = plsfactor.R2.ToString("N4") ?? "";
             cvdata[factor + 1, 5] = plsfactor.Mean_nH.ToString("0.##") ?? "";
-            if (abs.constituent.settings.tserie != null && vCount > 0)
+            if (samples.constituent.settings.tserie != null && vCount > 0)
             {
-                cvdata[factor + 1, 6] = plsfactor.Rmsep.ToString("N" + abs.constituent.settings.worker.window.defaults[0].DecimalsResults) ?? "";
+                cvdata[factor + 1, 6] = plsfactor.Rmsep.ToString("N" + samples.constituent.settings.worker.window.defaults[0].DecimalsResults) ?? "";
                 cvdata[factor + 1, 7] = plsfactor.R2v.ToString("N4") ?? "";
             }
             if (factors_choosen == factor)
@@ -385,17 +385,17 @@ public partial class MainWindow
                 plsfactor.RMSEPX = -1f;
             }
             var summaryLine = "";
-            if (abs.constituent.settings.tserie != null && vCount > 0)
+            if (samples.constituent.settings.tserie != null && vCount > 0)
             {
-                summaryLine = summaryLine + abs.constituent.settings.worker.window.spc.const_name[abs.constituent.ii] + "\tfinal \tfinal \t" + (factor + 1) + "\t" + abs.allsamples + " \t" + Math.Round(plsfactor.Sec, MainWindow.project.defaults[0].DecimalsResults).ToString("N" + MainWindow.project.defaults[0].DecimalsResults) + " \t" + Math.Round(plsfactor.Rmsep, MainWindow.project.defaults[0].DecimalsResults).ToString("N" + MainWindow.project.defaults[0].DecimalsResults) + " \t" + Math.Round(plsfactor.R2v, 3).ToString("N3");
+                summaryLine = summaryLine + samples.constituent.settings.worker.window.spc.const_name[samples.constituent.ii] + "\tfinal \tfinal \t" + (factor + 1) + "\t" + samples.allsamples + " \t" + Math.Round(plsfactor.Sec, MainWindow.project.defaults[0].DecimalsResults).ToString("N" + MainWindow.project.defaults[0].DecimalsResults) + " \t" + Math.Round(plsfactor.Rmsep, MainWindow.project.defaults[0].DecimalsResults).ToString("N" + MainWindow.project.defaults[0].DecimalsResults) + " \t" + Math.Round(plsfactor.R2v, 3).ToString("N3");
             }
-            else if (abs.constituent.settings.CVtype == 0)
+            else if (samples.constituent.settings.CVtype == 0)
             {
-                summaryLine = summaryLine + abs.constituent.settings.worker.window.spc.const_name[abs.constituent.ii] + "\tfinal \tfinal \t" + (factor + 1) + "\t" + abs.allsamples + " \t" + Math.Round(plsfactor.Sec, MainWindow.project.defaults[0].DecimalsResults).ToString("N" + MainWindow.project.defaults[0].DecimalsResults) + "\t \t" + Math.Round(plsfactor.R2c, 3).ToString("N3");
+                summaryLine = summaryLine + samples.constituent.settings.worker.window.spc.const_name[samples.constituent.ii] + "\tfinal \tfinal \t" + (factor + 1) + "\t" + samples.allsamples + " \t" + Math.Round(plsfactor.Sec, MainWindow.project.defaults[0].DecimalsResults).ToString("N" + MainWindow.project.defaults[0].DecimalsResults) + "\t \t" + Math.Round(plsfactor.R2c, 3).ToString("N3");
             }
             else
             {
-                summaryLine = summaryLine + abs.constituent.settings.worker.window.spc.const_name[abs.constituent.ii] + "\tfinal \tfinal \t" + (factor + 1) + "\t" + abs.allsamples + "\t" + Math.Round(plsfactor.Sec, MainWindow.project.defaults[0].DecimalsResults).ToString("N" + MainWindow.project.defaults[0].DecimalsResults) + " \t" + Math.Round(plsfactor.Rmsecv, MainWindow.project.defaults[0].DecimalsResults).ToString("N" + MainWindow.project.defaults[0].DecimalsResults) + " \t" + Math.Round(plsfactor.R2, 3).ToString("N3");
+                summaryLine = summaryLine + samples.constituent.settings.worker.window.spc.const_name[samples.constituent.ii] + "\tfinal \tfinal \t" + (factor + 1) + "\t" + samples.allsamples + "\t" + Math.Round(plsfactor.Sec, MainWindow.project.defaults[0].DecimalsResults).ToString("N" + MainWindow.project.defaults[0].DecimalsResults) + " \t" + Math.Round(plsfactor.Rmsecv, MainWindow.project.defaults[0].DecimalsResults).ToString("N" + MainWindow.project.defaults[0].DecimalsResults) + " \t" + Math.Round(plsfactor.R2, 3).ToString("N3");
             }
             // This blocks until every earlier factor has been added, so the list stays in factor
             // order and the RMSEP comparison below sees all earlier factors.
@@ -406,14 +406,14 @@ public partial class MainWindow
                     Thread.Sleep(100);
                 }
             }
-            abs.constituent.settings.worker.window.woutput = summaryLine;
-            if (abs.constituent.settings.verbosity < 2)
+            samples.constituent.settings.worker.window.woutput = summaryLine;
+            if (samples.constituent.settings.verbosity < 2)
             {
                 // At low verbosity the worker hands woutput to the progress handler and spins
                 // until the handler clears wait. This keeps the next line from overwriting it.
-                abs.constituent.settings.worker.window.wait = true;
-                ((System.ComponentModel.BackgroundWorker)abs.constituent.settings.worker.sender).ReportProgress(0, 0);
-                while (abs.constituent.settings.worker.window.wait)
+                samples.constituent.settings.worker.window.wait = true;
+                ((System.ComponentModel.BackgroundWorker)samples.constituent.settings.worker.sender).ReportProgress(0, 0);
+                while (samples.constituent.settings.worker.window.wait)
                 {
                     Thread.Sleep(30);
                 }
@@ -421,7 +421,7 @@ public partial class MainWindow
             // With a test series and no cross-validation, the factor with the lowest RMSEP so far
             // wins. On a tie the later factor wins, because only a strictly greater value
             // disqualifies it.
-            if (abs.constituent.settings.tserie != null && vCount > 0 && abs.constituent.settings.CVtype == 0)
+            if (samples.constituent.settings.tserie != null && vCount > 0 && samples.constituent.settings.CVtype == 0)
             {
                 if (factor == 0)
                 {

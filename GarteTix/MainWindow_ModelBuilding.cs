@@ -11,6 +11,6 @@ public partial class MainWindow
         /// <summary>
         /// Holds the shared state passed to the per-factor work.
         /// </summary>
-        public ch abv;
+        public PLSOutlierPass abv;
     }
 }

@@ -8,10 +8,10 @@ namespace GarteTix;
 
 public partial class MainWindow
 {
-    private sealed class ch
+    private sealed class PLSOutlierPass
     {
         public int outl;
-        public PLSCalibrationPass abu;
+        public PLSCalibrationPass calibrationPass;
     }
     
     private sealed partial class PLSCalibrationPass

@@ -2,7 +2,7 @@ namespace GarteTix;
 
 public partial class MainWindow
 {
-    private sealed partial class ci
+    private sealed partial class PLSCrossValidationResults
     {
         /// <summary>
         /// Holds the per-factor result matrix.
@@ -11,6 +11,6 @@ public partial class MainWindow
         /// <summary>
         /// Holds the shared state passed to the per-factor work.
         /// </summary>
-        public PLSOutlierPass abv;
+        public PLSOutlierPass outlierPass;
     }
 }

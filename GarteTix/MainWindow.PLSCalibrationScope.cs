@@ -10,9 +10,9 @@ public partial class MainWindow
     /// the fold steps in MainWindow.PLSFoldScopes.cs): the centred data, the fitted factors and the
     /// tables the per-factor work fills.
     /// </summary>
-    private sealed partial class cg
+    private sealed partial class PLSCalibrationPass
     {
-        public cf abs;
+        public PLSConstituentSamples samples;
         public double[][] inputs;
         public double[][] outputs;
         public double[][] inputs_orig;
@@ -42,9 +42,9 @@ public partial class MainWindow
     /// <summary>
     /// The samples of one constituent: their count and lab value range.
     /// </summary>
-    private sealed class cf
+    private sealed class PLSConstituentSamples
     {
-        public ce abr;
+        public PLSCalibrationConstituent constituent;
         public int allsamples;
         public float min, max;
     }
@@ -52,18 +52,18 @@ public partial class MainWindow
     /// <summary>
     /// One constituent (ii) of the run.
     /// </summary>
-    private sealed class ce
+    private sealed class PLSCalibrationConstituent
     {
-        public cd abq;
+        public PLSCalibrationSettings settings;
         public int ii;
     }
 
     /// <summary>
     /// The settings of the PLS run and the cross-validation predictions of all factors.
     /// </summary>
-    private sealed class cd
+    private sealed class PLSCalibrationSettings
     {
-        public cc abp;
+        public PLSCalibrationWorker worker;
         public int mode;
         public int eqa_nw;
         public int verbosity;
@@ -77,9 +77,9 @@ public partial class MainWindow
     /// <summary>
     /// The worker call the run belongs to and the window it reports to.
     /// </summary>
-    private sealed class cc
+    private sealed class PLSCalibrationWorker
     {
-        public MainWindow abo;
+        public MainWindow window;
         public object sender;
         public DoWorkEventArgs e;
         public Parameter para;

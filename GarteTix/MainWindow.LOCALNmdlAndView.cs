@@ -37,85 +37,85 @@ namespace GarteTix
             // is built.
             wnw = localmodels.ElementAt(0).Nw;
 
-            PredictionNew tmp = new PredictionNew();
-            if (myZeroing.IsChecked == true) tmp.zeroing = true;
-            tmp.pathname = pathname;
-            tmp.nc = localmodels.Count;
-            tmp.nw = new int[tmp.nc];
-            tmp.nw1 = new int[tmp.nc];
-            tmp.sw = new float[tmp.nc];
-            tmp.ew = new float[tmp.nc];
-            tmp.range = new float[tmp.nc][];
-            tmp.l_db = new Spectra[tmp.nc];
-            tmp.weights = new float[tmp.nc][][];
-            tmp.pls1mean = new float[tmp.nc][];
-            tmp.rserie = new Serie[tmp.nc];
-            tmp.rfactor = new float[tmp.nc];
-            tmp.mn = new string[tmp.nc];
-            tmp.nameeqa = new string[tmp.nc];
-            tmp.eqa_ns = new int[tmp.nc];
-            tmp.eqa_nw = new int[tmp.nc];
-            tmp.scatt = new int[tmp.nc];
-            tmp.scatt2 = new int[tmp.nc];
-            tmp.signal = new int[tmp.nc];
-            tmp.signal2 = new int[tmp.nc];
-            tmp.NoSamples = new int[tmp.nc];
-            tmp.SelectionRule = new int[tmp.nc];
-            tmp.StartFactor = new int[tmp.nc];
-            tmp.StopFactor = new int[tmp.nc];
-            tmp.FStartFactor = new int[tmp.nc];
-            tmp.FStopFactor = new int[tmp.nc];
-            tmp.OutlierPasses = new int[tmp.nc];
-            tmp.TOutlier = new double[tmp.nc];
-            tmp.HOutlier = new double[tmp.nc];
-            tmp.der = new int[tmp.nc, 5];
-            tmp.der2 = new int[tmp.nc, 5];
-            tmp.mscmean = new float[tmp.nc][];
-            tmp.emsc_vector = new float[tmp.nc][];
-            tmp.rf = new int[tmp.nc];
-            tmp.eqa_mean = new float[tmp.nc];
-            tmp.eqa_sec = new float[tmp.nc][];
-            tmp.eqa_r2 = new float[tmp.nc][];
-            tmp.eqa_secv = new float[tmp.nc][];
-            tmp.b0 = new float[tmp.nc][];
-            tmp.bs = new float[tmp.nc][][];
-            tmp.weights = new float[tmp.nc][][];
-            tmp.loadings = new float[tmp.nc][][];
-            tmp.calsamples = new string[tmp.nc][];
-            tmp.cscores = new float[tmp.nc][][];
-            tmp.pls1mean = new float[tmp.nc][];
-            tmp.r = new float[tmp.nc][];
-            tmp.factor = new int[tmp.nc];
-            tmp.UID = new string[tmp.nc];
-            tmp.variables = new string[tmp.nc][];
-            tmp.bias = new float[tmp.nc];
-            tmp.slope = new float[tmp.nc];
-            tmp.xUnit = new string[tmp.nc];
-            tmp.yUnit = new string[tmp.nc];
-            tmp.Unit = new string[tmp.nc];
-            tmp.YMin = new float[tmp.nc];
-            tmp.YMax = new float[tmp.nc];
-            tmp.subtype = new string[tmp.nc];
+            PredictionNew bundle = new PredictionNew();
+            if (myZeroing.IsChecked == true) bundle.zeroing = true;
+            bundle.pathname = pathname;
+            bundle.nc = localmodels.Count;
+            bundle.nw = new int[bundle.nc];
+            bundle.nw1 = new int[bundle.nc];
+            bundle.sw = new float[bundle.nc];
+            bundle.ew = new float[bundle.nc];
+            bundle.range = new float[bundle.nc][];
+            bundle.l_db = new Spectra[bundle.nc];
+            bundle.weights = new float[bundle.nc][][];
+            bundle.pls1mean = new float[bundle.nc][];
+            bundle.rserie = new Serie[bundle.nc];
+            bundle.rfactor = new float[bundle.nc];
+            bundle.mn = new string[bundle.nc];
+            bundle.nameeqa = new string[bundle.nc];
+            bundle.eqa_ns = new int[bundle.nc];
+            bundle.eqa_nw = new int[bundle.nc];
+            bundle.scatt = new int[bundle.nc];
+            bundle.scatt2 = new int[bundle.nc];
+            bundle.signal = new int[bundle.nc];
+            bundle.signal2 = new int[bundle.nc];
+            bundle.NoSamples = new int[bundle.nc];
+            bundle.SelectionRule = new int[bundle.nc];
+            bundle.StartFactor = new int[bundle.nc];
+            bundle.StopFactor = new int[bundle.nc];
+            bundle.FStartFactor = new int[bundle.nc];
+            bundle.FStopFactor = new int[bundle.nc];
+            bundle.OutlierPasses = new int[bundle.nc];
+            bundle.TOutlier = new double[bundle.nc];
+            bundle.HOutlier = new double[bundle.nc];
+            bundle.der = new int[bundle.nc, 5];
+            bundle.der2 = new int[bundle.nc, 5];
+            bundle.mscmean = new float[bundle.nc][];
+            bundle.emsc_vector = new float[bundle.nc][];
+            bundle.rf = new int[bundle.nc];
+            bundle.eqa_mean = new float[bundle.nc];
+            bundle.eqa_sec = new float[bundle.nc][];
+            bundle.eqa_r2 = new float[bundle.nc][];
+            bundle.eqa_secv = new float[bundle.nc][];
+            bundle.b0 = new float[bundle.nc][];
+            bundle.bs = new float[bundle.nc][][];
+            bundle.weights = new float[bundle.nc][][];
+            bundle.loadings = new float[bundle.nc][][];
+            bundle.calsamples = new string[bundle.nc][];
+            bundle.cscores = new float[bundle.nc][][];
+            bundle.pls1mean = new float[bundle.nc][];
+            bundle.r = new float[bundle.nc][];
+            bundle.factor = new int[bundle.nc];
+            bundle.UID = new string[bundle.nc];
+            bundle.variables = new string[bundle.nc][];
+            bundle.bias = new float[bundle.nc];
+            bundle.slope = new float[bundle.nc];
+            bundle.xUnit = new string[bundle.nc];
+            bundle.yUnit = new string[bundle.nc];
+            bundle.Unit = new string[bundle.nc];
+            bundle.YMin = new float[bundle.nc];
+            bundle.YMax = new float[bundle.nc];
+            bundle.subtype = new string[bundle.nc];
 
             for (int l = 0; l < localmodels.Count; l++)
             {
-                tmp.sw[l] = localmodels.ElementAt(l).Sw;
-                tmp.ew[l] = localmodels.ElementAt(l).Ew;
-                tmp.nw[l] = localmodels.ElementAt(l).Nw;
-                tmp.nw1[l] = localmodels.ElementAt(l).Dc;
-                tmp.mn[l] = localmodels.ElementAt(l).Mn;
-                tmp.rf[l] = localmodels.ElementAt(l).Rf;
-                tmp.range[l] = localmodels.ElementAt(l).Range;
-                tmp.variables[l] = localmodels.ElementAt(l).Variables;
-                tmp.mscmean[l] = new float[localmodels.ElementAt(l).Nw];
-                tmp.emsc_vector[l] = new float[localmodels.ElementAt(l).Nw];
-                tmp.bias[l] = (float)localmodels.ElementAt(l).Bias_adjustment;
-                tmp.slope[l] = (float)localmodels.ElementAt(l).Slope_adjustment;
-                tmp.eqa_secv[l] = new float[1];
-                tmp.eqa_r2[l] = new float[1];
+                bundle.sw[l] = localmodels.ElementAt(l).Sw;
+                bundle.ew[l] = localmodels.ElementAt(l).Ew;
+                bundle.nw[l] = localmodels.ElementAt(l).Nw;
+                bundle.nw1[l] = localmodels.ElementAt(l).Dc;
+                bundle.mn[l] = localmodels.ElementAt(l).Mn;
+                bundle.rf[l] = localmodels.ElementAt(l).Rf;
+                bundle.range[l] = localmodels.ElementAt(l).Range;
+                bundle.variables[l] = localmodels.ElementAt(l).Variables;
+                bundle.mscmean[l] = new float[localmodels.ElementAt(l).Nw];
+                bundle.emsc_vector[l] = new float[localmodels.ElementAt(l).Nw];
+                bundle.bias[l] = (float)localmodels.ElementAt(l).Bias_adjustment;
+                bundle.slope[l] = (float)localmodels.ElementAt(l).Slope_adjustment;
+                bundle.eqa_secv[l] = new float[1];
+                bundle.eqa_r2[l] = new float[1];
 
-                tmp.YMin[l] = localmodels.ElementAt(l).Min;
-                tmp.YMax[l] = localmodels.ElementAt(l).Max;
+                bundle.YMin[l] = localmodels.ElementAt(l).Min;
+                bundle.YMax[l] = localmodels.ElementAt(l).Max;
 
                 // The Source text decides where the model's spectra come from. PLS is tested
                 // before PCA, and anything else falls through to the raw series.
@@ -129,11 +129,11 @@ namespace GarteTix
                         if (plsmodels.ElementAt(p).UID == localmodels.ElementAt(l).Database)
                         {
                             aktiveplsmodel = plsmodels.ElementAt(p);
-                            tmp.weights[l] = new float[aktiveplsmodel.factors.Count][];
-                            tmp.loadings[l] = new float[aktiveplsmodel.factors.Count][];
-                            tmp.pls1mean[l] = new float[aktiveplsmodel.Eqa_nw];
-                            tmp.r[l] = new float[aktiveplsmodel.factors.Count];
-                            tmp.factor[l] = aktiveplsmodel.Factor;
+                            bundle.weights[l] = new float[aktiveplsmodel.factors.Count][];
+                            bundle.loadings[l] = new float[aktiveplsmodel.factors.Count][];
+                            bundle.pls1mean[l] = new float[aktiveplsmodel.Eqa_nw];
+                            bundle.r[l] = new float[aktiveplsmodel.factors.Count];
+                            bundle.factor[l] = aktiveplsmodel.Factor;
 
                             // The PLS scores are repackaged as a Serie in which each factor acts
                             // as one wavelength. For example, 5 factors give Sw = 1, Ew = 5 and Nw
@@ -171,25 +171,25 @@ namespace GarteTix
 
                                 newpls.samples.Add(sample);
                             }
-                            tmp.l_db[l] = Serie2spc(newpls);
+                            bundle.l_db[l] = Serie2spc(newpls);
 
                             for (int f = 0; f < aktiveplsmodel.factors.Count; f++)
                             {
-                                tmp.weights[l][f] = new float[aktiveplsmodel.Eqa_nw];
-                                tmp.loadings[l][f] = new float[aktiveplsmodel.Eqa_nw];
+                                bundle.weights[l][f] = new float[aktiveplsmodel.Eqa_nw];
+                                bundle.loadings[l][f] = new float[aktiveplsmodel.Eqa_nw];
                                 for (int b = 0; b < aktiveplsmodel.Eqa_nw; b++)
                                 {
-                                    tmp.weights[l][f][b] = (float)aktiveplsmodel.factors.ElementAt(f).Weights[b];
-                                    tmp.loadings[l][f][b] = (float)aktiveplsmodel.factors.ElementAt(f).Loadings[b];
+                                    bundle.weights[l][f][b] = (float)aktiveplsmodel.factors.ElementAt(f).Weights[b];
+                                    bundle.loadings[l][f][b] = (float)aktiveplsmodel.factors.ElementAt(f).Loadings[b];
                                 }
                                 // Stores the reciprocal of PLSSS, so a PLSSS of 4 gives 0.25. A
                                 // PLSSS of 0 gives infinity.
-                                tmp.r[l][f] = (float)(1.0d / aktiveplsmodel.factors.ElementAt(f).PLSSS);
+                                bundle.r[l][f] = (float)(1.0d / aktiveplsmodel.factors.ElementAt(f).PLSSS);
                             }
 
                             for (int b = 0; b < aktiveplsmodel.Eqa_nw; b++)
                             {
-                                tmp.pls1mean[l][b] = (float)aktiveplsmodel.XMean[b];
+                                bundle.pls1mean[l][b] = (float)aktiveplsmodel.XMean[b];
                             }
                         }
                     }
@@ -203,81 +203,81 @@ namespace GarteTix
                             PCAModel tpm = pcamodels.ElementAt(p);
                             // For PCA sources these replace the range, wavelength count and Mn
                             // just copied from the local model.
-                            tmp.sw[l] = tpm.Sw;
-                            tmp.ew[l] = tpm.Ew;
-                            tmp.nw[l] = tpm.Nw;
-                            tmp.mn[l] = tpm.Mn;
-                            tmp.factor[l] = tpm.Factor;
+                            bundle.sw[l] = tpm.Sw;
+                            bundle.ew[l] = tpm.Ew;
+                            bundle.nw[l] = tpm.Nw;
+                            bundle.mn[l] = tpm.Mn;
+                            bundle.factor[l] = tpm.Factor;
 
                             // The pca* fields are single values rather than per-model arrays, so a
                             // later PCA-sourced model overwrites them.
-                            tmp.pcascatt = tpm.Scatter;
-                            tmp.pcader = tpm.Der;
+                            bundle.pcascatt = tpm.Scatter;
+                            bundle.pcader = tpm.Der;
                             // A mean is kept only when it has more than one element. Null stays
                             // null, and length 0 or 1 becomes null.
-                            if (tpm.Mscmean == null) tmp.pcamscmean = tpm.Mscmean;
-                            else if (tpm.Mscmean.Length > 1) tmp.pcamscmean = tpm.Mscmean;
-                            else tmp.pcamscmean = null;
-                            if (tpm.Emscmean == null) tmp.pcaemscmean = tpm.Emscmean;
-                            else if (tpm.Emscmean.Length > 1) tmp.pcaemscmean = tpm.Emscmean;
-                            else tmp.pcaemscmean = null;
+                            if (tpm.Mscmean == null) bundle.pcamscmean = tpm.Mscmean;
+                            else if (tpm.Mscmean.Length > 1) bundle.pcamscmean = tpm.Mscmean;
+                            else bundle.pcamscmean = null;
+                            if (tpm.Emscmean == null) bundle.pcaemscmean = tpm.Emscmean;
+                            else if (tpm.Emscmean.Length > 1) bundle.pcaemscmean = tpm.Emscmean;
+                            else bundle.pcaemscmean = null;
 
                             // The scatter means apply only to scatter types 4 and 5. For any other
                             // type they are dropped even when present.
                             if (tpm.Scatter != 4 && tpm.Scatter != 5)
                             {
-                                tmp.pcamscmean = null;
-                                tmp.pcaemscmean = null;
+                                bundle.pcamscmean = null;
+                                bundle.pcaemscmean = null;
                             }
 
-                            tmp.Eigenvalues = new float[tpm.factors.Count];
+                            bundle.Eigenvalues = new float[tpm.factors.Count];
                             // This replaces the whole weights array. Its shape is
                             // [factor][wavelength][1], with one value per innermost array.
-                            tmp.weights = new float[tpm.factors.Count][][];
-                            tmp.rmsepx = new float[tpm.factors.Count];
+                            bundle.weights = new float[tpm.factors.Count][][];
+                            bundle.rmsepx = new float[tpm.factors.Count];
                             for (int pc1 = 0; pc1 < tpm.XMean.Length; pc1++)
                             {
-                                tmp.pcamean[pc1] = (float)tpm.XMean[pc1];
+                                bundle.pcamean[pc1] = (float)tpm.XMean[pc1];
                             }
                             for (int pc1 = 0; pc1 < tpm.XSd.Length; pc1++)
                             {
-                                tmp.pcasd[pc1] = (float)tpm.XSd[pc1];
+                                bundle.pcasd[pc1] = (float)tpm.XSd[pc1];
                             }
 
                             for (int f = 0; f < tpm.factors.Count; f++)
                             {
-                                tmp.weights[f] = new float[tpm.factors.ElementAt(f).Weights.Length][];
+                                bundle.weights[f] = new float[tpm.factors.ElementAt(f).Weights.Length][];
                                 // pcafactor is set to the model's Factor if any factor is flagged
                                 // Selected. It is not set to the index of that factor.
-                                if (tpm.factors.ElementAt(f).Selected) tmp.pcafactor = tpm.Factor;
-                                tmp.rmsepx[f] = (float)tpm.factors.ElementAt(f).RMSEPX;
-                                tmp.Eigenvalues[f] = (float)tpm.factors.ElementAt(f).Eigenvalue;
+                                if (tpm.factors.ElementAt(f).Selected) bundle.pcafactor = tpm.Factor;
+                                bundle.rmsepx[f] = (float)tpm.factors.ElementAt(f).RMSEPX;
+                                bundle.Eigenvalues[f] = (float)tpm.factors.ElementAt(f).Eigenvalue;
                                 for (int b = 0; b < tpm.factors.ElementAt(f).Weights.Length; b++)
                                 {
-                                    tmp.weights[f][b] = new float[1];
-                                    tmp.weights[f][b][0] = (float)tpm.factors.ElementAt(f).Weights[b];
+                                    bundle.weights[f][b] = new float[1];
+                                    bundle.weights[f][b][0] = (float)tpm.factors.ElementAt(f).Weights[b];
                                 }
                             }
                             // Oi is turned into '0'/'1' characters, where any nonzero entry
                             // becomes '1'.
-                            tmp.pcaoi = new char[tpm.Nw];
+                            bundle.pcaoi = new char[tpm.Nw];
                             for (int c = 0; c < tpm.Oi.Length; c++)
                             {
-                                tmp.pcaoi[c] = '0';
+                                bundle.pcaoi[c] = '0';
                                 if (tpm.Oi[c] != 0)
-                                    tmp.pcaoi[c] = '1';
+                                    bundle.pcaoi[c] = '1';
                             }
-                            tmp.calsamples[l] = new string[tpm.Ns];
+                            bundle.calsamples[l] = new string[tpm.Ns];
                             // Calibration scores have one row per sample and one column per
                             // factor.
-                            tmp.cscores[l] = new float[tpm.Ns][];
+                            bundle.cscores[l] = new float[tpm.Ns][];
                             for (int s = 0; s < tpm.Ns; s++)
                             {
-                                tmp.calsamples[l][s] = tpm.samples.ElementAt(s).Name;
-                                tmp.cscores[l][s] = new float[tpm.factors.Count];
+                                bundle.calsamples[l][s] = tpm.samples.ElementAt(s).Name;
+                                bundle.cscores[l][s] = new float[tpm.factors.Count];
                                 for (int f = 0; f < tpm.factors.Count; f++)
                                 {
-                                    tmp.cscores[l][s][f] = (float)tpm.factors.ElementAt(f).Scores.ElementAt(s);
+                                    bundle.cscores[l][s][f] = (float)tpm.factors.ElementAt(f).Scores.ElementAt(s);
                                 }
                             }
 
@@ -315,7 +315,7 @@ namespace GarteTix
                                     sample.Lab[l1] = (float)tpm.samples.ElementAt(s).Labs[l1];
                                 newpca.samples.Add(sample);
                             }
-                            tmp.l_db[l] = Serie2spc(newpca);
+                            bundle.l_db[l] = Serie2spc(newpca);
                         }
                     }
                 }
@@ -332,9 +332,9 @@ namespace GarteTix
                             // Database for this to work.
                             if (l > 0 &&
                                 localmodels.ElementAt(l).Database == localmodels.ElementAt(l - 1).Database)
-                                tmp.l_db[l] = null;
+                                bundle.l_db[l] = null;
                             else
-                                tmp.l_db[l] = Serie2spc(series.ElementAt(s));
+                                bundle.l_db[l] = Serie2spc(series.ElementAt(s));
                         }
                     }
                 }
@@ -348,106 +348,106 @@ namespace GarteTix
                         // recorded for every model.
                         if (l > 0 &&
                             localmodels.ElementAt(l).RepeatSet == localmodels.ElementAt(l - 1).RepeatSet)
-                            tmp.rserie[l] = null;
+                            bundle.rserie[l] = null;
                         else
-                            tmp.rserie[l] = series.ElementAt(s);
-                        tmp.rfactor[l] = localmodels.ElementAt(l).RFactor;
+                            bundle.rserie[l] = series.ElementAt(s);
+                        bundle.rfactor[l] = localmodels.ElementAt(l).RFactor;
                     }
                 }
 
-                tmp.nameeqa[l] = localmodels.ElementAt(l).Name;
-                tmp.eqa_ns[l] = localmodels.ElementAt(l).Ns;
-                tmp.eqa_mean[l] = localmodels.ElementAt(l).Mean;
-                tmp.StartFactor[l] = localmodels.ElementAt(l).StartFactor;
-                tmp.StopFactor[l] = localmodels.ElementAt(l).StopFactor;
-                tmp.FStartFactor[l] = localmodels.ElementAt(l).FStartFactor;
-                tmp.FStopFactor[l] = localmodels.ElementAt(l).FStopFactor;
-                tmp.NoSamples[l] = localmodels.ElementAt(l).NoSamples;
-                tmp.SelectionRule[l] = localmodels.ElementAt(l).SelectionRule;
-                tmp.OutlierPasses[l] = localmodels.ElementAt(l).OutlierPasses;
-                tmp.TOutlier[l] = (float)localmodels.ElementAt(l).TOutlier;
-                tmp.HOutlier[l] = (float)localmodels.ElementAt(l).HOutlier;
-                tmp.eqa_nw[l] = localmodels.ElementAt(l).Eqa_nw;
-                tmp.scatt[l] = localmodels.ElementAt(l).Scatter;
-                tmp.scatt2[l] = localmodels.ElementAt(l).Scatter2;
-                tmp.signal[l] = localmodels.ElementAt(l).Signal;
-                tmp.signal2[l] = localmodels.ElementAt(l).Signal2;
+                bundle.nameeqa[l] = localmodels.ElementAt(l).Name;
+                bundle.eqa_ns[l] = localmodels.ElementAt(l).Ns;
+                bundle.eqa_mean[l] = localmodels.ElementAt(l).Mean;
+                bundle.StartFactor[l] = localmodels.ElementAt(l).StartFactor;
+                bundle.StopFactor[l] = localmodels.ElementAt(l).StopFactor;
+                bundle.FStartFactor[l] = localmodels.ElementAt(l).FStartFactor;
+                bundle.FStopFactor[l] = localmodels.ElementAt(l).FStopFactor;
+                bundle.NoSamples[l] = localmodels.ElementAt(l).NoSamples;
+                bundle.SelectionRule[l] = localmodels.ElementAt(l).SelectionRule;
+                bundle.OutlierPasses[l] = localmodels.ElementAt(l).OutlierPasses;
+                bundle.TOutlier[l] = (float)localmodels.ElementAt(l).TOutlier;
+                bundle.HOutlier[l] = (float)localmodels.ElementAt(l).HOutlier;
+                bundle.eqa_nw[l] = localmodels.ElementAt(l).Eqa_nw;
+                bundle.scatt[l] = localmodels.ElementAt(l).Scatter;
+                bundle.scatt2[l] = localmodels.ElementAt(l).Scatter2;
+                bundle.signal[l] = localmodels.ElementAt(l).Signal;
+                bundle.signal2[l] = localmodels.ElementAt(l).Signal2;
 
-                tmp.Unit[l] = localmodels.ElementAt(l).Unit;
-                tmp.xUnit[l] = localmodels.ElementAt(l).xUnit;
-                tmp.yUnit[l] = localmodels.ElementAt(l).yUnit;
+                bundle.Unit[l] = localmodels.ElementAt(l).Unit;
+                bundle.xUnit[l] = localmodels.ElementAt(l).xUnit;
+                bundle.yUnit[l] = localmodels.ElementAt(l).yUnit;
 
-                tmp.eqa_secv[l][0] = localmodels[l].Rmsep;
-                tmp.eqa_r2[l][0] = localmodels[l].R2;
+                bundle.eqa_secv[l][0] = localmodels[l].Rmsep;
+                bundle.eqa_r2[l][0] = localmodels[l].R2;
 
-                tmp.subtype[l] = localmodels[l].SubType;
+                bundle.subtype[l] = localmodels[l].SubType;
 
                 // Der must hold at least 5 entries.
                 for (int p = 0; p < 5; p++)
-                    tmp.der[l, p] = localmodels.ElementAt(l).Der[p];
+                    bundle.der[l, p] = localmodels.ElementAt(l).Der[p];
                 // When Der2 is null, der2 stays all zeros for this model.
                 if (localmodels.ElementAt(l).Der2 != null)
                 {
                     for (int p = 0; p < 5; p++)
-                        tmp.der2[l, p] = localmodels.ElementAt(l).Der2[p];
+                        bundle.der2[l, p] = localmodels.ElementAt(l).Der2[p];
                 }
 
                 // Scatter type 4 prefers the stored Mscmean and falls back to the first
                 // ScatterCorrection vector.
-                if (tmp.scatt[l] == 4) // MSC
+                if (bundle.scatt[l] == 4) // MSC
                 {
                     if (localmodels.ElementAt(l).Mscmean != null)
                     {
-                        tmp.mscmean[l] = localmodels.ElementAt(l).Mscmean;
+                        bundle.mscmean[l] = localmodels.ElementAt(l).Mscmean;
                     }
                     else
                     {
-                        tmp.mscmean[l] = localmodels.ElementAt(l).ScatterCorrection[0];
+                        bundle.mscmean[l] = localmodels.ElementAt(l).ScatterCorrection[0];
                     }
                 }
                 // Types 5 and 8 need both a mean and an EMSC vector, taken from the same source so
                 // they stay paired.
-                if (tmp.scatt[l] == 5 || tmp.scatt[l] == 8)  // EMSC
+                if (bundle.scatt[l] == 5 || bundle.scatt[l] == 8)  // EMSC
                 {
                     if (localmodels.ElementAt(l).Mscmean != null)
                     {
-                        tmp.mscmean[l] = localmodels.ElementAt(l).Mscmean;
-                        tmp.emsc_vector[l] = localmodels.ElementAt(l).Emscmean;
+                        bundle.mscmean[l] = localmodels.ElementAt(l).Mscmean;
+                        bundle.emsc_vector[l] = localmodels.ElementAt(l).Emscmean;
                     }
                     else
                     {
-                        tmp.mscmean[l] = localmodels.ElementAt(l).ScatterCorrection[0];
-                        tmp.emsc_vector[l] = localmodels.ElementAt(l).ScatterCorrection[1];
+                        bundle.mscmean[l] = localmodels.ElementAt(l).ScatterCorrection[0];
+                        bundle.emsc_vector[l] = localmodels.ElementAt(l).ScatterCorrection[1];
                     }
                 }
 
-                if (tmp.scatt2[l] == 4) // MSC
+                if (bundle.scatt2[l] == 4) // MSC
                 {
-                    tmp.mscmean2[l] = localmodels.ElementAt(l).ScatterCorrection2[0];
+                    bundle.mscmean2[l] = localmodels.ElementAt(l).ScatterCorrection2[0];
                 }
-                if (tmp.scatt2[l] == 5 || tmp.scatt2[l] == 8)  // EMSC
+                if (bundle.scatt2[l] == 5 || bundle.scatt2[l] == 8)  // EMSC
                 {
-                    tmp.mscmean2[l] = localmodels.ElementAt(l).ScatterCorrection2[0];
-                    tmp.emsc_vector2[l] = localmodels.ElementAt(l).ScatterCorrection2[1];
+                    bundle.mscmean2[l] = localmodels.ElementAt(l).ScatterCorrection2[0];
+                    bundle.emsc_vector2[l] = localmodels.ElementAt(l).ScatterCorrection2[1];
                 }
 
-                if (tmp.signal[l] == 1)  // doSignal
+                if (bundle.signal[l] == 1)  // doSignal
                 {
-                    tmp.V[l] = new float[localmodels[l].SignalCorrection.GetLength(0)][];
+                    bundle.V[l] = new float[localmodels[l].SignalCorrection.GetLength(0)][];
                     for (int w = 0; w < localmodels.ElementAt(l).SignalCorrection.GetLength(0); w++)
-                        tmp.V[l][w] = localmodels.ElementAt(l).SignalCorrection[w];
+                        bundle.V[l][w] = localmodels.ElementAt(l).SignalCorrection[w];
                 }
                 // This writes into the same V[l] as the first signal step, so when both are
                 // enabled the second correction is the one kept.
-                if (tmp.signal2[l] == 1)  // doSignal
+                if (bundle.signal2[l] == 1)  // doSignal
                 {
-                    tmp.V[l] = new float[localmodels[l].SignalCorrection2.GetLength(0)][];
+                    bundle.V[l] = new float[localmodels[l].SignalCorrection2.GetLength(0)][];
                     for (int w = 0; w < localmodels.ElementAt(l).SignalCorrection2.GetLength(0); w++)
-                        tmp.V[l][w] = localmodels.ElementAt(l).SignalCorrection2[w];
+                        bundle.V[l][w] = localmodels.ElementAt(l).SignalCorrection2[w];
                 }
             }
 
-            return tmp;
+            return bundle;
         }
 
 

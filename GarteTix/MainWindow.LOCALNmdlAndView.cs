@@ -200,119 +200,119 @@ namespace GarteTix
                     {
                         if (pcamodels.ElementAt(p).UID == localmodels.ElementAt(l).Database)
                         {
-                            PCAModel tpm = pcamodels.ElementAt(p);
+                            PCAModel pcaModel = pcamodels.ElementAt(p);
                             // For PCA sources these replace the range, wavelength count and Mn
                             // just copied from the local model.
-                            bundle.sw[l] = tpm.Sw;
-                            bundle.ew[l] = tpm.Ew;
-                            bundle.nw[l] = tpm.Nw;
-                            bundle.mn[l] = tpm.Mn;
-                            bundle.factor[l] = tpm.Factor;
+                            bundle.sw[l] = pcaModel.Sw;
+                            bundle.ew[l] = pcaModel.Ew;
+                            bundle.nw[l] = pcaModel.Nw;
+                            bundle.mn[l] = pcaModel.Mn;
+                            bundle.factor[l] = pcaModel.Factor;
 
                             // The pca* fields are single values rather than per-model arrays, so a
                             // later PCA-sourced model overwrites them.
-                            bundle.pcascatt = tpm.Scatter;
-                            bundle.pcader = tpm.Der;
+                            bundle.pcascatt = pcaModel.Scatter;
+                            bundle.pcader = pcaModel.Der;
                             // A mean is kept only when it has more than one element. Null stays
                             // null, and length 0 or 1 becomes null.
-                            if (tpm.Mscmean == null) bundle.pcamscmean = tpm.Mscmean;
-                            else if (tpm.Mscmean.Length > 1) bundle.pcamscmean = tpm.Mscmean;
+                            if (pcaModel.Mscmean == null) bundle.pcamscmean = pcaModel.Mscmean;
+                            else if (pcaModel.Mscmean.Length > 1) bundle.pcamscmean = pcaModel.Mscmean;
                             else bundle.pcamscmean = null;
-                            if (tpm.Emscmean == null) bundle.pcaemscmean = tpm.Emscmean;
-                            else if (tpm.Emscmean.Length > 1) bundle.pcaemscmean = tpm.Emscmean;
+                            if (pcaModel.Emscmean == null) bundle.pcaemscmean = pcaModel.Emscmean;
+                            else if (pcaModel.Emscmean.Length > 1) bundle.pcaemscmean = pcaModel.Emscmean;
                             else bundle.pcaemscmean = null;
 
                             // The scatter means apply only to scatter types 4 and 5. For any other
                             // type they are dropped even when present.
-                            if (tpm.Scatter != 4 && tpm.Scatter != 5)
+                            if (pcaModel.Scatter != 4 && pcaModel.Scatter != 5)
                             {
                                 bundle.pcamscmean = null;
                                 bundle.pcaemscmean = null;
                             }
 
-                            bundle.Eigenvalues = new float[tpm.factors.Count];
+                            bundle.Eigenvalues = new float[pcaModel.factors.Count];
                             // This replaces the whole weights array. Its shape is
                             // [factor][wavelength][1], with one value per innermost array.
-                            bundle.weights = new float[tpm.factors.Count][][];
-                            bundle.rmsepx = new float[tpm.factors.Count];
-                            for (int pc1 = 0; pc1 < tpm.XMean.Length; pc1++)
+                            bundle.weights = new float[pcaModel.factors.Count][][];
+                            bundle.rmsepx = new float[pcaModel.factors.Count];
+                            for (int pc1 = 0; pc1 < pcaModel.XMean.Length; pc1++)
                             {
-                                bundle.pcamean[pc1] = (float)tpm.XMean[pc1];
+                                bundle.pcamean[pc1] = (float)pcaModel.XMean[pc1];
                             }
-                            for (int pc1 = 0; pc1 < tpm.XSd.Length; pc1++)
+                            for (int pc1 = 0; pc1 < pcaModel.XSd.Length; pc1++)
                             {
-                                bundle.pcasd[pc1] = (float)tpm.XSd[pc1];
+                                bundle.pcasd[pc1] = (float)pcaModel.XSd[pc1];
                             }
 
-                            for (int f = 0; f < tpm.factors.Count; f++)
+                            for (int f = 0; f < pcaModel.factors.Count; f++)
                             {
-                                bundle.weights[f] = new float[tpm.factors.ElementAt(f).Weights.Length][];
+                                bundle.weights[f] = new float[pcaModel.factors.ElementAt(f).Weights.Length][];
                                 // pcafactor is set to the model's Factor if any factor is flagged
                                 // Selected. It is not set to the index of that factor.
-                                if (tpm.factors.ElementAt(f).Selected) bundle.pcafactor = tpm.Factor;
-                                bundle.rmsepx[f] = (float)tpm.factors.ElementAt(f).RMSEPX;
-                                bundle.Eigenvalues[f] = (float)tpm.factors.ElementAt(f).Eigenvalue;
-                                for (int b = 0; b < tpm.factors.ElementAt(f).Weights.Length; b++)
+                                if (pcaModel.factors.ElementAt(f).Selected) bundle.pcafactor = pcaModel.Factor;
+                                bundle.rmsepx[f] = (float)pcaModel.factors.ElementAt(f).RMSEPX;
+                                bundle.Eigenvalues[f] = (float)pcaModel.factors.ElementAt(f).Eigenvalue;
+                                for (int b = 0; b < pcaModel.factors.ElementAt(f).Weights.Length; b++)
                                 {
                                     bundle.weights[f][b] = new float[1];
-                                    bundle.weights[f][b][0] = (float)tpm.factors.ElementAt(f).Weights[b];
+                                    bundle.weights[f][b][0] = (float)pcaModel.factors.ElementAt(f).Weights[b];
                                 }
                             }
                             // Oi is turned into '0'/'1' characters, where any nonzero entry
                             // becomes '1'.
-                            bundle.pcaoi = new char[tpm.Nw];
-                            for (int c = 0; c < tpm.Oi.Length; c++)
+                            bundle.pcaoi = new char[pcaModel.Nw];
+                            for (int c = 0; c < pcaModel.Oi.Length; c++)
                             {
                                 bundle.pcaoi[c] = '0';
-                                if (tpm.Oi[c] != 0)
+                                if (pcaModel.Oi[c] != 0)
                                     bundle.pcaoi[c] = '1';
                             }
-                            bundle.calsamples[l] = new string[tpm.Ns];
+                            bundle.calsamples[l] = new string[pcaModel.Ns];
                             // Calibration scores have one row per sample and one column per
                             // factor.
-                            bundle.cscores[l] = new float[tpm.Ns][];
-                            for (int s = 0; s < tpm.Ns; s++)
+                            bundle.cscores[l] = new float[pcaModel.Ns][];
+                            for (int s = 0; s < pcaModel.Ns; s++)
                             {
-                                bundle.calsamples[l][s] = tpm.samples.ElementAt(s).Name;
-                                bundle.cscores[l][s] = new float[tpm.factors.Count];
-                                for (int f = 0; f < tpm.factors.Count; f++)
+                                bundle.calsamples[l][s] = pcaModel.samples.ElementAt(s).Name;
+                                bundle.cscores[l][s] = new float[pcaModel.factors.Count];
+                                for (int f = 0; f < pcaModel.factors.Count; f++)
                                 {
-                                    bundle.cscores[l][s][f] = (float)tpm.factors.ElementAt(f).Scores.ElementAt(s);
+                                    bundle.cscores[l][s][f] = (float)pcaModel.factors.ElementAt(f).Scores.ElementAt(s);
                                 }
                             }
 
                             Serie newpca = new Serie();
                             newpca.Created = DateTime.Now;
                             newpca.Sw = 1;
-                            newpca.Ew = tpm.factors.Count;
-                            newpca.Nw = tpm.factors.Count;
-                            newpca.Mn = tpm.Mn;
-                            newpca.Name = tpm.Name + " (PCA scores)";
-                            newpca.Description = "PCA scores from " + tpm.UID;
-                            newpca.UID = tpm.UID;
+                            newpca.Ew = pcaModel.factors.Count;
+                            newpca.Nw = pcaModel.factors.Count;
+                            newpca.Mn = pcaModel.Mn;
+                            newpca.Name = pcaModel.Name + " (PCA scores)";
+                            newpca.Description = "PCA scores from " + pcaModel.UID;
+                            newpca.UID = pcaModel.UID;
 
                             // Unlike the PLS path, every PCA constituent is carried over, and lab
                             // values map one to one by index.
-                            for (int c = 0; c < tpm.constituents.Count; c++)
+                            for (int c = 0; c < pcaModel.constituents.Count; c++)
                             {
                                 Constituent conc = new Constituent();
-                                conc.Name = tpm.constituents[c].Name;
-                                conc.Unit = tpm.constituents[c].Unit;
+                                conc.Name = pcaModel.constituents[c].Name;
+                                conc.Unit = pcaModel.constituents[c].Unit;
                                 conc.Active = true;
                                 newpca.constituents.Add(conc);
                             }
 
-                            for (int s = 0; s < tpm.samples.Count; s++)
+                            for (int s = 0; s < pcaModel.samples.Count; s++)
                             {
                                 Sample sample = new Sample();
-                                sample.Name = tpm.samples.ElementAt(s).Name;
-                                sample.Id = tpm.samples.ElementAt(s).Id;
-                                sample.Spect = new float[tpm.factors.Count];
-                                for (int f = 0; f < tpm.factors.Count; f++)
-                                    sample.Spect[f] = (float)(tpm.factors.ElementAt(f).Scores.ElementAt(s));
-                                sample.Lab = new float[tpm.constituents.Count];
-                                for (int l1 = 0; l1 < tpm.samples.ElementAt(s).Labs.Length; l1++)
-                                    sample.Lab[l1] = (float)tpm.samples.ElementAt(s).Labs[l1];
+                                sample.Name = pcaModel.samples.ElementAt(s).Name;
+                                sample.Id = pcaModel.samples.ElementAt(s).Id;
+                                sample.Spect = new float[pcaModel.factors.Count];
+                                for (int f = 0; f < pcaModel.factors.Count; f++)
+                                    sample.Spect[f] = (float)(pcaModel.factors.ElementAt(f).Scores.ElementAt(s));
+                                sample.Lab = new float[pcaModel.constituents.Count];
+                                for (int l1 = 0; l1 < pcaModel.samples.ElementAt(s).Labs.Length; l1++)
+                                    sample.Lab[l1] = (float)pcaModel.samples.ElementAt(s).Labs[l1];
                                 newpca.samples.Add(sample);
                             }
                             bundle.l_db[l] = Serie2spc(newpca);

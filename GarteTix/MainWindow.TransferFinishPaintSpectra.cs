@@ -284,34 +284,34 @@ namespace GarteTix
 
             // The model is also written out as a standard file: row 0 holds the bias, row 1 the
             // slope, and row 2 the point index.
-            Spectra tmp = new Spectra();
-            tmp.sw = newtmodel.Sw;
-            tmp.ew = newtmodel.Ew;
-            tmp.nw = newtmodel.Nw;
-            tmp.nw1 = newtmodel.Dc;
-            tmp.fileid = newtmodel.Name;
-            tmp.sn = newtmodel.Sn;
-            tmp.mn = newtmodel.Mn;
-            tmp.std = new float[3, tmp.nw];
+            Spectra stdFile = new Spectra();
+            stdFile.sw = newtmodel.Sw;
+            stdFile.ew = newtmodel.Ew;
+            stdFile.nw = newtmodel.Nw;
+            stdFile.nw1 = newtmodel.Dc;
+            stdFile.fileid = newtmodel.Name;
+            stdFile.sn = newtmodel.Sn;
+            stdFile.mn = newtmodel.Mn;
+            stdFile.std = new float[3, stdFile.nw];
 
-            for (int i = 0; i < tmp.nw; i++) tmp.std[0, i] = (float)newtmodel.Bias[i];
-            for (int i = 0; i < tmp.nw; i++) tmp.std[1, i] = (float)newtmodel.Slope[i];
-            for (int i = 0; i < tmp.nw; i++) tmp.std[2, i] = i;
+            for (int i = 0; i < stdFile.nw; i++) stdFile.std[0, i] = (float)newtmodel.Bias[i];
+            for (int i = 0; i < stdFile.nw; i++) stdFile.std[1, i] = (float)newtmodel.Slope[i];
+            for (int i = 0; i < stdFile.nw; i++) stdFile.std[2, i] = i;
             // With Dc > 0 the index restarts at 0 at point Dc. Example: Nw = 10 and Dc = 4 give
             // 0,1,2,3,0,1,...,5.
-            if (tmp.nw1 > 0)
+            if (stdFile.nw1 > 0)
             {
-                for (int i = 0; i < tmp.nw1; i++) tmp.std[2, i] = i;
-                for (int i = tmp.nw1; i < tmp.nw; i++) tmp.std[2, i] = i - tmp.nw1;
+                for (int i = 0; i < stdFile.nw1; i++) stdFile.std[2, i] = i;
+                for (int i = stdFile.nw1; i < stdFile.nw; i++) stdFile.std[2, i] = i - stdFile.nw1;
             }
             // The file name prefix is the two characters after "00-" in the description. The
             // description must contain "00-" followed by at least two characters, or Substring
             // throws.
-            tmp.writeSTD(pathname+"\\"+ source.Mn + "\\" +newtmodel.Description.Substring(newtmodel.Description.IndexOf("00-") + 3, 2)
+            stdFile.writeSTD(pathname+"\\"+ source.Mn + "\\" +newtmodel.Description.Substring(newtmodel.Description.IndexOf("00-") + 3, 2)
                 + " " + newtmodel.Name + " " + DateTime.Now.ToString("yyyy") + ".std");
             // A prefix of "fg" also writes a second copy whose name begins with "gs".
             if(newtmodel.Description.Substring(newtmodel.Description.IndexOf("00-") + 3, 2).ToLower() == "fg") 
-                tmp.writeSTD(pathname + "\\" + source.Mn + "\\gs " + newtmodel.Name + " " + DateTime.Now.ToString("yyyy") + ".std");
+                stdFile.writeSTD(pathname + "\\" + source.Mn + "\\gs " + newtmodel.Name + " " + DateTime.Now.ToString("yyyy") + ".std");
         }
 
         private void NewTModelSave(object sender, RoutedEventArgs e)
@@ -332,28 +332,28 @@ namespace GarteTix
             myNewTransferFinishBtn.IsEnabled = false;
             myNewTransferSaveBtn.IsEnabled = false;
 
-            Spectra tmp = new Spectra();
-            tmp.sw = newtmodel.Sw;
-            tmp.ew = newtmodel.Ew;
-            tmp.nw = newtmodel.Nw;
-            tmp.nw1 = newtmodel.Dc;
-            tmp.fileid = newtmodel.Name;
-            tmp.sn = newtmodel.Sn;
-            tmp.mn = newtmodel.Mn;
-            tmp.std = new float[3, tmp.nw];
+            Spectra stdFile = new Spectra();
+            stdFile.sw = newtmodel.Sw;
+            stdFile.ew = newtmodel.Ew;
+            stdFile.nw = newtmodel.Nw;
+            stdFile.nw1 = newtmodel.Dc;
+            stdFile.fileid = newtmodel.Name;
+            stdFile.sn = newtmodel.Sn;
+            stdFile.mn = newtmodel.Mn;
+            stdFile.std = new float[3, stdFile.nw];
 
-            for (int i = 0; i < tmp.nw; i++) tmp.std[0, i] = (float)newtmodel.Bias[i];
-            for (int i = 0; i < tmp.nw; i++) tmp.std[1, i] = (float)newtmodel.Slope[i];
-            for (int i = 0; i < tmp.nw; i++) tmp.std[2, i] = i;
-            if (tmp.nw1 > 0)
+            for (int i = 0; i < stdFile.nw; i++) stdFile.std[0, i] = (float)newtmodel.Bias[i];
+            for (int i = 0; i < stdFile.nw; i++) stdFile.std[1, i] = (float)newtmodel.Slope[i];
+            for (int i = 0; i < stdFile.nw; i++) stdFile.std[2, i] = i;
+            if (stdFile.nw1 > 0)
             {
-                for (int i = 0; i < tmp.nw1; i++) tmp.std[2, i] = i;
-                for (int i = tmp.nw1; i < tmp.nw; i++) tmp.std[2, i] = i - tmp.nw1;
+                for (int i = 0; i < stdFile.nw1; i++) stdFile.std[2, i] = i;
+                for (int i = stdFile.nw1; i < stdFile.nw; i++) stdFile.std[2, i] = i - stdFile.nw1;
             }
-            tmp.writeSTD(pathname + "\\"+source.Mn+"\\"+newtmodel.Description.Substring(newtmodel.Description.IndexOf("00-") + 3, 2)
+            stdFile.writeSTD(pathname + "\\"+source.Mn+"\\"+newtmodel.Description.Substring(newtmodel.Description.IndexOf("00-") + 3, 2)
                 + " " + newtmodel.Name + " " + DateTime.Now.ToString("yyyy") + ".std");
             if (newtmodel.Description.Substring(newtmodel.Description.IndexOf("00-") + 3, 2).ToLower() == "fg")
-                tmp.writeSTD(pathname + "\\" + source.Mn + "\\gs " + newtmodel.Name + " " + DateTime.Now.ToString("yyyy") + ".std");
+                stdFile.writeSTD(pathname + "\\" + source.Mn + "\\gs " + newtmodel.Name + " " + DateTime.Now.ToString("yyyy") + ".std");
             newtmodel = null;
         }
         

@@ -772,13 +772,13 @@ namespace GarteTix
             //Data grid second screen
 
             bool multisample = false;
-            var hs2 = new HashSet<string>();
+            var uniqueNames = new HashSet<string>();
             for (int i = 0; i < spc.ns; i++)
             {
-                hs2.Add(spc.l_samplename[i]);
+                uniqueNames.Add(spc.l_samplename[i]);
             }
             // The averaged grid is shown only when at least one sample name occurs more than once.
-            if (hs2.Count < spc.ns) multisample = true;
+            if (uniqueNames.Count < spc.ns) multisample = true;
             if (multisample)
             {
                 myPredictionAve.Visibility = Visibility.Visible;
@@ -879,9 +879,9 @@ namespace GarteTix
                 string[] header_ave = new string[models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count + pcamodels.Count];
 
                 // Natural ordering, so "S2" comes before "S10" in the averaged grid.
-                hs2 = new HashSet<string>(hs2.OrderBy(f => f, new CustomComparer<string>(CompareNatural)));
+                uniqueNames = new HashSet<string>(uniqueNames.OrderBy(f => f, new CustomComparer<string>(CompareNatural)));
 
-                foreach (string n in hs2)
+                foreach (string n in uniqueNames)
                 {
                     // DA models have one cell each at the end of this row.
                     string[] line = new string[4 * (models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count + pcamodels.Count) + damodels.Count + 2];

@@ -504,19 +504,19 @@ namespace GarteTix {
         sm.Name = "Mean center";
         sm.Data = kind + "," + param[0] + "," + param[1] + "," + param[2] + "," + param[3];
         sm.Data = "";
-        float[,] dummy = new float[tspect.GetLength(0), tspect.GetLength(1)];
+        float[,] centered = new float[tspect.GetLength(0), tspect.GetLength(1)];
         for (int l = 0; l < tspect.GetLength(1); l++) {
           // Each column has its own mean over all samples subtracted.
-          Accord.Math.Matrix.SetColumn(dummy, l, Accord.Math.Elementwise.Subtract(tspect.GetColumn(l), tspect.GetColumn(l).Sum() / tspect.GetLength(0)));
+          Accord.Math.Matrix.SetColumn(centered, l, Accord.Math.Elementwise.Subtract(tspect.GetColumn(l), tspect.GetColumn(l).Sum() / tspect.GetLength(0)));
         }
-        tspect = dummy;
+        tspect = centered;
       } else if (kind == 20) {
         sm.Name = "Auto scale";
         sm.Data = kind + "," + param[0] + "," + param[1] + "," + param[2] + "," + param[3];
         sm.Data = "";
-        float[,] dummy = new float[tspect.GetLength(0), tspect.GetLength(1)];
+        float[,] centered = new float[tspect.GetLength(0), tspect.GetLength(1)];
         for (int l = 0; l < tspect.GetLength(1); l++) {
-          Accord.Math.Matrix.SetColumn(dummy, l, Accord.Math.Elementwise.Subtract(tspect.GetColumn(l), tspect.GetColumn(l).Sum() / tspect.GetLength(0)));
+          Accord.Math.Matrix.SetColumn(centered, l, Accord.Math.Elementwise.Subtract(tspect.GetColumn(l), tspect.GetColumn(l).Sum() / tspect.GetLength(0)));
         }
         float[,] sigma = new float[1, spc.nw];
         for (int l = 0; l < spc.nw; l++) {
@@ -527,16 +527,16 @@ namespace GarteTix {
           }
           sigma[0, l] = (float)Math.Sqrt((sigma[0, l] / (tspect.GetLength(0) - 1)));
         }
-        for (int l = 0; l < dummy.GetLength(1); l++) {
+        for (int l = 0; l < centered.GetLength(1); l++) {
           // A column with zero spread is set to all zeros instead of being divided.
-          if (Math.Abs(sigma[0, l]) != 0) Accord.Math.Matrix.SetColumn(tspect, l, Accord.Math.Elementwise.Divide(dummy.GetColumn(l), sigma[0, l]));
+          if (Math.Abs(sigma[0, l]) != 0) Accord.Math.Matrix.SetColumn(tspect, l, Accord.Math.Elementwise.Divide(centered.GetColumn(l), sigma[0, l]));
           else Accord.Math.Matrix.SetColumn(tspect, l, new float[tspect.GetLength(0)]);
         }
       } else if (kind == 21) {
         sm.Name = "Pareto scaling";
         sm.Data = kind + "," + param[0] + "," + param[1] + "," + param[2] + "," + param[3];
         sm.Data = "";
-        float[,] dummy = new float[tspect.GetLength(0), tspect.GetLength(1)];
+        float[,] scaled = new float[tspect.GetLength(0), tspect.GetLength(1)];
         float[,] sigma = new float[1, spc.nw];
         for (int l = 0; l < spc.nw; l++) {
           for (int i = 0; i < tspect.GetLength(0); i++) {
@@ -547,28 +547,28 @@ namespace GarteTix {
           sigma[0, l] = (float)Math.Sqrt(Math.Sqrt(sigma[0, l] / (tspect.GetLength(0) - 1)));
         }
         for (int l = 0; l < tspect.GetLength(1); l++) {
-          if (sigma[0, l] > 0) Accord.Math.Matrix.SetColumn(dummy, l, Accord.Math.Elementwise.Divide(tspect.GetColumn(l), sigma[0, l]));
-          else Accord.Math.Matrix.SetColumn(dummy, l, new float[tspect.GetLength(0)]);
+          if (sigma[0, l] > 0) Accord.Math.Matrix.SetColumn(scaled, l, Accord.Math.Elementwise.Divide(tspect.GetColumn(l), sigma[0, l]));
+          else Accord.Math.Matrix.SetColumn(scaled, l, new float[tspect.GetLength(0)]);
         }
-        tspect = dummy;
+        tspect = scaled;
       } else if (kind == 22) {
         sm.Name = "Poisson scaling";
         sm.Data = kind + "," + param[0] + "," + param[1] + "," + param[2] + "," + param[3];
         sm.Data = "";
-        float[,] dummy = new float[tspect.GetLength(0), tspect.GetLength(1)];
+        float[,] scaled = new float[tspect.GetLength(0), tspect.GetLength(1)];
         for (int l = 0; l < tspect.GetLength(1); l++) {
           // Poisson scaling divides by the square root of the column mean. A mean of zero or less
           // gives NaN or 0, neither passes the check, and the column is set to zeros.
           float sigma = (float)Math.Sqrt(tspect.GetColumn(l).Sum() / tspect.GetLength(0));
-          if (sigma > 0) Accord.Math.Matrix.SetColumn(dummy, l, Accord.Math.Elementwise.Divide(tspect.GetColumn(l), sigma));
-          else Accord.Math.Matrix.SetColumn(dummy, l, new float[tspect.GetLength(0)]);
+          if (sigma > 0) Accord.Math.Matrix.SetColumn(scaled, l, Accord.Math.Elementwise.Divide(tspect.GetColumn(l), sigma));
+          else Accord.Math.Matrix.SetColumn(scaled, l, new float[tspect.GetLength(0)]);
         }
-        tspect = dummy;
+        tspect = scaled;
       } else if (kind == 23) {
         sm.Name = "Variance scaling";
         sm.Data = kind + "," + param[0] + "," + param[1] + "," + param[2] + "," + param[3];
         sm.Data = "";
-        float[,] dummy = new float[tspect.GetLength(0), tspect.GetLength(1)];
+        float[,] scaled = new float[tspect.GetLength(0), tspect.GetLength(1)];
         float[,] sigma = new float[1, spc.nw];
         for (int l = 0; l < spc.nw; l++) {
           for (int i = 0; i < tspect.GetLength(0); i++) {
@@ -577,15 +577,15 @@ namespace GarteTix {
           sigma[0, l] = (float)Math.Sqrt((sigma[0, l] / (tspect.GetLength(0) - 1)));
         }
         for (int l = 0; l < tspect.GetLength(1); l++) {
-          if (sigma[0, l] > 0) Accord.Math.Matrix.SetColumn(dummy, l, Accord.Math.Elementwise.Divide(tspect.GetColumn(l), sigma[0, l]));
-          else Accord.Math.Matrix.SetColumn(dummy, l, new float[tspect.GetLength(0)]);
+          if (sigma[0, l] > 0) Accord.Math.Matrix.SetColumn(scaled, l, Accord.Math.Elementwise.Divide(tspect.GetColumn(l), sigma[0, l]));
+          else Accord.Math.Matrix.SetColumn(scaled, l, new float[tspect.GetLength(0)]);
         }
-        tspect = dummy;
+        tspect = scaled;
       } else if (kind == 24) {
         sm.Name = "Normalization";
         sm.Data = kind + "," + param[0] + "," + param[1] + "," + param[2] + "," + param[3];
         sm.Data = "";
-        float[,] dummy = new float[tspect.GetLength(0), tspect.GetLength(1)];
+        float[,] normalized = new float[tspect.GetLength(0), tspect.GetLength(1)];
         for (int l = 0; l < tspect.GetLength(0); l++) {
           float sumXsq = 0;
           for (int i = 0; i < spc.nw; i++) {
@@ -594,10 +594,10 @@ namespace GarteTix {
           for (int i = 0; i < spc.nw; i++) {
             // Each spectrum has its own mean subtracted and is then divided by the root of the sum
             // of squares of its uncentred values.
-            dummy[l, i] = dummy[l, i] + (tspect[l, i] - tspect.GetRow(l).Sum() / tspect.GetLength(1)) / (float)Math.Sqrt(sumXsq);
+            normalized[l, i] = normalized[l, i] + (tspect[l, i] - tspect.GetRow(l).Sum() / tspect.GetLength(1)) / (float)Math.Sqrt(sumXsq);
           }
         }
-        tspect = dummy;
+        tspect = normalized;
       } else {
         if (kind == 41) {
           if (param[0] == 1) {

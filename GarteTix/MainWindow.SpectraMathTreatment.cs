@@ -784,16 +784,16 @@ namespace GarteTix {
           // r² per wavelength against lab column param[0]. Fewer than 4 spectra are refused.
           if (spc.ns < 4) { OnWarning("No correlation for less than 4 spectra"); return; }
           float[,] data1 = new float[1, spc.nw];
-          double[] dummies = new double[tspect.GetLength(0)];
+          double[] labValues = new double[tspect.GetLength(0)];
           for (int i = 0; i < tspect.GetLength(0); i++) {
-            dummies[i] = spc.l_lab[i, param[0]];
+            labValues[i] = spc.l_lab[i, param[0]];
           }
           for (int i = 0; i < spc.nw; i++) {
-            float[] dummy = new float[tspect.GetLength(0)];
+            float[] wavelengthValues = new float[tspect.GetLength(0)];
             for (int j = 0; j < tspect.GetLength(0); j++) {
-              dummy[j] = tspect[j, i];
+              wavelengthValues[j] = tspect[j, i];
             }
-            data1[0, i] = (float)Math.Pow(Correlation(dummies, dummy), 2);
+            data1[0, i] = (float)Math.Pow(Correlation(labValues, wavelengthValues), 2);
           }
           PaintOnCanvas(mySpectraData, data1, 1, spc.nw, spc.sw, spc.ew, "coefficient of determination");
           tspect = new float[1, spc.nw];

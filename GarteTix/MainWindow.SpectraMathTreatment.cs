@@ -868,10 +868,10 @@ namespace GarteTix {
         }
         else if (kind == 32) {
           // <de> EPO http://www.eigenvector.com/Docs/Wise_files/Analytica_Chimica_Acta.pdf </de>
-          float[,] dummy = new float[tspect.GetLength(0), tspect.GetLength(1)];
+          float[,] untreated = new float[tspect.GetLength(0), tspect.GetLength(1)];
           for (int i = 0; i < spc.nw; i++) {
             for (int j = 0; j < tspect.GetLength(0); j++) {
-              dummy[j, i] = tspect[j, i];
+              untreated[j, i] = tspect[j, i];
             }
           }
           try {
@@ -971,7 +971,7 @@ namespace GarteTix {
             if (param[3] == 1) {
               for (int i = 0; i < spc.nw; i++) {
                 for (int j = 0; j < tspect.GetLength(0); j++) {
-                  tspect[j, i] = dummy[j, i] - tspect[j, i];
+                  tspect[j, i] = untreated[j, i] - tspect[j, i];
                 }
               }
             } else if (param[3] == 2) {
@@ -981,8 +981,8 @@ namespace GarteTix {
           } catch (Exception ex) { string errorMessage = ex.Message + "\n\n" + ex.StackTrace.ToString(); WriteErrorLog(errorMessage); MessageBox.Show(ex.Message + ex.StackTrace); }
         } else if (kind == 33) {
           // <de> NAS </de>
-          float[,] dummy = new float[tspect.GetLength(0), tspect.GetLength(1)];
-          for (int i = 0; i < spc.nw; i++) { for (int j = 0; j < tspect.GetLength(0); j++) { dummy[j, i] = tspect[j, i]; } }
+          float[,] untreated = new float[tspect.GetLength(0), tspect.GetLength(1)];
+          for (int i = 0; i < spc.nw; i++) { for (int j = 0; j < tspect.GetLength(0); j++) { untreated[j, i] = tspect[j, i]; } }
           try {
             sm.Name = "Net analyte signal";
             sm.Data = 2 + "," + param[0] + "," + param[1] + "," + param[2] + "," + param[3];
@@ -1041,7 +1041,7 @@ namespace GarteTix {
             if (param[3] == 1) {
               for (int i = 0; i < spc.nw; i++) {
                 for (int j = 0; j < tspect.GetLength(0); j++) {
-                  tspect[j, i] = dummy[j, i] - tspect[j, i];
+                  tspect[j, i] = untreated[j, i] - tspect[j, i];
                 }
               }
             } else if (param[3] == 2) {
@@ -1051,8 +1051,8 @@ namespace GarteTix {
           } catch (Exception ex) { string errorMessage = ex.Message + "\n\n" + ex.StackTrace.ToString(); WriteErrorLog(errorMessage); MessageBox.Show(ex.Message + ex.StackTrace); }
         } else if (kind == 34) {
           // <de> Orthogonal SC </de>
-          float[,] dummy = new float[tspect.GetLength(0), tspect.GetLength(1)];
-          for (int i = 0; i < spc.nw; i++) { for (int j = 0; j < tspect.GetLength(0); j++) { dummy[j, i] = tspect[j, i]; } }
+          float[,] untreated = new float[tspect.GetLength(0), tspect.GetLength(1)];
+          for (int i = 0; i < spc.nw; i++) { for (int j = 0; j < tspect.GetLength(0); j++) { untreated[j, i] = tspect[j, i]; } }
           try {
             sm.Name = "Orthogonal SC";
             sm.Data = 2 + "," + param[0] + "," + param[1] + "," + param[2] + "," + param[3];
@@ -1090,7 +1090,7 @@ namespace GarteTix {
             }
             double[,] matt = Accord.Math.Elementwise.Subtract(tspect, Matrix.Dot(U, Matrix.Transpose(p)));
             if (param[3] == 1) {
-              for (int i = 0; i < spc.nw; i++) { for (int j = 0; j < tspect.GetLength(0); j++) { tspect[j, i] = dummy[j, i] - (float)matt[j, i]; } }
+              for (int i = 0; i < spc.nw; i++) { for (int j = 0; j < tspect.GetLength(0); j++) { tspect[j, i] = untreated[j, i] - (float)matt[j, i]; } }
             } else {
               for (int i = 0; i < spc.nw; i++) { for (int j = 0; j < tspect.GetLength(0); j++) { tspect[j, i] = (float)matt[j, i]; } }
 

@@ -999,16 +999,16 @@ namespace GarteTix {
             double[,] mtm = Matrix.DotWithTransposed(Mj, Mj);
             double[,] mmt = Matrix.TransposeAndDot(Mj, Mj);
             double[,] div = Accord.Math.Elementwise.Divide(Matrix.DotWithTransposed(Mj, Mj), Matrix.TransposeAndDot(Mj, Mj)[0, 0]);
-            double[,] tmp = Matrix.Dot(Accord.Math.Elementwise.Subtract(I, div), tspect);
+            double[,] projected = Matrix.Dot(Accord.Math.Elementwise.Subtract(I, div), tspect);
 
             PrincipalComponentAnalysis pc = new PrincipalComponentAnalysis(PrincipalComponentMethod.Center);
             pc.NumberOfOutputs = nofactors;
             pc.Method = PrincipalComponentMethod.Center;
-            double[][] input = new double[tmp.GetLength(0)][];
-            for (int i = 0; i < tmp.GetLength(0); i++) {
-              input[i] = new double[tmp.GetLength(1)];
+            double[][] input = new double[projected.GetLength(0)][];
+            for (int i = 0; i < projected.GetLength(0); i++) {
+              input[i] = new double[projected.GetLength(1)];
               for (int j = 0; j < spc.nw; j++) {
-                input[i][j] = tmp[i, j];
+                input[i][j] = projected[i, j];
               }
             }
             pc.Learn(input);

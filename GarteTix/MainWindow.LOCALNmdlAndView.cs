@@ -465,8 +465,8 @@ namespace GarteTix
             }
             catch (Exception ex)
             {
-                string str = ex.Message + "\n\n" + ex.StackTrace.ToString();
-                WriteErrorLog(str);
+                string errorMessage = ex.Message + "\n\n" + ex.StackTrace.ToString();
+                WriteErrorLog(errorMessage);
                 OnWarning("Error opening Excel file: " + nmdl3.pathname);
             }
         }

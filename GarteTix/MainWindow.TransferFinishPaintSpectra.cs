@@ -540,9 +540,9 @@ namespace GarteTix
         {
             PaintOnCanvas(sender, tspect, ns, nw, firstx, lastx);
         }
-        private void PaintOnCanvas(OxyPlot.Wpf.PlotView sender, int ns, int nw, float firstx, float lastx, string str)
+        private void PaintOnCanvas(OxyPlot.Wpf.PlotView sender, int ns, int nw, float firstx, float lastx, string title)
         {
-            PaintOnCanvas(sender, tspect, ns, nw, firstx, lastx, str);
+            PaintOnCanvas(sender, tspect, ns, nw, firstx, lastx, title);
         }
 
         private void PaintOnCanvas(OxyPlot.Wpf.PlotView sender, float[,] toplot, int ns, int nw, float firstx, float lastx)

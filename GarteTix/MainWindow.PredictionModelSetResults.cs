@@ -269,7 +269,7 @@ namespace GarteTix
 
                 for (int j = 0; j < l_tempsamples.Count; j++)
                 {
-                    List<double> l_temp = new List<double>();
+                    List<double> distanceRow = new List<double>();
                     PCASample sa = l_tempsamples.ElementAt(j)[i]; //schnelle Probe, dann aussortieren
                     // Start value for the nearest-neighbour search. Any real distance should be
                     // below 100000.
@@ -286,7 +286,7 @@ namespace GarteTix
                         {
                             if (j == k)
                             {
-                                l_temp.Add((double)0);
+                                distanceRow.Add((double)0);
                                 continue;
                             }
                             // A candidate under both limits gets distance 0 here, not a real
@@ -295,7 +295,7 @@ namespace GarteTix
                             // it out.
                             if (l_tempsamples.ElementAt(k)[i].nHvalue < NHlimit && l_tempsamples.ElementAt(k)[i].Hvalue < GHlimit) //skip already selected ones
                             {
-                                l_temp.Add((double)0);
+                                distanceRow.Add((double)0);
                                 continue;
                             }
 
@@ -317,7 +317,7 @@ namespace GarteTix
                                 minname = l_tempsamples.ElementAt(k)[i].Name;
                             }
 
-                            l_temp.Add(value / models.ElementAt(i).Factor);
+                            distanceRow.Add(value / models.ElementAt(i).Factor);
                             if (value / models.ElementAt(i).Factor < NHlimit) nrM++;
                         }
                         // nH is only ever lowered, never raised. A nearer neighbour found among
@@ -334,7 +334,7 @@ namespace GarteTix
                         sa.Select = true;
                     }
                     newPCASamples.Add(sa);
-                    l_dM.Add(l_temp);
+                    l_dM.Add(distanceRow);
                     // inr[j] counts how many other flagged samples lie within NHlimit of j. The
                     // loop below uses this count to build groups, starting from the sample with
                     // the most close neighbours.
@@ -443,7 +443,7 @@ namespace GarteTix
 
                 for (int j = 0; j < l_tempsamples.Count; j++)
                 {
-                    List<double> l_temp = new List<double>();
+                    List<double> distanceRow = new List<double>();
                     PCASample sa = l_tempsamples.ElementAt(j)[i + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count];
                     double min = (double)100000;
                     string minname = "";
@@ -455,12 +455,12 @@ namespace GarteTix
                         {
                             if (j == k)
                             {
-                                l_temp.Add((double)0);
+                                distanceRow.Add((double)0);
                                 continue;
                             }
                             if (l_tempsamples.ElementAt(k)[i + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count].nHvalue < NHlimit && l_tempsamples.ElementAt(k)[i + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count].Hvalue < GHlimit) //skip already selected ones
                             {
-                                l_temp.Add((double)0);
+                                distanceRow.Add((double)0);
                                 continue;
                             }
 
@@ -478,7 +478,7 @@ namespace GarteTix
                                 min = value;
                                 minname = l_tempsamples.ElementAt(k)[i + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count].Name;
                             }
-                            l_temp.Add(value / pcamodels.ElementAt(i).Factor);
+                            distanceRow.Add(value / pcamodels.ElementAt(i).Factor);
                             if (value / pcamodels.ElementAt(i).Factor < NHlimit) nrM++;
                         }
                         // The nearer neighbour is stored in l_nH and l_nName, which are both shown
@@ -493,7 +493,7 @@ namespace GarteTix
                         sa.Select = true;
                     }
                     newPCASamples.Add(sa);
-                    l_dM.Add(l_temp);
+                    l_dM.Add(distanceRow);
                     inr.Add(nrM);
                 }
                 System.Console.Out.WriteLine("1 " + DateTime.Now.ToLongTimeString());

@@ -265,7 +265,7 @@ namespace GarteTix
                        newPCASamples = new ObservableCollection<PCASample>(); //clean up some garbage
 
                 List<List<double>> l_dM = new List<List<double>>();
-                List<int> inr = new List<int>();
+                List<int> closeCounts = new List<int>();
 
                 for (int j = 0; j < l_tempsamples.Count; j++)
                 {
@@ -278,7 +278,7 @@ namespace GarteTix
                     int nrM = 0;
                     sa.Select = false;
                     // Only samples over the nH or gH limit take part in the neighbour search. The
-                    // rest keep Select false and an empty distance row, so inr[j] stays 0 and the
+                    // rest keep Select false and an empty distance row, so closeCounts[j] stays 0 and the
                     // clustering step below never picks them.
                     if (sa.nHvalue > NHlimit || sa.Hvalue > GHlimit)
                     {
@@ -335,14 +335,14 @@ namespace GarteTix
                     }
                     newPCASamples.Add(sa);
                     l_dM.Add(distanceRow);
-                    // inr[j] counts how many other flagged samples lie within NHlimit of j. The
+                    // closeCounts[j] counts how many other flagged samples lie within NHlimit of j. The
                     // loop below uses this count to build groups, starting from the sample with
                     // the most close neighbours.
-                    inr.Add(nrM);
+                    closeCounts.Add(nrM);
                 }
                 int nrClose = 0;
-                for (int j = 0; j < inr.Count; j++) if (inr[j] > 0) nrClose++;
-                System.Console.Out.WriteLine("1  max " + inr.Max() + " count " + nrClose + " " + DateTime.Now.ToLongTimeString());
+                for (int j = 0; j < closeCounts.Count; j++) if (closeCounts[j] > 0) nrClose++;
+                System.Console.Out.WriteLine("1  max " + closeCounts.Max() + " count " + nrClose + " " + DateTime.Now.ToLongTimeString());
 
                 int jselect = -1;
                 int lmax;
@@ -351,8 +351,8 @@ namespace GarteTix
                 // Greedy grouping: pick a flagged sample with the largest neighbour count,
                 // unselect every selected sample within NHlimit of it and point their nName at it,
                 // then recount. It stops when no selected sample has a close selected neighbour.
-                // Each pass sets at least one inr entry to 0 and rows to 10000, so the loop ends.
-                lmax = inr.Max();
+                // Each pass sets at least one closeCounts entry to 0 and rows to 10000, so the loop ends.
+                lmax = closeCounts.Max();
                 while (lmax > 0)
                 {
                     System.Console.Out.Write("\nmax " + lmax + " - ");
@@ -361,7 +361,7 @@ namespace GarteTix
 
                         // Compares with the current maximum, not lmax, so after a recount the next
                         // head is the best remaining sample.
-                        if (inr[j] == inr.Max() && newPCASamples.ElementAt(j).Select)
+                        if (closeCounts[j] == closeCounts.Max() && newPCASamples.ElementAt(j).Select)
                         {
                             System.Console.Out.Write((j + 1) + ": ");
                             jselect = j;
@@ -373,7 +373,7 @@ namespace GarteTix
                                     newPCASamples.ElementAt(k).Select = false;
                                     newPCASamples.ElementAt(k).nName = newPCASamples.ElementAt(j).Name + " (*)";
                                     newPCASamples.ElementAt(k).t = (double)0;
-                                    inr[k] = 0;
+                                    closeCounts[k] = 0;
                                     // A row of 10000 takes an absorbed sample out of all later
                                     // counts, since 10000 is far above any sensible NHlimit.
                                     for (int l = 0; l < newPCASamples.Count; l++) l_dM[k][l] = (double)10000;
@@ -385,19 +385,19 @@ namespace GarteTix
                             // which may hold the value lowered above.
                             newPCASamples.ElementAt(j).nName = "none";
                             newPCASamples.ElementAt(j).nHvalue = nmdl.l_nH[j][i][nmdl.factor[i] - 1];
-                            inr[jselect] = 0;
+                            closeCounts[jselect] = 0;
                             wend = true;
                             break;
                         }
                         // Reached on the iteration after a head was chosen. The break in the head
                         // branch leaves the for loop first, so this recount runs only when the
-                        // loop continues to a later j. Otherwise the while test reuses inr with
+                        // loop continues to a later j. Otherwise the while test reuses closeCounts with
                         // the head and its members set to 0.
                         if (wend)
                         {
                             {
                                 System.Console.Out.Write(" break ");
-                                inr = new List<int>();
+                                closeCounts = new List<int>();
                                 for (int k = 0; k < newPCASamples.Count; k++)
                                 {
                                     int cnW = 0;
@@ -405,9 +405,9 @@ namespace GarteTix
                                     {
                                         if (l != k && newPCASamples.ElementAt(k).Select && newPCASamples.ElementAt(l).Select && l_dM[k].ElementAt(l) < NHlimit) cnW++;
                                     }
-                                    inr.Add(cnW);
+                                    closeCounts.Add(cnW);
                                 }
-                                lmax = inr.Max();
+                                lmax = closeCounts.Max();
                                 jselect = -1;
                                 wend = false;
                                 break;
@@ -415,7 +415,7 @@ namespace GarteTix
                             
                         }
                     }
-                    lmax = inr.Max();
+                    lmax = closeCounts.Max();
                 }
                 System.Console.Out.WriteLine("\n2  " + DateTime.Now.ToLongTimeString());
                 for (int j = 0; j < l_tempsamples.Count; j++)
@@ -439,7 +439,7 @@ namespace GarteTix
                 newPCASamples = new ObservableCollection<PCASample>(); //clean up some garbage
 
                 List<List<double>> l_dM = new List<List<double>>();
-                List<int> inr = new List<int>();
+                List<int> closeCounts = new List<int>();
 
                 for (int j = 0; j < l_tempsamples.Count; j++)
                 {
@@ -494,20 +494,20 @@ namespace GarteTix
                     }
                     newPCASamples.Add(sa);
                     l_dM.Add(distanceRow);
-                    inr.Add(nrM);
+                    closeCounts.Add(nrM);
                 }
                 System.Console.Out.WriteLine("1 " + DateTime.Now.ToLongTimeString());
                 int jselect = -1;
                 int lmax;
                 bool wend = false;
 
-                lmax = inr.Max();
+                lmax = closeCounts.Max();
                 while (lmax > 0)
                 {
                     for (int j = 0; j < l_tempsamples.Count; j++)
                     {
 
-                        if (inr[j] == inr.Max() && newPCASamples.ElementAt(j).Select)
+                        if (closeCounts[j] == closeCounts.Max() && newPCASamples.ElementAt(j).Select)
                         {
                             jselect = j;
                             for (int k = 0; k < newPCASamples.Count; k++)
@@ -517,7 +517,7 @@ namespace GarteTix
                                     newPCASamples.ElementAt(k).Select = false;
                                     newPCASamples.ElementAt(k).nName = newPCASamples.ElementAt(j).Name + " (*)";
                                     newPCASamples.ElementAt(k).t = (double)0;
-                                    inr[k] = 0;
+                                    closeCounts[k] = 0;
                                     for (int l = 0; l < newPCASamples.Count; l++) l_dM[k][l] = (double)10000;
                                 }
                             }
@@ -525,13 +525,13 @@ namespace GarteTix
                             newPCASamples.ElementAt(j).nName = "none";
                             newPCASamples.ElementAt(j).nHvalue = l_nH[j][i];
 
-                            inr[jselect] = 0;
+                            closeCounts[jselect] = 0;
                             wend = true;
                             break;
                         }
                         if (wend)
                         {
-                            inr = new List<int>();
+                            closeCounts = new List<int>();
                             for (int k = 0; k < newPCASamples.Count; k++)
                             {
                                 int cnW = 0;
@@ -539,15 +539,15 @@ namespace GarteTix
                                 {
                                     if (l != k && newPCASamples.ElementAt(k).Select && newPCASamples.ElementAt(l).Select && l_dM[k].ElementAt(l) < NHlimit) cnW++;
                                 }
-                                inr.Add(cnW);
+                                closeCounts.Add(cnW);
                             }
-                            lmax = inr.Max();
+                            lmax = closeCounts.Max();
                             jselect = -1;
                             wend = false;
                             break;
                         }
                     }
-                    lmax = inr.Max();
+                    lmax = closeCounts.Max();
                 }
                 System.Console.Out.WriteLine("2 " + DateTime.Now.ToLongTimeString());
                 for (int j = 0; j < l_tempsamples.Count; j++)

@@ -275,7 +275,7 @@ namespace GarteTix
                     // below 100000.
                     double min = (double)100000;
                     string minname = "";
-                    int nrM = 0;
+                    int closeCount = 0;
                     sa.Select = false;
                     // Only samples over the nH or gH limit take part in the neighbour search. The
                     // rest keep Select false and an empty distance row, so closeCounts[j] stays 0 and the
@@ -318,7 +318,7 @@ namespace GarteTix
                             }
 
                             distanceRow.Add(value / models.ElementAt(i).Factor);
-                            if (value / models.ElementAt(i).Factor < NHlimit) nrM++;
+                            if (value / models.ElementAt(i).Factor < NHlimit) closeCount++;
                         }
                         // nH is only ever lowered, never raised. A nearer neighbour found among
                         // the flagged samples replaces the stored neighbour in nmdl as well, and
@@ -338,7 +338,7 @@ namespace GarteTix
                     // closeCounts[j] counts how many other flagged samples lie within NHlimit of j. The
                     // loop below uses this count to build groups, starting from the sample with
                     // the most close neighbours.
-                    closeCounts.Add(nrM);
+                    closeCounts.Add(closeCount);
                 }
                 int nrClose = 0;
                 for (int j = 0; j < closeCounts.Count; j++) if (closeCounts[j] > 0) nrClose++;
@@ -400,12 +400,12 @@ namespace GarteTix
                                 closeCounts = new List<int>();
                                 for (int k = 0; k < newPCASamples.Count; k++)
                                 {
-                                    int cnW = 0;
+                                    int closeCount = 0;
                                     for (int l = 0; l < newPCASamples.Count; l++)
                                     {
-                                        if (l != k && newPCASamples.ElementAt(k).Select && newPCASamples.ElementAt(l).Select && l_dM[k].ElementAt(l) < NHlimit) cnW++;
+                                        if (l != k && newPCASamples.ElementAt(k).Select && newPCASamples.ElementAt(l).Select && l_dM[k].ElementAt(l) < NHlimit) closeCount++;
                                     }
-                                    closeCounts.Add(cnW);
+                                    closeCounts.Add(closeCount);
                                 }
                                 lmax = closeCounts.Max();
                                 jselect = -1;
@@ -447,7 +447,7 @@ namespace GarteTix
                     PCASample sa = l_tempsamples.ElementAt(j)[i + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count];
                     double min = (double)100000;
                     string minname = "";
-                    int nrM = 0;
+                    int closeCount = 0;
                     sa.Select = false;
                     if (sa.nHvalue > NHlimit || sa.Hvalue > GHlimit)
                     {
@@ -479,7 +479,7 @@ namespace GarteTix
                                 minname = l_tempsamples.ElementAt(k)[i + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count].Name;
                             }
                             distanceRow.Add(value / pcamodels.ElementAt(i).Factor);
-                            if (value / pcamodels.ElementAt(i).Factor < NHlimit) nrM++;
+                            if (value / pcamodels.ElementAt(i).Factor < NHlimit) closeCount++;
                         }
                         // The nearer neighbour is stored in l_nH and l_nName, which are both shown
                         // in the grid and read back when a group head is reset.
@@ -494,7 +494,7 @@ namespace GarteTix
                     }
                     newPCASamples.Add(sa);
                     l_dM.Add(distanceRow);
-                    closeCounts.Add(nrM);
+                    closeCounts.Add(closeCount);
                 }
                 System.Console.Out.WriteLine("1 " + DateTime.Now.ToLongTimeString());
                 int jselect = -1;
@@ -534,12 +534,12 @@ namespace GarteTix
                             closeCounts = new List<int>();
                             for (int k = 0; k < newPCASamples.Count; k++)
                             {
-                                int cnW = 0;
+                                int closeCount = 0;
                                 for (int l = 0; l < newPCASamples.Count; l++)
                                 {
-                                    if (l != k && newPCASamples.ElementAt(k).Select && newPCASamples.ElementAt(l).Select && l_dM[k].ElementAt(l) < NHlimit) cnW++;
+                                    if (l != k && newPCASamples.ElementAt(k).Select && newPCASamples.ElementAt(l).Select && l_dM[k].ElementAt(l) < NHlimit) closeCount++;
                                 }
-                                closeCounts.Add(cnW);
+                                closeCounts.Add(closeCount);
                             }
                             lmax = closeCounts.Max();
                             jselect = -1;

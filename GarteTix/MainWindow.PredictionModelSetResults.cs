@@ -346,7 +346,7 @@ namespace GarteTix
 
                 int jselect = -1;
                 int lmax;
-                bool wend = false;
+                bool headChosen = false;
 
                 // Greedy grouping: pick a flagged sample with the largest neighbour count,
                 // unselect every selected sample within NHlimit of it and point their nName at it,
@@ -386,14 +386,14 @@ namespace GarteTix
                             newPCASamples.ElementAt(j).nName = "none";
                             newPCASamples.ElementAt(j).nHvalue = nmdl.l_nH[j][i][nmdl.factor[i] - 1];
                             closeCounts[jselect] = 0;
-                            wend = true;
+                            headChosen = true;
                             break;
                         }
                         // Reached on the iteration after a head was chosen. The break in the head
                         // branch leaves the for loop first, so this recount runs only when the
                         // loop continues to a later j. Otherwise the while test reuses closeCounts with
                         // the head and its members set to 0.
-                        if (wend)
+                        if (headChosen)
                         {
                             {
                                 System.Console.Out.Write(" break ");
@@ -409,7 +409,7 @@ namespace GarteTix
                                 }
                                 lmax = closeCounts.Max();
                                 jselect = -1;
-                                wend = false;
+                                headChosen = false;
                                 break;
                             }
                             
@@ -499,7 +499,7 @@ namespace GarteTix
                 System.Console.Out.WriteLine("1 " + DateTime.Now.ToLongTimeString());
                 int jselect = -1;
                 int lmax;
-                bool wend = false;
+                bool headChosen = false;
 
                 lmax = closeCounts.Max();
                 while (lmax > 0)
@@ -526,10 +526,10 @@ namespace GarteTix
                             newPCASamples.ElementAt(j).nHvalue = l_nH[j][i];
 
                             closeCounts[jselect] = 0;
-                            wend = true;
+                            headChosen = true;
                             break;
                         }
-                        if (wend)
+                        if (headChosen)
                         {
                             closeCounts = new List<int>();
                             for (int k = 0; k < newPCASamples.Count; k++)
@@ -543,7 +543,7 @@ namespace GarteTix
                             }
                             lmax = closeCounts.Max();
                             jselect = -1;
-                            wend = false;
+                            headChosen = false;
                             break;
                         }
                     }

@@ -99,10 +99,10 @@ namespace GarteTix {
       else if (kind == 2) {
         // This untreated copy is kept so that the residual option below can return original minus
         // corrected.
-        float[,] dummyspectrum = new float[tspect.GetLength(0), tspect.GetLength(1)];
+        float[,] untreated = new float[tspect.GetLength(0), tspect.GetLength(1)];
         for (int i = 0; i < spc.nw; i++) {
           for (int j = 0; j < tspect.GetLength(0); j++) {
-            dummyspectrum[j, i] = tspect[j, i];
+            untreated[j, i] = tspect[j, i];
           }
         }
 
@@ -278,7 +278,7 @@ namespace GarteTix {
         if ((param[0] == 4 || param[0] == 5) && param[2] == 1) {
           for (int i = 0; i < spc.nw; i++) {
             for (int j = 0; j < tspect.GetLength(0); j++) {
-              tspect[j, i] = dummyspectrum[j, i] - tspect[j, i];
+              tspect[j, i] = untreated[j, i] - tspect[j, i];
             }
           }
         }

@@ -151,11 +151,11 @@ namespace GarteTix {
             zum[i] = zum[i] / spc.ns;
           }
           // Mittelspektrum auslesen
-          Spectra spc1 = Serie2spc(series.ElementAt(param[1]));
-          emsc_vector = new float[spc1.nw];
-          for (int l = 0; l < spc1.nw; l++) {
+          Spectra meanSpectra = Serie2spc(series.ElementAt(param[1]));
+          emsc_vector = new float[meanSpectra.nw];
+          for (int l = 0; l < meanSpectra.nw; l++) {
 
-            emsc_vector[l] = spc1.l_spect[0, l];
+            emsc_vector[l] = meanSpectra.l_spect[0, l];
           }
         } else if (param[0] == 6) {
           sm.Name = "Continuum Removal";

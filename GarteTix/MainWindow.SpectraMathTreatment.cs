@@ -347,11 +347,11 @@ namespace GarteTix {
         // is a 1-based sample number in the active series, and 0 leaves tspect untouched.
         if (param[0] > -1) {
           sm.Param = series.ElementAt(param[0]).Name;
-          Spectra spc1 = Serie2spc(series.ElementAt(param[0]));
+          Spectra refSpectra = Serie2spc(series.ElementAt(param[0]));
           float factor = 1f;
           for (int j = 0; j < tspect.GetLength(0); j++) {
             for (int i = 0; i < spc.nw; i++) {
-              tspect[j, i] = tspect[j, i] + (factor * spc1.l_spect[0, i]);
+              tspect[j, i] = tspect[j, i] + (factor * refSpectra.l_spect[0, i]);
             }
           }
         } else if (param[1] > 0) {
@@ -370,10 +370,10 @@ namespace GarteTix {
         sm.Data = "";
         if (param[0] > -1) {
           sm.Param = series.ElementAt(param[0]).Name;
-          Spectra spc1 = Serie2spc(series.ElementAt(param[0]));
+          Spectra refSpectra = Serie2spc(series.ElementAt(param[0]));
           for (int j = 0; j < tspect.GetLength(0); j++) {
             for (int i = 0; i < spc.nw; i++) {
-              tspect[j, i] = tspect[j, i] - spc1.l_spect[0, i];
+              tspect[j, i] = tspect[j, i] - refSpectra.l_spect[0, i];
             }
           }
         } else if (param[1] > 0) {
@@ -392,10 +392,10 @@ namespace GarteTix {
         sm.Data = "";
         if (param[0] > -1) {
           sm.Param = series.ElementAt(param[0]).Name;
-          Spectra spc1 = Serie2spc(series.ElementAt(param[0]));
+          Spectra refSpectra = Serie2spc(series.ElementAt(param[0]));
           for (int j = 0; j < tspect.GetLength(0); j++) {
             for (int i = 0; i < spc.nw; i++) {
-              tspect[j, i] = tspect[j, i] * spc1.l_spect[0, i];
+              tspect[j, i] = tspect[j, i] * refSpectra.l_spect[0, i];
             }
           }
           // The display unit only changes when reflectance is multiplied by a counts spectrum.
@@ -419,10 +419,10 @@ namespace GarteTix {
         sm.Data = "";
         if (param[0] > -1) {
           sm.Param = series.ElementAt(param[0]).Name;
-          Spectra spc1 = Serie2spc(series.ElementAt(param[0]));
+          Spectra refSpectra = Serie2spc(series.ElementAt(param[0]));
           for (int j = 0; j < tspect.GetLength(0); j++) {
             for (int i = 0; i < spc.nw; i++) {
-              tspect[j, i] = tspect[j, i] / spc1.l_spect[0, i];
+              tspect[j, i] = tspect[j, i] / refSpectra.l_spect[0, i];
             }
           }
           // Counts divided by counts is shown as reflectance. Other combinations keep the current

@@ -132,13 +132,13 @@ namespace GarteTix
                     {
                         // Uses the last factor marked Selected. If none is marked, factor index 0
                         // is used.
-                        int ifak = 0;
+                        int selectedFactor = 0;
                         for (int k = 0; k < models.ElementAt(j).factors.Count; k++)
                         {
-                            if (models.ElementAt(j).factors.ElementAt(k).Selected) ifak = k;
+                            if (models.ElementAt(j).factors.ElementAt(k).Selected) selectedFactor = k;
                         }
 
-                        calcerg[i][j] = nmdl.l_erg[i][j][ifak];
+                        calcerg[i][j] = nmdl.l_erg[i][j][selectedFactor];
                     }
                     for (int j = 0; j < localmodels.Count; j++)
                     {
@@ -650,23 +650,23 @@ namespace GarteTix
                 line[1] = spc.l_samplename[i];
                 for (int j = 0; j < models.Count; j++)
                 {
-                    int ifak = 0;
+                    int selectedFactor = 0;
                     for (int k = 0; k < models.ElementAt(j).factors.Count; k++)
                     {
-                        if (models.ElementAt(j).factors.ElementAt(k).Selected) ifak = k;
+                        if (models.ElementAt(j).factors.ElementAt(k).Selected) selectedFactor = k;
                     }
-                    line[j * 5 + 2] = Math.Round((double)nmdl.l_erg[i][j][ifak], defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString()) ?? "";
-                    line[j * 5 + 3] = Math.Round((double)nmdl.l_H[i][j][ifak], defaults.ElementAt(0).DecimalsOutlier).ToString("N" + defaults.ElementAt(0).DecimalsOutlier.ToString()) ?? "";
-                    line[j * 5 + 4] = Math.Round((double)nmdl.l_nH[i][j][ifak], defaults.ElementAt(0).DecimalsOutlier).ToString("N" + defaults.ElementAt(0).DecimalsOutlier.ToString()) ?? "";
-                    line[j * 5 + 5] = nmdl.l_Neighbor[i][j][ifak] ?? "";
+                    line[j * 5 + 2] = Math.Round((double)nmdl.l_erg[i][j][selectedFactor], defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString()) ?? "";
+                    line[j * 5 + 3] = Math.Round((double)nmdl.l_H[i][j][selectedFactor], defaults.ElementAt(0).DecimalsOutlier).ToString("N" + defaults.ElementAt(0).DecimalsOutlier.ToString()) ?? "";
+                    line[j * 5 + 4] = Math.Round((double)nmdl.l_nH[i][j][selectedFactor], defaults.ElementAt(0).DecimalsOutlier).ToString("N" + defaults.ElementAt(0).DecimalsOutlier.ToString()) ?? "";
+                    line[j * 5 + 5] = nmdl.l_Neighbor[i][j][selectedFactor] ?? "";
                     line[j * 5 + 6] = "";
                     // Annotation letters: E is outside the model's Min to Max range, G is over the
                     // gH limit, N is over the nH limit, X is a group head in the grouping pass,
                     // and F means the spectrum fails the series filter.
-                    if ((double)nmdl.l_erg[i][j][ifak] > models.ElementAt(j).Max) line[j * 5 + 6] += "E";
-                    else if ((double)nmdl.l_erg[i][j][ifak] < models.ElementAt(j).Min) line[j * 5 + 6] += "E";
-                    if (nmdl.l_H[i][j][ifak] > GHlimit) line[j * 5 + 6] += "G";
-                    if (nmdl.l_nH[i][j][ifak] > NHlimit) line[j * 5 + 6] += "N";
+                    if ((double)nmdl.l_erg[i][j][selectedFactor] > models.ElementAt(j).Max) line[j * 5 + 6] += "E";
+                    else if ((double)nmdl.l_erg[i][j][selectedFactor] < models.ElementAt(j).Min) line[j * 5 + 6] += "E";
+                    if (nmdl.l_H[i][j][selectedFactor] > GHlimit) line[j * 5 + 6] += "G";
+                    if (nmdl.l_nH[i][j][selectedFactor] > NHlimit) line[j * 5 + 6] += "N";
                     if (l_predsample[i][j].Select)
                         line[j * 5 + 6] += "X";
                     // The filter is checked again for every model cell. preserie.samples must line
@@ -909,24 +909,24 @@ namespace GarteTix
 
                             for (int j = 0; j < models.Count; j++)
                             {
-                                int ifak = 0;
+                                int selectedFactor = 0;
                                 for (int k = 0; k < models.ElementAt(j).factors.Count; k++)
                                 {
-                                    if (models.ElementAt(j).factors.ElementAt(k).Selected) ifak = k;
+                                    if (models.ElementAt(j).factors.ElementAt(k).Selected) selectedFactor = k;
                                 }
                                 // A PLS result is averaged only if it passes the filter, is in
                                 // range and is under both outlier limits. Each rejection adds one
                                 // letter per reason, checked in the order F, G, N, E, and each
                                 // letter is added at most once.
-                                if (!bfilter && nmdl.l_erg[i][j][ifak] >= models.ElementAt(j).Min && nmdl.l_erg[i][j][ifak] <= models.ElementAt(j).Max && nmdl.l_H[i][j][ifak] <= GHlimit && nmdl.l_nH[i][j][ifak] <= NHlimit)
+                                if (!bfilter && nmdl.l_erg[i][j][selectedFactor] >= models.ElementAt(j).Min && nmdl.l_erg[i][j][selectedFactor] <= models.ElementAt(j).Max && nmdl.l_H[i][j][selectedFactor] <= GHlimit && nmdl.l_nH[i][j][selectedFactor] <= NHlimit)
                                 {
-                                    l_val[j].Add((double)nmdl.l_erg[i][j][ifak]);
+                                    l_val[j].Add((double)nmdl.l_erg[i][j][selectedFactor]);
                                 }
                                 else
                                 {
                                     if (bfilter && !header_ave[j].Contains("F")) header_ave[j] += "F";
-                                    else if (nmdl.l_H[i][j][ifak] > GHlimit && !header_ave[j].Contains("G")) header_ave[j] += "G";
-                                    else if (nmdl.l_nH[i][j][ifak] > NHlimit && !header_ave[j].Contains("N")) header_ave[j] += "N";
+                                    else if (nmdl.l_H[i][j][selectedFactor] > GHlimit && !header_ave[j].Contains("G")) header_ave[j] += "G";
+                                    else if (nmdl.l_nH[i][j][selectedFactor] > NHlimit && !header_ave[j].Contains("N")) header_ave[j] += "N";
                                     else if (!header_ave[j].Contains("E")) header_ave[j] += "E";
                                 }
                             }

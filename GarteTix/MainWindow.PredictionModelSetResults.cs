@@ -904,8 +904,8 @@ namespace GarteTix
                         if (spc.l_samplename[i] == n)
                         {
                             ncnt++;
-                            bool bfilter = false;
-                            if (flag_filter_series && !ApplyFilter(preserie.samples[i].Spect, selectedfilter)) bfilter = true;
+                            bool failsFilter = false;
+                            if (flag_filter_series && !ApplyFilter(preserie.samples[i].Spect, selectedfilter)) failsFilter = true;
 
                             for (int j = 0; j < models.Count; j++)
                             {
@@ -918,13 +918,13 @@ namespace GarteTix
                                 // range and is under both outlier limits. Each rejection adds one
                                 // letter per reason, checked in the order F, G, N, E, and each
                                 // letter is added at most once.
-                                if (!bfilter && nmdl.l_erg[i][j][selectedFactor] >= models.ElementAt(j).Min && nmdl.l_erg[i][j][selectedFactor] <= models.ElementAt(j).Max && nmdl.l_H[i][j][selectedFactor] <= GHlimit && nmdl.l_nH[i][j][selectedFactor] <= NHlimit)
+                                if (!failsFilter && nmdl.l_erg[i][j][selectedFactor] >= models.ElementAt(j).Min && nmdl.l_erg[i][j][selectedFactor] <= models.ElementAt(j).Max && nmdl.l_H[i][j][selectedFactor] <= GHlimit && nmdl.l_nH[i][j][selectedFactor] <= NHlimit)
                                 {
                                     l_val[j].Add((double)nmdl.l_erg[i][j][selectedFactor]);
                                 }
                                 else
                                 {
-                                    if (bfilter && !header_ave[j].Contains("F")) header_ave[j] += "F";
+                                    if (failsFilter && !header_ave[j].Contains("F")) header_ave[j] += "F";
                                     else if (nmdl.l_H[i][j][selectedFactor] > GHlimit && !header_ave[j].Contains("G")) header_ave[j] += "G";
                                     else if (nmdl.l_nH[i][j][selectedFactor] > NHlimit && !header_ave[j].Contains("N")) header_ave[j] += "N";
                                     else if (!header_ave[j].Contains("E")) header_ave[j] += "E";
@@ -934,66 +934,66 @@ namespace GarteTix
                             {
                                 // Local, MLR, SVM and ANN models are checked only against the
                                 // filter and their range, not the outlier limits.
-                                if (!bfilter && nmdl3.l_erg[i][j][0] >= localmodels.ElementAt(j).Min && nmdl3.l_erg[i][j][0] <= localmodels.ElementAt(j).Max)
+                                if (!failsFilter && nmdl3.l_erg[i][j][0] >= localmodels.ElementAt(j).Min && nmdl3.l_erg[i][j][0] <= localmodels.ElementAt(j).Max)
                                 {
                                     l_val[j + models.Count].Add((double)nmdl3.l_erg[i][j][0]);
                                 }
                                 else
                                 {
-                                    if (bfilter && !header_ave[j + models.Count].Contains("F")) header_ave[j + models.Count] += "F";
+                                    if (failsFilter && !header_ave[j + models.Count].Contains("F")) header_ave[j + models.Count] += "F";
                                     else if (!header_ave[j + models.Count].Contains("E")) header_ave[j + models.Count] += "E";
                                 }
                             }
                             for (int j = 0; j < mlrmodels.Count; j++)
                             {
-                                if (!bfilter && nmdl2.l_erg[i][j][mlrmodels.ElementAt(j).Factor - 1] >= mlrmodels.ElementAt(j).Min && nmdl2.l_erg[i][j][mlrmodels.ElementAt(j).Factor - 1] <= mlrmodels.ElementAt(j).Max)
+                                if (!failsFilter && nmdl2.l_erg[i][j][mlrmodels.ElementAt(j).Factor - 1] >= mlrmodels.ElementAt(j).Min && nmdl2.l_erg[i][j][mlrmodels.ElementAt(j).Factor - 1] <= mlrmodels.ElementAt(j).Max)
                                 {
                                     l_val[j + models.Count + localmodels.Count].Add((double)nmdl2.l_erg[i][j][mlrmodels.ElementAt(j).Factor - 1]);
                                 }
                                 else
                                 {
-                                    if (bfilter && !header_ave[j + models.Count + localmodels.Count].Contains("F")) header_ave[j + models.Count + localmodels.Count] += "F";
+                                    if (failsFilter && !header_ave[j + models.Count + localmodels.Count].Contains("F")) header_ave[j + models.Count + localmodels.Count] += "F";
                                     else if (!header_ave[j + models.Count + localmodels.Count].Contains("E")) header_ave[j + models.Count + localmodels.Count] += "E";
                                 }
                             }
                             for (int j = 0; j < svmmodels.Count; j++)
                             {
-                                if (!bfilter && nmdl4.l_erg[i][j][0] >= svmmodels.ElementAt(j).Min && nmdl4.l_erg[i][j][0] <= svmmodels.ElementAt(j).Max)
+                                if (!failsFilter && nmdl4.l_erg[i][j][0] >= svmmodels.ElementAt(j).Min && nmdl4.l_erg[i][j][0] <= svmmodels.ElementAt(j).Max)
                                 {
                                     l_val[j + models.Count + localmodels.Count + mlrmodels.Count].Add((double)nmdl4.l_erg[i][j][0]);
                                 }
                                 else
                                 {
-                                    if (bfilter && !header_ave[j + models.Count + localmodels.Count + mlrmodels.Count].Contains("F")) header_ave[j + models.Count + localmodels.Count + mlrmodels.Count] += "F";
+                                    if (failsFilter && !header_ave[j + models.Count + localmodels.Count + mlrmodels.Count].Contains("F")) header_ave[j + models.Count + localmodels.Count + mlrmodels.Count] += "F";
                                     else if (!header_ave[j + models.Count + localmodels.Count + mlrmodels.Count].Contains("E")) header_ave[j + models.Count + localmodels.Count + mlrmodels.Count] += "E";
                                 }
                             }
                             for (int j = 0; j < annmodels.Count; j++)
                             {
-                                if (!bfilter && nmdl6.l_erg[i][j][0] >= annmodels.ElementAt(j).Min && nmdl6.l_erg[i][j][0] <= annmodels.ElementAt(j).Max)
+                                if (!failsFilter && nmdl6.l_erg[i][j][0] >= annmodels.ElementAt(j).Min && nmdl6.l_erg[i][j][0] <= annmodels.ElementAt(j).Max)
                                 {
                                     l_val[j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count].Add((double)nmdl6.l_erg[i][j][0]);
                                 }
                                 else
                                 {
-                                    if (bfilter && !header_ave[j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count].Contains("F")) header_ave[j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count] += "F";
+                                    if (failsFilter && !header_ave[j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count].Contains("F")) header_ave[j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count] += "F";
                                     else if (!header_ave[j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count].Contains("E")) header_ave[j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count] += "E";
                                 }
                             }
                             for (int j = 0; j < calcmodels.Count; j++)
                             {
-                                if (!bfilter)
+                                if (!failsFilter)
                                 {
                                     l_val[j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count].Add((double)calcerg[i][j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count]);
                                 }
                                 else
                                 {
-                                    if (bfilter && !header_ave[j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count].Contains("F")) header_ave[j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count] += "F";
+                                    if (failsFilter && !header_ave[j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count].Contains("F")) header_ave[j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count] += "F";
                                 }
                             }
                             for (int j = 0; j < pcamodels.Count; j++)
                             {
-                                if (!bfilter)
+                                if (!failsFilter)
                                 {
                                     // PCA stores H squared, so the mean shown after the square
                                     // root is a quadratic mean of H. Example: H of 1 and 3 gives

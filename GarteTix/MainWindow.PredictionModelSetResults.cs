@@ -170,54 +170,54 @@ namespace GarteTix
             {
                 // Row layout for the grouping pass: PLS, local, MLR, SVM, ANN, PCA, DA. Calc is
                 // left out, unlike the string rows below.
-                PCASample[] temp = new PCASample[models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + pcamodels.Count + damodels.Count];
+                PCASample[] sampleRow = new PCASample[models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + pcamodels.Count + damodels.Count];
                 for (int j = 0; j < models.Count; j++)
                 {
-                    temp[j] = new PCASample();
-                    temp[j].Position = i + 1;
-                    temp[j].Name = spc.l_samplename[i];
+                    sampleRow[j] = new PCASample();
+                    sampleRow[j].Position = i + 1;
+                    sampleRow[j].Name = spc.l_samplename[i];
                     // nmdl.factor[j] is 1-based, so factor k is stored at index k-1.
-                    temp[j].Hvalue = nmdl.l_H[i][j][nmdl.factor[j] - 1];
-                    temp[j].nHvalue = nmdl.l_nH[i][j][nmdl.factor[j] - 1];
-                    temp[j].nName = nmdl.l_Neighbor[i][j][nmdl.factor[j] - 1];
+                    sampleRow[j].Hvalue = nmdl.l_H[i][j][nmdl.factor[j] - 1];
+                    sampleRow[j].nHvalue = nmdl.l_nH[i][j][nmdl.factor[j] - 1];
+                    sampleRow[j].nName = nmdl.l_Neighbor[i][j][nmdl.factor[j] - 1];
                 }
                 for (int j = models.Count; j < models.Count + localmodels.Count; j++)
                 {
-                    temp[j] = new PCASample();
-                    temp[j].Position = i + 1;
-                    temp[j].Name = spc.l_samplename[i];
-                    temp[j].Hvalue = nmdl3.l_H[i][j - models.Count][0];
-                    temp[j].nHvalue = nmdl3.l_nH[i][j - models.Count][0];
+                    sampleRow[j] = new PCASample();
+                    sampleRow[j].Position = i + 1;
+                    sampleRow[j].Name = spc.l_samplename[i];
+                    sampleRow[j].Hvalue = nmdl3.l_H[i][j - models.Count][0];
+                    sampleRow[j].nHvalue = nmdl3.l_nH[i][j - models.Count][0];
                 }
                 for (int j = models.Count + localmodels.Count; j < models.Count + localmodels.Count + mlrmodels.Count; j++)
                 {
-                    temp[j] = new PCASample();
+                    sampleRow[j] = new PCASample();
                 }
                 for (int j = models.Count + localmodels.Count + mlrmodels.Count; j < models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count; j++)
                 {
-                    temp[j] = new PCASample();
+                    sampleRow[j] = new PCASample();
                 }
                 for (int j = models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count; j < models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count; j++)
                 {
-                    temp[j] = new PCASample();
+                    sampleRow[j] = new PCASample();
                 }
                 for (int j = models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count;
                     j < models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + pcamodels.Count; j++)
                 {
-                    temp[j] = new PCASample();
+                    sampleRow[j] = new PCASample();
 
-                    temp[j].Position = i + 1;
-                    temp[j].Name = spc.l_samplename[i];
-                    temp[j].Hvalue = l_H[i][j - models.Count - localmodels.Count - mlrmodels.Count - svmmodels.Count - annmodels.Count];
-                    temp[j].nHvalue = l_nH[i][j - models.Count - localmodels.Count - mlrmodels.Count - svmmodels.Count - annmodels.Count];
-                    temp[j].nName = l_nName[i][j - models.Count - localmodels.Count - mlrmodels.Count - svmmodels.Count - annmodels.Count];
+                    sampleRow[j].Position = i + 1;
+                    sampleRow[j].Name = spc.l_samplename[i];
+                    sampleRow[j].Hvalue = l_H[i][j - models.Count - localmodels.Count - mlrmodels.Count - svmmodels.Count - annmodels.Count];
+                    sampleRow[j].nHvalue = l_nH[i][j - models.Count - localmodels.Count - mlrmodels.Count - svmmodels.Count - annmodels.Count];
+                    sampleRow[j].nName = l_nName[i][j - models.Count - localmodels.Count - mlrmodels.Count - svmmodels.Count - annmodels.Count];
                 }
                 for (int j = models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + pcamodels.Count;
                     j < models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + pcamodels.Count + damodels.Count; j++)
                 {
-                    temp[j] = new PCASample();
+                    sampleRow[j] = new PCASample();
                 }
-                l_predsample.Add(temp);
+                l_predsample.Add(sampleRow);
             }
             // Keeps the filled rows for the grouping pass, then l_predsample is rebuilt with blank
             // placeholders that only the grouping loops fill in.
@@ -226,34 +226,34 @@ namespace GarteTix
             l_predsample = new ObservableCollection<PCASample[]>();
             for (int i = 0; i < spc.ns; i++)
             {
-                PCASample[] temp = new PCASample[models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + pcamodels.Count + damodels.Count];
+                PCASample[] sampleRow = new PCASample[models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + pcamodels.Count + damodels.Count];
                 for (int j = 0; j < models.Count; j++)
                 {
-                    temp[j] = new PCASample();
+                    sampleRow[j] = new PCASample();
                 }
                 for (int j = models.Count; j < models.Count + localmodels.Count; j++)
                 {
-                    temp[j] = new PCASample();
+                    sampleRow[j] = new PCASample();
                 }
                 for (int j = models.Count + localmodels.Count; j < models.Count + localmodels.Count + mlrmodels.Count; j++)
                 {
-                    temp[j] = new PCASample();
+                    sampleRow[j] = new PCASample();
                 }
                 for (int j = models.Count + localmodels.Count + mlrmodels.Count; j < models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count; j++)
                 {
-                    temp[j] = new PCASample();
+                    sampleRow[j] = new PCASample();
                 }
                 // This range covers both the ANN and the PCA blocks.
                 for (int j = models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count; j < models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + pcamodels.Count; j++)
                 {
-                    temp[j] = new PCASample();
+                    sampleRow[j] = new PCASample();
                 }
                 for (int j = models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + pcamodels.Count;
                     j < models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + pcamodels.Count + damodels.Count; j++)
                 {
-                    temp[j] = new PCASample();
+                    sampleRow[j] = new PCASample();
                 }
-                l_predsample.Add(temp);
+                l_predsample.Add(sampleRow);
             }
 
             for (int i = 0; i < models.Count; i++)

@@ -270,17 +270,17 @@ namespace GarteTix
                 for (int j = 0; j < l_tempsamples.Count; j++)
                 {
                     List<double> distanceRow = new List<double>();
-                    PCASample sa = l_tempsamples.ElementAt(j)[i]; //schnelle Probe, dann aussortieren
+                    PCASample sample = l_tempsamples.ElementAt(j)[i]; //schnelle Probe, dann aussortieren
                     // Start value for the nearest-neighbour search. Any real distance should be
                     // below 100000.
                     double min = (double)100000;
                     string minname = "";
                     int closeCount = 0;
-                    sa.Select = false;
+                    sample.Select = false;
                     // Only samples over the nH or gH limit take part in the neighbour search. The
                     // rest keep Select false and an empty distance row, so closeCounts[j] stays 0 and the
                     // clustering step below never picks them.
-                    if (sa.nHvalue > NHlimit || sa.Hvalue > GHlimit)
+                    if (sample.nHvalue > NHlimit || sample.Hvalue > GHlimit)
                     {
                         for (int k = 0; k < l_tempsamples.Count; k++)
                         {
@@ -323,17 +323,17 @@ namespace GarteTix
                         // nH is only ever lowered, never raised. A nearer neighbour found among
                         // the flagged samples replaces the stored neighbour in nmdl as well, and
                         // the " (*)" suffix marks that it came from this search.
-                        if (sa.nHvalue > min / models.ElementAt(i).Factor)
+                        if (sample.nHvalue > min / models.ElementAt(i).Factor)
                         {
-                            sa.nHvalue = min / models.ElementAt(i).Factor;
-                            nmdl.l_nH[j][i][nmdl.factor[i] - 1] = (float)sa.nHvalue;
+                            sample.nHvalue = min / models.ElementAt(i).Factor;
+                            nmdl.l_nH[j][i][nmdl.factor[i] - 1] = (float)sample.nHvalue;
                             nmdl.l_Neighbor[j][i][nmdl.factor[i] - 1] = minname + " (*)";
                         }
                         // Select true marks a sample as a flagged candidate that can head or join
                         // a group of near-identical samples.
-                        sa.Select = true;
+                        sample.Select = true;
                     }
-                    newPCASamples.Add(sa);
+                    newPCASamples.Add(sample);
                     l_dM.Add(distanceRow);
                     // closeCounts[j] counts how many other flagged samples lie within NHlimit of j. The
                     // loop below uses this count to build groups, starting from the sample with
@@ -444,12 +444,12 @@ namespace GarteTix
                 for (int j = 0; j < l_tempsamples.Count; j++)
                 {
                     List<double> distanceRow = new List<double>();
-                    PCASample sa = l_tempsamples.ElementAt(j)[i + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count];
+                    PCASample sample = l_tempsamples.ElementAt(j)[i + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count];
                     double min = (double)100000;
                     string minname = "";
                     int closeCount = 0;
-                    sa.Select = false;
-                    if (sa.nHvalue > NHlimit || sa.Hvalue > GHlimit)
+                    sample.Select = false;
+                    if (sample.nHvalue > NHlimit || sample.Hvalue > GHlimit)
                     {
                         for (int k = 0; k < l_tempsamples.Count; k++)
                         {
@@ -483,16 +483,16 @@ namespace GarteTix
                         }
                         // The nearer neighbour is stored in l_nH and l_nName, which are both shown
                         // in the grid and read back when a group head is reset.
-                        if (sa.nHvalue > min / pcamodels.ElementAt(i).Factor)
+                        if (sample.nHvalue > min / pcamodels.ElementAt(i).Factor)
                         {
-                            sa.nHvalue = min / pcamodels.ElementAt(i).Factor;
-                            sa.nName = minname + " (*)";
-                            l_nH[j][i] = (float)sa.nHvalue;
-                            l_nName[j][i] = sa.nName;
+                            sample.nHvalue = min / pcamodels.ElementAt(i).Factor;
+                            sample.nName = minname + " (*)";
+                            l_nH[j][i] = (float)sample.nHvalue;
+                            l_nName[j][i] = sample.nName;
                         }
-                        sa.Select = true;
+                        sample.Select = true;
                     }
-                    newPCASamples.Add(sa);
+                    newPCASamples.Add(sample);
                     l_dM.Add(distanceRow);
                     closeCounts.Add(closeCount);
                 }

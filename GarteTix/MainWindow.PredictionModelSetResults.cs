@@ -873,7 +873,7 @@ namespace GarteTix
                         "[" + ((models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count + pcamodels.Count) * 4 + i + 2).ToString() + "]", defaults.ElementAt(0).DecimalsOutlier));
                 }
 
-                var items2 = new List<object>();
+                var averagedItems = new List<object>();
                 int nsam = 0;
                 int ncnt = 0;
                 string[] header_ave = new string[models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count + pcamodels.Count];
@@ -1082,11 +1082,11 @@ namespace GarteTix
                         }
                         line[4 * (models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count + pcamodels.Count) + 2 + j] = string.Join(", ", groups);
                     }
-                    items2.Add(line);
+                    averagedItems.Add(line);
 
                 }
                 myPredictionDataAve.AutoGenerateColumns = false;
-                myPredictionDataAve.ItemsSource = items2;
+                myPredictionDataAve.ItemsSource = averagedItems;
             }
             // DisplayOutlier is a bit mask. Bit 16 shows "X res" columns, 8 shows "L", 4 shows
             // "T2", 2 shows nH and neighbour columns, and 1 shows gH. A cleared bit hides every

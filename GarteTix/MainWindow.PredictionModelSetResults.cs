@@ -894,8 +894,7 @@ namespace GarteTix
                     for (int j = 0; j < models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count + pcamodels.Count; j++)
                     {
                         header_ave[j] = "";
-                        List<double> d = new List<double>();
-                        l_val.Add(d);
+                        l_val.Add(new List<double>());
                     }
                     for (int i = 0; i < spc.ns; i++)
                     {

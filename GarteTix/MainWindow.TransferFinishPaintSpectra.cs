@@ -58,9 +58,9 @@ namespace GarteTix
                 targetSerie.constituents.Add(cons);
             }
 
-            int off = 0;
+            int halfWindow = 0;
             if (tmodel.PDS != null)
-                if(tmodel.Type.Contains("PDS")) off = (tmodel.PDS.Length / source.Nw - 1) / 2;
+                if(tmodel.Type.Contains("PDS")) halfWindow = (tmodel.PDS.Length / source.Nw - 1) / 2;
 
             for (int s = 0; s < source.Ns; s++)
             {
@@ -89,15 +89,15 @@ namespace GarteTix
                         // The bias is the starting value; the windowed sum of weighted source
                         // points is added to it.
                         sample.Spect[w] = (float)tmodel.Bias[w];
-                        // pdsi runs from -off to +off inclusive; pdsi + off maps it onto PDS
-                        // column 0..2*off.
-                        for (int pdsi = -off; pdsi < off + 1; pdsi++)
+                        // pdsi runs from -halfWindow to +halfWindow inclusive; pdsi + halfWindow maps it onto PDS
+                        // column 0..2*halfWindow.
+                        for (int pdsi = -halfWindow; pdsi < halfWindow + 1; pdsi++)
                         {
                             // The PDS window is clipped at both ends of the spectrum: neighbour
                             // points outside 0..Nw-1 are skipped, so edge points sum fewer terms
                             // than interior ones.
                             if ((pdsi + w) >= 0 && (pdsi + w) < source.Nw)
-                                sample.Spect[w] += (float)(tmodel.PDS[w, pdsi + off] * System.Linq.Enumerable.ElementAt(source.samples, s).Spect[w + pdsi]);
+                                sample.Spect[w] += (float)(tmodel.PDS[w, pdsi + halfWindow] * System.Linq.Enumerable.ElementAt(source.samples, s).Spect[w + pdsi]);
                         }
                     }
                     else if (tmodel.Type.Contains("ISI") && tmodel.UID == null)

@@ -482,16 +482,16 @@ namespace GarteTix
         /// </summary>
         private void OnLOCALViewSelect()
         {
-            LOCALModel fnmodel = myLOCALModelList.SelectedItem as LOCALModel;
-            if (fnmodel == null) return;
+            LOCALModel localModel = myLOCALModelList.SelectedItem as LOCALModel;
+            if (localModel == null) return;
 
             myLOCALSubmodelList.AutoGenerateColumns = false;
-            myLOCALSubmodelList.ItemsSource = fnmodel.submodels;
+            myLOCALSubmodelList.ItemsSource = localModel.submodels;
             int maxStopFactor = 0; int sampleCount = 0;
             LOCALSubmodel selectedSubmodel = null;
             // maxStopFactor is the largest Stopfactor across the submodels. If more than one submodel is
             // Selected, the last one supplies selectedSubmodel and the sample count.
-            foreach (LOCALSubmodel submodel in fnmodel.submodels)
+            foreach (LOCALSubmodel submodel in localModel.submodels)
             {
                 if (submodel.Stopfactor > maxStopFactor)
                     maxStopFactor = submodel.Stopfactor;
@@ -513,7 +513,7 @@ namespace GarteTix
             {
                 for (int col = 1; col < row; col++)
                 {
-                    foreach (LOCALSubmodel submodel in fnmodel.submodels)
+                    foreach (LOCALSubmodel submodel in localModel.submodels)
                     {
                         // Stop factor row+1 goes to row row-1, and start factor col+1 goes to the
                         // mirrored column maxStopFactor-col-1. For example, with maxStopFactor = 6, start 2 and stop 4
@@ -527,8 +527,8 @@ namespace GarteTix
             // Axes run from factor 2 up to maxStopFactor, matching the +1 offsets used in the lookup.
             Paint2DCorrelation(myLOCALPlot2, toplot, maxStopFactor - 1, 2, maxStopFactor);
 
-            PaintValOnCanvas(myLOCALxyPlot, tspect, fnmodel.samples);
-            PaintValOnCanvas(myLOCALxePlot, tspect, fnmodel.samples);
+            PaintValOnCanvas(myLOCALxyPlot, tspect, localModel.samples);
+            PaintValOnCanvas(myLOCALxePlot, tspect, localModel.samples);
 
             myLOCALSampleList.AutoGenerateColumns = false;
             // selectedSubmodel is null when no submodel is Selected.
@@ -548,12 +548,12 @@ namespace GarteTix
                 // Changes made while the model list is hidden are ignored.
                 if (myLOCALModelList.Visibility != System.Windows.Visibility.Visible) return;
 
-                LOCALModel fnmodel = myLOCALModelList.SelectedItem as LOCALModel;
-                if (fnmodel == null) return;
+                LOCALModel localModel = myLOCALModelList.SelectedItem as LOCALModel;
+                if (localModel == null) return;
                 int i = myLOCALModelList.SelectedIndex;
                 int maxStopFactor = 0; int sampleCount = 0;
                 LOCALSubmodel selectedSubmodel = null;
-                foreach (LOCALSubmodel submodel in fnmodel.submodels)
+                foreach (LOCALSubmodel submodel in localModel.submodels)
                 {
                     if (submodel.Stopfactor > maxStopFactor)
                         maxStopFactor = submodel.Stopfactor;
@@ -571,7 +571,7 @@ namespace GarteTix
                 {
                     for (int col = 1; col < row; col++)
                     {
-                        foreach (LOCALSubmodel submodel in fnmodel.submodels)
+                        foreach (LOCALSubmodel submodel in localModel.submodels)
                         {
                             if (submodel.Startfactor == col + 1 &&
                                 submodel.Stopfactor == row + 1 && sampleCount == submodel.NoSamples)
@@ -586,10 +586,10 @@ namespace GarteTix
                 // cell colour shows through.
                 RectangleAnnotation rectangle = new RectangleAnnotation
                 {
-                    MinimumX = fnmodel.StopFactor - 0.5,
-                    MaximumX = fnmodel.StopFactor + 0.5,
-                    MinimumY = fnmodel.StartFactor - 0.5,
-                    MaximumY = fnmodel.StartFactor + 0.5,
+                    MinimumX = localModel.StopFactor - 0.5,
+                    MaximumX = localModel.StopFactor + 0.5,
+                    MinimumY = localModel.StartFactor - 0.5,
+                    MaximumY = localModel.StartFactor + 0.5,
                     StrokeThickness = 2,
                     Text = "",
                     Fill = OxyColor.FromArgb(0, 0, 0, 0)

@@ -1223,12 +1223,12 @@ namespace GarteTix {
 
       if (plot) {
         // The t-SNE list gets its own deep copy, so the two lists never share one object.
-        SpectralMath sm1 = Accord.IO.Serializer.DeepClone<SpectralMath>(sm);
+        SpectralMath tsneCopy = Accord.IO.Serializer.DeepClone<SpectralMath>(sm);
         mySMList.AutoGenerateColumns = true; mySMList.Items.Add(sm);
         displayxUnit = aktiveserie.xUnit;
         if (d2correlation) Paint2DCorrelation(mySpectraData, spc.nw, spc.sw, spc.ew);
         else if (d2quotient) PaintQuotientCorrelation(mySpectraData, spc.nw, spc.sw, spc.ew, myD3dListe.SelectedIndex);
-        else if (tsne) { OnSamplesTsne1(null, null); OnColorGraph(); mySMList1.AutoGenerateColumns = true; mySMList1.Items.Add(sm1); } else {
+        else if (tsne) { OnSamplesTsne1(null, null); OnColorGraph(); mySMList1.AutoGenerateColumns = true; mySMList1.Items.Add(tsneCopy); } else {
           // Uses sw and ew as they stand after this step, which binning may have shifted.
           PaintOnCanvas(mySpectraData, tspect.GetLength(0), tspect.GetLength(1), sw, ew);
         }

@@ -602,19 +602,19 @@ namespace GarteTix {
         if (kind == 41) {
           if (param[0] == 1) {
             // <de> Mittelpektrum über alle Spektren berechnen => Label setzen </de>
-            float[,] data1 = new float[1, spc.nw];
+            float[,] means = new float[1, spc.nw];
             for (int j = 0; j < spc.nw; j++) {
               for (int i = 0; i < tspect.GetLength(0); i++) {
-                data1[0, j] = data1[0, j] + tspect[i, j];
+                means[0, j] = means[0, j] + tspect[i, j];
               }
-              data1[0, j] = data1[0, j] / tspect.GetLength(0);
+              means[0, j] = means[0, j] / tspect.GetLength(0);
             }
             // The summary modes paint and return early, so no step is added to the list. tspect is
             // replaced by the summary, so any following treatment works on it.
-            PaintOnCanvas(mySpectraData, data1, 1, spc.nw, spc.sw, spc.ew, "Mean spectrum");
+            PaintOnCanvas(mySpectraData, means, 1, spc.nw, spc.sw, spc.ew, "Mean spectrum");
             tspect = new float[1, spc.nw];
             for (int j = 0; j < spc.nw; j++) {
-              tspect[0, j] = data1[0, j];
+              tspect[0, j] = means[0, j];
             }
             return;
           } else {
@@ -643,7 +643,7 @@ namespace GarteTix {
               else if (param[0] == 5) names.Add(aktiveserie.samples.ElementAt(l).Sn);
               else if (param[0] == 6) names.Add(aktiveserie.samples.ElementAt(l).Lab[constitnr].ToString());
             }
-            float[,] data1 = new float[names.Count, spc.nw];
+            float[,] means = new float[names.Count, spc.nw];
             int[] korrspek = new int[names.Count];
             for (int k = 0; k < names.Count; k++) {
               for (int l = 0; l < tspect.GetLength(0); l++) {
@@ -654,7 +654,7 @@ namespace GarteTix {
                     (param[0] == 6 && names.ElementAt(k) == aktiveserie.samples.ElementAt(l).Lab[constitnr].ToString())
                     ) {
                   for (int i = 0; i < spc.nw; i++) {
-                    data1[k, i] = data1[k, i] + tspect[l, i];
+                    means[k, i] = means[k, i] + tspect[l, i];
                   }
                   korrspek[k]++;
                 }
@@ -662,10 +662,10 @@ namespace GarteTix {
               for (int i = 0; i < spc.nw; i++) {
                 // Every key came from at least one sample, so korrspek[k] is never 0 at this
                 // point.
-                data1[k, i] = data1[k, i] / korrspek[k];
+                means[k, i] = means[k, i] / korrspek[k];
               }
             }
-            tspect = data1;
+            tspect = means;
             PaintOnCanvas(mySpectraData, tspect, names.Count, spc.nw, spc.sw, spc.ew, "Mean spectra");
             return;
 
@@ -676,25 +676,25 @@ namespace GarteTix {
           if (spc.ns == 1) { OnWarning("No standard deviation for 1 spectrum"); return; }
           if (param[0] == 1) {
             // <de> Standardabweichung über alle Spektren berechnen => Label setzen </de>
-            float[,] data1 = new float[1, spc.nw];
-            float[,] data2 = new float[1, spc.nw];
+            float[,] means = new float[1, spc.nw];
+            float[,] sds = new float[1, spc.nw];
             for (int j = 0; j < spc.nw; j++) {
               for (int i = 0; i < tspect.GetLength(0); i++) {
-                data1[0, j] = data1[0, j] + tspect[i, j];
+                means[0, j] = means[0, j] + tspect[i, j];
               }
-              data1[0, j] = data1[0, j] / tspect.GetLength(0);
+              means[0, j] = means[0, j] / tspect.GetLength(0);
             }
             for (int j = 0; j < spc.nw; j++) {
               for (int i = 0; i < tspect.GetLength(0); i++) {
-                data2[0, j] = data2[0, j] + ((tspect[i, j] - data1[0, j]) * (tspect[i, j] - data1[0, j]));
+                sds[0, j] = sds[0, j] + ((tspect[i, j] - means[0, j]) * (tspect[i, j] - means[0, j]));
               }
-              data2[0, j] = (float)Math.Sqrt(data2[0, j] / (tspect.GetLength(0) - 1));
+              sds[0, j] = (float)Math.Sqrt(sds[0, j] / (tspect.GetLength(0) - 1));
             }
-            PaintOnCanvas(mySpectraData, data2, 1, spc.nw, spc.sw, spc.ew, "SD of absorbance values");
+            PaintOnCanvas(mySpectraData, sds, 1, spc.nw, spc.sw, spc.ew, "SD of absorbance values");
 
             tspect = new float[1, spc.nw];
             for (int j = 0; j < spc.nw; j++) {
-              tspect[0, j] = data2[0, j];
+              tspect[0, j] = sds[0, j];
             }
             return;
           } else { // wenn substance, temperature, date, etc. als mittel angefordert werden kann dann ist es nur ein Spektrum => Label setzen
@@ -717,9 +717,9 @@ namespace GarteTix {
               else if (param[0] == 5) names.Add(aktiveserie.samples.ElementAt(k).Sn);
               else if (param[0] == 6) names.Add(aktiveserie.samples.ElementAt(k).Lab[constitnr].ToString());
             }
-            float[,] data1 = new float[names.Count, spc.nw];
+            float[,] means = new float[names.Count, spc.nw];
             int[] korrspek = new int[names.Count];
-            float[,] data2 = new float[names.Count, spc.nw];
+            float[,] sds = new float[names.Count, spc.nw];
             for (int k = 0; k < names.Count; k++) {
               for (int l = 0; l < tspect.GetLength(0); l++) {
                 if ((param[0] == 2 && names.ElementAt(k) == aktiveserie.samples.ElementAt(l).Name) ||
@@ -729,13 +729,13 @@ namespace GarteTix {
                     (param[0] == 6 && names.ElementAt(k) == aktiveserie.samples.ElementAt(l).Lab[constitnr].ToString())
                     ) {
                   for (int i = 0; i < spc.nw; i++) {
-                    data1[k, i] = data1[k, i] + tspect[l, i];
+                    means[k, i] = means[k, i] + tspect[l, i];
                   }
                   korrspek[k]++;
                 }
               }
               for (int i = 0; i < spc.nw; i++) {
-                data1[k, i] = data1[k, i] / korrspek[k];
+                means[k, i] = means[k, i] / korrspek[k];
               }
               // SD berechnen
               for (int i = 0; i < tspect.GetLength(0); i++) {
@@ -746,44 +746,44 @@ namespace GarteTix {
                     (param[0] == 6 && names.ElementAt(k) == aktiveserie.samples.ElementAt(i).Lab[constitnr].ToString())
                     ) {
                   for (int j = 0; j < spc.nw; j++) {
-                    data2[k, j] = data2[k, j] + ((tspect[i, j] - data1[k, j]) * (tspect[i, j] - data1[k, j]));
+                    sds[k, j] = sds[k, j] + ((tspect[i, j] - means[k, j]) * (tspect[i, j] - means[k, j]));
                   }
                 }
               }
               // A group with one member keeps its sum of squares, which is 0.
               if (korrspek[k] > 1) for (int j = 0; j < spc.nw; j++) {
-                  data2[k, j] = (float)Math.Sqrt(data2[k, j] / (korrspek[k] - 1));
+                  sds[k, j] = (float)Math.Sqrt(sds[k, j] / (korrspek[k] - 1));
                 }
             }
-            tspect = data2;
+            tspect = sds;
             PaintOnCanvas(mySpectraData, tspect, names.Count, spc.nw, spc.sw, spc.ew, "SD spectra");
             return;
           }
         }
         else if (kind == 43) {
           if (spc.ns < 3) { OnWarning("No min, max for less than 3 spectra"); return; }
-          float[,] data1 = new float[2, spc.nw];
+          float[,] minMax = new float[2, spc.nw];
           for (int j = 0; j < spc.nw; j++) {
             // The starting bounds of ±1e6 assume all values lie within that range.
-            data1[0, j] = 1000000;
-            data1[1, j] = -1000000;
+            minMax[0, j] = 1000000;
+            minMax[1, j] = -1000000;
             for (int i = 0; i < tspect.GetLength(0); i++) {
-              if (tspect[i, j] < data1[0, j]) data1[0, j] = tspect[i, j];
-              if (tspect[i, j] > data1[1, j]) data1[1, j] = tspect[i, j];
+              if (tspect[i, j] < minMax[0, j]) minMax[0, j] = tspect[i, j];
+              if (tspect[i, j] > minMax[1, j]) minMax[1, j] = tspect[i, j];
             }
           }
-          PaintOnCanvas(mySpectraData, data1, 2, spc.nw, spc.sw, spc.ew, "min and max of abosption values");
+          PaintOnCanvas(mySpectraData, minMax, 2, spc.nw, spc.sw, spc.ew, "min and max of abosption values");
           tspect = new float[2, spc.nw];
           for (int j = 0; j < spc.nw; j++) {
-            tspect[0, j] = data1[0, j];
-            tspect[1, j] = data1[1, j];
+            tspect[0, j] = minMax[0, j];
+            tspect[1, j] = minMax[1, j];
           }
           return;
         }
         else if (kind == 44) { // Calculate coefficient of determination (r²) of a wavelength with reference values (y_act of Serie from dropdown list)
           // r² per wavelength against lab column param[0]. Fewer than 4 spectra are refused.
           if (spc.ns < 4) { OnWarning("No correlation for less than 4 spectra"); return; }
-          float[,] data1 = new float[1, spc.nw];
+          float[,] rSquared = new float[1, spc.nw];
           double[] labValues = new double[tspect.GetLength(0)];
           for (int i = 0; i < tspect.GetLength(0); i++) {
             labValues[i] = spc.l_lab[i, param[0]];
@@ -793,12 +793,12 @@ namespace GarteTix {
             for (int j = 0; j < tspect.GetLength(0); j++) {
               wavelengthValues[j] = tspect[j, i];
             }
-            data1[0, i] = (float)Math.Pow(Correlation(labValues, wavelengthValues), 2);
+            rSquared[0, i] = (float)Math.Pow(Correlation(labValues, wavelengthValues), 2);
           }
-          PaintOnCanvas(mySpectraData, data1, 1, spc.nw, spc.sw, spc.ew, "coefficient of determination");
+          PaintOnCanvas(mySpectraData, rSquared, 1, spc.nw, spc.sw, spc.ew, "coefficient of determination");
           tspect = new float[1, spc.nw];
           for (int j = 0; j < spc.nw; j++) {
-            tspect[0, j] = data1[0, j];
+            tspect[0, j] = rSquared[0, j];
           }
           return;
         }
@@ -806,17 +806,17 @@ namespace GarteTix {
           sm.Name = "add Noise";
           sm.Data = kind + "," + param[0] + "," + param[1] + "," + param[2] + "," + param[3];
           sm.Data = "";
-          float[,] data1 = new float[tspect.GetLength(0), tspect.GetLength(1)];
+          float[,] noisy = new float[tspect.GetLength(0), tspect.GetLength(1)];
           var Rnd = new Random();
           for (int j = 0; j < tspect.GetLength(0); j++) {
             for (int i = 0; i < spc.nw; i++) {
               // Next(-1000, 1000) returns -1000..999. For example, param[0] = 1000 gives noise of
               // up to ±0.001. The product is formed as an int, so param[0] above about 2,147,483
               // overflows.
-              data1[j, i] = data1[j, i] + (tspect[j, i] + (float)(Rnd.Next(-1000, 1000) * param[0] / 1E9));
+              noisy[j, i] = noisy[j, i] + (tspect[j, i] + (float)(Rnd.Next(-1000, 1000) * param[0] / 1E9));
             }
           }
-          tspect = data1;
+          tspect = noisy;
         }
         else if (kind == 46) {
           sm.Data = kind + "," + param[0] + "," + param[1] + "," + param[2] + "," + param[3];

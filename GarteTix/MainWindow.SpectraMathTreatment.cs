@@ -644,7 +644,7 @@ namespace GarteTix {
               else if (param[0] == 6) names.Add(aktiveserie.samples.ElementAt(l).Lab[constitnr].ToString());
             }
             float[,] means = new float[names.Count, spc.nw];
-            int[] korrspek = new int[names.Count];
+            int[] groupCounts = new int[names.Count];
             for (int k = 0; k < names.Count; k++) {
               for (int l = 0; l < tspect.GetLength(0); l++) {
                 if ((param[0] == 2 && names.ElementAt(k) == aktiveserie.samples.ElementAt(l).Name) ||
@@ -656,13 +656,13 @@ namespace GarteTix {
                   for (int i = 0; i < spc.nw; i++) {
                     means[k, i] = means[k, i] + tspect[l, i];
                   }
-                  korrspek[k]++;
+                  groupCounts[k]++;
                 }
               }
               for (int i = 0; i < spc.nw; i++) {
-                // Every key came from at least one sample, so korrspek[k] is never 0 at this
+                // Every key came from at least one sample, so groupCounts[k] is never 0 at this
                 // point.
-                means[k, i] = means[k, i] / korrspek[k];
+                means[k, i] = means[k, i] / groupCounts[k];
               }
             }
             tspect = means;
@@ -718,7 +718,7 @@ namespace GarteTix {
               else if (param[0] == 6) names.Add(aktiveserie.samples.ElementAt(k).Lab[constitnr].ToString());
             }
             float[,] means = new float[names.Count, spc.nw];
-            int[] korrspek = new int[names.Count];
+            int[] groupCounts = new int[names.Count];
             float[,] sds = new float[names.Count, spc.nw];
             for (int k = 0; k < names.Count; k++) {
               for (int l = 0; l < tspect.GetLength(0); l++) {
@@ -731,11 +731,11 @@ namespace GarteTix {
                   for (int i = 0; i < spc.nw; i++) {
                     means[k, i] = means[k, i] + tspect[l, i];
                   }
-                  korrspek[k]++;
+                  groupCounts[k]++;
                 }
               }
               for (int i = 0; i < spc.nw; i++) {
-                means[k, i] = means[k, i] / korrspek[k];
+                means[k, i] = means[k, i] / groupCounts[k];
               }
               // SD berechnen
               for (int i = 0; i < tspect.GetLength(0); i++) {
@@ -751,8 +751,8 @@ namespace GarteTix {
                 }
               }
               // A group with one member keeps its sum of squares, which is 0.
-              if (korrspek[k] > 1) for (int j = 0; j < spc.nw; j++) {
-                  sds[k, j] = (float)Math.Sqrt(sds[k, j] / (korrspek[k] - 1));
+              if (groupCounts[k] > 1) for (int j = 0; j < spc.nw; j++) {
+                  sds[k, j] = (float)Math.Sqrt(sds[k, j] / (groupCounts[k] - 1));
                 }
             }
             tspect = sds;

@@ -622,13 +622,13 @@ namespace GarteTix {
             int constitnr = 0;
             // constitnr stays 0 unless param[1] is the index of a categorical constituent.
             if (param[0] == 6) {
-              List<int> labs = new List<int>();
+              List<int> categoricalIndices = new List<int>();
               for (int j = 0; j < aktiveserie.Nc; j++) {
-                if (aktiveserie.constituents[j].Categorical) labs.Add(j);
+                if (aktiveserie.constituents[j].Categorical) categoricalIndices.Add(j);
               }
 
-              for (int j = 0; j < labs.Count; j++) {
-                if (labs[j] == param[1]) constitnr = labs[j];
+              for (int j = 0; j < categoricalIndices.Count; j++) {
+                if (categoricalIndices[j] == param[1]) constitnr = categoricalIndices[j];
               }
 
 
@@ -700,13 +700,13 @@ namespace GarteTix {
           } else { // wenn substance, temperature, date, etc. als mittel angefordert werden kann dann ist es nur ein Spektrum => Label setzen
             int constitnr = 0;
             if (param[0] == 6) {
-              List<int> labs = new List<int>();
+              List<int> categoricalIndices = new List<int>();
               for (int j = 0; j < aktiveserie.Nc; j++) {
-                if (aktiveserie.constituents[j].Categorical) labs.Add(j);
+                if (aktiveserie.constituents[j].Categorical) categoricalIndices.Add(j);
               }
 
-              for (int j = 0; j < labs.Count; j++) {
-                if (labs[j] == param[1]) constitnr = labs[j];
+              for (int j = 0; j < categoricalIndices.Count; j++) {
+                if (categoricalIndices[j] == param[1]) constitnr = categoricalIndices[j];
               }
             }
             HashSet<string> names = new HashSet<string>();

@@ -807,13 +807,13 @@ namespace GarteTix {
           sm.Data = kind + "," + param[0] + "," + param[1] + "," + param[2] + "," + param[3];
           sm.Data = "";
           float[,] noisy = new float[tspect.GetLength(0), tspect.GetLength(1)];
-          var Rnd = new Random();
+          var random = new Random();
           for (int j = 0; j < tspect.GetLength(0); j++) {
             for (int i = 0; i < spc.nw; i++) {
               // Next(-1000, 1000) returns -1000..999. For example, param[0] = 1000 gives noise of
               // up to ±0.001. The product is formed as an int, so param[0] above about 2,147,483
               // overflows.
-              noisy[j, i] = noisy[j, i] + (tspect[j, i] + (float)(Rnd.Next(-1000, 1000) * param[0] / 1E9));
+              noisy[j, i] = noisy[j, i] + (tspect[j, i] + (float)(random.Next(-1000, 1000) * param[0] / 1E9));
             }
           }
           tspect = noisy;

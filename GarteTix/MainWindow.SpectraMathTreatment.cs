@@ -677,7 +677,7 @@ namespace GarteTix {
           if (param[0] == 1) {
             // <de> Standardabweichung über alle Spektren berechnen => Label setzen </de>
             float[,] means = new float[1, spc.nw];
-            float[,] sds = new float[1, spc.nw];
+            float[,] stdDevs = new float[1, spc.nw];
             for (int j = 0; j < spc.nw; j++) {
               for (int i = 0; i < tspect.GetLength(0); i++) {
                 means[0, j] = means[0, j] + tspect[i, j];
@@ -686,15 +686,15 @@ namespace GarteTix {
             }
             for (int j = 0; j < spc.nw; j++) {
               for (int i = 0; i < tspect.GetLength(0); i++) {
-                sds[0, j] = sds[0, j] + ((tspect[i, j] - means[0, j]) * (tspect[i, j] - means[0, j]));
+                stdDevs[0, j] = stdDevs[0, j] + ((tspect[i, j] - means[0, j]) * (tspect[i, j] - means[0, j]));
               }
-              sds[0, j] = (float)Math.Sqrt(sds[0, j] / (tspect.GetLength(0) - 1));
+              stdDevs[0, j] = (float)Math.Sqrt(stdDevs[0, j] / (tspect.GetLength(0) - 1));
             }
-            PaintOnCanvas(mySpectraData, sds, 1, spc.nw, spc.sw, spc.ew, "SD of absorbance values");
+            PaintOnCanvas(mySpectraData, stdDevs, 1, spc.nw, spc.sw, spc.ew, "SD of absorbance values");
 
             tspect = new float[1, spc.nw];
             for (int j = 0; j < spc.nw; j++) {
-              tspect[0, j] = sds[0, j];
+              tspect[0, j] = stdDevs[0, j];
             }
             return;
           } else { // wenn substance, temperature, date, etc. als mittel angefordert werden kann dann ist es nur ein Spektrum => Label setzen
@@ -719,7 +719,7 @@ namespace GarteTix {
             }
             float[,] means = new float[names.Count, spc.nw];
             int[] groupCounts = new int[names.Count];
-            float[,] sds = new float[names.Count, spc.nw];
+            float[,] stdDevs = new float[names.Count, spc.nw];
             for (int k = 0; k < names.Count; k++) {
               for (int l = 0; l < tspect.GetLength(0); l++) {
                 if ((param[0] == 2 && names.ElementAt(k) == aktiveserie.samples.ElementAt(l).Name) ||
@@ -746,16 +746,16 @@ namespace GarteTix {
                     (param[0] == 6 && names.ElementAt(k) == aktiveserie.samples.ElementAt(i).Lab[constitnr].ToString())
                     ) {
                   for (int j = 0; j < spc.nw; j++) {
-                    sds[k, j] = sds[k, j] + ((tspect[i, j] - means[k, j]) * (tspect[i, j] - means[k, j]));
+                    stdDevs[k, j] = stdDevs[k, j] + ((tspect[i, j] - means[k, j]) * (tspect[i, j] - means[k, j]));
                   }
                 }
               }
               // A group with one member keeps its sum of squares, which is 0.
               if (groupCounts[k] > 1) for (int j = 0; j < spc.nw; j++) {
-                  sds[k, j] = (float)Math.Sqrt(sds[k, j] / (groupCounts[k] - 1));
+                  stdDevs[k, j] = (float)Math.Sqrt(stdDevs[k, j] / (groupCounts[k] - 1));
                 }
             }
-            tspect = sds;
+            tspect = stdDevs;
             PaintOnCanvas(mySpectraData, tspect, names.Count, spc.nw, spc.sw, spc.ew, "SD spectra");
             return;
           }

@@ -192,10 +192,10 @@ namespace GarteTix {
           // The tolerance arrives as millionths. For example, param[2] = 500 gives 0.0005.
           float changeVSN = (float)(param[2] / 1E6);
           sm.Param = "Tol. " + changeVSN.ToString();
-          int zahl = param[3];
-          // 200 / zahl is integer division and runs first, so zahl must not be 0. For example,
-          // zahl = 4 and nsp = 100 give 50 * 2 = 100 draws of sample pairs.
-          for (int i = 0; i < 200 / zahl * Math.Log10((double)nsp); i++) {
+          int samplingDivisor = param[3];
+          // 200 / samplingDivisor is integer division and runs first, so samplingDivisor must not be 0. For example,
+          // samplingDivisor = 4 and nsp = 100 give 50 * 2 = 100 draws of sample pairs.
+          for (int i = 0; i < 200 / samplingDivisor * Math.Log10((double)nsp); i++) {
             // Each draw is seeded with its loop index, so the same data always yields the same
             // pairs and weights.
             Random rnd = new Random(i);
@@ -204,9 +204,9 @@ namespace GarteTix {
             if (s1 != s2) {
               OrdinaryLeastSquares ols = new OrdinaryLeastSquares();
               ols.UseIntercept = true;
-              // Wavelength pairs per sample pair are 100 / zahl * log10(nw). For example, zahl = 4
+              // Wavelength pairs per sample pair are 100 / samplingDivisor * log10(nw). For example, samplingDivisor = 4
               // and nw = 1000 give 25 * 3 = 75.
-              for (int j = 0; j < 100 / zahl * Math.Log10((double)nw); j++) {
+              for (int j = 0; j < 100 / samplingDivisor * Math.Log10((double)nw); j++) {
                 Random rnd1 = new Random((j + 1) * (i + 1));
                 int z1 = rnd1.Next(0, nw);
                 int z2 = rnd1.Next(0, nw);

@@ -208,13 +208,13 @@ namespace GarteTix {
               // and nw = 1000 give 25 * 3 = 75.
               for (int j = 0; j < 100 / samplingDivisor * Math.Log10((double)nw); j++) {
                 Random rnd1 = new Random((j + 1) * (i + 1));
-                int z1 = rnd1.Next(0, nw);
-                int z2 = rnd1.Next(0, nw);
-                if (z1 != z2) {
+                int wavelength1 = rnd1.Next(0, nw);
+                int wavelength2 = rnd1.Next(0, nw);
+                if (wavelength1 != wavelength2) {
                   // With only two points, the regression passes exactly through both, so slope and
-                  // intercept map sample s2 onto s1 at z1 and z2.
-                  double[] target = new double[] { tspect[s1, z1], tspect[s1, z2] };  //Y
-                  double[] input = new double[] { tspect[s2, z1], tspect[s2, z2] };   //X
+                  // intercept map sample s2 onto s1 at wavelength1 and wavelength2.
+                  double[] target = new double[] { tspect[s1, wavelength1], tspect[s1, wavelength2] };  //Y
+                  double[] input = new double[] { tspect[s2, wavelength1], tspect[s2, wavelength2] };   //X
 
                   SimpleLinearRegression alpha = ols.Learn(input, target);
                   double intercept = alpha.Intercept;
@@ -230,7 +230,7 @@ namespace GarteTix {
                   }
                   // Each entry stores the two wavelengths and how many points of s1 the fitted
                   // line reproduces within the tolerance.
-                  pairs.Add(new int[] { z1, z2, withinDelta });
+                  pairs.Add(new int[] { wavelength1, wavelength2, withinDelta });
                 }
               }
             }

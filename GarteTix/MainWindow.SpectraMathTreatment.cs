@@ -185,7 +185,7 @@ namespace GarteTix {
           }
         } else if (param[0] == 9) {
           sm.Name = "VSN";
-          float[] vst = new float[spc.nw];
+          float[] bestCounts = new float[spc.nw];
           int nsp = tspect.GetLength(0);
           int nw = spc.nw;
           var pairs = new List<int[]>();
@@ -239,8 +239,8 @@ namespace GarteTix {
           // never drawn stay 0.
           for (int i = 0; i < pairs.Count; i++) {
             for (int j = 0; j < nw; j++) {
-              if (pairs[i][0] == j && pairs[i][2] > vst[j]) vst[j] = pairs[i][2];
-              if (pairs[i][1] == j && pairs[i][2] > vst[j]) vst[j] = pairs[i][2];
+              if (pairs[i][0] == j && pairs[i][2] > bestCounts[j]) bestCounts[j] = pairs[i][2];
+              if (pairs[i][1] == j && pairs[i][2] > bestCounts[j]) bestCounts[j] = pairs[i][2];
             }
           }
 
@@ -249,13 +249,13 @@ namespace GarteTix {
           // left neighbour. The first and last points are not filled and are not included in the
           // maximum.
           for (int i = 1; i < nw - 1; i++) {
-            if (vst[i] == 0) vst[i] = (vst[i - 1] + vst[i + 1]) / 2;
-            if (vst[i] > max) max = vst[i];
+            if (bestCounts[i] == 0) bestCounts[i] = (bestCounts[i - 1] + bestCounts[i + 1]) / 2;
+            if (bestCounts[i] > max) max = bestCounts[i];
           }
           for (int j = 0; j < nw; j++) {
             // Dividing by the largest interior count scales the weights so the best wavelength
             // gets 1.
-            zum[j] = vst[j] / max;
+            zum[j] = bestCounts[j] / max;
           }
           // With param[1] == 1 only the weights are plotted. The method returns before tspect
           // changes and before any step is added.

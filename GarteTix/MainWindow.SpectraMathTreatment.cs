@@ -22,9 +22,9 @@ namespace GarteTix {
     /// step gets a new sequence number and the unit checks for the Abs/R conversions apply.
     /// </summary>
     private void MathTreatment(int kind, int[] param, bool ausspc, bool plot, bool neuMT, Spectra spc, string script) {
-      float[] vom = new float[spc.nw];
+      float[] inputRow = new float[spc.nw];
       float[] zum = new float[spc.nw];
-      float[] zum1 = new float[spc.nw];
+      float[] outputRow = new float[spc.nw];
       float sw = spc.sw;
       float ew = spc.ew;
       //<de> wenn person zum xter Mal Spektren ändert, die vorher Fehler enthalten hat, muss das system darauf eingehen und loadSpectra machen und nicht mehr tspect 
@@ -74,7 +74,7 @@ namespace GarteTix {
 
         for (int j = 0; j < tspect.GetLength(0); j++) {
           for (int i = 0; i < spc.nw; i++) {
-            vom[i] = tspect[j, i];
+            inputRow[i] = tspect[j, i];
           }
           // With a window of param[1] = 5, cut is 2. On a 100-point spectrum, points 2..97 become
           // the mean of 5 neighbours, while points 0, 1, 98 and 99 are copied unchanged.
@@ -83,15 +83,15 @@ namespace GarteTix {
             if (i >= param[1] / 2 && i < spc.nw - param[1] / 2) {
               float sum = 0;
               for (int k = -cut; k < cut + 1; k++) {
-                sum = sum + vom[i + k];
+                sum = sum + inputRow[i + k];
               }
-              zum1[i] = sum / (2 * cut + 1);
+              outputRow[i] = sum / (2 * cut + 1);
             } else {
-              zum1[i] = vom[i];
+              outputRow[i] = inputRow[i];
             }
           }
           for (int i = 0; i < spc.nw; i++) {
-            tspect[j, i] = zum1[i];
+            tspect[j, i] = outputRow[i];
           }
         }
       }
@@ -482,17 +482,17 @@ namespace GarteTix {
         // and the last point is lost.
         float[,] spektrum = new float[tspect.GetLength(0), tspect.GetLength(1) / param[1]];
         for (int j = 0; j < tspect.GetLength(0); j++) {
-          zum1 = new float[tspect.GetLength(1) / param[1]];
+          outputRow = new float[tspect.GetLength(1) / param[1]];
           int cut = param[1] / 2;
           for (int l = 0; l < spc.nw - param[1] + 1; l = l + param[1]) {
             float sum = 0;
             for (int k = 0; k < param[1]; k++) {
               sum = sum + tspect[j, k + l];
             }
-            zum1[l / param[1]] = sum / param[1];
+            outputRow[l / param[1]] = sum / param[1];
           }
           for (int i = 0; i < tspect.GetLength(1) / param[1]; i++) {
-            spektrum[j, i] = zum1[i];
+            spektrum[j, i] = outputRow[i];
           }
         }
         // ppw is the step between neighbouring points. For example, sw = 1000, ew = 2000 and nw =

@@ -480,7 +480,7 @@ namespace GarteTix {
         // The width becomes nw / param[1] in integer division, and trailing points that do not
         // fill a whole bin are dropped. For example, 1001 points in bins of 10 give 100 points,
         // and the last point is lost.
-        float[,] spektrum = new float[tspect.GetLength(0), tspect.GetLength(1) / param[1]];
+        float[,] binned = new float[tspect.GetLength(0), tspect.GetLength(1) / param[1]];
         for (int j = 0; j < tspect.GetLength(0); j++) {
           outputRow = new float[tspect.GetLength(1) / param[1]];
           int cut = param[1] / 2;
@@ -492,14 +492,14 @@ namespace GarteTix {
             outputRow[l / param[1]] = sum / param[1];
           }
           for (int i = 0; i < tspect.GetLength(1) / param[1]; i++) {
-            spektrum[j, i] = outputRow[i];
+            binned[j, i] = outputRow[i];
           }
         }
         // ppw is the step between neighbouring points. For example, sw = 1000, ew = 2000 and nw =
         // 1001 give ppw = 1. A bin of 10 then moves sw to 1005 and ew to 2000 + 1 - 5 = 1996.
         float ppw = (ew - sw) / (spc.nw - 1); // points per wavelength
         sw = sw + param[1] * ppw / 2; ew = ew + ppw - param[1] * ppw / 2;  // binning will shorten the spectra. shorten sw and ew accordingly
-        tspect = spektrum;
+        tspect = binned;
       } else if (kind == 19) {
         sm.Name = "Mean center";
         sm.Data = kind + "," + param[0] + "," + param[1] + "," + param[2] + "," + param[3];

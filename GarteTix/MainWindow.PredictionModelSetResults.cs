@@ -132,13 +132,13 @@ namespace GarteTix
                     {
                         // Uses the last factor marked Selected. If none is marked, factor index 0
                         // is used.
-                        int ifak = 0;
+                        int selectedFactor = 0;
                         for (int k = 0; k < models.ElementAt(j).factors.Count; k++)
                         {
-                            if (models.ElementAt(j).factors.ElementAt(k).Selected) ifak = k;
+                            if (models.ElementAt(j).factors.ElementAt(k).Selected) selectedFactor = k;
                         }
 
-                        calcerg[i][j] = nmdl.l_erg[i][j][ifak];
+                        calcerg[i][j] = nmdl.l_erg[i][j][selectedFactor];
                     }
                     for (int j = 0; j < localmodels.Count; j++)
                     {
@@ -170,54 +170,54 @@ namespace GarteTix
             {
                 // Row layout for the grouping pass: PLS, local, MLR, SVM, ANN, PCA, DA. Calc is
                 // left out, unlike the string rows below.
-                PCASample[] temp = new PCASample[models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + pcamodels.Count + damodels.Count];
+                PCASample[] sampleRow = new PCASample[models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + pcamodels.Count + damodels.Count];
                 for (int j = 0; j < models.Count; j++)
                 {
-                    temp[j] = new PCASample();
-                    temp[j].Position = i + 1;
-                    temp[j].Name = spc.l_samplename[i];
+                    sampleRow[j] = new PCASample();
+                    sampleRow[j].Position = i + 1;
+                    sampleRow[j].Name = spc.l_samplename[i];
                     // nmdl.factor[j] is 1-based, so factor k is stored at index k-1.
-                    temp[j].Hvalue = nmdl.l_H[i][j][nmdl.factor[j] - 1];
-                    temp[j].nHvalue = nmdl.l_nH[i][j][nmdl.factor[j] - 1];
-                    temp[j].nName = nmdl.l_Neighbor[i][j][nmdl.factor[j] - 1];
+                    sampleRow[j].Hvalue = nmdl.l_H[i][j][nmdl.factor[j] - 1];
+                    sampleRow[j].nHvalue = nmdl.l_nH[i][j][nmdl.factor[j] - 1];
+                    sampleRow[j].nName = nmdl.l_Neighbor[i][j][nmdl.factor[j] - 1];
                 }
                 for (int j = models.Count; j < models.Count + localmodels.Count; j++)
                 {
-                    temp[j] = new PCASample();
-                    temp[j].Position = i + 1;
-                    temp[j].Name = spc.l_samplename[i];
-                    temp[j].Hvalue = nmdl3.l_H[i][j - models.Count][0];
-                    temp[j].nHvalue = nmdl3.l_nH[i][j - models.Count][0];
+                    sampleRow[j] = new PCASample();
+                    sampleRow[j].Position = i + 1;
+                    sampleRow[j].Name = spc.l_samplename[i];
+                    sampleRow[j].Hvalue = nmdl3.l_H[i][j - models.Count][0];
+                    sampleRow[j].nHvalue = nmdl3.l_nH[i][j - models.Count][0];
                 }
                 for (int j = models.Count + localmodels.Count; j < models.Count + localmodels.Count + mlrmodels.Count; j++)
                 {
-                    temp[j] = new PCASample();
+                    sampleRow[j] = new PCASample();
                 }
                 for (int j = models.Count + localmodels.Count + mlrmodels.Count; j < models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count; j++)
                 {
-                    temp[j] = new PCASample();
+                    sampleRow[j] = new PCASample();
                 }
                 for (int j = models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count; j < models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count; j++)
                 {
-                    temp[j] = new PCASample();
+                    sampleRow[j] = new PCASample();
                 }
                 for (int j = models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count;
                     j < models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + pcamodels.Count; j++)
                 {
-                    temp[j] = new PCASample();
+                    sampleRow[j] = new PCASample();
 
-                    temp[j].Position = i + 1;
-                    temp[j].Name = spc.l_samplename[i];
-                    temp[j].Hvalue = l_H[i][j - models.Count - localmodels.Count - mlrmodels.Count - svmmodels.Count - annmodels.Count];
-                    temp[j].nHvalue = l_nH[i][j - models.Count - localmodels.Count - mlrmodels.Count - svmmodels.Count - annmodels.Count];
-                    temp[j].nName = l_nName[i][j - models.Count - localmodels.Count - mlrmodels.Count - svmmodels.Count - annmodels.Count];
+                    sampleRow[j].Position = i + 1;
+                    sampleRow[j].Name = spc.l_samplename[i];
+                    sampleRow[j].Hvalue = l_H[i][j - models.Count - localmodels.Count - mlrmodels.Count - svmmodels.Count - annmodels.Count];
+                    sampleRow[j].nHvalue = l_nH[i][j - models.Count - localmodels.Count - mlrmodels.Count - svmmodels.Count - annmodels.Count];
+                    sampleRow[j].nName = l_nName[i][j - models.Count - localmodels.Count - mlrmodels.Count - svmmodels.Count - annmodels.Count];
                 }
                 for (int j = models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + pcamodels.Count;
                     j < models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + pcamodels.Count + damodels.Count; j++)
                 {
-                    temp[j] = new PCASample();
+                    sampleRow[j] = new PCASample();
                 }
-                l_predsample.Add(temp);
+                l_predsample.Add(sampleRow);
             }
             // Keeps the filled rows for the grouping pass, then l_predsample is rebuilt with blank
             // placeholders that only the grouping loops fill in.
@@ -226,34 +226,34 @@ namespace GarteTix
             l_predsample = new ObservableCollection<PCASample[]>();
             for (int i = 0; i < spc.ns; i++)
             {
-                PCASample[] temp = new PCASample[models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + pcamodels.Count + damodels.Count];
+                PCASample[] sampleRow = new PCASample[models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + pcamodels.Count + damodels.Count];
                 for (int j = 0; j < models.Count; j++)
                 {
-                    temp[j] = new PCASample();
+                    sampleRow[j] = new PCASample();
                 }
                 for (int j = models.Count; j < models.Count + localmodels.Count; j++)
                 {
-                    temp[j] = new PCASample();
+                    sampleRow[j] = new PCASample();
                 }
                 for (int j = models.Count + localmodels.Count; j < models.Count + localmodels.Count + mlrmodels.Count; j++)
                 {
-                    temp[j] = new PCASample();
+                    sampleRow[j] = new PCASample();
                 }
                 for (int j = models.Count + localmodels.Count + mlrmodels.Count; j < models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count; j++)
                 {
-                    temp[j] = new PCASample();
+                    sampleRow[j] = new PCASample();
                 }
                 // This range covers both the ANN and the PCA blocks.
                 for (int j = models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count; j < models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + pcamodels.Count; j++)
                 {
-                    temp[j] = new PCASample();
+                    sampleRow[j] = new PCASample();
                 }
                 for (int j = models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + pcamodels.Count;
                     j < models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + pcamodels.Count + damodels.Count; j++)
                 {
-                    temp[j] = new PCASample();
+                    sampleRow[j] = new PCASample();
                 }
-                l_predsample.Add(temp);
+                l_predsample.Add(sampleRow);
             }
 
             for (int i = 0; i < models.Count; i++)
@@ -265,28 +265,28 @@ namespace GarteTix
                        newPCASamples = new ObservableCollection<PCASample>(); //clean up some garbage
 
                 List<List<double>> l_dM = new List<List<double>>();
-                List<int> inr = new List<int>();
+                List<int> closeCounts = new List<int>();
 
                 for (int j = 0; j < l_tempsamples.Count; j++)
                 {
-                    List<double> l_temp = new List<double>();
-                    PCASample sa = l_tempsamples.ElementAt(j)[i]; //schnelle Probe, dann aussortieren
+                    List<double> distanceRow = new List<double>();
+                    PCASample sample = l_tempsamples.ElementAt(j)[i]; //schnelle Probe, dann aussortieren
                     // Start value for the nearest-neighbour search. Any real distance should be
                     // below 100000.
                     double min = (double)100000;
                     string minname = "";
-                    int nrM = 0;
-                    sa.Select = false;
+                    int closeCount = 0;
+                    sample.Select = false;
                     // Only samples over the nH or gH limit take part in the neighbour search. The
-                    // rest keep Select false and an empty distance row, so inr[j] stays 0 and the
+                    // rest keep Select false and an empty distance row, so closeCounts[j] stays 0 and the
                     // clustering step below never picks them.
-                    if (sa.nHvalue > NHlimit || sa.Hvalue > GHlimit)
+                    if (sample.nHvalue > NHlimit || sample.Hvalue > GHlimit)
                     {
                         for (int k = 0; k < l_tempsamples.Count; k++)
                         {
                             if (j == k)
                             {
-                                l_temp.Add((double)0);
+                                distanceRow.Add((double)0);
                                 continue;
                             }
                             // A candidate under both limits gets distance 0 here, not a real
@@ -295,7 +295,7 @@ namespace GarteTix
                             // it out.
                             if (l_tempsamples.ElementAt(k)[i].nHvalue < NHlimit && l_tempsamples.ElementAt(k)[i].Hvalue < GHlimit) //skip already selected ones
                             {
-                                l_temp.Add((double)0);
+                                distanceRow.Add((double)0);
                                 continue;
                             }
 
@@ -317,42 +317,42 @@ namespace GarteTix
                                 minname = l_tempsamples.ElementAt(k)[i].Name;
                             }
 
-                            l_temp.Add(value / models.ElementAt(i).Factor);
-                            if (value / models.ElementAt(i).Factor < NHlimit) nrM++;
+                            distanceRow.Add(value / models.ElementAt(i).Factor);
+                            if (value / models.ElementAt(i).Factor < NHlimit) closeCount++;
                         }
                         // nH is only ever lowered, never raised. A nearer neighbour found among
                         // the flagged samples replaces the stored neighbour in nmdl as well, and
                         // the " (*)" suffix marks that it came from this search.
-                        if (sa.nHvalue > min / models.ElementAt(i).Factor)
+                        if (sample.nHvalue > min / models.ElementAt(i).Factor)
                         {
-                            sa.nHvalue = min / models.ElementAt(i).Factor;
-                            nmdl.l_nH[j][i][nmdl.factor[i] - 1] = (float)sa.nHvalue;
+                            sample.nHvalue = min / models.ElementAt(i).Factor;
+                            nmdl.l_nH[j][i][nmdl.factor[i] - 1] = (float)sample.nHvalue;
                             nmdl.l_Neighbor[j][i][nmdl.factor[i] - 1] = minname + " (*)";
                         }
                         // Select true marks a sample as a flagged candidate that can head or join
                         // a group of near-identical samples.
-                        sa.Select = true;
+                        sample.Select = true;
                     }
-                    newPCASamples.Add(sa);
-                    l_dM.Add(l_temp);
-                    // inr[j] counts how many other flagged samples lie within NHlimit of j. The
+                    newPCASamples.Add(sample);
+                    l_dM.Add(distanceRow);
+                    // closeCounts[j] counts how many other flagged samples lie within NHlimit of j. The
                     // loop below uses this count to build groups, starting from the sample with
                     // the most close neighbours.
-                    inr.Add(nrM);
+                    closeCounts.Add(closeCount);
                 }
                 int nrClose = 0;
-                for (int j = 0; j < inr.Count; j++) if (inr[j] > 0) nrClose++;
-                System.Console.Out.WriteLine("1  max " + inr.Max() + " count " + nrClose + " " + DateTime.Now.ToLongTimeString());
+                for (int j = 0; j < closeCounts.Count; j++) if (closeCounts[j] > 0) nrClose++;
+                System.Console.Out.WriteLine("1  max " + closeCounts.Max() + " count " + nrClose + " " + DateTime.Now.ToLongTimeString());
 
                 int jselect = -1;
                 int lmax;
-                bool wend = false;
+                bool headChosen = false;
 
                 // Greedy grouping: pick a flagged sample with the largest neighbour count,
                 // unselect every selected sample within NHlimit of it and point their nName at it,
                 // then recount. It stops when no selected sample has a close selected neighbour.
-                // Each pass sets at least one inr entry to 0 and rows to 10000, so the loop ends.
-                lmax = inr.Max();
+                // Each pass sets at least one closeCounts entry to 0 and rows to 10000, so the loop ends.
+                lmax = closeCounts.Max();
                 while (lmax > 0)
                 {
                     System.Console.Out.Write("\nmax " + lmax + " - ");
@@ -361,7 +361,7 @@ namespace GarteTix
 
                         // Compares with the current maximum, not lmax, so after a recount the next
                         // head is the best remaining sample.
-                        if (inr[j] == inr.Max() && newPCASamples.ElementAt(j).Select)
+                        if (closeCounts[j] == closeCounts.Max() && newPCASamples.ElementAt(j).Select)
                         {
                             System.Console.Out.Write((j + 1) + ": ");
                             jselect = j;
@@ -373,7 +373,7 @@ namespace GarteTix
                                     newPCASamples.ElementAt(k).Select = false;
                                     newPCASamples.ElementAt(k).nName = newPCASamples.ElementAt(j).Name + " (*)";
                                     newPCASamples.ElementAt(k).t = (double)0;
-                                    inr[k] = 0;
+                                    closeCounts[k] = 0;
                                     // A row of 10000 takes an absorbed sample out of all later
                                     // counts, since 10000 is far above any sensible NHlimit.
                                     for (int l = 0; l < newPCASamples.Count; l++) l_dM[k][l] = (double)10000;
@@ -385,37 +385,37 @@ namespace GarteTix
                             // which may hold the value lowered above.
                             newPCASamples.ElementAt(j).nName = "none";
                             newPCASamples.ElementAt(j).nHvalue = nmdl.l_nH[j][i][nmdl.factor[i] - 1];
-                            inr[jselect] = 0;
-                            wend = true;
+                            closeCounts[jselect] = 0;
+                            headChosen = true;
                             break;
                         }
                         // Reached on the iteration after a head was chosen. The break in the head
                         // branch leaves the for loop first, so this recount runs only when the
-                        // loop continues to a later j. Otherwise the while test reuses inr with
+                        // loop continues to a later j. Otherwise the while test reuses closeCounts with
                         // the head and its members set to 0.
-                        if (wend)
+                        if (headChosen)
                         {
                             {
                                 System.Console.Out.Write(" break ");
-                                inr = new List<int>();
+                                closeCounts = new List<int>();
                                 for (int k = 0; k < newPCASamples.Count; k++)
                                 {
-                                    int cnW = 0;
+                                    int closeCount = 0;
                                     for (int l = 0; l < newPCASamples.Count; l++)
                                     {
-                                        if (l != k && newPCASamples.ElementAt(k).Select && newPCASamples.ElementAt(l).Select && l_dM[k].ElementAt(l) < NHlimit) cnW++;
+                                        if (l != k && newPCASamples.ElementAt(k).Select && newPCASamples.ElementAt(l).Select && l_dM[k].ElementAt(l) < NHlimit) closeCount++;
                                     }
-                                    inr.Add(cnW);
+                                    closeCounts.Add(closeCount);
                                 }
-                                lmax = inr.Max();
+                                lmax = closeCounts.Max();
                                 jselect = -1;
-                                wend = false;
+                                headChosen = false;
                                 break;
                             }
                             
                         }
                     }
-                    lmax = inr.Max();
+                    lmax = closeCounts.Max();
                 }
                 System.Console.Out.WriteLine("\n2  " + DateTime.Now.ToLongTimeString());
                 for (int j = 0; j < l_tempsamples.Count; j++)
@@ -439,28 +439,28 @@ namespace GarteTix
                 newPCASamples = new ObservableCollection<PCASample>(); //clean up some garbage
 
                 List<List<double>> l_dM = new List<List<double>>();
-                List<int> inr = new List<int>();
+                List<int> closeCounts = new List<int>();
 
                 for (int j = 0; j < l_tempsamples.Count; j++)
                 {
-                    List<double> l_temp = new List<double>();
-                    PCASample sa = l_tempsamples.ElementAt(j)[i + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count];
+                    List<double> distanceRow = new List<double>();
+                    PCASample sample = l_tempsamples.ElementAt(j)[i + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count];
                     double min = (double)100000;
                     string minname = "";
-                    int nrM = 0;
-                    sa.Select = false;
-                    if (sa.nHvalue > NHlimit || sa.Hvalue > GHlimit)
+                    int closeCount = 0;
+                    sample.Select = false;
+                    if (sample.nHvalue > NHlimit || sample.Hvalue > GHlimit)
                     {
                         for (int k = 0; k < l_tempsamples.Count; k++)
                         {
                             if (j == k)
                             {
-                                l_temp.Add((double)0);
+                                distanceRow.Add((double)0);
                                 continue;
                             }
                             if (l_tempsamples.ElementAt(k)[i + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count].nHvalue < NHlimit && l_tempsamples.ElementAt(k)[i + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count].Hvalue < GHlimit) //skip already selected ones
                             {
-                                l_temp.Add((double)0);
+                                distanceRow.Add((double)0);
                                 continue;
                             }
 
@@ -478,36 +478,36 @@ namespace GarteTix
                                 min = value;
                                 minname = l_tempsamples.ElementAt(k)[i + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count].Name;
                             }
-                            l_temp.Add(value / pcamodels.ElementAt(i).Factor);
-                            if (value / pcamodels.ElementAt(i).Factor < NHlimit) nrM++;
+                            distanceRow.Add(value / pcamodels.ElementAt(i).Factor);
+                            if (value / pcamodels.ElementAt(i).Factor < NHlimit) closeCount++;
                         }
                         // The nearer neighbour is stored in l_nH and l_nName, which are both shown
                         // in the grid and read back when a group head is reset.
-                        if (sa.nHvalue > min / pcamodels.ElementAt(i).Factor)
+                        if (sample.nHvalue > min / pcamodels.ElementAt(i).Factor)
                         {
-                            sa.nHvalue = min / pcamodels.ElementAt(i).Factor;
-                            sa.nName = minname + " (*)";
-                            l_nH[j][i] = (float)sa.nHvalue;
-                            l_nName[j][i] = sa.nName;
+                            sample.nHvalue = min / pcamodels.ElementAt(i).Factor;
+                            sample.nName = minname + " (*)";
+                            l_nH[j][i] = (float)sample.nHvalue;
+                            l_nName[j][i] = sample.nName;
                         }
-                        sa.Select = true;
+                        sample.Select = true;
                     }
-                    newPCASamples.Add(sa);
-                    l_dM.Add(l_temp);
-                    inr.Add(nrM);
+                    newPCASamples.Add(sample);
+                    l_dM.Add(distanceRow);
+                    closeCounts.Add(closeCount);
                 }
                 System.Console.Out.WriteLine("1 " + DateTime.Now.ToLongTimeString());
                 int jselect = -1;
                 int lmax;
-                bool wend = false;
+                bool headChosen = false;
 
-                lmax = inr.Max();
+                lmax = closeCounts.Max();
                 while (lmax > 0)
                 {
                     for (int j = 0; j < l_tempsamples.Count; j++)
                     {
 
-                        if (inr[j] == inr.Max() && newPCASamples.ElementAt(j).Select)
+                        if (closeCounts[j] == closeCounts.Max() && newPCASamples.ElementAt(j).Select)
                         {
                             jselect = j;
                             for (int k = 0; k < newPCASamples.Count; k++)
@@ -517,7 +517,7 @@ namespace GarteTix
                                     newPCASamples.ElementAt(k).Select = false;
                                     newPCASamples.ElementAt(k).nName = newPCASamples.ElementAt(j).Name + " (*)";
                                     newPCASamples.ElementAt(k).t = (double)0;
-                                    inr[k] = 0;
+                                    closeCounts[k] = 0;
                                     for (int l = 0; l < newPCASamples.Count; l++) l_dM[k][l] = (double)10000;
                                 }
                             }
@@ -525,29 +525,29 @@ namespace GarteTix
                             newPCASamples.ElementAt(j).nName = "none";
                             newPCASamples.ElementAt(j).nHvalue = l_nH[j][i];
 
-                            inr[jselect] = 0;
-                            wend = true;
+                            closeCounts[jselect] = 0;
+                            headChosen = true;
                             break;
                         }
-                        if (wend)
+                        if (headChosen)
                         {
-                            inr = new List<int>();
+                            closeCounts = new List<int>();
                             for (int k = 0; k < newPCASamples.Count; k++)
                             {
-                                int cnW = 0;
+                                int closeCount = 0;
                                 for (int l = 0; l < newPCASamples.Count; l++)
                                 {
-                                    if (l != k && newPCASamples.ElementAt(k).Select && newPCASamples.ElementAt(l).Select && l_dM[k].ElementAt(l) < NHlimit) cnW++;
+                                    if (l != k && newPCASamples.ElementAt(k).Select && newPCASamples.ElementAt(l).Select && l_dM[k].ElementAt(l) < NHlimit) closeCount++;
                                 }
-                                inr.Add(cnW);
+                                closeCounts.Add(closeCount);
                             }
-                            lmax = inr.Max();
+                            lmax = closeCounts.Max();
                             jselect = -1;
-                            wend = false;
+                            headChosen = false;
                             break;
                         }
                     }
-                    lmax = inr.Max();
+                    lmax = closeCounts.Max();
                 }
                 System.Console.Out.WriteLine("2 " + DateTime.Now.ToLongTimeString());
                 for (int j = 0; j < l_tempsamples.Count; j++)
@@ -650,23 +650,23 @@ namespace GarteTix
                 line[1] = spc.l_samplename[i];
                 for (int j = 0; j < models.Count; j++)
                 {
-                    int ifak = 0;
+                    int selectedFactor = 0;
                     for (int k = 0; k < models.ElementAt(j).factors.Count; k++)
                     {
-                        if (models.ElementAt(j).factors.ElementAt(k).Selected) ifak = k;
+                        if (models.ElementAt(j).factors.ElementAt(k).Selected) selectedFactor = k;
                     }
-                    line[j * 5 + 2] = Math.Round((double)nmdl.l_erg[i][j][ifak], defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString()) ?? "";
-                    line[j * 5 + 3] = Math.Round((double)nmdl.l_H[i][j][ifak], defaults.ElementAt(0).DecimalsOutlier).ToString("N" + defaults.ElementAt(0).DecimalsOutlier.ToString()) ?? "";
-                    line[j * 5 + 4] = Math.Round((double)nmdl.l_nH[i][j][ifak], defaults.ElementAt(0).DecimalsOutlier).ToString("N" + defaults.ElementAt(0).DecimalsOutlier.ToString()) ?? "";
-                    line[j * 5 + 5] = nmdl.l_Neighbor[i][j][ifak] ?? "";
+                    line[j * 5 + 2] = Math.Round((double)nmdl.l_erg[i][j][selectedFactor], defaults.ElementAt(0).DecimalsResults).ToString("N" + defaults.ElementAt(0).DecimalsResults.ToString()) ?? "";
+                    line[j * 5 + 3] = Math.Round((double)nmdl.l_H[i][j][selectedFactor], defaults.ElementAt(0).DecimalsOutlier).ToString("N" + defaults.ElementAt(0).DecimalsOutlier.ToString()) ?? "";
+                    line[j * 5 + 4] = Math.Round((double)nmdl.l_nH[i][j][selectedFactor], defaults.ElementAt(0).DecimalsOutlier).ToString("N" + defaults.ElementAt(0).DecimalsOutlier.ToString()) ?? "";
+                    line[j * 5 + 5] = nmdl.l_Neighbor[i][j][selectedFactor] ?? "";
                     line[j * 5 + 6] = "";
                     // Annotation letters: E is outside the model's Min to Max range, G is over the
                     // gH limit, N is over the nH limit, X is a group head in the grouping pass,
                     // and F means the spectrum fails the series filter.
-                    if ((double)nmdl.l_erg[i][j][ifak] > models.ElementAt(j).Max) line[j * 5 + 6] += "E";
-                    else if ((double)nmdl.l_erg[i][j][ifak] < models.ElementAt(j).Min) line[j * 5 + 6] += "E";
-                    if (nmdl.l_H[i][j][ifak] > GHlimit) line[j * 5 + 6] += "G";
-                    if (nmdl.l_nH[i][j][ifak] > NHlimit) line[j * 5 + 6] += "N";
+                    if ((double)nmdl.l_erg[i][j][selectedFactor] > models.ElementAt(j).Max) line[j * 5 + 6] += "E";
+                    else if ((double)nmdl.l_erg[i][j][selectedFactor] < models.ElementAt(j).Min) line[j * 5 + 6] += "E";
+                    if (nmdl.l_H[i][j][selectedFactor] > GHlimit) line[j * 5 + 6] += "G";
+                    if (nmdl.l_nH[i][j][selectedFactor] > NHlimit) line[j * 5 + 6] += "N";
                     if (l_predsample[i][j].Select)
                         line[j * 5 + 6] += "X";
                     // The filter is checked again for every model cell. preserie.samples must line
@@ -772,13 +772,13 @@ namespace GarteTix
             //Data grid second screen
 
             bool multisample = false;
-            var hs2 = new HashSet<string>();
+            var uniqueNames = new HashSet<string>();
             for (int i = 0; i < spc.ns; i++)
             {
-                hs2.Add(spc.l_samplename[i]);
+                uniqueNames.Add(spc.l_samplename[i]);
             }
             // The averaged grid is shown only when at least one sample name occurs more than once.
-            if (hs2.Count < spc.ns) multisample = true;
+            if (uniqueNames.Count < spc.ns) multisample = true;
             if (multisample)
             {
                 myPredictionAve.Visibility = Visibility.Visible;
@@ -873,15 +873,15 @@ namespace GarteTix
                         "[" + ((models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count + pcamodels.Count) * 4 + i + 2).ToString() + "]", defaults.ElementAt(0).DecimalsOutlier));
                 }
 
-                var items2 = new List<object>();
+                var averagedItems = new List<object>();
                 int nsam = 0;
                 int ncnt = 0;
                 string[] header_ave = new string[models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count + pcamodels.Count];
 
                 // Natural ordering, so "S2" comes before "S10" in the averaged grid.
-                hs2 = new HashSet<string>(hs2.OrderBy(f => f, new CustomComparer<string>(CompareNatural)));
+                uniqueNames = new HashSet<string>(uniqueNames.OrderBy(f => f, new CustomComparer<string>(CompareNatural)));
 
-                foreach (string n in hs2)
+                foreach (string n in uniqueNames)
                 {
                     // DA models have one cell each at the end of this row.
                     string[] line = new string[4 * (models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count + pcamodels.Count) + damodels.Count + 2];
@@ -894,8 +894,7 @@ namespace GarteTix
                     for (int j = 0; j < models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count + pcamodels.Count; j++)
                     {
                         header_ave[j] = "";
-                        List<double> d = new List<double>();
-                        l_val.Add(d);
+                        l_val.Add(new List<double>());
                     }
                     for (int i = 0; i < spc.ns; i++)
                     {
@@ -904,29 +903,29 @@ namespace GarteTix
                         if (spc.l_samplename[i] == n)
                         {
                             ncnt++;
-                            bool bfilter = false;
-                            if (flag_filter_series && !ApplyFilter(preserie.samples[i].Spect, selectedfilter)) bfilter = true;
+                            bool failsFilter = false;
+                            if (flag_filter_series && !ApplyFilter(preserie.samples[i].Spect, selectedfilter)) failsFilter = true;
 
                             for (int j = 0; j < models.Count; j++)
                             {
-                                int ifak = 0;
+                                int selectedFactor = 0;
                                 for (int k = 0; k < models.ElementAt(j).factors.Count; k++)
                                 {
-                                    if (models.ElementAt(j).factors.ElementAt(k).Selected) ifak = k;
+                                    if (models.ElementAt(j).factors.ElementAt(k).Selected) selectedFactor = k;
                                 }
                                 // A PLS result is averaged only if it passes the filter, is in
                                 // range and is under both outlier limits. Each rejection adds one
                                 // letter per reason, checked in the order F, G, N, E, and each
                                 // letter is added at most once.
-                                if (!bfilter && nmdl.l_erg[i][j][ifak] >= models.ElementAt(j).Min && nmdl.l_erg[i][j][ifak] <= models.ElementAt(j).Max && nmdl.l_H[i][j][ifak] <= GHlimit && nmdl.l_nH[i][j][ifak] <= NHlimit)
+                                if (!failsFilter && nmdl.l_erg[i][j][selectedFactor] >= models.ElementAt(j).Min && nmdl.l_erg[i][j][selectedFactor] <= models.ElementAt(j).Max && nmdl.l_H[i][j][selectedFactor] <= GHlimit && nmdl.l_nH[i][j][selectedFactor] <= NHlimit)
                                 {
-                                    l_val[j].Add((double)nmdl.l_erg[i][j][ifak]);
+                                    l_val[j].Add((double)nmdl.l_erg[i][j][selectedFactor]);
                                 }
                                 else
                                 {
-                                    if (bfilter && !header_ave[j].Contains("F")) header_ave[j] += "F";
-                                    else if (nmdl.l_H[i][j][ifak] > GHlimit && !header_ave[j].Contains("G")) header_ave[j] += "G";
-                                    else if (nmdl.l_nH[i][j][ifak] > NHlimit && !header_ave[j].Contains("N")) header_ave[j] += "N";
+                                    if (failsFilter && !header_ave[j].Contains("F")) header_ave[j] += "F";
+                                    else if (nmdl.l_H[i][j][selectedFactor] > GHlimit && !header_ave[j].Contains("G")) header_ave[j] += "G";
+                                    else if (nmdl.l_nH[i][j][selectedFactor] > NHlimit && !header_ave[j].Contains("N")) header_ave[j] += "N";
                                     else if (!header_ave[j].Contains("E")) header_ave[j] += "E";
                                 }
                             }
@@ -934,66 +933,66 @@ namespace GarteTix
                             {
                                 // Local, MLR, SVM and ANN models are checked only against the
                                 // filter and their range, not the outlier limits.
-                                if (!bfilter && nmdl3.l_erg[i][j][0] >= localmodels.ElementAt(j).Min && nmdl3.l_erg[i][j][0] <= localmodels.ElementAt(j).Max)
+                                if (!failsFilter && nmdl3.l_erg[i][j][0] >= localmodels.ElementAt(j).Min && nmdl3.l_erg[i][j][0] <= localmodels.ElementAt(j).Max)
                                 {
                                     l_val[j + models.Count].Add((double)nmdl3.l_erg[i][j][0]);
                                 }
                                 else
                                 {
-                                    if (bfilter && !header_ave[j + models.Count].Contains("F")) header_ave[j + models.Count] += "F";
+                                    if (failsFilter && !header_ave[j + models.Count].Contains("F")) header_ave[j + models.Count] += "F";
                                     else if (!header_ave[j + models.Count].Contains("E")) header_ave[j + models.Count] += "E";
                                 }
                             }
                             for (int j = 0; j < mlrmodels.Count; j++)
                             {
-                                if (!bfilter && nmdl2.l_erg[i][j][mlrmodels.ElementAt(j).Factor - 1] >= mlrmodels.ElementAt(j).Min && nmdl2.l_erg[i][j][mlrmodels.ElementAt(j).Factor - 1] <= mlrmodels.ElementAt(j).Max)
+                                if (!failsFilter && nmdl2.l_erg[i][j][mlrmodels.ElementAt(j).Factor - 1] >= mlrmodels.ElementAt(j).Min && nmdl2.l_erg[i][j][mlrmodels.ElementAt(j).Factor - 1] <= mlrmodels.ElementAt(j).Max)
                                 {
                                     l_val[j + models.Count + localmodels.Count].Add((double)nmdl2.l_erg[i][j][mlrmodels.ElementAt(j).Factor - 1]);
                                 }
                                 else
                                 {
-                                    if (bfilter && !header_ave[j + models.Count + localmodels.Count].Contains("F")) header_ave[j + models.Count + localmodels.Count] += "F";
+                                    if (failsFilter && !header_ave[j + models.Count + localmodels.Count].Contains("F")) header_ave[j + models.Count + localmodels.Count] += "F";
                                     else if (!header_ave[j + models.Count + localmodels.Count].Contains("E")) header_ave[j + models.Count + localmodels.Count] += "E";
                                 }
                             }
                             for (int j = 0; j < svmmodels.Count; j++)
                             {
-                                if (!bfilter && nmdl4.l_erg[i][j][0] >= svmmodels.ElementAt(j).Min && nmdl4.l_erg[i][j][0] <= svmmodels.ElementAt(j).Max)
+                                if (!failsFilter && nmdl4.l_erg[i][j][0] >= svmmodels.ElementAt(j).Min && nmdl4.l_erg[i][j][0] <= svmmodels.ElementAt(j).Max)
                                 {
                                     l_val[j + models.Count + localmodels.Count + mlrmodels.Count].Add((double)nmdl4.l_erg[i][j][0]);
                                 }
                                 else
                                 {
-                                    if (bfilter && !header_ave[j + models.Count + localmodels.Count + mlrmodels.Count].Contains("F")) header_ave[j + models.Count + localmodels.Count + mlrmodels.Count] += "F";
+                                    if (failsFilter && !header_ave[j + models.Count + localmodels.Count + mlrmodels.Count].Contains("F")) header_ave[j + models.Count + localmodels.Count + mlrmodels.Count] += "F";
                                     else if (!header_ave[j + models.Count + localmodels.Count + mlrmodels.Count].Contains("E")) header_ave[j + models.Count + localmodels.Count + mlrmodels.Count] += "E";
                                 }
                             }
                             for (int j = 0; j < annmodels.Count; j++)
                             {
-                                if (!bfilter && nmdl6.l_erg[i][j][0] >= annmodels.ElementAt(j).Min && nmdl6.l_erg[i][j][0] <= annmodels.ElementAt(j).Max)
+                                if (!failsFilter && nmdl6.l_erg[i][j][0] >= annmodels.ElementAt(j).Min && nmdl6.l_erg[i][j][0] <= annmodels.ElementAt(j).Max)
                                 {
                                     l_val[j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count].Add((double)nmdl6.l_erg[i][j][0]);
                                 }
                                 else
                                 {
-                                    if (bfilter && !header_ave[j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count].Contains("F")) header_ave[j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count] += "F";
+                                    if (failsFilter && !header_ave[j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count].Contains("F")) header_ave[j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count] += "F";
                                     else if (!header_ave[j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count].Contains("E")) header_ave[j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count] += "E";
                                 }
                             }
                             for (int j = 0; j < calcmodels.Count; j++)
                             {
-                                if (!bfilter)
+                                if (!failsFilter)
                                 {
                                     l_val[j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count].Add((double)calcerg[i][j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count]);
                                 }
                                 else
                                 {
-                                    if (bfilter && !header_ave[j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count].Contains("F")) header_ave[j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count] += "F";
+                                    if (failsFilter && !header_ave[j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count].Contains("F")) header_ave[j + models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count] += "F";
                                 }
                             }
                             for (int j = 0; j < pcamodels.Count; j++)
                             {
-                                if (!bfilter)
+                                if (!failsFilter)
                                 {
                                     // PCA stores H squared, so the mean shown after the square
                                     // root is a quadratic mean of H. Example: H of 1 and 3 gives
@@ -1082,11 +1081,11 @@ namespace GarteTix
                         }
                         line[4 * (models.Count + localmodels.Count + mlrmodels.Count + svmmodels.Count + annmodels.Count + calcmodels.Count + pcamodels.Count) + 2 + j] = string.Join(", ", groups);
                     }
-                    items2.Add(line);
+                    averagedItems.Add(line);
 
                 }
                 myPredictionDataAve.AutoGenerateColumns = false;
-                myPredictionDataAve.ItemsSource = items2;
+                myPredictionDataAve.ItemsSource = averagedItems;
             }
             // DisplayOutlier is a bit mask. Bit 16 shows "X res" columns, 8 shows "L", 4 shows
             // "T2", 2 shows nH and neighbour columns, and 1 shows gH. A cleared bit hides every

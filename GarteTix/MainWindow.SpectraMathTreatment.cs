@@ -22,9 +22,9 @@ namespace GarteTix {
     /// step gets a new sequence number and the unit checks for the Abs/R conversions apply.
     /// </summary>
     private void MathTreatment(int kind, int[] param, bool ausspc, bool plot, bool neuMT, Spectra spc, string script) {
-      float[] vom = new float[spc.nw];
+      float[] inputRow = new float[spc.nw];
       float[] zum = new float[spc.nw];
-      float[] zum1 = new float[spc.nw];
+      float[] outputRow = new float[spc.nw];
       float sw = spc.sw;
       float ew = spc.ew;
       //<de> wenn person zum xter Mal Spektren ändert, die vorher Fehler enthalten hat, muss das system darauf eingehen und loadSpectra machen und nicht mehr tspect 
@@ -74,7 +74,7 @@ namespace GarteTix {
 
         for (int j = 0; j < tspect.GetLength(0); j++) {
           for (int i = 0; i < spc.nw; i++) {
-            vom[i] = tspect[j, i];
+            inputRow[i] = tspect[j, i];
           }
           // With a window of param[1] = 5, cut is 2. On a 100-point spectrum, points 2..97 become
           // the mean of 5 neighbours, while points 0, 1, 98 and 99 are copied unchanged.
@@ -83,15 +83,15 @@ namespace GarteTix {
             if (i >= param[1] / 2 && i < spc.nw - param[1] / 2) {
               float sum = 0;
               for (int k = -cut; k < cut + 1; k++) {
-                sum = sum + vom[i + k];
+                sum = sum + inputRow[i + k];
               }
-              zum1[i] = sum / (2 * cut + 1);
+              outputRow[i] = sum / (2 * cut + 1);
             } else {
-              zum1[i] = vom[i];
+              outputRow[i] = inputRow[i];
             }
           }
           for (int i = 0; i < spc.nw; i++) {
-            tspect[j, i] = zum1[i];
+            tspect[j, i] = outputRow[i];
           }
         }
       }
@@ -99,10 +99,10 @@ namespace GarteTix {
       else if (kind == 2) {
         // This untreated copy is kept so that the residual option below can return original minus
         // corrected.
-        float[,] dummyspectrum = new float[tspect.GetLength(0), tspect.GetLength(1)];
+        float[,] untreated = new float[tspect.GetLength(0), tspect.GetLength(1)];
         for (int i = 0; i < spc.nw; i++) {
           for (int j = 0; j < tspect.GetLength(0); j++) {
-            dummyspectrum[j, i] = tspect[j, i];
+            untreated[j, i] = tspect[j, i];
           }
         }
 
@@ -151,11 +151,11 @@ namespace GarteTix {
             zum[i] = zum[i] / spc.ns;
           }
           // Mittelspektrum auslesen
-          Spectra spc1 = Serie2spc(series.ElementAt(param[1]));
-          emsc_vector = new float[spc1.nw];
-          for (int l = 0; l < spc1.nw; l++) {
+          Spectra meanSpectra = Serie2spc(series.ElementAt(param[1]));
+          emsc_vector = new float[meanSpectra.nw];
+          for (int l = 0; l < meanSpectra.nw; l++) {
 
-            emsc_vector[l] = spc1.l_spect[0, l];
+            emsc_vector[l] = meanSpectra.l_spect[0, l];
           }
         } else if (param[0] == 6) {
           sm.Name = "Continuum Removal";
@@ -185,17 +185,17 @@ namespace GarteTix {
           }
         } else if (param[0] == 9) {
           sm.Name = "VSN";
-          float[] vst = new float[spc.nw];
+          float[] bestCounts = new float[spc.nw];
           int nsp = tspect.GetLength(0);
           int nw = spc.nw;
           var pairs = new List<int[]>();
           // The tolerance arrives as millionths. For example, param[2] = 500 gives 0.0005.
           float changeVSN = (float)(param[2] / 1E6);
           sm.Param = "Tol. " + changeVSN.ToString();
-          int zahl = param[3];
-          // 200 / zahl is integer division and runs first, so zahl must not be 0. For example,
-          // zahl = 4 and nsp = 100 give 50 * 2 = 100 draws of sample pairs.
-          for (int i = 0; i < 200 / zahl * Math.Log10((double)nsp); i++) {
+          int samplingDivisor = param[3];
+          // 200 / samplingDivisor is integer division and runs first, so samplingDivisor must not be 0. For example,
+          // samplingDivisor = 4 and nsp = 100 give 50 * 2 = 100 draws of sample pairs.
+          for (int i = 0; i < 200 / samplingDivisor * Math.Log10((double)nsp); i++) {
             // Each draw is seeded with its loop index, so the same data always yields the same
             // pairs and weights.
             Random rnd = new Random(i);
@@ -204,17 +204,17 @@ namespace GarteTix {
             if (s1 != s2) {
               OrdinaryLeastSquares ols = new OrdinaryLeastSquares();
               ols.UseIntercept = true;
-              // Wavelength pairs per sample pair are 100 / zahl * log10(nw). For example, zahl = 4
+              // Wavelength pairs per sample pair are 100 / samplingDivisor * log10(nw). For example, samplingDivisor = 4
               // and nw = 1000 give 25 * 3 = 75.
-              for (int j = 0; j < 100 / zahl * Math.Log10((double)nw); j++) {
+              for (int j = 0; j < 100 / samplingDivisor * Math.Log10((double)nw); j++) {
                 Random rnd1 = new Random((j + 1) * (i + 1));
-                int z1 = rnd1.Next(0, nw);
-                int z2 = rnd1.Next(0, nw);
-                if (z1 != z2) {
+                int wavelength1 = rnd1.Next(0, nw);
+                int wavelength2 = rnd1.Next(0, nw);
+                if (wavelength1 != wavelength2) {
                   // With only two points, the regression passes exactly through both, so slope and
-                  // intercept map sample s2 onto s1 at z1 and z2.
-                  double[] target = new double[] { tspect[s1, z1], tspect[s1, z2] };  //Y
-                  double[] input = new double[] { tspect[s2, z1], tspect[s2, z2] };   //X
+                  // intercept map sample s2 onto s1 at wavelength1 and wavelength2.
+                  double[] target = new double[] { tspect[s1, wavelength1], tspect[s1, wavelength2] };  //Y
+                  double[] input = new double[] { tspect[s2, wavelength1], tspect[s2, wavelength2] };   //X
 
                   SimpleLinearRegression alpha = ols.Learn(input, target);
                   double intercept = alpha.Intercept;
@@ -230,7 +230,7 @@ namespace GarteTix {
                   }
                   // Each entry stores the two wavelengths and how many points of s1 the fitted
                   // line reproduces within the tolerance.
-                  pairs.Add(new int[] { z1, z2, withinDelta });
+                  pairs.Add(new int[] { wavelength1, wavelength2, withinDelta });
                 }
               }
             }
@@ -239,8 +239,8 @@ namespace GarteTix {
           // never drawn stay 0.
           for (int i = 0; i < pairs.Count; i++) {
             for (int j = 0; j < nw; j++) {
-              if (pairs[i][0] == j && pairs[i][2] > vst[j]) vst[j] = pairs[i][2];
-              if (pairs[i][1] == j && pairs[i][2] > vst[j]) vst[j] = pairs[i][2];
+              if (pairs[i][0] == j && pairs[i][2] > bestCounts[j]) bestCounts[j] = pairs[i][2];
+              if (pairs[i][1] == j && pairs[i][2] > bestCounts[j]) bestCounts[j] = pairs[i][2];
             }
           }
 
@@ -249,13 +249,13 @@ namespace GarteTix {
           // left neighbour. The first and last points are not filled and are not included in the
           // maximum.
           for (int i = 1; i < nw - 1; i++) {
-            if (vst[i] == 0) vst[i] = (vst[i - 1] + vst[i + 1]) / 2;
-            if (vst[i] > max) max = vst[i];
+            if (bestCounts[i] == 0) bestCounts[i] = (bestCounts[i - 1] + bestCounts[i + 1]) / 2;
+            if (bestCounts[i] > max) max = bestCounts[i];
           }
           for (int j = 0; j < nw; j++) {
             // Dividing by the largest interior count scales the weights so the best wavelength
             // gets 1.
-            zum[j] = vst[j] / max;
+            zum[j] = bestCounts[j] / max;
           }
           // With param[1] == 1 only the weights are plotted. The method returns before tspect
           // changes and before any step is added.
@@ -278,7 +278,7 @@ namespace GarteTix {
         if ((param[0] == 4 || param[0] == 5) && param[2] == 1) {
           for (int i = 0; i < spc.nw; i++) {
             for (int j = 0; j < tspect.GetLength(0); j++) {
-              tspect[j, i] = dummyspectrum[j, i] - tspect[j, i];
+              tspect[j, i] = untreated[j, i] - tspect[j, i];
             }
           }
         }
@@ -347,11 +347,11 @@ namespace GarteTix {
         // is a 1-based sample number in the active series, and 0 leaves tspect untouched.
         if (param[0] > -1) {
           sm.Param = series.ElementAt(param[0]).Name;
-          Spectra spc1 = Serie2spc(series.ElementAt(param[0]));
+          Spectra refSpectra = Serie2spc(series.ElementAt(param[0]));
           float factor = 1f;
           for (int j = 0; j < tspect.GetLength(0); j++) {
             for (int i = 0; i < spc.nw; i++) {
-              tspect[j, i] = tspect[j, i] + (factor * spc1.l_spect[0, i]);
+              tspect[j, i] = tspect[j, i] + (factor * refSpectra.l_spect[0, i]);
             }
           }
         } else if (param[1] > 0) {
@@ -370,10 +370,10 @@ namespace GarteTix {
         sm.Data = "";
         if (param[0] > -1) {
           sm.Param = series.ElementAt(param[0]).Name;
-          Spectra spc1 = Serie2spc(series.ElementAt(param[0]));
+          Spectra refSpectra = Serie2spc(series.ElementAt(param[0]));
           for (int j = 0; j < tspect.GetLength(0); j++) {
             for (int i = 0; i < spc.nw; i++) {
-              tspect[j, i] = tspect[j, i] - spc1.l_spect[0, i];
+              tspect[j, i] = tspect[j, i] - refSpectra.l_spect[0, i];
             }
           }
         } else if (param[1] > 0) {
@@ -392,10 +392,10 @@ namespace GarteTix {
         sm.Data = "";
         if (param[0] > -1) {
           sm.Param = series.ElementAt(param[0]).Name;
-          Spectra spc1 = Serie2spc(series.ElementAt(param[0]));
+          Spectra refSpectra = Serie2spc(series.ElementAt(param[0]));
           for (int j = 0; j < tspect.GetLength(0); j++) {
             for (int i = 0; i < spc.nw; i++) {
-              tspect[j, i] = tspect[j, i] * spc1.l_spect[0, i];
+              tspect[j, i] = tspect[j, i] * refSpectra.l_spect[0, i];
             }
           }
           // The display unit only changes when reflectance is multiplied by a counts spectrum.
@@ -419,10 +419,10 @@ namespace GarteTix {
         sm.Data = "";
         if (param[0] > -1) {
           sm.Param = series.ElementAt(param[0]).Name;
-          Spectra spc1 = Serie2spc(series.ElementAt(param[0]));
+          Spectra refSpectra = Serie2spc(series.ElementAt(param[0]));
           for (int j = 0; j < tspect.GetLength(0); j++) {
             for (int i = 0; i < spc.nw; i++) {
-              tspect[j, i] = tspect[j, i] / spc1.l_spect[0, i];
+              tspect[j, i] = tspect[j, i] / refSpectra.l_spect[0, i];
             }
           }
           // Counts divided by counts is shown as reflectance. Other combinations keep the current
@@ -480,43 +480,43 @@ namespace GarteTix {
         // The width becomes nw / param[1] in integer division, and trailing points that do not
         // fill a whole bin are dropped. For example, 1001 points in bins of 10 give 100 points,
         // and the last point is lost.
-        float[,] spektrum = new float[tspect.GetLength(0), tspect.GetLength(1) / param[1]];
+        float[,] binned = new float[tspect.GetLength(0), tspect.GetLength(1) / param[1]];
         for (int j = 0; j < tspect.GetLength(0); j++) {
-          zum1 = new float[tspect.GetLength(1) / param[1]];
+          outputRow = new float[tspect.GetLength(1) / param[1]];
           int cut = param[1] / 2;
           for (int l = 0; l < spc.nw - param[1] + 1; l = l + param[1]) {
             float sum = 0;
             for (int k = 0; k < param[1]; k++) {
               sum = sum + tspect[j, k + l];
             }
-            zum1[l / param[1]] = sum / param[1];
+            outputRow[l / param[1]] = sum / param[1];
           }
           for (int i = 0; i < tspect.GetLength(1) / param[1]; i++) {
-            spektrum[j, i] = zum1[i];
+            binned[j, i] = outputRow[i];
           }
         }
         // ppw is the step between neighbouring points. For example, sw = 1000, ew = 2000 and nw =
         // 1001 give ppw = 1. A bin of 10 then moves sw to 1005 and ew to 2000 + 1 - 5 = 1996.
         float ppw = (ew - sw) / (spc.nw - 1); // points per wavelength
         sw = sw + param[1] * ppw / 2; ew = ew + ppw - param[1] * ppw / 2;  // binning will shorten the spectra. shorten sw and ew accordingly
-        tspect = spektrum;
+        tspect = binned;
       } else if (kind == 19) {
         sm.Name = "Mean center";
         sm.Data = kind + "," + param[0] + "," + param[1] + "," + param[2] + "," + param[3];
         sm.Data = "";
-        float[,] dummy = new float[tspect.GetLength(0), tspect.GetLength(1)];
+        float[,] centered = new float[tspect.GetLength(0), tspect.GetLength(1)];
         for (int l = 0; l < tspect.GetLength(1); l++) {
           // Each column has its own mean over all samples subtracted.
-          Accord.Math.Matrix.SetColumn(dummy, l, Accord.Math.Elementwise.Subtract(tspect.GetColumn(l), tspect.GetColumn(l).Sum() / tspect.GetLength(0)));
+          Accord.Math.Matrix.SetColumn(centered, l, Accord.Math.Elementwise.Subtract(tspect.GetColumn(l), tspect.GetColumn(l).Sum() / tspect.GetLength(0)));
         }
-        tspect = dummy;
+        tspect = centered;
       } else if (kind == 20) {
         sm.Name = "Auto scale";
         sm.Data = kind + "," + param[0] + "," + param[1] + "," + param[2] + "," + param[3];
         sm.Data = "";
-        float[,] dummy = new float[tspect.GetLength(0), tspect.GetLength(1)];
+        float[,] centered = new float[tspect.GetLength(0), tspect.GetLength(1)];
         for (int l = 0; l < tspect.GetLength(1); l++) {
-          Accord.Math.Matrix.SetColumn(dummy, l, Accord.Math.Elementwise.Subtract(tspect.GetColumn(l), tspect.GetColumn(l).Sum() / tspect.GetLength(0)));
+          Accord.Math.Matrix.SetColumn(centered, l, Accord.Math.Elementwise.Subtract(tspect.GetColumn(l), tspect.GetColumn(l).Sum() / tspect.GetLength(0)));
         }
         float[,] sigma = new float[1, spc.nw];
         for (int l = 0; l < spc.nw; l++) {
@@ -527,16 +527,16 @@ namespace GarteTix {
           }
           sigma[0, l] = (float)Math.Sqrt((sigma[0, l] / (tspect.GetLength(0) - 1)));
         }
-        for (int l = 0; l < dummy.GetLength(1); l++) {
+        for (int l = 0; l < centered.GetLength(1); l++) {
           // A column with zero spread is set to all zeros instead of being divided.
-          if (Math.Abs(sigma[0, l]) != 0) Accord.Math.Matrix.SetColumn(tspect, l, Accord.Math.Elementwise.Divide(dummy.GetColumn(l), sigma[0, l]));
+          if (Math.Abs(sigma[0, l]) != 0) Accord.Math.Matrix.SetColumn(tspect, l, Accord.Math.Elementwise.Divide(centered.GetColumn(l), sigma[0, l]));
           else Accord.Math.Matrix.SetColumn(tspect, l, new float[tspect.GetLength(0)]);
         }
       } else if (kind == 21) {
         sm.Name = "Pareto scaling";
         sm.Data = kind + "," + param[0] + "," + param[1] + "," + param[2] + "," + param[3];
         sm.Data = "";
-        float[,] dummy = new float[tspect.GetLength(0), tspect.GetLength(1)];
+        float[,] scaled = new float[tspect.GetLength(0), tspect.GetLength(1)];
         float[,] sigma = new float[1, spc.nw];
         for (int l = 0; l < spc.nw; l++) {
           for (int i = 0; i < tspect.GetLength(0); i++) {
@@ -547,28 +547,28 @@ namespace GarteTix {
           sigma[0, l] = (float)Math.Sqrt(Math.Sqrt(sigma[0, l] / (tspect.GetLength(0) - 1)));
         }
         for (int l = 0; l < tspect.GetLength(1); l++) {
-          if (sigma[0, l] > 0) Accord.Math.Matrix.SetColumn(dummy, l, Accord.Math.Elementwise.Divide(tspect.GetColumn(l), sigma[0, l]));
-          else Accord.Math.Matrix.SetColumn(dummy, l, new float[tspect.GetLength(0)]);
+          if (sigma[0, l] > 0) Accord.Math.Matrix.SetColumn(scaled, l, Accord.Math.Elementwise.Divide(tspect.GetColumn(l), sigma[0, l]));
+          else Accord.Math.Matrix.SetColumn(scaled, l, new float[tspect.GetLength(0)]);
         }
-        tspect = dummy;
+        tspect = scaled;
       } else if (kind == 22) {
         sm.Name = "Poisson scaling";
         sm.Data = kind + "," + param[0] + "," + param[1] + "," + param[2] + "," + param[3];
         sm.Data = "";
-        float[,] dummy = new float[tspect.GetLength(0), tspect.GetLength(1)];
+        float[,] scaled = new float[tspect.GetLength(0), tspect.GetLength(1)];
         for (int l = 0; l < tspect.GetLength(1); l++) {
           // Poisson scaling divides by the square root of the column mean. A mean of zero or less
           // gives NaN or 0, neither passes the check, and the column is set to zeros.
           float sigma = (float)Math.Sqrt(tspect.GetColumn(l).Sum() / tspect.GetLength(0));
-          if (sigma > 0) Accord.Math.Matrix.SetColumn(dummy, l, Accord.Math.Elementwise.Divide(tspect.GetColumn(l), sigma));
-          else Accord.Math.Matrix.SetColumn(dummy, l, new float[tspect.GetLength(0)]);
+          if (sigma > 0) Accord.Math.Matrix.SetColumn(scaled, l, Accord.Math.Elementwise.Divide(tspect.GetColumn(l), sigma));
+          else Accord.Math.Matrix.SetColumn(scaled, l, new float[tspect.GetLength(0)]);
         }
-        tspect = dummy;
+        tspect = scaled;
       } else if (kind == 23) {
         sm.Name = "Variance scaling";
         sm.Data = kind + "," + param[0] + "," + param[1] + "," + param[2] + "," + param[3];
         sm.Data = "";
-        float[,] dummy = new float[tspect.GetLength(0), tspect.GetLength(1)];
+        float[,] scaled = new float[tspect.GetLength(0), tspect.GetLength(1)];
         float[,] sigma = new float[1, spc.nw];
         for (int l = 0; l < spc.nw; l++) {
           for (int i = 0; i < tspect.GetLength(0); i++) {
@@ -577,15 +577,15 @@ namespace GarteTix {
           sigma[0, l] = (float)Math.Sqrt((sigma[0, l] / (tspect.GetLength(0) - 1)));
         }
         for (int l = 0; l < tspect.GetLength(1); l++) {
-          if (sigma[0, l] > 0) Accord.Math.Matrix.SetColumn(dummy, l, Accord.Math.Elementwise.Divide(tspect.GetColumn(l), sigma[0, l]));
-          else Accord.Math.Matrix.SetColumn(dummy, l, new float[tspect.GetLength(0)]);
+          if (sigma[0, l] > 0) Accord.Math.Matrix.SetColumn(scaled, l, Accord.Math.Elementwise.Divide(tspect.GetColumn(l), sigma[0, l]));
+          else Accord.Math.Matrix.SetColumn(scaled, l, new float[tspect.GetLength(0)]);
         }
-        tspect = dummy;
+        tspect = scaled;
       } else if (kind == 24) {
         sm.Name = "Normalization";
         sm.Data = kind + "," + param[0] + "," + param[1] + "," + param[2] + "," + param[3];
         sm.Data = "";
-        float[,] dummy = new float[tspect.GetLength(0), tspect.GetLength(1)];
+        float[,] normalized = new float[tspect.GetLength(0), tspect.GetLength(1)];
         for (int l = 0; l < tspect.GetLength(0); l++) {
           float sumXsq = 0;
           for (int i = 0; i < spc.nw; i++) {
@@ -594,27 +594,27 @@ namespace GarteTix {
           for (int i = 0; i < spc.nw; i++) {
             // Each spectrum has its own mean subtracted and is then divided by the root of the sum
             // of squares of its uncentred values.
-            dummy[l, i] = dummy[l, i] + (tspect[l, i] - tspect.GetRow(l).Sum() / tspect.GetLength(1)) / (float)Math.Sqrt(sumXsq);
+            normalized[l, i] = normalized[l, i] + (tspect[l, i] - tspect.GetRow(l).Sum() / tspect.GetLength(1)) / (float)Math.Sqrt(sumXsq);
           }
         }
-        tspect = dummy;
+        tspect = normalized;
       } else {
         if (kind == 41) {
           if (param[0] == 1) {
             // <de> Mittelpektrum über alle Spektren berechnen => Label setzen </de>
-            float[,] data1 = new float[1, spc.nw];
+            float[,] means = new float[1, spc.nw];
             for (int j = 0; j < spc.nw; j++) {
               for (int i = 0; i < tspect.GetLength(0); i++) {
-                data1[0, j] = data1[0, j] + tspect[i, j];
+                means[0, j] = means[0, j] + tspect[i, j];
               }
-              data1[0, j] = data1[0, j] / tspect.GetLength(0);
+              means[0, j] = means[0, j] / tspect.GetLength(0);
             }
             // The summary modes paint and return early, so no step is added to the list. tspect is
             // replaced by the summary, so any following treatment works on it.
-            PaintOnCanvas(mySpectraData, data1, 1, spc.nw, spc.sw, spc.ew, "Mean spectrum");
+            PaintOnCanvas(mySpectraData, means, 1, spc.nw, spc.sw, spc.ew, "Mean spectrum");
             tspect = new float[1, spc.nw];
             for (int j = 0; j < spc.nw; j++) {
-              tspect[0, j] = data1[0, j];
+              tspect[0, j] = means[0, j];
             }
             return;
           } else {
@@ -622,13 +622,13 @@ namespace GarteTix {
             int constitnr = 0;
             // constitnr stays 0 unless param[1] is the index of a categorical constituent.
             if (param[0] == 6) {
-              List<int> labs = new List<int>();
+              List<int> categoricalIndices = new List<int>();
               for (int j = 0; j < aktiveserie.Nc; j++) {
-                if (aktiveserie.constituents[j].Categorical) labs.Add(j);
+                if (aktiveserie.constituents[j].Categorical) categoricalIndices.Add(j);
               }
 
-              for (int j = 0; j < labs.Count; j++) {
-                if (labs[j] == param[1]) constitnr = labs[j];
+              for (int j = 0; j < categoricalIndices.Count; j++) {
+                if (categoricalIndices[j] == param[1]) constitnr = categoricalIndices[j];
               }
 
 
@@ -643,8 +643,8 @@ namespace GarteTix {
               else if (param[0] == 5) names.Add(aktiveserie.samples.ElementAt(l).Sn);
               else if (param[0] == 6) names.Add(aktiveserie.samples.ElementAt(l).Lab[constitnr].ToString());
             }
-            float[,] data1 = new float[names.Count, spc.nw];
-            int[] korrspek = new int[names.Count];
+            float[,] means = new float[names.Count, spc.nw];
+            int[] groupCounts = new int[names.Count];
             for (int k = 0; k < names.Count; k++) {
               for (int l = 0; l < tspect.GetLength(0); l++) {
                 if ((param[0] == 2 && names.ElementAt(k) == aktiveserie.samples.ElementAt(l).Name) ||
@@ -654,18 +654,18 @@ namespace GarteTix {
                     (param[0] == 6 && names.ElementAt(k) == aktiveserie.samples.ElementAt(l).Lab[constitnr].ToString())
                     ) {
                   for (int i = 0; i < spc.nw; i++) {
-                    data1[k, i] = data1[k, i] + tspect[l, i];
+                    means[k, i] = means[k, i] + tspect[l, i];
                   }
-                  korrspek[k]++;
+                  groupCounts[k]++;
                 }
               }
               for (int i = 0; i < spc.nw; i++) {
-                // Every key came from at least one sample, so korrspek[k] is never 0 at this
+                // Every key came from at least one sample, so groupCounts[k] is never 0 at this
                 // point.
-                data1[k, i] = data1[k, i] / korrspek[k];
+                means[k, i] = means[k, i] / groupCounts[k];
               }
             }
-            tspect = data1;
+            tspect = means;
             PaintOnCanvas(mySpectraData, tspect, names.Count, spc.nw, spc.sw, spc.ew, "Mean spectra");
             return;
 
@@ -676,37 +676,37 @@ namespace GarteTix {
           if (spc.ns == 1) { OnWarning("No standard deviation for 1 spectrum"); return; }
           if (param[0] == 1) {
             // <de> Standardabweichung über alle Spektren berechnen => Label setzen </de>
-            float[,] data1 = new float[1, spc.nw];
-            float[,] data2 = new float[1, spc.nw];
+            float[,] means = new float[1, spc.nw];
+            float[,] stdDevs = new float[1, spc.nw];
             for (int j = 0; j < spc.nw; j++) {
               for (int i = 0; i < tspect.GetLength(0); i++) {
-                data1[0, j] = data1[0, j] + tspect[i, j];
+                means[0, j] = means[0, j] + tspect[i, j];
               }
-              data1[0, j] = data1[0, j] / tspect.GetLength(0);
+              means[0, j] = means[0, j] / tspect.GetLength(0);
             }
             for (int j = 0; j < spc.nw; j++) {
               for (int i = 0; i < tspect.GetLength(0); i++) {
-                data2[0, j] = data2[0, j] + ((tspect[i, j] - data1[0, j]) * (tspect[i, j] - data1[0, j]));
+                stdDevs[0, j] = stdDevs[0, j] + ((tspect[i, j] - means[0, j]) * (tspect[i, j] - means[0, j]));
               }
-              data2[0, j] = (float)Math.Sqrt(data2[0, j] / (tspect.GetLength(0) - 1));
+              stdDevs[0, j] = (float)Math.Sqrt(stdDevs[0, j] / (tspect.GetLength(0) - 1));
             }
-            PaintOnCanvas(mySpectraData, data2, 1, spc.nw, spc.sw, spc.ew, "SD of absorbance values");
+            PaintOnCanvas(mySpectraData, stdDevs, 1, spc.nw, spc.sw, spc.ew, "SD of absorbance values");
 
             tspect = new float[1, spc.nw];
             for (int j = 0; j < spc.nw; j++) {
-              tspect[0, j] = data2[0, j];
+              tspect[0, j] = stdDevs[0, j];
             }
             return;
           } else { // wenn substance, temperature, date, etc. als mittel angefordert werden kann dann ist es nur ein Spektrum => Label setzen
             int constitnr = 0;
             if (param[0] == 6) {
-              List<int> labs = new List<int>();
+              List<int> categoricalIndices = new List<int>();
               for (int j = 0; j < aktiveserie.Nc; j++) {
-                if (aktiveserie.constituents[j].Categorical) labs.Add(j);
+                if (aktiveserie.constituents[j].Categorical) categoricalIndices.Add(j);
               }
 
-              for (int j = 0; j < labs.Count; j++) {
-                if (labs[j] == param[1]) constitnr = labs[j];
+              for (int j = 0; j < categoricalIndices.Count; j++) {
+                if (categoricalIndices[j] == param[1]) constitnr = categoricalIndices[j];
               }
             }
             HashSet<string> names = new HashSet<string>();
@@ -717,9 +717,9 @@ namespace GarteTix {
               else if (param[0] == 5) names.Add(aktiveserie.samples.ElementAt(k).Sn);
               else if (param[0] == 6) names.Add(aktiveserie.samples.ElementAt(k).Lab[constitnr].ToString());
             }
-            float[,] data1 = new float[names.Count, spc.nw];
-            int[] korrspek = new int[names.Count];
-            float[,] data2 = new float[names.Count, spc.nw];
+            float[,] means = new float[names.Count, spc.nw];
+            int[] groupCounts = new int[names.Count];
+            float[,] stdDevs = new float[names.Count, spc.nw];
             for (int k = 0; k < names.Count; k++) {
               for (int l = 0; l < tspect.GetLength(0); l++) {
                 if ((param[0] == 2 && names.ElementAt(k) == aktiveserie.samples.ElementAt(l).Name) ||
@@ -729,13 +729,13 @@ namespace GarteTix {
                     (param[0] == 6 && names.ElementAt(k) == aktiveserie.samples.ElementAt(l).Lab[constitnr].ToString())
                     ) {
                   for (int i = 0; i < spc.nw; i++) {
-                    data1[k, i] = data1[k, i] + tspect[l, i];
+                    means[k, i] = means[k, i] + tspect[l, i];
                   }
-                  korrspek[k]++;
+                  groupCounts[k]++;
                 }
               }
               for (int i = 0; i < spc.nw; i++) {
-                data1[k, i] = data1[k, i] / korrspek[k];
+                means[k, i] = means[k, i] / groupCounts[k];
               }
               // SD berechnen
               for (int i = 0; i < tspect.GetLength(0); i++) {
@@ -746,59 +746,59 @@ namespace GarteTix {
                     (param[0] == 6 && names.ElementAt(k) == aktiveserie.samples.ElementAt(i).Lab[constitnr].ToString())
                     ) {
                   for (int j = 0; j < spc.nw; j++) {
-                    data2[k, j] = data2[k, j] + ((tspect[i, j] - data1[k, j]) * (tspect[i, j] - data1[k, j]));
+                    stdDevs[k, j] = stdDevs[k, j] + ((tspect[i, j] - means[k, j]) * (tspect[i, j] - means[k, j]));
                   }
                 }
               }
               // A group with one member keeps its sum of squares, which is 0.
-              if (korrspek[k] > 1) for (int j = 0; j < spc.nw; j++) {
-                  data2[k, j] = (float)Math.Sqrt(data2[k, j] / (korrspek[k] - 1));
+              if (groupCounts[k] > 1) for (int j = 0; j < spc.nw; j++) {
+                  stdDevs[k, j] = (float)Math.Sqrt(stdDevs[k, j] / (groupCounts[k] - 1));
                 }
             }
-            tspect = data2;
+            tspect = stdDevs;
             PaintOnCanvas(mySpectraData, tspect, names.Count, spc.nw, spc.sw, spc.ew, "SD spectra");
             return;
           }
         }
         else if (kind == 43) {
           if (spc.ns < 3) { OnWarning("No min, max for less than 3 spectra"); return; }
-          float[,] data1 = new float[2, spc.nw];
+          float[,] minMax = new float[2, spc.nw];
           for (int j = 0; j < spc.nw; j++) {
             // The starting bounds of ±1e6 assume all values lie within that range.
-            data1[0, j] = 1000000;
-            data1[1, j] = -1000000;
+            minMax[0, j] = 1000000;
+            minMax[1, j] = -1000000;
             for (int i = 0; i < tspect.GetLength(0); i++) {
-              if (tspect[i, j] < data1[0, j]) data1[0, j] = tspect[i, j];
-              if (tspect[i, j] > data1[1, j]) data1[1, j] = tspect[i, j];
+              if (tspect[i, j] < minMax[0, j]) minMax[0, j] = tspect[i, j];
+              if (tspect[i, j] > minMax[1, j]) minMax[1, j] = tspect[i, j];
             }
           }
-          PaintOnCanvas(mySpectraData, data1, 2, spc.nw, spc.sw, spc.ew, "min and max of abosption values");
+          PaintOnCanvas(mySpectraData, minMax, 2, spc.nw, spc.sw, spc.ew, "min and max of abosption values");
           tspect = new float[2, spc.nw];
           for (int j = 0; j < spc.nw; j++) {
-            tspect[0, j] = data1[0, j];
-            tspect[1, j] = data1[1, j];
+            tspect[0, j] = minMax[0, j];
+            tspect[1, j] = minMax[1, j];
           }
           return;
         }
         else if (kind == 44) { // Calculate coefficient of determination (r²) of a wavelength with reference values (y_act of Serie from dropdown list)
           // r² per wavelength against lab column param[0]. Fewer than 4 spectra are refused.
           if (spc.ns < 4) { OnWarning("No correlation for less than 4 spectra"); return; }
-          float[,] data1 = new float[1, spc.nw];
-          double[] dummies = new double[tspect.GetLength(0)];
+          float[,] rSquared = new float[1, spc.nw];
+          double[] labValues = new double[tspect.GetLength(0)];
           for (int i = 0; i < tspect.GetLength(0); i++) {
-            dummies[i] = spc.l_lab[i, param[0]];
+            labValues[i] = spc.l_lab[i, param[0]];
           }
           for (int i = 0; i < spc.nw; i++) {
-            float[] dummy = new float[tspect.GetLength(0)];
+            float[] wavelengthValues = new float[tspect.GetLength(0)];
             for (int j = 0; j < tspect.GetLength(0); j++) {
-              dummy[j] = tspect[j, i];
+              wavelengthValues[j] = tspect[j, i];
             }
-            data1[0, i] = (float)Math.Pow(Correlation(dummies, dummy), 2);
+            rSquared[0, i] = (float)Math.Pow(Correlation(labValues, wavelengthValues), 2);
           }
-          PaintOnCanvas(mySpectraData, data1, 1, spc.nw, spc.sw, spc.ew, "coefficient of determination");
+          PaintOnCanvas(mySpectraData, rSquared, 1, spc.nw, spc.sw, spc.ew, "coefficient of determination");
           tspect = new float[1, spc.nw];
           for (int j = 0; j < spc.nw; j++) {
-            tspect[0, j] = data1[0, j];
+            tspect[0, j] = rSquared[0, j];
           }
           return;
         }
@@ -806,17 +806,17 @@ namespace GarteTix {
           sm.Name = "add Noise";
           sm.Data = kind + "," + param[0] + "," + param[1] + "," + param[2] + "," + param[3];
           sm.Data = "";
-          float[,] data1 = new float[tspect.GetLength(0), tspect.GetLength(1)];
-          var Rnd = new Random();
+          float[,] noisy = new float[tspect.GetLength(0), tspect.GetLength(1)];
+          var random = new Random();
           for (int j = 0; j < tspect.GetLength(0); j++) {
             for (int i = 0; i < spc.nw; i++) {
               // Next(-1000, 1000) returns -1000..999. For example, param[0] = 1000 gives noise of
               // up to ±0.001. The product is formed as an int, so param[0] above about 2,147,483
               // overflows.
-              data1[j, i] = data1[j, i] + (tspect[j, i] + (float)(Rnd.Next(-1000, 1000) * param[0] / 1E9));
+              noisy[j, i] = noisy[j, i] + (tspect[j, i] + (float)(random.Next(-1000, 1000) * param[0] / 1E9));
             }
           }
-          tspect = data1;
+          tspect = noisy;
         }
         else if (kind == 46) {
           sm.Data = kind + "," + param[0] + "," + param[1] + "," + param[2] + "," + param[3];
@@ -868,10 +868,10 @@ namespace GarteTix {
         }
         else if (kind == 32) {
           // <de> EPO http://www.eigenvector.com/Docs/Wise_files/Analytica_Chimica_Acta.pdf </de>
-          float[,] dummy = new float[tspect.GetLength(0), tspect.GetLength(1)];
+          float[,] untreated = new float[tspect.GetLength(0), tspect.GetLength(1)];
           for (int i = 0; i < spc.nw; i++) {
             for (int j = 0; j < tspect.GetLength(0); j++) {
-              dummy[j, i] = tspect[j, i];
+              untreated[j, i] = tspect[j, i];
             }
           }
           try {
@@ -971,7 +971,7 @@ namespace GarteTix {
             if (param[3] == 1) {
               for (int i = 0; i < spc.nw; i++) {
                 for (int j = 0; j < tspect.GetLength(0); j++) {
-                  tspect[j, i] = dummy[j, i] - tspect[j, i];
+                  tspect[j, i] = untreated[j, i] - tspect[j, i];
                 }
               }
             } else if (param[3] == 2) {
@@ -981,8 +981,8 @@ namespace GarteTix {
           } catch (Exception ex) { string errorMessage = ex.Message + "\n\n" + ex.StackTrace.ToString(); WriteErrorLog(errorMessage); MessageBox.Show(ex.Message + ex.StackTrace); }
         } else if (kind == 33) {
           // <de> NAS </de>
-          float[,] dummy = new float[tspect.GetLength(0), tspect.GetLength(1)];
-          for (int i = 0; i < spc.nw; i++) { for (int j = 0; j < tspect.GetLength(0); j++) { dummy[j, i] = tspect[j, i]; } }
+          float[,] untreated = new float[tspect.GetLength(0), tspect.GetLength(1)];
+          for (int i = 0; i < spc.nw; i++) { for (int j = 0; j < tspect.GetLength(0); j++) { untreated[j, i] = tspect[j, i]; } }
           try {
             sm.Name = "Net analyte signal";
             sm.Data = 2 + "," + param[0] + "," + param[1] + "," + param[2] + "," + param[3];
@@ -999,16 +999,16 @@ namespace GarteTix {
             double[,] mtm = Matrix.DotWithTransposed(Mj, Mj);
             double[,] mmt = Matrix.TransposeAndDot(Mj, Mj);
             double[,] div = Accord.Math.Elementwise.Divide(Matrix.DotWithTransposed(Mj, Mj), Matrix.TransposeAndDot(Mj, Mj)[0, 0]);
-            double[,] tmp = Matrix.Dot(Accord.Math.Elementwise.Subtract(I, div), tspect);
+            double[,] projected = Matrix.Dot(Accord.Math.Elementwise.Subtract(I, div), tspect);
 
             PrincipalComponentAnalysis pc = new PrincipalComponentAnalysis(PrincipalComponentMethod.Center);
             pc.NumberOfOutputs = nofactors;
             pc.Method = PrincipalComponentMethod.Center;
-            double[][] input = new double[tmp.GetLength(0)][];
-            for (int i = 0; i < tmp.GetLength(0); i++) {
-              input[i] = new double[tmp.GetLength(1)];
+            double[][] input = new double[projected.GetLength(0)][];
+            for (int i = 0; i < projected.GetLength(0); i++) {
+              input[i] = new double[projected.GetLength(1)];
               for (int j = 0; j < spc.nw; j++) {
-                input[i][j] = tmp[i, j];
+                input[i][j] = projected[i, j];
               }
             }
             pc.Learn(input);
@@ -1041,7 +1041,7 @@ namespace GarteTix {
             if (param[3] == 1) {
               for (int i = 0; i < spc.nw; i++) {
                 for (int j = 0; j < tspect.GetLength(0); j++) {
-                  tspect[j, i] = dummy[j, i] - tspect[j, i];
+                  tspect[j, i] = untreated[j, i] - tspect[j, i];
                 }
               }
             } else if (param[3] == 2) {
@@ -1051,8 +1051,8 @@ namespace GarteTix {
           } catch (Exception ex) { string errorMessage = ex.Message + "\n\n" + ex.StackTrace.ToString(); WriteErrorLog(errorMessage); MessageBox.Show(ex.Message + ex.StackTrace); }
         } else if (kind == 34) {
           // <de> Orthogonal SC </de>
-          float[,] dummy = new float[tspect.GetLength(0), tspect.GetLength(1)];
-          for (int i = 0; i < spc.nw; i++) { for (int j = 0; j < tspect.GetLength(0); j++) { dummy[j, i] = tspect[j, i]; } }
+          float[,] untreated = new float[tspect.GetLength(0), tspect.GetLength(1)];
+          for (int i = 0; i < spc.nw; i++) { for (int j = 0; j < tspect.GetLength(0); j++) { untreated[j, i] = tspect[j, i]; } }
           try {
             sm.Name = "Orthogonal SC";
             sm.Data = 2 + "," + param[0] + "," + param[1] + "," + param[2] + "," + param[3];
@@ -1090,7 +1090,7 @@ namespace GarteTix {
             }
             double[,] matt = Accord.Math.Elementwise.Subtract(tspect, Matrix.Dot(U, Matrix.Transpose(p)));
             if (param[3] == 1) {
-              for (int i = 0; i < spc.nw; i++) { for (int j = 0; j < tspect.GetLength(0); j++) { tspect[j, i] = dummy[j, i] - (float)matt[j, i]; } }
+              for (int i = 0; i < spc.nw; i++) { for (int j = 0; j < tspect.GetLength(0); j++) { tspect[j, i] = untreated[j, i] - (float)matt[j, i]; } }
             } else {
               for (int i = 0; i < spc.nw; i++) { for (int j = 0; j < tspect.GetLength(0); j++) { tspect[j, i] = (float)matt[j, i]; } }
 
@@ -1223,12 +1223,12 @@ namespace GarteTix {
 
       if (plot) {
         // The t-SNE list gets its own deep copy, so the two lists never share one object.
-        SpectralMath sm1 = Accord.IO.Serializer.DeepClone<SpectralMath>(sm);
+        SpectralMath tsneCopy = Accord.IO.Serializer.DeepClone<SpectralMath>(sm);
         mySMList.AutoGenerateColumns = true; mySMList.Items.Add(sm);
         displayxUnit = aktiveserie.xUnit;
         if (d2correlation) Paint2DCorrelation(mySpectraData, spc.nw, spc.sw, spc.ew);
         else if (d2quotient) PaintQuotientCorrelation(mySpectraData, spc.nw, spc.sw, spc.ew, myD3dListe.SelectedIndex);
-        else if (tsne) { OnSamplesTsne1(null, null); OnColorGraph(); mySMList1.AutoGenerateColumns = true; mySMList1.Items.Add(sm1); } else {
+        else if (tsne) { OnSamplesTsne1(null, null); OnColorGraph(); mySMList1.AutoGenerateColumns = true; mySMList1.Items.Add(tsneCopy); } else {
           // Uses sw and ew as they stand after this step, which binning may have shifted.
           PaintOnCanvas(mySpectraData, tspect.GetLength(0), tspect.GetLength(1), sw, ew);
         }

@@ -58,9 +58,9 @@ namespace GarteTix
                 targetSerie.constituents.Add(cons);
             }
 
-            int off = 0;
+            int halfWindow = 0;
             if (tmodel.PDS != null)
-                if(tmodel.Type.Contains("PDS")) off = (tmodel.PDS.Length / source.Nw - 1) / 2;
+                if(tmodel.Type.Contains("PDS")) halfWindow = (tmodel.PDS.Length / source.Nw - 1) / 2;
 
             for (int s = 0; s < source.Ns; s++)
             {
@@ -89,15 +89,15 @@ namespace GarteTix
                         // The bias is the starting value; the windowed sum of weighted source
                         // points is added to it.
                         sample.Spect[w] = (float)tmodel.Bias[w];
-                        // pdsi runs from -off to +off inclusive; pdsi + off maps it onto PDS
-                        // column 0..2*off.
-                        for (int pdsi = -off; pdsi < off + 1; pdsi++)
+                        // pdsi runs from -halfWindow to +halfWindow inclusive; pdsi + halfWindow maps it onto PDS
+                        // column 0..2*halfWindow.
+                        for (int pdsi = -halfWindow; pdsi < halfWindow + 1; pdsi++)
                         {
                             // The PDS window is clipped at both ends of the spectrum: neighbour
                             // points outside 0..Nw-1 are skipped, so edge points sum fewer terms
                             // than interior ones.
                             if ((pdsi + w) >= 0 && (pdsi + w) < source.Nw)
-                                sample.Spect[w] += (float)(tmodel.PDS[w, pdsi + off] * System.Linq.Enumerable.ElementAt(source.samples, s).Spect[w + pdsi]);
+                                sample.Spect[w] += (float)(tmodel.PDS[w, pdsi + halfWindow] * System.Linq.Enumerable.ElementAt(source.samples, s).Spect[w + pdsi]);
                         }
                     }
                     else if (tmodel.Type.Contains("ISI") && tmodel.UID == null)
@@ -284,34 +284,34 @@ namespace GarteTix
 
             // The model is also written out as a standard file: row 0 holds the bias, row 1 the
             // slope, and row 2 the point index.
-            Spectra tmp = new Spectra();
-            tmp.sw = newtmodel.Sw;
-            tmp.ew = newtmodel.Ew;
-            tmp.nw = newtmodel.Nw;
-            tmp.nw1 = newtmodel.Dc;
-            tmp.fileid = newtmodel.Name;
-            tmp.sn = newtmodel.Sn;
-            tmp.mn = newtmodel.Mn;
-            tmp.std = new float[3, tmp.nw];
+            Spectra stdFile = new Spectra();
+            stdFile.sw = newtmodel.Sw;
+            stdFile.ew = newtmodel.Ew;
+            stdFile.nw = newtmodel.Nw;
+            stdFile.nw1 = newtmodel.Dc;
+            stdFile.fileid = newtmodel.Name;
+            stdFile.sn = newtmodel.Sn;
+            stdFile.mn = newtmodel.Mn;
+            stdFile.std = new float[3, stdFile.nw];
 
-            for (int i = 0; i < tmp.nw; i++) tmp.std[0, i] = (float)newtmodel.Bias[i];
-            for (int i = 0; i < tmp.nw; i++) tmp.std[1, i] = (float)newtmodel.Slope[i];
-            for (int i = 0; i < tmp.nw; i++) tmp.std[2, i] = i;
+            for (int i = 0; i < stdFile.nw; i++) stdFile.std[0, i] = (float)newtmodel.Bias[i];
+            for (int i = 0; i < stdFile.nw; i++) stdFile.std[1, i] = (float)newtmodel.Slope[i];
+            for (int i = 0; i < stdFile.nw; i++) stdFile.std[2, i] = i;
             // With Dc > 0 the index restarts at 0 at point Dc. Example: Nw = 10 and Dc = 4 give
             // 0,1,2,3,0,1,...,5.
-            if (tmp.nw1 > 0)
+            if (stdFile.nw1 > 0)
             {
-                for (int i = 0; i < tmp.nw1; i++) tmp.std[2, i] = i;
-                for (int i = tmp.nw1; i < tmp.nw; i++) tmp.std[2, i] = i - tmp.nw1;
+                for (int i = 0; i < stdFile.nw1; i++) stdFile.std[2, i] = i;
+                for (int i = stdFile.nw1; i < stdFile.nw; i++) stdFile.std[2, i] = i - stdFile.nw1;
             }
             // The file name prefix is the two characters after "00-" in the description. The
             // description must contain "00-" followed by at least two characters, or Substring
             // throws.
-            tmp.writeSTD(pathname+"\\"+ source.Mn + "\\" +newtmodel.Description.Substring(newtmodel.Description.IndexOf("00-") + 3, 2)
+            stdFile.writeSTD(pathname+"\\"+ source.Mn + "\\" +newtmodel.Description.Substring(newtmodel.Description.IndexOf("00-") + 3, 2)
                 + " " + newtmodel.Name + " " + DateTime.Now.ToString("yyyy") + ".std");
             // A prefix of "fg" also writes a second copy whose name begins with "gs".
             if(newtmodel.Description.Substring(newtmodel.Description.IndexOf("00-") + 3, 2).ToLower() == "fg") 
-                tmp.writeSTD(pathname + "\\" + source.Mn + "\\gs " + newtmodel.Name + " " + DateTime.Now.ToString("yyyy") + ".std");
+                stdFile.writeSTD(pathname + "\\" + source.Mn + "\\gs " + newtmodel.Name + " " + DateTime.Now.ToString("yyyy") + ".std");
         }
 
         private void NewTModelSave(object sender, RoutedEventArgs e)
@@ -332,28 +332,28 @@ namespace GarteTix
             myNewTransferFinishBtn.IsEnabled = false;
             myNewTransferSaveBtn.IsEnabled = false;
 
-            Spectra tmp = new Spectra();
-            tmp.sw = newtmodel.Sw;
-            tmp.ew = newtmodel.Ew;
-            tmp.nw = newtmodel.Nw;
-            tmp.nw1 = newtmodel.Dc;
-            tmp.fileid = newtmodel.Name;
-            tmp.sn = newtmodel.Sn;
-            tmp.mn = newtmodel.Mn;
-            tmp.std = new float[3, tmp.nw];
+            Spectra stdFile = new Spectra();
+            stdFile.sw = newtmodel.Sw;
+            stdFile.ew = newtmodel.Ew;
+            stdFile.nw = newtmodel.Nw;
+            stdFile.nw1 = newtmodel.Dc;
+            stdFile.fileid = newtmodel.Name;
+            stdFile.sn = newtmodel.Sn;
+            stdFile.mn = newtmodel.Mn;
+            stdFile.std = new float[3, stdFile.nw];
 
-            for (int i = 0; i < tmp.nw; i++) tmp.std[0, i] = (float)newtmodel.Bias[i];
-            for (int i = 0; i < tmp.nw; i++) tmp.std[1, i] = (float)newtmodel.Slope[i];
-            for (int i = 0; i < tmp.nw; i++) tmp.std[2, i] = i;
-            if (tmp.nw1 > 0)
+            for (int i = 0; i < stdFile.nw; i++) stdFile.std[0, i] = (float)newtmodel.Bias[i];
+            for (int i = 0; i < stdFile.nw; i++) stdFile.std[1, i] = (float)newtmodel.Slope[i];
+            for (int i = 0; i < stdFile.nw; i++) stdFile.std[2, i] = i;
+            if (stdFile.nw1 > 0)
             {
-                for (int i = 0; i < tmp.nw1; i++) tmp.std[2, i] = i;
-                for (int i = tmp.nw1; i < tmp.nw; i++) tmp.std[2, i] = i - tmp.nw1;
+                for (int i = 0; i < stdFile.nw1; i++) stdFile.std[2, i] = i;
+                for (int i = stdFile.nw1; i < stdFile.nw; i++) stdFile.std[2, i] = i - stdFile.nw1;
             }
-            tmp.writeSTD(pathname + "\\"+source.Mn+"\\"+newtmodel.Description.Substring(newtmodel.Description.IndexOf("00-") + 3, 2)
+            stdFile.writeSTD(pathname + "\\"+source.Mn+"\\"+newtmodel.Description.Substring(newtmodel.Description.IndexOf("00-") + 3, 2)
                 + " " + newtmodel.Name + " " + DateTime.Now.ToString("yyyy") + ".std");
             if (newtmodel.Description.Substring(newtmodel.Description.IndexOf("00-") + 3, 2).ToLower() == "fg")
-                tmp.writeSTD(pathname + "\\" + source.Mn + "\\gs " + newtmodel.Name + " " + DateTime.Now.ToString("yyyy") + ".std");
+                stdFile.writeSTD(pathname + "\\" + source.Mn + "\\gs " + newtmodel.Name + " " + DateTime.Now.ToString("yyyy") + ".std");
             newtmodel = null;
         }
         
@@ -540,9 +540,9 @@ namespace GarteTix
         {
             PaintOnCanvas(sender, tspect, ns, nw, firstx, lastx);
         }
-        private void PaintOnCanvas(OxyPlot.Wpf.PlotView sender, int ns, int nw, float firstx, float lastx, string str)
+        private void PaintOnCanvas(OxyPlot.Wpf.PlotView sender, int ns, int nw, float firstx, float lastx, string title)
         {
-            PaintOnCanvas(sender, tspect, ns, nw, firstx, lastx, str);
+            PaintOnCanvas(sender, tspect, ns, nw, firstx, lastx, title);
         }
 
         private void PaintOnCanvas(OxyPlot.Wpf.PlotView sender, float[,] toplot, int ns, int nw, float firstx, float lastx)

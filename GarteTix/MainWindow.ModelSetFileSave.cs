@@ -249,8 +249,8 @@ namespace GarteTix
                             temp[2] = "not owner";
                         }
 
-                        bool kind1 = false;
-                        bool kind2 = false;
+                        bool databaseFound = false;
+                        bool databaseFoundByName = false;
                         var whichDB = -1;
                         for (int j = 0; j < series.Count; j++)
                         {
@@ -258,22 +258,22 @@ namespace GarteTix
                             if (dbs.UID == aktivemodelset.localmodels.ElementAt(i).Database)   // ### 
                             {
                                 temp[5] = aktivemodelset.localmodels.ElementAt(i).Source;
-                                kind1 = true;
+                                databaseFound = true;
                                 whichDB = j;
                             }
                         }
-                        if (!kind1)
+                        if (!databaseFound)
                         {
                             for (int j = 0; j < series.Count; j++)
                             {
                                 Serie dbs = series.ElementAt(j);
                                 if (dbs.Name.ToLower() == aktivemodelset.localmodels.ElementAt(i).Source.ToLower())
                                 {
-                                    kind2 = true;
+                                    databaseFoundByName = true;
                                     whichDB = j;
                                 }
                             }
-                            if (kind2)
+                            if (databaseFoundByName)
                             {
                                 MessageBox.Show("Database '" + aktivemodelset.localmodels.ElementAt(i).Source + "' for LOCAL model  '" + aktivemodelset.localmodels.ElementAt(i).Name + "' not found or not identical to original database. \r\n\r\nContinue with database '" + series.ElementAt(whichDB).Name + "'?");
                             }
@@ -287,8 +287,8 @@ namespace GarteTix
                         else  //added DB
                         { if (!copieddb.Contains(whichDB)) copieddb.Add(whichDB); }
 
-                        bool kind3 = false;
-                        bool kind4 = false;
+                        bool repeatSetFound = false;
+                        bool repeatSetFoundIgnoringCase = false;
                         int whichSet = -1;
                         if (aktivemodelset.localmodels.ElementAt(i).RepeatSet1.Length > 0)
                         {
@@ -297,22 +297,22 @@ namespace GarteTix
                                 Serie dbs = series.ElementAt(j);
                                 if (dbs.Name == aktivemodelset.localmodels.ElementAt(i).RepeatSet)
                                 {
-                                    kind3 = true;
+                                    repeatSetFound = true;
                                     whichSet = j;
                                 }
                             }
-                            if (!kind3)
+                            if (!repeatSetFound)
                             {
                                 for (int j = 0; j < series.Count; j++)
                                 {
                                     Serie dbs = series.ElementAt(j);
                                     if (dbs.Name.ToLower() == aktivemodelset.localmodels.ElementAt(i).RepeatSet.ToLower())
                                     {
-                                        kind4 = true;
+                                        repeatSetFoundIgnoringCase = true;
                                         whichSet = j;
                                     }
                                 }
-                                if (kind4)
+                                if (repeatSetFoundIgnoringCase)
                                 {
                                     MessageBox.Show("Repeatability samples '" + aktivemodelset.localmodels.ElementAt(i).RepeatSet + "' for LOCAL model  '" + aktivemodelset.localmodels.ElementAt(i).Name + "' not found or not identical to original sample set. \r\n\r\nContinue with sample set '" + series.ElementAt(whichSet).Name + "'?");
                                 }

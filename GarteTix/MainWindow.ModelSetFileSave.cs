@@ -768,10 +768,10 @@ namespace GarteTix
                             neuesaktmodelset.localmodels.ElementAt(i).key = Encryption.SimpleEncrypt(string.Join(".", myEKey), crypt, crypt);
                             neuesaktmodelset.localmodels.ElementAt(i).Alligator_version = neuesaktmodelset.localmodels.ElementAt(i).Alligator_version + ", Exported from Alligator version: " + version;
 
-                            bool kind1 = false;
-                            bool kind2 = false;
-                            bool kind3 = false;
-                            bool kind4 = false;
+                            bool databaseFound = false;
+                            bool repeatSetFound = false;
+                            bool databaseFoundIgnoringCase = false;
+                            bool repeatSetFoundIgnoringCase = false;
                             var whichDB = -1;
                             int whichSet = -1;
                             for (int j = 0; j < series.Count; j++)
@@ -779,27 +779,27 @@ namespace GarteTix
                                 Serie dbs = series.ElementAt(j);
                                 if (dbs.Name == neuesaktmodelset.localmodels.ElementAt(i).Source && dbs.Ns >= neuesaktmodelset.localmodels.ElementAt(i).Nsdb)
                                 {
-                                    kind1 = true;
+                                    databaseFound = true;
                                     whichDB = j;
                                 }
                                 if (neuesaktmodelset.localmodels.ElementAt(i).RepeatSet1.Length > 0 && dbs.Name == neuesaktmodelset.localmodels.ElementAt(i).RepeatSet)
                                 {
-                                    kind2 = true;
+                                    repeatSetFound = true;
                                     whichSet = j;
                                 }
                             }
-                            if (!kind1)
+                            if (!databaseFound)
                             {
                                 for (int j = 0; j < series.Count; j++)
                                 {
                                     Serie dbs = series.ElementAt(j);
                                     if (dbs.Name.ToLower() == neuesaktmodelset.localmodels.ElementAt(i).Source.ToLower() && dbs.Ns >= neuesaktmodelset.localmodels.ElementAt(i).Nsdb)
                                     {
-                                        kind3 = true;
+                                        databaseFoundIgnoringCase = true;
                                         whichDB = j;
                                     }
                                 }
-                                if (kind3)
+                                if (databaseFoundIgnoringCase)
                                 {
                                     MessageBox.Show("Database '" + neuesaktmodelset.localmodels.ElementAt(i).Source + "' for LOCAL model  '" + neuesaktmodelset.localmodels.ElementAt(i).Name + "' not found or not identical to original database. \r\n\r\nContinue with database '" + series.ElementAt(whichDB) + "'?");
                                 }
@@ -811,18 +811,18 @@ namespace GarteTix
 
                             if (neuesaktmodelset.localmodels.ElementAt(i).RepeatSet1.Length > 0)
                             {
-                                if (!kind2)
+                                if (!repeatSetFound)
                                 {
                                     for (int j = 0; j < series.Count; j++)
                                     {
                                         Serie dbs = series.ElementAt(j);
                                         if (dbs.Name.ToLower() == neuesaktmodelset.localmodels.ElementAt(i).RepeatSet.ToLower())
                                         {
-                                            kind4 = true;
+                                            repeatSetFoundIgnoringCase = true;
                                             whichSet = j;
                                         }
                                     }
-                                    if (kind4)
+                                    if (repeatSetFoundIgnoringCase)
                                     {
                                         MessageBox.Show("Repeatability samples '" + neuesaktmodelset.localmodels.ElementAt(i).RepeatSet + "' for LOCAL model  '" + neuesaktmodelset.localmodels.ElementAt(i).Name + "' not found or not identical to original database. \r\n\r\nContinue with database '" + series.ElementAt(whichSet) + "'?");
                                     }

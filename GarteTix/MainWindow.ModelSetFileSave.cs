@@ -1812,16 +1812,16 @@ namespace GarteTix
 
                                     for (int i = 0; i < neuesaktmodelset.models.Count; i++)
                                     {
-                                        var try2 = "Constituent = " + neuesaktmodelset.models.ElementAt(i).Name;
-                                        try2 += ";" + ((double)0).ToString();
-                                        try2 += ";" + ((double)1).ToString();
-                                        try2 = try2 + ";" + neuesaktmodelset.models.ElementAt(i).Name;
-                                        try2 = try2 + ";" + neuesaktmodelset.models.ElementAt(i).Unit;
-                                        try2 += ";True";
-                                        try2 += ";" + 3; //0 =none, 1=VIS, 2= SWIR, 3=Raman/NIR
-                                        try2 += ";" + (1 + i);
-                                        try2 += ";" + neuesaktmodelset.models.ElementAt(i).Min + ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + ";" + neuesaktmodelset.models.ElementAt(i).Max + "\n";
-                                        temp = temp + try2; //"Constituent name; min value; max value; original range min; original range max; defined range min, defined range max; units; Reporting,UAC;tooltip; AddRejectLimits;IDN"
+                                        var constituentLine = "Constituent = " + neuesaktmodelset.models.ElementAt(i).Name;
+                                        constituentLine += ";" + ((double)0).ToString();
+                                        constituentLine += ";" + ((double)1).ToString();
+                                        constituentLine = constituentLine + ";" + neuesaktmodelset.models.ElementAt(i).Name;
+                                        constituentLine = constituentLine + ";" + neuesaktmodelset.models.ElementAt(i).Unit;
+                                        constituentLine += ";True";
+                                        constituentLine += ";" + 3; //0 =none, 1=VIS, 2= SWIR, 3=Raman/NIR
+                                        constituentLine += ";" + (1 + i);
+                                        constituentLine += ";" + neuesaktmodelset.models.ElementAt(i).Min + ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + ";" + neuesaktmodelset.models.ElementAt(i).Max + "\n";
+                                        temp = temp + constituentLine; //"Constituent name; min value; max value; original range min; original range max; defined range min, defined range max; units; Reporting,UAC;tooltip; AddRejectLimits;IDN"
 
                                         if (neuesaktmodelset.models[i].Sw < limits[0]) limits[0] = neuesaktmodelset.models[i].Sw;
                                         if (neuesaktmodelset.models[i].Ew > limits[1]) limits[1] = neuesaktmodelset.models[i].Ew;
@@ -1829,16 +1829,16 @@ namespace GarteTix
                                     }
                                     for (int i = 0; i < neuesaktmodelset.mlrmodels.Count; i++)
                                     {
-                                        var try2 = "Constituent = " + neuesaktmodelset.mlrmodels.ElementAt(i).Name;
-                                        try2 += ";" + ((double)0).ToString();
-                                        try2 += ";" + ((double)1).ToString();
-                                        try2 = try2 + ";" + neuesaktmodelset.mlrmodels.ElementAt(i).Name;
-                                        try2 = try2 + ";" + neuesaktmodelset.mlrmodels.ElementAt(i).Unit;
-                                        try2 += ";True";
-                                        try2 += ";" + 3; //0 =none, 1=VIS, 2= SWIR, 3=Raman/NIR
-                                        try2 += ";" + (1 + i + neuesaktmodelset.models.Count);
-                                        try2 += ";" + neuesaktmodelset.mlrmodels.ElementAt(i).Min + ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + ";" + neuesaktmodelset.mlrmodels.ElementAt(i).Max + "\n";
-                                        temp = temp + try2; //"Constituent name; min value; max value; original range min; original range max; defined range min, defined range max; units; Reporting,UAC;tooltip; AddRejectLimits;IDN"
+                                        var constituentLine = "Constituent = " + neuesaktmodelset.mlrmodels.ElementAt(i).Name;
+                                        constituentLine += ";" + ((double)0).ToString();
+                                        constituentLine += ";" + ((double)1).ToString();
+                                        constituentLine = constituentLine + ";" + neuesaktmodelset.mlrmodels.ElementAt(i).Name;
+                                        constituentLine = constituentLine + ";" + neuesaktmodelset.mlrmodels.ElementAt(i).Unit;
+                                        constituentLine += ";True";
+                                        constituentLine += ";" + 3; //0 =none, 1=VIS, 2= SWIR, 3=Raman/NIR
+                                        constituentLine += ";" + (1 + i + neuesaktmodelset.models.Count);
+                                        constituentLine += ";" + neuesaktmodelset.mlrmodels.ElementAt(i).Min + ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + ";" + neuesaktmodelset.mlrmodels.ElementAt(i).Max + "\n";
+                                        temp = temp + constituentLine; //"Constituent name; min value; max value; original range min; original range max; defined range min, defined range max; units; Reporting,UAC;tooltip; AddRejectLimits;IDN"
 
                                         if (neuesaktmodelset.mlrmodels[i].Sw < limits[0]) limits[0] = neuesaktmodelset.mlrmodels[i].Sw;
                                         if (neuesaktmodelset.mlrmodels[i].Ew > limits[1]) limits[1] = neuesaktmodelset.mlrmodels[i].Ew;
@@ -1846,16 +1846,16 @@ namespace GarteTix
                                     }
                                     for (int i = 0; i < neuesaktmodelset.localmodels.Count; i++)
                                     {
-                                        var try2 = "Constituent = " + neuesaktmodelset.localmodels.ElementAt(i).Name;
-                                        try2 += ";" + ((double)0).ToString();
-                                        try2 += ";" + ((double)1).ToString();
-                                        try2 = try2 + ";" + neuesaktmodelset.localmodels.ElementAt(i).Name;
-                                        try2 = try2 + ";" + neuesaktmodelset.localmodels.ElementAt(i).Unit;
-                                        try2 += ";True";
-                                        try2 += ";" + 3; //0 =none, 1=VIS, 2= SWIR, 3=Raman/NIR
-                                        try2 += ";" + (1 + i + neuesaktmodelset.models.Count + neuesaktmodelset.mlrmodels.Count);
-                                        try2 += ";" + neuesaktmodelset.localmodels.ElementAt(i).Min + ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + ";" + neuesaktmodelset.localmodels.ElementAt(i).Max + "\n";
-                                        temp = temp + try2; //"Constituent name; min value; max value; original range min; original range max; defined range min, defined range max; units; Reporting,UAC;tooltip; AddRejectLimits;IDN"
+                                        var constituentLine = "Constituent = " + neuesaktmodelset.localmodels.ElementAt(i).Name;
+                                        constituentLine += ";" + ((double)0).ToString();
+                                        constituentLine += ";" + ((double)1).ToString();
+                                        constituentLine = constituentLine + ";" + neuesaktmodelset.localmodels.ElementAt(i).Name;
+                                        constituentLine = constituentLine + ";" + neuesaktmodelset.localmodels.ElementAt(i).Unit;
+                                        constituentLine += ";True";
+                                        constituentLine += ";" + 3; //0 =none, 1=VIS, 2= SWIR, 3=Raman/NIR
+                                        constituentLine += ";" + (1 + i + neuesaktmodelset.models.Count + neuesaktmodelset.mlrmodels.Count);
+                                        constituentLine += ";" + neuesaktmodelset.localmodels.ElementAt(i).Min + ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + ";" + neuesaktmodelset.localmodels.ElementAt(i).Max + "\n";
+                                        temp = temp + constituentLine; //"Constituent name; min value; max value; original range min; original range max; defined range min, defined range max; units; Reporting,UAC;tooltip; AddRejectLimits;IDN"
 
                                         if (neuesaktmodelset.localmodels[i].Sw < limits[0]) limits[0] = neuesaktmodelset.localmodels[i].Sw;
                                         if (neuesaktmodelset.localmodels[i].Ew > limits[1]) limits[1] = neuesaktmodelset.localmodels[i].Ew;
@@ -1863,16 +1863,16 @@ namespace GarteTix
                                     }
                                     for (int i = 0; i < neuesaktmodelset.svmmodels.Count; i++)
                                     {
-                                        var try2 = "Constituent = " + neuesaktmodelset.svmmodels.ElementAt(i).Name;
-                                        try2 += ";" + ((double)0).ToString();
-                                        try2 += ";" + ((double)1).ToString();
-                                        try2 = try2 + ";" + neuesaktmodelset.svmmodels.ElementAt(i).Name;
-                                        try2 = try2 + ";" + neuesaktmodelset.svmmodels.ElementAt(i).Unit;
-                                        try2 += ";True";
-                                        try2 += ";" + 3; //0 =none, 1=VIS, 2= SWIR, 3=Raman/NIR
-                                        try2 += ";" + (1 + i + neuesaktmodelset.models.Count + neuesaktmodelset.mlrmodels.Count + neuesaktmodelset.localmodels.Count);
-                                        try2 += ";" + neuesaktmodelset.svmmodels.ElementAt(i).Min + ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + ";" + neuesaktmodelset.svmmodels.ElementAt(i).Max + "\n";
-                                        temp = temp + try2; //"Constituent name; min value; max value; original range min; original range max; defined range min, defined range max; units; Reporting,UAC;tooltip; AddRejectLimits;IDN"
+                                        var constituentLine = "Constituent = " + neuesaktmodelset.svmmodels.ElementAt(i).Name;
+                                        constituentLine += ";" + ((double)0).ToString();
+                                        constituentLine += ";" + ((double)1).ToString();
+                                        constituentLine = constituentLine + ";" + neuesaktmodelset.svmmodels.ElementAt(i).Name;
+                                        constituentLine = constituentLine + ";" + neuesaktmodelset.svmmodels.ElementAt(i).Unit;
+                                        constituentLine += ";True";
+                                        constituentLine += ";" + 3; //0 =none, 1=VIS, 2= SWIR, 3=Raman/NIR
+                                        constituentLine += ";" + (1 + i + neuesaktmodelset.models.Count + neuesaktmodelset.mlrmodels.Count + neuesaktmodelset.localmodels.Count);
+                                        constituentLine += ";" + neuesaktmodelset.svmmodels.ElementAt(i).Min + ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + ";" + neuesaktmodelset.svmmodels.ElementAt(i).Max + "\n";
+                                        temp = temp + constituentLine; //"Constituent name; min value; max value; original range min; original range max; defined range min, defined range max; units; Reporting,UAC;tooltip; AddRejectLimits;IDN"
 
                                         if (neuesaktmodelset.svmmodels[i].Sw < limits[0]) limits[0] = neuesaktmodelset.svmmodels[i].Sw;
                                         if (neuesaktmodelset.svmmodels[i].Ew > limits[1]) limits[1] = neuesaktmodelset.svmmodels[i].Ew;
@@ -1883,16 +1883,16 @@ namespace GarteTix
                                     {
                                         for (int i = 0; i < neuesaktmodelset.annmodels.Count; i++)
                                         {
-                                            var try2 = "Constituent = " + neuesaktmodelset.annmodels.ElementAt(i).Name;
-                                            try2 += ";" + ((double)0).ToString();
-                                            try2 += ";" + ((double)1).ToString();
-                                            try2 = try2 + ";" + neuesaktmodelset.annmodels.ElementAt(i).Name;
-                                            try2 = try2 + ";" + neuesaktmodelset.annmodels.ElementAt(i).Unit;
-                                            try2 += ";True";
-                                            try2 += ";" + 3; //0 =none, 1=VIS, 2= SWIR, 3=Raman/NIR
-                                            try2 += ";" + (1 + i + neuesaktmodelset.models.Count + neuesaktmodelset.mlrmodels.Count + neuesaktmodelset.localmodels.Count + neuesaktmodelset.svmmodels.Count);
-                                            try2 += ";" + neuesaktmodelset.annmodels.ElementAt(i).Min + ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + ";" + neuesaktmodelset.annmodels.ElementAt(i).Max + "\n";
-                                            temp = temp + try2; //"Constituent name; min value; max value; original range min; original range max; defined range min, defined range max; units; Reporting,UAC;tooltip; AddRejectLimits;IDN"
+                                            var constituentLine = "Constituent = " + neuesaktmodelset.annmodels.ElementAt(i).Name;
+                                            constituentLine += ";" + ((double)0).ToString();
+                                            constituentLine += ";" + ((double)1).ToString();
+                                            constituentLine = constituentLine + ";" + neuesaktmodelset.annmodels.ElementAt(i).Name;
+                                            constituentLine = constituentLine + ";" + neuesaktmodelset.annmodels.ElementAt(i).Unit;
+                                            constituentLine += ";True";
+                                            constituentLine += ";" + 3; //0 =none, 1=VIS, 2= SWIR, 3=Raman/NIR
+                                            constituentLine += ";" + (1 + i + neuesaktmodelset.models.Count + neuesaktmodelset.mlrmodels.Count + neuesaktmodelset.localmodels.Count + neuesaktmodelset.svmmodels.Count);
+                                            constituentLine += ";" + neuesaktmodelset.annmodels.ElementAt(i).Min + ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + ";" + neuesaktmodelset.annmodels.ElementAt(i).Max + "\n";
+                                            temp = temp + constituentLine; //"Constituent name; min value; max value; original range min; original range max; defined range min, defined range max; units; Reporting,UAC;tooltip; AddRejectLimits;IDN"
 
                                             if (neuesaktmodelset.annmodels[i].Sw < limits[0]) limits[0] = neuesaktmodelset.annmodels[i].Sw;
                                             if (neuesaktmodelset.annmodels[i].Ew > limits[1]) limits[1] = neuesaktmodelset.annmodels[i].Ew;
@@ -1901,35 +1901,35 @@ namespace GarteTix
                                     }
                                     for (int i = 0; i < neuesaktmodelset.calcmodels.Count; i++)
                                     {
-                                        var try2 = "Constituent = " + neuesaktmodelset.calcmodels.ElementAt(i).Name;
-                                        try2 += ";" + ((double)0).ToString();
-                                        try2 += ";" + ((double)1).ToString();
-                                        try2 = try2 + ";" + neuesaktmodelset.calcmodels.ElementAt(i).Name;
-                                        try2 = try2 + ";" + neuesaktmodelset.calcmodels.ElementAt(i).Unit;
-                                        try2 += ";True";
-                                        try2 += ";" + 3; //0 =none, 1=VIS, 2= SWIR, 3=Raman/NIR
+                                        var constituentLine = "Constituent = " + neuesaktmodelset.calcmodels.ElementAt(i).Name;
+                                        constituentLine += ";" + ((double)0).ToString();
+                                        constituentLine += ";" + ((double)1).ToString();
+                                        constituentLine = constituentLine + ";" + neuesaktmodelset.calcmodels.ElementAt(i).Name;
+                                        constituentLine = constituentLine + ";" + neuesaktmodelset.calcmodels.ElementAt(i).Unit;
+                                        constituentLine += ";True";
+                                        constituentLine += ";" + 3; //0 =none, 1=VIS, 2= SWIR, 3=Raman/NIR
                                         if (neuesaktmodelset.annmodels != null)
-                                            try2 += ";" + (1 + i + neuesaktmodelset.models.Count + neuesaktmodelset.mlrmodels.Count + neuesaktmodelset.localmodels.Count + neuesaktmodelset.svmmodels.Count + neuesaktmodelset.annmodels.Count);
+                                            constituentLine += ";" + (1 + i + neuesaktmodelset.models.Count + neuesaktmodelset.mlrmodels.Count + neuesaktmodelset.localmodels.Count + neuesaktmodelset.svmmodels.Count + neuesaktmodelset.annmodels.Count);
                                         else
-                                            try2 += ";" + (1 + i + neuesaktmodelset.models.Count + neuesaktmodelset.mlrmodels.Count + neuesaktmodelset.localmodels.Count + neuesaktmodelset.svmmodels.Count);
-                                        try2 += ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + "\n";
-                                        temp = temp + try2; //"Constituent name; min value; max value; original range min; original range max; defined range min, defined range max; units; Reporting,UAC;tooltip; AddRejectLimits;IDN"
+                                            constituentLine += ";" + (1 + i + neuesaktmodelset.models.Count + neuesaktmodelset.mlrmodels.Count + neuesaktmodelset.localmodels.Count + neuesaktmodelset.svmmodels.Count);
+                                        constituentLine += ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + "\n";
+                                        temp = temp + constituentLine; //"Constituent name; min value; max value; original range min; original range max; defined range min, defined range max; units; Reporting,UAC;tooltip; AddRejectLimits;IDN"
                                     }
                                     for (int i = 0; i < neuesaktmodelset.pcamodels.Count; i++)
                                     {
-                                        var try2 = "Constituent = " + neuesaktmodelset.pcamodels.ElementAt(i).Name;
-                                        try2 += ";" + ((double)0).ToString();
-                                        try2 += ";" + ((double)1).ToString();
-                                        try2 = try2 + ";" + neuesaktmodelset.pcamodels.ElementAt(i).Name;
-                                        try2 = try2 + ";" + "";
-                                        try2 += ";True";
-                                        try2 += ";" + 1; //0 =none, 1=VIS, 2= SWIR, 3=Raman/NIR
+                                        var constituentLine = "Constituent = " + neuesaktmodelset.pcamodels.ElementAt(i).Name;
+                                        constituentLine += ";" + ((double)0).ToString();
+                                        constituentLine += ";" + ((double)1).ToString();
+                                        constituentLine = constituentLine + ";" + neuesaktmodelset.pcamodels.ElementAt(i).Name;
+                                        constituentLine = constituentLine + ";" + "";
+                                        constituentLine += ";True";
+                                        constituentLine += ";" + 1; //0 =none, 1=VIS, 2= SWIR, 3=Raman/NIR
                                         if (neuesaktmodelset.annmodels != null)
-                                            try2 += ";" + (1 + i + neuesaktmodelset.models.Count + neuesaktmodelset.mlrmodels.Count + neuesaktmodelset.localmodels.Count + neuesaktmodelset.svmmodels.Count + neuesaktmodelset.annmodels.Count + neuesaktmodelset.calcmodels.Count);
+                                            constituentLine += ";" + (1 + i + neuesaktmodelset.models.Count + neuesaktmodelset.mlrmodels.Count + neuesaktmodelset.localmodels.Count + neuesaktmodelset.svmmodels.Count + neuesaktmodelset.annmodels.Count + neuesaktmodelset.calcmodels.Count);
                                         else
-                                            try2 += ";" + (1 + i + neuesaktmodelset.models.Count + neuesaktmodelset.mlrmodels.Count + neuesaktmodelset.localmodels.Count + neuesaktmodelset.svmmodels.Count + neuesaktmodelset.calcmodels.Count);
-                                        try2 += ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + "\n";
-                                        temp = temp + try2; //"Constituent name; min value; max value; original range min; original range max; defined range min, defined range max; units; Reporting,UAC;tooltip; AddRejectLimits;IDN"
+                                            constituentLine += ";" + (1 + i + neuesaktmodelset.models.Count + neuesaktmodelset.mlrmodels.Count + neuesaktmodelset.localmodels.Count + neuesaktmodelset.svmmodels.Count + neuesaktmodelset.calcmodels.Count);
+                                        constituentLine += ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + "\n";
+                                        temp = temp + constituentLine; //"Constituent name; min value; max value; original range min; original range max; defined range min, defined range max; units; Reporting,UAC;tooltip; AddRejectLimits;IDN"
 
                                         if (neuesaktmodelset.pcamodels[i].Sw < limits[0]) limits[0] = neuesaktmodelset.pcamodels[i].Sw;
                                         if (neuesaktmodelset.pcamodels[i].Ew > limits[1]) limits[1] = neuesaktmodelset.pcamodels[i].Ew;

@@ -1777,7 +1777,7 @@ namespace GarteTix
 
                                 if (myquestion.ShowDialog() ?? false)
                                 {
-                                    int numz = myquestion.stdmodels.SelectedIndex - 1;
+                                    int stdModelIndex = myquestion.stdmodels.SelectedIndex - 1;
                                     string copyfile = "";
                                     string temp = "";
                                     temp += "Name = " + myquestion.myName.Text.Trim() + "\n";
@@ -1786,10 +1786,10 @@ namespace GarteTix
                                     temp += "Created = " + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "\n";
                                     temp += "Filename = " + file.FileName.Substring(file.FileName.LastIndexOf("\\") + 1) + "\n";
                                     temp += "Pathname = " + file.FileName.Substring(0, file.FileName.LastIndexOf("\\") + 1) + "\n";
-                                    if (numz > -1)
+                                    if (stdModelIndex > -1)
                                     {
                                         copyfile = file.FileName.ToLower().Replace(".models-enc", ".tmodel").Replace(".models", ".tmodel");
-                                        SerializeObject(copyfile, candtmodels.ElementAt(numz));
+                                        SerializeObject(copyfile, candtmodels.ElementAt(stdModelIndex));
                                         temp += "STDname = " + copyfile.Substring(file.FileName.LastIndexOf("\\") + 1) + "\n";
                                     }
                                     else temp += "STDname =  \n";

@@ -251,35 +251,35 @@ namespace GarteTix
 							else if (Math.Abs(selectedModels[i].Ew - selectedSerie.Ew) > 0.01) allmatch = false;
 
 							// see if model can be expanded with new sample set (check if model ID is within list of sample set constituents)
-							bool flag = false;
+							bool found = false;
 							int pos = -1;
 							for (int ii = 0; ii < selectedSerie.Nc; ii++)
 							{
 								if (selectedModels[i].Name == selectedSerie.constituents[ii].Name)
 								{
-									flag = true;
+									found = true;
 									pos = ii;
 								}
 							}
 							// When no constituent has the model's name, the user is asked whether
 							// to continue. Unit differences, by contrast, always stop the
 							// expansion.
-							missing[i] = !flag;
+							missing[i] = !found;
 
-							flag = false;
+							found = false;
 							if (pos >= 0)
-								if (selectedModels[i].Unit == selectedSerie.constituents[pos].Unit) flag = true;
-							wrongUnit[i] = !flag;
+								if (selectedModels[i].Unit == selectedSerie.constituents[pos].Unit) found = true;
+							wrongUnit[i] = !found;
 
-							flag = false;
+							found = false;
 							// A model with no repeatability set counts as present, but this loop
 							// only sets the flag when the project has at least one sample set.
 							for (int ii = 0; ii < series.Count; ii++) // find repeatability sample set
 							{
-								if (selectedModels[i].RepeatSet == null) flag = true; 
-								else if (selectedModels[i].RepeatSet == series[ii].Name) flag = true;
+								if (selectedModels[i].RepeatSet == null) found = true; 
+								else if (selectedModels[i].RepeatSet == series[ii].Name) found = true;
 							}
-							reppresent[i] = flag;
+							reppresent[i] = found;
 						}
 						else // ISI models
 						{
@@ -299,41 +299,41 @@ namespace GarteTix
 							else if (Math.Abs(selectedModels[i].Ew - selectedSerie.Ew) > 0.01) allmatch = false;
 
 							// see if model can be expanded with new sample set (check if model ID is within list of sample set constituents)
-							bool flag = false;
+							bool found = false;
 							int pos = -1;
 							for (int ii = 0; ii < selectedSerie.Nc; ii++)
 							{
 								if (selectedModels[i].Name == selectedSerie.constituents[ii].Name)
 								{
-									flag = true;
+									found = true;
 									pos = ii;
 								}
 							}
 							// see if PCA model (ISI import) can be expanded with new sample set (check if model ID is within list of sample set constituents)
-							bool flag1 = false;
+							bool foundInPca = false;
 							for (int ii = 0; ii < selectedPCA.constituents.Count; ii++)
 							{
 								if (selectedModels[i].Name == selectedPCA.constituents[ii].Name)
 								{
-									flag1 = true;
+									foundInPca = true;
 								}
 							}							
 							// For ISI models, the constituent must exist in both the sample set
 							// and the PCA model.
-							missing[i] = !(flag && flag1);
+							missing[i] = !(found && foundInPca);
 
-							flag = false;
+							found = false;
 							if (pos >= 0)
-								if (selectedModels[i].Unit == selectedSerie.constituents[pos].Unit) flag = true;
-							wrongUnit[i] = !flag;
+								if (selectedModels[i].Unit == selectedSerie.constituents[pos].Unit) found = true;
+							wrongUnit[i] = !found;
 												
-							flag = false;
+							found = false;
 							for (int ii = 0; ii < series.Count; ii++) // find repeatability sample set
 							{
-								if (selectedModels[i].RepeatSet == null) flag = true;
-								else if (selectedModels[i].RepeatSet == series[ii].Name) flag = true;
+								if (selectedModels[i].RepeatSet == null) found = true;
+								else if (selectedModels[i].RepeatSet == series[ii].Name) found = true;
 							}
-							reppresent[i] = flag;
+							reppresent[i] = found;
 						}
 					}
 					// not all models loaded can be extended with new sample set

@@ -464,18 +464,18 @@ namespace GarteTix
 					myPLSSearch.IsEnabled = false;
 
 					{
-					// ii and iiii are captured by both lambdas. While the worker is blocked in the
-					// wait loops, ii still holds the index of the matching constituent and iiii
+					// ii and currentModelIndex are captured by both lambdas. While the worker is blocked in the
+					// wait loops, ii still holds the index of the matching constituent and currentModelIndex
 					// the model index, so the UI handler reads them at a stable moment.
 					int ii=0;
-					int iiii=0;
+					int currentModelIndex=0;
 					BackgroundWorker bw = new BackgroundWorker();
 					bw.WorkerReportsProgress = true;
 					bw.DoWork += (object o, DoWorkEventArgs args1) =>
 					{
 						for (int d = 0; d < selectedModels.Count; d++)
 						{
-							iiii = d; // goto the right model
+							currentModelIndex = d; // goto the right model
 
 							// search for constituent with same ID within different sample sets and set it as selected one. 
 							// To ensure correct generation and selection of *.mlab and jdx file (y-values should be adapted later on...)
@@ -527,7 +527,7 @@ namespace GarteTix
 					{
 						// A value of 0 or more is a model index, and the handler fills spc for
 						// that model. The value -1 starts the calculation of the model stored in
-						// iiii.
+						// currentModelIndex.
 						int d = args.ProgressPercentage;
 
 						if (d > -1) // change/expand data in order to enable proper expansion of selected model with changed set of wavelength ranges / .. and update screen
@@ -867,7 +867,7 @@ namespace GarteTix
 						}
 						else
 						{
-							aktiveplsmodel = selectedModels[iiii];
+							aktiveplsmodel = selectedModels[currentModelIndex];
 							OnNewPLSModelStart(false, 100);
 						}
 					};

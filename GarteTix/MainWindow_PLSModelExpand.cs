@@ -43,7 +43,7 @@ namespace GarteTix
 
 				if (myProjectModels.SelectedItem is PLSModel)
 				{
-					int counter = 0;
+					int isiModelCount = 0;
 
 					SelectSerie ss_dlg = new SelectSerie();
 					bool ISI = false; // ISI import model have no UID
@@ -55,7 +55,7 @@ namespace GarteTix
 						// A UID of null marks a model imported from ISI files. ISI handling is
 						// switched on only when every selected model lacks a UID.
 						if (data.UID == null)
-							counter++;
+							isiModelCount++;
 					}
 					if (selectedModels.Count == 0)
 					{
@@ -64,7 +64,7 @@ namespace GarteTix
 					}
 
 					// all selected models imported from ISI files
-					if (counter == selectedModels.Count)
+					if (isiModelCount == selectedModels.Count)
 						ISI = true;
 
 					List<string[]> list = new List<string[]>();

@@ -148,9 +148,9 @@ namespace GarteTix
             //update the grid
             for (int i = 0; i < filecount; i++)
             {
-                var ccc = new RowDefinition();
-                ccc.Height = new System.Windows.GridLength(18);
-                dg.RowDefinitions.Add(ccc);
+                var row = new RowDefinition();
+                row.Height = new System.Windows.GridLength(18);
+                dg.RowDefinitions.Add(row);
 
                 TextBox tb1 = new TextBox();
                 tb1.AppendText((i + 1).ToString());

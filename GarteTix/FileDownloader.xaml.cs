@@ -407,8 +407,7 @@ namespace GarteTix
                         File.Delete(sp + files[i]);
                     }
                     //update the progress bar
-                    int eee = i;
-                    (sender as BackgroundWorker).ReportProgress(eee, i);
+                    (sender as BackgroundWorker).ReportProgress(i, i);
                 }
             }
 

@@ -339,35 +339,35 @@ namespace GarteTix
                         var moved = new System.Collections.Generic.List<string>();
                         try
                         {
-                            string fn1 = sp + files[i];
-                            string fn2 = @".";
-                            string[] ff1 = Directory.GetFiles(".");
-                            foreach (string fff1 in ff1)
+                            string zipPath = sp + files[i];
+                            string extractDir = @".";
+                            string[] filesInDir = Directory.GetFiles(".");
+                            foreach (string filePath in filesInDir)
                             {
-                                if (File.Exists(fff1 + ".bak"))
+                                if (File.Exists(filePath + ".bak"))
                                 {
-                                    File.Delete(fff1 + ".bak");
+                                    File.Delete(filePath + ".bak");
                                 }
-                                if (!fff1.EndsWith(".bak")) 
-                                { File.Move(fff1, fff1 + ".bak"); moved.Add(fff1); }
+                                if (!filePath.EndsWith(".bak")) 
+                                { File.Move(filePath, filePath + ".bak"); moved.Add(filePath); }
                             }
-                            string[] ddd1 = Directory.GetDirectories(".");
-                            foreach (string ddd in ddd1)
+                            string[] subDirs = Directory.GetDirectories(".");
+                            foreach (string subDir in subDirs)
                             {
-                                ff1 = Directory.GetFiles(ddd);
-                                foreach (string fff1 in ff1)
+                                filesInDir = Directory.GetFiles(subDir);
+                                foreach (string filePath in filesInDir)
                                 {
-                                    if (File.Exists(fff1 + ".bak"))
+                                    if (File.Exists(filePath + ".bak"))
                                     {
-                                        File.Delete(fff1 + ".bak");
+                                        File.Delete(filePath + ".bak");
                                     }
-                                    if (!fff1.EndsWith(".bak"))
-                                    { File.Move(fff1, fff1 + ".bak"); moved.Add(fff1); }
+                                    if (!filePath.EndsWith(".bak"))
+                                    { File.Move(filePath, filePath + ".bak"); moved.Add(filePath); }
                                 }
 
                             }
 
-                            System.IO.Compression.ZipFile.ExtractToDirectory(fn1, fn2);
+                            System.IO.Compression.ZipFile.ExtractToDirectory(zipPath, extractDir);
                         }
                         catch (Exception ex3)
                         {

@@ -80,16 +80,16 @@ namespace GarteTix
 
             }
             
-            string s = File.ReadAllText(sp);
-            string[] s1 = s.Replace("<a ", "\n<a ").Replace("/a>", "/a>\n").Split('\n');
-            s = "";
-            files = new string[s1.Length];
+            string pageHtml = File.ReadAllText(sp);
+            string[] pageLines = pageHtml.Replace("<a ", "\n<a ").Replace("/a>", "/a>\n").Split('\n');
+            pageHtml = "";
+            files = new string[pageLines.Length];
             filecount = 0;
-            for (int x = 0; x < s1.Length; x++)
+            for (int x = 0; x < pageLines.Length; x++)
             {
-                if (s1[x].StartsWith("<a "))
+                if (pageLines[x].StartsWith("<a "))
                 {
-                    files[filecount] = s1[x].Substring(s1[x].IndexOf("href=") + 6, s1[x].IndexOf(">", s1[x].IndexOf("href=") + 5) - s1[x].IndexOf("href=") - 7);
+                    files[filecount] = pageLines[x].Substring(pageLines[x].IndexOf("href=") + 6, pageLines[x].IndexOf(">", pageLines[x].IndexOf("href=") + 5) - pageLines[x].IndexOf("href=") - 7);
                     if (files[filecount].StartsWith("?"))
                     {
                     }
@@ -98,24 +98,24 @@ namespace GarteTix
                     }
                     else if (files[filecount].EndsWith("/"))
                     {
-                        string s0 = files[filecount];
+                        string subFolder = files[filecount];
                         using (WebClient client = new WebClient())
                         {
                             Uri u = new Uri(source + "/" + files[filecount]);
                             client.DownloadFile(u, "temp.html");
                         }
-                        s = File.ReadAllText("temp.html");
-                        string[] s2 = s.Replace("<a ", "\n<a ").Replace("/a>", "/a>\n").Split('\n');
+                        pageHtml = File.ReadAllText("temp.html");
+                        string[] subPageLines = pageHtml.Replace("<a ", "\n<a ").Replace("/a>", "/a>\n").Split('\n');
 
-                        Array.Resize(ref files, files.Length + s2.Length);
-                        string[] files2 = new string[s2.Length];
+                        Array.Resize(ref files, files.Length + subPageLines.Length);
+                        string[] files2 = new string[subPageLines.Length];
                         var filecounter = 0;
 
-                        for (int y = 0; y < s2.Length; y++)
+                        for (int y = 0; y < subPageLines.Length; y++)
                         {
-                            if (s2[y].StartsWith("<a "))
+                            if (subPageLines[y].StartsWith("<a "))
                             {
-                                files2[filecounter] = s2[y].Substring(s2[y].IndexOf("href=") + 6, s2[y].IndexOf(">", s2[y].IndexOf("href=") + 5) - s2[y].IndexOf("href=") - 7);
+                                files2[filecounter] = subPageLines[y].Substring(subPageLines[y].IndexOf("href=") + 6, subPageLines[y].IndexOf(">", subPageLines[y].IndexOf("href=") + 5) - subPageLines[y].IndexOf("href=") - 7);
                                 if (files2[filecounter].StartsWith("?"))
                                 {
                                 }
@@ -127,7 +127,7 @@ namespace GarteTix
                                 }
                                 else
                                 {
-                                    files[filecount] = s0 + files2[filecounter];
+                                    files[filecount] = subFolder + files2[filecounter];
                                     filecount++;
                                     filecounter++;
                                 }

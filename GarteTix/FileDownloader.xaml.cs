@@ -152,36 +152,36 @@ namespace GarteTix
                 row.Height = new System.Windows.GridLength(18);
                 dg.RowDefinitions.Add(row);
 
-                TextBox tb1 = new TextBox();
-                tb1.AppendText((i + 1).ToString());
-                tb1.BorderThickness = new System.Windows.Thickness(0.0);
-                Grid.SetColumn(tb1, 0);
-                Grid.SetRow(tb1, dg.RowDefinitions.Count - 1);
-                dg.Children.Add(tb1);
+                TextBox numberCell = new TextBox();
+                numberCell.AppendText((i + 1).ToString());
+                numberCell.BorderThickness = new System.Windows.Thickness(0.0);
+                Grid.SetColumn(numberCell, 0);
+                Grid.SetRow(numberCell, dg.RowDefinitions.Count - 1);
+                dg.Children.Add(numberCell);
 
-                TextBox tb2 = new TextBox();
-                tb2.AppendText(files[i].Replace("%20", " "));
-                tb2.BorderThickness = new System.Windows.Thickness(0.0);
-                Grid.SetColumn(tb2, 3);
-                Grid.SetRow(tb2, dg.RowDefinitions.Count - 1);
+                TextBox nameCell = new TextBox();
+                nameCell.AppendText(files[i].Replace("%20", " "));
+                nameCell.BorderThickness = new System.Windows.Thickness(0.0);
+                Grid.SetColumn(nameCell, 3);
+                Grid.SetRow(nameCell, dg.RowDefinitions.Count - 1);
 
-                dg.Children.Add(tb2);
+                dg.Children.Add(nameCell);
 
-                TextBox tb3 = new TextBox();
-                tb3.AppendText("");
-                tb3.BorderThickness = new System.Windows.Thickness(0.0);
-                tb3.Background = System.Windows.Media.Brushes.LightPink;
-                Grid.SetColumn(tb3, 1);
-                Grid.SetRow(tb3, dg.RowDefinitions.Count - 1);
-                dg.Children.Add(tb3);
+                TextBox downloadCell = new TextBox();
+                downloadCell.AppendText("");
+                downloadCell.BorderThickness = new System.Windows.Thickness(0.0);
+                downloadCell.Background = System.Windows.Media.Brushes.LightPink;
+                Grid.SetColumn(downloadCell, 1);
+                Grid.SetRow(downloadCell, dg.RowDefinitions.Count - 1);
+                dg.Children.Add(downloadCell);
 
-                TextBox tb4 = new TextBox();
-                tb4.AppendText("");
-                tb4.BorderThickness = new System.Windows.Thickness(0.0);
-                tb4.Background = System.Windows.Media.Brushes.LightPink;
-                Grid.SetColumn(tb4, 2);
-                Grid.SetRow(tb4, dg.RowDefinitions.Count - 1);
-                dg.Children.Add(tb4);
+                TextBox installCell = new TextBox();
+                installCell.AppendText("");
+                installCell.BorderThickness = new System.Windows.Thickness(0.0);
+                installCell.Background = System.Windows.Media.Brushes.LightPink;
+                Grid.SetColumn(installCell, 2);
+                Grid.SetRow(installCell, dg.RowDefinitions.Count - 1);
+                dg.Children.Add(installCell);
 
 
             }

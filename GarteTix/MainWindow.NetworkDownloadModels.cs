@@ -102,15 +102,15 @@ namespace GarteTix
                 a_ftp_download_dir += "/";
             string sx = @"%UserProfile%\Alligator\Import\";
             string expandedPath = System.Environment.ExpandEnvironmentVariables(sx);
-            string sx1 = @"%UserProfile%\Alligator\temp\";
-            sx1 = System.Environment.ExpandEnvironmentVariables(sx1);
+            string tempDir = @"%UserProfile%\Alligator\temp\";
+            tempDir = System.Environment.ExpandEnvironmentVariables(tempDir);
             if (!Directory.Exists(expandedPath))
                 Directory.CreateDirectory(expandedPath);
             try
             {
                 uri = new Uri(a_ftp_download_dir);
-                if (File.Exists(sx1 + @"temp.html"))
-                    File.Delete(sx1 + @"temp.html");
+                if (File.Exists(tempDir + @"temp.html"))
+                    File.Delete(tempDir + @"temp.html");
                 if (uri.AbsoluteUri.StartsWith("http"))
                 {
                     // A HEAD request with a 2 s timeout checks that the folder exists before any
@@ -161,13 +161,13 @@ namespace GarteTix
                             myWebClient.Credentials = new NetworkCredential(a_url[1], a_url[2]);
                             // The folder's listing page is saved to the temp folder and then
                             // parsed for links.
-                            myWebClient.DownloadFile(uri + folder + "/", sx1 + @"temp.html");
+                            myWebClient.DownloadFile(uri + folder + "/", tempDir + @"temp.html");
 
                         }
                         // Every anchor is put on its own line so that the "<a " prefix test below
                         // finds each link, even when the listing page has several links on one
                         // line.
-                        string[] lines = File.ReadAllText(sx1 + @"temp.html").Replace("<a ", "\n<a ").Replace("/a>", "/a>\n").Split('\n');
+                        string[] lines = File.ReadAllText(tempDir + @"temp.html").Replace("<a ", "\n<a ").Replace("/a>", "/a>\n").Split('\n');
                         for (int i = 0; i < lines.Length; i++)
                         {
                             if (lines[i].StartsWith("<a "))
@@ -565,11 +565,11 @@ namespace GarteTix
                 List<string> l_filenames = OnNetworkReadFiles(folder, false, false, false);
                 string sx = @"%UserProfile%\Alligator\Import\";
                 string expandedPath = System.Environment.ExpandEnvironmentVariables(sx);
-                string sx1 = @"%UserProfile%\Alligator\temp\";
-                sx1 = System.Environment.ExpandEnvironmentVariables(sx1);
-                if (!Directory.Exists(sx1))
-                    Directory.CreateDirectory(sx1);
-                string[] _sx = Directory.GetFiles(sx1);
+                string tempDir = @"%UserProfile%\Alligator\temp\";
+                tempDir = System.Environment.ExpandEnvironmentVariables(tempDir);
+                if (!Directory.Exists(tempDir))
+                    Directory.CreateDirectory(tempDir);
+                string[] _sx = Directory.GetFiles(tempDir);
                 for (int i = 0; i < _sx.Length; i++)
                 {
                     try
@@ -601,7 +601,7 @@ namespace GarteTix
                             // is why the temp folder is emptied before the loop and again after
                             // each package. A package that fails to unpack is logged and left out
                             // of the grid.
-                            System.IO.Compression.ZipFile.ExtractToDirectory(expandedPath + names, sx1);
+                            System.IO.Compression.ZipFile.ExtractToDirectory(expandedPath + names, tempDir);
                         }
                         catch (Exception ex)
                         {
@@ -609,7 +609,7 @@ namespace GarteTix
                             WriteErrorLog(errorString);
                             continue;
                         }
-                        var names1 = Directory.GetFiles(sx1);
+                        var names1 = Directory.GetFiles(tempDir);
                         foreach (string nami in names1)
                         {
                             if (nami.ToLower().EndsWith(".config"))

@@ -335,18 +335,18 @@ namespace GarteTix
                     {
                         // For SFTP the Import folder is emptied first. A file that cannot be
                         // deleted is reported and skipped, and the download goes on.
-                        string[] _sx = Directory.GetFiles(expandedPath);
-                        for (int i = 0; i < _sx.Length; i++)
+                        string[] oldFiles = Directory.GetFiles(expandedPath);
+                        for (int i = 0; i < oldFiles.Length; i++)
                         {
                             try
                             {
-                                File.Delete(_sx[i]);
+                                File.Delete(oldFiles[i]);
                             }
                             catch (Exception ex)
                             {
                                 string errorString = ex.Message + "\n\n" + ex.StackTrace.ToString();
                                 WriteErrorLog(errorString);
-                                MessageBox.Show("File '" + _sx[i] + "'cannot be deleted. Please close the program that opened the file.");
+                                MessageBox.Show("File '" + oldFiles[i] + "'cannot be deleted. Please close the program that opened the file.");
                             }
                         }
 
@@ -569,12 +569,12 @@ namespace GarteTix
                 tempDir = System.Environment.ExpandEnvironmentVariables(tempDir);
                 if (!Directory.Exists(tempDir))
                     Directory.CreateDirectory(tempDir);
-                string[] _sx = Directory.GetFiles(tempDir);
-                for (int i = 0; i < _sx.Length; i++)
+                string[] oldFiles = Directory.GetFiles(tempDir);
+                for (int i = 0; i < oldFiles.Length; i++)
                 {
                     try
                     {
-                        File.Delete(_sx[i]);
+                        File.Delete(oldFiles[i]);
                     }
                     catch (Exception ex)
                     {
@@ -769,12 +769,12 @@ namespace GarteTix
                 string errorString = ex.Message + "\n\n" + ex.StackTrace.ToString();
                 WriteErrorLog(errorString);
                 // On failure, the temp folder is cleared so the next run can extract into it.
-                string[] _sx = Directory.GetFiles(pathtemp);
-                for (int i = 0; i < _sx.Length; i++)
+                string[] oldFiles = Directory.GetFiles(pathtemp);
+                for (int i = 0; i < oldFiles.Length; i++)
                 {
                     try
                     {
-                        File.Delete(_sx[i]);
+                        File.Delete(oldFiles[i]);
                     }
                     catch (Exception ex1)
                     {

@@ -38,28 +38,28 @@ namespace GarteTix
 
                 BackgroundWorker bw = new BackgroundWorker();
                 bw.WorkerReportsProgress = true;
-                List<string> innn = new List<string>();
-                innn = myInstruments2.ItemsSource as List<string>;
-                var inn = "";
+                List<string> instrumentEntries = new List<string>();
+                instrumentEntries = myInstruments2.ItemsSource as List<string>;
+                var clientFolder = "";
                 bw.DoWork += (o, args) => {
                     // Each pass waits for the previous folder read to finish, so only one network
                     // read runs at a time.
-                    for (int a = 0; a < innn.Count - 1; a++)
+                    for (int a = 0; a < instrumentEntries.Count - 1; a++)
                     {
-                        inn = "";
+                        clientFolder = "";
                         for (int b = 0; b < clients.Count; b++)
                         {
                             // The folder name is the client Code without dots, e.g. "1.2.3"
                             // becomes "123". A list entry matches if it contains "(123)" or
                             // "(Code1)", and either way the dot-free Code is used.
-                            if (innn[a].Contains("(" + clients.ElementAt(b).Code.Replace(".", "") + ")"))
+                            if (instrumentEntries[a].Contains("(" + clients.ElementAt(b).Code.Replace(".", "") + ")"))
                             {
-                                inn = clients.ElementAt(b).Code.Replace(".", "");
+                                clientFolder = clients.ElementAt(b).Code.Replace(".", "");
                                 break;
                             }
-                            else if (innn[a].Contains("(" + clients.ElementAt(b).Code1 + ")"))
+                            else if (instrumentEntries[a].Contains("(" + clients.ElementAt(b).Code1 + ")"))
                             {
-                                inn = clients.ElementAt(b).Code.Replace(".", "");
+                                clientFolder = clients.ElementAt(b).Code.Replace(".", "");
                                 break;
                             }
                         }
@@ -73,14 +73,14 @@ namespace GarteTix
                 };
 
                 // This runs on the UI thread, so the grid update and the new worker start there.
-                // An empty inn means no client matched, and the raw list text is used as the
+                // An empty clientFolder means no client matched, and the raw list text is used as the
                 // folder.
                 bw.ProgressChanged += (o, args) => {
                     int a = args.ProgressPercentage;
-                    if (inn == "")
-                        OnFindDiags(innn[a], 1);
+                    if (clientFolder == "")
+                        OnFindDiags(instrumentEntries[a], 1);
                     else
-                        OnFindDiags(inn, 1);
+                        OnFindDiags(clientFolder, 1);
                 };
 
                 bw.RunWorkerCompleted += (o, args) => {

@@ -80,16 +80,16 @@ namespace GarteTix
 
             }
             
-            string s = File.ReadAllText(sp);
-            string[] s1 = s.Replace("<a ", "\n<a ").Replace("/a>", "/a>\n").Split('\n');
-            s = "";
-            files = new string[s1.Length];
+            string pageHtml = File.ReadAllText(sp);
+            string[] pageLines = pageHtml.Replace("<a ", "\n<a ").Replace("/a>", "/a>\n").Split('\n');
+            pageHtml = "";
+            files = new string[pageLines.Length];
             filecount = 0;
-            for (int x = 0; x < s1.Length; x++)
+            for (int x = 0; x < pageLines.Length; x++)
             {
-                if (s1[x].StartsWith("<a "))
+                if (pageLines[x].StartsWith("<a "))
                 {
-                    files[filecount] = s1[x].Substring(s1[x].IndexOf("href=") + 6, s1[x].IndexOf(">", s1[x].IndexOf("href=") + 5) - s1[x].IndexOf("href=") - 7);
+                    files[filecount] = pageLines[x].Substring(pageLines[x].IndexOf("href=") + 6, pageLines[x].IndexOf(">", pageLines[x].IndexOf("href=") + 5) - pageLines[x].IndexOf("href=") - 7);
                     if (files[filecount].StartsWith("?"))
                     {
                     }
@@ -98,24 +98,24 @@ namespace GarteTix
                     }
                     else if (files[filecount].EndsWith("/"))
                     {
-                        string s0 = files[filecount];
+                        string subFolder = files[filecount];
                         using (WebClient client = new WebClient())
                         {
                             Uri u = new Uri(source + "/" + files[filecount]);
                             client.DownloadFile(u, "temp.html");
                         }
-                        s = File.ReadAllText("temp.html");
-                        string[] s2 = s.Replace("<a ", "\n<a ").Replace("/a>", "/a>\n").Split('\n');
+                        pageHtml = File.ReadAllText("temp.html");
+                        string[] subPageLines = pageHtml.Replace("<a ", "\n<a ").Replace("/a>", "/a>\n").Split('\n');
 
-                        Array.Resize(ref files, files.Length + s2.Length);
-                        string[] files2 = new string[s2.Length];
+                        Array.Resize(ref files, files.Length + subPageLines.Length);
+                        string[] files2 = new string[subPageLines.Length];
                         var filecounter = 0;
 
-                        for (int y = 0; y < s2.Length; y++)
+                        for (int y = 0; y < subPageLines.Length; y++)
                         {
-                            if (s2[y].StartsWith("<a "))
+                            if (subPageLines[y].StartsWith("<a "))
                             {
-                                files2[filecounter] = s2[y].Substring(s2[y].IndexOf("href=") + 6, s2[y].IndexOf(">", s2[y].IndexOf("href=") + 5) - s2[y].IndexOf("href=") - 7);
+                                files2[filecounter] = subPageLines[y].Substring(subPageLines[y].IndexOf("href=") + 6, subPageLines[y].IndexOf(">", subPageLines[y].IndexOf("href=") + 5) - subPageLines[y].IndexOf("href=") - 7);
                                 if (files2[filecounter].StartsWith("?"))
                                 {
                                 }
@@ -127,7 +127,7 @@ namespace GarteTix
                                 }
                                 else
                                 {
-                                    files[filecount] = s0 + files2[filecounter];
+                                    files[filecount] = subFolder + files2[filecounter];
                                     filecount++;
                                     filecounter++;
                                 }
@@ -148,40 +148,40 @@ namespace GarteTix
             //update the grid
             for (int i = 0; i < filecount; i++)
             {
-                var ccc = new RowDefinition();
-                ccc.Height = new System.Windows.GridLength(18);
-                dg.RowDefinitions.Add(ccc);
+                var row = new RowDefinition();
+                row.Height = new System.Windows.GridLength(18);
+                dg.RowDefinitions.Add(row);
 
-                TextBox tb1 = new TextBox();
-                tb1.AppendText((i + 1).ToString());
-                tb1.BorderThickness = new System.Windows.Thickness(0.0);
-                Grid.SetColumn(tb1, 0);
-                Grid.SetRow(tb1, dg.RowDefinitions.Count - 1);
-                dg.Children.Add(tb1);
+                TextBox numberCell = new TextBox();
+                numberCell.AppendText((i + 1).ToString());
+                numberCell.BorderThickness = new System.Windows.Thickness(0.0);
+                Grid.SetColumn(numberCell, 0);
+                Grid.SetRow(numberCell, dg.RowDefinitions.Count - 1);
+                dg.Children.Add(numberCell);
 
-                TextBox tb2 = new TextBox();
-                tb2.AppendText(files[i].Replace("%20", " "));
-                tb2.BorderThickness = new System.Windows.Thickness(0.0);
-                Grid.SetColumn(tb2, 3);
-                Grid.SetRow(tb2, dg.RowDefinitions.Count - 1);
+                TextBox nameCell = new TextBox();
+                nameCell.AppendText(files[i].Replace("%20", " "));
+                nameCell.BorderThickness = new System.Windows.Thickness(0.0);
+                Grid.SetColumn(nameCell, 3);
+                Grid.SetRow(nameCell, dg.RowDefinitions.Count - 1);
 
-                dg.Children.Add(tb2);
+                dg.Children.Add(nameCell);
 
-                TextBox tb3 = new TextBox();
-                tb3.AppendText("");
-                tb3.BorderThickness = new System.Windows.Thickness(0.0);
-                tb3.Background = System.Windows.Media.Brushes.LightPink;
-                Grid.SetColumn(tb3, 1);
-                Grid.SetRow(tb3, dg.RowDefinitions.Count - 1);
-                dg.Children.Add(tb3);
+                TextBox downloadCell = new TextBox();
+                downloadCell.AppendText("");
+                downloadCell.BorderThickness = new System.Windows.Thickness(0.0);
+                downloadCell.Background = System.Windows.Media.Brushes.LightPink;
+                Grid.SetColumn(downloadCell, 1);
+                Grid.SetRow(downloadCell, dg.RowDefinitions.Count - 1);
+                dg.Children.Add(downloadCell);
 
-                TextBox tb4 = new TextBox();
-                tb4.AppendText("");
-                tb4.BorderThickness = new System.Windows.Thickness(0.0);
-                tb4.Background = System.Windows.Media.Brushes.LightPink;
-                Grid.SetColumn(tb4, 2);
-                Grid.SetRow(tb4, dg.RowDefinitions.Count - 1);
-                dg.Children.Add(tb4);
+                TextBox installCell = new TextBox();
+                installCell.AppendText("");
+                installCell.BorderThickness = new System.Windows.Thickness(0.0);
+                installCell.Background = System.Windows.Media.Brushes.LightPink;
+                Grid.SetColumn(installCell, 2);
+                Grid.SetRow(installCell, dg.RowDefinitions.Count - 1);
+                dg.Children.Add(installCell);
 
 
             }
@@ -339,35 +339,35 @@ namespace GarteTix
                         var moved = new System.Collections.Generic.List<string>();
                         try
                         {
-                            string fn1 = sp + files[i];
-                            string fn2 = @".";
-                            string[] ff1 = Directory.GetFiles(".");
-                            foreach (string fff1 in ff1)
+                            string zipPath = sp + files[i];
+                            string extractDir = @".";
+                            string[] filesInDir = Directory.GetFiles(".");
+                            foreach (string filePath in filesInDir)
                             {
-                                if (File.Exists(fff1 + ".bak"))
+                                if (File.Exists(filePath + ".bak"))
                                 {
-                                    File.Delete(fff1 + ".bak");
+                                    File.Delete(filePath + ".bak");
                                 }
-                                if (!fff1.EndsWith(".bak")) 
-                                { File.Move(fff1, fff1 + ".bak"); moved.Add(fff1); }
+                                if (!filePath.EndsWith(".bak")) 
+                                { File.Move(filePath, filePath + ".bak"); moved.Add(filePath); }
                             }
-                            string[] ddd1 = Directory.GetDirectories(".");
-                            foreach (string ddd in ddd1)
+                            string[] subDirs = Directory.GetDirectories(".");
+                            foreach (string subDir in subDirs)
                             {
-                                ff1 = Directory.GetFiles(ddd);
-                                foreach (string fff1 in ff1)
+                                filesInDir = Directory.GetFiles(subDir);
+                                foreach (string filePath in filesInDir)
                                 {
-                                    if (File.Exists(fff1 + ".bak"))
+                                    if (File.Exists(filePath + ".bak"))
                                     {
-                                        File.Delete(fff1 + ".bak");
+                                        File.Delete(filePath + ".bak");
                                     }
-                                    if (!fff1.EndsWith(".bak"))
-                                    { File.Move(fff1, fff1 + ".bak"); moved.Add(fff1); }
+                                    if (!filePath.EndsWith(".bak"))
+                                    { File.Move(filePath, filePath + ".bak"); moved.Add(filePath); }
                                 }
 
                             }
 
-                            System.IO.Compression.ZipFile.ExtractToDirectory(fn1, fn2);
+                            System.IO.Compression.ZipFile.ExtractToDirectory(zipPath, extractDir);
                         }
                         catch (Exception ex3)
                         {
@@ -407,8 +407,7 @@ namespace GarteTix
                         File.Delete(sp + files[i]);
                     }
                     //update the progress bar
-                    int eee = i;
-                    (sender as BackgroundWorker).ReportProgress(eee, i);
+                    (sender as BackgroundWorker).ReportProgress(i, i);
                 }
             }
 

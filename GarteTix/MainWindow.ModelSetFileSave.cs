@@ -249,8 +249,8 @@ namespace GarteTix
                             temp[2] = "not owner";
                         }
 
-                        bool kind1 = false;
-                        bool kind2 = false;
+                        bool databaseFound = false;
+                        bool databaseFoundByName = false;
                         var whichDB = -1;
                         for (int j = 0; j < series.Count; j++)
                         {
@@ -258,22 +258,22 @@ namespace GarteTix
                             if (dbs.UID == aktivemodelset.localmodels.ElementAt(i).Database)   // ### 
                             {
                                 temp[5] = aktivemodelset.localmodels.ElementAt(i).Source;
-                                kind1 = true;
+                                databaseFound = true;
                                 whichDB = j;
                             }
                         }
-                        if (!kind1)
+                        if (!databaseFound)
                         {
                             for (int j = 0; j < series.Count; j++)
                             {
                                 Serie dbs = series.ElementAt(j);
                                 if (dbs.Name.ToLower() == aktivemodelset.localmodels.ElementAt(i).Source.ToLower())
                                 {
-                                    kind2 = true;
+                                    databaseFoundByName = true;
                                     whichDB = j;
                                 }
                             }
-                            if (kind2)
+                            if (databaseFoundByName)
                             {
                                 MessageBox.Show("Database '" + aktivemodelset.localmodels.ElementAt(i).Source + "' for LOCAL model  '" + aktivemodelset.localmodels.ElementAt(i).Name + "' not found or not identical to original database. \r\n\r\nContinue with database '" + series.ElementAt(whichDB).Name + "'?");
                             }
@@ -287,8 +287,8 @@ namespace GarteTix
                         else  //added DB
                         { if (!copieddb.Contains(whichDB)) copieddb.Add(whichDB); }
 
-                        bool kind3 = false;
-                        bool kind4 = false;
+                        bool repeatSetFound = false;
+                        bool repeatSetFoundIgnoringCase = false;
                         int whichSet = -1;
                         if (aktivemodelset.localmodels.ElementAt(i).RepeatSet1.Length > 0)
                         {
@@ -297,22 +297,22 @@ namespace GarteTix
                                 Serie dbs = series.ElementAt(j);
                                 if (dbs.Name == aktivemodelset.localmodels.ElementAt(i).RepeatSet)
                                 {
-                                    kind3 = true;
+                                    repeatSetFound = true;
                                     whichSet = j;
                                 }
                             }
-                            if (!kind3)
+                            if (!repeatSetFound)
                             {
                                 for (int j = 0; j < series.Count; j++)
                                 {
                                     Serie dbs = series.ElementAt(j);
                                     if (dbs.Name.ToLower() == aktivemodelset.localmodels.ElementAt(i).RepeatSet.ToLower())
                                     {
-                                        kind4 = true;
+                                        repeatSetFoundIgnoringCase = true;
                                         whichSet = j;
                                     }
                                 }
-                                if (kind4)
+                                if (repeatSetFoundIgnoringCase)
                                 {
                                     MessageBox.Show("Repeatability samples '" + aktivemodelset.localmodels.ElementAt(i).RepeatSet + "' for LOCAL model  '" + aktivemodelset.localmodels.ElementAt(i).Name + "' not found or not identical to original sample set. \r\n\r\nContinue with sample set '" + series.ElementAt(whichSet).Name + "'?");
                                 }
@@ -768,10 +768,10 @@ namespace GarteTix
                             neuesaktmodelset.localmodels.ElementAt(i).key = Encryption.SimpleEncrypt(string.Join(".", myEKey), crypt, crypt);
                             neuesaktmodelset.localmodels.ElementAt(i).Alligator_version = neuesaktmodelset.localmodels.ElementAt(i).Alligator_version + ", Exported from Alligator version: " + version;
 
-                            bool kind1 = false;
-                            bool kind2 = false;
-                            bool kind3 = false;
-                            bool kind4 = false;
+                            bool databaseFound = false;
+                            bool repeatSetFound = false;
+                            bool databaseFoundIgnoringCase = false;
+                            bool repeatSetFoundIgnoringCase = false;
                             var whichDB = -1;
                             int whichSet = -1;
                             for (int j = 0; j < series.Count; j++)
@@ -779,27 +779,27 @@ namespace GarteTix
                                 Serie dbs = series.ElementAt(j);
                                 if (dbs.Name == neuesaktmodelset.localmodels.ElementAt(i).Source && dbs.Ns >= neuesaktmodelset.localmodels.ElementAt(i).Nsdb)
                                 {
-                                    kind1 = true;
+                                    databaseFound = true;
                                     whichDB = j;
                                 }
                                 if (neuesaktmodelset.localmodels.ElementAt(i).RepeatSet1.Length > 0 && dbs.Name == neuesaktmodelset.localmodels.ElementAt(i).RepeatSet)
                                 {
-                                    kind2 = true;
+                                    repeatSetFound = true;
                                     whichSet = j;
                                 }
                             }
-                            if (!kind1)
+                            if (!databaseFound)
                             {
                                 for (int j = 0; j < series.Count; j++)
                                 {
                                     Serie dbs = series.ElementAt(j);
                                     if (dbs.Name.ToLower() == neuesaktmodelset.localmodels.ElementAt(i).Source.ToLower() && dbs.Ns >= neuesaktmodelset.localmodels.ElementAt(i).Nsdb)
                                     {
-                                        kind3 = true;
+                                        databaseFoundIgnoringCase = true;
                                         whichDB = j;
                                     }
                                 }
-                                if (kind3)
+                                if (databaseFoundIgnoringCase)
                                 {
                                     MessageBox.Show("Database '" + neuesaktmodelset.localmodels.ElementAt(i).Source + "' for LOCAL model  '" + neuesaktmodelset.localmodels.ElementAt(i).Name + "' not found or not identical to original database. \r\n\r\nContinue with database '" + series.ElementAt(whichDB) + "'?");
                                 }
@@ -811,18 +811,18 @@ namespace GarteTix
 
                             if (neuesaktmodelset.localmodels.ElementAt(i).RepeatSet1.Length > 0)
                             {
-                                if (!kind2)
+                                if (!repeatSetFound)
                                 {
                                     for (int j = 0; j < series.Count; j++)
                                     {
                                         Serie dbs = series.ElementAt(j);
                                         if (dbs.Name.ToLower() == neuesaktmodelset.localmodels.ElementAt(i).RepeatSet.ToLower())
                                         {
-                                            kind4 = true;
+                                            repeatSetFoundIgnoringCase = true;
                                             whichSet = j;
                                         }
                                     }
-                                    if (kind4)
+                                    if (repeatSetFoundIgnoringCase)
                                     {
                                         MessageBox.Show("Repeatability samples '" + neuesaktmodelset.localmodels.ElementAt(i).RepeatSet + "' for LOCAL model  '" + neuesaktmodelset.localmodels.ElementAt(i).Name + "' not found or not identical to original database. \r\n\r\nContinue with database '" + series.ElementAt(whichSet) + "'?");
                                     }
@@ -1777,7 +1777,7 @@ namespace GarteTix
 
                                 if (myquestion.ShowDialog() ?? false)
                                 {
-                                    int numz = myquestion.stdmodels.SelectedIndex - 1;
+                                    int stdModelIndex = myquestion.stdmodels.SelectedIndex - 1;
                                     string copyfile = "";
                                     string temp = "";
                                     temp += "Name = " + myquestion.myName.Text.Trim() + "\n";
@@ -1786,10 +1786,10 @@ namespace GarteTix
                                     temp += "Created = " + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "\n";
                                     temp += "Filename = " + file.FileName.Substring(file.FileName.LastIndexOf("\\") + 1) + "\n";
                                     temp += "Pathname = " + file.FileName.Substring(0, file.FileName.LastIndexOf("\\") + 1) + "\n";
-                                    if (numz > -1)
+                                    if (stdModelIndex > -1)
                                     {
                                         copyfile = file.FileName.ToLower().Replace(".models-enc", ".tmodel").Replace(".models", ".tmodel");
-                                        SerializeObject(copyfile, candtmodels.ElementAt(numz));
+                                        SerializeObject(copyfile, candtmodels.ElementAt(stdModelIndex));
                                         temp += "STDname = " + copyfile.Substring(file.FileName.LastIndexOf("\\") + 1) + "\n";
                                     }
                                     else temp += "STDname =  \n";
@@ -1812,16 +1812,16 @@ namespace GarteTix
 
                                     for (int i = 0; i < neuesaktmodelset.models.Count; i++)
                                     {
-                                        var try2 = "Constituent = " + neuesaktmodelset.models.ElementAt(i).Name;
-                                        try2 += ";" + ((double)0).ToString();
-                                        try2 += ";" + ((double)1).ToString();
-                                        try2 = try2 + ";" + neuesaktmodelset.models.ElementAt(i).Name;
-                                        try2 = try2 + ";" + neuesaktmodelset.models.ElementAt(i).Unit;
-                                        try2 += ";True";
-                                        try2 += ";" + 3; //0 =none, 1=VIS, 2= SWIR, 3=Raman/NIR
-                                        try2 += ";" + (1 + i);
-                                        try2 += ";" + neuesaktmodelset.models.ElementAt(i).Min + ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + ";" + neuesaktmodelset.models.ElementAt(i).Max + "\n";
-                                        temp = temp + try2; //"Constituent name; min value; max value; original range min; original range max; defined range min, defined range max; units; Reporting,UAC;tooltip; AddRejectLimits;IDN"
+                                        var constituentLine = "Constituent = " + neuesaktmodelset.models.ElementAt(i).Name;
+                                        constituentLine += ";" + ((double)0).ToString();
+                                        constituentLine += ";" + ((double)1).ToString();
+                                        constituentLine = constituentLine + ";" + neuesaktmodelset.models.ElementAt(i).Name;
+                                        constituentLine = constituentLine + ";" + neuesaktmodelset.models.ElementAt(i).Unit;
+                                        constituentLine += ";True";
+                                        constituentLine += ";" + 3; //0 =none, 1=VIS, 2= SWIR, 3=Raman/NIR
+                                        constituentLine += ";" + (1 + i);
+                                        constituentLine += ";" + neuesaktmodelset.models.ElementAt(i).Min + ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + ";" + neuesaktmodelset.models.ElementAt(i).Max + "\n";
+                                        temp = temp + constituentLine; //"Constituent name; min value; max value; original range min; original range max; defined range min, defined range max; units; Reporting,UAC;tooltip; AddRejectLimits;IDN"
 
                                         if (neuesaktmodelset.models[i].Sw < limits[0]) limits[0] = neuesaktmodelset.models[i].Sw;
                                         if (neuesaktmodelset.models[i].Ew > limits[1]) limits[1] = neuesaktmodelset.models[i].Ew;
@@ -1829,16 +1829,16 @@ namespace GarteTix
                                     }
                                     for (int i = 0; i < neuesaktmodelset.mlrmodels.Count; i++)
                                     {
-                                        var try2 = "Constituent = " + neuesaktmodelset.mlrmodels.ElementAt(i).Name;
-                                        try2 += ";" + ((double)0).ToString();
-                                        try2 += ";" + ((double)1).ToString();
-                                        try2 = try2 + ";" + neuesaktmodelset.mlrmodels.ElementAt(i).Name;
-                                        try2 = try2 + ";" + neuesaktmodelset.mlrmodels.ElementAt(i).Unit;
-                                        try2 += ";True";
-                                        try2 += ";" + 3; //0 =none, 1=VIS, 2= SWIR, 3=Raman/NIR
-                                        try2 += ";" + (1 + i + neuesaktmodelset.models.Count);
-                                        try2 += ";" + neuesaktmodelset.mlrmodels.ElementAt(i).Min + ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + ";" + neuesaktmodelset.mlrmodels.ElementAt(i).Max + "\n";
-                                        temp = temp + try2; //"Constituent name; min value; max value; original range min; original range max; defined range min, defined range max; units; Reporting,UAC;tooltip; AddRejectLimits;IDN"
+                                        var constituentLine = "Constituent = " + neuesaktmodelset.mlrmodels.ElementAt(i).Name;
+                                        constituentLine += ";" + ((double)0).ToString();
+                                        constituentLine += ";" + ((double)1).ToString();
+                                        constituentLine = constituentLine + ";" + neuesaktmodelset.mlrmodels.ElementAt(i).Name;
+                                        constituentLine = constituentLine + ";" + neuesaktmodelset.mlrmodels.ElementAt(i).Unit;
+                                        constituentLine += ";True";
+                                        constituentLine += ";" + 3; //0 =none, 1=VIS, 2= SWIR, 3=Raman/NIR
+                                        constituentLine += ";" + (1 + i + neuesaktmodelset.models.Count);
+                                        constituentLine += ";" + neuesaktmodelset.mlrmodels.ElementAt(i).Min + ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + ";" + neuesaktmodelset.mlrmodels.ElementAt(i).Max + "\n";
+                                        temp = temp + constituentLine; //"Constituent name; min value; max value; original range min; original range max; defined range min, defined range max; units; Reporting,UAC;tooltip; AddRejectLimits;IDN"
 
                                         if (neuesaktmodelset.mlrmodels[i].Sw < limits[0]) limits[0] = neuesaktmodelset.mlrmodels[i].Sw;
                                         if (neuesaktmodelset.mlrmodels[i].Ew > limits[1]) limits[1] = neuesaktmodelset.mlrmodels[i].Ew;
@@ -1846,16 +1846,16 @@ namespace GarteTix
                                     }
                                     for (int i = 0; i < neuesaktmodelset.localmodels.Count; i++)
                                     {
-                                        var try2 = "Constituent = " + neuesaktmodelset.localmodels.ElementAt(i).Name;
-                                        try2 += ";" + ((double)0).ToString();
-                                        try2 += ";" + ((double)1).ToString();
-                                        try2 = try2 + ";" + neuesaktmodelset.localmodels.ElementAt(i).Name;
-                                        try2 = try2 + ";" + neuesaktmodelset.localmodels.ElementAt(i).Unit;
-                                        try2 += ";True";
-                                        try2 += ";" + 3; //0 =none, 1=VIS, 2= SWIR, 3=Raman/NIR
-                                        try2 += ";" + (1 + i + neuesaktmodelset.models.Count + neuesaktmodelset.mlrmodels.Count);
-                                        try2 += ";" + neuesaktmodelset.localmodels.ElementAt(i).Min + ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + ";" + neuesaktmodelset.localmodels.ElementAt(i).Max + "\n";
-                                        temp = temp + try2; //"Constituent name; min value; max value; original range min; original range max; defined range min, defined range max; units; Reporting,UAC;tooltip; AddRejectLimits;IDN"
+                                        var constituentLine = "Constituent = " + neuesaktmodelset.localmodels.ElementAt(i).Name;
+                                        constituentLine += ";" + ((double)0).ToString();
+                                        constituentLine += ";" + ((double)1).ToString();
+                                        constituentLine = constituentLine + ";" + neuesaktmodelset.localmodels.ElementAt(i).Name;
+                                        constituentLine = constituentLine + ";" + neuesaktmodelset.localmodels.ElementAt(i).Unit;
+                                        constituentLine += ";True";
+                                        constituentLine += ";" + 3; //0 =none, 1=VIS, 2= SWIR, 3=Raman/NIR
+                                        constituentLine += ";" + (1 + i + neuesaktmodelset.models.Count + neuesaktmodelset.mlrmodels.Count);
+                                        constituentLine += ";" + neuesaktmodelset.localmodels.ElementAt(i).Min + ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + ";" + neuesaktmodelset.localmodels.ElementAt(i).Max + "\n";
+                                        temp = temp + constituentLine; //"Constituent name; min value; max value; original range min; original range max; defined range min, defined range max; units; Reporting,UAC;tooltip; AddRejectLimits;IDN"
 
                                         if (neuesaktmodelset.localmodels[i].Sw < limits[0]) limits[0] = neuesaktmodelset.localmodels[i].Sw;
                                         if (neuesaktmodelset.localmodels[i].Ew > limits[1]) limits[1] = neuesaktmodelset.localmodels[i].Ew;
@@ -1863,16 +1863,16 @@ namespace GarteTix
                                     }
                                     for (int i = 0; i < neuesaktmodelset.svmmodels.Count; i++)
                                     {
-                                        var try2 = "Constituent = " + neuesaktmodelset.svmmodels.ElementAt(i).Name;
-                                        try2 += ";" + ((double)0).ToString();
-                                        try2 += ";" + ((double)1).ToString();
-                                        try2 = try2 + ";" + neuesaktmodelset.svmmodels.ElementAt(i).Name;
-                                        try2 = try2 + ";" + neuesaktmodelset.svmmodels.ElementAt(i).Unit;
-                                        try2 += ";True";
-                                        try2 += ";" + 3; //0 =none, 1=VIS, 2= SWIR, 3=Raman/NIR
-                                        try2 += ";" + (1 + i + neuesaktmodelset.models.Count + neuesaktmodelset.mlrmodels.Count + neuesaktmodelset.localmodels.Count);
-                                        try2 += ";" + neuesaktmodelset.svmmodels.ElementAt(i).Min + ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + ";" + neuesaktmodelset.svmmodels.ElementAt(i).Max + "\n";
-                                        temp = temp + try2; //"Constituent name; min value; max value; original range min; original range max; defined range min, defined range max; units; Reporting,UAC;tooltip; AddRejectLimits;IDN"
+                                        var constituentLine = "Constituent = " + neuesaktmodelset.svmmodels.ElementAt(i).Name;
+                                        constituentLine += ";" + ((double)0).ToString();
+                                        constituentLine += ";" + ((double)1).ToString();
+                                        constituentLine = constituentLine + ";" + neuesaktmodelset.svmmodels.ElementAt(i).Name;
+                                        constituentLine = constituentLine + ";" + neuesaktmodelset.svmmodels.ElementAt(i).Unit;
+                                        constituentLine += ";True";
+                                        constituentLine += ";" + 3; //0 =none, 1=VIS, 2= SWIR, 3=Raman/NIR
+                                        constituentLine += ";" + (1 + i + neuesaktmodelset.models.Count + neuesaktmodelset.mlrmodels.Count + neuesaktmodelset.localmodels.Count);
+                                        constituentLine += ";" + neuesaktmodelset.svmmodels.ElementAt(i).Min + ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + ";" + neuesaktmodelset.svmmodels.ElementAt(i).Max + "\n";
+                                        temp = temp + constituentLine; //"Constituent name; min value; max value; original range min; original range max; defined range min, defined range max; units; Reporting,UAC;tooltip; AddRejectLimits;IDN"
 
                                         if (neuesaktmodelset.svmmodels[i].Sw < limits[0]) limits[0] = neuesaktmodelset.svmmodels[i].Sw;
                                         if (neuesaktmodelset.svmmodels[i].Ew > limits[1]) limits[1] = neuesaktmodelset.svmmodels[i].Ew;
@@ -1883,16 +1883,16 @@ namespace GarteTix
                                     {
                                         for (int i = 0; i < neuesaktmodelset.annmodels.Count; i++)
                                         {
-                                            var try2 = "Constituent = " + neuesaktmodelset.annmodels.ElementAt(i).Name;
-                                            try2 += ";" + ((double)0).ToString();
-                                            try2 += ";" + ((double)1).ToString();
-                                            try2 = try2 + ";" + neuesaktmodelset.annmodels.ElementAt(i).Name;
-                                            try2 = try2 + ";" + neuesaktmodelset.annmodels.ElementAt(i).Unit;
-                                            try2 += ";True";
-                                            try2 += ";" + 3; //0 =none, 1=VIS, 2= SWIR, 3=Raman/NIR
-                                            try2 += ";" + (1 + i + neuesaktmodelset.models.Count + neuesaktmodelset.mlrmodels.Count + neuesaktmodelset.localmodels.Count + neuesaktmodelset.svmmodels.Count);
-                                            try2 += ";" + neuesaktmodelset.annmodels.ElementAt(i).Min + ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + ";" + neuesaktmodelset.annmodels.ElementAt(i).Max + "\n";
-                                            temp = temp + try2; //"Constituent name; min value; max value; original range min; original range max; defined range min, defined range max; units; Reporting,UAC;tooltip; AddRejectLimits;IDN"
+                                            var constituentLine = "Constituent = " + neuesaktmodelset.annmodels.ElementAt(i).Name;
+                                            constituentLine += ";" + ((double)0).ToString();
+                                            constituentLine += ";" + ((double)1).ToString();
+                                            constituentLine = constituentLine + ";" + neuesaktmodelset.annmodels.ElementAt(i).Name;
+                                            constituentLine = constituentLine + ";" + neuesaktmodelset.annmodels.ElementAt(i).Unit;
+                                            constituentLine += ";True";
+                                            constituentLine += ";" + 3; //0 =none, 1=VIS, 2= SWIR, 3=Raman/NIR
+                                            constituentLine += ";" + (1 + i + neuesaktmodelset.models.Count + neuesaktmodelset.mlrmodels.Count + neuesaktmodelset.localmodels.Count + neuesaktmodelset.svmmodels.Count);
+                                            constituentLine += ";" + neuesaktmodelset.annmodels.ElementAt(i).Min + ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + ";" + neuesaktmodelset.annmodels.ElementAt(i).Max + "\n";
+                                            temp = temp + constituentLine; //"Constituent name; min value; max value; original range min; original range max; defined range min, defined range max; units; Reporting,UAC;tooltip; AddRejectLimits;IDN"
 
                                             if (neuesaktmodelset.annmodels[i].Sw < limits[0]) limits[0] = neuesaktmodelset.annmodels[i].Sw;
                                             if (neuesaktmodelset.annmodels[i].Ew > limits[1]) limits[1] = neuesaktmodelset.annmodels[i].Ew;
@@ -1901,35 +1901,35 @@ namespace GarteTix
                                     }
                                     for (int i = 0; i < neuesaktmodelset.calcmodels.Count; i++)
                                     {
-                                        var try2 = "Constituent = " + neuesaktmodelset.calcmodels.ElementAt(i).Name;
-                                        try2 += ";" + ((double)0).ToString();
-                                        try2 += ";" + ((double)1).ToString();
-                                        try2 = try2 + ";" + neuesaktmodelset.calcmodels.ElementAt(i).Name;
-                                        try2 = try2 + ";" + neuesaktmodelset.calcmodels.ElementAt(i).Unit;
-                                        try2 += ";True";
-                                        try2 += ";" + 3; //0 =none, 1=VIS, 2= SWIR, 3=Raman/NIR
+                                        var constituentLine = "Constituent = " + neuesaktmodelset.calcmodels.ElementAt(i).Name;
+                                        constituentLine += ";" + ((double)0).ToString();
+                                        constituentLine += ";" + ((double)1).ToString();
+                                        constituentLine = constituentLine + ";" + neuesaktmodelset.calcmodels.ElementAt(i).Name;
+                                        constituentLine = constituentLine + ";" + neuesaktmodelset.calcmodels.ElementAt(i).Unit;
+                                        constituentLine += ";True";
+                                        constituentLine += ";" + 3; //0 =none, 1=VIS, 2= SWIR, 3=Raman/NIR
                                         if (neuesaktmodelset.annmodels != null)
-                                            try2 += ";" + (1 + i + neuesaktmodelset.models.Count + neuesaktmodelset.mlrmodels.Count + neuesaktmodelset.localmodels.Count + neuesaktmodelset.svmmodels.Count + neuesaktmodelset.annmodels.Count);
+                                            constituentLine += ";" + (1 + i + neuesaktmodelset.models.Count + neuesaktmodelset.mlrmodels.Count + neuesaktmodelset.localmodels.Count + neuesaktmodelset.svmmodels.Count + neuesaktmodelset.annmodels.Count);
                                         else
-                                            try2 += ";" + (1 + i + neuesaktmodelset.models.Count + neuesaktmodelset.mlrmodels.Count + neuesaktmodelset.localmodels.Count + neuesaktmodelset.svmmodels.Count);
-                                        try2 += ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + "\n";
-                                        temp = temp + try2; //"Constituent name; min value; max value; original range min; original range max; defined range min, defined range max; units; Reporting,UAC;tooltip; AddRejectLimits;IDN"
+                                            constituentLine += ";" + (1 + i + neuesaktmodelset.models.Count + neuesaktmodelset.mlrmodels.Count + neuesaktmodelset.localmodels.Count + neuesaktmodelset.svmmodels.Count);
+                                        constituentLine += ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + "\n";
+                                        temp = temp + constituentLine; //"Constituent name; min value; max value; original range min; original range max; defined range min, defined range max; units; Reporting,UAC;tooltip; AddRejectLimits;IDN"
                                     }
                                     for (int i = 0; i < neuesaktmodelset.pcamodels.Count; i++)
                                     {
-                                        var try2 = "Constituent = " + neuesaktmodelset.pcamodels.ElementAt(i).Name;
-                                        try2 += ";" + ((double)0).ToString();
-                                        try2 += ";" + ((double)1).ToString();
-                                        try2 = try2 + ";" + neuesaktmodelset.pcamodels.ElementAt(i).Name;
-                                        try2 = try2 + ";" + "";
-                                        try2 += ";True";
-                                        try2 += ";" + 1; //0 =none, 1=VIS, 2= SWIR, 3=Raman/NIR
+                                        var constituentLine = "Constituent = " + neuesaktmodelset.pcamodels.ElementAt(i).Name;
+                                        constituentLine += ";" + ((double)0).ToString();
+                                        constituentLine += ";" + ((double)1).ToString();
+                                        constituentLine = constituentLine + ";" + neuesaktmodelset.pcamodels.ElementAt(i).Name;
+                                        constituentLine = constituentLine + ";" + "";
+                                        constituentLine += ";True";
+                                        constituentLine += ";" + 1; //0 =none, 1=VIS, 2= SWIR, 3=Raman/NIR
                                         if (neuesaktmodelset.annmodels != null)
-                                            try2 += ";" + (1 + i + neuesaktmodelset.models.Count + neuesaktmodelset.mlrmodels.Count + neuesaktmodelset.localmodels.Count + neuesaktmodelset.svmmodels.Count + neuesaktmodelset.annmodels.Count + neuesaktmodelset.calcmodels.Count);
+                                            constituentLine += ";" + (1 + i + neuesaktmodelset.models.Count + neuesaktmodelset.mlrmodels.Count + neuesaktmodelset.localmodels.Count + neuesaktmodelset.svmmodels.Count + neuesaktmodelset.annmodels.Count + neuesaktmodelset.calcmodels.Count);
                                         else
-                                            try2 += ";" + (1 + i + neuesaktmodelset.models.Count + neuesaktmodelset.mlrmodels.Count + neuesaktmodelset.localmodels.Count + neuesaktmodelset.svmmodels.Count + neuesaktmodelset.calcmodels.Count);
-                                        try2 += ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + "\n";
-                                        temp = temp + try2; //"Constituent name; min value; max value; original range min; original range max; defined range min, defined range max; units; Reporting,UAC;tooltip; AddRejectLimits;IDN"
+                                            constituentLine += ";" + (1 + i + neuesaktmodelset.models.Count + neuesaktmodelset.mlrmodels.Count + neuesaktmodelset.localmodels.Count + neuesaktmodelset.svmmodels.Count + neuesaktmodelset.calcmodels.Count);
+                                        constituentLine += ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + ";" + ((double)0).ToString() + "\n";
+                                        temp = temp + constituentLine; //"Constituent name; min value; max value; original range min; original range max; defined range min, defined range max; units; Reporting,UAC;tooltip; AddRejectLimits;IDN"
 
                                         if (neuesaktmodelset.pcamodels[i].Sw < limits[0]) limits[0] = neuesaktmodelset.pcamodels[i].Sw;
                                         if (neuesaktmodelset.pcamodels[i].Ew > limits[1]) limits[1] = neuesaktmodelset.pcamodels[i].Ew;

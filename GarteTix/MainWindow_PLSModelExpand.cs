@@ -43,7 +43,7 @@ namespace GarteTix
 
 				if (myProjectModels.SelectedItem is PLSModel)
 				{
-					int counter = 0;
+					int isiModelCount = 0;
 
 					SelectSerie ss_dlg = new SelectSerie();
 					bool ISI = false; // ISI import model have no UID
@@ -55,7 +55,7 @@ namespace GarteTix
 						// A UID of null marks a model imported from ISI files. ISI handling is
 						// switched on only when every selected model lacks a UID.
 						if (data.UID == null)
-							counter++;
+							isiModelCount++;
 					}
 					if (selectedModels.Count == 0)
 					{
@@ -64,7 +64,7 @@ namespace GarteTix
 					}
 
 					// all selected models imported from ISI files
-					if (counter == selectedModels.Count)
+					if (isiModelCount == selectedModels.Count)
 						ISI = true;
 
 					List<string[]> list = new List<string[]>();
@@ -251,35 +251,35 @@ namespace GarteTix
 							else if (Math.Abs(selectedModels[i].Ew - selectedSerie.Ew) > 0.01) allmatch = false;
 
 							// see if model can be expanded with new sample set (check if model ID is within list of sample set constituents)
-							bool flag = false;
+							bool found = false;
 							int pos = -1;
 							for (int ii = 0; ii < selectedSerie.Nc; ii++)
 							{
 								if (selectedModels[i].Name == selectedSerie.constituents[ii].Name)
 								{
-									flag = true;
+									found = true;
 									pos = ii;
 								}
 							}
 							// When no constituent has the model's name, the user is asked whether
 							// to continue. Unit differences, by contrast, always stop the
 							// expansion.
-							missing[i] = !flag;
+							missing[i] = !found;
 
-							flag = false;
+							found = false;
 							if (pos >= 0)
-								if (selectedModels[i].Unit == selectedSerie.constituents[pos].Unit) flag = true;
-							wrongUnit[i] = !flag;
+								if (selectedModels[i].Unit == selectedSerie.constituents[pos].Unit) found = true;
+							wrongUnit[i] = !found;
 
-							flag = false;
+							found = false;
 							// A model with no repeatability set counts as present, but this loop
 							// only sets the flag when the project has at least one sample set.
 							for (int ii = 0; ii < series.Count; ii++) // find repeatability sample set
 							{
-								if (selectedModels[i].RepeatSet == null) flag = true; 
-								else if (selectedModels[i].RepeatSet == series[ii].Name) flag = true;
+								if (selectedModels[i].RepeatSet == null) found = true; 
+								else if (selectedModels[i].RepeatSet == series[ii].Name) found = true;
 							}
-							reppresent[i] = flag;
+							reppresent[i] = found;
 						}
 						else // ISI models
 						{
@@ -299,41 +299,41 @@ namespace GarteTix
 							else if (Math.Abs(selectedModels[i].Ew - selectedSerie.Ew) > 0.01) allmatch = false;
 
 							// see if model can be expanded with new sample set (check if model ID is within list of sample set constituents)
-							bool flag = false;
+							bool found = false;
 							int pos = -1;
 							for (int ii = 0; ii < selectedSerie.Nc; ii++)
 							{
 								if (selectedModels[i].Name == selectedSerie.constituents[ii].Name)
 								{
-									flag = true;
+									found = true;
 									pos = ii;
 								}
 							}
 							// see if PCA model (ISI import) can be expanded with new sample set (check if model ID is within list of sample set constituents)
-							bool flag1 = false;
+							bool foundInPca = false;
 							for (int ii = 0; ii < selectedPCA.constituents.Count; ii++)
 							{
 								if (selectedModels[i].Name == selectedPCA.constituents[ii].Name)
 								{
-									flag1 = true;
+									foundInPca = true;
 								}
 							}							
 							// For ISI models, the constituent must exist in both the sample set
 							// and the PCA model.
-							missing[i] = !(flag && flag1);
+							missing[i] = !(found && foundInPca);
 
-							flag = false;
+							found = false;
 							if (pos >= 0)
-								if (selectedModels[i].Unit == selectedSerie.constituents[pos].Unit) flag = true;
-							wrongUnit[i] = !flag;
+								if (selectedModels[i].Unit == selectedSerie.constituents[pos].Unit) found = true;
+							wrongUnit[i] = !found;
 												
-							flag = false;
+							found = false;
 							for (int ii = 0; ii < series.Count; ii++) // find repeatability sample set
 							{
-								if (selectedModels[i].RepeatSet == null) flag = true;
-								else if (selectedModels[i].RepeatSet == series[ii].Name) flag = true;
+								if (selectedModels[i].RepeatSet == null) found = true;
+								else if (selectedModels[i].RepeatSet == series[ii].Name) found = true;
 							}
-							reppresent[i] = flag;
+							reppresent[i] = found;
 						}
 					}
 					// not all models loaded can be extended with new sample set
@@ -464,18 +464,18 @@ namespace GarteTix
 					myPLSSearch.IsEnabled = false;
 
 					{
-					// ii and iiii are captured by both lambdas. While the worker is blocked in the
-					// wait loops, ii still holds the index of the matching constituent and iiii
+					// ii and currentModelIndex are captured by both lambdas. While the worker is blocked in the
+					// wait loops, ii still holds the index of the matching constituent and currentModelIndex
 					// the model index, so the UI handler reads them at a stable moment.
 					int ii=0;
-					int iiii=0;
+					int currentModelIndex=0;
 					BackgroundWorker bw = new BackgroundWorker();
 					bw.WorkerReportsProgress = true;
 					bw.DoWork += (object o, DoWorkEventArgs args1) =>
 					{
 						for (int d = 0; d < selectedModels.Count; d++)
 						{
-							iiii = d; // goto the right model
+							currentModelIndex = d; // goto the right model
 
 							// search for constituent with same ID within different sample sets and set it as selected one. 
 							// To ensure correct generation and selection of *.mlab and jdx file (y-values should be adapted later on...)
@@ -527,7 +527,7 @@ namespace GarteTix
 					{
 						// A value of 0 or more is a model index, and the handler fills spc for
 						// that model. The value -1 starts the calculation of the model stored in
-						// iiii.
+						// currentModelIndex.
 						int d = args.ProgressPercentage;
 
 						if (d > -1) // change/expand data in order to enable proper expansion of selected model with changed set of wavelength ranges / .. and update screen
@@ -867,7 +867,7 @@ namespace GarteTix
 						}
 						else
 						{
-							aktiveplsmodel = selectedModels[iiii];
+							aktiveplsmodel = selectedModels[currentModelIndex];
 							OnNewPLSModelStart(false, 100);
 						}
 					};

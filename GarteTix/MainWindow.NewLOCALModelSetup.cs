@@ -90,8 +90,8 @@ namespace GarteTix
             // list index i + 2.
             cbItems.Add(new SelectableObject<String>("all", false));
             cbItems.Add(new SelectableObject<String>("none", false));
-            StringBuilder itms = new StringBuilder();
-            int ii = 0;
+            StringBuilder responseNames = new StringBuilder();
+            int responseCount = 0;
             for (int i = 0; i < spc.nc; i++)
             {
                 // Active, non-categorical constituents are preselected as response candidates.
@@ -99,8 +99,8 @@ namespace GarteTix
                 if (aktiveserie.constituents.ElementAt(i).Active && !aktiveserie.constituents.ElementAt(i).Categorical)
                 {
                     cbItems.Add(new SelectableObject<String>(spc.const_name[i], true));
-                    itms.AppendFormat("{0}, ", spc.const_name[i]);
-                    ii++;
+                    responseNames.AppendFormat("{0}, ", spc.const_name[i]);
+                    responseCount++;
                 }
                 else cbItems.Add(new SelectableObject<String>(spc.const_name[i], false));
             }
@@ -108,15 +108,15 @@ namespace GarteTix
             cblObjects.SelectedIndex = 1;
             // The text shows "all" only when every constituent was preselected; any categorical
             // one prevents that. The trailing ", " is stripped from the joined names.
-            if (aktiveserie.constituents.Count == ii) tblObjects.Text = "all";
-            else if (ii == 0) tblObjects.Text = "none";
-            else tblObjects.Text = itms.ToString().Trim().TrimEnd(',');
+            if (aktiveserie.constituents.Count == responseCount) tblObjects.Text = "all";
+            else if (responseCount == 0) tblObjects.Text = "none";
+            else tblObjects.Text = responseNames.ToString().Trim().TrimEnd(',');
             // predictor list
             cbItems1.Clear();
             cbItems1.Add(new SelectableObject<String>("all", false));
             cbItems1.Add(new SelectableObject<String>("none", false));
-            StringBuilder itms1 = new StringBuilder();
-            int ii1 = 0;
+            StringBuilder predictorNames = new StringBuilder();
+            int predictorCount = 0;
             for (int i = 0; i < spc.nc; i++)
             {
                 // Inactive, non-categorical constituents are preselected as predictors. Only this
@@ -124,16 +124,16 @@ namespace GarteTix
                 if (!aktiveserie.constituents.ElementAt(i).Active && !aktiveserie.constituents.ElementAt(i).Categorical)
                 {
                     cbItems1.Add(new SelectableObject<String>(spc.const_name[i], true));
-                    itms1.AppendFormat("{0}, ", spc.const_name[i]);
-                    ii1++;
+                    predictorNames.AppendFormat("{0}, ", spc.const_name[i]);
+                    predictorCount++;
                 }
                 else cbItems1.Add(new SelectableObject<String>(spc.const_name[i], false));
             }
             cblObjects2.ItemsSource = cbItems1;
             cblObjects2.SelectedIndex = 1;
-            if (aktiveserie.constituents.Count == ii1) tblObjects2.Text = "all";
-            else if (ii1 == 0) tblObjects2.Text = "none";
-            else tblObjects2.Text = itms1.ToString().Trim().TrimEnd(',');
+            if (aktiveserie.constituents.Count == predictorCount) tblObjects2.Text = "all";
+            else if (predictorCount == 0) tblObjects2.Text = "none";
+            else tblObjects2.Text = predictorNames.ToString().Trim().TrimEnd(',');
             // parameters
             myNewLOCALModelInputGrid.Visibility = Visibility.Visible;
             myNewLOCALModelInput.Visibility = Visibility.Visible;

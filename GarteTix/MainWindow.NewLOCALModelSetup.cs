@@ -350,19 +350,19 @@ namespace GarteTix
                 myLOCALswe2ll.IsEnabled = false;
                 myLOCALswe2lu.IsEnabled = false;
             }
-            int k = 0; int l = 0;
-            List<string> tmp = new List<string>();
-            List<string> tmp1 = new List<string>();
-            List<string> tmp2 = new List<string>() { "none" };
+            int listPosition = 0; int activePosition = 0;
+            List<string> dbListNames = new List<string>();
+            List<string> testSeriesNames = new List<string>();
+            List<string> referenceSeriesNames = new List<string>() { "none" };
             for (int i = 0; i < series.Count; i++)
             {
-                tmp.Add(series.ElementAt(i).Name);
+                dbListNames.Add(series.ElementAt(i).Name);
                 if (series.ElementAt(i) == aktiveserie)
                 {
-                    // l tracks the position of the active series in tmp, so lDBList opens on it.
-                    l = k;
+                    // activePosition tracks the position of the active series in dbListNames, so lDBList opens on it.
+                    activePosition = listPosition;
                 }
-                k++;
+                listPosition++;
                 // scatter correction type and loc range similar for learning/test/refs
                 if (aktivepcamodel != null)
                 {
@@ -374,11 +374,11 @@ namespace GarteTix
                             series.ElementAt(i).Mn == ""
                             || series.ElementAt(i).Mn == aktivepcamodel.Mn
                             || aktivepcamodel.Mn == ""
-                            ) && series.ElementAt(i).Nc > 0 && series.ElementAt(i).Nw == aktivepcamodel.Nw) tmp1.Add(series.ElementAt(i).Name);
-                    else if (series.ElementAt(i).Nc > 0 && series.ElementAt(i).Nw == aktivepcamodel.Nw) tmp1.Add(series.ElementAt(i).Name);
+                            ) && series.ElementAt(i).Nc > 0 && series.ElementAt(i).Nw == aktivepcamodel.Nw) testSeriesNames.Add(series.ElementAt(i).Name);
+                    else if (series.ElementAt(i).Nc > 0 && series.ElementAt(i).Nw == aktivepcamodel.Nw) testSeriesNames.Add(series.ElementAt(i).Name);
                     // Reference candidates only need a matching wavelength count. They follow the
                     // "none" entry at index 0.
-                    if (series.ElementAt(i).Nw == aktivepcamodel.Nw) tmp2.Add(series.ElementAt(i).Name);
+                    if (series.ElementAt(i).Nw == aktivepcamodel.Nw) referenceSeriesNames.Add(series.ElementAt(i).Name);
                 }
                 else if (aktiveplsmodel != null)
                 {
@@ -387,9 +387,9 @@ namespace GarteTix
                             series.ElementAt(i).Mn == ""
                             || series.ElementAt(i).Mn == aktiveplsmodel.Mn
                             || aktiveplsmodel.Mn == ""
-                            ) && series.ElementAt(i).Nc > 0 && series.ElementAt(i).Nw == aktiveplsmodel.Nw) tmp1.Add(series.ElementAt(i).Name);
-                    else if (series.ElementAt(i).Nc > 0 && series.ElementAt(i).Nw == aktiveplsmodel.Nw) tmp1.Add(series.ElementAt(i).Name);
-                    if (series.ElementAt(i).Nw == aktiveplsmodel.Nw) tmp2.Add(series.ElementAt(i).Name);
+                            ) && series.ElementAt(i).Nc > 0 && series.ElementAt(i).Nw == aktiveplsmodel.Nw) testSeriesNames.Add(series.ElementAt(i).Name);
+                    else if (series.ElementAt(i).Nc > 0 && series.ElementAt(i).Nw == aktiveplsmodel.Nw) testSeriesNames.Add(series.ElementAt(i).Name);
+                    if (series.ElementAt(i).Nw == aktiveplsmodel.Nw) referenceSeriesNames.Add(series.ElementAt(i).Name);
                 }
                 else if (aktivepcamodel == null && aktiveplsmodel == null)
                 {
@@ -398,54 +398,54 @@ namespace GarteTix
                             series.ElementAt(i).Mn == ""
                             || series.ElementAt(i).Mn == aktiveserie.Mn
                             || aktiveserie.Mn == ""
-                            ) && series.ElementAt(i).Nc > 0 && series.ElementAt(i).Nw == aktiveserie.Nw) tmp1.Add(series.ElementAt(i).Name);
-                    else if (series.ElementAt(i).Nc > 0 && series.ElementAt(i).Nw == aktiveserie.Nw) tmp1.Add(series.ElementAt(i).Name);
-                    if (series.ElementAt(i).Nw == aktiveserie.Nw) tmp2.Add(series.ElementAt(i).Name);
+                            ) && series.ElementAt(i).Nc > 0 && series.ElementAt(i).Nw == aktiveserie.Nw) testSeriesNames.Add(series.ElementAt(i).Name);
+                    else if (series.ElementAt(i).Nc > 0 && series.ElementAt(i).Nw == aktiveserie.Nw) testSeriesNames.Add(series.ElementAt(i).Name);
+                    if (series.ElementAt(i).Nw == aktiveserie.Nw) referenceSeriesNames.Add(series.ElementAt(i).Name);
                 }
             }
             if (lAddGLOCAL.IsChecked == true)
             {
-                // The separator lines also advance k, so l stays aligned with the positions in
-                // tmp.
-                tmp.Add("----- [PCA model scores] -----");
-                k++;
+                // The separator lines also advance listPosition, so activePosition stays aligned with the positions in
+                // dbListNames.
+                dbListNames.Add("----- [PCA model scores] -----");
+                listPosition++;
                 for (int i = 0; i < pcamodels.Count; i++)
                 {
-                    tmp.Add(pcamodels.ElementAt(i).Group + " - " + pcamodels.ElementAt(i).Name);
+                    dbListNames.Add(pcamodels.ElementAt(i).Group + " - " + pcamodels.ElementAt(i).Name);
                     if (pcamodels.ElementAt(i) == aktivepcamodel)
                     {
-                        l = k;
+                        activePosition = listPosition;
                     }
-                    k++;
+                    listPosition++;
                 }
-                tmp.Add("----- [PLS model scores] -----");
-                k++;
+                dbListNames.Add("----- [PLS model scores] -----");
+                listPosition++;
                 for (int i = 0; i < plsmodels.Count; i++)
                 {
-                    tmp.Add(plsmodels.ElementAt(i).Group + " - " + plsmodels.ElementAt(i).Name);
+                    dbListNames.Add(plsmodels.ElementAt(i).Group + " - " + plsmodels.ElementAt(i).Name);
                     if (plsmodels.ElementAt(i) == aktiveplsmodel)
                     {
-                        l = k;
+                        activePosition = listPosition;
                     }
-                    k++;
+                    listPosition++;
                 }
             }
-            lDBList.ItemsSource = tmp;
-            lDBList.SelectedIndex = l;
-            lTestList.ItemsSource = tmp1;
-            lRFileList.ItemsSource = tmp2;
+            lDBList.ItemsSource = dbListNames;
+            lDBList.SelectedIndex = activePosition;
+            lTestList.ItemsSource = testSeriesNames;
+            lRFileList.ItemsSource = referenceSeriesNames;
             // An index below 1 means nothing or "none" is selected, so the reference count is
             // cleared.
             if (lRFileList.SelectedIndex < 1) RfileNo.Text = "";
             // emsc file list
-            List<string> tmE = new List<string>();
+            List<string> emscSeriesNames = new List<string>();
             for (int i = 0; i < series.Count; i++)
             {
                 // EMSC reference candidates are single-spectrum series with the same number of
                 // wavelengths as the active series.
-                if (series.ElementAt(i).Ns == 1 && series.ElementAt(i).Nw == spc.nw) tmE.Add(series.ElementAt(i).Name);
+                if (series.ElementAt(i).Ns == 1 && series.ElementAt(i).Nw == spc.nw) emscSeriesNames.Add(series.ElementAt(i).Name);
             }
-            lEMSCFileList.ItemsSource = tmE;
+            lEMSCFileList.ItemsSource = emscSeriesNames;
             lEMSCFileList.IsEnabled = true;
             lEMSCFileList.Visibility = Visibility.Hidden;
 

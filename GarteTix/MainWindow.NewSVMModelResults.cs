@@ -149,10 +149,10 @@ namespace GarteTix
             for (int j = 0; j < stepsC; j++)
                 for (int jj = 0; jj < stepsS; jj++)
                 {
-                    int flag = -1;
+                    int submodelIndex = -1;
                     for (int i1 = 0; i1 < (myNewSVMModelData.SelectedItem as SVMModel).submodels.Count; i1++)
-                        if ((myNewSVMModelData.SelectedItem as SVMModel).submodels.ElementAt(i1).NumC == j + startC && (myNewSVMModelData.SelectedItem as SVMModel).submodels.ElementAt(i1).NumG == jj) flag = i1;
-                    if (flag > -1) toplot[j, jj] = newSVMModels.ElementAt(i).submodels.ElementAt(flag).Rmsecv;
+                        if ((myNewSVMModelData.SelectedItem as SVMModel).submodels.ElementAt(i1).NumC == j + startC && (myNewSVMModelData.SelectedItem as SVMModel).submodels.ElementAt(i1).NumG == jj) submodelIndex = i1;
+                    if (submodelIndex > -1) toplot[j, jj] = newSVMModels.ElementAt(i).submodels.ElementAt(submodelIndex).Rmsecv;
                 }
             PaintHeatmap(this.myNSVMPlot2, toplot, stepsC, startC, stepsS, (int)sigma, a);
 
@@ -192,16 +192,16 @@ namespace GarteTix
         /// </summary>
         private void PlotSVMPlotSubmodel(int j, int jj)
         {
-            int flag = -1;
+            int submodelIndex = -1;
             for (int i1 = 0; i1 < (myNewSVMModelData.SelectedItem as SVMModel).submodels.Count; i1++)
-                if ((myNewSVMModelData.SelectedItem as SVMModel).submodels.ElementAt(i1).NumC == j && (myNewSVMModelData.SelectedItem as SVMModel).submodels.ElementAt(i1).NumG == jj) flag = i1;
-            if (flag == -1)
+                if ((myNewSVMModelData.SelectedItem as SVMModel).submodels.ElementAt(i1).NumC == j && (myNewSVMModelData.SelectedItem as SVMModel).submodels.ElementAt(i1).NumG == jj) submodelIndex = i1;
+            if (submodelIndex == -1)
             {
                 OnError("No SVM submodel found for C = " + j.ToString() +
                     " and Gamma = " + jj.ToString());
 			}
             else
-                PlotSVMPlotSubmodel(flag);
+                PlotSVMPlotSubmodel(submodelIndex);
 		}
         private void PlotSVMPlotSubmodel(int j)
         {

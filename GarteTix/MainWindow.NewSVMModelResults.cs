@@ -20,19 +20,19 @@ namespace GarteTix
 		/// </summary>
         private void workerSVMANN_ProgressChanged(object sender, System.ComponentModel.ProgressChangedEventArgs e)
         {
-            int flag = e.ProgressPercentage;
+            int progressCode = e.ProgressPercentage;
             // -10 goes to the error handler. Any other negative value is only shown in a message
             // box. Both release the waiting flag.
-            if (flag == -10) //OnError
+            if (progressCode == -10) //OnError
             {
                 OnError(woutput); wait = false;
             }
-            else if (flag < 0) //Error
+            else if (progressCode < 0) //Error
             {
                 System.Windows.MessageBox.Show(woutput);
                 wait = false;
             }
-            else if (flag == 0) //Update parameter block
+            else if (progressCode == 0) //Update parameter block
             {
                 // The source is detached before the new rows are built, so the grid rebinds even
                 // when the same kind of list is assigned again.

@@ -86,14 +86,14 @@ namespace GarteTix
         {
             // Turns the jagged array into a rectangular one. Every row must have at least as many
             // entries as row 0, and an empty outer array throws here.
-            var array = new float[tspect.Length, tspect[0].Length];
-            for (var index1 = 0; index1 < tspect.Length; ++index1)
+            var matrix = new float[tspect.Length, tspect[0].Length];
+            for (var rowIndex = 0; rowIndex < tspect.Length; ++rowIndex)
             {
-                for (var index2 = 0; index2 < tspect[index1].Length; ++index2)
-                    array[index1, index2] = (float)tspect[index1][index2];
+                for (var columnIndex = 0; columnIndex < tspect[rowIndex].Length; ++columnIndex)
+                    matrix[rowIndex, columnIndex] = (float)tspect[rowIndex][columnIndex];
             }
             // Every row is plotted, so the row count becomes ns.
-            PaintValOnCanvas(sender, array, tspect.Length);
+            PaintValOnCanvas(sender, matrix, tspect.Length);
         }
 
         /// <summary>
@@ -290,19 +290,19 @@ namespace GarteTix
                 model1.DefaultColors =
                     new List<OxyColor>
                     { OxyColors.Green,  OxyColors.Yellow, OxyColors.Blue, OxyColors.Orange, OxyColors.Brown };
-            // array holds each row's mean over the nl columns. For example, a row with 2, 4 and 9
+            // rowMeans holds each row's mean over the nl columns. For example, a row with 2, 4 and 9
             // gives 5. Columns beyond nl are ignored.
-            var array = new float[ns];
-            for (var index1 = 0; index1 < ns; ++index1)
+            var rowMeans = new float[ns];
+            for (var sampleIndex = 0; sampleIndex < ns; ++sampleIndex)
             {
-                for (var index2 = 0; index2 < nl; ++index2)
+                for (var columnIndex = 0; columnIndex < nl; ++columnIndex)
                 {
-                    array[index1] = array[index1] + tspect[index1, index2];
+                    rowMeans[sampleIndex] = rowMeans[sampleIndex] + tspect[sampleIndex, columnIndex];
                 }
             }
             for (var index = 0; index < ns; ++index)
             {
-                array[index] = array[index] / (float)nl;
+                rowMeans[index] = rowMeans[index] / (float)nl;
 
             }
             // A negative pos means each column is plotted against the row average, not against
@@ -317,17 +317,17 @@ namespace GarteTix
                     // names needs at least nl entries, and names[pos] is also read when pos < nl.
                     if (pos == nl)
                     {
-                        for (var index2 = 0; index2 < ns; ++index2)
-                            sPoints.Add(new ScatterPoint(array[index2], tspect[index2, index],
-                                 ppsize, 1.11, index2 + 1));
+                        for (var sampleIndex = 0; sampleIndex < ns; ++sampleIndex)
+                            sPoints.Add(new ScatterPoint(rowMeans[sampleIndex], tspect[sampleIndex, index],
+                                 ppsize, 1.11, sampleIndex + 1));
                         plotLine.Title = "Serie '" + names[index] + "'";
                         plotLine.TrackerFormatString = "{0}\nSample at position: {Tag}\naverage: {2:0.##}\n" + names[index] + ": {4:0.##}";
                     }
                     else
                     {
-                        for (var index2 = 0; index2 < ns; ++index2)
-                            sPoints.Add(new ScatterPoint(tspect[index2, pos], tspect[index2, index],
-                                ppsize, 1.11, index2 + 1));
+                        for (var sampleIndex = 0; sampleIndex < ns; ++sampleIndex)
+                            sPoints.Add(new ScatterPoint(tspect[sampleIndex, pos], tspect[sampleIndex, index],
+                                ppsize, 1.11, sampleIndex + 1));
                         plotLine.Title = "'" + names[index] + "' vs. '" + names[pos] + "'";
                         plotLine.TrackerFormatString = "{0}\nSample at position: {Tag}\n" + names[pos] + ": {2:0.##}\n" + names[index] + ": {4:0.##}";
                     }
@@ -355,12 +355,12 @@ namespace GarteTix
             var minx = 1000000.0;
             var maxx = -1000000.0;
             // The Y range covers every value in all nl columns.
-            for (var index1 = 0; index1 < nl; ++index1)
+            for (var columnIndex = 0; columnIndex < nl; ++columnIndex)
             {
-                for (var index2 = 0; index2 < ns; ++index2)
+                for (var sampleIndex = 0; sampleIndex < ns; ++sampleIndex)
                 {
-                    if (tspect[index2, index1] > maxy) maxy = tspect[index2, index1];
-                    if (tspect[index2, index1] < miny) miny = tspect[index2, index1];
+                    if (tspect[sampleIndex, columnIndex] > maxy) maxy = tspect[sampleIndex, columnIndex];
+                    if (tspect[sampleIndex, columnIndex] < miny) miny = tspect[sampleIndex, columnIndex];
                 }
             }
             if (nl > 1)
@@ -438,21 +438,21 @@ namespace GarteTix
                 if (!RedGreen) model1.DefaultColors =
                       new List<OxyColor>
                       { OxyColors.Green,  OxyColors.Yellow, OxyColors.Blue, OxyColors.Orange, OxyColors.Brown };
-                for (var index1 = 0; index1 < ns; ++index1)
+                for (var spectrumIndex = 0; spectrumIndex < ns; ++spectrumIndex)
                 {
                     // Rows flagged non-zero in l_delete are skipped. A missing array, or a row
                     // past its end, counts as kept.
                     if (spc.l_delete == null ||
-                        spc.l_delete.Length < index1 + 1 || spc.l_delete[index1] == 0)
+                        spc.l_delete.Length < spectrumIndex + 1 || spc.l_delete[spectrumIndex] == 0)
                     {
                         dPoints = new List<DataPoint>();
-                        for (var index2 = 0; index2 < nw; ++index2)
+                        for (var pointIndex = 0; pointIndex < nw; ++pointIndex)
                         {
                             // Inserting DataPoint.Undefined before point dc breaks the line there,
                             // which separates two joined ranges. A dc of 0 never adds a break.
-                            if (index2 > 0 && index2 == dc) dPoints.Add(DataPoint.Undefined);
+                            if (pointIndex > 0 && pointIndex == dc) dPoints.Add(DataPoint.Undefined);
                             dPoints.Add(new DataPoint(
-                                firstx + index2 * (lastx - firstx) / (nw - 1), toplot[index1, index2]));
+                                firstx + pointIndex * (lastx - firstx) / (nw - 1), toplot[spectrumIndex, pointIndex]));
                         }
                         var lineSeries = new LineSeries { LineStyle = LineStyle.Solid };
                         lineSeries.StrokeThickness = stsize;
@@ -461,12 +461,12 @@ namespace GarteTix
                         lineSeries.Color = model1.DefaultColors.ElementAt(counter % 5);
                         // Only the first row gets a title, so the legend shows one entry per file,
                         // not one per spectrum.
-                        if (index1 == 0)
+                        if (spectrumIndex == 0)
                             lineSeries.Title = "Serie: '" + spc.fileid + "'";
                         // spc.l_samplename must have an entry for every row index that is drawn.
-                        lineSeries.TrackerFormatString = spc.fileid + "\n" + spc.l_samplename[index1] + "\nData point: {2:0.##} " + aktiveserie.xUnit + "\n" + aktiveserie.yUnit + ": {4:0.####}";
+                        lineSeries.TrackerFormatString = spc.fileid + "\n" + spc.l_samplename[spectrumIndex] + "\nData point: {2:0.##} " + aktiveserie.xUnit + "\n" + aktiveserie.yUnit + ": {4:0.####}";
                         lineSeries.ItemsSource = dPoints;
-                        if (spc.l_delete == null || spc.l_delete.Length < index1 + 1 || spc.l_delete[index1] == 0)
+                        if (spc.l_delete == null || spc.l_delete.Length < spectrumIndex + 1 || spc.l_delete[spectrumIndex] == 0)
                             model1.Series.Add(lineSeries);
                     }
                 }
@@ -480,12 +480,12 @@ namespace GarteTix
                 });
                 // The Y range also includes rows flagged as deleted, even though their lines are
                 // not drawn.
-                for (var index1 = 0; index1 < ns; ++index1)
+                for (var spectrumIndex = 0; spectrumIndex < ns; ++spectrumIndex)
                 {
-                    for (var index2 = 0; index2 < nw; ++index2)
+                    for (var pointIndex = 0; pointIndex < nw; ++pointIndex)
                     {
-                        if (toplot[index1, index2] > maxy) maxy = toplot[index1, index2];
-                        if (toplot[index1, index2] < miny) miny = toplot[index1, index2];
+                        if (toplot[spectrumIndex, pointIndex] > maxy) maxy = toplot[spectrumIndex, pointIndex];
+                        if (toplot[spectrumIndex, pointIndex] < miny) miny = toplot[spectrumIndex, pointIndex];
                     }
                 }
                 model1.Axes.ElementAt(0).MajorGridlineStyle = LineStyle.Solid;

@@ -98,24 +98,24 @@ namespace GarteTix
 
                 ObservableCollection<PLSModel> bestModels = new ObservableCollection<PLSModel>();
                 ObservableCollection<PLSModel> allplsModels = new ObservableCollection<PLSModel>();
-                // The jj* counters are shared by the worker and the UI-thread progress handler.
+                // The step counters are shared by the worker and the UI-thread progress handler.
                 // The worker writes the current loop position into them. The handler reads them to
                 // set the controls, and may overwrite the gap counters to change how the loops
                 // advance.
-                int jji = 0;
-                int jjii = 0;
-                int jjiii = 0;
-                int jjiiii = 0;
-                int jjji = 0;
-                int jjjii = 0;
-                int jjjiii = 0;
-                int jjjiiii = 0;
+                int scatterStep = 0;
+                int derivativeStep = 0;
+                int gapStep = 0;
+                int smoothStep = 0;
+                int scatterStep2 = 0;
+                int derivativeStep2 = 0;
+                int gapStep2 = 0;
+                int smoothStep2 = 0;
                 // Loop bounds match the column count of flags rows 0 to 3: 9 scatter, 5
                 // derivative, 5 gap, 5 smooth.
-                int maxjji = 9;
-                int maxjjii = 5;
-                int maxjjiii = 5;
-                int maxjjiiii = 5;
+                int scatterSteps = 9;
+                int derivativeSteps = 5;
+                int gapSteps = 5;
+                int smoothSteps = 5;
                 bool test = false;
                 bool rep = false;
                 bool cv = false;
@@ -130,7 +130,7 @@ namespace GarteTix
 
                 // The progress bar counts every cell of the first pre-treatment grid, 9*5*5*5 =
                 // 1125, whether ticked or not. Unticked cells simply advance the position.
-                pb.Maximum = maxjji * maxjjii * maxjjiii * maxjjiiii;
+                pb.Maximum = scatterSteps * derivativeSteps * gapSteps * smoothSteps;
 
                 int mode = myPLStype.SelectedIndex; 
 
@@ -144,40 +144,40 @@ namespace GarteTix
                     {
                         // loop math divs
 
-                        for (int a = 0; a < maxjji; a++)
+                        for (int a = 0; a < scatterSteps; a++)
                         {
-                            jji = a;
-                            for (int b = 0; b < maxjjii; b++)
+                            scatterStep = a;
+                            for (int b = 0; b < derivativeSteps; b++)
                             {
-                                jjii = b;
-                                for (int d = 0; d < maxjjiii; d++)
+                                derivativeStep = b;
+                                for (int d = 0; d < gapSteps; d++)
                                 {
-                                    jjiii = d;
-                                    for (int e = 0; e < maxjjiiii; e++)
+                                    gapStep = d;
+                                    for (int e = 0; e < smoothSteps; e++)
                                     {
-                                        jjiiii = e;
+                                        smoothStep = e;
 
                                         // With a second pre-treatment, every ticked first
                                         // combination is paired with every ticked second
                                         // combination. The run count is the product of both.
                                         if (flags[4, 0])
                                         {
-                                            for (int f = 0; f < maxjji; f++)
+                                            for (int f = 0; f < scatterSteps; f++)
                                             {
                                                 // Scatter index 6 is never used for the second
                                                 // pre-treatment. Note this skips only when f reaches
                                                 // 6.
                                                 if (f == 6) f++;
-                                                jjji = f;
-                                                for (int i = 0; i < maxjjii; i++)
+                                                scatterStep2 = f;
+                                                for (int i = 0; i < derivativeSteps; i++)
                                                 {                                                    
-                                                    jjjii = i;
-                                                    for (int j = 0; j < maxjjiii; j++)
+                                                    derivativeStep2 = i;
+                                                    for (int j = 0; j < gapSteps; j++)
                                                     {
-                                                        jjjiii = j;
-                                                        for (int k = 0; k < maxjjiiii; k++)
+                                                        gapStep2 = j;
+                                                        for (int k = 0; k < smoothSteps; k++)
                                                         {
-                                                            jjjiiii = k;
+                                                            smoothStep2 = k;
 
                                                             // A run happens only when all eight chosen indices
                                                             // are ticked. Any other cell of the grid is skipped.
@@ -283,11 +283,11 @@ namespace GarteTix
                                                         }
 
                                                         // Writing the shared counter back lets the progress
-                                                        // handler change the gap loop. If it set jjjiii to 4
+                                                        // handler change the gap loop. If it set gapStep2 to 4
                                                         // for derivative 0, the loop ends after one gap
                                                         // pass. If it bumped gap 0 to 1, gap 0 is not
                                                         // repeated.
-                                                        j = jjjiii;
+                                                        j = gapStep2;
                                                     }
 
                                                 }
@@ -422,10 +422,10 @@ namespace GarteTix
 
                                     }
                                     // This is the same write-back as the second pre-treatment's
-                                    // gap loop. With derivative 0 the handler sets jjiii to 4, so
+                                    // gap loop. With derivative 0 the handler sets gapStep to 4, so
                                     // only one gap pass runs. With gap 0 on a nonzero derivative
                                     // it moves on to gap 1.
-                                    d = jjiii;
+                                    d = gapStep;
                                 }
                             }
                         }
@@ -437,40 +437,40 @@ namespace GarteTix
                     {
                         int a = args.ProgressPercentage;
                         // The progress value is the mixed-radix position in the first grid, plus
-                        // 1. Example: jji=1, jjii=2, jjiii=3, jjiiii=4 gives 125+50+15+4+1 = 195
+                        // 1. Example: scatterStep=1, derivativeStep=2, gapStep=3, smoothStep=4 gives 125+50+15+4+1 = 195
                         // of 1125.
-                        pb.Value = jji * maxjjii * maxjjiii * maxjjiiii +
-                            jjii * maxjjiii * maxjjiiii + jjiii * maxjjiiii + jjiiii + 1;
-                        TaskbarItemInfo.ProgressValue = (double)(jji * maxjjii * maxjjiii * maxjjiiii +
-                            jjii * maxjjiii * maxjjiiii + jjiii * maxjjiiii + jjiiii + 1) / (maxjji * maxjjii * maxjjiii * maxjjiiii);
+                        pb.Value = scatterStep * derivativeSteps * gapSteps * smoothSteps +
+                            derivativeStep * gapSteps * smoothSteps + gapStep * smoothSteps + smoothStep + 1;
+                        TaskbarItemInfo.ProgressValue = (double)(scatterStep * derivativeSteps * gapSteps * smoothSteps +
+                            derivativeStep * gapSteps * smoothSteps + gapStep * smoothSteps + smoothStep + 1) / (scatterSteps * derivativeSteps * gapSteps * smoothSteps);
 
                         // -1 means "set the controls for the next run". 0 means "build models with
                         // the current controls".
                         if (a < 0)
                         {
-                            myPLSScatterCorrection.SelectedIndex = jji;
-                            myPLSDerivative.Value = jjii;
+                            myPLSScatterCorrection.SelectedIndex = scatterStep;
+                            myPLSDerivative.Value = derivativeStep;
                             // Derivative 0 forces gap 0 and sets the gap counter to 4, the last
                             // gap index, so the worker's gap loop ends after this pass. A nonzero
                             // derivative with gap index 0 is moved to index 1, so gap 0 is never
                             // used with a derivative.
-                            if (jjii == 0) { myPLSGap.Value = 0; jjiii = 4; }
-                            else if (jjii > 0 && jjiii == 0) myPLSGap.Value = 5 * hiresfactor * ++jjiii;
-                            else myPLSGap.Value = 5 * hiresfactor * jjiii;
+                            if (derivativeStep == 0) { myPLSGap.Value = 0; gapStep = 4; }
+                            else if (derivativeStep > 0 && gapStep == 0) myPLSGap.Value = 5 * hiresfactor * ++gapStep;
+                            else myPLSGap.Value = 5 * hiresfactor * gapStep;
 
-                            myPLSSmooth.Value = 5 * hiresfactor * jjiiii;
+                            myPLSSmooth.Value = 5 * hiresfactor * smoothStep;
 
                             if (flags[4, 7] == false && flags[4, 8] == false) myPLSSmooth2.Value = 0; else if (flags[4, 8]) myPLSSmooth2.Value = 3; else myPLSSmooth2.Value = 1;
 
                             if (flags[4, 0])
                             {
-                                myPLS2ScatterCorrection.SelectedIndex = jjji;
-                                myPLS2Derivative.Value = jjjii;
-                                if (jjjii == 0) { myPLS2Gap.Value = 0; jjjiii = 4; }
-                                else if (jjjii > 0 && jjjiii == 0) myPLS2Gap.Value = 5 * hiresfactor * ++jjjiii;
-                                else myPLS2Gap.Value = 5 * hiresfactor * jjjiii;
+                                myPLS2ScatterCorrection.SelectedIndex = scatterStep2;
+                                myPLS2Derivative.Value = derivativeStep2;
+                                if (derivativeStep2 == 0) { myPLS2Gap.Value = 0; gapStep2 = 4; }
+                                else if (derivativeStep2 > 0 && gapStep2 == 0) myPLS2Gap.Value = 5 * hiresfactor * ++gapStep2;
+                                else myPLS2Gap.Value = 5 * hiresfactor * gapStep2;
 
-                                myPLS2Smooth.Value = 5 * hiresfactor * jjjiiii;
+                                myPLS2Smooth.Value = 5 * hiresfactor * smoothStep2;
                                 if (flags[4, 7] == false && flags[4, 8] == false) myPLS2Smooth2.Value = 0; else if (flags[4, 8]) myPLS2Smooth2.Value = 3; else myPLS2Smooth2.Value = 1;
                             }
 

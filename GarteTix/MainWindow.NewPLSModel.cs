@@ -609,14 +609,14 @@ namespace GarteTix
                                 worksheet.Cell(4, 2).Value = aktiveserie.Name;
                                 if (PLSTFileList.SelectedIndex > 0)
                                 {
-                                    int index2 = -1;
+                                    int testSetIndex = -1;
                                     for (int i = 0; i < series.Count; i++)
                                     {
-                                        if (series.ElementAt(i).Name == PLSTFileList.SelectedItem.ToString()) index2 = i;
+                                        if (series.ElementAt(i).Name == PLSTFileList.SelectedItem.ToString()) testSetIndex = i;
                                     }
-                                    if (index2 > -1)
+                                    if (testSetIndex > -1)
                                     {
-                                        worksheet.Cell(4, 4).Value = series[index2].Name;
+                                        worksheet.Cell(4, 4).Value = series[testSetIndex].Name;
                                     }
                                 }
 

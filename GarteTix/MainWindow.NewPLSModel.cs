@@ -435,7 +435,7 @@ namespace GarteTix
                 bw.ProgressChanged += new ProgressChangedEventHandler(
                     delegate (object o, ProgressChangedEventArgs args)
                     {
-                        int a = args.ProgressPercentage;
+                        int progressCode = args.ProgressPercentage;
                         // The progress value is the mixed-radix position in the first grid, plus
                         // 1. Example: scatterStep=1, derivativeStep=2, gapStep=3, smoothStep=4 gives 125+50+15+4+1 = 195
                         // of 1125.
@@ -446,7 +446,7 @@ namespace GarteTix
 
                         // -1 means "set the controls for the next run". 0 means "build models with
                         // the current controls".
-                        if (a < 0)
+                        if (progressCode < 0)
                         {
                             myPLSScatterCorrection.SelectedIndex = scatterStep;
                             myPLSDerivative.Value = derivativeStep;
@@ -485,7 +485,7 @@ namespace GarteTix
                             script_wait = false;
 
                         }
-                        else if (a == 0)
+                        else if (progressCode == 0)
                         {
                             // A fresh collection is made before each build, so the worker's later
                             // comparison reads only this run's models.

@@ -405,16 +405,16 @@ namespace GarteTix
             if (TabControl_PLSs.Visibility == Visibility.Visible && myModelData != null && myModelData.Visibility == Visibility.Visible && myModelData.SelectedItems != null)
             {
                 // do not edit while iterating
-                var tmpml = new ObservableCollection<PLSModel>();
+                var modelsToRemove = new ObservableCollection<PLSModel>();
 
                 foreach (PLSModel ml in myModelData.SelectedItems)
                 {
-                    tmpml.Add(ml);
+                    modelsToRemove.Add(ml);
                 }
 
-                for (var i = 0; i < tmpml.Count; i++)
+                for (var i = 0; i < modelsToRemove.Count; i++)
                 {
-                    PLSModel ml = tmpml.ElementAt(i);
+                    PLSModel ml = modelsToRemove.ElementAt(i);
                     plsmodels.Remove(ml);
                     var m = new Message(ml.Name, ml.UID, "", "removed model " + ml.Name, key[0] + "." + key[1],
                         Environment.UserName);
@@ -472,16 +472,16 @@ namespace GarteTix
                      myNewPLSModelData.Visibility == Visibility.Visible && myNewPLSModelData.SelectedItems != null)
             {
                 // do not edit while iterating
-                var tmpml = new ObservableCollection<PLSModel>();
+                var modelsToRemove = new ObservableCollection<PLSModel>();
 
                 foreach (PLSModel ml in myNewPLSModelData.SelectedItems)
                 {
-                    tmpml.Add(ml);
+                    modelsToRemove.Add(ml);
                 }
 
-                for (var i = 0; i < tmpml.Count; i++)
+                for (var i = 0; i < modelsToRemove.Count; i++)
                 {
-                    var ml = tmpml.ElementAt(i);
+                    var ml = modelsToRemove.ElementAt(i);
                     newPLSModels.Remove(ml);
                 }
 
@@ -494,16 +494,16 @@ namespace GarteTix
                      myMLRModelList.Visibility == Visibility.Visible && myMLRModelList.SelectedItems != null)
             {
                 // do not edit while iterating
-                var tmpml = new ObservableCollection<MLRModel>();
+                var modelsToRemove = new ObservableCollection<MLRModel>();
 
                 foreach (MLRModel ml in myMLRModelList.SelectedItems)
                 {
-                    tmpml.Add(ml);
+                    modelsToRemove.Add(ml);
                 }
 
-                for (var i = 0; i < tmpml.Count; i++)
+                for (var i = 0; i < modelsToRemove.Count; i++)
                 {
-                    var ml = tmpml.ElementAt(i);
+                    var ml = modelsToRemove.ElementAt(i);
                     mlrmodels.Remove(ml);
                 }
 
@@ -517,16 +517,16 @@ namespace GarteTix
                      myLOCALModelList.Visibility == Visibility.Visible && myLOCALModelList.SelectedItems != null)
             {
                 // do not edit while iterating
-                var tmpml = new ObservableCollection<LOCALModel>();
+                var modelsToRemove = new ObservableCollection<LOCALModel>();
 
                 foreach (LOCALModel ml in myLOCALModelList.SelectedItems)
                 {
-                    tmpml.Add(ml);
+                    modelsToRemove.Add(ml);
                 }
 
-                for (var i = 0; i < tmpml.Count; i++)
+                for (var i = 0; i < modelsToRemove.Count; i++)
                 {
-                    var ml = tmpml.ElementAt(i);
+                    var ml = modelsToRemove.ElementAt(i);
                     localmodels.Remove(ml);
                 }
 
@@ -540,16 +540,16 @@ namespace GarteTix
                      mySVMModelList.Visibility == Visibility.Visible && mySVMModelList.SelectedItems != null)
             {
                 // do not edit while iterating
-                var tmpml = new ObservableCollection<SVMModel>();
+                var modelsToRemove = new ObservableCollection<SVMModel>();
 
                 foreach (SVMModel ml in mySVMModelList.SelectedItems)
                 {
-                    tmpml.Add(ml);
+                    modelsToRemove.Add(ml);
                 }
 
-                for (var i = 0; i < tmpml.Count; i++)
+                for (var i = 0; i < modelsToRemove.Count; i++)
                 {
-                    var ml = tmpml.ElementAt(i);
+                    var ml = modelsToRemove.ElementAt(i);
                     svmmodels.Remove(ml);
                 }
 
@@ -563,16 +563,16 @@ namespace GarteTix
                      myANNModelList.Visibility == Visibility.Visible && myANNModelList.SelectedItems != null)
             {
                 // do not edit while iterating
-                var tmpml = new ObservableCollection<ANNModel>();
+                var modelsToRemove = new ObservableCollection<ANNModel>();
 
                 foreach (ANNModel ml in myANNModelList.SelectedItems)
                 {
-                    tmpml.Add(ml);
+                    modelsToRemove.Add(ml);
                 }
 
-                for (var i = 0; i < tmpml.Count; i++)
+                for (var i = 0; i < modelsToRemove.Count; i++)
                 {
-                    var ml = tmpml.ElementAt(i);
+                    var ml = modelsToRemove.ElementAt(i);
                     annmodels.Remove(ml);
                 }
 

@@ -75,10 +75,10 @@ namespace GarteTix
             bw.WorkerReportsProgress = true;
             bw.DoWork += delegate (object s, DoWorkEventArgs args)
             {
-                double hard = 0;
+                double maxHvalue = 0;
                 for (int i = 0; i < neu.Count; i++)
                 {
-                    if (neu.ElementAt(i).Hvalue > hard) hard = neu.ElementAt(i).Hvalue;
+                    if (neu.ElementAt(i).Hvalue > maxHvalue) maxHvalue = neu.ElementAt(i).Hvalue;
                 }
 
 
@@ -96,39 +96,39 @@ namespace GarteTix
                     // The start value stays in place only when the model has a single sample. In
                     // that case nH keeps it and the neighbour name stays empty.
                     double min_dist = 100000;
-                    string nam = "";
+                    string nearestName = "";
 
                     for (int y = 0; y < newPCAModels.ElementAt(0).Ns; y++)
                     {
-                        double wd = 0;//temporärer abstand zum nachbarn
+                        double neighbourDistance = 0;//temporärer abstand zum nachbarn
                         for (int f = 0; f < hsd.Factor; f++)
                         {
                             // Adds the squared score difference divided by the eigenvalue for each
                             // factor in use. For example, scores 2 and 0 with eigenvalue 4 add 4 /
                             // 4 = 1.
-                            wd += ((newPCAModels.ElementAt(0).factors.ElementAt(f).Scores.ElementAt(i) - newPCAModels.ElementAt(0).factors.ElementAt(f).Scores.ElementAt(y)) * (newPCAModels.ElementAt(0).factors.ElementAt(f).Scores.ElementAt(i) - newPCAModels.ElementAt(0).factors.ElementAt(f).Scores.ElementAt(y))) / newPCAModels.ElementAt(0).factors.ElementAt(f).Eigenvalue;
+                            neighbourDistance += ((newPCAModels.ElementAt(0).factors.ElementAt(f).Scores.ElementAt(i) - newPCAModels.ElementAt(0).factors.ElementAt(f).Scores.ElementAt(y)) * (newPCAModels.ElementAt(0).factors.ElementAt(f).Scores.ElementAt(i) - newPCAModels.ElementAt(0).factors.ElementAt(f).Scores.ElementAt(y))) / newPCAModels.ElementAt(0).factors.ElementAt(f).Eigenvalue;
                         }
 
                         // Excludes the sample itself, so that the nearest neighbour is always
                         // another sample.
-                        if (y != i && wd < min_dist)
+                        if (y != i && neighbourDistance < min_dist)
                         {
-                            min_dist = wd;
-                            nam = newPCAModels.ElementAt(0).samples.ElementAt(y).Name;
+                            min_dist = neighbourDistance;
+                            nearestName = newPCAModels.ElementAt(0).samples.ElementAt(y).Name;
                         }
 
                         // Stores the mean distance per factor for every pair, the self pair
                         // included. For example, a sum of 3 over 3 factors stores 1.
-                        temp.Add(wd / hsd.Factor);
+                        temp.Add(neighbourDistance / hsd.Factor);
                     }
 
                     pCASample.nHvalue = min_dist / hsd.Factor;
-                    pCASample.nName = nam;
+                    pCASample.nName = nearestName;
                     pCASample.Select = true;
 
                     // The sample with the largest global H seeds the subset. Any sample within
                     // 0.001 of that maximum is chosen as well.
-                    if (Math.Abs(pCASample.Hvalue - hard) < 0.001) //löschen
+                    if (Math.Abs(pCASample.Hvalue - maxHvalue) < 0.001) //löschen
                     {
                         pCASample.Select = false;
                         pCASample.t = 2;
@@ -141,10 +141,10 @@ namespace GarteTix
                     // same loop and in the same order.
                     neueH.Add(temp);
                 }
-                bool wiederholung = true;
+                bool candidatesLeft = true;
                 // Each pass either drops candidates near a chosen sample or chooses the highest
                 // remaining candidate. The loop ends once no sample is still selected.
-                while (wiederholung)
+                while (candidatesLeft)
                 {
                     for (int i = 0; i < newPCASamples.Count; i++)
                     {
@@ -164,14 +164,14 @@ namespace GarteTix
                         }
                     }
                     // Among the remaining candidates, the one with the largest H is chosen next.
-                    hard = 0;
+                    maxHvalue = 0;
                     for (int i = 0; i < newPCASamples.Count; i++)
                     {
-                        if (newPCASamples[i].Select && newPCASamples[i].t == 0 && newPCASamples[i].Hvalue > hard) hard = newPCASamples[i].Hvalue;
+                        if (newPCASamples[i].Select && newPCASamples[i].t == 0 && newPCASamples[i].Hvalue > maxHvalue) maxHvalue = newPCASamples[i].Hvalue;
                     }
                     for (int i = 0; i < newPCASamples.Count; i++)
                     {
-                        if (newPCASamples[i].Select && newPCASamples[i].t == 0 && Math.Abs(newPCASamples[i].Hvalue - hard) < 0.001) //löschen
+                        if (newPCASamples[i].Select && newPCASamples[i].t == 0 && Math.Abs(newPCASamples[i].Hvalue - maxHvalue) < 0.001) //löschen
                         {
                             newPCASamples[i].Select = false;
                             newPCASamples[i].t = 2;
@@ -180,10 +180,10 @@ namespace GarteTix
                     }
 
                     //prüfe ob am Ende
-                    wiederholung = false;
+                    candidatesLeft = false;
                     for (int y = 0; y < newPCASamples.Count; y++)
                     {
-                        if (newPCASamples[y].Select) wiederholung = true;
+                        if (newPCASamples[y].Select) candidatesLeft = true;
                     }
                 }
 

@@ -49,7 +49,7 @@ namespace GarteTix
             WaitGrid.Visibility = Visibility.Visible;
             giftext.Text = "Processing request ...";
 
-            PCAFactor hsd = (PCAFactor)myNewPCAModelData.SelectedItem;
+            PCAFactor selectedFactor = (PCAFactor)myNewPCAModelData.SelectedItem;
             string sourceSerie = "";
             string sourceGroup = "";
             if (aktiveserie != null)
@@ -101,7 +101,7 @@ namespace GarteTix
                     for (int y = 0; y < newPCAModels.ElementAt(0).Ns; y++)
                     {
                         double neighbourDistance = 0;//temporärer abstand zum nachbarn
-                        for (int f = 0; f < hsd.Factor; f++)
+                        for (int f = 0; f < selectedFactor.Factor; f++)
                         {
                             // Adds the squared score difference divided by the eigenvalue for each
                             // factor in use. For example, scores 2 and 0 with eigenvalue 4 add 4 /
@@ -119,10 +119,10 @@ namespace GarteTix
 
                         // Stores the mean distance per factor for every pair, the self pair
                         // included. For example, a sum of 3 over 3 factors stores 1.
-                        temp.Add(neighbourDistance / hsd.Factor);
+                        temp.Add(neighbourDistance / selectedFactor.Factor);
                     }
 
-                    pCASample.nHvalue = min_dist / hsd.Factor;
+                    pCASample.nHvalue = min_dist / selectedFactor.Factor;
                     pCASample.nName = nearestName;
                     pCASample.Select = true;
 
@@ -504,7 +504,7 @@ namespace GarteTix
         {
             System.Windows.Clipboard.SetDataObject("");
             string daten = "Data point/factor";
-            PCAFactor hsd = (PCAFactor)myNewPCAModelData.SelectedItem;
+            PCAFactor selectedFactor = (PCAFactor)myNewPCAModelData.SelectedItem;
 
             for (int i = 0; i < newPCAModels.ElementAt(0).factors.Count; i++)
             {

@@ -60,10 +60,10 @@ namespace GarteTix
 
             // Takes a snapshot of the current samples, then starts a new collection for the worker
             // to fill. The grid is only bound to the new collection once the worker has completed.
-            List<PCASample> neu = newPCASamples.ToList();
+            List<PCASample> sampleSnapshot = newPCASamples.ToList();
             newPCASamples = new ObservableCollection<PCASample>();
 
-            List<List<double>> neueH = new List<List<double>>();
+            List<List<double>> neighbourDistances = new List<List<double>>();
 
             // Reads the limit and the two factor numbers here on the UI thread, because the worker
             // cannot touch the controls.
@@ -76,17 +76,17 @@ namespace GarteTix
             bw.DoWork += delegate (object s, DoWorkEventArgs args)
             {
                 double maxHvalue = 0;
-                for (int i = 0; i < neu.Count; i++)
+                for (int i = 0; i < sampleSnapshot.Count; i++)
                 {
-                    if (neu.ElementAt(i).Hvalue > maxHvalue) maxHvalue = neu.ElementAt(i).Hvalue;
+                    if (sampleSnapshot.ElementAt(i).Hvalue > maxHvalue) maxHvalue = sampleSnapshot.ElementAt(i).Hvalue;
                 }
 
 
-                for (int i = 0; i < neu.Count; i++)
+                for (int i = 0; i < sampleSnapshot.Count; i++)
                 {
                     List<double> temp = new List<double>();
 
-                    PCASample pCASample = neu.ElementAt(i);
+                    PCASample pCASample = sampleSnapshot.ElementAt(i);
                     pCASample.t = 0;
                     // Plot coordinates are scores divided by the square root of the factor's
                     // eigenvalue. The spinner values are 1-based factor numbers.
@@ -137,9 +137,9 @@ namespace GarteTix
                     }
 
                     newPCASamples.Add(pCASample);
-                    // Row i of neueH must line up with newPCASamples[i]; both are filled in this
+                    // Row i of neighbourDistances must line up with newPCASamples[i]; both are filled in this
                     // same loop and in the same order.
-                    neueH.Add(temp);
+                    neighbourDistances.Add(temp);
                 }
                 bool candidatesLeft = true;
                 // Each pass either drops candidates near a chosen sample or chooses the highest
@@ -155,7 +155,7 @@ namespace GarteTix
                                 // A candidate is still selected; a chosen sample has t > 1. A
                                 // candidate closer than the limit to any chosen sample leaves the
                                 // candidate pool.
-                                if (neueH.ElementAt(i).ElementAt(y) < nhlimit && newPCASamples.ElementAt(i).Select && newPCASamples.ElementAt(y).t > 1)
+                                if (neighbourDistances.ElementAt(i).ElementAt(y) < nhlimit && newPCASamples.ElementAt(i).Select && newPCASamples.ElementAt(y).t > 1)
                                 {
                                     newPCASamples.ElementAt(i).Select = false;
                                     newPCASamples.ElementAt(i).t = 0;
@@ -204,7 +204,7 @@ namespace GarteTix
             {
                 if (args.Error != null)
                 {
-                    newPCASamples = new ObservableCollection<PCASample>(neu);
+                    newPCASamples = new ObservableCollection<PCASample>(sampleSnapshot);
                     wait = false;
                     WaitGrid.Visibility = Visibility.Hidden;
                     OnWarning("Subset selection failed: " + args.Error.Message);
@@ -215,7 +215,7 @@ namespace GarteTix
                 myNewPCAModelList.ItemsSource = newPCASamples;
                 // Sorts by original position, so that the match below against the spectra file
                 // rows is by origPosition.
-                neu = neu.OrderBy(p => p.origPosition).ToList();
+                sampleSnapshot = sampleSnapshot.OrderBy(p => p.origPosition).ToList();
 
                 selected = new Serie();
                 selected.Name = "Selected";
@@ -240,7 +240,7 @@ namespace GarteTix
                     for (int y = 0; y < newPCAModels.ElementAt(0).Ns; y++)
                     {
                         // origPosition is 1-based, while file rows here are 0-based.
-                        if (neu.ElementAt(y).origPosition == i + 1 && neu.ElementAt(y).Select)
+                        if (sampleSnapshot.ElementAt(y).origPosition == i + 1 && sampleSnapshot.ElementAt(y).Select)
                         {
                             Sample temp = new Sample();
 

@@ -68,8 +68,8 @@ namespace GarteTix
             // Reads the limit and the two factor numbers here on the UI thread, because the worker
             // cannot touch the controls.
             double nhlimit = (double)sssPCALimit.Value;
-            int lno = (int)myNMPCA2Dleftn.Value;
-            int bno = (int)myNMPCA2Dbelown.Value;
+            int leftAxisFactor = (int)myNMPCA2Dleftn.Value;
+            int bottomAxisFactor = (int)myNMPCA2Dbelown.Value;
 
             BackgroundWorker bw = new BackgroundWorker();
             bw.WorkerReportsProgress = true;
@@ -90,8 +90,8 @@ namespace GarteTix
                     pCASample.t = 0;
                     // Plot coordinates are scores divided by the square root of the factor's
                     // eigenvalue. The spinner values are 1-based factor numbers.
-                    pCASample.X = (float)newPCAModels.ElementAt(0).factors.ElementAt(bno - 1).Scores.ElementAt(i) / Math.Sqrt(newPCAModels.ElementAt(0).factors.ElementAt(bno - 1).Eigenvalue);
-                    pCASample.Y = (float)newPCAModels.ElementAt(0).factors.ElementAt(lno - 1).Scores.ElementAt(i) / Math.Sqrt(newPCAModels.ElementAt(0).factors.ElementAt(lno - 1).Eigenvalue);
+                    pCASample.X = (float)newPCAModels.ElementAt(0).factors.ElementAt(bottomAxisFactor - 1).Scores.ElementAt(i) / Math.Sqrt(newPCAModels.ElementAt(0).factors.ElementAt(bottomAxisFactor - 1).Eigenvalue);
+                    pCASample.Y = (float)newPCAModels.ElementAt(0).factors.ElementAt(leftAxisFactor - 1).Scores.ElementAt(i) / Math.Sqrt(newPCAModels.ElementAt(0).factors.ElementAt(leftAxisFactor - 1).Eigenvalue);
 
                     // The start value stays in place only when the model has a single sample. In
                     // that case nH keeps it and the neighbour name stays empty.

@@ -231,8 +231,8 @@ namespace GarteTix
 
                 for (int i = 0; i < spc.nc; i++)
                 {
-                    Constituent nk = new Constituent(i, spc.const_name[i], "%", true, false);
-                    selected.constituents.Add(nk);
+                    Constituent constituent = new Constituent(i, spc.const_name[i], "%", true, false);
+                    selected.constituents.Add(constituent);
                 }
 
                 for (int i = 0; i < spc.ns; i++)
@@ -283,38 +283,38 @@ namespace GarteTix
             // Asks to save only when the last subset run produced at least one sample.
             if (selected != null && selected.samples.Count > 0)
             {
-                Question nu = new Question();
-                nu.Title = "Add selected samples as serie to project?";
-                nu.SkipLbL.Content = "Name:";
-                nu.mySkip.Visibility = Visibility.Hidden;
-                nu.myName.Visibility = Visibility.Visible;
-                nu.myName.Text = selected.Name;
-                nu.myName.Focus();
-                nu.StartLbL.Content = "Description:";
-                nu.myStart.Visibility = Visibility.Hidden;
-                nu.myID.Visibility = Visibility.Visible;
-                nu.myID.Text = selected.Description;
-                nu.GroupLbL.Content = "Group:";
-                nu.myGroup.Visibility = Visibility.Visible;
-                nu.GroupLbL.Visibility = Visibility.Visible;
-                nu.myGroup.Text = selected.Group;
-                nu.ListLbL.Visibility = Visibility.Visible;
-                nu.myListSC.Visibility = Visibility.Visible;
-                nu.ListLbL.Margin = new Thickness(5, 110, 5, 5);
-                nu.myListSC.Margin = new Thickness(5, 110, 5, 5);
-                nu.myCancel.Content = "Don't save";
-                nu.myClose.Content = "Save";
+                Question question = new Question();
+                question.Title = "Add selected samples as serie to project?";
+                question.SkipLbL.Content = "Name:";
+                question.mySkip.Visibility = Visibility.Hidden;
+                question.myName.Visibility = Visibility.Visible;
+                question.myName.Text = selected.Name;
+                question.myName.Focus();
+                question.StartLbL.Content = "Description:";
+                question.myStart.Visibility = Visibility.Hidden;
+                question.myID.Visibility = Visibility.Visible;
+                question.myID.Text = selected.Description;
+                question.GroupLbL.Content = "Group:";
+                question.myGroup.Visibility = Visibility.Visible;
+                question.GroupLbL.Visibility = Visibility.Visible;
+                question.myGroup.Text = selected.Group;
+                question.ListLbL.Visibility = Visibility.Visible;
+                question.myListSC.Visibility = Visibility.Visible;
+                question.ListLbL.Margin = new Thickness(5, 110, 5, 5);
+                question.myListSC.Margin = new Thickness(5, 110, 5, 5);
+                question.myCancel.Content = "Don't save";
+                question.myClose.Content = "Save";
                 // Lists the existing series names beside the name field.
-                nu.checkname = true;
+                question.checkname = true;
                 for (int i = 0; i < project.series.Count; i++)
                 {
-                    nu.myList.Children.Add(new System.Windows.Controls.TextBox() { Text = project.series.ElementAt(i).Name, BorderThickness = new Thickness(0) });
+                    question.myList.Children.Add(new System.Windows.Controls.TextBox() { Text = project.series.ElementAt(i).Name, BorderThickness = new Thickness(0) });
                 }
-                if (nu.ShowDialog() == true)
+                if (question.ShowDialog() == true)
                 {
-                    selected.Name = nu.myName.Text;
-                    selected.Group = nu.myGroup.Text;
-                    selected.Description = nu.myID.Text;
+                    selected.Name = question.myName.Text;
+                    selected.Group = question.myGroup.Text;
+                    selected.Description = question.myID.Text;
                     // The series is added to the project only when the dialog is confirmed with
                     // Save.
                     project.series.Add(selected);

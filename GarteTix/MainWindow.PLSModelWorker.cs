@@ -472,16 +472,16 @@ namespace GarteTix
                             for (i = 0; i < averages.Count; i++)
                             {
                                 double[] sum = new double[eqa_nw];
-                                int num = 0;
+                                int scanCount = 0;
                                 for (j = 0; j < inputsr.GetLength(0); j++)
                                 {
                                     if (averages.ElementAt(i) == rserie.samples[j].Name)
                                     {
                                         for (k = 0; k < eqa_nw; k++) sum[k] = sum[k] + inputsr[j][k];
-                                        num++;
+                                        scanCount++;
                                     }
                                 }
-                                for (k = 0; k < eqa_nw; k++) sum[k] = sum[k] / num;
+                                for (k = 0; k < eqa_nw; k++) sum[k] = sum[k] / scanCount;
 
                                 for (j = 0; j < inputsr.GetLength(0); j++)
                                 {

@@ -90,8 +90,8 @@ namespace GarteTix
             // list index i + 2.
             cbItems.Add(new SelectableObject<String>("all", false));
             cbItems.Add(new SelectableObject<String>("none", false));
-            StringBuilder itms = new StringBuilder();
-            int ii = 0;
+            StringBuilder responseNames = new StringBuilder();
+            int responseCount = 0;
             for (int i = 0; i < spc.nc; i++)
             {
                 // Active, non-categorical constituents are preselected as response candidates.
@@ -99,8 +99,8 @@ namespace GarteTix
                 if (aktiveserie.constituents.ElementAt(i).Active && !aktiveserie.constituents.ElementAt(i).Categorical)
                 {
                     cbItems.Add(new SelectableObject<String>(spc.const_name[i], true));
-                    itms.AppendFormat("{0}, ", spc.const_name[i]);
-                    ii++;
+                    responseNames.AppendFormat("{0}, ", spc.const_name[i]);
+                    responseCount++;
                 }
                 else cbItems.Add(new SelectableObject<String>(spc.const_name[i], false));
             }
@@ -108,15 +108,15 @@ namespace GarteTix
             cblObjects.SelectedIndex = 1;
             // The text shows "all" only when every constituent was preselected; any categorical
             // one prevents that. The trailing ", " is stripped from the joined names.
-            if (aktiveserie.constituents.Count == ii) tblObjects.Text = "all";
-            else if (ii == 0) tblObjects.Text = "none";
-            else tblObjects.Text = itms.ToString().Trim().TrimEnd(',');
+            if (aktiveserie.constituents.Count == responseCount) tblObjects.Text = "all";
+            else if (responseCount == 0) tblObjects.Text = "none";
+            else tblObjects.Text = responseNames.ToString().Trim().TrimEnd(',');
             // predictor list
             cbItems1.Clear();
             cbItems1.Add(new SelectableObject<String>("all", false));
             cbItems1.Add(new SelectableObject<String>("none", false));
-            StringBuilder itms1 = new StringBuilder();
-            int ii1 = 0;
+            StringBuilder predictorNames = new StringBuilder();
+            int predictorCount = 0;
             for (int i = 0; i < spc.nc; i++)
             {
                 // Inactive, non-categorical constituents are preselected as predictors. Only this
@@ -124,16 +124,16 @@ namespace GarteTix
                 if (!aktiveserie.constituents.ElementAt(i).Active && !aktiveserie.constituents.ElementAt(i).Categorical)
                 {
                     cbItems1.Add(new SelectableObject<String>(spc.const_name[i], true));
-                    itms1.AppendFormat("{0}, ", spc.const_name[i]);
-                    ii1++;
+                    predictorNames.AppendFormat("{0}, ", spc.const_name[i]);
+                    predictorCount++;
                 }
                 else cbItems1.Add(new SelectableObject<String>(spc.const_name[i], false));
             }
             cblObjects2.ItemsSource = cbItems1;
             cblObjects2.SelectedIndex = 1;
-            if (aktiveserie.constituents.Count == ii1) tblObjects2.Text = "all";
-            else if (ii1 == 0) tblObjects2.Text = "none";
-            else tblObjects2.Text = itms1.ToString().Trim().TrimEnd(',');
+            if (aktiveserie.constituents.Count == predictorCount) tblObjects2.Text = "all";
+            else if (predictorCount == 0) tblObjects2.Text = "none";
+            else tblObjects2.Text = predictorNames.ToString().Trim().TrimEnd(',');
             // parameters
             myNewLOCALModelInputGrid.Visibility = Visibility.Visible;
             myNewLOCALModelInput.Visibility = Visibility.Visible;
@@ -350,19 +350,19 @@ namespace GarteTix
                 myLOCALswe2ll.IsEnabled = false;
                 myLOCALswe2lu.IsEnabled = false;
             }
-            int k = 0; int l = 0;
-            List<string> tmp = new List<string>();
-            List<string> tmp1 = new List<string>();
-            List<string> tmp2 = new List<string>() { "none" };
+            int listPosition = 0; int activePosition = 0;
+            List<string> dbListNames = new List<string>();
+            List<string> testSeriesNames = new List<string>();
+            List<string> referenceSeriesNames = new List<string>() { "none" };
             for (int i = 0; i < series.Count; i++)
             {
-                tmp.Add(series.ElementAt(i).Name);
+                dbListNames.Add(series.ElementAt(i).Name);
                 if (series.ElementAt(i) == aktiveserie)
                 {
-                    // l tracks the position of the active series in tmp, so lDBList opens on it.
-                    l = k;
+                    // activePosition tracks the position of the active series in dbListNames, so lDBList opens on it.
+                    activePosition = listPosition;
                 }
-                k++;
+                listPosition++;
                 // scatter correction type and loc range similar for learning/test/refs
                 if (aktivepcamodel != null)
                 {
@@ -374,11 +374,11 @@ namespace GarteTix
                             series.ElementAt(i).Mn == ""
                             || series.ElementAt(i).Mn == aktivepcamodel.Mn
                             || aktivepcamodel.Mn == ""
-                            ) && series.ElementAt(i).Nc > 0 && series.ElementAt(i).Nw == aktivepcamodel.Nw) tmp1.Add(series.ElementAt(i).Name);
-                    else if (series.ElementAt(i).Nc > 0 && series.ElementAt(i).Nw == aktivepcamodel.Nw) tmp1.Add(series.ElementAt(i).Name);
+                            ) && series.ElementAt(i).Nc > 0 && series.ElementAt(i).Nw == aktivepcamodel.Nw) testSeriesNames.Add(series.ElementAt(i).Name);
+                    else if (series.ElementAt(i).Nc > 0 && series.ElementAt(i).Nw == aktivepcamodel.Nw) testSeriesNames.Add(series.ElementAt(i).Name);
                     // Reference candidates only need a matching wavelength count. They follow the
                     // "none" entry at index 0.
-                    if (series.ElementAt(i).Nw == aktivepcamodel.Nw) tmp2.Add(series.ElementAt(i).Name);
+                    if (series.ElementAt(i).Nw == aktivepcamodel.Nw) referenceSeriesNames.Add(series.ElementAt(i).Name);
                 }
                 else if (aktiveplsmodel != null)
                 {
@@ -387,9 +387,9 @@ namespace GarteTix
                             series.ElementAt(i).Mn == ""
                             || series.ElementAt(i).Mn == aktiveplsmodel.Mn
                             || aktiveplsmodel.Mn == ""
-                            ) && series.ElementAt(i).Nc > 0 && series.ElementAt(i).Nw == aktiveplsmodel.Nw) tmp1.Add(series.ElementAt(i).Name);
-                    else if (series.ElementAt(i).Nc > 0 && series.ElementAt(i).Nw == aktiveplsmodel.Nw) tmp1.Add(series.ElementAt(i).Name);
-                    if (series.ElementAt(i).Nw == aktiveplsmodel.Nw) tmp2.Add(series.ElementAt(i).Name);
+                            ) && series.ElementAt(i).Nc > 0 && series.ElementAt(i).Nw == aktiveplsmodel.Nw) testSeriesNames.Add(series.ElementAt(i).Name);
+                    else if (series.ElementAt(i).Nc > 0 && series.ElementAt(i).Nw == aktiveplsmodel.Nw) testSeriesNames.Add(series.ElementAt(i).Name);
+                    if (series.ElementAt(i).Nw == aktiveplsmodel.Nw) referenceSeriesNames.Add(series.ElementAt(i).Name);
                 }
                 else if (aktivepcamodel == null && aktiveplsmodel == null)
                 {
@@ -398,54 +398,54 @@ namespace GarteTix
                             series.ElementAt(i).Mn == ""
                             || series.ElementAt(i).Mn == aktiveserie.Mn
                             || aktiveserie.Mn == ""
-                            ) && series.ElementAt(i).Nc > 0 && series.ElementAt(i).Nw == aktiveserie.Nw) tmp1.Add(series.ElementAt(i).Name);
-                    else if (series.ElementAt(i).Nc > 0 && series.ElementAt(i).Nw == aktiveserie.Nw) tmp1.Add(series.ElementAt(i).Name);
-                    if (series.ElementAt(i).Nw == aktiveserie.Nw) tmp2.Add(series.ElementAt(i).Name);
+                            ) && series.ElementAt(i).Nc > 0 && series.ElementAt(i).Nw == aktiveserie.Nw) testSeriesNames.Add(series.ElementAt(i).Name);
+                    else if (series.ElementAt(i).Nc > 0 && series.ElementAt(i).Nw == aktiveserie.Nw) testSeriesNames.Add(series.ElementAt(i).Name);
+                    if (series.ElementAt(i).Nw == aktiveserie.Nw) referenceSeriesNames.Add(series.ElementAt(i).Name);
                 }
             }
             if (lAddGLOCAL.IsChecked == true)
             {
-                // The separator lines also advance k, so l stays aligned with the positions in
-                // tmp.
-                tmp.Add("----- [PCA model scores] -----");
-                k++;
+                // The separator lines also advance listPosition, so activePosition stays aligned with the positions in
+                // dbListNames.
+                dbListNames.Add("----- [PCA model scores] -----");
+                listPosition++;
                 for (int i = 0; i < pcamodels.Count; i++)
                 {
-                    tmp.Add(pcamodels.ElementAt(i).Group + " - " + pcamodels.ElementAt(i).Name);
+                    dbListNames.Add(pcamodels.ElementAt(i).Group + " - " + pcamodels.ElementAt(i).Name);
                     if (pcamodels.ElementAt(i) == aktivepcamodel)
                     {
-                        l = k;
+                        activePosition = listPosition;
                     }
-                    k++;
+                    listPosition++;
                 }
-                tmp.Add("----- [PLS model scores] -----");
-                k++;
+                dbListNames.Add("----- [PLS model scores] -----");
+                listPosition++;
                 for (int i = 0; i < plsmodels.Count; i++)
                 {
-                    tmp.Add(plsmodels.ElementAt(i).Group + " - " + plsmodels.ElementAt(i).Name);
+                    dbListNames.Add(plsmodels.ElementAt(i).Group + " - " + plsmodels.ElementAt(i).Name);
                     if (plsmodels.ElementAt(i) == aktiveplsmodel)
                     {
-                        l = k;
+                        activePosition = listPosition;
                     }
-                    k++;
+                    listPosition++;
                 }
             }
-            lDBList.ItemsSource = tmp;
-            lDBList.SelectedIndex = l;
-            lTestList.ItemsSource = tmp1;
-            lRFileList.ItemsSource = tmp2;
+            lDBList.ItemsSource = dbListNames;
+            lDBList.SelectedIndex = activePosition;
+            lTestList.ItemsSource = testSeriesNames;
+            lRFileList.ItemsSource = referenceSeriesNames;
             // An index below 1 means nothing or "none" is selected, so the reference count is
             // cleared.
             if (lRFileList.SelectedIndex < 1) RfileNo.Text = "";
             // emsc file list
-            List<string> tmE = new List<string>();
+            List<string> emscSeriesNames = new List<string>();
             for (int i = 0; i < series.Count; i++)
             {
                 // EMSC reference candidates are single-spectrum series with the same number of
                 // wavelengths as the active series.
-                if (series.ElementAt(i).Ns == 1 && series.ElementAt(i).Nw == spc.nw) tmE.Add(series.ElementAt(i).Name);
+                if (series.ElementAt(i).Ns == 1 && series.ElementAt(i).Nw == spc.nw) emscSeriesNames.Add(series.ElementAt(i).Name);
             }
-            lEMSCFileList.ItemsSource = tmE;
+            lEMSCFileList.ItemsSource = emscSeriesNames;
             lEMSCFileList.IsEnabled = true;
             lEMSCFileList.Visibility = Visibility.Hidden;
 

@@ -49,7 +49,7 @@ namespace GarteTix
             WaitGrid.Visibility = Visibility.Visible;
             giftext.Text = "Processing request ...";
 
-            PCAFactor hsd = (PCAFactor)myNewPCAModelData.SelectedItem;
+            PCAFactor selectedFactor = (PCAFactor)myNewPCAModelData.SelectedItem;
             string sourceSerie = "";
             string sourceGroup = "";
             if (aktiveserie != null)
@@ -60,75 +60,75 @@ namespace GarteTix
 
             // Takes a snapshot of the current samples, then starts a new collection for the worker
             // to fill. The grid is only bound to the new collection once the worker has completed.
-            List<PCASample> neu = newPCASamples.ToList();
+            List<PCASample> sampleSnapshot = newPCASamples.ToList();
             newPCASamples = new ObservableCollection<PCASample>();
 
-            List<List<double>> neueH = new List<List<double>>();
+            List<List<double>> neighbourDistances = new List<List<double>>();
 
             // Reads the limit and the two factor numbers here on the UI thread, because the worker
             // cannot touch the controls.
             double nhlimit = (double)sssPCALimit.Value;
-            int lno = (int)myNMPCA2Dleftn.Value;
-            int bno = (int)myNMPCA2Dbelown.Value;
+            int leftAxisFactor = (int)myNMPCA2Dleftn.Value;
+            int bottomAxisFactor = (int)myNMPCA2Dbelown.Value;
 
             BackgroundWorker bw = new BackgroundWorker();
             bw.WorkerReportsProgress = true;
             bw.DoWork += delegate (object s, DoWorkEventArgs args)
             {
-                double hard = 0;
-                for (int i = 0; i < neu.Count; i++)
+                double maxHvalue = 0;
+                for (int i = 0; i < sampleSnapshot.Count; i++)
                 {
-                    if (neu.ElementAt(i).Hvalue > hard) hard = neu.ElementAt(i).Hvalue;
+                    if (sampleSnapshot.ElementAt(i).Hvalue > maxHvalue) maxHvalue = sampleSnapshot.ElementAt(i).Hvalue;
                 }
 
 
-                for (int i = 0; i < neu.Count; i++)
+                for (int i = 0; i < sampleSnapshot.Count; i++)
                 {
                     List<double> temp = new List<double>();
 
-                    PCASample pCASample = neu.ElementAt(i);
+                    PCASample pCASample = sampleSnapshot.ElementAt(i);
                     pCASample.t = 0;
                     // Plot coordinates are scores divided by the square root of the factor's
                     // eigenvalue. The spinner values are 1-based factor numbers.
-                    pCASample.X = (float)newPCAModels.ElementAt(0).factors.ElementAt(bno - 1).Scores.ElementAt(i) / Math.Sqrt(newPCAModels.ElementAt(0).factors.ElementAt(bno - 1).Eigenvalue);
-                    pCASample.Y = (float)newPCAModels.ElementAt(0).factors.ElementAt(lno - 1).Scores.ElementAt(i) / Math.Sqrt(newPCAModels.ElementAt(0).factors.ElementAt(lno - 1).Eigenvalue);
+                    pCASample.X = (float)newPCAModels.ElementAt(0).factors.ElementAt(bottomAxisFactor - 1).Scores.ElementAt(i) / Math.Sqrt(newPCAModels.ElementAt(0).factors.ElementAt(bottomAxisFactor - 1).Eigenvalue);
+                    pCASample.Y = (float)newPCAModels.ElementAt(0).factors.ElementAt(leftAxisFactor - 1).Scores.ElementAt(i) / Math.Sqrt(newPCAModels.ElementAt(0).factors.ElementAt(leftAxisFactor - 1).Eigenvalue);
 
                     // The start value stays in place only when the model has a single sample. In
                     // that case nH keeps it and the neighbour name stays empty.
                     double min_dist = 100000;
-                    string nam = "";
+                    string nearestName = "";
 
                     for (int y = 0; y < newPCAModels.ElementAt(0).Ns; y++)
                     {
-                        double wd = 0;//temporärer abstand zum nachbarn
-                        for (int f = 0; f < hsd.Factor; f++)
+                        double neighbourDistance = 0;//temporärer abstand zum nachbarn
+                        for (int f = 0; f < selectedFactor.Factor; f++)
                         {
                             // Adds the squared score difference divided by the eigenvalue for each
                             // factor in use. For example, scores 2 and 0 with eigenvalue 4 add 4 /
                             // 4 = 1.
-                            wd += ((newPCAModels.ElementAt(0).factors.ElementAt(f).Scores.ElementAt(i) - newPCAModels.ElementAt(0).factors.ElementAt(f).Scores.ElementAt(y)) * (newPCAModels.ElementAt(0).factors.ElementAt(f).Scores.ElementAt(i) - newPCAModels.ElementAt(0).factors.ElementAt(f).Scores.ElementAt(y))) / newPCAModels.ElementAt(0).factors.ElementAt(f).Eigenvalue;
+                            neighbourDistance += ((newPCAModels.ElementAt(0).factors.ElementAt(f).Scores.ElementAt(i) - newPCAModels.ElementAt(0).factors.ElementAt(f).Scores.ElementAt(y)) * (newPCAModels.ElementAt(0).factors.ElementAt(f).Scores.ElementAt(i) - newPCAModels.ElementAt(0).factors.ElementAt(f).Scores.ElementAt(y))) / newPCAModels.ElementAt(0).factors.ElementAt(f).Eigenvalue;
                         }
 
                         // Excludes the sample itself, so that the nearest neighbour is always
                         // another sample.
-                        if (y != i && wd < min_dist)
+                        if (y != i && neighbourDistance < min_dist)
                         {
-                            min_dist = wd;
-                            nam = newPCAModels.ElementAt(0).samples.ElementAt(y).Name;
+                            min_dist = neighbourDistance;
+                            nearestName = newPCAModels.ElementAt(0).samples.ElementAt(y).Name;
                         }
 
                         // Stores the mean distance per factor for every pair, the self pair
                         // included. For example, a sum of 3 over 3 factors stores 1.
-                        temp.Add(wd / hsd.Factor);
+                        temp.Add(neighbourDistance / selectedFactor.Factor);
                     }
 
-                    pCASample.nHvalue = min_dist / hsd.Factor;
-                    pCASample.nName = nam;
+                    pCASample.nHvalue = min_dist / selectedFactor.Factor;
+                    pCASample.nName = nearestName;
                     pCASample.Select = true;
 
                     // The sample with the largest global H seeds the subset. Any sample within
                     // 0.001 of that maximum is chosen as well.
-                    if (Math.Abs(pCASample.Hvalue - hard) < 0.001) //löschen
+                    if (Math.Abs(pCASample.Hvalue - maxHvalue) < 0.001) //löschen
                     {
                         pCASample.Select = false;
                         pCASample.t = 2;
@@ -137,14 +137,14 @@ namespace GarteTix
                     }
 
                     newPCASamples.Add(pCASample);
-                    // Row i of neueH must line up with newPCASamples[i]; both are filled in this
+                    // Row i of neighbourDistances must line up with newPCASamples[i]; both are filled in this
                     // same loop and in the same order.
-                    neueH.Add(temp);
+                    neighbourDistances.Add(temp);
                 }
-                bool wiederholung = true;
+                bool candidatesLeft = true;
                 // Each pass either drops candidates near a chosen sample or chooses the highest
                 // remaining candidate. The loop ends once no sample is still selected.
-                while (wiederholung)
+                while (candidatesLeft)
                 {
                     for (int i = 0; i < newPCASamples.Count; i++)
                     {
@@ -155,7 +155,7 @@ namespace GarteTix
                                 // A candidate is still selected; a chosen sample has t > 1. A
                                 // candidate closer than the limit to any chosen sample leaves the
                                 // candidate pool.
-                                if (neueH.ElementAt(i).ElementAt(y) < nhlimit && newPCASamples.ElementAt(i).Select && newPCASamples.ElementAt(y).t > 1)
+                                if (neighbourDistances.ElementAt(i).ElementAt(y) < nhlimit && newPCASamples.ElementAt(i).Select && newPCASamples.ElementAt(y).t > 1)
                                 {
                                     newPCASamples.ElementAt(i).Select = false;
                                     newPCASamples.ElementAt(i).t = 0;
@@ -164,14 +164,14 @@ namespace GarteTix
                         }
                     }
                     // Among the remaining candidates, the one with the largest H is chosen next.
-                    hard = 0;
+                    maxHvalue = 0;
                     for (int i = 0; i < newPCASamples.Count; i++)
                     {
-                        if (newPCASamples[i].Select && newPCASamples[i].t == 0 && newPCASamples[i].Hvalue > hard) hard = newPCASamples[i].Hvalue;
+                        if (newPCASamples[i].Select && newPCASamples[i].t == 0 && newPCASamples[i].Hvalue > maxHvalue) maxHvalue = newPCASamples[i].Hvalue;
                     }
                     for (int i = 0; i < newPCASamples.Count; i++)
                     {
-                        if (newPCASamples[i].Select && newPCASamples[i].t == 0 && Math.Abs(newPCASamples[i].Hvalue - hard) < 0.001) //löschen
+                        if (newPCASamples[i].Select && newPCASamples[i].t == 0 && Math.Abs(newPCASamples[i].Hvalue - maxHvalue) < 0.001) //löschen
                         {
                             newPCASamples[i].Select = false;
                             newPCASamples[i].t = 2;
@@ -180,10 +180,10 @@ namespace GarteTix
                     }
 
                     //prüfe ob am Ende
-                    wiederholung = false;
+                    candidatesLeft = false;
                     for (int y = 0; y < newPCASamples.Count; y++)
                     {
-                        if (newPCASamples[y].Select) wiederholung = true;
+                        if (newPCASamples[y].Select) candidatesLeft = true;
                     }
                 }
 
@@ -204,7 +204,7 @@ namespace GarteTix
             {
                 if (args.Error != null)
                 {
-                    newPCASamples = new ObservableCollection<PCASample>(neu);
+                    newPCASamples = new ObservableCollection<PCASample>(sampleSnapshot);
                     wait = false;
                     WaitGrid.Visibility = Visibility.Hidden;
                     OnWarning("Subset selection failed: " + args.Error.Message);
@@ -215,7 +215,7 @@ namespace GarteTix
                 myNewPCAModelList.ItemsSource = newPCASamples;
                 // Sorts by original position, so that the match below against the spectra file
                 // rows is by origPosition.
-                neu = neu.OrderBy(p => p.origPosition).ToList();
+                sampleSnapshot = sampleSnapshot.OrderBy(p => p.origPosition).ToList();
 
                 selected = new Serie();
                 selected.Name = "Selected";
@@ -231,8 +231,8 @@ namespace GarteTix
 
                 for (int i = 0; i < spc.nc; i++)
                 {
-                    Constituent nk = new Constituent(i, spc.const_name[i], "%", true, false);
-                    selected.constituents.Add(nk);
+                    Constituent constituent = new Constituent(i, spc.const_name[i], "%", true, false);
+                    selected.constituents.Add(constituent);
                 }
 
                 for (int i = 0; i < spc.ns; i++)
@@ -240,7 +240,7 @@ namespace GarteTix
                     for (int y = 0; y < newPCAModels.ElementAt(0).Ns; y++)
                     {
                         // origPosition is 1-based, while file rows here are 0-based.
-                        if (neu.ElementAt(y).origPosition == i + 1 && neu.ElementAt(y).Select)
+                        if (sampleSnapshot.ElementAt(y).origPosition == i + 1 && sampleSnapshot.ElementAt(y).Select)
                         {
                             Sample temp = new Sample();
 
@@ -283,38 +283,38 @@ namespace GarteTix
             // Asks to save only when the last subset run produced at least one sample.
             if (selected != null && selected.samples.Count > 0)
             {
-                Question nu = new Question();
-                nu.Title = "Add selected samples as serie to project?";
-                nu.SkipLbL.Content = "Name:";
-                nu.mySkip.Visibility = Visibility.Hidden;
-                nu.myName.Visibility = Visibility.Visible;
-                nu.myName.Text = selected.Name;
-                nu.myName.Focus();
-                nu.StartLbL.Content = "Description:";
-                nu.myStart.Visibility = Visibility.Hidden;
-                nu.myID.Visibility = Visibility.Visible;
-                nu.myID.Text = selected.Description;
-                nu.GroupLbL.Content = "Group:";
-                nu.myGroup.Visibility = Visibility.Visible;
-                nu.GroupLbL.Visibility = Visibility.Visible;
-                nu.myGroup.Text = selected.Group;
-                nu.ListLbL.Visibility = Visibility.Visible;
-                nu.myListSC.Visibility = Visibility.Visible;
-                nu.ListLbL.Margin = new Thickness(5, 110, 5, 5);
-                nu.myListSC.Margin = new Thickness(5, 110, 5, 5);
-                nu.myCancel.Content = "Don't save";
-                nu.myClose.Content = "Save";
+                Question question = new Question();
+                question.Title = "Add selected samples as serie to project?";
+                question.SkipLbL.Content = "Name:";
+                question.mySkip.Visibility = Visibility.Hidden;
+                question.myName.Visibility = Visibility.Visible;
+                question.myName.Text = selected.Name;
+                question.myName.Focus();
+                question.StartLbL.Content = "Description:";
+                question.myStart.Visibility = Visibility.Hidden;
+                question.myID.Visibility = Visibility.Visible;
+                question.myID.Text = selected.Description;
+                question.GroupLbL.Content = "Group:";
+                question.myGroup.Visibility = Visibility.Visible;
+                question.GroupLbL.Visibility = Visibility.Visible;
+                question.myGroup.Text = selected.Group;
+                question.ListLbL.Visibility = Visibility.Visible;
+                question.myListSC.Visibility = Visibility.Visible;
+                question.ListLbL.Margin = new Thickness(5, 110, 5, 5);
+                question.myListSC.Margin = new Thickness(5, 110, 5, 5);
+                question.myCancel.Content = "Don't save";
+                question.myClose.Content = "Save";
                 // Lists the existing series names beside the name field.
-                nu.checkname = true;
+                question.checkname = true;
                 for (int i = 0; i < project.series.Count; i++)
                 {
-                    nu.myList.Children.Add(new System.Windows.Controls.TextBox() { Text = project.series.ElementAt(i).Name, BorderThickness = new Thickness(0) });
+                    question.myList.Children.Add(new System.Windows.Controls.TextBox() { Text = project.series.ElementAt(i).Name, BorderThickness = new Thickness(0) });
                 }
-                if (nu.ShowDialog() == true)
+                if (question.ShowDialog() == true)
                 {
-                    selected.Name = nu.myName.Text;
-                    selected.Group = nu.myGroup.Text;
-                    selected.Description = nu.myID.Text;
+                    selected.Name = question.myName.Text;
+                    selected.Group = question.myGroup.Text;
+                    selected.Description = question.myID.Text;
                     // The series is added to the project only when the dialog is confirmed with
                     // Save.
                     project.series.Add(selected);
@@ -504,7 +504,7 @@ namespace GarteTix
         {
             System.Windows.Clipboard.SetDataObject("");
             string daten = "Data point/factor";
-            PCAFactor hsd = (PCAFactor)myNewPCAModelData.SelectedItem;
+            PCAFactor selectedFactor = (PCAFactor)myNewPCAModelData.SelectedItem;
 
             for (int i = 0; i < newPCAModels.ElementAt(0).factors.Count; i++)
             {

@@ -1612,15 +1612,15 @@ namespace GarteTix
                             {
                                 localdb = localdb + "\t'" + series.ElementAt(d1).Name + ".spectra-enc'\n";
                                 // check that different databases were not stored before ...
-                                bool unterschiedlichDB = true;
+                                bool sameDatabaseAndPretreatment = true;
                                 for (int i = 1; i < neuesaktmodelset.localmodels.Count; i++)
                                 {
-                                    if (neuesaktmodelset.localmodels[i].Database != neuesaktmodelset.localmodels[i - 1].Database) unterschiedlichDB = false;
-                                    if (!(neuesaktmodelset.localmodels[i].Scatter == neuesaktmodelset.localmodels[i - 1].Scatter)) unterschiedlichDB = false;
-                                    if (!(neuesaktmodelset.localmodels[i].Derivative == neuesaktmodelset.localmodels[i - 1].Derivative)) unterschiedlichDB = false;
+                                    if (neuesaktmodelset.localmodels[i].Database != neuesaktmodelset.localmodels[i - 1].Database) sameDatabaseAndPretreatment = false;
+                                    if (!(neuesaktmodelset.localmodels[i].Scatter == neuesaktmodelset.localmodels[i - 1].Scatter)) sameDatabaseAndPretreatment = false;
+                                    if (!(neuesaktmodelset.localmodels[i].Derivative == neuesaktmodelset.localmodels[i - 1].Derivative)) sameDatabaseAndPretreatment = false;
                                 }
                                 // write reduced dataset to file
-                                if (unterschiedlichDB)
+                                if (sameDatabaseAndPretreatment)
                                 {
                                     Serie Redbase = series.ElementAt(d1);
                                     Serie Signal = new Serie();

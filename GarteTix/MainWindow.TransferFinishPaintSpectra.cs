@@ -18,8 +18,8 @@ namespace GarteTix
        
         public void OnTransferFinish(object sender, EventArgs e)
         {
-            string selectedTMindex = TATModellist.SelectedItem as string;
-            if(selectedTMindex == null)
+            string selectedTransferModelName = TATModellist.SelectedItem as string;
+            if(selectedTransferModelName == null)
             {
                 OnWarning("No transfer model is choosen. Therefore no output sample set is created.");
                 // The view returns to the project even when nothing is created.

@@ -186,7 +186,7 @@ namespace GarteTix {
         } else if (param[0] == 9) {
           sm.Name = "VSN";
           float[] bestCounts = new float[spc.nw];
-          int nsp = tspect.GetLength(0);
+          int sampleCount = tspect.GetLength(0);
           int nw = spc.nw;
           var pairs = new List<int[]>();
           // The tolerance arrives as millionths. For example, param[2] = 500 gives 0.0005.
@@ -194,41 +194,41 @@ namespace GarteTix {
           sm.Param = "Tol. " + changeVSN.ToString();
           int samplingDivisor = param[3];
           // 200 / samplingDivisor is integer division and runs first, so samplingDivisor must not be 0. For example,
-          // samplingDivisor = 4 and nsp = 100 give 50 * 2 = 100 draws of sample pairs.
-          for (int i = 0; i < 200 / samplingDivisor * Math.Log10((double)nsp); i++) {
+          // samplingDivisor = 4 and sampleCount = 100 give 50 * 2 = 100 draws of sample pairs.
+          for (int i = 0; i < 200 / samplingDivisor * Math.Log10((double)sampleCount); i++) {
             // Each draw is seeded with its loop index, so the same data always yields the same
             // pairs and weights.
-            Random rnd = new Random(i);
-            int s1 = rnd.Next(0, nsp);
-            int s2 = rnd.Next(0, nsp);
-            if (s1 != s2) {
+            Random pairRandom = new Random(i);
+            int targetSample = pairRandom.Next(0, sampleCount);
+            int inputSample = pairRandom.Next(0, sampleCount);
+            if (targetSample != inputSample) {
               OrdinaryLeastSquares ols = new OrdinaryLeastSquares();
               ols.UseIntercept = true;
               // Wavelength pairs per sample pair are 100 / samplingDivisor * log10(nw). For example, samplingDivisor = 4
               // and nw = 1000 give 25 * 3 = 75.
               for (int j = 0; j < 100 / samplingDivisor * Math.Log10((double)nw); j++) {
-                Random rnd1 = new Random((j + 1) * (i + 1));
-                int wavelength1 = rnd1.Next(0, nw);
-                int wavelength2 = rnd1.Next(0, nw);
+                Random wavelengthRandom = new Random((j + 1) * (i + 1));
+                int wavelength1 = wavelengthRandom.Next(0, nw);
+                int wavelength2 = wavelengthRandom.Next(0, nw);
                 if (wavelength1 != wavelength2) {
                   // With only two points, the regression passes exactly through both, so slope and
-                  // intercept map sample s2 onto s1 at wavelength1 and wavelength2.
-                  double[] target = new double[] { tspect[s1, wavelength1], tspect[s1, wavelength2] };  //Y
-                  double[] input = new double[] { tspect[s2, wavelength1], tspect[s2, wavelength2] };   //X
+                  // intercept map sample inputSample onto targetSample at wavelength1 and wavelength2.
+                  double[] target = new double[] { tspect[targetSample, wavelength1], tspect[targetSample, wavelength2] };  //Y
+                  double[] input = new double[] { tspect[inputSample, wavelength1], tspect[inputSample, wavelength2] };   //X
 
                   SimpleLinearRegression alpha = ols.Learn(input, target);
                   double intercept = alpha.Intercept;
                   double slope = alpha.Slope;
                   int withinDelta = 0;
                   for (int k = 0; k < nw; k++) {
-                    if (Math.Abs(k - s1) < 5) continue; // only use parts of spectrum which is further apart from s1 than 5 steps
-                    if (Math.Abs(k - s2) < 5) continue; // or s2
-                    double diff = (tspect[s1, k] - slope * tspect[s2, k] - intercept);
+                    if (Math.Abs(k - targetSample) < 5) continue; // only use parts of spectrum which is further apart from targetSample than 5 steps
+                    if (Math.Abs(k - inputSample) < 5) continue; // or inputSample
+                    double diff = (tspect[targetSample, k] - slope * tspect[inputSample, k] - intercept);
                     if (Math.Abs(diff) < changeVSN) {
                       withinDelta++;
                     }
                   }
-                  // Each entry stores the two wavelengths and how many points of s1 the fitted
+                  // Each entry stores the two wavelengths and how many points of targetSample the fitted
                   // line reproduces within the tolerance.
                   pairs.Add(new int[] { wavelength1, wavelength2, withinDelta });
                 }

@@ -260,11 +260,11 @@ namespace GarteTix {
           // With param[1] == 1 only the weights are plotted. The method returns before tspect
           // changes and before any step is added.
           if (param[1] == 1) {
-            float[,] dataw = new float[1, spc.nw];
+            float[,] weightsToPlot = new float[1, spc.nw];
             for (int i = 0; i < spc.nw; i++) {
-              dataw[0, i] = zum[i];
+              weightsToPlot[0, i] = zum[i];
             }
-            PaintOnCanvas(mySpectraData, dataw, 1, spc.nw, sw, ew);
+            PaintOnCanvas(mySpectraData, weightsToPlot, 1, spc.nw, sw, ew);
             mySpectraData.Model.Axes.ElementAt(1).Title = "weights";
             return;
           }

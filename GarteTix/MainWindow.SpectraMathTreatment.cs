@@ -840,10 +840,10 @@ namespace GarteTix {
             spc.numseg = 2;
           } else if (param[0] < 0) { //remove a datapoint for detector change
             sm.Name = "remove detector change";
-            // A negative param[0] names the data point dp where the jump sits. The formulas read
-            // from dp - 3 to dp + 2, so dp must lie within those bounds.
-            int dp = -1 * param[0];
-            sm.Param = "at dp: " + dp;
+            // A negative param[0] names the data point jumpPoint where the jump sits. The formulas read
+            // from jumpPoint - 3 to jumpPoint + 2, so jumpPoint must lie within those bounds.
+            int jumpPoint = -1 * param[0];
+            sm.Param = "at dp: " + jumpPoint;
             spc.nw1 = param[0];
             spc.nw1 = 0;
             spc.ew1 = 0;
@@ -852,15 +852,15 @@ namespace GarteTix {
             spc.numseg = 1;
             for (int j = 0; j < aktiveserie.Ns; j++) {
               // calculate the 2nd derivative
-              float yk1 = (aktiveserie.samples[j].Spect[dp] - aktiveserie.samples[j].Spect[dp - 1]) / 2;
-              float mittel = (aktiveserie.samples[j].Spect[dp] - aktiveserie.samples[j].Spect[dp - 1]) - (aktiveserie.samples[j].Spect[dp + 1] - aktiveserie.samples[j].Spect[dp]) / 2 - (aktiveserie.samples[j].Spect[dp - 1] - aktiveserie.samples[j].Spect[dp - 2]) / 2;
-              float yk2 = (aktiveserie.samples[j].Spect[dp] - aktiveserie.samples[j].Spect[dp - 1]) - (aktiveserie.samples[j].Spect[dp + 1] - aktiveserie.samples[j].Spect[dp]) / 2 - (aktiveserie.samples[j].Spect[dp - 1] - aktiveserie.samples[j].Spect[dp - 2]) / 2 - (aktiveserie.samples[j].Spect[dp + 2] - 2 * aktiveserie.samples[j].Spect[dp + 1] + aktiveserie.samples[j].Spect[dp + 1]) / 6 + (aktiveserie.samples[j].Spect[dp - 1] - 2 * aktiveserie.samples[j].Spect[dp - 2] + aktiveserie.samples[j].Spect[dp - 3]) / 6;
+              float halfStep = (aktiveserie.samples[j].Spect[jumpPoint] - aktiveserie.samples[j].Spect[jumpPoint - 1]) / 2;
+              float mittel = (aktiveserie.samples[j].Spect[jumpPoint] - aktiveserie.samples[j].Spect[jumpPoint - 1]) - (aktiveserie.samples[j].Spect[jumpPoint + 1] - aktiveserie.samples[j].Spect[jumpPoint]) / 2 - (aktiveserie.samples[j].Spect[jumpPoint - 1] - aktiveserie.samples[j].Spect[jumpPoint - 2]) / 2;
+              float curvatureCorrectedStep = (aktiveserie.samples[j].Spect[jumpPoint] - aktiveserie.samples[j].Spect[jumpPoint - 1]) - (aktiveserie.samples[j].Spect[jumpPoint + 1] - aktiveserie.samples[j].Spect[jumpPoint]) / 2 - (aktiveserie.samples[j].Spect[jumpPoint - 1] - aktiveserie.samples[j].Spect[jumpPoint - 2]) / 2 - (aktiveserie.samples[j].Spect[jumpPoint + 2] - 2 * aktiveserie.samples[j].Spect[jumpPoint + 1] + aktiveserie.samples[j].Spect[jumpPoint + 1]) / 6 + (aktiveserie.samples[j].Spect[jumpPoint - 1] - 2 * aktiveserie.samples[j].Spect[jumpPoint - 2] + aktiveserie.samples[j].Spect[jumpPoint - 3]) / 6;
 
-              Console.WriteLine(j + " " + yk1 + " \t" + mittel + " \t" + yk2);
-              // Every point below dp is shifted by the jump estimate. That estimate is taken from
+              Console.WriteLine(j + " " + halfStep + " \t" + mittel + " \t" + curvatureCorrectedStep);
+              // Every point below jumpPoint is shifted by the jump estimate. That estimate is taken from
               // the stored sample spectra, not from tspect, and one row is shifted per sample of
               // the active series.
-              for (int i = 0; i < dp; i++) {
+              for (int i = 0; i < jumpPoint; i++) {
                 tspect[j, i] = tspect[j, i] + mittel;
               }
             }

@@ -216,9 +216,9 @@ namespace GarteTix {
                   double[] target = new double[] { tspect[targetSample, wavelength1], tspect[targetSample, wavelength2] };  //Y
                   double[] input = new double[] { tspect[inputSample, wavelength1], tspect[inputSample, wavelength2] };   //X
 
-                  SimpleLinearRegression alpha = ols.Learn(input, target);
-                  double intercept = alpha.Intercept;
-                  double slope = alpha.Slope;
+                  SimpleLinearRegression pairFit = ols.Learn(input, target);
+                  double intercept = pairFit.Intercept;
+                  double slope = pairFit.Slope;
                   int withinDelta = 0;
                   for (int k = 0; k < nw; k++) {
                     if (Math.Abs(k - targetSample) < 5) continue; // only use parts of spectrum which is further apart from targetSample than 5 steps

@@ -354,25 +354,25 @@ namespace GarteTix
                 // 4).
                 if (scatt == 5) // EMSC reference vector
                     {
-                    int inds = -1;
-                    string ss = "";
+                    int emscSetIndex = -1;
+                    string emscSetName = "";
                     if (PCAEMSCFileList.SelectedIndex >= 0)
                     {
-                        ss = PCAEMSCFileList.SelectedItem.ToString();
-                        for (int i = 0; i < series.Count; i++) if (series[i].Name == PCAEMSCFileList.SelectedItem.ToString()) inds = i;
+                        emscSetName = PCAEMSCFileList.SelectedItem.ToString();
+                        for (int i = 0; i < series.Count; i++) if (series[i].Name == PCAEMSCFileList.SelectedItem.ToString()) emscSetIndex = i;
                     }
-                    if (inds > -1)
+                    if (emscSetIndex > -1)
                     {
-                        Spectra sp = Serie2spc(series[inds]);
-                        emsc_vector = new float[sp.nw];
-                        for (int i = 0; i < sp.nw; i++)
+                        Spectra emscReference = Serie2spc(series[emscSetIndex]);
+                        emsc_vector = new float[emscReference.nw];
+                        for (int i = 0; i < emscReference.nw; i++)
                         {
-                            emsc_vector[i] = sp.l_spect[0, i];
+                            emsc_vector[i] = emscReference.l_spect[0, i];
                         }
                     }
                     else
                     {
-                        OnWarning("Sample set: " + ss + " not found: MSC instead of EMSC.");
+                        OnWarning("Sample set: " + emscSetName + " not found: MSC instead of EMSC.");
                         scatt = 4;
                     }
                 }

@@ -28,7 +28,7 @@ namespace GarteTix
                 try
                 {
                     string file = filename;
-                    bool flag2 = false;
+                    bool anyRowsRead = false;
                     DateTime now = DateTime.Now;
 
                     SQLiteConnection sqliteConnection = new SQLiteConnection();
@@ -72,9 +72,9 @@ namespace GarteTix
                                 oneResult[8] = sqliteDataReader.GetDouble(7).ToString("N0");  // Dark
 
                                 dbResults.Add(oneResult);
-                                // flag2 records whether any query returned a row. It drives the
+                                // anyRowsRead records whether any query returned a row. It drives the
                                 // single "no data" warning below.
-                                flag2 = true;
+                                anyRowsRead = true;
                             }
                         }
                         sqliteDataReader.Close();
@@ -99,7 +99,7 @@ namespace GarteTix
                                 oneResult[5] = sqliteDataReader.GetDouble(4).ToString("N3");  // Error
 
                                 dbResults.Add(oneResult);
-                                flag2 = true;
+                                anyRowsRead = true;
                             }
                         }
                         sqliteDataReader.Close();
@@ -125,7 +125,7 @@ namespace GarteTix
                                 oneResult[9] = sqliteDataReader.GetDouble(8).ToString("N2");  // Error
 
                                 dbResults.Add(oneResult);
-                                flag2 = true;
+                                anyRowsRead = true;
                             }
                         }
                         sqliteDataReader.Close();
@@ -149,7 +149,7 @@ namespace GarteTix
                                 oneResult[7] = sqliteDataReader.GetDouble(6).ToString("N2");  // rms-c
 
                                 dbResults.Add(oneResult);
-                                flag2 = true;
+                                anyRowsRead = true;
                             }
                         }
                         sqliteDataReader.Close();
@@ -173,7 +173,7 @@ namespace GarteTix
                                 oneResult[7] = sqliteDataReader.GetDouble(6).ToString("N2");  // rms-c
 
                                 dbResults.Add(oneResult);
-                                flag2 = true;
+                                anyRowsRead = true;
                             }
                         }
                         sqliteDataReader.Close();
@@ -197,14 +197,14 @@ namespace GarteTix
                                 oneResult[7] = sqliteDataReader.GetDouble(6).ToString("N2");  // rms-c
 
                                 dbResults.Add(oneResult);
-                                flag2 = true;
+                                anyRowsRead = true;
                             }
                         }
                         sqliteDataReader.Close();
 
                         // This return path still passes through the finally block, so the
                         // connection is closed here too.
-                        if (!flag2)
+                        if (!anyRowsRead)
                         {
                             this.OnWarning("No data to read found in '" + file + "'.");
                             return dbResults;

@@ -27,7 +27,6 @@ namespace GarteTix
             {
                 try
                 {
-                    string file = filename;
                     bool anyRowsRead = false;
                     DateTime now = DateTime.Now;
 
@@ -38,7 +37,7 @@ namespace GarteTix
                     {
                         // The file name is concatenated into the connection string as is, so a
                         // path containing ';' would split into extra keywords.
-                        sqliteConnection.ConnectionString = "Data Source=" + file + ";journal_mode=WAL;";
+                        sqliteConnection.ConnectionString = "Data Source=" + filename + ";journal_mode=WAL;";
                         sqliteConnection.Open();
                         sqliteCommand = new SQLiteCommand(sqliteConnection);
 
@@ -206,7 +205,7 @@ namespace GarteTix
                         // connection is closed here too.
                         if (!anyRowsRead)
                         {
-                            this.OnWarning("No data to read found in '" + file + "'.");
+                            this.OnWarning("No data to read found in '" + filename + "'.");
                             return dbResults;
                         }
                     }

@@ -244,16 +244,16 @@ namespace GarteTix
             // lookup below throws.
             this.wait = false;
 
-            int RadioButton = 0;
+            int selectedProjectId = 0;
             // The loop starts at 1, so child 0 of PSstack is never treated as a choice.
             for (int i = 1; i < PSstack.Children.Count; i++)
             {
-                RadioButton r = PSstack.Children[i] as RadioButton;
+                RadioButton radioButton = PSstack.Children[i] as RadioButton;
                 // The id comes from the first two characters of the button text, which limits ids
                 // to two digits. "7 Foo" parses "7 " as 7, but text shorter than two characters
                 // throws. If parsing fails or nothing is checked, the value stays 0.
-                if (r != null && r.IsChecked == true)
-                    int.TryParse(r.Content.ToString().Substring(0, 2), out RadioButton);
+                if (radioButton != null && radioButton.IsChecked == true)
+                    int.TryParse(radioButton.Content.ToString().Substring(0, 2), out selectedProjectId);
             }
 
             this.ProjectSelectGrid.Visibility = Visibility.Hidden;
@@ -267,7 +267,7 @@ namespace GarteTix
             {
                 // The id is compared as text, so every row is read and only exact matches are
                 // added. A duplicate id adds the project twice.
-                if (reader[0].ToString() == RadioButton.ToString())
+                if (reader[0].ToString() == selectedProjectId.ToString())
                 {
                     Project pro = new Project();
                     pro.Name = reader[1].ToString();
@@ -280,7 +280,7 @@ namespace GarteTix
 
             // ReadProject relies on `this.connection` still being open. Its worker closes and
             // disposes that connection afterwards.
-            ReadProject(RadioButton);
+            ReadProject(selectedProjectId);
         }
         /// <summary>
         /// Loads every series of project `pro` into `project.series` on a BackgroundWorker thread.

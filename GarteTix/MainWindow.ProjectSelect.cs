@@ -269,11 +269,11 @@ namespace GarteTix
                 // added. A duplicate id adds the project twice.
                 if (reader[0].ToString() == selectedProjectId.ToString())
                 {
-                    Project pro = new Project();
-                    pro.Name = reader[1].ToString();
-                    pro.Description = reader[2].ToString();
-                    pro.Mode = reader[3].ToString();
-                    projects.Add(pro);
+                    Project selectedProject = new Project();
+                    selectedProject.Name = reader[1].ToString();
+                    selectedProject.Description = reader[2].ToString();
+                    selectedProject.Mode = reader[3].ToString();
+                    projects.Add(selectedProject);
                 }
             }
             reader.Close();
@@ -283,14 +283,14 @@ namespace GarteTix
             ReadProject(selectedProjectId);
         }
         /// <summary>
-        /// Loads every series of project `pro` into `project.series` on a BackgroundWorker thread.
+        /// Loads every series of project `projectRowId` into `project.series` on a BackgroundWorker thread.
         /// It shows WaitGrid while loading and calls OnProjectRead when done.
         /// </summary>
-        private void ReadProject(int pro)
+        private void ReadProject(int projectRowId)
         {
             try
             {
-                this.projectID = pro.ToString();
+                this.projectID = projectRowId.ToString();
                 string serieID = "";
                 string oout = "";
                 oout += DateTime.Now.ToString("mm:ss.fff") + "\n";

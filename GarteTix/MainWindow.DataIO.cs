@@ -68,13 +68,13 @@ namespace GarteTix
                                             foreach (Alligator.PLSModel pm in objold)
                                             {
                                                 PLSModel newpm = new PLSModel();
-                                                foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                foreach (PropertyInfo sourceProperty in ((object)pm).GetType().GetProperties())
                                                 {
-                                                    foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                    foreach (PropertyInfo targetProperty in newpm.GetType().GetProperties())
                                                     {
-                                                        if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                        if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                         {
-                                                            pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                            targetProperty.SetValue((object)newpm, sourceProperty.GetValue((object)pm));
                                                         }
                                                     }
                                                 }
@@ -85,13 +85,13 @@ namespace GarteTix
                                                         foreach (Alligator.PCASample oldsample in pm.samples)
                                                         {
                                                             PCASample newsample = new PCASample();
-                                                            foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                            foreach (PropertyInfo sourceProperty in ((object)oldsample).GetType().GetProperties())
                                                             {
-                                                                foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                foreach (PropertyInfo targetProperty in newsample.GetType().GetProperties())
                                                                 {
-                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                     {
-                                                                        pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                        targetProperty.SetValue((object)newsample, sourceProperty.GetValue((object)oldsample));
                                                                     }
                                                                 }
                                                             }
@@ -103,13 +103,13 @@ namespace GarteTix
                                                         foreach (Alligator.PLSFactor oldfac in pm.factors)
                                                         {
                                                             PLSFactor newfac = new PLSFactor();
-                                                            foreach (PropertyInfo propertyInfo in ((object)oldfac).GetType().GetProperties())
+                                                            foreach (PropertyInfo sourceProperty in ((object)oldfac).GetType().GetProperties())
                                                             {
-                                                                foreach (PropertyInfo pip in newfac.GetType().GetProperties())
+                                                                foreach (PropertyInfo targetProperty in newfac.GetType().GetProperties())
                                                                 {
-                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                     {
-                                                                        pip.SetValue((object)newfac, propertyInfo.GetValue((object)oldfac));
+                                                                        targetProperty.SetValue((object)newfac, sourceProperty.GetValue((object)oldfac));
                                                                     }
                                                                 }
                                                             }
@@ -120,13 +120,13 @@ namespace GarteTix
                                                                     foreach (Alligator.PCASample oldsample in oldfac.samples)
                                                                     {
                                                                         PCASample newsample = new PCASample();
-                                                                        foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                                        foreach (PropertyInfo sourceProperty in ((object)oldsample).GetType().GetProperties())
                                                                         {
-                                                                            foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                            foreach (PropertyInfo targetProperty in newsample.GetType().GetProperties())
                                                                             {
-                                                                                if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                                if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                                 {
-                                                                                    pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                                    targetProperty.SetValue((object)newsample, sourceProperty.GetValue((object)oldsample));
                                                                                 }
                                                                             }
                                                                         }
@@ -138,13 +138,13 @@ namespace GarteTix
                                                                     foreach (Alligator.PLSFactorBs oldb in oldfac.bs)
                                                                     {
                                                                         PLSFactorBs newb = new PLSFactorBs();
-                                                                        foreach (PropertyInfo propertyInfo in ((object)oldb).GetType().GetProperties())
+                                                                        foreach (PropertyInfo sourceProperty in ((object)oldb).GetType().GetProperties())
                                                                         {
-                                                                            foreach (PropertyInfo pip in newb.GetType().GetProperties())
+                                                                            foreach (PropertyInfo targetProperty in newb.GetType().GetProperties())
                                                                             {
-                                                                                if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                                if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                                 {
-                                                                                    pip.SetValue((object)newb, propertyInfo.GetValue((object)oldb));
+                                                                                    targetProperty.SetValue((object)newb, sourceProperty.GetValue((object)oldb));
                                                                                 }
                                                                             }
                                                                         }
@@ -203,13 +203,13 @@ namespace GarteTix
                                             foreach (Alligator.MLRModel pm in objold)
                                             {
                                                 MLRModel newpm = new MLRModel();
-                                                foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                foreach (PropertyInfo sourceProperty in ((object)pm).GetType().GetProperties())
                                                 {
-                                                    foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                    foreach (PropertyInfo targetProperty in newpm.GetType().GetProperties())
                                                     {
-                                                        if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                        if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                         {
-                                                            pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                            targetProperty.SetValue((object)newpm, sourceProperty.GetValue((object)pm));
                                                         }
                                                     }
                                                 }
@@ -220,13 +220,13 @@ namespace GarteTix
                                                         foreach (Alligator.PCASample oldsample in pm.samples)
                                                         {
                                                             PCASample newsample = new PCASample();
-                                                            foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                            foreach (PropertyInfo sourceProperty in ((object)oldsample).GetType().GetProperties())
                                                             {
-                                                                foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                foreach (PropertyInfo targetProperty in newsample.GetType().GetProperties())
                                                                 {
-                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                     {
-                                                                        pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                        targetProperty.SetValue((object)newsample, sourceProperty.GetValue((object)oldsample));
                                                                     }
                                                                 }
                                                             }
@@ -238,13 +238,13 @@ namespace GarteTix
                                                         foreach (Alligator.MLRTerm oldterm in pm.terms)
                                                         {
                                                             MLRTerm newterm = new MLRTerm();
-                                                            foreach (PropertyInfo propertyInfo in ((object)oldterm).GetType().GetProperties())
+                                                            foreach (PropertyInfo sourceProperty in ((object)oldterm).GetType().GetProperties())
                                                             {
-                                                                foreach (PropertyInfo pip in newterm.GetType().GetProperties())
+                                                                foreach (PropertyInfo targetProperty in newterm.GetType().GetProperties())
                                                                 {
-                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                     {
-                                                                        pip.SetValue((object)newterm, propertyInfo.GetValue((object)oldterm));
+                                                                        targetProperty.SetValue((object)newterm, sourceProperty.GetValue((object)oldterm));
                                                                     }
                                                                 }
                                                             }
@@ -256,13 +256,13 @@ namespace GarteTix
                                                         foreach (Alligator.NRTerm oldterm in pm.nrterms)
                                                         {
                                                             NRTerm newterm = new NRTerm();
-                                                            foreach (PropertyInfo propertyInfo in ((object)oldterm).GetType().GetProperties())
+                                                            foreach (PropertyInfo sourceProperty in ((object)oldterm).GetType().GetProperties())
                                                             {
-                                                                foreach (PropertyInfo pip in newterm.GetType().GetProperties())
+                                                                foreach (PropertyInfo targetProperty in newterm.GetType().GetProperties())
                                                                 {
-                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                     {
-                                                                        pip.SetValue((object)newterm, propertyInfo.GetValue((object)oldterm));
+                                                                        targetProperty.SetValue((object)newterm, sourceProperty.GetValue((object)oldterm));
                                                                     }
                                                                 }
                                                             }
@@ -317,13 +317,13 @@ namespace GarteTix
                                             foreach (Alligator.LOCALModel pm in objold)
                                             {
                                                 LOCALModel newpm = new LOCALModel();
-                                                foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                foreach (PropertyInfo sourceProperty in ((object)pm).GetType().GetProperties())
                                                 {
-                                                    foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                    foreach (PropertyInfo targetProperty in newpm.GetType().GetProperties())
                                                     {
-                                                        if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                        if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                         {
-                                                            pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                            targetProperty.SetValue((object)newpm, sourceProperty.GetValue((object)pm));
                                                         }
                                                     }
                                                 }
@@ -336,13 +336,13 @@ namespace GarteTix
                                                         foreach (Alligator.PCASample oldsample in pm.samples)
                                                         {
                                                             PCASample newsample = new PCASample();
-                                                            foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                            foreach (PropertyInfo sourceProperty in ((object)oldsample).GetType().GetProperties())
                                                             {
-                                                                foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                foreach (PropertyInfo targetProperty in newsample.GetType().GetProperties())
                                                                 {
-                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                     {
-                                                                        pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                        targetProperty.SetValue((object)newsample, sourceProperty.GetValue((object)oldsample));
                                                                     }
                                                                 }
                                                             }
@@ -354,13 +354,13 @@ namespace GarteTix
                                                         foreach (Alligator.LOCALSubmodel oldsub in pm.submodels)
                                                         {
                                                             LOCALSubmodel newsub = new LOCALSubmodel();
-                                                            foreach (PropertyInfo propertyInfo in ((object)oldsub).GetType().GetProperties())
+                                                            foreach (PropertyInfo sourceProperty in ((object)oldsub).GetType().GetProperties())
                                                             {
-                                                                foreach (PropertyInfo pip in newsub.GetType().GetProperties())
+                                                                foreach (PropertyInfo targetProperty in newsub.GetType().GetProperties())
                                                                 {
-                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                     {
-                                                                        pip.SetValue((object)newsub, propertyInfo.GetValue((object)oldsub));
+                                                                        targetProperty.SetValue((object)newsub, sourceProperty.GetValue((object)oldsub));
                                                                     }
                                                                 }
                                                             }
@@ -415,13 +415,13 @@ namespace GarteTix
                                             foreach (Alligator.SVMModel pm in objold)
                                             {
                                                 SVMModel newpm = new SVMModel();
-                                                foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                foreach (PropertyInfo sourceProperty in ((object)pm).GetType().GetProperties())
                                                 {
-                                                    foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                    foreach (PropertyInfo targetProperty in newpm.GetType().GetProperties())
                                                     {
-                                                        if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                        if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                         {
-                                                            pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                            targetProperty.SetValue((object)newpm, sourceProperty.GetValue((object)pm));
                                                         }
                                                     }
                                                 }
@@ -434,13 +434,13 @@ namespace GarteTix
                                                         foreach (Alligator.PCASample oldsample in pm.samples)
                                                         {
                                                             PCASample newsample = new PCASample();
-                                                            foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                            foreach (PropertyInfo sourceProperty in ((object)oldsample).GetType().GetProperties())
                                                             {
-                                                                foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                foreach (PropertyInfo targetProperty in newsample.GetType().GetProperties())
                                                                 {
-                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                     {
-                                                                        pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                        targetProperty.SetValue((object)newsample, sourceProperty.GetValue((object)oldsample));
                                                                     }
                                                                 }
                                                             }
@@ -452,13 +452,13 @@ namespace GarteTix
                                                         foreach (Alligator.SVMSubmodel oldsub in pm.submodels)
                                                         {
                                                             SVMSubmodel newsub = new SVMSubmodel();
-                                                            foreach (PropertyInfo propertyInfo in ((object)oldsub).GetType().GetProperties())
+                                                            foreach (PropertyInfo sourceProperty in ((object)oldsub).GetType().GetProperties())
                                                             {
-                                                                foreach (PropertyInfo pip in newsub.GetType().GetProperties())
+                                                                foreach (PropertyInfo targetProperty in newsub.GetType().GetProperties())
                                                                 {
-                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                     {
-                                                                        pip.SetValue((object)newsub, propertyInfo.GetValue((object)oldsub));
+                                                                        targetProperty.SetValue((object)newsub, sourceProperty.GetValue((object)oldsub));
                                                                     }
                                                                 }
                                                             }
@@ -513,13 +513,13 @@ namespace GarteTix
                                             foreach (Alligator.PCAModel pm in objold)
                                             {
                                                 PCAModel newpm = new PCAModel();
-                                                foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                foreach (PropertyInfo sourceProperty in ((object)pm).GetType().GetProperties())
                                                 {
-                                                    foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                    foreach (PropertyInfo targetProperty in newpm.GetType().GetProperties())
                                                     {
-                                                        if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                        if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                         {
-                                                            pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                            targetProperty.SetValue((object)newpm, sourceProperty.GetValue((object)pm));
                                                         }
                                                     }
                                                 }
@@ -530,13 +530,13 @@ namespace GarteTix
                                                         foreach (Alligator.PCASample oldsample in pm.samples)
                                                         {
                                                             PCASample newsample = new PCASample();
-                                                            foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                            foreach (PropertyInfo sourceProperty in ((object)oldsample).GetType().GetProperties())
                                                             {
-                                                                foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                foreach (PropertyInfo targetProperty in newsample.GetType().GetProperties())
                                                                 {
-                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                     {
-                                                                        pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                        targetProperty.SetValue((object)newsample, sourceProperty.GetValue((object)oldsample));
                                                                     }
                                                                 }
                                                             }
@@ -548,13 +548,13 @@ namespace GarteTix
                                                         foreach (Alligator.PCAFactor oldfac in pm.factors)
                                                         {
                                                             PCAFactor newfac = new PCAFactor();
-                                                            foreach (PropertyInfo propertyInfo in ((object)oldfac).GetType().GetProperties())
+                                                            foreach (PropertyInfo sourceProperty in ((object)oldfac).GetType().GetProperties())
                                                             {
-                                                                foreach (PropertyInfo pip in newfac.GetType().GetProperties())
+                                                                foreach (PropertyInfo targetProperty in newfac.GetType().GetProperties())
                                                                 {
-                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                     {
-                                                                        pip.SetValue((object)newfac, propertyInfo.GetValue((object)oldfac));
+                                                                        targetProperty.SetValue((object)newfac, sourceProperty.GetValue((object)oldfac));
                                                                     }
                                                                 }
                                                             }
@@ -609,13 +609,13 @@ namespace GarteTix
                                             foreach (Alligator.DAModel pm in objold)
                                             {
                                                 DAModel newpm = new DAModel();
-                                                foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                foreach (PropertyInfo sourceProperty in ((object)pm).GetType().GetProperties())
                                                 {
-                                                    foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                    foreach (PropertyInfo targetProperty in newpm.GetType().GetProperties())
                                                     {
-                                                        if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                        if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                         {
-                                                            pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                            targetProperty.SetValue((object)newpm, sourceProperty.GetValue((object)pm));
                                                         }
                                                     }
                                                 }
@@ -626,13 +626,13 @@ namespace GarteTix
                                                         foreach (Alligator.PCASample oldsample in pm.samples)
                                                         {
                                                             PCASample newsample = new PCASample();
-                                                            foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                            foreach (PropertyInfo sourceProperty in ((object)oldsample).GetType().GetProperties())
                                                             {
-                                                                foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                foreach (PropertyInfo targetProperty in newsample.GetType().GetProperties())
                                                                 {
-                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                     {
-                                                                        pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                        targetProperty.SetValue((object)newsample, sourceProperty.GetValue((object)oldsample));
                                                                     }
                                                                 }
                                                             }
@@ -694,13 +694,13 @@ namespace GarteTix
 
                                             ModelSet objnew = new ModelSet();
                                             Type t = objnew.GetType();
-                                            foreach (PropertyInfo propertyInfo in ((object)objold).GetType().GetProperties())
+                                            foreach (PropertyInfo sourceProperty in ((object)objold).GetType().GetProperties())
                                             {
-                                                foreach (PropertyInfo pip in objnew.GetType().GetProperties())
+                                                foreach (PropertyInfo targetProperty in objnew.GetType().GetProperties())
                                                 {
-                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                    if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                     {
-                                                        pip.SetValue((object)objnew, propertyInfo.GetValue((object)objold));
+                                                        targetProperty.SetValue((object)objnew, sourceProperty.GetValue((object)objold));
                                                     }
                                                 }
                                             }
@@ -712,13 +712,13 @@ namespace GarteTix
                                                     foreach (Alligator.PLSModel pm in objold.models)
                                                     {
                                                         PLSModel newpm = new PLSModel();
-                                                        foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                        foreach (PropertyInfo sourceProperty in ((object)pm).GetType().GetProperties())
                                                         {
-                                                            foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                            foreach (PropertyInfo targetProperty in newpm.GetType().GetProperties())
                                                             {
-                                                                if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                 {
-                                                                    pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                                    targetProperty.SetValue((object)newpm, sourceProperty.GetValue((object)pm));
                                                                 }
                                                             }
                                                         }
@@ -729,13 +729,13 @@ namespace GarteTix
                                                                 foreach (Alligator.PCASample oldsample in pm.samples)
                                                                 {
                                                                     PCASample newsample = new PCASample();
-                                                                    foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                                    foreach (PropertyInfo sourceProperty in ((object)oldsample).GetType().GetProperties())
                                                                     {
-                                                                        foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                        foreach (PropertyInfo targetProperty in newsample.GetType().GetProperties())
                                                                         {
-                                                                            if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                            if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                             {
-                                                                                pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                                targetProperty.SetValue((object)newsample, sourceProperty.GetValue((object)oldsample));
                                                                             }
                                                                         }
                                                                     }
@@ -747,13 +747,13 @@ namespace GarteTix
                                                                 foreach (Alligator.PLSFactor oldfac in pm.factors)
                                                                 {
                                                                     PLSFactor newfac = new PLSFactor();
-                                                                    foreach (PropertyInfo propertyInfo in ((object)oldfac).GetType().GetProperties())
+                                                                    foreach (PropertyInfo sourceProperty in ((object)oldfac).GetType().GetProperties())
                                                                     {
-                                                                        foreach (PropertyInfo pip in newfac.GetType().GetProperties())
+                                                                        foreach (PropertyInfo targetProperty in newfac.GetType().GetProperties())
                                                                         {
-                                                                            if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                            if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                             {
-                                                                                pip.SetValue((object)newfac, propertyInfo.GetValue((object)oldfac));
+                                                                                targetProperty.SetValue((object)newfac, sourceProperty.GetValue((object)oldfac));
                                                                             }
                                                                         }
                                                                     }
@@ -764,13 +764,13 @@ namespace GarteTix
                                                                             foreach (Alligator.PCASample oldsample in oldfac.samples)
                                                                             {
                                                                                 PCASample newsample = new PCASample();
-                                                                                foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                                                foreach (PropertyInfo sourceProperty in ((object)oldsample).GetType().GetProperties())
                                                                                 {
-                                                                                    foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                                    foreach (PropertyInfo targetProperty in newsample.GetType().GetProperties())
                                                                                     {
-                                                                                        if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                                        if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                                         {
-                                                                                            pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                                            targetProperty.SetValue((object)newsample, sourceProperty.GetValue((object)oldsample));
                                                                                         }
                                                                                     }
                                                                                 }
@@ -782,13 +782,13 @@ namespace GarteTix
                                                                             foreach (Alligator.PLSFactorBs oldb in oldfac.bs)
                                                                             {
                                                                                 PLSFactorBs newb = new PLSFactorBs();
-                                                                                foreach (PropertyInfo propertyInfo in ((object)oldb).GetType().GetProperties())
+                                                                                foreach (PropertyInfo sourceProperty in ((object)oldb).GetType().GetProperties())
                                                                                 {
-                                                                                    foreach (PropertyInfo pip in newb.GetType().GetProperties())
+                                                                                    foreach (PropertyInfo targetProperty in newb.GetType().GetProperties())
                                                                                     {
-                                                                                        if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                                        if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                                         {
-                                                                                            pip.SetValue((object)newb, propertyInfo.GetValue((object)oldb));
+                                                                                            targetProperty.SetValue((object)newb, sourceProperty.GetValue((object)oldb));
                                                                                         }
                                                                                     }
                                                                                 }
@@ -808,13 +808,13 @@ namespace GarteTix
                                                     foreach (Alligator.MLRModel pm in objold.mlrmodels)
                                                     {
                                                         MLRModel newpm = new MLRModel();
-                                                        foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                        foreach (PropertyInfo sourceProperty in ((object)pm).GetType().GetProperties())
                                                         {
-                                                            foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                            foreach (PropertyInfo targetProperty in newpm.GetType().GetProperties())
                                                             {
-                                                                if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                 {
-                                                                    pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                                    targetProperty.SetValue((object)newpm, sourceProperty.GetValue((object)pm));
                                                                 }
                                                             }
                                                         }
@@ -826,13 +826,13 @@ namespace GarteTix
                                                                 foreach (Alligator.PCASample oldsample in pm.samples)
                                                                 {
                                                                     PCASample newsample = new PCASample();
-                                                                    foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                                    foreach (PropertyInfo sourceProperty in ((object)oldsample).GetType().GetProperties())
                                                                     {
-                                                                        foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                        foreach (PropertyInfo targetProperty in newsample.GetType().GetProperties())
                                                                         {
-                                                                            if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                            if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                             {
-                                                                                pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                                targetProperty.SetValue((object)newsample, sourceProperty.GetValue((object)oldsample));
                                                                             }
                                                                         }
                                                                     }
@@ -844,13 +844,13 @@ namespace GarteTix
                                                                 foreach (Alligator.MLRTerm oldterm in pm.terms)
                                                                 {
                                                                     MLRTerm newterm = new MLRTerm();
-                                                                    foreach (PropertyInfo propertyInfo in ((object)oldterm).GetType().GetProperties())
+                                                                    foreach (PropertyInfo sourceProperty in ((object)oldterm).GetType().GetProperties())
                                                                     {
-                                                                        foreach (PropertyInfo pip in newterm.GetType().GetProperties())
+                                                                        foreach (PropertyInfo targetProperty in newterm.GetType().GetProperties())
                                                                         {
-                                                                            if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                            if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                             {
-                                                                                pip.SetValue((object)newterm, propertyInfo.GetValue((object)oldterm));
+                                                                                targetProperty.SetValue((object)newterm, sourceProperty.GetValue((object)oldterm));
                                                                             }
                                                                         }
                                                                     }
@@ -862,13 +862,13 @@ namespace GarteTix
                                                                 foreach (Alligator.NRTerm oldterm in pm.nrterms)
                                                                 {
                                                                     NRTerm newterm = new NRTerm();
-                                                                    foreach (PropertyInfo propertyInfo in ((object)oldterm).GetType().GetProperties())
+                                                                    foreach (PropertyInfo sourceProperty in ((object)oldterm).GetType().GetProperties())
                                                                     {
-                                                                        foreach (PropertyInfo pip in newterm.GetType().GetProperties())
+                                                                        foreach (PropertyInfo targetProperty in newterm.GetType().GetProperties())
                                                                         {
-                                                                            if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                            if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                             {
-                                                                                pip.SetValue((object)newterm, propertyInfo.GetValue((object)oldterm));
+                                                                                targetProperty.SetValue((object)newterm, sourceProperty.GetValue((object)oldterm));
                                                                             }
                                                                         }
                                                                     }
@@ -884,13 +884,13 @@ namespace GarteTix
                                                     foreach (Alligator.LOCALModel pm in objold.localmodels)
                                                     {
                                                         LOCALModel newpm = new LOCALModel();
-                                                        foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                        foreach (PropertyInfo sourceProperty in ((object)pm).GetType().GetProperties())
                                                         {
-                                                            foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                            foreach (PropertyInfo targetProperty in newpm.GetType().GetProperties())
                                                             {
-                                                                if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                 {
-                                                                    pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                                    targetProperty.SetValue((object)newpm, sourceProperty.GetValue((object)pm));
                                                                 }
                                                             }
                                                         }
@@ -903,13 +903,13 @@ namespace GarteTix
                                                                 foreach (Alligator.PCASample oldsample in pm.samples)
                                                                 {
                                                                     PCASample newsample = new PCASample();
-                                                                    foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                                    foreach (PropertyInfo sourceProperty in ((object)oldsample).GetType().GetProperties())
                                                                     {
-                                                                        foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                        foreach (PropertyInfo targetProperty in newsample.GetType().GetProperties())
                                                                         {
-                                                                            if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                            if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                             {
-                                                                                pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                                targetProperty.SetValue((object)newsample, sourceProperty.GetValue((object)oldsample));
                                                                             }
                                                                         }
                                                                     }
@@ -921,13 +921,13 @@ namespace GarteTix
                                                                 foreach (Alligator.LOCALSubmodel oldsub in pm.submodels)
                                                                 {
                                                                     LOCALSubmodel newsub = new LOCALSubmodel();
-                                                                    foreach (PropertyInfo propertyInfo in ((object)oldsub).GetType().GetProperties())
+                                                                    foreach (PropertyInfo sourceProperty in ((object)oldsub).GetType().GetProperties())
                                                                     {
-                                                                        foreach (PropertyInfo pip in newsub.GetType().GetProperties())
+                                                                        foreach (PropertyInfo targetProperty in newsub.GetType().GetProperties())
                                                                         {
-                                                                            if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                            if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                             {
-                                                                                pip.SetValue((object)newsub, propertyInfo.GetValue((object)oldsub));
+                                                                                targetProperty.SetValue((object)newsub, sourceProperty.GetValue((object)oldsub));
                                                                             }
                                                                         }
                                                                     }
@@ -943,13 +943,13 @@ namespace GarteTix
                                                     foreach (Alligator.SVMModel pm in objold.svmmodels)
                                                     {
                                                         SVMModel newpm = new SVMModel();
-                                                        foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                        foreach (PropertyInfo sourceProperty in ((object)pm).GetType().GetProperties())
                                                         {
-                                                            foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                            foreach (PropertyInfo targetProperty in newpm.GetType().GetProperties())
                                                             {
-                                                                if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                 {
-                                                                    pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                                    targetProperty.SetValue((object)newpm, sourceProperty.GetValue((object)pm));
                                                                 }
                                                             }
                                                         }
@@ -962,13 +962,13 @@ namespace GarteTix
                                                                 foreach (Alligator.PCASample oldsample in pm.samples)
                                                                 {
                                                                     PCASample newsample = new PCASample();
-                                                                    foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                                    foreach (PropertyInfo sourceProperty in ((object)oldsample).GetType().GetProperties())
                                                                     {
-                                                                        foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                        foreach (PropertyInfo targetProperty in newsample.GetType().GetProperties())
                                                                         {
-                                                                            if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                            if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                             {
-                                                                                pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                                targetProperty.SetValue((object)newsample, sourceProperty.GetValue((object)oldsample));
                                                                             }
                                                                         }
                                                                     }
@@ -980,13 +980,13 @@ namespace GarteTix
                                                                 foreach (Alligator.SVMSubmodel oldsub in pm.submodels)
                                                                 {
                                                                     SVMSubmodel newsub = new SVMSubmodel();
-                                                                    foreach (PropertyInfo propertyInfo in ((object)oldsub).GetType().GetProperties())
+                                                                    foreach (PropertyInfo sourceProperty in ((object)oldsub).GetType().GetProperties())
                                                                     {
-                                                                        foreach (PropertyInfo pip in newsub.GetType().GetProperties())
+                                                                        foreach (PropertyInfo targetProperty in newsub.GetType().GetProperties())
                                                                         {
-                                                                            if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                            if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                             {
-                                                                                pip.SetValue((object)newsub, propertyInfo.GetValue((object)oldsub));
+                                                                                targetProperty.SetValue((object)newsub, sourceProperty.GetValue((object)oldsub));
                                                                             }
                                                                         }
                                                                     }
@@ -1005,13 +1005,13 @@ namespace GarteTix
                                                         {
                                                             ANNModel newpm = new ANNModel();
 
-                                                            foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                            foreach (PropertyInfo sourceProperty in ((object)pm).GetType().GetProperties())
                                                             {
-                                                                foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                                foreach (PropertyInfo targetProperty in newpm.GetType().GetProperties())
                                                                 {
-                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                     {
-                                                                        pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                                        targetProperty.SetValue((object)newpm, sourceProperty.GetValue((object)pm));
                                                                     }
                                                                 }
                                                             }
@@ -1023,13 +1023,13 @@ namespace GarteTix
                                                                     foreach (Alligator.PCASample oldsample in pm.samples)
                                                                     {
                                                                         PCASample newsample = new PCASample();
-                                                                        foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                                        foreach (PropertyInfo sourceProperty in ((object)oldsample).GetType().GetProperties())
                                                                         {
-                                                                            foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                            foreach (PropertyInfo targetProperty in newsample.GetType().GetProperties())
                                                                             {
-                                                                                if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                                if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                                 {
-                                                                                    pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                                    targetProperty.SetValue((object)newsample, sourceProperty.GetValue((object)oldsample));
                                                                                 }
                                                                             }
                                                                         }
@@ -1047,13 +1047,13 @@ namespace GarteTix
                                                     foreach (var pm in objold.calcmodels)
                                                     {
                                                         CalcModel newpm = new CalcModel();
-                                                        foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                        foreach (PropertyInfo sourceProperty in ((object)pm).GetType().GetProperties())
                                                         {
-                                                            foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                            foreach (PropertyInfo targetProperty in newpm.GetType().GetProperties())
                                                             {
-                                                                if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                 {
-                                                                    pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                                    targetProperty.SetValue((object)newpm, sourceProperty.GetValue((object)pm));
                                                                 }
                                                             }
                                                         }
@@ -1065,13 +1065,13 @@ namespace GarteTix
                                                     foreach (Alligator.PCAModel pm in objold.pcamodels)
                                                     {
                                                         PCAModel newpm = new PCAModel();
-                                                        foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                        foreach (PropertyInfo sourceProperty in ((object)pm).GetType().GetProperties())
                                                         {
-                                                            foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                            foreach (PropertyInfo targetProperty in newpm.GetType().GetProperties())
                                                             {
-                                                                if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                 {
-                                                                    pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                                    targetProperty.SetValue((object)newpm, sourceProperty.GetValue((object)pm));
                                                                 }
                                                             }
                                                         }
@@ -1082,13 +1082,13 @@ namespace GarteTix
                                                                 foreach (Alligator.Constituent oldconst in pm.constituents)
                                                                 {
                                                                     Constituent newconst = new Constituent();
-                                                                    foreach (PropertyInfo propertyInfo in ((object)oldconst).GetType().GetProperties())
+                                                                    foreach (PropertyInfo sourceProperty in ((object)oldconst).GetType().GetProperties())
                                                                     {
-                                                                        foreach (PropertyInfo pip in newconst.GetType().GetProperties())
+                                                                        foreach (PropertyInfo targetProperty in newconst.GetType().GetProperties())
                                                                         {
-                                                                            if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                            if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                             {
-                                                                                pip.SetValue((object)newconst, propertyInfo.GetValue((object)oldconst));
+                                                                                targetProperty.SetValue((object)newconst, sourceProperty.GetValue((object)oldconst));
                                                                             }
                                                                         }
                                                                     }
@@ -1101,13 +1101,13 @@ namespace GarteTix
                                                                 foreach (Alligator.PCASample oldsample in pm.samples)
                                                                 {
                                                                     PCASample newsample = new PCASample();
-                                                                    foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                                    foreach (PropertyInfo sourceProperty in ((object)oldsample).GetType().GetProperties())
                                                                     {
-                                                                        foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                        foreach (PropertyInfo targetProperty in newsample.GetType().GetProperties())
                                                                         {
-                                                                            if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                            if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                             {
-                                                                                pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                                targetProperty.SetValue((object)newsample, sourceProperty.GetValue((object)oldsample));
                                                                             }
                                                                         }
                                                                     }
@@ -1119,13 +1119,13 @@ namespace GarteTix
                                                                 foreach (Alligator.PCAFactor oldfac in pm.factors)
                                                                 {
                                                                     PCAFactor newfac = new PCAFactor();
-                                                                    foreach (PropertyInfo propertyInfo in ((object)oldfac).GetType().GetProperties())
+                                                                    foreach (PropertyInfo sourceProperty in ((object)oldfac).GetType().GetProperties())
                                                                     {
-                                                                        foreach (PropertyInfo pip in newfac.GetType().GetProperties())
+                                                                        foreach (PropertyInfo targetProperty in newfac.GetType().GetProperties())
                                                                         {
-                                                                            if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                            if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                             {
-                                                                                pip.SetValue((object)newfac, propertyInfo.GetValue((object)oldfac));
+                                                                                targetProperty.SetValue((object)newfac, sourceProperty.GetValue((object)oldfac));
                                                                             }
                                                                         }
                                                                     }
@@ -1144,13 +1144,13 @@ namespace GarteTix
                                                         foreach (Alligator.DAModel pm in objold.damodels)
                                                         {
                                                             DAModel newpm = new DAModel();
-                                                            foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                            foreach (PropertyInfo sourceProperty in ((object)pm).GetType().GetProperties())
                                                             {
-                                                                foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                                foreach (PropertyInfo targetProperty in newpm.GetType().GetProperties())
                                                                 {
-                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                     {
-                                                                        pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                                        targetProperty.SetValue((object)newpm, sourceProperty.GetValue((object)pm));
                                                                     }
                                                                 }
                                                             }
@@ -1163,13 +1163,13 @@ namespace GarteTix
                                                                     foreach (Alligator.PCASample oldsample in pm.samples)
                                                                     {
                                                                         PCASample newsample = new PCASample();
-                                                                        foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                                        foreach (PropertyInfo sourceProperty in ((object)oldsample).GetType().GetProperties())
                                                                         {
-                                                                            foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                            foreach (PropertyInfo targetProperty in newsample.GetType().GetProperties())
                                                                             {
-                                                                                if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                                if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                                 {
-                                                                                    pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                                    targetProperty.SetValue((object)newsample, sourceProperty.GetValue((object)oldsample));
                                                                                 }
                                                                             }
                                                                         }

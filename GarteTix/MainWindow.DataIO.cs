@@ -162,8 +162,7 @@ namespace GarteTix
                                         }
                                         catch (Exception e2)
                                         {
-                                            string logtext3 = e2.Message + "\n\n" + e2.StackTrace.ToString();
-                                            WriteErrorLog(logtext3);
+                                            WriteErrorLog(e2.Message + "\n\n" + e2.StackTrace.ToString());
                                             try
                                             {
                                                 XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
@@ -173,8 +172,7 @@ namespace GarteTix
                                             }
                                             catch (Exception e23)
                                             {
-                                                string logtext4 = e23.Message + "\n\n" + e23.StackTrace.ToString();
-                                                WriteErrorLog(logtext4);
+                                                WriteErrorLog(e23.Message + "\n\n" + e23.StackTrace.ToString());
                                                 stream.Seek(0, SeekOrigin.Begin);
                                                 return (object)Serializer.Load<ObservableCollection<PLSModel>>(stream, SerializerCompression.None);
                                             }
@@ -276,8 +274,7 @@ namespace GarteTix
                                         }
                                         catch (Exception e2)
                                         {
-                                            string logtext3 = e2.Message + "\n\n" + e2.StackTrace.ToString();
-                                            WriteErrorLog(logtext3);
+                                            WriteErrorLog(e2.Message + "\n\n" + e2.StackTrace.ToString());
                                             try
                                             {
                                                 XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
@@ -287,8 +284,7 @@ namespace GarteTix
                                             }
                                             catch (Exception e23)
                                             {
-                                                string logtext4 = e23.Message + "\n\n" + e23.StackTrace.ToString();
-                                                WriteErrorLog(logtext4);
+                                                WriteErrorLog(e23.Message + "\n\n" + e23.StackTrace.ToString());
                                                 stream.Seek(0, SeekOrigin.Begin);
                                                 return (object)Serializer.Load<ObservableCollection<MLRModel>>(stream, SerializerCompression.None);
                                             }
@@ -374,8 +370,7 @@ namespace GarteTix
                                         }
                                         catch (Exception e2)
                                         {
-                                            string logtext3 = e2.Message + "\n\n" + e2.StackTrace.ToString();
-                                            WriteErrorLog(logtext3);
+                                            WriteErrorLog(e2.Message + "\n\n" + e2.StackTrace.ToString());
                                             try
                                             {
                                                 XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
@@ -384,8 +379,7 @@ namespace GarteTix
                                             }
                                             catch (Exception e23)
                                             {
-                                                string logtext4 = e23.Message + "\n\n" + e23.StackTrace.ToString();
-                                                WriteErrorLog(logtext4);
+                                                WriteErrorLog(e23.Message + "\n\n" + e23.StackTrace.ToString());
                                                 stream.Seek(0, SeekOrigin.Begin);
                                                 obj = (object)Serializer.Load<ObservableCollection<LOCALModel>>(stream, SerializerCompression.None);
                                             }
@@ -472,8 +466,7 @@ namespace GarteTix
                                         }
                                         catch (Exception e2)
                                         {
-                                            string logtext3 = e2.Message + "\n\n" + e2.StackTrace.ToString();
-                                            WriteErrorLog(logtext3);
+                                            WriteErrorLog(e2.Message + "\n\n" + e2.StackTrace.ToString());
                                             try
                                             {
                                                 XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
@@ -482,8 +475,7 @@ namespace GarteTix
                                             }
                                             catch (Exception e23)
                                             {
-                                                string logtext4 = e23.Message + "\n\n" + e23.StackTrace.ToString();
-                                                WriteErrorLog(logtext4);
+                                                WriteErrorLog(e23.Message + "\n\n" + e23.StackTrace.ToString());
                                                 stream.Seek(0, SeekOrigin.Begin);
                                                 obj = (object)Serializer.Load<ObservableCollection<SVMModel>>(stream, SerializerCompression.None);
                                             }
@@ -568,8 +560,7 @@ namespace GarteTix
                                         }
                                         catch (Exception e2)
                                         {
-                                            string logtext3 = e2.Message + "\n\n" + e2.StackTrace.ToString();
-                                            WriteErrorLog(logtext3);
+                                            WriteErrorLog(e2.Message + "\n\n" + e2.StackTrace.ToString());
                                             try
                                             {
                                                 XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
@@ -579,8 +570,7 @@ namespace GarteTix
                                             }
                                             catch (Exception e23)
                                             {
-                                                string logtext4 = e23.Message + "\n\n" + e23.StackTrace.ToString();
-                                                WriteErrorLog(logtext4);
+                                                WriteErrorLog(e23.Message + "\n\n" + e23.StackTrace.ToString());
                                                 stream.Seek(0, SeekOrigin.Begin);
                                                 return (object)Serializer.Load<ObservableCollection<PCAModel>>(stream, SerializerCompression.None);
                                             }
@@ -646,8 +636,7 @@ namespace GarteTix
                                         }
                                         catch (Exception e2)
                                         {
-                                            string logtext3 = e2.Message + "\n\n" + e2.StackTrace.ToString();
-                                            WriteErrorLog(logtext3);
+                                            WriteErrorLog(e2.Message + "\n\n" + e2.StackTrace.ToString());
                                             try
                                             {
                                                 XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
@@ -657,8 +646,7 @@ namespace GarteTix
                                             }
                                             catch (Exception e23)
                                             {
-                                                string logtext4 = e23.Message + "\n\n" + e23.StackTrace.ToString();
-                                                WriteErrorLog(logtext4);
+                                                WriteErrorLog(e23.Message + "\n\n" + e23.StackTrace.ToString());
                                                 stream.Seek(0, SeekOrigin.Begin);
                                                 return (object)Serializer.Load<ObservableCollection<DAModel>>(stream, SerializerCompression.None);
                                             }
@@ -1198,8 +1186,7 @@ namespace GarteTix
                                         }
                                         catch (Exception e2)
                                         {
-                                            string logtext3 = e2.Message + "\n\n" + e2.StackTrace.ToString();
-                                            WriteErrorLog(logtext3);
+                                            WriteErrorLog(e2.Message + "\n\n" + e2.StackTrace.ToString());
                                             try
                                             {
                                                 stream.Seek(0, SeekOrigin.Begin);
@@ -1235,8 +1222,7 @@ namespace GarteTix
                         }
                         catch (Exception e3)
                         {
-                            string logtext5 = e3.Message + "\n\n" + e3.StackTrace.ToString();
-                            WriteErrorLog(logtext5);
+                            WriteErrorLog(e3.Message + "\n\n" + e3.StackTrace.ToString());
                             if (zip1 != null) zip1.Dispose();
                             if (e3.Message.ToLower().Contains("not a valid binary") || (e3.InnerException != null && e3.InnerException.Message.ToLower().Contains("not a valid binary")) || e3.Message.ToLower().Contains("bad signature") || (e3.InnerException != null && (e3.InnerException.Message.ToLower().Contains("bad signature") || e3.InnerException.ToString().ToLower().Contains("bad signature"))))
                             {
@@ -1287,8 +1273,7 @@ namespace GarteTix
             }
             catch (Exception ex)
             {
-                string logtext76 = ex.Message + "\n\n" + ex.StackTrace.ToString();
-                WriteErrorLog(logtext76);
+                WriteErrorLog(ex.Message + "\n\n" + ex.StackTrace.ToString());
                 MessageBox.Show("Reading: '" + filename + "' caused the following error:\r\n\r\n" + ex.Message);
                 return null;
             }

@@ -28,8 +28,8 @@ namespace GarteTix
                 if (filename.ToLower().EndsWith(".gz"))
                 {
                     XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
-                    FileStream temp = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-                    using (GZipStream stream = new GZipStream(temp, CompressionMode.Decompress))
+                    FileStream fileStream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+                    using (GZipStream stream = new GZipStream(fileStream, CompressionMode.Decompress))
                     {
                         obj = xmlSerializer.Deserialize(stream);
                     }
@@ -1229,8 +1229,8 @@ namespace GarteTix
                                 stream.Dispose();
                                 stream.Close();
                                 XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
-                                FileStream temp = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-                                using (DeflateStream deflate = new DeflateStream(temp, CompressionMode.Decompress))
+                                FileStream fileStream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+                                using (DeflateStream deflate = new DeflateStream(fileStream, CompressionMode.Decompress))
                                 {
                                     obj = xmlSerializer.Deserialize(deflate);
                                 }
@@ -1256,18 +1256,18 @@ namespace GarteTix
                     {
                         string logtext76 = ex2.Message;
                         XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
-                        FileStream temp = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-                        obj = xmlSerializer.Deserialize(temp);
-                        temp.Close();
+                        FileStream fileStream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+                        obj = xmlSerializer.Deserialize(fileStream);
+                        fileStream.Close();
                         return obj;
                     }
                 }
                 else
                 {
                     XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
-                    FileStream temp = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-                    obj = xmlSerializer.Deserialize(temp);
-                    temp.Close();
+                    FileStream fileStream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+                    obj = xmlSerializer.Deserialize(fileStream);
+                    fileStream.Close();
                     return obj;
                 }
             }

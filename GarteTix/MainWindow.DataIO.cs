@@ -28,8 +28,8 @@ namespace GarteTix
                 if (filename.ToLower().EndsWith(".gz"))
                 {
                     XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
-                    FileStream temp = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-                    using (GZipStream stream = new GZipStream(temp, CompressionMode.Decompress))
+                    FileStream fileStream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+                    using (GZipStream stream = new GZipStream(fileStream, CompressionMode.Decompress))
                     {
                         obj = xmlSerializer.Deserialize(stream);
                     }
@@ -68,13 +68,13 @@ namespace GarteTix
                                             foreach (Alligator.PLSModel pm in objold)
                                             {
                                                 PLSModel newpm = new PLSModel();
-                                                foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                foreach (PropertyInfo sourceProperty in ((object)pm).GetType().GetProperties())
                                                 {
-                                                    foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                    foreach (PropertyInfo targetProperty in newpm.GetType().GetProperties())
                                                     {
-                                                        if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                        if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                         {
-                                                            pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                            targetProperty.SetValue((object)newpm, sourceProperty.GetValue((object)pm));
                                                         }
                                                     }
                                                 }
@@ -85,13 +85,13 @@ namespace GarteTix
                                                         foreach (Alligator.PCASample oldsample in pm.samples)
                                                         {
                                                             PCASample newsample = new PCASample();
-                                                            foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                            foreach (PropertyInfo sourceProperty in ((object)oldsample).GetType().GetProperties())
                                                             {
-                                                                foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                foreach (PropertyInfo targetProperty in newsample.GetType().GetProperties())
                                                                 {
-                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                     {
-                                                                        pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                        targetProperty.SetValue((object)newsample, sourceProperty.GetValue((object)oldsample));
                                                                     }
                                                                 }
                                                             }
@@ -103,13 +103,13 @@ namespace GarteTix
                                                         foreach (Alligator.PLSFactor oldfac in pm.factors)
                                                         {
                                                             PLSFactor newfac = new PLSFactor();
-                                                            foreach (PropertyInfo propertyInfo in ((object)oldfac).GetType().GetProperties())
+                                                            foreach (PropertyInfo sourceProperty in ((object)oldfac).GetType().GetProperties())
                                                             {
-                                                                foreach (PropertyInfo pip in newfac.GetType().GetProperties())
+                                                                foreach (PropertyInfo targetProperty in newfac.GetType().GetProperties())
                                                                 {
-                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                     {
-                                                                        pip.SetValue((object)newfac, propertyInfo.GetValue((object)oldfac));
+                                                                        targetProperty.SetValue((object)newfac, sourceProperty.GetValue((object)oldfac));
                                                                     }
                                                                 }
                                                             }
@@ -120,13 +120,13 @@ namespace GarteTix
                                                                     foreach (Alligator.PCASample oldsample in oldfac.samples)
                                                                     {
                                                                         PCASample newsample = new PCASample();
-                                                                        foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                                        foreach (PropertyInfo sourceProperty in ((object)oldsample).GetType().GetProperties())
                                                                         {
-                                                                            foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                            foreach (PropertyInfo targetProperty in newsample.GetType().GetProperties())
                                                                             {
-                                                                                if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                                if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                                 {
-                                                                                    pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                                    targetProperty.SetValue((object)newsample, sourceProperty.GetValue((object)oldsample));
                                                                                 }
                                                                             }
                                                                         }
@@ -138,13 +138,13 @@ namespace GarteTix
                                                                     foreach (Alligator.PLSFactorBs oldb in oldfac.bs)
                                                                     {
                                                                         PLSFactorBs newb = new PLSFactorBs();
-                                                                        foreach (PropertyInfo propertyInfo in ((object)oldb).GetType().GetProperties())
+                                                                        foreach (PropertyInfo sourceProperty in ((object)oldb).GetType().GetProperties())
                                                                         {
-                                                                            foreach (PropertyInfo pip in newb.GetType().GetProperties())
+                                                                            foreach (PropertyInfo targetProperty in newb.GetType().GetProperties())
                                                                             {
-                                                                                if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                                if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                                 {
-                                                                                    pip.SetValue((object)newb, propertyInfo.GetValue((object)oldb));
+                                                                                    targetProperty.SetValue((object)newb, sourceProperty.GetValue((object)oldb));
                                                                                 }
                                                                             }
                                                                         }
@@ -162,8 +162,7 @@ namespace GarteTix
                                         }
                                         catch (Exception e2)
                                         {
-                                            string logtext3 = e2.Message + "\n\n" + e2.StackTrace.ToString();
-                                            WriteErrorLog(logtext3);
+                                            WriteErrorLog(e2.Message + "\n\n" + e2.StackTrace.ToString());
                                             try
                                             {
                                                 XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
@@ -173,8 +172,7 @@ namespace GarteTix
                                             }
                                             catch (Exception e23)
                                             {
-                                                string logtext4 = e23.Message + "\n\n" + e23.StackTrace.ToString();
-                                                WriteErrorLog(logtext4);
+                                                WriteErrorLog(e23.Message + "\n\n" + e23.StackTrace.ToString());
                                                 stream.Seek(0, SeekOrigin.Begin);
                                                 return (object)Serializer.Load<ObservableCollection<PLSModel>>(stream, SerializerCompression.None);
                                             }
@@ -203,13 +201,13 @@ namespace GarteTix
                                             foreach (Alligator.MLRModel pm in objold)
                                             {
                                                 MLRModel newpm = new MLRModel();
-                                                foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                foreach (PropertyInfo sourceProperty in ((object)pm).GetType().GetProperties())
                                                 {
-                                                    foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                    foreach (PropertyInfo targetProperty in newpm.GetType().GetProperties())
                                                     {
-                                                        if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                        if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                         {
-                                                            pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                            targetProperty.SetValue((object)newpm, sourceProperty.GetValue((object)pm));
                                                         }
                                                     }
                                                 }
@@ -220,13 +218,13 @@ namespace GarteTix
                                                         foreach (Alligator.PCASample oldsample in pm.samples)
                                                         {
                                                             PCASample newsample = new PCASample();
-                                                            foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                            foreach (PropertyInfo sourceProperty in ((object)oldsample).GetType().GetProperties())
                                                             {
-                                                                foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                foreach (PropertyInfo targetProperty in newsample.GetType().GetProperties())
                                                                 {
-                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                     {
-                                                                        pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                        targetProperty.SetValue((object)newsample, sourceProperty.GetValue((object)oldsample));
                                                                     }
                                                                 }
                                                             }
@@ -238,13 +236,13 @@ namespace GarteTix
                                                         foreach (Alligator.MLRTerm oldterm in pm.terms)
                                                         {
                                                             MLRTerm newterm = new MLRTerm();
-                                                            foreach (PropertyInfo propertyInfo in ((object)oldterm).GetType().GetProperties())
+                                                            foreach (PropertyInfo sourceProperty in ((object)oldterm).GetType().GetProperties())
                                                             {
-                                                                foreach (PropertyInfo pip in newterm.GetType().GetProperties())
+                                                                foreach (PropertyInfo targetProperty in newterm.GetType().GetProperties())
                                                                 {
-                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                     {
-                                                                        pip.SetValue((object)newterm, propertyInfo.GetValue((object)oldterm));
+                                                                        targetProperty.SetValue((object)newterm, sourceProperty.GetValue((object)oldterm));
                                                                     }
                                                                 }
                                                             }
@@ -256,13 +254,13 @@ namespace GarteTix
                                                         foreach (Alligator.NRTerm oldterm in pm.nrterms)
                                                         {
                                                             NRTerm newterm = new NRTerm();
-                                                            foreach (PropertyInfo propertyInfo in ((object)oldterm).GetType().GetProperties())
+                                                            foreach (PropertyInfo sourceProperty in ((object)oldterm).GetType().GetProperties())
                                                             {
-                                                                foreach (PropertyInfo pip in newterm.GetType().GetProperties())
+                                                                foreach (PropertyInfo targetProperty in newterm.GetType().GetProperties())
                                                                 {
-                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                     {
-                                                                        pip.SetValue((object)newterm, propertyInfo.GetValue((object)oldterm));
+                                                                        targetProperty.SetValue((object)newterm, sourceProperty.GetValue((object)oldterm));
                                                                     }
                                                                 }
                                                             }
@@ -276,8 +274,7 @@ namespace GarteTix
                                         }
                                         catch (Exception e2)
                                         {
-                                            string logtext3 = e2.Message + "\n\n" + e2.StackTrace.ToString();
-                                            WriteErrorLog(logtext3);
+                                            WriteErrorLog(e2.Message + "\n\n" + e2.StackTrace.ToString());
                                             try
                                             {
                                                 XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
@@ -287,8 +284,7 @@ namespace GarteTix
                                             }
                                             catch (Exception e23)
                                             {
-                                                string logtext4 = e23.Message + "\n\n" + e23.StackTrace.ToString();
-                                                WriteErrorLog(logtext4);
+                                                WriteErrorLog(e23.Message + "\n\n" + e23.StackTrace.ToString());
                                                 stream.Seek(0, SeekOrigin.Begin);
                                                 return (object)Serializer.Load<ObservableCollection<MLRModel>>(stream, SerializerCompression.None);
                                             }
@@ -317,13 +313,13 @@ namespace GarteTix
                                             foreach (Alligator.LOCALModel pm in objold)
                                             {
                                                 LOCALModel newpm = new LOCALModel();
-                                                foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                foreach (PropertyInfo sourceProperty in ((object)pm).GetType().GetProperties())
                                                 {
-                                                    foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                    foreach (PropertyInfo targetProperty in newpm.GetType().GetProperties())
                                                     {
-                                                        if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                        if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                         {
-                                                            pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                            targetProperty.SetValue((object)newpm, sourceProperty.GetValue((object)pm));
                                                         }
                                                     }
                                                 }
@@ -336,13 +332,13 @@ namespace GarteTix
                                                         foreach (Alligator.PCASample oldsample in pm.samples)
                                                         {
                                                             PCASample newsample = new PCASample();
-                                                            foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                            foreach (PropertyInfo sourceProperty in ((object)oldsample).GetType().GetProperties())
                                                             {
-                                                                foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                foreach (PropertyInfo targetProperty in newsample.GetType().GetProperties())
                                                                 {
-                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                     {
-                                                                        pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                        targetProperty.SetValue((object)newsample, sourceProperty.GetValue((object)oldsample));
                                                                     }
                                                                 }
                                                             }
@@ -354,13 +350,13 @@ namespace GarteTix
                                                         foreach (Alligator.LOCALSubmodel oldsub in pm.submodels)
                                                         {
                                                             LOCALSubmodel newsub = new LOCALSubmodel();
-                                                            foreach (PropertyInfo propertyInfo in ((object)oldsub).GetType().GetProperties())
+                                                            foreach (PropertyInfo sourceProperty in ((object)oldsub).GetType().GetProperties())
                                                             {
-                                                                foreach (PropertyInfo pip in newsub.GetType().GetProperties())
+                                                                foreach (PropertyInfo targetProperty in newsub.GetType().GetProperties())
                                                                 {
-                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                     {
-                                                                        pip.SetValue((object)newsub, propertyInfo.GetValue((object)oldsub));
+                                                                        targetProperty.SetValue((object)newsub, sourceProperty.GetValue((object)oldsub));
                                                                     }
                                                                 }
                                                             }
@@ -374,8 +370,7 @@ namespace GarteTix
                                         }
                                         catch (Exception e2)
                                         {
-                                            string logtext3 = e2.Message + "\n\n" + e2.StackTrace.ToString();
-                                            WriteErrorLog(logtext3);
+                                            WriteErrorLog(e2.Message + "\n\n" + e2.StackTrace.ToString());
                                             try
                                             {
                                                 XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
@@ -384,8 +379,7 @@ namespace GarteTix
                                             }
                                             catch (Exception e23)
                                             {
-                                                string logtext4 = e23.Message + "\n\n" + e23.StackTrace.ToString();
-                                                WriteErrorLog(logtext4);
+                                                WriteErrorLog(e23.Message + "\n\n" + e23.StackTrace.ToString());
                                                 stream.Seek(0, SeekOrigin.Begin);
                                                 obj = (object)Serializer.Load<ObservableCollection<LOCALModel>>(stream, SerializerCompression.None);
                                             }
@@ -415,13 +409,13 @@ namespace GarteTix
                                             foreach (Alligator.SVMModel pm in objold)
                                             {
                                                 SVMModel newpm = new SVMModel();
-                                                foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                foreach (PropertyInfo sourceProperty in ((object)pm).GetType().GetProperties())
                                                 {
-                                                    foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                    foreach (PropertyInfo targetProperty in newpm.GetType().GetProperties())
                                                     {
-                                                        if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                        if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                         {
-                                                            pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                            targetProperty.SetValue((object)newpm, sourceProperty.GetValue((object)pm));
                                                         }
                                                     }
                                                 }
@@ -434,13 +428,13 @@ namespace GarteTix
                                                         foreach (Alligator.PCASample oldsample in pm.samples)
                                                         {
                                                             PCASample newsample = new PCASample();
-                                                            foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                            foreach (PropertyInfo sourceProperty in ((object)oldsample).GetType().GetProperties())
                                                             {
-                                                                foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                foreach (PropertyInfo targetProperty in newsample.GetType().GetProperties())
                                                                 {
-                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                     {
-                                                                        pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                        targetProperty.SetValue((object)newsample, sourceProperty.GetValue((object)oldsample));
                                                                     }
                                                                 }
                                                             }
@@ -452,13 +446,13 @@ namespace GarteTix
                                                         foreach (Alligator.SVMSubmodel oldsub in pm.submodels)
                                                         {
                                                             SVMSubmodel newsub = new SVMSubmodel();
-                                                            foreach (PropertyInfo propertyInfo in ((object)oldsub).GetType().GetProperties())
+                                                            foreach (PropertyInfo sourceProperty in ((object)oldsub).GetType().GetProperties())
                                                             {
-                                                                foreach (PropertyInfo pip in newsub.GetType().GetProperties())
+                                                                foreach (PropertyInfo targetProperty in newsub.GetType().GetProperties())
                                                                 {
-                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                     {
-                                                                        pip.SetValue((object)newsub, propertyInfo.GetValue((object)oldsub));
+                                                                        targetProperty.SetValue((object)newsub, sourceProperty.GetValue((object)oldsub));
                                                                     }
                                                                 }
                                                             }
@@ -472,8 +466,7 @@ namespace GarteTix
                                         }
                                         catch (Exception e2)
                                         {
-                                            string logtext3 = e2.Message + "\n\n" + e2.StackTrace.ToString();
-                                            WriteErrorLog(logtext3);
+                                            WriteErrorLog(e2.Message + "\n\n" + e2.StackTrace.ToString());
                                             try
                                             {
                                                 XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
@@ -482,8 +475,7 @@ namespace GarteTix
                                             }
                                             catch (Exception e23)
                                             {
-                                                string logtext4 = e23.Message + "\n\n" + e23.StackTrace.ToString();
-                                                WriteErrorLog(logtext4);
+                                                WriteErrorLog(e23.Message + "\n\n" + e23.StackTrace.ToString());
                                                 stream.Seek(0, SeekOrigin.Begin);
                                                 obj = (object)Serializer.Load<ObservableCollection<SVMModel>>(stream, SerializerCompression.None);
                                             }
@@ -513,13 +505,13 @@ namespace GarteTix
                                             foreach (Alligator.PCAModel pm in objold)
                                             {
                                                 PCAModel newpm = new PCAModel();
-                                                foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                foreach (PropertyInfo sourceProperty in ((object)pm).GetType().GetProperties())
                                                 {
-                                                    foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                    foreach (PropertyInfo targetProperty in newpm.GetType().GetProperties())
                                                     {
-                                                        if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                        if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                         {
-                                                            pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                            targetProperty.SetValue((object)newpm, sourceProperty.GetValue((object)pm));
                                                         }
                                                     }
                                                 }
@@ -530,13 +522,13 @@ namespace GarteTix
                                                         foreach (Alligator.PCASample oldsample in pm.samples)
                                                         {
                                                             PCASample newsample = new PCASample();
-                                                            foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                            foreach (PropertyInfo sourceProperty in ((object)oldsample).GetType().GetProperties())
                                                             {
-                                                                foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                foreach (PropertyInfo targetProperty in newsample.GetType().GetProperties())
                                                                 {
-                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                     {
-                                                                        pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                        targetProperty.SetValue((object)newsample, sourceProperty.GetValue((object)oldsample));
                                                                     }
                                                                 }
                                                             }
@@ -548,13 +540,13 @@ namespace GarteTix
                                                         foreach (Alligator.PCAFactor oldfac in pm.factors)
                                                         {
                                                             PCAFactor newfac = new PCAFactor();
-                                                            foreach (PropertyInfo propertyInfo in ((object)oldfac).GetType().GetProperties())
+                                                            foreach (PropertyInfo sourceProperty in ((object)oldfac).GetType().GetProperties())
                                                             {
-                                                                foreach (PropertyInfo pip in newfac.GetType().GetProperties())
+                                                                foreach (PropertyInfo targetProperty in newfac.GetType().GetProperties())
                                                                 {
-                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                     {
-                                                                        pip.SetValue((object)newfac, propertyInfo.GetValue((object)oldfac));
+                                                                        targetProperty.SetValue((object)newfac, sourceProperty.GetValue((object)oldfac));
                                                                     }
                                                                 }
                                                             }
@@ -568,8 +560,7 @@ namespace GarteTix
                                         }
                                         catch (Exception e2)
                                         {
-                                            string logtext3 = e2.Message + "\n\n" + e2.StackTrace.ToString();
-                                            WriteErrorLog(logtext3);
+                                            WriteErrorLog(e2.Message + "\n\n" + e2.StackTrace.ToString());
                                             try
                                             {
                                                 XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
@@ -579,8 +570,7 @@ namespace GarteTix
                                             }
                                             catch (Exception e23)
                                             {
-                                                string logtext4 = e23.Message + "\n\n" + e23.StackTrace.ToString();
-                                                WriteErrorLog(logtext4);
+                                                WriteErrorLog(e23.Message + "\n\n" + e23.StackTrace.ToString());
                                                 stream.Seek(0, SeekOrigin.Begin);
                                                 return (object)Serializer.Load<ObservableCollection<PCAModel>>(stream, SerializerCompression.None);
                                             }
@@ -609,13 +599,13 @@ namespace GarteTix
                                             foreach (Alligator.DAModel pm in objold)
                                             {
                                                 DAModel newpm = new DAModel();
-                                                foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                foreach (PropertyInfo sourceProperty in ((object)pm).GetType().GetProperties())
                                                 {
-                                                    foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                    foreach (PropertyInfo targetProperty in newpm.GetType().GetProperties())
                                                     {
-                                                        if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                        if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                         {
-                                                            pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                            targetProperty.SetValue((object)newpm, sourceProperty.GetValue((object)pm));
                                                         }
                                                     }
                                                 }
@@ -626,13 +616,13 @@ namespace GarteTix
                                                         foreach (Alligator.PCASample oldsample in pm.samples)
                                                         {
                                                             PCASample newsample = new PCASample();
-                                                            foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                            foreach (PropertyInfo sourceProperty in ((object)oldsample).GetType().GetProperties())
                                                             {
-                                                                foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                foreach (PropertyInfo targetProperty in newsample.GetType().GetProperties())
                                                                 {
-                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                     {
-                                                                        pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                        targetProperty.SetValue((object)newsample, sourceProperty.GetValue((object)oldsample));
                                                                     }
                                                                 }
                                                             }
@@ -646,8 +636,7 @@ namespace GarteTix
                                         }
                                         catch (Exception e2)
                                         {
-                                            string logtext3 = e2.Message + "\n\n" + e2.StackTrace.ToString();
-                                            WriteErrorLog(logtext3);
+                                            WriteErrorLog(e2.Message + "\n\n" + e2.StackTrace.ToString());
                                             try
                                             {
                                                 XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
@@ -657,8 +646,7 @@ namespace GarteTix
                                             }
                                             catch (Exception e23)
                                             {
-                                                string logtext4 = e23.Message + "\n\n" + e23.StackTrace.ToString();
-                                                WriteErrorLog(logtext4);
+                                                WriteErrorLog(e23.Message + "\n\n" + e23.StackTrace.ToString());
                                                 stream.Seek(0, SeekOrigin.Begin);
                                                 return (object)Serializer.Load<ObservableCollection<DAModel>>(stream, SerializerCompression.None);
                                             }
@@ -694,13 +682,13 @@ namespace GarteTix
 
                                             ModelSet objnew = new ModelSet();
                                             Type t = objnew.GetType();
-                                            foreach (PropertyInfo propertyInfo in ((object)objold).GetType().GetProperties())
+                                            foreach (PropertyInfo sourceProperty in ((object)objold).GetType().GetProperties())
                                             {
-                                                foreach (PropertyInfo pip in objnew.GetType().GetProperties())
+                                                foreach (PropertyInfo targetProperty in objnew.GetType().GetProperties())
                                                 {
-                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                    if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                     {
-                                                        pip.SetValue((object)objnew, propertyInfo.GetValue((object)objold));
+                                                        targetProperty.SetValue((object)objnew, sourceProperty.GetValue((object)objold));
                                                     }
                                                 }
                                             }
@@ -712,13 +700,13 @@ namespace GarteTix
                                                     foreach (Alligator.PLSModel pm in objold.models)
                                                     {
                                                         PLSModel newpm = new PLSModel();
-                                                        foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                        foreach (PropertyInfo sourceProperty in ((object)pm).GetType().GetProperties())
                                                         {
-                                                            foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                            foreach (PropertyInfo targetProperty in newpm.GetType().GetProperties())
                                                             {
-                                                                if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                 {
-                                                                    pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                                    targetProperty.SetValue((object)newpm, sourceProperty.GetValue((object)pm));
                                                                 }
                                                             }
                                                         }
@@ -729,13 +717,13 @@ namespace GarteTix
                                                                 foreach (Alligator.PCASample oldsample in pm.samples)
                                                                 {
                                                                     PCASample newsample = new PCASample();
-                                                                    foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                                    foreach (PropertyInfo sourceProperty in ((object)oldsample).GetType().GetProperties())
                                                                     {
-                                                                        foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                        foreach (PropertyInfo targetProperty in newsample.GetType().GetProperties())
                                                                         {
-                                                                            if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                            if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                             {
-                                                                                pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                                targetProperty.SetValue((object)newsample, sourceProperty.GetValue((object)oldsample));
                                                                             }
                                                                         }
                                                                     }
@@ -747,13 +735,13 @@ namespace GarteTix
                                                                 foreach (Alligator.PLSFactor oldfac in pm.factors)
                                                                 {
                                                                     PLSFactor newfac = new PLSFactor();
-                                                                    foreach (PropertyInfo propertyInfo in ((object)oldfac).GetType().GetProperties())
+                                                                    foreach (PropertyInfo sourceProperty in ((object)oldfac).GetType().GetProperties())
                                                                     {
-                                                                        foreach (PropertyInfo pip in newfac.GetType().GetProperties())
+                                                                        foreach (PropertyInfo targetProperty in newfac.GetType().GetProperties())
                                                                         {
-                                                                            if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                            if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                             {
-                                                                                pip.SetValue((object)newfac, propertyInfo.GetValue((object)oldfac));
+                                                                                targetProperty.SetValue((object)newfac, sourceProperty.GetValue((object)oldfac));
                                                                             }
                                                                         }
                                                                     }
@@ -764,13 +752,13 @@ namespace GarteTix
                                                                             foreach (Alligator.PCASample oldsample in oldfac.samples)
                                                                             {
                                                                                 PCASample newsample = new PCASample();
-                                                                                foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                                                foreach (PropertyInfo sourceProperty in ((object)oldsample).GetType().GetProperties())
                                                                                 {
-                                                                                    foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                                    foreach (PropertyInfo targetProperty in newsample.GetType().GetProperties())
                                                                                     {
-                                                                                        if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                                        if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                                         {
-                                                                                            pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                                            targetProperty.SetValue((object)newsample, sourceProperty.GetValue((object)oldsample));
                                                                                         }
                                                                                     }
                                                                                 }
@@ -782,13 +770,13 @@ namespace GarteTix
                                                                             foreach (Alligator.PLSFactorBs oldb in oldfac.bs)
                                                                             {
                                                                                 PLSFactorBs newb = new PLSFactorBs();
-                                                                                foreach (PropertyInfo propertyInfo in ((object)oldb).GetType().GetProperties())
+                                                                                foreach (PropertyInfo sourceProperty in ((object)oldb).GetType().GetProperties())
                                                                                 {
-                                                                                    foreach (PropertyInfo pip in newb.GetType().GetProperties())
+                                                                                    foreach (PropertyInfo targetProperty in newb.GetType().GetProperties())
                                                                                     {
-                                                                                        if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                                        if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                                         {
-                                                                                            pip.SetValue((object)newb, propertyInfo.GetValue((object)oldb));
+                                                                                            targetProperty.SetValue((object)newb, sourceProperty.GetValue((object)oldb));
                                                                                         }
                                                                                     }
                                                                                 }
@@ -808,13 +796,13 @@ namespace GarteTix
                                                     foreach (Alligator.MLRModel pm in objold.mlrmodels)
                                                     {
                                                         MLRModel newpm = new MLRModel();
-                                                        foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                        foreach (PropertyInfo sourceProperty in ((object)pm).GetType().GetProperties())
                                                         {
-                                                            foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                            foreach (PropertyInfo targetProperty in newpm.GetType().GetProperties())
                                                             {
-                                                                if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                 {
-                                                                    pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                                    targetProperty.SetValue((object)newpm, sourceProperty.GetValue((object)pm));
                                                                 }
                                                             }
                                                         }
@@ -826,13 +814,13 @@ namespace GarteTix
                                                                 foreach (Alligator.PCASample oldsample in pm.samples)
                                                                 {
                                                                     PCASample newsample = new PCASample();
-                                                                    foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                                    foreach (PropertyInfo sourceProperty in ((object)oldsample).GetType().GetProperties())
                                                                     {
-                                                                        foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                        foreach (PropertyInfo targetProperty in newsample.GetType().GetProperties())
                                                                         {
-                                                                            if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                            if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                             {
-                                                                                pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                                targetProperty.SetValue((object)newsample, sourceProperty.GetValue((object)oldsample));
                                                                             }
                                                                         }
                                                                     }
@@ -844,13 +832,13 @@ namespace GarteTix
                                                                 foreach (Alligator.MLRTerm oldterm in pm.terms)
                                                                 {
                                                                     MLRTerm newterm = new MLRTerm();
-                                                                    foreach (PropertyInfo propertyInfo in ((object)oldterm).GetType().GetProperties())
+                                                                    foreach (PropertyInfo sourceProperty in ((object)oldterm).GetType().GetProperties())
                                                                     {
-                                                                        foreach (PropertyInfo pip in newterm.GetType().GetProperties())
+                                                                        foreach (PropertyInfo targetProperty in newterm.GetType().GetProperties())
                                                                         {
-                                                                            if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                            if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                             {
-                                                                                pip.SetValue((object)newterm, propertyInfo.GetValue((object)oldterm));
+                                                                                targetProperty.SetValue((object)newterm, sourceProperty.GetValue((object)oldterm));
                                                                             }
                                                                         }
                                                                     }
@@ -862,13 +850,13 @@ namespace GarteTix
                                                                 foreach (Alligator.NRTerm oldterm in pm.nrterms)
                                                                 {
                                                                     NRTerm newterm = new NRTerm();
-                                                                    foreach (PropertyInfo propertyInfo in ((object)oldterm).GetType().GetProperties())
+                                                                    foreach (PropertyInfo sourceProperty in ((object)oldterm).GetType().GetProperties())
                                                                     {
-                                                                        foreach (PropertyInfo pip in newterm.GetType().GetProperties())
+                                                                        foreach (PropertyInfo targetProperty in newterm.GetType().GetProperties())
                                                                         {
-                                                                            if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                            if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                             {
-                                                                                pip.SetValue((object)newterm, propertyInfo.GetValue((object)oldterm));
+                                                                                targetProperty.SetValue((object)newterm, sourceProperty.GetValue((object)oldterm));
                                                                             }
                                                                         }
                                                                     }
@@ -884,13 +872,13 @@ namespace GarteTix
                                                     foreach (Alligator.LOCALModel pm in objold.localmodels)
                                                     {
                                                         LOCALModel newpm = new LOCALModel();
-                                                        foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                        foreach (PropertyInfo sourceProperty in ((object)pm).GetType().GetProperties())
                                                         {
-                                                            foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                            foreach (PropertyInfo targetProperty in newpm.GetType().GetProperties())
                                                             {
-                                                                if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                 {
-                                                                    pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                                    targetProperty.SetValue((object)newpm, sourceProperty.GetValue((object)pm));
                                                                 }
                                                             }
                                                         }
@@ -903,13 +891,13 @@ namespace GarteTix
                                                                 foreach (Alligator.PCASample oldsample in pm.samples)
                                                                 {
                                                                     PCASample newsample = new PCASample();
-                                                                    foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                                    foreach (PropertyInfo sourceProperty in ((object)oldsample).GetType().GetProperties())
                                                                     {
-                                                                        foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                        foreach (PropertyInfo targetProperty in newsample.GetType().GetProperties())
                                                                         {
-                                                                            if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                            if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                             {
-                                                                                pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                                targetProperty.SetValue((object)newsample, sourceProperty.GetValue((object)oldsample));
                                                                             }
                                                                         }
                                                                     }
@@ -921,13 +909,13 @@ namespace GarteTix
                                                                 foreach (Alligator.LOCALSubmodel oldsub in pm.submodels)
                                                                 {
                                                                     LOCALSubmodel newsub = new LOCALSubmodel();
-                                                                    foreach (PropertyInfo propertyInfo in ((object)oldsub).GetType().GetProperties())
+                                                                    foreach (PropertyInfo sourceProperty in ((object)oldsub).GetType().GetProperties())
                                                                     {
-                                                                        foreach (PropertyInfo pip in newsub.GetType().GetProperties())
+                                                                        foreach (PropertyInfo targetProperty in newsub.GetType().GetProperties())
                                                                         {
-                                                                            if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                            if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                             {
-                                                                                pip.SetValue((object)newsub, propertyInfo.GetValue((object)oldsub));
+                                                                                targetProperty.SetValue((object)newsub, sourceProperty.GetValue((object)oldsub));
                                                                             }
                                                                         }
                                                                     }
@@ -943,13 +931,13 @@ namespace GarteTix
                                                     foreach (Alligator.SVMModel pm in objold.svmmodels)
                                                     {
                                                         SVMModel newpm = new SVMModel();
-                                                        foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                        foreach (PropertyInfo sourceProperty in ((object)pm).GetType().GetProperties())
                                                         {
-                                                            foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                            foreach (PropertyInfo targetProperty in newpm.GetType().GetProperties())
                                                             {
-                                                                if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                 {
-                                                                    pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                                    targetProperty.SetValue((object)newpm, sourceProperty.GetValue((object)pm));
                                                                 }
                                                             }
                                                         }
@@ -962,13 +950,13 @@ namespace GarteTix
                                                                 foreach (Alligator.PCASample oldsample in pm.samples)
                                                                 {
                                                                     PCASample newsample = new PCASample();
-                                                                    foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                                    foreach (PropertyInfo sourceProperty in ((object)oldsample).GetType().GetProperties())
                                                                     {
-                                                                        foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                        foreach (PropertyInfo targetProperty in newsample.GetType().GetProperties())
                                                                         {
-                                                                            if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                            if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                             {
-                                                                                pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                                targetProperty.SetValue((object)newsample, sourceProperty.GetValue((object)oldsample));
                                                                             }
                                                                         }
                                                                     }
@@ -980,13 +968,13 @@ namespace GarteTix
                                                                 foreach (Alligator.SVMSubmodel oldsub in pm.submodels)
                                                                 {
                                                                     SVMSubmodel newsub = new SVMSubmodel();
-                                                                    foreach (PropertyInfo propertyInfo in ((object)oldsub).GetType().GetProperties())
+                                                                    foreach (PropertyInfo sourceProperty in ((object)oldsub).GetType().GetProperties())
                                                                     {
-                                                                        foreach (PropertyInfo pip in newsub.GetType().GetProperties())
+                                                                        foreach (PropertyInfo targetProperty in newsub.GetType().GetProperties())
                                                                         {
-                                                                            if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                            if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                             {
-                                                                                pip.SetValue((object)newsub, propertyInfo.GetValue((object)oldsub));
+                                                                                targetProperty.SetValue((object)newsub, sourceProperty.GetValue((object)oldsub));
                                                                             }
                                                                         }
                                                                     }
@@ -1005,13 +993,13 @@ namespace GarteTix
                                                         {
                                                             ANNModel newpm = new ANNModel();
 
-                                                            foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                            foreach (PropertyInfo sourceProperty in ((object)pm).GetType().GetProperties())
                                                             {
-                                                                foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                                foreach (PropertyInfo targetProperty in newpm.GetType().GetProperties())
                                                                 {
-                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                     {
-                                                                        pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                                        targetProperty.SetValue((object)newpm, sourceProperty.GetValue((object)pm));
                                                                     }
                                                                 }
                                                             }
@@ -1023,13 +1011,13 @@ namespace GarteTix
                                                                     foreach (Alligator.PCASample oldsample in pm.samples)
                                                                     {
                                                                         PCASample newsample = new PCASample();
-                                                                        foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                                        foreach (PropertyInfo sourceProperty in ((object)oldsample).GetType().GetProperties())
                                                                         {
-                                                                            foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                            foreach (PropertyInfo targetProperty in newsample.GetType().GetProperties())
                                                                             {
-                                                                                if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                                if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                                 {
-                                                                                    pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                                    targetProperty.SetValue((object)newsample, sourceProperty.GetValue((object)oldsample));
                                                                                 }
                                                                             }
                                                                         }
@@ -1047,13 +1035,13 @@ namespace GarteTix
                                                     foreach (var pm in objold.calcmodels)
                                                     {
                                                         CalcModel newpm = new CalcModel();
-                                                        foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                        foreach (PropertyInfo sourceProperty in ((object)pm).GetType().GetProperties())
                                                         {
-                                                            foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                            foreach (PropertyInfo targetProperty in newpm.GetType().GetProperties())
                                                             {
-                                                                if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                 {
-                                                                    pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                                    targetProperty.SetValue((object)newpm, sourceProperty.GetValue((object)pm));
                                                                 }
                                                             }
                                                         }
@@ -1065,13 +1053,13 @@ namespace GarteTix
                                                     foreach (Alligator.PCAModel pm in objold.pcamodels)
                                                     {
                                                         PCAModel newpm = new PCAModel();
-                                                        foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                        foreach (PropertyInfo sourceProperty in ((object)pm).GetType().GetProperties())
                                                         {
-                                                            foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                            foreach (PropertyInfo targetProperty in newpm.GetType().GetProperties())
                                                             {
-                                                                if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                 {
-                                                                    pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                                    targetProperty.SetValue((object)newpm, sourceProperty.GetValue((object)pm));
                                                                 }
                                                             }
                                                         }
@@ -1082,13 +1070,13 @@ namespace GarteTix
                                                                 foreach (Alligator.Constituent oldconst in pm.constituents)
                                                                 {
                                                                     Constituent newconst = new Constituent();
-                                                                    foreach (PropertyInfo propertyInfo in ((object)oldconst).GetType().GetProperties())
+                                                                    foreach (PropertyInfo sourceProperty in ((object)oldconst).GetType().GetProperties())
                                                                     {
-                                                                        foreach (PropertyInfo pip in newconst.GetType().GetProperties())
+                                                                        foreach (PropertyInfo targetProperty in newconst.GetType().GetProperties())
                                                                         {
-                                                                            if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                            if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                             {
-                                                                                pip.SetValue((object)newconst, propertyInfo.GetValue((object)oldconst));
+                                                                                targetProperty.SetValue((object)newconst, sourceProperty.GetValue((object)oldconst));
                                                                             }
                                                                         }
                                                                     }
@@ -1101,13 +1089,13 @@ namespace GarteTix
                                                                 foreach (Alligator.PCASample oldsample in pm.samples)
                                                                 {
                                                                     PCASample newsample = new PCASample();
-                                                                    foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                                    foreach (PropertyInfo sourceProperty in ((object)oldsample).GetType().GetProperties())
                                                                     {
-                                                                        foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                        foreach (PropertyInfo targetProperty in newsample.GetType().GetProperties())
                                                                         {
-                                                                            if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                            if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                             {
-                                                                                pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                                targetProperty.SetValue((object)newsample, sourceProperty.GetValue((object)oldsample));
                                                                             }
                                                                         }
                                                                     }
@@ -1119,13 +1107,13 @@ namespace GarteTix
                                                                 foreach (Alligator.PCAFactor oldfac in pm.factors)
                                                                 {
                                                                     PCAFactor newfac = new PCAFactor();
-                                                                    foreach (PropertyInfo propertyInfo in ((object)oldfac).GetType().GetProperties())
+                                                                    foreach (PropertyInfo sourceProperty in ((object)oldfac).GetType().GetProperties())
                                                                     {
-                                                                        foreach (PropertyInfo pip in newfac.GetType().GetProperties())
+                                                                        foreach (PropertyInfo targetProperty in newfac.GetType().GetProperties())
                                                                         {
-                                                                            if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                            if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                             {
-                                                                                pip.SetValue((object)newfac, propertyInfo.GetValue((object)oldfac));
+                                                                                targetProperty.SetValue((object)newfac, sourceProperty.GetValue((object)oldfac));
                                                                             }
                                                                         }
                                                                     }
@@ -1144,13 +1132,13 @@ namespace GarteTix
                                                         foreach (Alligator.DAModel pm in objold.damodels)
                                                         {
                                                             DAModel newpm = new DAModel();
-                                                            foreach (PropertyInfo propertyInfo in ((object)pm).GetType().GetProperties())
+                                                            foreach (PropertyInfo sourceProperty in ((object)pm).GetType().GetProperties())
                                                             {
-                                                                foreach (PropertyInfo pip in newpm.GetType().GetProperties())
+                                                                foreach (PropertyInfo targetProperty in newpm.GetType().GetProperties())
                                                                 {
-                                                                    if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                    if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                     {
-                                                                        pip.SetValue((object)newpm, propertyInfo.GetValue((object)pm));
+                                                                        targetProperty.SetValue((object)newpm, sourceProperty.GetValue((object)pm));
                                                                     }
                                                                 }
                                                             }
@@ -1163,13 +1151,13 @@ namespace GarteTix
                                                                     foreach (Alligator.PCASample oldsample in pm.samples)
                                                                     {
                                                                         PCASample newsample = new PCASample();
-                                                                        foreach (PropertyInfo propertyInfo in ((object)oldsample).GetType().GetProperties())
+                                                                        foreach (PropertyInfo sourceProperty in ((object)oldsample).GetType().GetProperties())
                                                                         {
-                                                                            foreach (PropertyInfo pip in newsample.GetType().GetProperties())
+                                                                            foreach (PropertyInfo targetProperty in newsample.GetType().GetProperties())
                                                                             {
-                                                                                if (pip.Name == propertyInfo.Name && pip.CanWrite && propertyInfo.CanRead)
+                                                                                if (targetProperty.Name == sourceProperty.Name && targetProperty.CanWrite && sourceProperty.CanRead)
                                                                                 {
-                                                                                    pip.SetValue((object)newsample, propertyInfo.GetValue((object)oldsample));
+                                                                                    targetProperty.SetValue((object)newsample, sourceProperty.GetValue((object)oldsample));
                                                                                 }
                                                                             }
                                                                         }
@@ -1198,8 +1186,7 @@ namespace GarteTix
                                         }
                                         catch (Exception e2)
                                         {
-                                            string logtext3 = e2.Message + "\n\n" + e2.StackTrace.ToString();
-                                            WriteErrorLog(logtext3);
+                                            WriteErrorLog(e2.Message + "\n\n" + e2.StackTrace.ToString());
                                             try
                                             {
                                                 stream.Seek(0, SeekOrigin.Begin);
@@ -1235,16 +1222,15 @@ namespace GarteTix
                         }
                         catch (Exception e3)
                         {
-                            string logtext5 = e3.Message + "\n\n" + e3.StackTrace.ToString();
-                            WriteErrorLog(logtext5);
+                            WriteErrorLog(e3.Message + "\n\n" + e3.StackTrace.ToString());
                             if (zip1 != null) zip1.Dispose();
                             if (e3.Message.ToLower().Contains("not a valid binary") || (e3.InnerException != null && e3.InnerException.Message.ToLower().Contains("not a valid binary")) || e3.Message.ToLower().Contains("bad signature") || (e3.InnerException != null && (e3.InnerException.Message.ToLower().Contains("bad signature") || e3.InnerException.ToString().ToLower().Contains("bad signature"))))
                             {
                                 stream.Dispose();
                                 stream.Close();
                                 XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
-                                FileStream temp = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-                                using (DeflateStream deflate = new DeflateStream(temp, CompressionMode.Decompress))
+                                FileStream fileStream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+                                using (DeflateStream deflate = new DeflateStream(fileStream, CompressionMode.Decompress))
                                 {
                                     obj = xmlSerializer.Deserialize(deflate);
                                 }
@@ -1270,25 +1256,24 @@ namespace GarteTix
                     {
                         string logtext76 = ex2.Message;
                         XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
-                        FileStream temp = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-                        obj = xmlSerializer.Deserialize(temp);
-                        temp.Close();
+                        FileStream fileStream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+                        obj = xmlSerializer.Deserialize(fileStream);
+                        fileStream.Close();
                         return obj;
                     }
                 }
                 else
                 {
                     XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
-                    FileStream temp = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-                    obj = xmlSerializer.Deserialize(temp);
-                    temp.Close();
+                    FileStream fileStream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+                    obj = xmlSerializer.Deserialize(fileStream);
+                    fileStream.Close();
                     return obj;
                 }
             }
             catch (Exception ex)
             {
-                string logtext76 = ex.Message + "\n\n" + ex.StackTrace.ToString();
-                WriteErrorLog(logtext76);
+                WriteErrorLog(ex.Message + "\n\n" + ex.StackTrace.ToString());
                 MessageBox.Show("Reading: '" + filename + "' caused the following error:\r\n\r\n" + ex.Message);
                 return null;
             }

@@ -27,8 +27,7 @@ namespace GarteTix
             {
                 try
                 {
-                    string file = filename;
-                    bool flag2 = false;
+                    bool anyRowsRead = false;
                     DateTime now = DateTime.Now;
 
                     SQLiteConnection sqliteConnection = new SQLiteConnection();
@@ -38,7 +37,7 @@ namespace GarteTix
                     {
                         // The file name is concatenated into the connection string as is, so a
                         // path containing ';' would split into extra keywords.
-                        sqliteConnection.ConnectionString = "Data Source=" + file + ";journal_mode=WAL;";
+                        sqliteConnection.ConnectionString = "Data Source=" + filename + ";journal_mode=WAL;";
                         sqliteConnection.Open();
                         sqliteCommand = new SQLiteCommand(sqliteConnection);
 
@@ -72,9 +71,9 @@ namespace GarteTix
                                 oneResult[8] = sqliteDataReader.GetDouble(7).ToString("N0");  // Dark
 
                                 dbResults.Add(oneResult);
-                                // flag2 records whether any query returned a row. It drives the
+                                // anyRowsRead records whether any query returned a row. It drives the
                                 // single "no data" warning below.
-                                flag2 = true;
+                                anyRowsRead = true;
                             }
                         }
                         sqliteDataReader.Close();
@@ -99,7 +98,7 @@ namespace GarteTix
                                 oneResult[5] = sqliteDataReader.GetDouble(4).ToString("N3");  // Error
 
                                 dbResults.Add(oneResult);
-                                flag2 = true;
+                                anyRowsRead = true;
                             }
                         }
                         sqliteDataReader.Close();
@@ -125,7 +124,7 @@ namespace GarteTix
                                 oneResult[9] = sqliteDataReader.GetDouble(8).ToString("N2");  // Error
 
                                 dbResults.Add(oneResult);
-                                flag2 = true;
+                                anyRowsRead = true;
                             }
                         }
                         sqliteDataReader.Close();
@@ -149,7 +148,7 @@ namespace GarteTix
                                 oneResult[7] = sqliteDataReader.GetDouble(6).ToString("N2");  // rms-c
 
                                 dbResults.Add(oneResult);
-                                flag2 = true;
+                                anyRowsRead = true;
                             }
                         }
                         sqliteDataReader.Close();
@@ -173,7 +172,7 @@ namespace GarteTix
                                 oneResult[7] = sqliteDataReader.GetDouble(6).ToString("N2");  // rms-c
 
                                 dbResults.Add(oneResult);
-                                flag2 = true;
+                                anyRowsRead = true;
                             }
                         }
                         sqliteDataReader.Close();
@@ -197,16 +196,16 @@ namespace GarteTix
                                 oneResult[7] = sqliteDataReader.GetDouble(6).ToString("N2");  // rms-c
 
                                 dbResults.Add(oneResult);
-                                flag2 = true;
+                                anyRowsRead = true;
                             }
                         }
                         sqliteDataReader.Close();
 
                         // This return path still passes through the finally block, so the
                         // connection is closed here too.
-                        if (!flag2)
+                        if (!anyRowsRead)
                         {
-                            this.OnWarning("No data to read found in '" + file + "'.");
+                            this.OnWarning("No data to read found in '" + filename + "'.");
                             return dbResults;
                         }
                     }
@@ -245,16 +244,16 @@ namespace GarteTix
             // lookup below throws.
             this.wait = false;
 
-            int RadioButton = 0;
+            int selectedProjectId = 0;
             // The loop starts at 1, so child 0 of PSstack is never treated as a choice.
             for (int i = 1; i < PSstack.Children.Count; i++)
             {
-                RadioButton r = PSstack.Children[i] as RadioButton;
+                RadioButton radioButton = PSstack.Children[i] as RadioButton;
                 // The id comes from the first two characters of the button text, which limits ids
                 // to two digits. "7 Foo" parses "7 " as 7, but text shorter than two characters
                 // throws. If parsing fails or nothing is checked, the value stays 0.
-                if (r != null && r.IsChecked == true)
-                    int.TryParse(r.Content.ToString().Substring(0, 2), out RadioButton);
+                if (radioButton != null && radioButton.IsChecked == true)
+                    int.TryParse(radioButton.Content.ToString().Substring(0, 2), out selectedProjectId);
             }
 
             this.ProjectSelectGrid.Visibility = Visibility.Hidden;
@@ -268,30 +267,30 @@ namespace GarteTix
             {
                 // The id is compared as text, so every row is read and only exact matches are
                 // added. A duplicate id adds the project twice.
-                if (reader[0].ToString() == RadioButton.ToString())
+                if (reader[0].ToString() == selectedProjectId.ToString())
                 {
-                    Project pro = new Project();
-                    pro.Name = reader[1].ToString();
-                    pro.Description = reader[2].ToString();
-                    pro.Mode = reader[3].ToString();
-                    projects.Add(pro);
+                    Project selectedProject = new Project();
+                    selectedProject.Name = reader[1].ToString();
+                    selectedProject.Description = reader[2].ToString();
+                    selectedProject.Mode = reader[3].ToString();
+                    projects.Add(selectedProject);
                 }
             }
             reader.Close();
 
             // ReadProject relies on `this.connection` still being open. Its worker closes and
             // disposes that connection afterwards.
-            ReadProject(RadioButton);
+            ReadProject(selectedProjectId);
         }
         /// <summary>
-        /// Loads every series of project `pro` into `project.series` on a BackgroundWorker thread.
+        /// Loads every series of project `projectRowId` into `project.series` on a BackgroundWorker thread.
         /// It shows WaitGrid while loading and calls OnProjectRead when done.
         /// </summary>
-        private void ReadProject(int pro)
+        private void ReadProject(int projectRowId)
         {
             try
             {
-                this.projectID = pro.ToString();
+                this.projectID = projectRowId.ToString();
                 string serieID = "";
                 string oout = "";
                 oout += DateTime.Now.ToString("mm:ss.fff") + "\n";

@@ -16,7 +16,7 @@ namespace GarteTix
     {
         private async void OnCreateConstituent(object sender, EventArgs e)
         {
-            SampleNames sn_dlg = new SampleNames();
+            SampleNames categoryDialog = new SampleNames();
             List<int> pos_list = new List<int>();
 
             for (int i = 0; i < aktiveserie.samples.Count; i++)
@@ -70,22 +70,22 @@ namespace GarteTix
                 }
             }
 
-            sn_dlg.Catego();
+            categoryDialog.Catego();
 
             if (!exists)
-                sn_dlg.TextOut.Text = "new_categorical";
+                categoryDialog.TextOut.Text = "new_categorical";
             else
-                sn_dlg.TextOut.Text = "new";
+                categoryDialog.TextOut.Text = "new";
 
-            if (sn_dlg.ShowDialog() == true)
+            if (categoryDialog.ShowDialog() == true)
             {
 
                 // Mode 0 means the dialog was confirmed without choosing a source, so nothing is
                 // created.
-                if (sn_dlg.mode == 0)
+                if (categoryDialog.mode == 0)
                     return;
 
-                string constname = sn_dlg.TextOut.Text;
+                string constname = categoryDialog.TextOut.Text;
                 // An empty name falls back to the default and is then checked for uniqueness like
                 // any other name.
                 if (constname.Length == 0)
@@ -101,9 +101,9 @@ namespace GarteTix
                     }
                 }
 
-                HashSet<string> out_hs = new HashSet<string>();
+                HashSet<string> categories = new HashSet<string>();
 
-                if (sn_dlg.mode == 3) //Samplename
+                if (categoryDialog.mode == 3) //Samplename
                 {
                     for (int i = 0; i < aktiveserie.samples.Count; i++)
                     {
@@ -112,46 +112,46 @@ namespace GarteTix
                             // When the text is not longer than count, the whole text is used, so
                             // Substring never goes out of range; the matching pass below uses the
                             // same rule so the keys agree.
-                            if (aktiveserie.samples.ElementAt(i).Name.Length > sn_dlg.count)
+                            if (aktiveserie.samples.ElementAt(i).Name.Length > categoryDialog.count)
                             {
-                                if (sn_dlg.position == 1)
-                                    out_hs.Add(aktiveserie.samples.ElementAt(i).Name.Substring(0, sn_dlg.count));
-                                else if (sn_dlg.position == 2)
-                                    out_hs.Add(aktiveserie.samples.ElementAt(i).Name.Substring(aktiveserie.samples.ElementAt(i).Name.Length - sn_dlg.count));
-                                else if (sn_dlg.position == 0)
-                                    out_hs.Add(aktiveserie.samples.ElementAt(i).Name);
+                                if (categoryDialog.position == 1)
+                                    categories.Add(aktiveserie.samples.ElementAt(i).Name.Substring(0, categoryDialog.count));
+                                else if (categoryDialog.position == 2)
+                                    categories.Add(aktiveserie.samples.ElementAt(i).Name.Substring(aktiveserie.samples.ElementAt(i).Name.Length - categoryDialog.count));
+                                else if (categoryDialog.position == 0)
+                                    categories.Add(aktiveserie.samples.ElementAt(i).Name);
                             }
                             else
                             {
-                                out_hs.Add(aktiveserie.samples.ElementAt(i).Name);
+                                categories.Add(aktiveserie.samples.ElementAt(i).Name);
                             }
                         }
 
                     }
                 }
-                else if (sn_dlg.mode == 4) //sampleid
+                else if (categoryDialog.mode == 4) //sampleid
                 {
                     for (int i = 0; i < aktiveserie.samples.Count; i++)
                     {
                         if (pos_list.Contains(aktiveserie.samples.ElementAt(i).Position))
                         {
-                            if (aktiveserie.samples.ElementAt(i).Id.Length > sn_dlg.count)
+                            if (aktiveserie.samples.ElementAt(i).Id.Length > categoryDialog.count)
                             {
-                                if (sn_dlg.position == 1)
-                                    out_hs.Add(aktiveserie.samples.ElementAt(i).Id.Substring(0, sn_dlg.count));
-                                else if (sn_dlg.position == 2)
-                                    out_hs.Add(aktiveserie.samples.ElementAt(i).Id.Substring(aktiveserie.samples.ElementAt(i).Id.Length - sn_dlg.count));
-                                else if (sn_dlg.position == 0)
-                                    out_hs.Add(aktiveserie.samples.ElementAt(i).Id);
+                                if (categoryDialog.position == 1)
+                                    categories.Add(aktiveserie.samples.ElementAt(i).Id.Substring(0, categoryDialog.count));
+                                else if (categoryDialog.position == 2)
+                                    categories.Add(aktiveserie.samples.ElementAt(i).Id.Substring(aktiveserie.samples.ElementAt(i).Id.Length - categoryDialog.count));
+                                else if (categoryDialog.position == 0)
+                                    categories.Add(aktiveserie.samples.ElementAt(i).Id);
                             }
                             else
                             {
-                                out_hs.Add(aktiveserie.samples.ElementAt(i).Id);
+                                categories.Add(aktiveserie.samples.ElementAt(i).Id);
                             }
                         }
                     }
                 }
-                else if (sn_dlg.mode == 5) //sample number
+                else if (categoryDialog.mode == 5) //sample number
                 {
                     for (int i = 0; i < aktiveserie.samples.Count; i++)
                     {
@@ -160,21 +160,21 @@ namespace GarteTix
                             // Modes 5, 6, 8 and 9 index samples[i] directly while the filter uses
                             // ElementAt(i); both must refer to the same sample for the keys to
                             // match.
-                            out_hs.Add(aktiveserie.samples[i].Sn);
+                            categories.Add(aktiveserie.samples[i].Sn);
                         }
                     }
                 }
-                else if (sn_dlg.mode == 6) //year
+                else if (categoryDialog.mode == 6) //year
                 {
                     for (int i = 0; i < aktiveserie.samples.Count; i++)
                     {
                         if (pos_list.Contains(aktiveserie.samples.ElementAt(i).Position))
                         {
-                            out_hs.Add(aktiveserie.samples[i].Datetime.Year.ToString());
+                            categories.Add(aktiveserie.samples[i].Datetime.Year.ToString());
                         }
                     }
                 }
-                else if (sn_dlg.mode == 8) //day
+                else if (categoryDialog.mode == 8) //day
                 {
                     for (int i = 0; i < aktiveserie.samples.Count; i++)
                     {
@@ -182,17 +182,17 @@ namespace GarteTix
                         {
                             // Dates are keyed by day in invariant-looking form "yyyy-MM-dd", e.g.
                             // 2021-03-05, so samples on the same day fall in one category.
-                            out_hs.Add(aktiveserie.samples[i].Datetime.ToString("yyyy-MM-dd"));
+                            categories.Add(aktiveserie.samples[i].Datetime.ToString("yyyy-MM-dd"));
                         }
                     }
                 }
-                else if (sn_dlg.mode == 9) //lab_codes
+                else if (categoryDialog.mode == 9) //lab_codes
                 {
                     for (int i = 0; i < aktiveserie.samples.Count; i++)
                     {
                         if (pos_list.Contains(aktiveserie.samples.ElementAt(i).Position))
                         {
-                            out_hs.Add(aktiveserie.samples[i].Code);
+                            categories.Add(aktiveserie.samples[i].Code);
                         }
                     }
                 }
@@ -203,20 +203,20 @@ namespace GarteTix
 
                 PredictionNew nmdl = new PredictionNew();
 
-                // OrderBy returns a new sequence that is discarded here, so out_hs keeps the
+                // OrderBy returns a new sequence that is discarded here, so categories keeps the
                 // HashSet's own enumeration order; category numbers follow that order, not
                 // alphabetical order.
-                out_hs.OrderBy(ef => ef);
+                categories.OrderBy(ef => ef);
 
                 // Builds the legend stored with the constituent, one line per category, numbered
                 // from 1 in the same order used below, e.g. "A -> 1\nB -> 2\n".
-                string oout = "";
-                for (int i = 0; i < out_hs.Count; i++)
-                    oout += out_hs.ElementAt(i) + " -> " + (i + 1) + "\n";
+                string legend = "";
+                for (int i = 0; i < categories.Count; i++)
+                    legend += categories.ElementAt(i) + " -> " + (i + 1) + "\n";
 
                 // The constituent is added before the sample loop, so Nc already counts the new
                 // column when LabList is compared with Nc below.
-                aktiveserie.constituents.Add(new Constituent(aktiveserie.Nc, constname, "", false, true, oout));
+                aktiveserie.constituents.Add(new Constituent(aktiveserie.Nc, constname, "", false, true, legend));
 
                 // Every sample gets exactly one new Lab entry: its category number if selected and
                 // matched, otherwise the missing value, so all Lab arrays stay the same length.
@@ -229,61 +229,61 @@ namespace GarteTix
 
                         // A sample matches at most one category string, so at most one value is
                         // added per sample in this loop.
-                        for (int iii = 0; iii < out_hs.Count; iii++)
+                        for (int categoryIndex = 0; categoryIndex < categories.Count; categoryIndex++)
                         {
-                            if (sn_dlg.mode == 3)
+                            if (categoryDialog.mode == 3)
                             {
-                                if (aktiveserie.samples.ElementAt(ii).Name.Length > sn_dlg.count)
+                                if (aktiveserie.samples.ElementAt(ii).Name.Length > categoryDialog.count)
                                 {
-                                    if (sn_dlg.position == 1 && out_hs.ElementAt(iii) == aktiveserie.samples.ElementAt(ii).Name.Substring(0, sn_dlg.count))
-                                        LabList.Add(iii + 1);
-                                    else if (sn_dlg.position == 2 && out_hs.ElementAt(iii) == aktiveserie.samples.ElementAt(ii).Name.Substring(aktiveserie.samples.ElementAt(ii).Name.Length - sn_dlg.count))
-                                        LabList.Add(iii + 1);
-                                    else if (sn_dlg.position == 0 && out_hs.ElementAt(iii) == aktiveserie.samples.ElementAt(ii).Name)
-                                        LabList.Add(iii + 1);
+                                    if (categoryDialog.position == 1 && categories.ElementAt(categoryIndex) == aktiveserie.samples.ElementAt(ii).Name.Substring(0, categoryDialog.count))
+                                        LabList.Add(categoryIndex + 1);
+                                    else if (categoryDialog.position == 2 && categories.ElementAt(categoryIndex) == aktiveserie.samples.ElementAt(ii).Name.Substring(aktiveserie.samples.ElementAt(ii).Name.Length - categoryDialog.count))
+                                        LabList.Add(categoryIndex + 1);
+                                    else if (categoryDialog.position == 0 && categories.ElementAt(categoryIndex) == aktiveserie.samples.ElementAt(ii).Name)
+                                        LabList.Add(categoryIndex + 1);
                                 }
                                 else
                                 {
-                                    if (out_hs.ElementAt(iii) == aktiveserie.samples.ElementAt(ii).Name)
-                                        LabList.Add(iii + 1);
+                                    if (categories.ElementAt(categoryIndex) == aktiveserie.samples.ElementAt(ii).Name)
+                                        LabList.Add(categoryIndex + 1);
                                 }
                             }
-                            else if (sn_dlg.mode == 4)
+                            else if (categoryDialog.mode == 4)
                             {
-                                if (aktiveserie.samples.ElementAt(ii).Id.Length > sn_dlg.count)
+                                if (aktiveserie.samples.ElementAt(ii).Id.Length > categoryDialog.count)
                                 {
-                                    if (sn_dlg.position == 1 && out_hs.ElementAt(iii) == aktiveserie.samples.ElementAt(ii).Id.Substring(0, sn_dlg.count))
-                                        LabList.Add(iii + 1);
-                                    else if (sn_dlg.position == 2 && out_hs.ElementAt(iii) == aktiveserie.samples.ElementAt(ii).Id.Substring(aktiveserie.samples.ElementAt(ii).Id.Length - sn_dlg.count))
-                                        LabList.Add(iii + 1);
-                                    else if (sn_dlg.position == 0 && out_hs.ElementAt(iii) == aktiveserie.samples.ElementAt(ii).Id)
-                                        LabList.Add(iii + 1);
+                                    if (categoryDialog.position == 1 && categories.ElementAt(categoryIndex) == aktiveserie.samples.ElementAt(ii).Id.Substring(0, categoryDialog.count))
+                                        LabList.Add(categoryIndex + 1);
+                                    else if (categoryDialog.position == 2 && categories.ElementAt(categoryIndex) == aktiveserie.samples.ElementAt(ii).Id.Substring(aktiveserie.samples.ElementAt(ii).Id.Length - categoryDialog.count))
+                                        LabList.Add(categoryIndex + 1);
+                                    else if (categoryDialog.position == 0 && categories.ElementAt(categoryIndex) == aktiveserie.samples.ElementAt(ii).Id)
+                                        LabList.Add(categoryIndex + 1);
                                 }
                                 else
                                 {
-                                    if (out_hs.ElementAt(iii) == aktiveserie.samples.ElementAt(ii).Id)
-                                        LabList.Add(iii + 1);
+                                    if (categories.ElementAt(categoryIndex) == aktiveserie.samples.ElementAt(ii).Id)
+                                        LabList.Add(categoryIndex + 1);
                                 }
                             }
-                            else if (sn_dlg.mode == 5)
+                            else if (categoryDialog.mode == 5)
                             {
-                                if (out_hs.ElementAt(iii) == aktiveserie.samples.ElementAt(ii).Sn)
-                                    LabList.Add(iii + 1);
+                                if (categories.ElementAt(categoryIndex) == aktiveserie.samples.ElementAt(ii).Sn)
+                                    LabList.Add(categoryIndex + 1);
                             }
-                            else if (sn_dlg.mode == 6)
+                            else if (categoryDialog.mode == 6)
                             {
-                                if (out_hs.ElementAt(iii) == aktiveserie.samples.ElementAt(ii).Datetime.Year.ToString())
+                                if (categories.ElementAt(categoryIndex) == aktiveserie.samples.ElementAt(ii).Datetime.Year.ToString())
                                     LabList.Add(aktiveserie.samples.ElementAt(ii).Datetime.Year);
                             }
-                            else if (sn_dlg.mode == 8)
+                            else if (categoryDialog.mode == 8)
                             {
-                                if (out_hs.ElementAt(iii) == aktiveserie.samples.ElementAt(ii).Datetime.ToString("yyyy-MM-dd"))
-                                    LabList.Add(iii + 1);
+                                if (categories.ElementAt(categoryIndex) == aktiveserie.samples.ElementAt(ii).Datetime.ToString("yyyy-MM-dd"))
+                                    LabList.Add(categoryIndex + 1);
                             }
-                            else if (sn_dlg.mode == 9)
+                            else if (categoryDialog.mode == 9)
                             {
-                                if (out_hs.ElementAt(iii) == aktiveserie.samples.ElementAt(ii).Code)
-                                    LabList.Add(iii + 1);
+                                if (categories.ElementAt(categoryIndex) == aktiveserie.samples.ElementAt(ii).Code)
+                                    LabList.Add(categoryIndex + 1);
                             }
                         }
 
@@ -292,7 +292,7 @@ namespace GarteTix
                         // was added.
                         if (LabList.Count < aktiveserie.Nc) //"new_categorical" 0 values for missing number oder text, fill up for not found strings
                         {
-                            if (sn_dlg.mode == 2)
+                            if (categoryDialog.mode == 2)
                             {
                                 LabList.Add(1);
                             }
@@ -311,14 +311,14 @@ namespace GarteTix
                 DataGridTextColumn col = new DataGridTextColumn();
                 // Lab index is Nc+1 even though the new value sits at Lab[Nc-1]; the column
                 // binding relies on that offset as used elsewhere in the grid.
-                Binding binding1 = new Binding("Lab[" + (aktiveserie.Nc + 1) + "]");
-                binding1.StringFormat = "N0";
-                binding1.Converter = new DecimalConverter(defaults.ElementAt(0).DecimalsResults);
+                Binding binding = new Binding("Lab[" + (aktiveserie.Nc + 1) + "]");
+                binding.StringFormat = "N0";
+                binding.Converter = new DecimalConverter(defaults.ElementAt(0).DecimalsResults);
 
-                binding1.Mode = BindingMode.TwoWay;
-                binding1.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
+                binding.Mode = BindingMode.TwoWay;
+                binding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
 
-                col.Binding = binding1;
+                col.Binding = binding;
                 col.Header = constname + "\n[]";
                 col.Width = 80;
                 col.CellStyle = newCellStyle("Lab[" + (aktiveserie.Nc + 1) + "]", defaults.ElementAt(0).DecimalsResults);
@@ -337,8 +337,8 @@ namespace GarteTix
                     // selected, position stays 0.
                     for (int i = TabControl_Samples.Items.Count; i > 0; i--)
                     {
-                        TabItem tab0 = (TabItem)TabControl_Samples.Items.GetItemAt(i - 1);
-                        if (tab0.IsSelected)
+                        TabItem tab = (TabItem)TabControl_Samples.Items.GetItemAt(i - 1);
+                        if (tab.IsSelected)
                         {
                             position = i - 1;
                         }

@@ -369,47 +369,47 @@ namespace GarteTix
 
         private void OnCalculateConstituent(object sender, EventArgs e)
         {
-            NewCalculation sn_dlg = new NewCalculation();
+            NewCalculation calculationDialog = new NewCalculation();
 
             // Names are shown sorted and without duplicates so the user can pick inputs for the
             // formula.
-            SortedSet<string> ll = new SortedSet<string>();
+            SortedSet<string> constituentNames = new SortedSet<string>();
             for (int i = 0; i < aktiveserie.constituents.Count; i++)
-                ll.Add(aktiveserie.constituents.ElementAt(i).Name);
+                constituentNames.Add(aktiveserie.constituents.ElementAt(i).Name);
 
-            for (int i = 0; i < ll.Count; i++)
-                sn_dlg.myList.Children.Add(new TextBox()
+            for (int i = 0; i < constituentNames.Count; i++)
+                calculationDialog.myList.Children.Add(new TextBox()
                 {
-                    Text = ll.ElementAt(i),
+                    Text = constituentNames.ElementAt(i),
                     IsReadOnly = true,
                     BorderThickness = new Thickness(0),
                     Height = 20
                 });
 
 
-            sn_dlg.myReplace.Visibility = Visibility.Visible;
-            sn_dlg.checkname = true;
-            sn_dlg.OnStart();
+            calculationDialog.myReplace.Visibility = Visibility.Visible;
+            calculationDialog.checkname = true;
+            calculationDialog.OnStart();
 
             try
             {
-                if (sn_dlg.ShowDialog() == true)
+                if (calculationDialog.ShowDialog() == true)
                 {
                     spc = Serie2spc(aktiveserie); //Serie in Spc-Object konvertieren
                     PredictionNew nmdl = new PredictionNew();
 
-                    if (sn_dlg.myReplace.IsChecked == false)
+                    if (calculationDialog.myReplace.IsChecked == false)
                     {
-                        aktiveserie.constituents.Add(new Constituent(aktiveserie.Nc, sn_dlg.myName.Text, sn_dlg.myUnit.Text, true, false));
+                        aktiveserie.constituents.Add(new Constituent(aktiveserie.Nc, calculationDialog.myName.Text, calculationDialog.myUnit.Text, true, false));
                         DataGridTextColumn col = new DataGridTextColumn();
-                        Binding binding1 = new Binding("Lab[" + (aktiveserie.Nc + 1) + "]");
-                        binding1.StringFormat = "N" + defaults.ElementAt(0).DecimalsResults;
-                        binding1.Converter = new DecimalConverter(defaults[0].DecimalsResults);
-                        binding1.Mode = BindingMode.TwoWay;
-                        binding1.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
+                        Binding binding = new Binding("Lab[" + (aktiveserie.Nc + 1) + "]");
+                        binding.StringFormat = "N" + defaults.ElementAt(0).DecimalsResults;
+                        binding.Converter = new DecimalConverter(defaults[0].DecimalsResults);
+                        binding.Mode = BindingMode.TwoWay;
+                        binding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
 
-                        col.Binding = binding1;
-                        col.Header = sn_dlg.myName.Text + "\n[" + sn_dlg.myUnit.Text + "]";
+                        col.Binding = binding;
+                        col.Header = calculationDialog.myName.Text + "\n[" + calculationDialog.myUnit.Text + "]";
                         col.Width = 80;
                         col.CellStyle = newCellStyle("Lab[" + (aktiveserie.Nc + 1) + "]", defaults[0].DecimalsResults);
                         mySampleData.Columns.Add(col);
@@ -422,25 +422,25 @@ namespace GarteTix
 
                             // The formula is prepared again for each sample because constituent
                             // names are replaced with that sample's values.
-                            string formu = nmdl.SY_Prepare(sn_dlg.myFormular.Text);
+                            string formula = nmdl.SY_Prepare(calculationDialog.myFormular.Text);
 
                             for (int ii = 0; ii < spc.nc; ii++)
                             {
                                 // Names are only replaced when surrounded by spaces, so a name
                                 // contained in a longer name is not replaced; this relies on
                                 // SY_Prepare padding tokens with spaces.
-                                formu = formu.Replace(" " + spc.const_name[ii] + " ", " " + spc.l_lab[i, ii].ToString() + " ");//Einsetzen der bekannten Constituenten
+                                formula = formula.Replace(" " + spc.const_name[ii] + " ", " " + spc.l_lab[i, ii].ToString() + " ");//Einsetzen der bekannten Constituenten
                             }
 
-                            formu = nmdl.SY_PrepareIF(formu);
-                            double X = nmdl.SY_Execute(formu);
+                            formula = nmdl.SY_PrepareIF(formula);
+                            double result = nmdl.SY_Execute(formula);
 
                             // NaN or infinite results, e.g. from dividing by zero, are stored as
                             // the missing value so the column holds only finite numbers.
-                            if (double.IsNaN(X) || double.IsInfinity(X))
-                                X = miss;
+                            if (double.IsNaN(result) || double.IsInfinity(result))
+                                result = miss;
 
-                            LabList.Add((float)X);
+                            LabList.Add((float)result);
 
                             aktiveserie.samples.ElementAt(i).Lab = LabList.ToArray();
                         }
@@ -453,8 +453,8 @@ namespace GarteTix
                             int position = 0;
                             for (int i = TabControl_Samples.Items.Count; i > 0; i--)
                             {
-                                TabItem tab0 = (TabItem)TabControl_Samples.Items.GetItemAt(i - 1);
-                                if (tab0.IsSelected)
+                                TabItem tab = (TabItem)TabControl_Samples.Items.GetItemAt(i - 1);
+                                if (tab.IsSelected)
                                 {
                                     position = i - 1;
                                 }
@@ -486,7 +486,7 @@ namespace GarteTix
                         // shown and no sample is changed.
                         for (int i = 0; i < aktiveserie.Nc; i++)
                         {
-                            if (aktiveserie.constituents[i].Name == sn_dlg.myName.Text)
+                            if (aktiveserie.constituents[i].Name == calculationDialog.myName.Text)
                                 position = i;
                         }
 
@@ -496,28 +496,28 @@ namespace GarteTix
                             {
                                 List<float> LabList = aktiveserie.samples.ElementAt(i).Lab.ToList();
 
-                                string formu = nmdl.SY_Prepare(sn_dlg.myFormular.Text);
+                                string formula = nmdl.SY_Prepare(calculationDialog.myFormular.Text);
 
                                 for (int ii = 0; ii < spc.nc; ii++)
                                 {
-                                    formu = formu.Replace(" " + spc.const_name[ii] + " ", " " + spc.l_lab[i, ii].ToString() + " ");//Einsetzen der bekannten Constituenten
+                                    formula = formula.Replace(" " + spc.const_name[ii] + " ", " " + spc.l_lab[i, ii].ToString() + " ");//Einsetzen der bekannten Constituenten
                                 }
 
-                                formu = nmdl.SY_PrepareIF(formu);
-                                double X = nmdl.SY_Execute(formu);
+                                formula = nmdl.SY_PrepareIF(formula);
+                                double result = nmdl.SY_Execute(formula);
 
-                                if (double.IsNaN(X) || double.IsInfinity(X))
-                                    X = miss;
+                                if (double.IsNaN(result) || double.IsInfinity(result))
+                                    result = miss;
 
                                 // The new value replaces the old one at the constituent's index.
-                                LabList[position] = (float)X;
+                                LabList[position] = (float)result;
 
                                 aktiveserie.samples.ElementAt(i).Lab = LabList.ToArray();
                             }
                         }
                         else
                         {
-                            DialogManager.ShowMessageAsync(this, "Warning", "Constituent " + sn_dlg.myName.Text + " not found.", MessageDialogStyle.Affirmative);
+                            DialogManager.ShowMessageAsync(this, "Warning", "Constituent " + calculationDialog.myName.Text + " not found.", MessageDialogStyle.Affirmative);
                         }
                     }
                 }

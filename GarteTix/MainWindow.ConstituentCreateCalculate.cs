@@ -527,8 +527,7 @@ namespace GarteTix
             {
                 // Errors from the dialog or the formula are logged with stack trace, and only the
                 // message is shown to the user.
-                string outstr = e1.Message + "\n\n" + e1.StackTrace.ToString();
-                WriteErrorLog(outstr);
+                WriteErrorLog(e1.Message + "\n\n" + e1.StackTrace.ToString());
                 OnWarning(e1.Message);
                 return;
             }

@@ -271,16 +271,16 @@ namespace GarteTix
                     doc.WriteToDocument(docu, "\t\tMin error:\t" + max_error_setting);
                 }
                 doc.WriteToDocument(docu, " ");
-                var p1 = docu.Sections[0].AddParagraph();
-                var p2 = docu.Sections[0].AddParagraph();
-                var p3 = docu.Sections[0].AddParagraph();
-                var p4 = docu.Sections[0].AddParagraph();
+                var modelsParagraph = docu.Sections[0].AddParagraph();
+                var sampleSetParagraph = docu.Sections[0].AddParagraph();
+                var calibrationParagraph = docu.Sections[0].AddParagraph();
+                var validationParagraph = docu.Sections[0].AddParagraph();
                 
-                p1.AddText("\n\nModels\n" + "Pos." + "\t" + "Name" + "\t\t" + "UID" + "\n");
-                p2.AddText("\n\nSample set description\n" + "Pos." + "\t" + "Name" + "\t" + "n" + "\t" + "mean" + "\t" + "min" + "\t" + "max" + "\t" + "SD" + "\n");
-                p3.AddText("\n\nCalibration development\n" + "Pos." + "\t" + "Name" +"\t"+ "SEC" + "\t" + "R2_cal" +"\t" + "SECV" + "\t" + "R2" + "\n");
+                modelsParagraph.AddText("\n\nModels\n" + "Pos." + "\t" + "Name" + "\t\t" + "UID" + "\n");
+                sampleSetParagraph.AddText("\n\nSample set description\n" + "Pos." + "\t" + "Name" + "\t" + "n" + "\t" + "mean" + "\t" + "min" + "\t" + "max" + "\t" + "SD" + "\n");
+                calibrationParagraph.AddText("\n\nCalibration development\n" + "Pos." + "\t" + "Name" +"\t"+ "SEC" + "\t" + "R2_cal" +"\t" + "SECV" + "\t" + "R2" + "\n");
                 if (para.tserie != null)
-                    p4.AddText("\n\nTest set validation\n" + "Pos." + "\t" + "Name" + "\t" + "n" + "\t" + "RMSEP" + "\t" + "bias" + "\t" + "SEP" + "\t" + "R2" + "\n");
+                    validationParagraph.AddText("\n\nTest set validation\n" + "Pos." + "\t" + "Name" + "\t" + "n" + "\t" + "RMSEP" + "\t" + "bias" + "\t" + "SEP" + "\t" + "R2" + "\n");
                 
                 l_db.Clear();
                 int anz1 = 1;
@@ -437,7 +437,7 @@ namespace GarteTix
 
                         doc.WriteToDocument(docu, "Parameter: \t" + spc.const_name[ii], true);
                         doc.WriteToDocument(docu, "\tno. samples\tmean\tmin\tmax\tSD" + "\n\t" + count + "\t" + outputs.Average().ToString("N" + defaults.ElementAt(0).DecimalsResults) + "\t" + miny.ToString("N" + defaults.ElementAt(0).DecimalsResults) + "\t" + maxy.ToString("N" + defaults.ElementAt(0).DecimalsResults) + "\t" + sd.ToString("N" + defaults.ElementAt(0).DecimalsResults) + "\n");
-                        p2.AddText("\t" + spc.const_name[ii] + "\t" + count + "\t" + outputs.Average().ToString("N" + defaults.ElementAt(0).DecimalsResults) + "\t" + miny.ToString("N" + defaults.ElementAt(0).DecimalsResults) + "\t" + maxy.ToString("N" + defaults.ElementAt(0).DecimalsResults) + "\t" + sd.ToString("N" + defaults.ElementAt(0).DecimalsResults) + "\n");
+                        sampleSetParagraph.AddText("\t" + spc.const_name[ii] + "\t" + count + "\t" + outputs.Average().ToString("N" + defaults.ElementAt(0).DecimalsResults) + "\t" + miny.ToString("N" + defaults.ElementAt(0).DecimalsResults) + "\t" + maxy.ToString("N" + defaults.ElementAt(0).DecimalsResults) + "\t" + sd.ToString("N" + defaults.ElementAt(0).DecimalsResults) + "\n");
 
                         mean /= count;
 
@@ -1839,10 +1839,10 @@ namespace GarteTix
                             // The summary rows are sorted by overall RMSEC, largest first.
                             results = results.OrderByDescending(x => x[1]).ToList();
                             doc.WriteToDocument(docu, results, true);
-                            p1.AddText((ii + 1) + "\t" + spc.const_name[ii] + "\t" + NewSVMModel.UID + "\n");
-                            p3.AddText("\t" + spc.const_name[ii] + "\t" + (Math.Round(NewSVMModel.submodels.ElementAt(minI).Sec, defaults[0].DecimalsResults)).ToString("N" + defaults.ElementAt(0).DecimalsResults) + "\t" + (Math.Round(NewSVMModel.submodels.ElementAt(minI).R2c, 4)).ToString("#.0000") + "\t" + (Math.Round(NewSVMModel.submodels.ElementAt(minI).Rmsecv, defaults.ElementAt(0).DecimalsResults)).ToString("N" + defaults[0].DecimalsResults) + "\t" + (Math.Round(NewSVMModel.submodels.ElementAt(minI).R2, 4)).ToString("N4") + "\n");
+                            modelsParagraph.AddText((ii + 1) + "\t" + spc.const_name[ii] + "\t" + NewSVMModel.UID + "\n");
+                            calibrationParagraph.AddText("\t" + spc.const_name[ii] + "\t" + (Math.Round(NewSVMModel.submodels.ElementAt(minI).Sec, defaults[0].DecimalsResults)).ToString("N" + defaults.ElementAt(0).DecimalsResults) + "\t" + (Math.Round(NewSVMModel.submodels.ElementAt(minI).R2c, 4)).ToString("#.0000") + "\t" + (Math.Round(NewSVMModel.submodels.ElementAt(minI).Rmsecv, defaults.ElementAt(0).DecimalsResults)).ToString("N" + defaults[0].DecimalsResults) + "\t" + (Math.Round(NewSVMModel.submodels.ElementAt(minI).R2, 4)).ToString("N4") + "\n");
                             if (para.tserie != null && tcount > 0)
-                                p4.AddText("\t" + spc.const_name[ii] + "\t" + toutputs.Length + "\t" + (Math.Round(NewSVMModel.submodels.ElementAt(minI).Rmsep, defaults.ElementAt(0).DecimalsResults)).ToString("N" + defaults[0].DecimalsResults) + "\t\t\t\n");
+                                validationParagraph.AddText("\t" + spc.const_name[ii] + "\t" + toutputs.Length + "\t" + (Math.Round(NewSVMModel.submodels.ElementAt(minI).Rmsep, defaults.ElementAt(0).DecimalsResults)).ToString("N" + defaults[0].DecimalsResults) + "\t\t\t\n");
                         }
                         else if (algorithm == "ANN")
                         {
@@ -1857,10 +1857,10 @@ namespace GarteTix
                             else
                                 woutput = "Pos.\t\t\tCV run\tConstit.\tRMSEC\t R2\tRMSEP\t bias\t SEP\tR2\t\r\n\t\t\t \t \t \t \t\t\t\r\n" + woutput;
                             doc.WriteToDocument(docu, woutput, true);
-                            p1.AddText((ii + 1) + "\t" + spc.const_name[ii] + "\t" + NewANNModel.UID + "\n");
-                            p3.AddText("\t" + spc.const_name[ii] + "\t" + (Math.Round(NewANNModel.Sec, defaults[0].DecimalsResults)).ToString("N" + defaults.ElementAt(0).DecimalsResults) + "\t" + (Math.Round(NewANNModel.R2c, 4)).ToString("N4") + "\t" + (Math.Round(NewANNModel.Rmsecv, defaults.ElementAt(0).DecimalsResults)).ToString("N" + defaults[0].DecimalsResults) + "\t" + (Math.Round(NewANNModel.R2, 4)).ToString("N4") + "\n");
+                            modelsParagraph.AddText((ii + 1) + "\t" + spc.const_name[ii] + "\t" + NewANNModel.UID + "\n");
+                            calibrationParagraph.AddText("\t" + spc.const_name[ii] + "\t" + (Math.Round(NewANNModel.Sec, defaults[0].DecimalsResults)).ToString("N" + defaults.ElementAt(0).DecimalsResults) + "\t" + (Math.Round(NewANNModel.R2c, 4)).ToString("N4") + "\t" + (Math.Round(NewANNModel.Rmsecv, defaults.ElementAt(0).DecimalsResults)).ToString("N" + defaults[0].DecimalsResults) + "\t" + (Math.Round(NewANNModel.R2, 4)).ToString("N4") + "\n");
                             if (para.tserie != null && tcount > 0)
-                                p4.AddText("\t" + spc.const_name[ii] + "\t" + toutputs.Length + "\t" + (Math.Round(NewANNModel.Rmsep, defaults.ElementAt(0).DecimalsResults)).ToString("N" + defaults[0].DecimalsResults) + "\t\t\t\n");
+                                validationParagraph.AddText("\t" + spc.const_name[ii] + "\t" + toutputs.Length + "\t" + (Math.Round(NewANNModel.Rmsep, defaults.ElementAt(0).DecimalsResults)).ToString("N" + defaults[0].DecimalsResults) + "\t\t\t\n");
                         }
                     }
                     woutput = "";

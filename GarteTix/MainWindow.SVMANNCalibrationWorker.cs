@@ -283,12 +283,12 @@ namespace GarteTix
                     validationParagraph.AddText("\n\nTest set validation\n" + "Pos." + "\t" + "Name" + "\t" + "n" + "\t" + "RMSEP" + "\t" + "bias" + "\t" + "SEP" + "\t" + "R2" + "\n");
                 
                 l_db.Clear();
-                int anz1 = 1;
+                int selectedModelCount = 1;
                 List<PLSModel> selectedmodels = new List<PLSModel>();
 
                 if (aktiveplsmodel != null)
                 {
-                    anz1 = 0;
+                    selectedModelCount = 0;
                     for (int i = 0; i < plsmodels.Count; i++)
                     {
                         // Only PLS models sharing group, wavelength limits and scatter setting
@@ -299,7 +299,7 @@ namespace GarteTix
                             && plsmodels.ElementAt(i).Scatter == aktiveplsmodel.Scatter)
                         {
                             selectedmodels.Add(plsmodels.ElementAt(i));
-                            anz1++;
+                            selectedModelCount++;
                         }
                     }
                 }

@@ -942,7 +942,6 @@ namespace GarteTix
 
                                 if (count > 0)
                                 {
-                                    bool flag = true;
                                     Console.WriteLine(DateTime.Now.ToLongTimeString());
 
                                     int iterations = 0;

@@ -803,7 +803,7 @@ namespace GarteTix
 
                         double[][] tinputs = null;
                         tcount = 0;
-                        int cra = -1;
+                        int testColumn = -1;
                         // The test constituent is matched by name, case-insensitively only when
                         // NotCaseSensitive is set. If several columns match, the last one wins.
                         if (para.tserie != null)
@@ -811,14 +811,14 @@ namespace GarteTix
                             for (int i = 0; i < tspc.nc; i++)
                             {
                                 if (tspc.const_name[i] == aktiveserie.constituents.ElementAt(ii).Name || (tspc.const_name[i].ToLower() == aktiveserie.constituents.ElementAt(ii).Name.ToLower() && NotCaseSensitive))
-                                    cra = i;
+                                    testColumn = i;
                             }
 
-                            if (cra >= 0)
+                            if (testColumn >= 0)
                             {
                                 for (int i = 0; i < para.tserie.Ns; i++)
                                 {
-                                    if (Math.Abs(tspc.l_lab[i, cra] - missingValue) > 0.000001 && tspc.l_delete[i] == 0)
+                                    if (Math.Abs(tspc.l_lab[i, testColumn] - missingValue) > 0.000001 && tspc.l_delete[i] == 0)
                                     {
                                         tcount++;
                                     }
@@ -881,7 +881,7 @@ namespace GarteTix
                             tcount = 0;
                             for (int i = 0; i < tspc.ns; i++)
                             {
-                                if (Math.Abs(tspc.l_lab[i, cra] - missingValue) > 0.000001 && tspc.l_delete[i] == 0)
+                                if (Math.Abs(tspc.l_lab[i, testColumn] - missingValue) > 0.000001 && tspc.l_delete[i] == 0)
                                 {
                                     tinputs[tcount] = new double[eqa_nw];
                                     // Test inputs for SVM are standardized with the calibration
@@ -893,7 +893,7 @@ namespace GarteTix
                                         {
                                             tinputs[tcount][j] = (tspect[i, j * rf + preoffset] - means[j]) / sds[j];
                                         }
-                                        toutputs[tcount] = (tspc.l_lab[i, cra]);
+                                        toutputs[tcount] = (tspc.l_lab[i, testColumn]);
                                     }
                                     else
                                     {
@@ -902,7 +902,7 @@ namespace GarteTix
                                             tinputs[tcount][j] = (tspect[i, j * rf + preoffset]);
                                         }
 
-                                        toutputs[tcount] = (tspc.l_lab[i, cra]);
+                                        toutputs[tcount] = (tspc.l_lab[i, testColumn]);
                                     }
                                     tcount++;
                                 }

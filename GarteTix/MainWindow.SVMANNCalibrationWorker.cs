@@ -1267,8 +1267,8 @@ namespace GarteTix
                                                 inputs_step[ii1] = Vector.Scale(learning_inputs[i][ii1], new DoubleRange(minx[ii1], maxx[ii1]), unit);
                                             }
 
-                                            double[] results2 = network.Compute(inputs_step);
-                                            support_predictions[i] = results2[0];
+                                            double[] networkOutput = network.Compute(inputs_step);
+                                            support_predictions[i] = networkOutput[0];
                                         }
                                         support_predictions = Vector.Scale(support_predictions, unit, new DoubleRange(miny, maxy));
 
@@ -1280,8 +1280,8 @@ namespace GarteTix
                                                 inputs_step[ii1] = Vector.Scale(support_inputs[i][ii1], new DoubleRange(minx[ii1], maxx[ii1]), unit);
                                             }
 
-                                            double[] results2 = network.Compute(inputs_step);
-                                            support_predictions1[i] = results2[0];
+                                            double[] networkOutput = network.Compute(inputs_step);
+                                            support_predictions1[i] = networkOutput[0];
                                         }
                                         support_predictions1 = Vector.Scale(support_predictions1, unit, new DoubleRange(miny, maxy));
 
@@ -1414,8 +1414,8 @@ namespace GarteTix
                                                 inputs_step[ii1] = Vector.Scale(inputs[i][ii1], new DoubleRange(minx[ii1], maxx[ii1]), unit);
                                             }
 
-                                            double[] results2 = network.Compute(inputs_step);
-                                            support_predictions[i] = results2[0];
+                                            double[] networkOutput = network.Compute(inputs_step);
+                                            support_predictions[i] = networkOutput[0];
                                         }
 
                                         support_predictions = Vector.Scale(support_predictions, unit, new DoubleRange(miny, maxy));
@@ -1460,8 +1460,8 @@ namespace GarteTix
                                                     inputs_step[ii1] = Vector.Scale(tinputs[i][ii1], new DoubleRange(minx[ii1], maxx[ii1]), unit);
                                                 }
 
-                                                double[] results2 = network.Compute(inputs_step);
-                                                test_predictions[i] = results2[0];
+                                                double[] networkOutput = network.Compute(inputs_step);
+                                                test_predictions[i] = networkOutput[0];
                                             }
 
                                             test_predictions = Vector.Scale(test_predictions, unit, new DoubleRange(miny, maxy));
@@ -1690,8 +1690,8 @@ namespace GarteTix
                                                     inputs_step[ii1] = Vector.Scale(tinputs[i][ii1], new DoubleRange(minx[ii1], maxx[ii1]), unit);
                                                 }
 
-                                                double[] results2 = network.Compute(inputs_step);
-                                                support_predictions[i] = results2[0];
+                                                double[] networkOutput = network.Compute(inputs_step);
+                                                support_predictions[i] = networkOutput[0];
                                             }
 
                                             support_predictions = Vector.Scale(support_predictions, unit, new DoubleRange(miny, maxy));

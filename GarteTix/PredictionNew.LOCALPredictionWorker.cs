@@ -541,56 +541,56 @@ namespace GarteTix
                         timer += " " + (k + 1) + ":                          " + string.Format("{0:mm:ss.fff}", DateTime.Now) + " select spectra\n";
                         // Descending order suits correlation. The distance rules re-sort in
                         // ascending order below.
-                        List<CVSample> myel = db.OrderByDescending(o => o.Pre).ToList();
+                        List<CVSample> neighbours = db.OrderByDescending(o => o.Pre).ToList();
 
                         if (cdbspekt.fileinfo.StartsWith("PLS scores") || cdbspekt.fileinfo.StartsWith("PCA scores"))
                         {
-                            myel = db.OrderBy(o => o.Pre).ToList();
+                            neighbours = db.OrderBy(o => o.Pre).ToList();
                             // A reference whose distance is zero (or whose correlation is 1)
                             // matches the test spectrum and is excluded. Only the first such entry
                             // is removed.
-                            if (Math.Abs(myel[0].Pre) < 0.000001)
+                            if (Math.Abs(neighbours[0].Pre) < 0.000001)
                             {
-                                myel.RemoveAt(0);
+                                neighbours.RemoveAt(0);
                             }
                         }
                         else
                         {
                             if (SelectionRule[k] == 0)
                             {
-                                if (Math.Abs(myel[0].Pre - 1) < 0.000001)
+                                if (Math.Abs(neighbours[0].Pre - 1) < 0.000001)
                                 {
-                                    myel.RemoveAt(0);
+                                    neighbours.RemoveAt(0);
                                 }
                             }
                             else if (SelectionRule[k] == 1 || SelectionRule[k] == 2)
                             {
-                                myel = db.OrderBy(o => o.Pre).ToList();
-                                if (Math.Abs(myel[0].Pre) < 0.000001)
+                                neighbours = db.OrderBy(o => o.Pre).ToList();
+                                if (Math.Abs(neighbours[0].Pre) < 0.000001)
                                 {
-                                    myel.RemoveAt(0);
+                                    neighbours.RemoveAt(0);
                                 }
                             }
 
                         }
                         // Keeps the NoSamples[k] closest references.
-                        if (myel.Count > NoSamples[k]) myel.RemoveRange(NoSamples[k], myel.Count - NoSamples[k]);
+                        if (neighbours.Count > NoSamples[k]) neighbours.RemoveRange(NoSamples[k], neighbours.Count - NoSamples[k]);
                         double[][] inputs1 = new double[NoSamples[k]][];
                         double[][] outputs1 = new double[NoSamples[k]][];
                         double[][] inputs2 = null;
                         double[][] outputs2 = null;
                         // This loop takes NoSamples[k] references, or fewer if fewer are left.
-                        for (int n = 0; n < Math.Min(NoSamples[k], myel.Count); n++)
+                        for (int n = 0; n < Math.Min(NoSamples[k], neighbours.Count); n++)
                         {
-                            inputs1[n] = myel[n].Inn;
+                            inputs1[n] = neighbours[n].Inn;
                             outputs1[n] = new double[1];
-                            outputs1[n][0] = myel[n].Out;
+                            outputs1[n][0] = neighbours[n].Out;
                             if (i < 100)
                             {
-                                worksheet.Cell(n + 7, i * 5 + 1).Value = myel[n].Name;
-                                worksheet.Cell(n + 7, i * 5 + 2).Value = myel[n].ID;
-                                worksheet.Cell(n + 7, i * 5 + 3).Value = Math.Round(myel[n].Out, 3);
-                                worksheet.Cell(n + 7, i * 5 + 4).Value = Math.Round(myel[n].Pre, 5);
+                                worksheet.Cell(n + 7, i * 5 + 1).Value = neighbours[n].Name;
+                                worksheet.Cell(n + 7, i * 5 + 2).Value = neighbours[n].ID;
+                                worksheet.Cell(n + 7, i * 5 + 3).Value = Math.Round(neighbours[n].Out, 3);
+                                worksheet.Cell(n + 7, i * 5 + 4).Value = Math.Round(neighbours[n].Pre, 5);
                             }
                         }
                         if (rs != null)
@@ -666,7 +666,7 @@ namespace GarteTix
                             // Each pass uses NoSamples[k], or fewer if fewer references exist.
                             // Later passes work on the list after outliers were removed, so the
                             // count can only shrink.
-                            dp2 = Math.Min(NoSamples[k], myel.Count);
+                            dp2 = Math.Min(NoSamples[k], neighbours.Count);
 
 
 
@@ -684,10 +684,10 @@ namespace GarteTix
 
                                 for (int m = 0; m < factors; m++)
                                 {
-                                    inputs1[j][m] = (double)myel[j].Inn[m];
+                                    inputs1[j][m] = (double)neighbours[j].Inn[m];
                                 }
                                 outputs1[j] = new double[1];
-                                outputs1[j][0] = myel[j].Out;
+                                outputs1[j][0] = neighbours[j].Out;
                             }
                             for (int m = 0; m < factors; m++)
                             {
@@ -908,7 +908,7 @@ namespace GarteTix
                                     }
                                     // Each neighbour's Pre becomes its own fitted value, averaged
                                     // over the F range. The outlier test below uses it.
-                                    myel.ElementAt(n).Pre = temp / (FStopFactor[k] - FStartFactor[k] + 1) + lab_mean3;
+                                    neighbours.ElementAt(n).Pre = temp / (FStopFactor[k] - FStartFactor[k] + 1) + lab_mean3;
                                 }
                             }
                             else
@@ -969,7 +969,7 @@ namespace GarteTix
                                     worksheet.Cell(3, i * 5 + 4).Value = Math.Round((float)l_H[i][k][0], 2);
                                 }
                                 l_nH[i][k][0] = (float)hvalues1.nHs[0][StartFactor[k] - 1];
-                                l_Neighbor[i][k][0] = myel[0].Name;
+                                l_Neighbor[i][k][0] = neighbours[0].Name;
                                 if (i < 100)
                                 {
                                     worksheet.Cell(4, i * 5 + 4).Value = Math.Round((float)l_nH[i][k][0], 2);
@@ -985,8 +985,8 @@ namespace GarteTix
                                         pred4 += predict22[n][j];
                                     }
 
-                                    myel.ElementAt(n).Pre = pred4 / (FStopFactor[k] - FStartFactor[k] + 1) + lab_mean3;
-                                    myel.ElementAt(n).gH = hvalues2.gHs[n][FStartFactor[k] - 1];
+                                    neighbours.ElementAt(n).Pre = pred4 / (FStopFactor[k] - FStartFactor[k] + 1) + lab_mean3;
+                                    neighbours.ElementAt(n).gH = hvalues2.gHs[n][FStartFactor[k] - 1];
                                 }
                             }
                             // result consolidation
@@ -998,12 +998,12 @@ namespace GarteTix
                                     // A neighbour is an outlier when its residual divided by
                                     // sqrt(SEC) exceeds TOutlier[k], or else when its gH exceeds
                                     // HOutlier[k]. SEC = 0 makes the ratio infinite or NaN.
-                                    if ((Math.Abs(myel[l].Out - myel[l].Pre) / Math.Sqrt((double)SEC)) > TOutlier[k])
+                                    if ((Math.Abs(neighbours[l].Out - neighbours[l].Pre) / Math.Sqrt((double)SEC)) > TOutlier[k])
                                     {
                                         final_outliers.Add(l);
                                         haveoutlier = true;
                                     }
-                                    else if (myel[l].gH > HOutlier[k])
+                                    else if (neighbours[l].gH > HOutlier[k])
                                     {
                                         final_outliers.Add(l);
                                         haveoutlier = true;
@@ -1020,13 +1020,13 @@ namespace GarteTix
 
                                     if (i < 100)
                                     {
-                                        worksheet.Cell(l + 17 + NoSamples[k] + nl + passe, i * 5 + 1).Value = myel[min - 1].Name;
-                                        worksheet.Cell(l + 17 + NoSamples[k] + nl + passe, i * 5 + 2).Value = Math.Round(myel[min - 1].Out, 3);
-                                        worksheet.Cell(l + 17 + NoSamples[k] + nl + passe, i * 5 + 3).Value = Math.Round(myel[min - 1].Out - myel[min - 1].Pre, 3);
-                                        worksheet.Cell(l + 17 + NoSamples[k] + nl + passe, i * 5 + 4).Value = Math.Round(myel[min - 1].gH, 2);
+                                        worksheet.Cell(l + 17 + NoSamples[k] + nl + passe, i * 5 + 1).Value = neighbours[min - 1].Name;
+                                        worksheet.Cell(l + 17 + NoSamples[k] + nl + passe, i * 5 + 2).Value = Math.Round(neighbours[min - 1].Out, 3);
+                                        worksheet.Cell(l + 17 + NoSamples[k] + nl + passe, i * 5 + 3).Value = Math.Round(neighbours[min - 1].Out - neighbours[min - 1].Pre, 3);
+                                        worksheet.Cell(l + 17 + NoSamples[k] + nl + passe, i * 5 + 4).Value = Math.Round(neighbours[min - 1].gH, 2);
                                     }
 
-                                    myel.RemoveAt(min - 1);
+                                    neighbours.RemoveAt(min - 1);
 
                                 }
                                 if (i < 100)

@@ -624,22 +624,22 @@ namespace GarteTix
                             }
                             for (int m = 0; m < names.Count; m++)
                             {
-                                double[] names2 = new double[factors];
-                                int count2 = 0;
+                                double[] replicateMean = new double[factors];
+                                int replicateCount = 0;
                                 for (int k2 = 0; k2 < inputs2.GetLength(0); k2++)
                                 {
                                     if (names.ElementAt(m) == rs.samples[k2].Name)
                                     {
                                         for (int n = 0; n < factors; n++)
                                         {
-                                            names2[n] += inputs2[k2][n];
+                                            replicateMean[n] += inputs2[k2][n];
                                         }
-                                        count2 += 1;
+                                        replicateCount += 1;
                                     }
                                 }
                                 for (int n = 0; n < factors; n++)
                                 {
-                                    names2[n] = names2[n] / count2;
+                                    replicateMean[n] = replicateMean[n] / replicateCount;
                                 }
                                 for (int k2 = 0; k2 < inputs2.GetLength(0); k2++)
                                 {
@@ -647,7 +647,7 @@ namespace GarteTix
                                     {
                                         for (int n = 0; n < factors; n++)
                                         {
-                                            inputs2[k2][n] = inputs2[k2][n] - names2[n];
+                                            inputs2[k2][n] = inputs2[k2][n] - replicateMean[n];
                                         }
                                     }
                                 }

@@ -901,14 +901,14 @@ namespace GarteTix
 
                                 for (int n = 0; n < validationin.GetLength(0); n++)
                                 {
-                                    double temp = 0;
+                                    double fittedSum = 0;
                                     for (int j = FStartFactor[k] - 1; j < FStopFactor[k]; j++)
                                     {
-                                        temp += predict22[n][j];
+                                        fittedSum += predict22[n][j];
                                     }
                                     // Each neighbour's Pre becomes its own fitted value, averaged
                                     // over the F range. The outlier test below uses it.
-                                    neighbours.ElementAt(n).Pre = temp / (FStopFactor[k] - FStartFactor[k] + 1) + lab_mean3;
+                                    neighbours.ElementAt(n).Pre = fittedSum / (FStopFactor[k] - FStartFactor[k] + 1) + lab_mean3;
                                 }
                             }
                             else
@@ -979,13 +979,13 @@ namespace GarteTix
 
                                 for (int n = 0; n < validationin.GetLength(0); n++)
                                 {
-                                    double pred4 = 0;
+                                    double fittedSum = 0;
                                     for (int j = FStartFactor[k] - 1; j < FStopFactor[k]; j++)
                                     {
-                                        pred4 += predict22[n][j];
+                                        fittedSum += predict22[n][j];
                                     }
 
-                                    neighbours.ElementAt(n).Pre = pred4 / (FStopFactor[k] - FStartFactor[k] + 1) + lab_mean3;
+                                    neighbours.ElementAt(n).Pre = fittedSum / (FStopFactor[k] - FStartFactor[k] + 1) + lab_mean3;
                                     neighbours.ElementAt(n).gH = hvalues2.gHs[n][FStartFactor[k] - 1];
                                 }
                             }

@@ -827,24 +827,24 @@ namespace GarteTix
                                     // SEC sums the validation squared error over the F factor
                                     // range and is averaged after the loop.
                                     if (n >= FStartFactor[k] - 1 && n < FStopFactor[k]) SEC = SEC + squaredError;
-                                    double squaredError2 = 0, squaredError4 = 10000;
+                                    double meanDistance = 0, nearestDistance = 10000;
                                     if (cdbspekt.fileinfo.StartsWith("PLS scores"))
                                     {
                                         for (int npn = 0; npn < n; npn++)
                                         {
-                                            squaredError2 = squaredError2 + (validationout3[0][npn] - spec_mean3b[0][npn]) * (validationout3[0][npn] - spec_mean3b[0][npn]) * r[0][npn];
+                                            meanDistance = meanDistance + (validationout3[0][npn] - spec_mean3b[0][npn]) * (validationout3[0][npn] - spec_mean3b[0][npn]) * r[0][npn];
                                         }
                                         for (int npn = 0; npn < trainingin3.GetLength(0); npn++)
                                         {
-                                            float squaredError5 = 0;
+                                            float neighbourDistance = 0;
                                             for (int j = 0; j < n; j++)
                                             {
-                                                squaredError5 = squaredError5 + (float)((validationout3[0][j] - trainingin3[npn][j]) * (validationout3[0][j] - trainingin3[npn][j])) * r[k][j];
+                                                neighbourDistance = neighbourDistance + (float)((validationout3[0][j] - trainingin3[npn][j]) * (validationout3[0][j] - trainingin3[npn][j])) * r[k][j];
                                             }
                                             // nH is the weighted distance to the nearest
-                                            // neighbour, while gH (squaredError2) is the distance
+                                            // neighbour, while gH (meanDistance) is the distance
                                             // to the neighbour mean.
-                                            if (squaredError5 < squaredError4) squaredError4 = squaredError5;
+                                            if (neighbourDistance < nearestDistance) nearestDistance = neighbourDistance;
 
                                         }
                                     }
@@ -852,28 +852,28 @@ namespace GarteTix
                                     {
                                         for (int npn = 0; npn < n; npn++)
                                         {
-                                            squaredError2 = squaredError2 + ((validationout3[0][npn] - spec_mean3b[0][npn]) * (validationout3[0][npn] - spec_mean3b[0][npn]) / Eigenvalues[npn]);
+                                            meanDistance = meanDistance + ((validationout3[0][npn] - spec_mean3b[0][npn]) * (validationout3[0][npn] - spec_mean3b[0][npn]) / Eigenvalues[npn]);
                                         }
                                         for (int npn = 0; npn < trainingin3.GetLength(0); npn++)
                                         {
-                                            float squaredError5 = 0;
+                                            float neighbourDistance = 0;
                                             for (int j = 0; j < n; j++)
                                             {
-                                                squaredError5 = squaredError5 + (float)((validationout3[0][j] - trainingin3[npn][j]) * (validationout3[0][j] - trainingin3[npn][j])) / Eigenvalues[j];
+                                                neighbourDistance = neighbourDistance + (float)((validationout3[0][j] - trainingin3[npn][j]) * (validationout3[0][j] - trainingin3[npn][j])) / Eigenvalues[j];
                                             }
-                                            if (squaredError5 < squaredError4) squaredError4 = squaredError5;
+                                            if (neighbourDistance < nearestDistance) nearestDistance = neighbourDistance;
 
                                         }
                                     }
-                                    squaredError2 = squaredError2 / n;
-                                    squaredError4 = squaredError4 / n;
+                                    meanDistance = meanDistance / n;
+                                    nearestDistance = nearestDistance / n;
                                     double[] pred3 = mlr.Transform(validationout3);
                                     predict99[n, 0] = pred3[0];
                                     predict99[n, 1] = squaredError;
 
                                     l_erg[i][k][n] = (float)(pred3[0] + lab_mean3);
-                                    l_H[i][k][n] = (float)squaredError2;
-                                    l_nH[i][k][n] = (float)squaredError4;
+                                    l_H[i][k][n] = (float)meanDistance;
+                                    l_nH[i][k][n] = (float)nearestDistance;
                                 }
                                 SEC = SEC / (FStopFactor[k] - FStartFactor[k] + 1);
                                 l_erg[i][k][0] = 0;

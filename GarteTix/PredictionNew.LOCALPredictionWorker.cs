@@ -1015,18 +1015,18 @@ namespace GarteTix
                                 // valid.
                                 for (int l = final_outliers.Count - 1; l > -1; l--)
                                 {
-                                    int min = Convert.ToInt32(final_outliers[l]) + 1;
+                                    int outlierNumber = Convert.ToInt32(final_outliers[l]) + 1;
 
 
                                     if (i < 100)
                                     {
-                                        worksheet.Cell(l + 17 + NoSamples[k] + nl + passe, i * 5 + 1).Value = neighbours[min - 1].Name;
-                                        worksheet.Cell(l + 17 + NoSamples[k] + nl + passe, i * 5 + 2).Value = Math.Round(neighbours[min - 1].Out, 3);
-                                        worksheet.Cell(l + 17 + NoSamples[k] + nl + passe, i * 5 + 3).Value = Math.Round(neighbours[min - 1].Out - neighbours[min - 1].Pre, 3);
-                                        worksheet.Cell(l + 17 + NoSamples[k] + nl + passe, i * 5 + 4).Value = Math.Round(neighbours[min - 1].gH, 2);
+                                        worksheet.Cell(l + 17 + NoSamples[k] + nl + passe, i * 5 + 1).Value = neighbours[outlierNumber - 1].Name;
+                                        worksheet.Cell(l + 17 + NoSamples[k] + nl + passe, i * 5 + 2).Value = Math.Round(neighbours[outlierNumber - 1].Out, 3);
+                                        worksheet.Cell(l + 17 + NoSamples[k] + nl + passe, i * 5 + 3).Value = Math.Round(neighbours[outlierNumber - 1].Out - neighbours[outlierNumber - 1].Pre, 3);
+                                        worksheet.Cell(l + 17 + NoSamples[k] + nl + passe, i * 5 + 4).Value = Math.Round(neighbours[outlierNumber - 1].gH, 2);
                                     }
 
-                                    neighbours.RemoveAt(min - 1);
+                                    neighbours.RemoveAt(outlierNumber - 1);
 
                                 }
                                 if (i < 100)

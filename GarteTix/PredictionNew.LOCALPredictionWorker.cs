@@ -672,8 +672,8 @@ namespace GarteTix
 
                             List<int> final_outliers = new List<int>();
 
-                            double[][] cdbspekt2 = new double[1][];
-                            cdbspekt2[0] = new double[factors];
+                            double[][] testInput = new double[1][];
+                            testInput[0] = new double[factors];
 
                             inputs1 = new double[dp2][];
                             outputs1 = new double[dp2][];
@@ -691,7 +691,7 @@ namespace GarteTix
                             }
                             for (int m = 0; m < factors; m++)
                             {
-                                cdbspekt2[0][m] = (double)spec[m];
+                                testInput[0][m] = (double)spec[m];
                             }
                             double[][] spec_mean = new double[1][];
                             spec_mean[0] = new double[1];
@@ -813,12 +813,12 @@ namespace GarteTix
                                     }
 
 
-                                    double[][] validationout3 = new double[1][];
-                                    validationout3[0] = new double[n];
+                                    double[][] testScores = new double[1][];
+                                    testScores[0] = new double[n];
                                     double lab_mean3b = outputs1[0][0];
                                     for (int j = 0; j < n; j++)
                                     {
-                                        validationout3[0][j] = cdbspekt2[0][j];
+                                        testScores[0][j] = testInput[0][j];
                                     }
                                     mlr = ols.Learn(trainingin3, numbers);
                                     pred = mlr.Transform(validationin3);
@@ -832,14 +832,14 @@ namespace GarteTix
                                     {
                                         for (int npn = 0; npn < n; npn++)
                                         {
-                                            meanDistance = meanDistance + (validationout3[0][npn] - spec_mean3b[0][npn]) * (validationout3[0][npn] - spec_mean3b[0][npn]) * r[0][npn];
+                                            meanDistance = meanDistance + (testScores[0][npn] - spec_mean3b[0][npn]) * (testScores[0][npn] - spec_mean3b[0][npn]) * r[0][npn];
                                         }
                                         for (int npn = 0; npn < trainingin3.GetLength(0); npn++)
                                         {
                                             float neighbourDistance = 0;
                                             for (int j = 0; j < n; j++)
                                             {
-                                                neighbourDistance = neighbourDistance + (float)((validationout3[0][j] - trainingin3[npn][j]) * (validationout3[0][j] - trainingin3[npn][j])) * r[k][j];
+                                                neighbourDistance = neighbourDistance + (float)((testScores[0][j] - trainingin3[npn][j]) * (testScores[0][j] - trainingin3[npn][j])) * r[k][j];
                                             }
                                             // nH is the weighted distance to the nearest
                                             // neighbour, while gH (meanDistance) is the distance
@@ -852,14 +852,14 @@ namespace GarteTix
                                     {
                                         for (int npn = 0; npn < n; npn++)
                                         {
-                                            meanDistance = meanDistance + ((validationout3[0][npn] - spec_mean3b[0][npn]) * (validationout3[0][npn] - spec_mean3b[0][npn]) / Eigenvalues[npn]);
+                                            meanDistance = meanDistance + ((testScores[0][npn] - spec_mean3b[0][npn]) * (testScores[0][npn] - spec_mean3b[0][npn]) / Eigenvalues[npn]);
                                         }
                                         for (int npn = 0; npn < trainingin3.GetLength(0); npn++)
                                         {
                                             float neighbourDistance = 0;
                                             for (int j = 0; j < n; j++)
                                             {
-                                                neighbourDistance = neighbourDistance + (float)((validationout3[0][j] - trainingin3[npn][j]) * (validationout3[0][j] - trainingin3[npn][j])) / Eigenvalues[j];
+                                                neighbourDistance = neighbourDistance + (float)((testScores[0][j] - trainingin3[npn][j]) * (testScores[0][j] - trainingin3[npn][j])) / Eigenvalues[j];
                                             }
                                             if (neighbourDistance < nearestDistance) nearestDistance = neighbourDistance;
 
@@ -867,7 +867,7 @@ namespace GarteTix
                                     }
                                     meanDistance = meanDistance / n;
                                     nearestDistance = nearestDistance / n;
-                                    double[] pred3 = mlr.Transform(validationout3);
+                                    double[] pred3 = mlr.Transform(testScores);
                                     predict99[n, 0] = pred3[0];
                                     predict99[n, 1] = squaredError;
 
@@ -925,7 +925,7 @@ namespace GarteTix
                                 double squaredError0 = new SquareLoss(validationout).Loss(pred);
 
 
-                                meanCenter(cdbspekt2, spec_mean, spec_mean3, lab_mean3, factors);
+                                meanCenter(testInput, spec_mean, spec_mean3, lab_mean3, factors);
 
                                 // Index 0 is skipped here. It is filled with the average after the
                                 // loop.
@@ -936,7 +936,7 @@ namespace GarteTix
                                     for (int npn = 0; npn < validationin.GetLength(0); npn++) predict22[npn][n] = pred[npn][0];
                                     double squaredError = new SquareLoss(validationout).Loss(pred);
                                     if (n >= StartFactor[k] - 1 && n < StopFactor[k]) SEC = SEC + squaredError;
-                                    double[][] pred2 = pls1.Transform(cdbspekt2, n);
+                                    double[][] pred2 = pls1.Transform(testInput, n);
                                     l_erg[i][k][n] = (float)(pred2[0][0] + lab_mean3);
                                 }
                                 l_erg[i][k][0] = 0;
@@ -956,7 +956,7 @@ namespace GarteTix
                                 {
                                     worksheet.Cell(2, i * 5 + 4).Value = Math.Round((float)l_erg[i][k][0], 3);
                                 }
-                                HValues hvalues1 = getHValues(pls1, cdbspekt2, inputs1, maxFactor, FStartFactor[k]);
+                                HValues hvalues1 = getHValues(pls1, testInput, inputs1, maxFactor, FStartFactor[k]);
                                 HValues hvalues2 = getHValues(pls1, validationin, maxFactor, FStartFactor[k]);
                                 for (int n = 1; n < StopFactor[k]; n++)
                                 {

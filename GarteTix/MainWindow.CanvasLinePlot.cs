@@ -238,10 +238,10 @@ namespace GarteTix
                             }
                             else
                             {
-                                int break_out = 0;
+                                int selectedCount = 0;
                                 for (int k = 0; k < aktiveserie.Ns; k++)
                                 {
-                                    if (aktiveserie.samples[k].Selected) break_out++;
+                                    if (aktiveserie.samples[k].Selected) selectedCount++;
                                 }
                                 serie.Title = "Pos. " + (i + 1) + "\tSample: '" + spc.l_samplename[i] + "'";
                                 serie.TrackerFormatString = "{0}\nData point: {2:0.##} " + displayxUnit + "\n" + displayyUnit + ": {4:0.####}";

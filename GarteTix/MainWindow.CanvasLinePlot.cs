@@ -396,29 +396,29 @@ namespace GarteTix
                             {
                                 // The click position is rounded to the nearest whole factor
                                 // number. Only the X value is used for the selection.
-                                int x2 = (int)Math.Round(((s) as LineSeries)
+                                int factorNumber = (int)Math.Round(((s) as LineSeries)
                                       .InverseTransform(e.Position).X, 0);
                                 int y = (int)Math.Round(((s) as LineSeries)
                                       .InverseTransform(e.Position).Y, 0);
                                 if (e.ChangedButton == OxyMouseButton.Right)
                                 {
                                     // The factor list is zero-based while factor numbers start at
-                                    // 1, hence x2 − 1. Example: clicking near factor 3 selects row
+                                    // 1, hence factorNumber − 1. Example: clicking near factor 3 selects row
                                     // 2.
-                                    myNewPLSModelFactorData.SelectedIndex = x2 - 1;
+                                    myNewPLSModelFactorData.SelectedIndex = factorNumber - 1;
                                     myNewPLSModelFactorData.CurrentItem = myNewPLSModelFactorData.SelectedItem;
                                     OnFactorListSelect();
                                     // A right click selects the factor and then asks for
                                     // confirmation. Only on Yes is the model's factor changed,
                                     // with exactly one entry in its factor list marked as
                                     // selected.
-                                    MessageBoxResult result = MessageBox.Show("Settings for model " + (myNewPLSModelData.SelectedItem as PLSModel).Name + "\n\nFactor: " + x2.ToString(), "", MessageBoxButton.YesNo);
+                                    MessageBoxResult result = MessageBox.Show("Settings for model " + (myNewPLSModelData.SelectedItem as PLSModel).Name + "\n\nFactor: " + factorNumber.ToString(), "", MessageBoxButton.YesNo);
                                     if (result == MessageBoxResult.Yes)
                                     {
-                                        (myNewPLSModelData.SelectedItem as PLSModel).Factor = x2;
+                                        (myNewPLSModelData.SelectedItem as PLSModel).Factor = factorNumber;
                                         for (int l = 0; l < newPLSModels.ElementAt(myNewPLSModelData.SelectedIndex).factors.Count; l++)
                                         {
-                                            if (l == x2 - 1)
+                                            if (l == factorNumber - 1)
                                             {
                                                 newPLSModels.ElementAt(myNewPLSModelData.SelectedIndex).factors.ElementAt(l).Selected = true;
                                             }
@@ -438,7 +438,7 @@ namespace GarteTix
                                 }
                                 else if (e.ChangedButton == OxyMouseButton.Left)
                                 {
-                                    myNewPLSModelFactorData.SelectedIndex = x2 - 1;
+                                    myNewPLSModelFactorData.SelectedIndex = factorNumber - 1;
                                     myNewPLSModelFactorData.CurrentItem = myNewPLSModelFactorData.SelectedItem;
                                     OnFactorListSelect();
                                 }

@@ -705,21 +705,21 @@ namespace GarteTix
                         // significant digit. Example: a span of 0.5 gives 0.1. The loop multiplies
                         // by 10 to get 1, which is not above 1, then 10, which stops with reps =
                         // 2; dividing by 10² gives 0.1 back. The loop gives up after 10 decades.
-                        double mS = (model.Axes.ElementAt(1).Maximum - model.Axes.ElementAt(1).Minimum) / 5;
+                        double majorStep = (model.Axes.ElementAt(1).Maximum - model.Axes.ElementAt(1).Minimum) / 5;
                         int reps = 0;
                         for (int k = 0; k < 10; k++)
                         {
-                            mS *= 10;
+                            majorStep *= 10;
                             reps = k + 1;
-                            if (mS > 1)
+                            if (majorStep > 1)
                             {
-                                mS = Math.Round(mS, 0);
+                                majorStep = Math.Round(majorStep, 0);
                                 break;
                             }
                         }
-                        mS /= Math.Pow(10, reps);
+                        majorStep /= Math.Pow(10, reps);
                         // A near-flat line keeps the automatic step even when a step was computed.
-                        if (Math.Abs(max_y - min_y) > 0.0001) model.Axes.ElementAt(1).MajorStep = mS;
+                        if (Math.Abs(max_y - min_y) > 0.0001) model.Axes.ElementAt(1).MajorStep = majorStep;
                     }
                     else model.Axes.ElementAt(1).MajorStep = 0.0001;
                 }

@@ -429,8 +429,7 @@ namespace GarteTix
                                         // flags.
                                         myNewPLSModelFactorData.ItemsSource = null;
                                         if (myNewPLSModelData.SelectedIndex < 0) return;
-                                        int k = myNewPLSModelData.SelectedIndex;
-                                        myNewPLSModelFactorData.ItemsSource = newPLSModels.ElementAt(k).factors;
+                                        myNewPLSModelFactorData.ItemsSource = newPLSModels.ElementAt(myNewPLSModelData.SelectedIndex).factors;
                                     }
                                     // Only the right-click path marks the event handled. A left
                                     // click just moves the selection and lets OxyPlot continue.

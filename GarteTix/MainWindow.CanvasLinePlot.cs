@@ -238,10 +238,10 @@ namespace GarteTix
                             }
                             else
                             {
-                                int break_out = 0;
+                                int selectedCount = 0;
                                 for (int k = 0; k < aktiveserie.Ns; k++)
                                 {
-                                    if (aktiveserie.samples[k].Selected) break_out++;
+                                    if (aktiveserie.samples[k].Selected) selectedCount++;
                                 }
                                 serie.Title = "Pos. " + (i + 1) + "\tSample: '" + spc.l_samplename[i] + "'";
                                 serie.TrackerFormatString = "{0}\nData point: {2:0.##} " + displayxUnit + "\n" + displayyUnit + ": {4:0.####}";
@@ -396,29 +396,29 @@ namespace GarteTix
                             {
                                 // The click position is rounded to the nearest whole factor
                                 // number. Only the X value is used for the selection.
-                                int x2 = (int)Math.Round(((s) as LineSeries)
+                                int factorNumber = (int)Math.Round(((s) as LineSeries)
                                       .InverseTransform(e.Position).X, 0);
                                 int y = (int)Math.Round(((s) as LineSeries)
                                       .InverseTransform(e.Position).Y, 0);
                                 if (e.ChangedButton == OxyMouseButton.Right)
                                 {
                                     // The factor list is zero-based while factor numbers start at
-                                    // 1, hence x2 − 1. Example: clicking near factor 3 selects row
+                                    // 1, hence factorNumber − 1. Example: clicking near factor 3 selects row
                                     // 2.
-                                    myNewPLSModelFactorData.SelectedIndex = x2 - 1;
+                                    myNewPLSModelFactorData.SelectedIndex = factorNumber - 1;
                                     myNewPLSModelFactorData.CurrentItem = myNewPLSModelFactorData.SelectedItem;
                                     OnFactorListSelect();
                                     // A right click selects the factor and then asks for
                                     // confirmation. Only on Yes is the model's factor changed,
                                     // with exactly one entry in its factor list marked as
                                     // selected.
-                                    MessageBoxResult result = MessageBox.Show("Settings for model " + (myNewPLSModelData.SelectedItem as PLSModel).Name + "\n\nFactor: " + x2.ToString(), "", MessageBoxButton.YesNo);
+                                    MessageBoxResult result = MessageBox.Show("Settings for model " + (myNewPLSModelData.SelectedItem as PLSModel).Name + "\n\nFactor: " + factorNumber.ToString(), "", MessageBoxButton.YesNo);
                                     if (result == MessageBoxResult.Yes)
                                     {
-                                        (myNewPLSModelData.SelectedItem as PLSModel).Factor = x2;
+                                        (myNewPLSModelData.SelectedItem as PLSModel).Factor = factorNumber;
                                         for (int l = 0; l < newPLSModels.ElementAt(myNewPLSModelData.SelectedIndex).factors.Count; l++)
                                         {
-                                            if (l == x2 - 1)
+                                            if (l == factorNumber - 1)
                                             {
                                                 newPLSModels.ElementAt(myNewPLSModelData.SelectedIndex).factors.ElementAt(l).Selected = true;
                                             }
@@ -429,8 +429,7 @@ namespace GarteTix
                                         // flags.
                                         myNewPLSModelFactorData.ItemsSource = null;
                                         if (myNewPLSModelData.SelectedIndex < 0) return;
-                                        int k = myNewPLSModelData.SelectedIndex;
-                                        myNewPLSModelFactorData.ItemsSource = newPLSModels.ElementAt(k).factors;
+                                        myNewPLSModelFactorData.ItemsSource = newPLSModels.ElementAt(myNewPLSModelData.SelectedIndex).factors;
                                     }
                                     // Only the right-click path marks the event handled. A left
                                     // click just moves the selection and lets OxyPlot continue.
@@ -438,7 +437,7 @@ namespace GarteTix
                                 }
                                 else if (e.ChangedButton == OxyMouseButton.Left)
                                 {
-                                    myNewPLSModelFactorData.SelectedIndex = x2 - 1;
+                                    myNewPLSModelFactorData.SelectedIndex = factorNumber - 1;
                                     myNewPLSModelFactorData.CurrentItem = myNewPLSModelFactorData.SelectedItem;
                                     OnFactorListSelect();
                                 }
@@ -705,21 +704,21 @@ namespace GarteTix
                         // significant digit. Example: a span of 0.5 gives 0.1. The loop multiplies
                         // by 10 to get 1, which is not above 1, then 10, which stops with reps =
                         // 2; dividing by 10² gives 0.1 back. The loop gives up after 10 decades.
-                        double mS = (model.Axes.ElementAt(1).Maximum - model.Axes.ElementAt(1).Minimum) / 5;
+                        double majorStep = (model.Axes.ElementAt(1).Maximum - model.Axes.ElementAt(1).Minimum) / 5;
                         int reps = 0;
                         for (int k = 0; k < 10; k++)
                         {
-                            mS *= 10;
+                            majorStep *= 10;
                             reps = k + 1;
-                            if (mS > 1)
+                            if (majorStep > 1)
                             {
-                                mS = Math.Round(mS, 0);
+                                majorStep = Math.Round(majorStep, 0);
                                 break;
                             }
                         }
-                        mS /= Math.Pow(10, reps);
+                        majorStep /= Math.Pow(10, reps);
                         // A near-flat line keeps the automatic step even when a step was computed.
-                        if (Math.Abs(max_y - min_y) > 0.0001) model.Axes.ElementAt(1).MajorStep = mS;
+                        if (Math.Abs(max_y - min_y) > 0.0001) model.Axes.ElementAt(1).MajorStep = majorStep;
                     }
                     else model.Axes.ElementAt(1).MajorStep = 0.0001;
                 }

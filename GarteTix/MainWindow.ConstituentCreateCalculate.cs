@@ -16,7 +16,7 @@ namespace GarteTix
     {
         private async void OnCreateConstituent(object sender, EventArgs e)
         {
-            SampleNames sn_dlg = new SampleNames();
+            SampleNames categoryDialog = new SampleNames();
             List<int> pos_list = new List<int>();
 
             for (int i = 0; i < aktiveserie.samples.Count; i++)
@@ -70,22 +70,22 @@ namespace GarteTix
                 }
             }
 
-            sn_dlg.Catego();
+            categoryDialog.Catego();
 
             if (!exists)
-                sn_dlg.TextOut.Text = "new_categorical";
+                categoryDialog.TextOut.Text = "new_categorical";
             else
-                sn_dlg.TextOut.Text = "new";
+                categoryDialog.TextOut.Text = "new";
 
-            if (sn_dlg.ShowDialog() == true)
+            if (categoryDialog.ShowDialog() == true)
             {
 
                 // Mode 0 means the dialog was confirmed without choosing a source, so nothing is
                 // created.
-                if (sn_dlg.mode == 0)
+                if (categoryDialog.mode == 0)
                     return;
 
-                string constname = sn_dlg.TextOut.Text;
+                string constname = categoryDialog.TextOut.Text;
                 // An empty name falls back to the default and is then checked for uniqueness like
                 // any other name.
                 if (constname.Length == 0)
@@ -101,9 +101,9 @@ namespace GarteTix
                     }
                 }
 
-                HashSet<string> out_hs = new HashSet<string>();
+                HashSet<string> categories = new HashSet<string>();
 
-                if (sn_dlg.mode == 3) //Samplename
+                if (categoryDialog.mode == 3) //Samplename
                 {
                     for (int i = 0; i < aktiveserie.samples.Count; i++)
                     {
@@ -112,46 +112,46 @@ namespace GarteTix
                             // When the text is not longer than count, the whole text is used, so
                             // Substring never goes out of range; the matching pass below uses the
                             // same rule so the keys agree.
-                            if (aktiveserie.samples.ElementAt(i).Name.Length > sn_dlg.count)
+                            if (aktiveserie.samples.ElementAt(i).Name.Length > categoryDialog.count)
                             {
-                                if (sn_dlg.position == 1)
-                                    out_hs.Add(aktiveserie.samples.ElementAt(i).Name.Substring(0, sn_dlg.count));
-                                else if (sn_dlg.position == 2)
-                                    out_hs.Add(aktiveserie.samples.ElementAt(i).Name.Substring(aktiveserie.samples.ElementAt(i).Name.Length - sn_dlg.count));
-                                else if (sn_dlg.position == 0)
-                                    out_hs.Add(aktiveserie.samples.ElementAt(i).Name);
+                                if (categoryDialog.position == 1)
+                                    categories.Add(aktiveserie.samples.ElementAt(i).Name.Substring(0, categoryDialog.count));
+                                else if (categoryDialog.position == 2)
+                                    categories.Add(aktiveserie.samples.ElementAt(i).Name.Substring(aktiveserie.samples.ElementAt(i).Name.Length - categoryDialog.count));
+                                else if (categoryDialog.position == 0)
+                                    categories.Add(aktiveserie.samples.ElementAt(i).Name);
                             }
                             else
                             {
-                                out_hs.Add(aktiveserie.samples.ElementAt(i).Name);
+                                categories.Add(aktiveserie.samples.ElementAt(i).Name);
                             }
                         }
 
                     }
                 }
-                else if (sn_dlg.mode == 4) //sampleid
+                else if (categoryDialog.mode == 4) //sampleid
                 {
                     for (int i = 0; i < aktiveserie.samples.Count; i++)
                     {
                         if (pos_list.Contains(aktiveserie.samples.ElementAt(i).Position))
                         {
-                            if (aktiveserie.samples.ElementAt(i).Id.Length > sn_dlg.count)
+                            if (aktiveserie.samples.ElementAt(i).Id.Length > categoryDialog.count)
                             {
-                                if (sn_dlg.position == 1)
-                                    out_hs.Add(aktiveserie.samples.ElementAt(i).Id.Substring(0, sn_dlg.count));
-                                else if (sn_dlg.position == 2)
-                                    out_hs.Add(aktiveserie.samples.ElementAt(i).Id.Substring(aktiveserie.samples.ElementAt(i).Id.Length - sn_dlg.count));
-                                else if (sn_dlg.position == 0)
-                                    out_hs.Add(aktiveserie.samples.ElementAt(i).Id);
+                                if (categoryDialog.position == 1)
+                                    categories.Add(aktiveserie.samples.ElementAt(i).Id.Substring(0, categoryDialog.count));
+                                else if (categoryDialog.position == 2)
+                                    categories.Add(aktiveserie.samples.ElementAt(i).Id.Substring(aktiveserie.samples.ElementAt(i).Id.Length - categoryDialog.count));
+                                else if (categoryDialog.position == 0)
+                                    categories.Add(aktiveserie.samples.ElementAt(i).Id);
                             }
                             else
                             {
-                                out_hs.Add(aktiveserie.samples.ElementAt(i).Id);
+                                categories.Add(aktiveserie.samples.ElementAt(i).Id);
                             }
                         }
                     }
                 }
-                else if (sn_dlg.mode == 5) //sample number
+                else if (categoryDialog.mode == 5) //sample number
                 {
                     for (int i = 0; i < aktiveserie.samples.Count; i++)
                     {
@@ -160,21 +160,21 @@ namespace GarteTix
                             // Modes 5, 6, 8 and 9 index samples[i] directly while the filter uses
                             // ElementAt(i); both must refer to the same sample for the keys to
                             // match.
-                            out_hs.Add(aktiveserie.samples[i].Sn);
+                            categories.Add(aktiveserie.samples[i].Sn);
                         }
                     }
                 }
-                else if (sn_dlg.mode == 6) //year
+                else if (categoryDialog.mode == 6) //year
                 {
                     for (int i = 0; i < aktiveserie.samples.Count; i++)
                     {
                         if (pos_list.Contains(aktiveserie.samples.ElementAt(i).Position))
                         {
-                            out_hs.Add(aktiveserie.samples[i].Datetime.Year.ToString());
+                            categories.Add(aktiveserie.samples[i].Datetime.Year.ToString());
                         }
                     }
                 }
-                else if (sn_dlg.mode == 8) //day
+                else if (categoryDialog.mode == 8) //day
                 {
                     for (int i = 0; i < aktiveserie.samples.Count; i++)
                     {
@@ -182,17 +182,17 @@ namespace GarteTix
                         {
                             // Dates are keyed by day in invariant-looking form "yyyy-MM-dd", e.g.
                             // 2021-03-05, so samples on the same day fall in one category.
-                            out_hs.Add(aktiveserie.samples[i].Datetime.ToString("yyyy-MM-dd"));
+                            categories.Add(aktiveserie.samples[i].Datetime.ToString("yyyy-MM-dd"));
                         }
                     }
                 }
-                else if (sn_dlg.mode == 9) //lab_codes
+                else if (categoryDialog.mode == 9) //lab_codes
                 {
                     for (int i = 0; i < aktiveserie.samples.Count; i++)
                     {
                         if (pos_list.Contains(aktiveserie.samples.ElementAt(i).Position))
                         {
-                            out_hs.Add(aktiveserie.samples[i].Code);
+                            categories.Add(aktiveserie.samples[i].Code);
                         }
                     }
                 }
@@ -203,20 +203,20 @@ namespace GarteTix
 
                 PredictionNew nmdl = new PredictionNew();
 
-                // OrderBy returns a new sequence that is discarded here, so out_hs keeps the
+                // OrderBy returns a new sequence that is discarded here, so categories keeps the
                 // HashSet's own enumeration order; category numbers follow that order, not
                 // alphabetical order.
-                out_hs.OrderBy(ef => ef);
+                categories.OrderBy(ef => ef);
 
                 // Builds the legend stored with the constituent, one line per category, numbered
                 // from 1 in the same order used below, e.g. "A -> 1\nB -> 2\n".
-                string oout = "";
-                for (int i = 0; i < out_hs.Count; i++)
-                    oout += out_hs.ElementAt(i) + " -> " + (i + 1) + "\n";
+                string legend = "";
+                for (int i = 0; i < categories.Count; i++)
+                    legend += categories.ElementAt(i) + " -> " + (i + 1) + "\n";
 
                 // The constituent is added before the sample loop, so Nc already counts the new
                 // column when LabList is compared with Nc below.
-                aktiveserie.constituents.Add(new Constituent(aktiveserie.Nc, constname, "", false, true, oout));
+                aktiveserie.constituents.Add(new Constituent(aktiveserie.Nc, constname, "", false, true, legend));
 
                 // Every sample gets exactly one new Lab entry: its category number if selected and
                 // matched, otherwise the missing value, so all Lab arrays stay the same length.
@@ -229,61 +229,61 @@ namespace GarteTix
 
                         // A sample matches at most one category string, so at most one value is
                         // added per sample in this loop.
-                        for (int iii = 0; iii < out_hs.Count; iii++)
+                        for (int categoryIndex = 0; categoryIndex < categories.Count; categoryIndex++)
                         {
-                            if (sn_dlg.mode == 3)
+                            if (categoryDialog.mode == 3)
                             {
-                                if (aktiveserie.samples.ElementAt(ii).Name.Length > sn_dlg.count)
+                                if (aktiveserie.samples.ElementAt(ii).Name.Length > categoryDialog.count)
                                 {
-                                    if (sn_dlg.position == 1 && out_hs.ElementAt(iii) == aktiveserie.samples.ElementAt(ii).Name.Substring(0, sn_dlg.count))
-                                        LabList.Add(iii + 1);
-                                    else if (sn_dlg.position == 2 && out_hs.ElementAt(iii) == aktiveserie.samples.ElementAt(ii).Name.Substring(aktiveserie.samples.ElementAt(ii).Name.Length - sn_dlg.count))
-                                        LabList.Add(iii + 1);
-                                    else if (sn_dlg.position == 0 && out_hs.ElementAt(iii) == aktiveserie.samples.ElementAt(ii).Name)
-                                        LabList.Add(iii + 1);
+                                    if (categoryDialog.position == 1 && categories.ElementAt(categoryIndex) == aktiveserie.samples.ElementAt(ii).Name.Substring(0, categoryDialog.count))
+                                        LabList.Add(categoryIndex + 1);
+                                    else if (categoryDialog.position == 2 && categories.ElementAt(categoryIndex) == aktiveserie.samples.ElementAt(ii).Name.Substring(aktiveserie.samples.ElementAt(ii).Name.Length - categoryDialog.count))
+                                        LabList.Add(categoryIndex + 1);
+                                    else if (categoryDialog.position == 0 && categories.ElementAt(categoryIndex) == aktiveserie.samples.ElementAt(ii).Name)
+                                        LabList.Add(categoryIndex + 1);
                                 }
                                 else
                                 {
-                                    if (out_hs.ElementAt(iii) == aktiveserie.samples.ElementAt(ii).Name)
-                                        LabList.Add(iii + 1);
+                                    if (categories.ElementAt(categoryIndex) == aktiveserie.samples.ElementAt(ii).Name)
+                                        LabList.Add(categoryIndex + 1);
                                 }
                             }
-                            else if (sn_dlg.mode == 4)
+                            else if (categoryDialog.mode == 4)
                             {
-                                if (aktiveserie.samples.ElementAt(ii).Id.Length > sn_dlg.count)
+                                if (aktiveserie.samples.ElementAt(ii).Id.Length > categoryDialog.count)
                                 {
-                                    if (sn_dlg.position == 1 && out_hs.ElementAt(iii) == aktiveserie.samples.ElementAt(ii).Id.Substring(0, sn_dlg.count))
-                                        LabList.Add(iii + 1);
-                                    else if (sn_dlg.position == 2 && out_hs.ElementAt(iii) == aktiveserie.samples.ElementAt(ii).Id.Substring(aktiveserie.samples.ElementAt(ii).Id.Length - sn_dlg.count))
-                                        LabList.Add(iii + 1);
-                                    else if (sn_dlg.position == 0 && out_hs.ElementAt(iii) == aktiveserie.samples.ElementAt(ii).Id)
-                                        LabList.Add(iii + 1);
+                                    if (categoryDialog.position == 1 && categories.ElementAt(categoryIndex) == aktiveserie.samples.ElementAt(ii).Id.Substring(0, categoryDialog.count))
+                                        LabList.Add(categoryIndex + 1);
+                                    else if (categoryDialog.position == 2 && categories.ElementAt(categoryIndex) == aktiveserie.samples.ElementAt(ii).Id.Substring(aktiveserie.samples.ElementAt(ii).Id.Length - categoryDialog.count))
+                                        LabList.Add(categoryIndex + 1);
+                                    else if (categoryDialog.position == 0 && categories.ElementAt(categoryIndex) == aktiveserie.samples.ElementAt(ii).Id)
+                                        LabList.Add(categoryIndex + 1);
                                 }
                                 else
                                 {
-                                    if (out_hs.ElementAt(iii) == aktiveserie.samples.ElementAt(ii).Id)
-                                        LabList.Add(iii + 1);
+                                    if (categories.ElementAt(categoryIndex) == aktiveserie.samples.ElementAt(ii).Id)
+                                        LabList.Add(categoryIndex + 1);
                                 }
                             }
-                            else if (sn_dlg.mode == 5)
+                            else if (categoryDialog.mode == 5)
                             {
-                                if (out_hs.ElementAt(iii) == aktiveserie.samples.ElementAt(ii).Sn)
-                                    LabList.Add(iii + 1);
+                                if (categories.ElementAt(categoryIndex) == aktiveserie.samples.ElementAt(ii).Sn)
+                                    LabList.Add(categoryIndex + 1);
                             }
-                            else if (sn_dlg.mode == 6)
+                            else if (categoryDialog.mode == 6)
                             {
-                                if (out_hs.ElementAt(iii) == aktiveserie.samples.ElementAt(ii).Datetime.Year.ToString())
+                                if (categories.ElementAt(categoryIndex) == aktiveserie.samples.ElementAt(ii).Datetime.Year.ToString())
                                     LabList.Add(aktiveserie.samples.ElementAt(ii).Datetime.Year);
                             }
-                            else if (sn_dlg.mode == 8)
+                            else if (categoryDialog.mode == 8)
                             {
-                                if (out_hs.ElementAt(iii) == aktiveserie.samples.ElementAt(ii).Datetime.ToString("yyyy-MM-dd"))
-                                    LabList.Add(iii + 1);
+                                if (categories.ElementAt(categoryIndex) == aktiveserie.samples.ElementAt(ii).Datetime.ToString("yyyy-MM-dd"))
+                                    LabList.Add(categoryIndex + 1);
                             }
-                            else if (sn_dlg.mode == 9)
+                            else if (categoryDialog.mode == 9)
                             {
-                                if (out_hs.ElementAt(iii) == aktiveserie.samples.ElementAt(ii).Code)
-                                    LabList.Add(iii + 1);
+                                if (categories.ElementAt(categoryIndex) == aktiveserie.samples.ElementAt(ii).Code)
+                                    LabList.Add(categoryIndex + 1);
                             }
                         }
 
@@ -292,7 +292,7 @@ namespace GarteTix
                         // was added.
                         if (LabList.Count < aktiveserie.Nc) //"new_categorical" 0 values for missing number oder text, fill up for not found strings
                         {
-                            if (sn_dlg.mode == 2)
+                            if (categoryDialog.mode == 2)
                             {
                                 LabList.Add(1);
                             }
@@ -311,14 +311,14 @@ namespace GarteTix
                 DataGridTextColumn col = new DataGridTextColumn();
                 // Lab index is Nc+1 even though the new value sits at Lab[Nc-1]; the column
                 // binding relies on that offset as used elsewhere in the grid.
-                Binding binding1 = new Binding("Lab[" + (aktiveserie.Nc + 1) + "]");
-                binding1.StringFormat = "N0";
-                binding1.Converter = new DecimalConverter(defaults.ElementAt(0).DecimalsResults);
+                Binding binding = new Binding("Lab[" + (aktiveserie.Nc + 1) + "]");
+                binding.StringFormat = "N0";
+                binding.Converter = new DecimalConverter(defaults.ElementAt(0).DecimalsResults);
 
-                binding1.Mode = BindingMode.TwoWay;
-                binding1.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
+                binding.Mode = BindingMode.TwoWay;
+                binding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
 
-                col.Binding = binding1;
+                col.Binding = binding;
                 col.Header = constname + "\n[]";
                 col.Width = 80;
                 col.CellStyle = newCellStyle("Lab[" + (aktiveserie.Nc + 1) + "]", defaults.ElementAt(0).DecimalsResults);
@@ -337,8 +337,8 @@ namespace GarteTix
                     // selected, position stays 0.
                     for (int i = TabControl_Samples.Items.Count; i > 0; i--)
                     {
-                        TabItem tab0 = (TabItem)TabControl_Samples.Items.GetItemAt(i - 1);
-                        if (tab0.IsSelected)
+                        TabItem tab = (TabItem)TabControl_Samples.Items.GetItemAt(i - 1);
+                        if (tab.IsSelected)
                         {
                             position = i - 1;
                         }
@@ -369,47 +369,47 @@ namespace GarteTix
 
         private void OnCalculateConstituent(object sender, EventArgs e)
         {
-            NewCalculation sn_dlg = new NewCalculation();
+            NewCalculation calculationDialog = new NewCalculation();
 
             // Names are shown sorted and without duplicates so the user can pick inputs for the
             // formula.
-            SortedSet<string> ll = new SortedSet<string>();
+            SortedSet<string> constituentNames = new SortedSet<string>();
             for (int i = 0; i < aktiveserie.constituents.Count; i++)
-                ll.Add(aktiveserie.constituents.ElementAt(i).Name);
+                constituentNames.Add(aktiveserie.constituents.ElementAt(i).Name);
 
-            for (int i = 0; i < ll.Count; i++)
-                sn_dlg.myList.Children.Add(new TextBox()
+            for (int i = 0; i < constituentNames.Count; i++)
+                calculationDialog.myList.Children.Add(new TextBox()
                 {
-                    Text = ll.ElementAt(i),
+                    Text = constituentNames.ElementAt(i),
                     IsReadOnly = true,
                     BorderThickness = new Thickness(0),
                     Height = 20
                 });
 
 
-            sn_dlg.myReplace.Visibility = Visibility.Visible;
-            sn_dlg.checkname = true;
-            sn_dlg.OnStart();
+            calculationDialog.myReplace.Visibility = Visibility.Visible;
+            calculationDialog.checkname = true;
+            calculationDialog.OnStart();
 
             try
             {
-                if (sn_dlg.ShowDialog() == true)
+                if (calculationDialog.ShowDialog() == true)
                 {
                     spc = Serie2spc(aktiveserie); //Serie in Spc-Object konvertieren
                     PredictionNew nmdl = new PredictionNew();
 
-                    if (sn_dlg.myReplace.IsChecked == false)
+                    if (calculationDialog.myReplace.IsChecked == false)
                     {
-                        aktiveserie.constituents.Add(new Constituent(aktiveserie.Nc, sn_dlg.myName.Text, sn_dlg.myUnit.Text, true, false));
+                        aktiveserie.constituents.Add(new Constituent(aktiveserie.Nc, calculationDialog.myName.Text, calculationDialog.myUnit.Text, true, false));
                         DataGridTextColumn col = new DataGridTextColumn();
-                        Binding binding1 = new Binding("Lab[" + (aktiveserie.Nc + 1) + "]");
-                        binding1.StringFormat = "N" + defaults.ElementAt(0).DecimalsResults;
-                        binding1.Converter = new DecimalConverter(defaults[0].DecimalsResults);
-                        binding1.Mode = BindingMode.TwoWay;
-                        binding1.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
+                        Binding binding = new Binding("Lab[" + (aktiveserie.Nc + 1) + "]");
+                        binding.StringFormat = "N" + defaults.ElementAt(0).DecimalsResults;
+                        binding.Converter = new DecimalConverter(defaults[0].DecimalsResults);
+                        binding.Mode = BindingMode.TwoWay;
+                        binding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
 
-                        col.Binding = binding1;
-                        col.Header = sn_dlg.myName.Text + "\n[" + sn_dlg.myUnit.Text + "]";
+                        col.Binding = binding;
+                        col.Header = calculationDialog.myName.Text + "\n[" + calculationDialog.myUnit.Text + "]";
                         col.Width = 80;
                         col.CellStyle = newCellStyle("Lab[" + (aktiveserie.Nc + 1) + "]", defaults[0].DecimalsResults);
                         mySampleData.Columns.Add(col);
@@ -422,25 +422,25 @@ namespace GarteTix
 
                             // The formula is prepared again for each sample because constituent
                             // names are replaced with that sample's values.
-                            string formu = nmdl.SY_Prepare(sn_dlg.myFormular.Text);
+                            string formula = nmdl.SY_Prepare(calculationDialog.myFormular.Text);
 
                             for (int ii = 0; ii < spc.nc; ii++)
                             {
                                 // Names are only replaced when surrounded by spaces, so a name
                                 // contained in a longer name is not replaced; this relies on
                                 // SY_Prepare padding tokens with spaces.
-                                formu = formu.Replace(" " + spc.const_name[ii] + " ", " " + spc.l_lab[i, ii].ToString() + " ");//Einsetzen der bekannten Constituenten
+                                formula = formula.Replace(" " + spc.const_name[ii] + " ", " " + spc.l_lab[i, ii].ToString() + " ");//Einsetzen der bekannten Constituenten
                             }
 
-                            formu = nmdl.SY_PrepareIF(formu);
-                            double X = nmdl.SY_Execute(formu);
+                            formula = nmdl.SY_PrepareIF(formula);
+                            double result = nmdl.SY_Execute(formula);
 
                             // NaN or infinite results, e.g. from dividing by zero, are stored as
                             // the missing value so the column holds only finite numbers.
-                            if (double.IsNaN(X) || double.IsInfinity(X))
-                                X = miss;
+                            if (double.IsNaN(result) || double.IsInfinity(result))
+                                result = miss;
 
-                            LabList.Add((float)X);
+                            LabList.Add((float)result);
 
                             aktiveserie.samples.ElementAt(i).Lab = LabList.ToArray();
                         }
@@ -453,8 +453,8 @@ namespace GarteTix
                             int position = 0;
                             for (int i = TabControl_Samples.Items.Count; i > 0; i--)
                             {
-                                TabItem tab0 = (TabItem)TabControl_Samples.Items.GetItemAt(i - 1);
-                                if (tab0.IsSelected)
+                                TabItem tab = (TabItem)TabControl_Samples.Items.GetItemAt(i - 1);
+                                if (tab.IsSelected)
                                 {
                                     position = i - 1;
                                 }
@@ -486,7 +486,7 @@ namespace GarteTix
                         // shown and no sample is changed.
                         for (int i = 0; i < aktiveserie.Nc; i++)
                         {
-                            if (aktiveserie.constituents[i].Name == sn_dlg.myName.Text)
+                            if (aktiveserie.constituents[i].Name == calculationDialog.myName.Text)
                                 position = i;
                         }
 
@@ -496,28 +496,28 @@ namespace GarteTix
                             {
                                 List<float> LabList = aktiveserie.samples.ElementAt(i).Lab.ToList();
 
-                                string formu = nmdl.SY_Prepare(sn_dlg.myFormular.Text);
+                                string formula = nmdl.SY_Prepare(calculationDialog.myFormular.Text);
 
                                 for (int ii = 0; ii < spc.nc; ii++)
                                 {
-                                    formu = formu.Replace(" " + spc.const_name[ii] + " ", " " + spc.l_lab[i, ii].ToString() + " ");//Einsetzen der bekannten Constituenten
+                                    formula = formula.Replace(" " + spc.const_name[ii] + " ", " " + spc.l_lab[i, ii].ToString() + " ");//Einsetzen der bekannten Constituenten
                                 }
 
-                                formu = nmdl.SY_PrepareIF(formu);
-                                double X = nmdl.SY_Execute(formu);
+                                formula = nmdl.SY_PrepareIF(formula);
+                                double result = nmdl.SY_Execute(formula);
 
-                                if (double.IsNaN(X) || double.IsInfinity(X))
-                                    X = miss;
+                                if (double.IsNaN(result) || double.IsInfinity(result))
+                                    result = miss;
 
                                 // The new value replaces the old one at the constituent's index.
-                                LabList[position] = (float)X;
+                                LabList[position] = (float)result;
 
                                 aktiveserie.samples.ElementAt(i).Lab = LabList.ToArray();
                             }
                         }
                         else
                         {
-                            DialogManager.ShowMessageAsync(this, "Warning", "Constituent " + sn_dlg.myName.Text + " not found.", MessageDialogStyle.Affirmative);
+                            DialogManager.ShowMessageAsync(this, "Warning", "Constituent " + calculationDialog.myName.Text + " not found.", MessageDialogStyle.Affirmative);
                         }
                     }
                 }
@@ -527,8 +527,7 @@ namespace GarteTix
             {
                 // Errors from the dialog or the formula are logged with stack trace, and only the
                 // message is shown to the user.
-                string outstr = e1.Message + "\n\n" + e1.StackTrace.ToString();
-                WriteErrorLog(outstr);
+                WriteErrorLog(e1.Message + "\n\n" + e1.StackTrace.ToString());
                 OnWarning(e1.Message);
                 return;
             }

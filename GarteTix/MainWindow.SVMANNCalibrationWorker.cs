@@ -271,24 +271,24 @@ namespace GarteTix
                     doc.WriteToDocument(docu, "\t\tMin error:\t" + max_error_setting);
                 }
                 doc.WriteToDocument(docu, " ");
-                var p1 = docu.Sections[0].AddParagraph();
-                var p2 = docu.Sections[0].AddParagraph();
-                var p3 = docu.Sections[0].AddParagraph();
-                var p4 = docu.Sections[0].AddParagraph();
+                var modelsParagraph = docu.Sections[0].AddParagraph();
+                var sampleSetParagraph = docu.Sections[0].AddParagraph();
+                var calibrationParagraph = docu.Sections[0].AddParagraph();
+                var validationParagraph = docu.Sections[0].AddParagraph();
                 
-                p1.AddText("\n\nModels\n" + "Pos." + "\t" + "Name" + "\t\t" + "UID" + "\n");
-                p2.AddText("\n\nSample set description\n" + "Pos." + "\t" + "Name" + "\t" + "n" + "\t" + "mean" + "\t" + "min" + "\t" + "max" + "\t" + "SD" + "\n");
-                p3.AddText("\n\nCalibration development\n" + "Pos." + "\t" + "Name" +"\t"+ "SEC" + "\t" + "R2_cal" +"\t" + "SECV" + "\t" + "R2" + "\n");
+                modelsParagraph.AddText("\n\nModels\n" + "Pos." + "\t" + "Name" + "\t\t" + "UID" + "\n");
+                sampleSetParagraph.AddText("\n\nSample set description\n" + "Pos." + "\t" + "Name" + "\t" + "n" + "\t" + "mean" + "\t" + "min" + "\t" + "max" + "\t" + "SD" + "\n");
+                calibrationParagraph.AddText("\n\nCalibration development\n" + "Pos." + "\t" + "Name" +"\t"+ "SEC" + "\t" + "R2_cal" +"\t" + "SECV" + "\t" + "R2" + "\n");
                 if (para.tserie != null)
-                    p4.AddText("\n\nTest set validation\n" + "Pos." + "\t" + "Name" + "\t" + "n" + "\t" + "RMSEP" + "\t" + "bias" + "\t" + "SEP" + "\t" + "R2" + "\n");
+                    validationParagraph.AddText("\n\nTest set validation\n" + "Pos." + "\t" + "Name" + "\t" + "n" + "\t" + "RMSEP" + "\t" + "bias" + "\t" + "SEP" + "\t" + "R2" + "\n");
                 
                 l_db.Clear();
-                int anz1 = 1;
+                int selectedModelCount = 1;
                 List<PLSModel> selectedmodels = new List<PLSModel>();
 
                 if (aktiveplsmodel != null)
                 {
-                    anz1 = 0;
+                    selectedModelCount = 0;
                     for (int i = 0; i < plsmodels.Count; i++)
                     {
                         // Only PLS models sharing group, wavelength limits and scatter setting
@@ -299,7 +299,7 @@ namespace GarteTix
                             && plsmodels.ElementAt(i).Scatter == aktiveplsmodel.Scatter)
                         {
                             selectedmodels.Add(plsmodels.ElementAt(i));
-                            anz1++;
+                            selectedModelCount++;
                         }
                     }
                 }
@@ -437,7 +437,7 @@ namespace GarteTix
 
                         doc.WriteToDocument(docu, "Parameter: \t" + spc.const_name[ii], true);
                         doc.WriteToDocument(docu, "\tno. samples\tmean\tmin\tmax\tSD" + "\n\t" + count + "\t" + outputs.Average().ToString("N" + defaults.ElementAt(0).DecimalsResults) + "\t" + miny.ToString("N" + defaults.ElementAt(0).DecimalsResults) + "\t" + maxy.ToString("N" + defaults.ElementAt(0).DecimalsResults) + "\t" + sd.ToString("N" + defaults.ElementAt(0).DecimalsResults) + "\n");
-                        p2.AddText("\t" + spc.const_name[ii] + "\t" + count + "\t" + outputs.Average().ToString("N" + defaults.ElementAt(0).DecimalsResults) + "\t" + miny.ToString("N" + defaults.ElementAt(0).DecimalsResults) + "\t" + maxy.ToString("N" + defaults.ElementAt(0).DecimalsResults) + "\t" + sd.ToString("N" + defaults.ElementAt(0).DecimalsResults) + "\n");
+                        sampleSetParagraph.AddText("\t" + spc.const_name[ii] + "\t" + count + "\t" + outputs.Average().ToString("N" + defaults.ElementAt(0).DecimalsResults) + "\t" + miny.ToString("N" + defaults.ElementAt(0).DecimalsResults) + "\t" + maxy.ToString("N" + defaults.ElementAt(0).DecimalsResults) + "\t" + sd.ToString("N" + defaults.ElementAt(0).DecimalsResults) + "\n");
 
                         mean /= count;
 
@@ -803,7 +803,7 @@ namespace GarteTix
 
                         double[][] tinputs = null;
                         tcount = 0;
-                        int cra = -1;
+                        int testColumn = -1;
                         // The test constituent is matched by name, case-insensitively only when
                         // NotCaseSensitive is set. If several columns match, the last one wins.
                         if (para.tserie != null)
@@ -811,14 +811,14 @@ namespace GarteTix
                             for (int i = 0; i < tspc.nc; i++)
                             {
                                 if (tspc.const_name[i] == aktiveserie.constituents.ElementAt(ii).Name || (tspc.const_name[i].ToLower() == aktiveserie.constituents.ElementAt(ii).Name.ToLower() && NotCaseSensitive))
-                                    cra = i;
+                                    testColumn = i;
                             }
 
-                            if (cra >= 0)
+                            if (testColumn >= 0)
                             {
                                 for (int i = 0; i < para.tserie.Ns; i++)
                                 {
-                                    if (Math.Abs(tspc.l_lab[i, cra] - missingValue) > 0.000001 && tspc.l_delete[i] == 0)
+                                    if (Math.Abs(tspc.l_lab[i, testColumn] - missingValue) > 0.000001 && tspc.l_delete[i] == 0)
                                     {
                                         tcount++;
                                     }
@@ -881,7 +881,7 @@ namespace GarteTix
                             tcount = 0;
                             for (int i = 0; i < tspc.ns; i++)
                             {
-                                if (Math.Abs(tspc.l_lab[i, cra] - missingValue) > 0.000001 && tspc.l_delete[i] == 0)
+                                if (Math.Abs(tspc.l_lab[i, testColumn] - missingValue) > 0.000001 && tspc.l_delete[i] == 0)
                                 {
                                     tinputs[tcount] = new double[eqa_nw];
                                     // Test inputs for SVM are standardized with the calibration
@@ -893,7 +893,7 @@ namespace GarteTix
                                         {
                                             tinputs[tcount][j] = (tspect[i, j * rf + preoffset] - means[j]) / sds[j];
                                         }
-                                        toutputs[tcount] = (tspc.l_lab[i, cra]);
+                                        toutputs[tcount] = (tspc.l_lab[i, testColumn]);
                                     }
                                     else
                                     {
@@ -902,7 +902,7 @@ namespace GarteTix
                                             tinputs[tcount][j] = (tspect[i, j * rf + preoffset]);
                                         }
 
-                                        toutputs[tcount] = (tspc.l_lab[i, cra]);
+                                        toutputs[tcount] = (tspc.l_lab[i, testColumn]);
                                     }
                                     tcount++;
                                 }
@@ -942,7 +942,6 @@ namespace GarteTix
 
                                 if (count > 0)
                                 {
-                                    bool flag = true;
                                     Console.WriteLine(DateTime.Now.ToLongTimeString());
 
                                     int iterations = 0;
@@ -1268,8 +1267,8 @@ namespace GarteTix
                                                 inputs_step[ii1] = Vector.Scale(learning_inputs[i][ii1], new DoubleRange(minx[ii1], maxx[ii1]), unit);
                                             }
 
-                                            double[] results2 = network.Compute(inputs_step);
-                                            support_predictions[i] = results2[0];
+                                            double[] networkOutput = network.Compute(inputs_step);
+                                            support_predictions[i] = networkOutput[0];
                                         }
                                         support_predictions = Vector.Scale(support_predictions, unit, new DoubleRange(miny, maxy));
 
@@ -1281,8 +1280,8 @@ namespace GarteTix
                                                 inputs_step[ii1] = Vector.Scale(support_inputs[i][ii1], new DoubleRange(minx[ii1], maxx[ii1]), unit);
                                             }
 
-                                            double[] results2 = network.Compute(inputs_step);
-                                            support_predictions1[i] = results2[0];
+                                            double[] networkOutput = network.Compute(inputs_step);
+                                            support_predictions1[i] = networkOutput[0];
                                         }
                                         support_predictions1 = Vector.Scale(support_predictions1, unit, new DoubleRange(miny, maxy));
 
@@ -1415,8 +1414,8 @@ namespace GarteTix
                                                 inputs_step[ii1] = Vector.Scale(inputs[i][ii1], new DoubleRange(minx[ii1], maxx[ii1]), unit);
                                             }
 
-                                            double[] results2 = network.Compute(inputs_step);
-                                            support_predictions[i] = results2[0];
+                                            double[] networkOutput = network.Compute(inputs_step);
+                                            support_predictions[i] = networkOutput[0];
                                         }
 
                                         support_predictions = Vector.Scale(support_predictions, unit, new DoubleRange(miny, maxy));
@@ -1461,8 +1460,8 @@ namespace GarteTix
                                                     inputs_step[ii1] = Vector.Scale(tinputs[i][ii1], new DoubleRange(minx[ii1], maxx[ii1]), unit);
                                                 }
 
-                                                double[] results2 = network.Compute(inputs_step);
-                                                test_predictions[i] = results2[0];
+                                                double[] networkOutput = network.Compute(inputs_step);
+                                                test_predictions[i] = networkOutput[0];
                                             }
 
                                             test_predictions = Vector.Scale(test_predictions, unit, new DoubleRange(miny, maxy));
@@ -1691,8 +1690,8 @@ namespace GarteTix
                                                     inputs_step[ii1] = Vector.Scale(tinputs[i][ii1], new DoubleRange(minx[ii1], maxx[ii1]), unit);
                                                 }
 
-                                                double[] results2 = network.Compute(inputs_step);
-                                                support_predictions[i] = results2[0];
+                                                double[] networkOutput = network.Compute(inputs_step);
+                                                support_predictions[i] = networkOutput[0];
                                             }
 
                                             support_predictions = Vector.Scale(support_predictions, unit, new DoubleRange(miny, maxy));
@@ -1839,10 +1838,10 @@ namespace GarteTix
                             // The summary rows are sorted by overall RMSEC, largest first.
                             results = results.OrderByDescending(x => x[1]).ToList();
                             doc.WriteToDocument(docu, results, true);
-                            p1.AddText((ii + 1) + "\t" + spc.const_name[ii] + "\t" + NewSVMModel.UID + "\n");
-                            p3.AddText("\t" + spc.const_name[ii] + "\t" + (Math.Round(NewSVMModel.submodels.ElementAt(minI).Sec, defaults[0].DecimalsResults)).ToString("N" + defaults.ElementAt(0).DecimalsResults) + "\t" + (Math.Round(NewSVMModel.submodels.ElementAt(minI).R2c, 4)).ToString("#.0000") + "\t" + (Math.Round(NewSVMModel.submodels.ElementAt(minI).Rmsecv, defaults.ElementAt(0).DecimalsResults)).ToString("N" + defaults[0].DecimalsResults) + "\t" + (Math.Round(NewSVMModel.submodels.ElementAt(minI).R2, 4)).ToString("N4") + "\n");
+                            modelsParagraph.AddText((ii + 1) + "\t" + spc.const_name[ii] + "\t" + NewSVMModel.UID + "\n");
+                            calibrationParagraph.AddText("\t" + spc.const_name[ii] + "\t" + (Math.Round(NewSVMModel.submodels.ElementAt(minI).Sec, defaults[0].DecimalsResults)).ToString("N" + defaults.ElementAt(0).DecimalsResults) + "\t" + (Math.Round(NewSVMModel.submodels.ElementAt(minI).R2c, 4)).ToString("#.0000") + "\t" + (Math.Round(NewSVMModel.submodels.ElementAt(minI).Rmsecv, defaults.ElementAt(0).DecimalsResults)).ToString("N" + defaults[0].DecimalsResults) + "\t" + (Math.Round(NewSVMModel.submodels.ElementAt(minI).R2, 4)).ToString("N4") + "\n");
                             if (para.tserie != null && tcount > 0)
-                                p4.AddText("\t" + spc.const_name[ii] + "\t" + toutputs.Length + "\t" + (Math.Round(NewSVMModel.submodels.ElementAt(minI).Rmsep, defaults.ElementAt(0).DecimalsResults)).ToString("N" + defaults[0].DecimalsResults) + "\t\t\t\n");
+                                validationParagraph.AddText("\t" + spc.const_name[ii] + "\t" + toutputs.Length + "\t" + (Math.Round(NewSVMModel.submodels.ElementAt(minI).Rmsep, defaults.ElementAt(0).DecimalsResults)).ToString("N" + defaults[0].DecimalsResults) + "\t\t\t\n");
                         }
                         else if (algorithm == "ANN")
                         {
@@ -1857,10 +1856,10 @@ namespace GarteTix
                             else
                                 woutput = "Pos.\t\t\tCV run\tConstit.\tRMSEC\t R2\tRMSEP\t bias\t SEP\tR2\t\r\n\t\t\t \t \t \t \t\t\t\r\n" + woutput;
                             doc.WriteToDocument(docu, woutput, true);
-                            p1.AddText((ii + 1) + "\t" + spc.const_name[ii] + "\t" + NewANNModel.UID + "\n");
-                            p3.AddText("\t" + spc.const_name[ii] + "\t" + (Math.Round(NewANNModel.Sec, defaults[0].DecimalsResults)).ToString("N" + defaults.ElementAt(0).DecimalsResults) + "\t" + (Math.Round(NewANNModel.R2c, 4)).ToString("N4") + "\t" + (Math.Round(NewANNModel.Rmsecv, defaults.ElementAt(0).DecimalsResults)).ToString("N" + defaults[0].DecimalsResults) + "\t" + (Math.Round(NewANNModel.R2, 4)).ToString("N4") + "\n");
+                            modelsParagraph.AddText((ii + 1) + "\t" + spc.const_name[ii] + "\t" + NewANNModel.UID + "\n");
+                            calibrationParagraph.AddText("\t" + spc.const_name[ii] + "\t" + (Math.Round(NewANNModel.Sec, defaults[0].DecimalsResults)).ToString("N" + defaults.ElementAt(0).DecimalsResults) + "\t" + (Math.Round(NewANNModel.R2c, 4)).ToString("N4") + "\t" + (Math.Round(NewANNModel.Rmsecv, defaults.ElementAt(0).DecimalsResults)).ToString("N" + defaults[0].DecimalsResults) + "\t" + (Math.Round(NewANNModel.R2, 4)).ToString("N4") + "\n");
                             if (para.tserie != null && tcount > 0)
-                                p4.AddText("\t" + spc.const_name[ii] + "\t" + toutputs.Length + "\t" + (Math.Round(NewANNModel.Rmsep, defaults.ElementAt(0).DecimalsResults)).ToString("N" + defaults[0].DecimalsResults) + "\t\t\t\n");
+                                validationParagraph.AddText("\t" + spc.const_name[ii] + "\t" + toutputs.Length + "\t" + (Math.Round(NewANNModel.Rmsep, defaults.ElementAt(0).DecimalsResults)).ToString("N" + defaults[0].DecimalsResults) + "\t\t\t\n");
                         }
                     }
                     woutput = "";

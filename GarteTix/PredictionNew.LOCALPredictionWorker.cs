@@ -541,56 +541,56 @@ namespace GarteTix
                         timer += " " + (k + 1) + ":                          " + string.Format("{0:mm:ss.fff}", DateTime.Now) + " select spectra\n";
                         // Descending order suits correlation. The distance rules re-sort in
                         // ascending order below.
-                        List<CVSample> myel = db.OrderByDescending(o => o.Pre).ToList();
+                        List<CVSample> neighbours = db.OrderByDescending(o => o.Pre).ToList();
 
                         if (cdbspekt.fileinfo.StartsWith("PLS scores") || cdbspekt.fileinfo.StartsWith("PCA scores"))
                         {
-                            myel = db.OrderBy(o => o.Pre).ToList();
+                            neighbours = db.OrderBy(o => o.Pre).ToList();
                             // A reference whose distance is zero (or whose correlation is 1)
                             // matches the test spectrum and is excluded. Only the first such entry
                             // is removed.
-                            if (Math.Abs(myel[0].Pre) < 0.000001)
+                            if (Math.Abs(neighbours[0].Pre) < 0.000001)
                             {
-                                myel.RemoveAt(0);
+                                neighbours.RemoveAt(0);
                             }
                         }
                         else
                         {
                             if (SelectionRule[k] == 0)
                             {
-                                if (Math.Abs(myel[0].Pre - 1) < 0.000001)
+                                if (Math.Abs(neighbours[0].Pre - 1) < 0.000001)
                                 {
-                                    myel.RemoveAt(0);
+                                    neighbours.RemoveAt(0);
                                 }
                             }
                             else if (SelectionRule[k] == 1 || SelectionRule[k] == 2)
                             {
-                                myel = db.OrderBy(o => o.Pre).ToList();
-                                if (Math.Abs(myel[0].Pre) < 0.000001)
+                                neighbours = db.OrderBy(o => o.Pre).ToList();
+                                if (Math.Abs(neighbours[0].Pre) < 0.000001)
                                 {
-                                    myel.RemoveAt(0);
+                                    neighbours.RemoveAt(0);
                                 }
                             }
 
                         }
                         // Keeps the NoSamples[k] closest references.
-                        if (myel.Count > NoSamples[k]) myel.RemoveRange(NoSamples[k], myel.Count - NoSamples[k]);
+                        if (neighbours.Count > NoSamples[k]) neighbours.RemoveRange(NoSamples[k], neighbours.Count - NoSamples[k]);
                         double[][] inputs1 = new double[NoSamples[k]][];
                         double[][] outputs1 = new double[NoSamples[k]][];
                         double[][] inputs2 = null;
                         double[][] outputs2 = null;
                         // This loop takes NoSamples[k] references, or fewer if fewer are left.
-                        for (int n = 0; n < Math.Min(NoSamples[k], myel.Count); n++)
+                        for (int n = 0; n < Math.Min(NoSamples[k], neighbours.Count); n++)
                         {
-                            inputs1[n] = myel[n].Inn;
+                            inputs1[n] = neighbours[n].Inn;
                             outputs1[n] = new double[1];
-                            outputs1[n][0] = myel[n].Out;
+                            outputs1[n][0] = neighbours[n].Out;
                             if (i < 100)
                             {
-                                worksheet.Cell(n + 7, i * 5 + 1).Value = myel[n].Name;
-                                worksheet.Cell(n + 7, i * 5 + 2).Value = myel[n].ID;
-                                worksheet.Cell(n + 7, i * 5 + 3).Value = Math.Round(myel[n].Out, 3);
-                                worksheet.Cell(n + 7, i * 5 + 4).Value = Math.Round(myel[n].Pre, 5);
+                                worksheet.Cell(n + 7, i * 5 + 1).Value = neighbours[n].Name;
+                                worksheet.Cell(n + 7, i * 5 + 2).Value = neighbours[n].ID;
+                                worksheet.Cell(n + 7, i * 5 + 3).Value = Math.Round(neighbours[n].Out, 3);
+                                worksheet.Cell(n + 7, i * 5 + 4).Value = Math.Round(neighbours[n].Pre, 5);
                             }
                         }
                         if (rs != null)
@@ -624,22 +624,22 @@ namespace GarteTix
                             }
                             for (int m = 0; m < names.Count; m++)
                             {
-                                double[] names2 = new double[factors];
-                                int count2 = 0;
+                                double[] replicateMean = new double[factors];
+                                int replicateCount = 0;
                                 for (int k2 = 0; k2 < inputs2.GetLength(0); k2++)
                                 {
                                     if (names.ElementAt(m) == rs.samples[k2].Name)
                                     {
                                         for (int n = 0; n < factors; n++)
                                         {
-                                            names2[n] += inputs2[k2][n];
+                                            replicateMean[n] += inputs2[k2][n];
                                         }
-                                        count2 += 1;
+                                        replicateCount += 1;
                                     }
                                 }
                                 for (int n = 0; n < factors; n++)
                                 {
-                                    names2[n] = names2[n] / count2;
+                                    replicateMean[n] = replicateMean[n] / replicateCount;
                                 }
                                 for (int k2 = 0; k2 < inputs2.GetLength(0); k2++)
                                 {
@@ -647,7 +647,7 @@ namespace GarteTix
                                     {
                                         for (int n = 0; n < factors; n++)
                                         {
-                                            inputs2[k2][n] = inputs2[k2][n] - names2[n];
+                                            inputs2[k2][n] = inputs2[k2][n] - replicateMean[n];
                                         }
                                     }
                                 }
@@ -666,14 +666,14 @@ namespace GarteTix
                             // Each pass uses NoSamples[k], or fewer if fewer references exist.
                             // Later passes work on the list after outliers were removed, so the
                             // count can only shrink.
-                            dp2 = Math.Min(NoSamples[k], myel.Count);
+                            dp2 = Math.Min(NoSamples[k], neighbours.Count);
 
 
 
                             List<int> final_outliers = new List<int>();
 
-                            double[][] cdbspekt2 = new double[1][];
-                            cdbspekt2[0] = new double[factors];
+                            double[][] testInput = new double[1][];
+                            testInput[0] = new double[factors];
 
                             inputs1 = new double[dp2][];
                             outputs1 = new double[dp2][];
@@ -684,14 +684,14 @@ namespace GarteTix
 
                                 for (int m = 0; m < factors; m++)
                                 {
-                                    inputs1[j][m] = (double)myel[j].Inn[m];
+                                    inputs1[j][m] = (double)neighbours[j].Inn[m];
                                 }
                                 outputs1[j] = new double[1];
-                                outputs1[j][0] = myel[j].Out;
+                                outputs1[j][0] = neighbours[j].Out;
                             }
                             for (int m = 0; m < factors; m++)
                             {
-                                cdbspekt2[0][m] = (double)spec[m];
+                                testInput[0][m] = (double)spec[m];
                             }
                             double[][] spec_mean = new double[1][];
                             spec_mean[0] = new double[1];
@@ -813,12 +813,12 @@ namespace GarteTix
                                     }
 
 
-                                    double[][] validationout3 = new double[1][];
-                                    validationout3[0] = new double[n];
+                                    double[][] testScores = new double[1][];
+                                    testScores[0] = new double[n];
                                     double lab_mean3b = outputs1[0][0];
                                     for (int j = 0; j < n; j++)
                                     {
-                                        validationout3[0][j] = cdbspekt2[0][j];
+                                        testScores[0][j] = testInput[0][j];
                                     }
                                     mlr = ols.Learn(trainingin3, numbers);
                                     pred = mlr.Transform(validationin3);
@@ -827,24 +827,24 @@ namespace GarteTix
                                     // SEC sums the validation squared error over the F factor
                                     // range and is averaged after the loop.
                                     if (n >= FStartFactor[k] - 1 && n < FStopFactor[k]) SEC = SEC + squaredError;
-                                    double squaredError2 = 0, squaredError4 = 10000;
+                                    double meanDistance = 0, nearestDistance = 10000;
                                     if (cdbspekt.fileinfo.StartsWith("PLS scores"))
                                     {
                                         for (int npn = 0; npn < n; npn++)
                                         {
-                                            squaredError2 = squaredError2 + (validationout3[0][npn] - spec_mean3b[0][npn]) * (validationout3[0][npn] - spec_mean3b[0][npn]) * r[0][npn];
+                                            meanDistance = meanDistance + (testScores[0][npn] - spec_mean3b[0][npn]) * (testScores[0][npn] - spec_mean3b[0][npn]) * r[0][npn];
                                         }
                                         for (int npn = 0; npn < trainingin3.GetLength(0); npn++)
                                         {
-                                            float squaredError5 = 0;
+                                            float neighbourDistance = 0;
                                             for (int j = 0; j < n; j++)
                                             {
-                                                squaredError5 = squaredError5 + (float)((validationout3[0][j] - trainingin3[npn][j]) * (validationout3[0][j] - trainingin3[npn][j])) * r[k][j];
+                                                neighbourDistance = neighbourDistance + (float)((testScores[0][j] - trainingin3[npn][j]) * (testScores[0][j] - trainingin3[npn][j])) * r[k][j];
                                             }
                                             // nH is the weighted distance to the nearest
-                                            // neighbour, while gH (squaredError2) is the distance
+                                            // neighbour, while gH (meanDistance) is the distance
                                             // to the neighbour mean.
-                                            if (squaredError5 < squaredError4) squaredError4 = squaredError5;
+                                            if (neighbourDistance < nearestDistance) nearestDistance = neighbourDistance;
 
                                         }
                                     }
@@ -852,28 +852,28 @@ namespace GarteTix
                                     {
                                         for (int npn = 0; npn < n; npn++)
                                         {
-                                            squaredError2 = squaredError2 + ((validationout3[0][npn] - spec_mean3b[0][npn]) * (validationout3[0][npn] - spec_mean3b[0][npn]) / Eigenvalues[npn]);
+                                            meanDistance = meanDistance + ((testScores[0][npn] - spec_mean3b[0][npn]) * (testScores[0][npn] - spec_mean3b[0][npn]) / Eigenvalues[npn]);
                                         }
                                         for (int npn = 0; npn < trainingin3.GetLength(0); npn++)
                                         {
-                                            float squaredError5 = 0;
+                                            float neighbourDistance = 0;
                                             for (int j = 0; j < n; j++)
                                             {
-                                                squaredError5 = squaredError5 + (float)((validationout3[0][j] - trainingin3[npn][j]) * (validationout3[0][j] - trainingin3[npn][j])) / Eigenvalues[j];
+                                                neighbourDistance = neighbourDistance + (float)((testScores[0][j] - trainingin3[npn][j]) * (testScores[0][j] - trainingin3[npn][j])) / Eigenvalues[j];
                                             }
-                                            if (squaredError5 < squaredError4) squaredError4 = squaredError5;
+                                            if (neighbourDistance < nearestDistance) nearestDistance = neighbourDistance;
 
                                         }
                                     }
-                                    squaredError2 = squaredError2 / n;
-                                    squaredError4 = squaredError4 / n;
-                                    double[] pred3 = mlr.Transform(validationout3);
+                                    meanDistance = meanDistance / n;
+                                    nearestDistance = nearestDistance / n;
+                                    double[] pred3 = mlr.Transform(testScores);
                                     predict99[n, 0] = pred3[0];
                                     predict99[n, 1] = squaredError;
 
                                     l_erg[i][k][n] = (float)(pred3[0] + lab_mean3);
-                                    l_H[i][k][n] = (float)squaredError2;
-                                    l_nH[i][k][n] = (float)squaredError4;
+                                    l_H[i][k][n] = (float)meanDistance;
+                                    l_nH[i][k][n] = (float)nearestDistance;
                                 }
                                 SEC = SEC / (FStopFactor[k] - FStartFactor[k] + 1);
                                 l_erg[i][k][0] = 0;
@@ -901,14 +901,14 @@ namespace GarteTix
 
                                 for (int n = 0; n < validationin.GetLength(0); n++)
                                 {
-                                    double temp = 0;
+                                    double fittedSum = 0;
                                     for (int j = FStartFactor[k] - 1; j < FStopFactor[k]; j++)
                                     {
-                                        temp += predict22[n][j];
+                                        fittedSum += predict22[n][j];
                                     }
                                     // Each neighbour's Pre becomes its own fitted value, averaged
                                     // over the F range. The outlier test below uses it.
-                                    myel.ElementAt(n).Pre = temp / (FStopFactor[k] - FStartFactor[k] + 1) + lab_mean3;
+                                    neighbours.ElementAt(n).Pre = fittedSum / (FStopFactor[k] - FStartFactor[k] + 1) + lab_mean3;
                                 }
                             }
                             else
@@ -925,7 +925,7 @@ namespace GarteTix
                                 double squaredError0 = new SquareLoss(validationout).Loss(pred);
 
 
-                                meanCenter(cdbspekt2, spec_mean, spec_mean3, lab_mean3, factors);
+                                meanCenter(testInput, spec_mean, spec_mean3, lab_mean3, factors);
 
                                 // Index 0 is skipped here. It is filled with the average after the
                                 // loop.
@@ -936,7 +936,7 @@ namespace GarteTix
                                     for (int npn = 0; npn < validationin.GetLength(0); npn++) predict22[npn][n] = pred[npn][0];
                                     double squaredError = new SquareLoss(validationout).Loss(pred);
                                     if (n >= StartFactor[k] - 1 && n < StopFactor[k]) SEC = SEC + squaredError;
-                                    double[][] pred2 = pls1.Transform(cdbspekt2, n);
+                                    double[][] pred2 = pls1.Transform(testInput, n);
                                     l_erg[i][k][n] = (float)(pred2[0][0] + lab_mean3);
                                 }
                                 l_erg[i][k][0] = 0;
@@ -956,7 +956,7 @@ namespace GarteTix
                                 {
                                     worksheet.Cell(2, i * 5 + 4).Value = Math.Round((float)l_erg[i][k][0], 3);
                                 }
-                                HValues hvalues1 = getHValues(pls1, cdbspekt2, inputs1, maxFactor, FStartFactor[k]);
+                                HValues hvalues1 = getHValues(pls1, testInput, inputs1, maxFactor, FStartFactor[k]);
                                 HValues hvalues2 = getHValues(pls1, validationin, maxFactor, FStartFactor[k]);
                                 for (int n = 1; n < StopFactor[k]; n++)
                                 {
@@ -969,7 +969,7 @@ namespace GarteTix
                                     worksheet.Cell(3, i * 5 + 4).Value = Math.Round((float)l_H[i][k][0], 2);
                                 }
                                 l_nH[i][k][0] = (float)hvalues1.nHs[0][StartFactor[k] - 1];
-                                l_Neighbor[i][k][0] = myel[0].Name;
+                                l_Neighbor[i][k][0] = neighbours[0].Name;
                                 if (i < 100)
                                 {
                                     worksheet.Cell(4, i * 5 + 4).Value = Math.Round((float)l_nH[i][k][0], 2);
@@ -979,14 +979,14 @@ namespace GarteTix
 
                                 for (int n = 0; n < validationin.GetLength(0); n++)
                                 {
-                                    double pred4 = 0;
+                                    double fittedSum = 0;
                                     for (int j = FStartFactor[k] - 1; j < FStopFactor[k]; j++)
                                     {
-                                        pred4 += predict22[n][j];
+                                        fittedSum += predict22[n][j];
                                     }
 
-                                    myel.ElementAt(n).Pre = pred4 / (FStopFactor[k] - FStartFactor[k] + 1) + lab_mean3;
-                                    myel.ElementAt(n).gH = hvalues2.gHs[n][FStartFactor[k] - 1];
+                                    neighbours.ElementAt(n).Pre = fittedSum / (FStopFactor[k] - FStartFactor[k] + 1) + lab_mean3;
+                                    neighbours.ElementAt(n).gH = hvalues2.gHs[n][FStartFactor[k] - 1];
                                 }
                             }
                             // result consolidation
@@ -998,12 +998,12 @@ namespace GarteTix
                                     // A neighbour is an outlier when its residual divided by
                                     // sqrt(SEC) exceeds TOutlier[k], or else when its gH exceeds
                                     // HOutlier[k]. SEC = 0 makes the ratio infinite or NaN.
-                                    if ((Math.Abs(myel[l].Out - myel[l].Pre) / Math.Sqrt((double)SEC)) > TOutlier[k])
+                                    if ((Math.Abs(neighbours[l].Out - neighbours[l].Pre) / Math.Sqrt((double)SEC)) > TOutlier[k])
                                     {
                                         final_outliers.Add(l);
                                         haveoutlier = true;
                                     }
-                                    else if (myel[l].gH > HOutlier[k])
+                                    else if (neighbours[l].gH > HOutlier[k])
                                     {
                                         final_outliers.Add(l);
                                         haveoutlier = true;
@@ -1015,18 +1015,18 @@ namespace GarteTix
                                 // valid.
                                 for (int l = final_outliers.Count - 1; l > -1; l--)
                                 {
-                                    int min = Convert.ToInt32(final_outliers[l]) + 1;
+                                    int outlierNumber = Convert.ToInt32(final_outliers[l]) + 1;
 
 
                                     if (i < 100)
                                     {
-                                        worksheet.Cell(l + 17 + NoSamples[k] + nl + passe, i * 5 + 1).Value = myel[min - 1].Name;
-                                        worksheet.Cell(l + 17 + NoSamples[k] + nl + passe, i * 5 + 2).Value = Math.Round(myel[min - 1].Out, 3);
-                                        worksheet.Cell(l + 17 + NoSamples[k] + nl + passe, i * 5 + 3).Value = Math.Round(myel[min - 1].Out - myel[min - 1].Pre, 3);
-                                        worksheet.Cell(l + 17 + NoSamples[k] + nl + passe, i * 5 + 4).Value = Math.Round(myel[min - 1].gH, 2);
+                                        worksheet.Cell(l + 17 + NoSamples[k] + nl + passe, i * 5 + 1).Value = neighbours[outlierNumber - 1].Name;
+                                        worksheet.Cell(l + 17 + NoSamples[k] + nl + passe, i * 5 + 2).Value = Math.Round(neighbours[outlierNumber - 1].Out, 3);
+                                        worksheet.Cell(l + 17 + NoSamples[k] + nl + passe, i * 5 + 3).Value = Math.Round(neighbours[outlierNumber - 1].Out - neighbours[outlierNumber - 1].Pre, 3);
+                                        worksheet.Cell(l + 17 + NoSamples[k] + nl + passe, i * 5 + 4).Value = Math.Round(neighbours[outlierNumber - 1].gH, 2);
                                     }
 
-                                    myel.RemoveAt(min - 1);
+                                    neighbours.RemoveAt(outlierNumber - 1);
 
                                 }
                                 if (i < 100)

@@ -44,7 +44,7 @@ namespace GarteTix
                 if (window.nmdl == null) window.nmdl = new PredictionNew();
                 window.mscmean = null;
 
-                bool nnn = false;
+                bool negativeValueFound = false;
                 // Auto-scale (scatt 8) needs the column mean and the sample standard deviation
                 // (divisor ns - 1) of the raw spectra before pretreatment. With a single spectrum
                 // the divisor is zero.
@@ -70,7 +70,7 @@ namespace GarteTix
                     }
                 }
 
-                // Every value is raised to PCASquare. A negative value only sets nnn and leaves
+                // Every value is raised to PCASquare. A negative value only sets negativeValueFound and leaves
                 // that cell at 0, and the whole power transform is later thrown away.
                 for (int i = 0; i < window.spc.ns; i++)
                 {
@@ -78,7 +78,7 @@ namespace GarteTix
                     {
                         if (window.spc.l_spect[i, j] < 0)
                         {
-                            nnn = true;
+                            negativeValueFound = true;
                         }
                         else R1[i, j] = (float)Math.Pow(window.spc.l_spect[i, j], PCASquare);
                     }
@@ -98,7 +98,7 @@ namespace GarteTix
                 // A negative value anywhere means the power transform is skipped for all spectra.
                 // The raw l_spect is pretreated again, so R1 and the offsets are rebuilt
                 // consistently.
-                if (nnn)
+                if (negativeValueFound)
                 {
                     R1 = new float[window.spc.ns, window.spc.nw];
                     System.Windows.MessageBox.Show("Negative spectrum value.\r\nNo transformation of x data possible.");
@@ -109,7 +109,7 @@ namespace GarteTix
                     window.nmdl.ppostoffset = window.nmdl.postoffset;
                     if (scatt == 4 || scatt == 5) window.mscmean1 = window.mscmean;
                     nw = window.spc.nw;
-                    nnn = false;
+                    negativeValueFound = false;
                 }
 
                 float[,] R1_A = new float[window.spc.ns, eqa_nw];

@@ -238,33 +238,33 @@ namespace GarteTix
                         rres2[i][0] = 0;
                     }
 
-                    HashSet<string> sss = new HashSet<string>();
+                    HashSet<string> replicateNames = new HashSet<string>();
                     for (int j = 0; j < rserie.samples.Count; j++)
                     {
-                        sss.Add(rserie.samples.ElementAt(j).Name);
+                        replicateNames.Add(rserie.samples.ElementAt(j).Name);
                     }
-                    for (int u = 0; u < sss.Count; u++)
+                    for (int u = 0; u < replicateNames.Count; u++)
                     {
                         double[] means = new double[eqa_nw];
-                        int hm = 0;
+                        int replicateCount = 0;
                         for (int i = 0; i < rres1.GetLength(0); i++)
                         {
-                            if ((sss.ElementAt(u) == rserie.samples.ElementAt(i).Name))
+                            if ((replicateNames.ElementAt(u) == rserie.samples.ElementAt(i).Name))
                             {
                                 for (int j = 0; j < eqa_nw; j++)
                                 {
                                     means[j] += rres1[i][j];
                                 }
-                                hm++;
+                                replicateCount++;
                             }
                         }
                         for (int j = 0; j < eqa_nw; j++)
                         {
-                            means[j] /= hm;
+                            means[j] /= replicateCount;
                         }
                         for (int i = 0; i < rres1.GetLength(0); i++)
                         {
-                            if ((sss.ElementAt(u) == rserie.samples.ElementAt(i).Name))
+                            if ((replicateNames.ElementAt(u) == rserie.samples.ElementAt(i).Name))
                             {
                                 for (int j = 0; j < eqa_nw; j++)
                                 {

@@ -163,17 +163,17 @@ namespace GarteTix
                 byte[] oi = new byte[nw];
                 string[] sn = new string[window.spc.ns];
                 List<CVSample> e = new List<CVSample>();
-                string[] rrr = null;
+                string[] variableNames = null;
 
                 // When the series has no spectral points, the lab constituents take the place of
-                // the variables. Their names are kept in rrr and stored as model.Variables at the
+                // the variables. Their names are kept in variableNames and stored as model.Variables at the
                 // end.
                 if (nw == 0)
                 {
                     window.spc.nw = window.spc.nc - 1;
                     eqa_nw = window.spc.nw;
                     R1 = new float[window.spc.ns, window.spc.nw];
-                    rrr = new string[window.spc.nw];
+                    variableNames = new string[window.spc.nw];
                     int u = 0;
                     for (int j = 0; j < window.spc.nc; j++)
                     {
@@ -181,7 +181,7 @@ namespace GarteTix
                         {
                             R1[i, u] = (float)window.spc.l_lab[i, j];
                         }
-                        rrr[u] = window.spc.const_name[j];
+                        variableNames[u] = window.spc.const_name[j];
                         u++;
                     }
                 }
@@ -1187,7 +1187,7 @@ namespace GarteTix
                 model.Source = window.aktiveserie.Name;
                 if (nw == 0)
                 {
-                    model.Variables = rrr;
+                    model.Variables = variableNames;
                 }
                 model.Alligator_version = "Created with Alligator version: " + version;
                 window.newPCAModels.Add(model);

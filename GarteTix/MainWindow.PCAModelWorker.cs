@@ -496,15 +496,15 @@ namespace GarteTix
                         if (PCAMethod == 1) pca.Method = PrincipalComponentMethod.Standardize;
                         pca.Learn(inputs3);
                         res2 = pca.Transform(inputs2);
-                        // totaa is the total centred sum of squares of the test rows and is the
+                        // testSumOfSquares is the total centred sum of squares of the test rows and is the
                         // denominator of Q2.
-                        double totaa = 0;
+                        double testSumOfSquares = 0;
                         for (int ch = 0; ch < inputs2.GetLength(0); ch++)
                         {
                             for (int r = 0; r < eqa_nw; r++)
                             {
-                                if (PCAMethod == 1) totaa += (inputs2[ch][r] - pca.Means[r]) / pca.StandardDeviations[r] * ((inputs2[ch][r] - pca.Means[r]) / pca.StandardDeviations[r]);
-                                else totaa += (inputs2[ch][r] - pca.Means[r]) * (inputs2[ch][r] - pca.Means[r]);
+                                if (PCAMethod == 1) testSumOfSquares += (inputs2[ch][r] - pca.Means[r]) / pca.StandardDeviations[r] * ((inputs2[ch][r] - pca.Means[r]) / pca.StandardDeviations[r]);
+                                else testSumOfSquares += (inputs2[ch][r] - pca.Means[r]) * (inputs2[ch][r] - pca.Means[r]);
                             }
                         }
                         double[][] ff1 = new double[inputs2.GetLength(0)][];
@@ -532,8 +532,8 @@ namespace GarteTix
                                 }
                             }
                             
-                            double lkl = pca.Components.ElementAt(p).CumulativeProportion;
-                            Q2[p, j + 1] = pres / totaa * 100;
+                            double cumulativeProportion = pca.Components.ElementAt(p).CumulativeProportion;
+                            Q2[p, j + 1] = pres / testSumOfSquares * 100;
                         }
 
                         window.wait = true;

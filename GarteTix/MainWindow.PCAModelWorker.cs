@@ -704,7 +704,7 @@ namespace GarteTix
                             }
                         }
                     }
-                    string ga = "\r\n";
+                    string q2Report = "\r\n";
                     // Column 0 of Q2 is the mean over all groups and drives the global choice
                     // below. The report line also shows each factor's Q2 ratio to the previous
                     // factor.
@@ -717,9 +717,9 @@ namespace GarteTix
                         Q2[w, 0] = Q2[w, 0] / groups;
 
                         if (w > 0)
-                            ga += w + 1 + "\t" + Math.Round(Q2[w, 0], 3) + "\t" + Math.Round(Q2[w, 0] / Q2[w - 1, 0], 2) + "\r\n";
+                            q2Report += w + 1 + "\t" + Math.Round(Q2[w, 0], 3) + "\t" + Math.Round(Q2[w, 0] / Q2[w - 1, 0], 2) + "\r\n";
                         else
-                            ga += w + 1 + "\t" + Math.Round(Q2[w, 0], 3) + "\t\r\n";
+                            q2Report += w + 1 + "\t" + Math.Round(Q2[w, 0], 3) + "\t\r\n";
                     }
 
                     window.wait = true;
@@ -836,7 +836,7 @@ namespace GarteTix
                         bw.ReportProgress(-100 - chosenFactor - 1);
                         while (window.wait) System.Threading.Thread.Sleep(300);
                     }
-                    ga += "choosen: " + (chosenFactor + 1);
+                    q2Report += "choosen: " + (chosenFactor + 1);
                     if (window.stopped)
                             {
                                 args1.Cancel = true;

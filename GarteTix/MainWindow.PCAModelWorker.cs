@@ -285,7 +285,7 @@ namespace GarteTix
 
                 for (int u = 0; u < outlpasses + 1; u++)
                 {
-                    bool YT = false;
+                    bool outlierFound = false;
 
                     // Cross-validation types 2 and 4 order samples by Out; type 5 orders them by a
                     // fraction taken from the first variable. getCVGroups receives the samples in
@@ -304,7 +304,7 @@ namespace GarteTix
                     
                     
 
-                    List<int> outlierss = new List<int>();
+                    List<int> outlierPositions = new List<int>();
       
                     // The number of factors tried is capped by sample count and by maxFactor.
                     // Example: 120 samples give min(max, 15); 40 samples give min(max, 5).
@@ -859,32 +859,32 @@ namespace GarteTix
                             if ((outlType % 2) >= 1 && e.ElementAt(p).gH > outlH)
                             {
                                 outliers += (u + 1) + "/" + outlpasses + "\t" + e.ElementAt(p).Name + "\t" + Math.Round(e.ElementAt(p).gH, 2) + "**\t" + Math.Round(e.ElementAt(p).gH * (chosenFactor + 1), 2) + "\n";
-                                outlierss.Add(e.ElementAt(p).Position);
-                                YT = true;
+                                outlierPositions.Add(e.ElementAt(p).Position);
+                                outlierFound = true;
                             }
                             if ((outlType % 4) >= 2 && e.ElementAt(p).gH * (chosenFactor + 1) > T2limit)
                             {
                                     outliers += (u + 1) + "/" + outlpasses + "\t" + e.ElementAt(p).Name + "\t" + Math.Round(e.ElementAt(p).gH, 2) + "\t" + Math.Round(e.ElementAt(p).gH * (chosenFactor + 1), 2)  + "**\n";
 
-                                outlierss.Add(e.ElementAt(p).Position);
-                                YT = true;
+                                outlierPositions.Add(e.ElementAt(p).Position);
+                                outlierFound = true;
                             }
                         }
 
                         // Positions are handled from highest to lowest. Every sample with a
                         // matching Position is removed from e.
-                        outlierss.Sort();
-                        for (int p = outlierss.Count - 1; p > -1; p--)
+                        outlierPositions.Sort();
+                        for (int p = outlierPositions.Count - 1; p > -1; p--)
                         {
                             for (int j = 0; j < e.Count; j++)
                             {
-                                if (e.ElementAt(j).Position == outlierss.ElementAt(p)) e.RemoveAt(j);
+                                if (e.ElementAt(j).Position == outlierPositions.ElementAt(p)) e.RemoveAt(j);
                             }
                         }
                     }
                     // The pass loop ends early once a pass finds no outlier. The last of the
                     // outlpasses + 1 passes only refits and never removes samples.
-                    if (!YT)
+                    if (!outlierFound)
                     {
                         break;
                     }

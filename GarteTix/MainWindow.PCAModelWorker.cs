@@ -900,26 +900,26 @@ namespace GarteTix
 
                 // The final model is fitted on all remaining samples, with no reference rows
                 // added.
-                double[][] rgh = new double[e.Count][];
+                double[][] finalInputs = new double[e.Count][];
                 sn = new string[e.Count];
                 for (int i = 0; i < e.Count; i++)
                 {
-                    rgh[i] = new double[eqa_nw];
+                    finalInputs[i] = new double[eqa_nw];
                     for (int j = 0; j < eqa_nw; j++)
                     {
-                        rgh[i][j] = e.ElementAt(i).Inn[j];
+                        finalInputs[i][j] = e.ElementAt(i).Inn[j];
                     }
                 }
 
                 //Build the PCA
-                pca = new PrincipalComponentAnalysis(rgh, AnalysisMethod.Center);
+                pca = new PrincipalComponentAnalysis(finalInputs, AnalysisMethod.Center);
 
                 pca.NumberOfOutputs = factorsused;
                 pca.Method = PrincipalComponentMethod.Center;
 
                 if (PCAMethod == 1) pca.Method = PrincipalComponentMethod.Standardize;
 
-                pca.Learn(rgh);
+                pca.Learn(finalInputs);
 
                 window.wait = true;
                 bw.ReportProgress(1);
@@ -950,19 +950,19 @@ namespace GarteTix
                 scores2 = new double[factorsused][]; //factor / sample
                 for (int h = 0; h < factorsused; h++)
                 {
-                    scores2[h] = new double[rgh.GetLength(0)];
-                    for (int j = 0; j < rgh.GetLength(0); j++)
+                    scores2[h] = new double[finalInputs.GetLength(0)];
+                    for (int j = 0; j < finalInputs.GetLength(0); j++)
                     {
                         for (int p = 0; p < eqa_nw; p++)
                         {
-                            if (PCAMethod == 1) scores2[h][j] += (rgh[j][p] - pca.Means[p]) / pca.StandardDeviations[p] * pca.ComponentVectors[h][p];
-                            else scores2[h][j] += (rgh[j][p] - pca.Means[p]) * pca.ComponentVectors[h][p];
+                            if (PCAMethod == 1) scores2[h][j] += (finalInputs[j][p] - pca.Means[p]) / pca.StandardDeviations[p] * pca.ComponentVectors[h][p];
+                            else scores2[h][j] += (finalInputs[j][p] - pca.Means[p]) * pca.ComponentVectors[h][p];
                         }
                         scores2[h][j] = scores2[h][j];
                     }
                 }
 
-                double[] zs = new double[rgh.GetLength(0)];
+                double[] zs = new double[finalInputs.GetLength(0)];
 
                 // The final gH uses only the selected chosenFactor + 1 factors, the same definition as in
                 // the outlier passes.
@@ -1100,12 +1100,12 @@ namespace GarteTix
                     if (i == chosenFactor) f.Selected = true;
                     f.Scores = scores2[i];
 
-                    for (int j = 0; j < rgh[0].Length; j++)
+                    for (int j = 0; j < finalInputs[0].Length; j++)
                     {
-                        double[] inp = new double[rgh.GetLength(0)];
-                        for (int h = 0; h < rgh.GetLength(0); h++)
+                        double[] inp = new double[finalInputs.GetLength(0)];
+                        for (int h = 0; h < finalInputs.GetLength(0); h++)
                         {
-                            inp[h] = rgh[h][j];
+                            inp[h] = finalInputs[h][j];
                         }
                         // CorrelNw holds the correlation of this factor's scores with each
                         // selected variable.
@@ -1114,7 +1114,7 @@ namespace GarteTix
                     for (int j = 0; j < window.aktiveserie.constituents.Count(); j++)
                     {
                         int counter = 0;
-                        for (int k5 = 0; k5 < rgh.GetLength(0); k5++)
+                        for (int k5 = 0; k5 < finalInputs.GetLength(0); k5++)
                         {
                             // Lab values within 0.001 of window.miss count as missing and are left
                             // out. A correlation is only computed from at least two valid pairs.
@@ -1124,7 +1124,7 @@ namespace GarteTix
                         FF[0] = new double[counter];
                         FF[1] = new double[counter];
                         counter = 0;
-                        for (int k5 = 0; k5 < rgh.GetLength(0); k5++)
+                        for (int k5 = 0; k5 < finalInputs.GetLength(0); k5++)
                         {
                             if (Math.Abs(e[k5].Lab[j] - window.miss) > 0.001)
                             {
@@ -1142,15 +1142,15 @@ namespace GarteTix
                     // Each row is reconstructed from the first i + 1 factors. The remaining
                     // residual gives RMSEPX with degrees of freedom samples * (variables - (i +
                     // 1)), and a per-variable Xres with samples - (i + 1).
-                    double[][] we = new double[rgh.Length][];
-                    for (int d = 0; d < rgh.Length; d++)
+                    double[][] we = new double[finalInputs.Length][];
+                    for (int d = 0; d < finalInputs.Length; d++)
                     {
-                        we[d] = new double[rgh[0].Length];
-                        for (int j = 0; j < rgh[0].Length; j++)
+                        we[d] = new double[finalInputs[0].Length];
+                        for (int j = 0; j < finalInputs[0].Length; j++)
                         {
                             we[d][j] = 0;
                         }
-                        for (int j = 0; j < rgh[0].Length; j++)
+                        for (int j = 0; j < finalInputs[0].Length; j++)
                         {
                             for (int j2 = 0; j2 < i + 1; j2++)
                             {
@@ -1160,24 +1160,24 @@ namespace GarteTix
                         }
                     }
                     double rmsep = 0;
-                    double[] rmsep1 = new double[rgh[0].Length];
-                    for (int d = 0; d < rgh.Length; d++)
+                    double[] rmsep1 = new double[finalInputs[0].Length];
+                    for (int d = 0; d < finalInputs.Length; d++)
                     {
                         double me = 0;
-                        for (int j = 0; j < rgh[0].Length; j++)
+                        for (int j = 0; j < finalInputs[0].Length; j++)
                         {
-                            me += ((rgh[d][j] - pca.Means[j] - we[d][j]) * (rgh[d][j] - pca.Means[j] - we[d][j]));
-                            rmsep1[j] += ((rgh[d][j] - pca.Means[j] - we[d][j]) * (rgh[d][j] - pca.Means[j] - we[d][j]));
+                            me += ((finalInputs[d][j] - pca.Means[j] - we[d][j]) * (finalInputs[d][j] - pca.Means[j] - we[d][j]));
+                            rmsep1[j] += ((finalInputs[d][j] - pca.Means[j] - we[d][j]) * (finalInputs[d][j] - pca.Means[j] - we[d][j]));
 
                         }
                         rmsep += me;
                     }
-                    if ((rgh[0].Length - (i + 1)) > 0)
+                    if ((finalInputs[0].Length - (i + 1)) > 0)
                     {
-                        model.factors.ElementAt(i).RMSEPX = Math.Sqrt(rmsep / (rgh.Length * (rgh[0].Length - (i + 1))));
-                        for (int j = 0; j < rgh[0].Length; j++)
+                        model.factors.ElementAt(i).RMSEPX = Math.Sqrt(rmsep / (finalInputs.Length * (finalInputs[0].Length - (i + 1))));
+                        for (int j = 0; j < finalInputs[0].Length; j++)
                         {
-                            model.factors[i].Xres[j] = Math.Sqrt(rmsep1[j] / ((rgh.Length - (i + 1))));
+                            model.factors[i].Xres[j] = Math.Sqrt(rmsep1[j] / ((finalInputs.Length - (i + 1))));
                         }
                     }
                     else model.factors.ElementAt(i).RMSEPX = -1;

@@ -962,7 +962,7 @@ namespace GarteTix
                     }
                 }
 
-                double[] zs = new double[finalInputs.GetLength(0)];
+                double[] meanLeverage = new double[finalInputs.GetLength(0)];
 
                 // The final gH uses only the selected chosenFactor + 1 factors, the same definition as in
                 // the outlier passes.
@@ -970,11 +970,11 @@ namespace GarteTix
                 {
                     for (int h1 = 0; h1 < chosenFactor + 1; h1++)
                     {
-                        zs[h] += scores2[h1][h] * scores2[h1][h] / pca.Eigenvalues.ElementAt(h1);
+                        meanLeverage[h] += scores2[h1][h] * scores2[h1][h] / pca.Eigenvalues.ElementAt(h1);
 
                     }
-                    zs[h] = zs[h] / (chosenFactor + 1);
-                    e.ElementAt(h).gH = zs[h];
+                    meanLeverage[h] = meanLeverage[h] / (chosenFactor + 1);
+                    e.ElementAt(h).gH = meanLeverage[h];
                 }
 
                 window.woutput = "";
@@ -1102,14 +1102,14 @@ namespace GarteTix
 
                     for (int j = 0; j < finalInputs[0].Length; j++)
                     {
-                        double[] inp = new double[finalInputs.GetLength(0)];
+                        double[] variableValues = new double[finalInputs.GetLength(0)];
                         for (int h = 0; h < finalInputs.GetLength(0); h++)
                         {
-                            inp[h] = finalInputs[h][j];
+                            variableValues[h] = finalInputs[h][j];
                         }
                         // CorrelNw holds the correlation of this factor's scores with each
                         // selected variable.
-                        f.CorrelNw[j] = window.Correlation1(scores2[i], inp);
+                        f.CorrelNw[j] = window.Correlation1(scores2[i], variableValues);
                     }
                     for (int j = 0; j < window.aktiveserie.constituents.Count(); j++)
                     {
@@ -1120,20 +1120,20 @@ namespace GarteTix
                             // out. A correlation is only computed from at least two valid pairs.
                             if (Math.Abs(e[k5].Lab[j] - window.miss) > 0.001) counter++;
                         }
-                        double[][] FF = new double[2][];
-                        FF[0] = new double[counter];
-                        FF[1] = new double[counter];
+                        double[][] scoreLabPairs = new double[2][];
+                        scoreLabPairs[0] = new double[counter];
+                        scoreLabPairs[1] = new double[counter];
                         counter = 0;
                         for (int k5 = 0; k5 < finalInputs.GetLength(0); k5++)
                         {
                             if (Math.Abs(e[k5].Lab[j] - window.miss) > 0.001)
                             {
-                                FF[0][counter] = scores2[i][k5];
-                                FF[1][counter] = e[k5].Lab[j];
+                                scoreLabPairs[0][counter] = scores2[i][k5];
+                                scoreLabPairs[1][counter] = e[k5].Lab[j];
                                 counter++;
                             }
                         }
-                        if (counter > 1) f.CorrelLab[j] = window.Correlation1(FF[0], FF[1]);
+                        if (counter > 1) f.CorrelLab[j] = window.Correlation1(scoreLabPairs[0], scoreLabPairs[1]);
 
                     }
                     f.RMSEPX = 0;
@@ -1142,35 +1142,35 @@ namespace GarteTix
                     // Each row is reconstructed from the first i + 1 factors. The remaining
                     // residual gives RMSEPX with degrees of freedom samples * (variables - (i +
                     // 1)), and a per-variable Xres with samples - (i + 1).
-                    double[][] we = new double[finalInputs.Length][];
+                    double[][] reconstructed = new double[finalInputs.Length][];
                     for (int d = 0; d < finalInputs.Length; d++)
                     {
-                        we[d] = new double[finalInputs[0].Length];
+                        reconstructed[d] = new double[finalInputs[0].Length];
                         for (int j = 0; j < finalInputs[0].Length; j++)
                         {
-                            we[d][j] = 0;
+                            reconstructed[d][j] = 0;
                         }
                         for (int j = 0; j < finalInputs[0].Length; j++)
                         {
                             for (int j2 = 0; j2 < i + 1; j2++)
                             {
-                                we[d][j] += scores2[j2][d] * pca.ComponentVectors[j2][j];
+                                reconstructed[d][j] += scores2[j2][d] * pca.ComponentVectors[j2][j];
                             }
-                            if (PCAMethod == 1) we[d][j] *= pca.StandardDeviations[j];
+                            if (PCAMethod == 1) reconstructed[d][j] *= pca.StandardDeviations[j];
                         }
                     }
                     double rmsep = 0;
                     double[] rmsep1 = new double[finalInputs[0].Length];
                     for (int d = 0; d < finalInputs.Length; d++)
                     {
-                        double me = 0;
+                        double rowSquaredError = 0;
                         for (int j = 0; j < finalInputs[0].Length; j++)
                         {
-                            me += ((finalInputs[d][j] - pca.Means[j] - we[d][j]) * (finalInputs[d][j] - pca.Means[j] - we[d][j]));
-                            rmsep1[j] += ((finalInputs[d][j] - pca.Means[j] - we[d][j]) * (finalInputs[d][j] - pca.Means[j] - we[d][j]));
+                            rowSquaredError += ((finalInputs[d][j] - pca.Means[j] - reconstructed[d][j]) * (finalInputs[d][j] - pca.Means[j] - reconstructed[d][j]));
+                            rmsep1[j] += ((finalInputs[d][j] - pca.Means[j] - reconstructed[d][j]) * (finalInputs[d][j] - pca.Means[j] - reconstructed[d][j]));
 
                         }
-                        rmsep += me;
+                        rmsep += rowSquaredError;
                     }
                     if ((finalInputs[0].Length - (i + 1)) > 0)
                     {

@@ -218,22 +218,22 @@ namespace GarteTix
                 }
                 // nd is the sample count before outlier removal and is stored as model.All.
                 int nd = k;
-                double[][] rres1 = null, rres2 = null;
+                double[][] referenceResiduals = null, rres2 = null;
                 // Reference spectra are taken at the same points as the calibration columns, the
                 // indices kept in selIdx. Each replicate is then centred on the mean of all replicates
                 // that share its name, so only the within-sample variation remains.
                 if (rserie != null)
                 {
-                    rres1 = new double[rserie.Ns][];
+                    referenceResiduals = new double[rserie.Ns][];
                     rres2 = new double[rserie.Ns][];
                     for (int i = 0; i < rserie.Ns; i++)
                     {
-                        rres1[i] = new double[eqa_nw];
+                        referenceResiduals[i] = new double[eqa_nw];
                         rres2[i] = new double[1];
 
                         for (int j = 0; j < eqa_nw; j++)
                         {
-                            rres1[i][j] = l_rspec[i, selIdx[j]];
+                            referenceResiduals[i][j] = l_rspec[i, selIdx[j]];
                         }
                         rres2[i][0] = 0;
                     }
@@ -247,13 +247,13 @@ namespace GarteTix
                     {
                         double[] means = new double[eqa_nw];
                         int replicateCount = 0;
-                        for (int i = 0; i < rres1.GetLength(0); i++)
+                        for (int i = 0; i < referenceResiduals.GetLength(0); i++)
                         {
                             if ((replicateNames.ElementAt(u) == rserie.samples.ElementAt(i).Name))
                             {
                                 for (int j = 0; j < eqa_nw; j++)
                                 {
-                                    means[j] += rres1[i][j];
+                                    means[j] += referenceResiduals[i][j];
                                 }
                                 replicateCount++;
                             }
@@ -262,13 +262,13 @@ namespace GarteTix
                         {
                             means[j] /= replicateCount;
                         }
-                        for (int i = 0; i < rres1.GetLength(0); i++)
+                        for (int i = 0; i < referenceResiduals.GetLength(0); i++)
                         {
                             if ((replicateNames.ElementAt(u) == rserie.samples.ElementAt(i).Name))
                             {
                                 for (int j = 0; j < eqa_nw; j++)
                                 {
-                                    rres1[i][j] -= means[j];
+                                    referenceResiduals[i][j] -= means[j];
                                 }
                             }
                         }
@@ -455,7 +455,7 @@ namespace GarteTix
 
                             // Reference replicate residuals are added as extra training rows, so
                             // the model also spans the repeatability variation.
-                            double[][] rtri = new double[rres1.GetLength(0) + inputs3.GetLength(0)][];
+                            double[][] rtri = new double[referenceResiduals.GetLength(0) + inputs3.GetLength(0)][];
                             for (int q = 0; q < inputs3.GetLength(0); q++)
                             {
                                 rtri[q] = new double[eqa_nw];
@@ -464,7 +464,7 @@ namespace GarteTix
                                     rtri[q][w] = inputs3[q][w];
                                 }
                             }
-                            for (int q = 0; q < rres1.GetLength(0); q++)
+                            for (int q = 0; q < referenceResiduals.GetLength(0); q++)
                             {
                                 rtri[q + inputs3.GetLength(0)] = new double[eqa_nw];
                                 for (int w = 0; w < eqa_nw; w++)
@@ -474,7 +474,7 @@ namespace GarteTix
                                     // number of replicates. Example: n = 51 and m = 5 give sqrt(40
                                     // / 4) = 3.16. n must exceed 11 or the root is taken of a
                                     // negative number.
-                                    rtri[q + inputs3.GetLength(0)][w] = (rres1[q][w]* PCARfactor) * Math.Sqrt((float)(inputs3.GetLength(0) - 10 - 1) / (float)(rres1.GetLength(0) - 1));
+                                    rtri[q + inputs3.GetLength(0)][w] = (referenceResiduals[q][w]* PCARfactor) * Math.Sqrt((float)(inputs3.GetLength(0) - 10 - 1) / (float)(referenceResiduals.GetLength(0) - 1));
                                 }
                             }
                                 

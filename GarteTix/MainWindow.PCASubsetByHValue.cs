@@ -393,14 +393,14 @@ namespace GarteTix
 
         private void OnPCAModelUnselect(object sender, RoutedEventArgs e)
         {
-            PlotModel copimodel = myNMPCA2D.Model;
+            PlotModel plotModel = myNMPCA2D.Model;
 
             // Keeps only the first plot series and removes the overlays added on top of it.
-            while (copimodel.Series.Count > 1)
+            while (plotModel.Series.Count > 1)
             {
-                copimodel.Series.RemoveAt(copimodel.Series.Count - 1);
+                plotModel.Series.RemoveAt(plotModel.Series.Count - 1);
             }
-            copimodel.InvalidatePlot(true); myNMPCA2D.InvalidatePlot(true);
+            plotModel.InvalidatePlot(true); myNMPCA2D.InvalidatePlot(true);
 
             for (int i = newPCASamples.Count; i > 0; i--)
             {
@@ -422,13 +422,13 @@ namespace GarteTix
 
         private void OnPCAReverseSelect(object sender, RoutedEventArgs e)
         {
-            PlotModel copimodel = myNMPCA2D.Model;
+            PlotModel plotModel = myNMPCA2D.Model;
 
-            while (copimodel.Series.Count > 1)
+            while (plotModel.Series.Count > 1)
             {
-                copimodel.Series.RemoveAt(copimodel.Series.Count - 1);
+                plotModel.Series.RemoveAt(plotModel.Series.Count - 1);
             }
-            copimodel.InvalidatePlot(true); myNMPCA2D.InvalidatePlot(true);
+            plotModel.InvalidatePlot(true); myNMPCA2D.InvalidatePlot(true);
 
             int cp = 0;
             // Flips each sample's flag and keeps l_delete in step: newly selected samples get 0,

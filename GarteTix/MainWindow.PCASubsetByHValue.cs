@@ -337,7 +337,7 @@ namespace GarteTix
         {
             // Needs a chosen factor row, because the number of factors sets the T2 limit.
             if (myNewPCAModelData.SelectedIndex < 0) return;
-            PCAFactor sd = (PCAFactor)myNewPCAModelData.SelectedItem;
+            PCAFactor selectedFactor = (PCAFactor)myNewPCAModelData.SelectedItem;
 
             myNewPCAModelList.UnselectAll();
 
@@ -352,12 +352,12 @@ namespace GarteTix
             }
 
             // F test with the factor count and samples minus factors as degrees of freedom.
-            Accord.Statistics.Testing.FTest yl = new Accord.Statistics.Testing.FTest(0, sd.Factor, newPCAModels.ElementAt(0).Ns - sd.Factor, Accord.Statistics.Testing.TwoSampleHypothesis.FirstValueIsGreaterThanSecond);
+            Accord.Statistics.Testing.FTest fTest = new Accord.Statistics.Testing.FTest(0, selectedFactor.Factor, newPCAModels.ElementAt(0).Ns - selectedFactor.Factor, Accord.Statistics.Testing.TwoSampleHypothesis.FirstValueIsGreaterThanSecond);
             // T2 limit = F critical value × A(N² − 1) / (N(N − A)). For example, N = 20 and A = 2
             // give 2 × 399 / 360 ≈ 2.22 times F.
-            T2limit = yl.CriticalValue * ((float)sd.Factor * (float)(newPCAModels.ElementAt(0).Ns * newPCAModels.ElementAt(0).Ns - 1)) / (newPCAModels.ElementAt(0).Ns * (newPCAModels.ElementAt(0).Ns - sd.Factor));
+            T2limit = fTest.CriticalValue * ((float)selectedFactor.Factor * (float)(newPCAModels.ElementAt(0).Ns * newPCAModels.ElementAt(0).Ns - 1)) / (newPCAModels.ElementAt(0).Ns * (newPCAModels.ElementAt(0).Ns - selectedFactor.Factor));
 
-            int lp = 0;
+            int outlierCount = 0;
             // With neither statistic ticked, only a warning is shown and no sample is flagged.
             if (T2OutlPCACh.IsChecked == false && HOutlPCACh.IsChecked == false)
             {
@@ -373,20 +373,20 @@ namespace GarteTix
                         spc.l_delete[(myNewPCAModelList.Items[i] as PCASample).origPosition - 1] = 0;
                         // A sample over both limits is counted once for each, so the outlier count
                         // can exceed the number of flagged samples.
-                        lp++;
+                        outlierCount++;
                     }
                     if (T2OutlPCACh.IsChecked == true && (myNewPCAModelList.Items[i] as PCASample).T2 > T2limit)
                     {
                         (myNewPCAModelList.Items[i] as PCASample).Select = true;
                         spc.l_delete[(myNewPCAModelList.Items[i] as PCASample).origPosition - 1] = 0;
-                        lp++;
+                        outlierCount++;
                     }
                 }
 
             }
 
             PCAstat.Text = "Samples \nin model: " + newPCASamples.Count
-                + "\noutlier: " + lp;
+                + "\noutlier: " + outlierCount;
             myNewPCAModelList.Focus();
 
         }

@@ -430,7 +430,7 @@ namespace GarteTix
             }
             plotModel.InvalidatePlot(true); myNMPCA2D.InvalidatePlot(true);
 
-            int cp = 0;
+            int selectedCount = 0;
             // Flips each sample's flag and keeps l_delete in step: newly selected samples get 0,
             // deselected ones 1.
             for (int i = 0; i < myNewPCAModelList.Items.Count; i++)
@@ -439,7 +439,7 @@ namespace GarteTix
                 {
                     (myNewPCAModelList.Items[i] as PCASample).Select = true;
                     spc.l_delete[(myNewPCAModelList.Items[i] as PCASample).origPosition - 1] = 0;
-                    cp++;
+                    selectedCount++;
                 }
                 else if ((myNewPCAModelList.Items[i] as PCASample).Select == true)
                 {
@@ -450,7 +450,7 @@ namespace GarteTix
             }
             myNewPCAModelList.Focus();
             PCAstat.Text = "Samples \nin model: " + newPCASamples.Count
-                + "\nselected: " + cp;
+                + "\nselected: " + selectedCount;
         }
 
         private void OnPCASampleList(object sender, RoutedEventArgs e)

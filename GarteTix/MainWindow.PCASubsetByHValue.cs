@@ -84,7 +84,7 @@ namespace GarteTix
 
                 for (int i = 0; i < sampleSnapshot.Count; i++)
                 {
-                    List<double> temp = new List<double>();
+                    List<double> distanceRow = new List<double>();
 
                     PCASample pCASample = sampleSnapshot.ElementAt(i);
                     pCASample.t = 0;
@@ -119,7 +119,7 @@ namespace GarteTix
 
                         // Stores the mean distance per factor for every pair, the self pair
                         // included. For example, a sum of 3 over 3 factors stores 1.
-                        temp.Add(neighbourDistance / selectedFactor.Factor);
+                        distanceRow.Add(neighbourDistance / selectedFactor.Factor);
                     }
 
                     pCASample.nHvalue = min_dist / selectedFactor.Factor;
@@ -139,7 +139,7 @@ namespace GarteTix
                     newPCASamples.Add(pCASample);
                     // Row i of neighbourDistances must line up with newPCASamples[i]; both are filled in this
                     // same loop and in the same order.
-                    neighbourDistances.Add(temp);
+                    neighbourDistances.Add(distanceRow);
                 }
                 bool candidatesLeft = true;
                 // Each pass either drops candidates near a chosen sample or chooses the highest
@@ -242,25 +242,25 @@ namespace GarteTix
                         // origPosition is 1-based, while file rows here are 0-based.
                         if (sampleSnapshot.ElementAt(y).origPosition == i + 1 && sampleSnapshot.ElementAt(y).Select)
                         {
-                            Sample temp = new Sample();
+                            Sample subsetSample = new Sample();
 
                             // Positions in the new series are 1-based and follow the order of the
                             // file rows.
-                            temp.Position = selected.Ns + 1;
-                            temp.Name = spc.l_samplename[i];
-                            temp.Id = spc.l_sampleid[i];
-                            temp.Code = spc.l_pcode[i].ToString();
-                            temp.Datetime = FromUnixTime(spc.ll_dates[i]);
+                            subsetSample.Position = selected.Ns + 1;
+                            subsetSample.Name = spc.l_samplename[i];
+                            subsetSample.Id = spc.l_sampleid[i];
+                            subsetSample.Code = spc.l_pcode[i].ToString();
+                            subsetSample.Datetime = FromUnixTime(spc.ll_dates[i]);
 
                             for (int q = 0; q < spc.nc; q++)
                             {
-                                temp.Lab[q] = spc.l_lab[i, q];
+                                subsetSample.Lab[q] = spc.l_lab[i, q];
                             }
                             for (int q = 0; q < spc.nw; q++)
                             {
-                                temp.Spect[q] = spc.l_spect[i, q];
+                                subsetSample.Spect[q] = spc.l_spect[i, q];
                             }
-                            selected.samples.Add(temp);
+                            selected.samples.Add(subsetSample);
                         }
                     }
                 }

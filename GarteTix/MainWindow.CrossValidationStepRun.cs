@@ -87,17 +87,17 @@ namespace GarteTix
 						double maxerror = 100.2;
 						// teach the network
 						double[][] outputs = Matrix.ToJagged<double>(Vector.Scale(outputs2, new DoubleRange(target.miny, target.maxy), model.unit), true);
-						double[][] inputss;
-						inputss = new double[inputs2.GetLength(0)][];
+						double[][] scaledInputs;
+						scaledInputs = new double[inputs2.GetLength(0)][];
 
 						// Each input is allocated with analysis.eqa_nw slots but filled only up to
 						// the sample's own length. Any extra slots stay 0.
 						for (var i = 0; i < outputs2.Length; i++)
 						{
-							inputss[i] = new double[analysis.eqa_nw];
+							scaledInputs[i] = new double[analysis.eqa_nw];
 							for (var j = 0; j < inputs2[i].Length; j++)
 							{
-								inputss[i][j] = Vector.Scale(inputs2[i][j], new DoubleRange(model.minx[j], model.maxx[j]), model.unit);
+								scaledInputs[i][j] = Vector.Scale(inputs2[i][j], new DoubleRange(model.minx[j], model.maxx[j]), model.unit);
 							}
 						}
 						// Training ends at max_iteration epochs or once the epoch error drops to
@@ -115,11 +115,11 @@ namespace GarteTix
 							}
 							iterationANN++;
 							if (analysis.ANNalgorithm == 0)
-								maxerror = model.teacherANN0.RunEpoch(inputss, outputs);
+								maxerror = model.teacherANN0.RunEpoch(scaledInputs, outputs);
 							else if (analysis.ANNalgorithm == 1)
-								maxerror = model.teacherANN1.RunEpoch(inputss, outputs);
+								maxerror = model.teacherANN1.RunEpoch(scaledInputs, outputs);
 							else if (analysis.ANNalgorithm == 2)
-								maxerror = model.teacherANN2.RunEpoch(inputss, outputs);
+								maxerror = model.teacherANN2.RunEpoch(scaledInputs, outputs);
 							// Every 100 epochs the epoch error is turned into an approximate RMSE
 							// in measured units. With a sum of 0.5 over 50 samples and a range of
 							// 10, sqrt(0.01) * 10 = 1.0.
@@ -139,14 +139,14 @@ namespace GarteTix
 
 						for (var i = 0; i < outputs2.Length; i++)
 						{
-							double[] inputsss = new double[analysis.eqa_nw];
+							double[] scaledSample = new double[analysis.eqa_nw];
 
 							for (var j = 0; j < analysis.eqa_nw; j++)
 							{
-								inputsss[j] = Vector.Scale(inputs2[i][j], new DoubleRange(model.minx[j], model.maxx[j]), model.unit);
+								scaledSample[j] = Vector.Scale(inputs2[i][j], new DoubleRange(model.minx[j], model.maxx[j]), model.unit);
 							}
 
-							double[] networkOutput = model.network.Compute(inputsss);
+							double[] networkOutput = model.network.Compute(scaledSample);
 							predicted[i] = networkOutput[0];
 						}
 						// Maps network outputs from model.unit back into [miny, maxy], so they are
@@ -155,14 +155,14 @@ namespace GarteTix
 
 						for (var i = 0; i < outputs3.Length; i++)
 						{
-							double[] inputsss = new double[analysis.eqa_nw];
+							double[] scaledSample = new double[analysis.eqa_nw];
 
 							for (var j = 0; j < analysis.eqa_nw; j++)
 							{
-								inputsss[j] = Vector.Scale(inputs3[i][j], new DoubleRange(model.minx[j], model.maxx[j]), model.unit);
+								scaledSample[j] = Vector.Scale(inputs3[i][j], new DoubleRange(model.minx[j], model.maxx[j]), model.unit);
 							}
 
-							double[] networkOutput = model.network.Compute(inputsss);
+							double[] networkOutput = model.network.Compute(scaledSample);
 							predicted3[i] = networkOutput[0];
 						}
 						predicted3 = Vector.Scale(predicted3, model.unit, new DoubleRange(target.miny, target.maxy));
@@ -253,15 +253,15 @@ namespace GarteTix
 						double maxerror = 100.2;
 						// teach the network
 						double[][] outputs = Matrix.ToJagged<double>(Vector.Scale(outputs3, new DoubleRange(target.miny, target.maxy), model.unit), true);
-						double[][] inputss;
-						inputss = new double[inputs3.GetLength(0)][];
+						double[][] scaledInputs;
+						scaledInputs = new double[inputs3.GetLength(0)][];
 
 						for (var i = 0; i < outputs3.Length; i++)
 						{
-							inputss[i] = new double[analysis.eqa_nw];
+							scaledInputs[i] = new double[analysis.eqa_nw];
 							for (var j = 0; j < inputs3[i].Length; j++)
 							{
-								inputss[i][j] = Vector.Scale(inputs3[i][j], new DoubleRange(model.minx[j], model.maxx[j]), model.unit);
+								scaledInputs[i][j] = Vector.Scale(inputs3[i][j], new DoubleRange(model.minx[j], model.maxx[j]), model.unit);
 							}
 						}
 						while (iterationANN < model.max_iteration && maxerror > model.max_error)
@@ -273,11 +273,11 @@ namespace GarteTix
 							}
 							iterationANN++;
 							if (analysis.ANNalgorithm == 0)
-								maxerror = model.teacherANN0.RunEpoch(inputss, outputs);
+								maxerror = model.teacherANN0.RunEpoch(scaledInputs, outputs);
 							else if (analysis.ANNalgorithm == 1)
-								maxerror = model.teacherANN1.RunEpoch(inputss, outputs);
+								maxerror = model.teacherANN1.RunEpoch(scaledInputs, outputs);
 							else if (analysis.ANNalgorithm == 2)
-								maxerror = model.teacherANN2.RunEpoch(inputss, outputs);
+								maxerror = model.teacherANN2.RunEpoch(scaledInputs, outputs);
 							if (iterationANN % 100 == 0)
 							{
 								window.woutput = window.wwwoutput + "\r\n\t\t\t2/2\t" + iterationANN + " \t " + Math.Round(Math.Sqrt(maxerror / analysis.count) * (target.maxy - target.miny), 2) + "\t\t\t\t\t\t";
@@ -293,27 +293,27 @@ namespace GarteTix
 
 						for (var i = 0; i < outputs3.Length; i++)
 						{
-							double[] inputsss = new double[analysis.eqa_nw];
+							double[] scaledSample = new double[analysis.eqa_nw];
 
 							for (var j = 0; j < analysis.eqa_nw; j++)
 							{
-								inputsss[j] = Vector.Scale(inputs3[i][j], new DoubleRange(model.minx[j], model.maxx[j]), model.unit);
+								scaledSample[j] = Vector.Scale(inputs3[i][j], new DoubleRange(model.minx[j], model.maxx[j]), model.unit);
 							}
 
-							double[] networkOutput = model.network.Compute(inputsss);
+							double[] networkOutput = model.network.Compute(scaledSample);
 							predicted[i] = networkOutput[0];
 						}
 						predicted = Vector.Scale(predicted, model.unit, new DoubleRange(target.miny, target.maxy));
 						for (var i = 0; i < outputs2.Length; i++)
 						{
-							double[] inputsss = new double[analysis.eqa_nw];
+							double[] scaledSample = new double[analysis.eqa_nw];
 
 							for (var j = 0; j < analysis.eqa_nw; j++)
 							{
-								inputsss[j] = Vector.Scale(inputs2[i][j], new DoubleRange(model.minx[j], model.maxx[j]), model.unit);
+								scaledSample[j] = Vector.Scale(inputs2[i][j], new DoubleRange(model.minx[j], model.maxx[j]), model.unit);
 							}
 
-							double[] networkOutput = model.network.Compute(inputsss);
+							double[] networkOutput = model.network.Compute(scaledSample);
 
 							SVMnum[i] = networkOutput[0];
 						}
@@ -401,15 +401,15 @@ namespace GarteTix
 						double maxerror = 100.2;
 						// teach the network
 						double[][] outputs = Matrix.ToJagged<double>(Vector.Scale(model.outputs, new DoubleRange(target.miny, target.maxy), model.unit), true);
-						double[][] inputss;
-						inputss = new double[model.inputs.GetLength(0)][];
+						double[][] scaledInputs;
+						scaledInputs = new double[model.inputs.GetLength(0)][];
 
 						for (var i = 0; i < model.outputs.Length; i++)
 						{
-							inputss[i] = new double[analysis.eqa_nw];
+							scaledInputs[i] = new double[analysis.eqa_nw];
 							for (var j = 0; j < model.inputs[i].Length; j++)
 							{
-								inputss[i][j] = Vector.Scale(model.inputs[i][j], new DoubleRange(model.minx[j], model.maxx[j]), model.unit);
+								scaledInputs[i][j] = Vector.Scale(model.inputs[i][j], new DoubleRange(model.minx[j], model.maxx[j]), model.unit);
 							}
 						}
 						while (iterationANN < model.max_iteration && maxerror > model.max_error)
@@ -421,11 +421,11 @@ namespace GarteTix
 							}
 							iterationANN++;
 							if (analysis.ANNalgorithm == 0)
-								maxerror = model.teacherANN0.RunEpoch(inputss, outputs);
+								maxerror = model.teacherANN0.RunEpoch(scaledInputs, outputs);
 							else if (analysis.ANNalgorithm == 1)
-								maxerror = model.teacherANN1.RunEpoch(inputss, outputs);
+								maxerror = model.teacherANN1.RunEpoch(scaledInputs, outputs);
 							else if (analysis.ANNalgorithm == 2)
-								maxerror = model.teacherANN2.RunEpoch(inputss, outputs);
+								maxerror = model.teacherANN2.RunEpoch(scaledInputs, outputs);
 							if (iterationANN % 100 == 0)
 							{
 								window.woutput = window.wwwoutput + "\r\n\t\t\t\t" + iterationANN + " \t " + Math.Round(Math.Sqrt(maxerror / model.outputs.Length) * (target.maxy - target.miny), 2) + "\t\t\t\t\t\t";
@@ -440,14 +440,14 @@ namespace GarteTix
 
 						for (var i = 0; i < model.outputs.Length; i++)
 						{
-							var inputsss = new double[analysis.eqa_nw];
+							var scaledSample = new double[analysis.eqa_nw];
 
 							for (var j = 0; j < analysis.eqa_nw; j++)
 							{
-								inputsss[j] = Vector.Scale(model.inputs[i][j], new DoubleRange(model.minx[j], model.maxx[j]), model.unit);
+								scaledSample[j] = Vector.Scale(model.inputs[i][j], new DoubleRange(model.minx[j], model.maxx[j]), model.unit);
 							}
 
-							double[] networkOutput = model.network.Compute(inputsss);
+							double[] networkOutput = model.network.Compute(scaledSample);
 							predicted[i] = networkOutput[0];
 						}
 						predicted = Vector.Scale(predicted, model.unit, new DoubleRange(target.miny, target.maxy));
@@ -485,14 +485,14 @@ namespace GarteTix
 						{
 							for (var i = 0; i < model.tcount; i++)
 							{
-								var inputsss = new double[analysis.eqa_nw];
+								var scaledSample = new double[analysis.eqa_nw];
 
 								for (var j = 0; j < analysis.eqa_nw; j++)
 								{
-									inputsss[j] = Vector.Scale(model.tinputs[i][j], new DoubleRange(model.minx[j], model.maxx[j]), model.unit);
+									scaledSample[j] = Vector.Scale(model.tinputs[i][j], new DoubleRange(model.minx[j], model.maxx[j]), model.unit);
 								}
 
-								double[] networkOutput = model.network.Compute(inputsss);
+								double[] networkOutput = model.network.Compute(scaledSample);
 								predictedtest[i] = networkOutput[0];
 							}
 							predictedtest = Vector.Scale(predictedtest, model.unit, new DoubleRange(target.miny, target.maxy));
@@ -710,14 +710,14 @@ namespace GarteTix
 							predicted = new double[model.tinputs.Length];
 							for (var i = 0; i < model.toutputs.Length; i++)
 							{
-								double[] inputss = new double[analysis.eqa_nw];
+								double[] scaledSample = new double[analysis.eqa_nw];
 
 								for (var j = 0; j < analysis.eqa_nw; j++)
 								{
-									inputss[j] = Vector.Scale(model.tinputs[i][j], new DoubleRange(model.minx[j], model.maxx[j]), model.unit);
+									scaledSample[j] = Vector.Scale(model.tinputs[i][j], new DoubleRange(model.minx[j], model.maxx[j]), model.unit);
 								}
 
-								double[] networkOutput = model.network.Compute(inputss);
+								double[] networkOutput = model.network.Compute(scaledSample);
 								predicted[i] = networkOutput[0];
 							}
 							predicted = Vector.Scale(predicted, model.unit, new DoubleRange(target.miny, target.maxy));

@@ -184,7 +184,7 @@ namespace GarteTix
 						info += i.ToString() + ": \t" + Math.Round(predicted[i], 3).ToString("0.###") + " \t" + Math.Round(outputs2[i], 3).ToString("0.###") + " \t" + Math.Round(predicted[i] - outputs2[i], 3).ToString("0.###") + "\r\n";
 					}
 					error0 = Math.Sqrt(error0 / outputs2.Length);
-					var Rpd = Statistics.Tools.Determination(predicted3, outputs3);
+					var heldOutDetermination = Statistics.Tools.Determination(predicted3, outputs3);
 					info = "";
 					for (var i = 0; i < outputs3.Length; i++)
 					{
@@ -201,12 +201,12 @@ namespace GarteTix
 					double SEP = Math.Sqrt(error3 * error3 - bias * bias);
 
 					if (analysis.algorithm == "SVM")
-						window.woutput = window.woutput + "\r\n" + iterationNumber + "\t" + Math.Round(Math.Pow(analysis.power, analysis.numC), 4) + "\t" + Math.Round(1 / (2 * analysis.para.Sigma * analysis.para.Sigma), 6) + "\t 1/2 \t" + window.spc.const_name[transformLoop.ii] + "\t" + Math.Round(error0, 3) + "\t" + Math.Round(Math.Max(0, determination), 2) + "\t" + Math.Round(error3, 3) + "\t" + Math.Round(bias, 3) + "\t" + Math.Round(SEP, 3) + "\t" + Math.Round(Math.Max(0, Rpd), 2) + "\t";
+						window.woutput = window.woutput + "\r\n" + iterationNumber + "\t" + Math.Round(Math.Pow(analysis.power, analysis.numC), 4) + "\t" + Math.Round(1 / (2 * analysis.para.Sigma * analysis.para.Sigma), 6) + "\t 1/2 \t" + window.spc.const_name[transformLoop.ii] + "\t" + Math.Round(error0, 3) + "\t" + Math.Round(Math.Max(0, determination), 2) + "\t" + Math.Round(error3, 3) + "\t" + Math.Round(bias, 3) + "\t" + Math.Round(SEP, 3) + "\t" + Math.Round(Math.Max(0, heldOutDetermination), 2) + "\t";
 					else if (analysis.algorithm == "ANN")
 					{
 						// For ANN, finished rows are appended to wwwoutput, and woutput is reset
 						// to it, which drops the temporary epoch-progress line.
-						window.wwwoutput = window.wwwoutput + "\r\n" + iterationNumber + "\t\t\t 1/2 \t" + window.spc.const_name[transformLoop.ii] + "\t" + Math.Round(error0, 3) + "\t" + Math.Round(Math.Max(0, determination), 2) + "\t" + Math.Round(error3, 3) + "\t" + Math.Round(bias, 3) + "\t" + Math.Round(SEP, 3) + "\t" + Math.Round(Math.Max(0, Rpd), 2) + "\t";
+						window.wwwoutput = window.wwwoutput + "\r\n" + iterationNumber + "\t\t\t 1/2 \t" + window.spc.const_name[transformLoop.ii] + "\t" + Math.Round(error0, 3) + "\t" + Math.Round(Math.Max(0, determination), 2) + "\t" + Math.Round(error3, 3) + "\t" + Math.Round(bias, 3) + "\t" + Math.Round(SEP, 3) + "\t" + Math.Round(Math.Max(0, heldOutDetermination), 2) + "\t";
 						window.woutput = window.wwwoutput;
 					}
 					backgroundWorker.ReportProgress(0, 0);
@@ -341,7 +341,7 @@ namespace GarteTix
 						info += (i + 100).ToString() + ": \t" + Math.Round(predicted[i], 3).ToString("0.###") + " \t" + Math.Round(outputs3[i], 3).ToString("0.###") + " \t" + Math.Round(predicted[i] - outputs3[i], 3).ToString("0.###") + "\r\n";
 					}
 					error1 = Math.Sqrt(error1 / outputs3.Length);
-					var Rpd = Statistics.Tools.Determination(SVMnum, outputs2);
+					var heldOutDetermination = Statistics.Tools.Determination(SVMnum, outputs2);
 					error31 = 0;
 					info = "";
 					for (var i = 0; i < outputs2.Length; i++)
@@ -354,10 +354,10 @@ namespace GarteTix
 					// SEP2 is bias-corrected in the same way as SEP.
 					var SEP2 = Math.Sqrt(error31 * error31 - bias2 * bias2);
 					if (analysis.algorithm == "SVM")
-						window.woutput = window.woutput + "\r\n\t\t" + Math.Round(analysis.para.Sigma, 5) + "\t 2/2 \t" + window.spc.const_name[transformLoop.ii] + "\t" + Math.Round(error1, 3) + "\t" + Math.Round(Math.Max(0, determination), 2) + "\t" + Math.Round(error31, 3) + "\t" + Math.Round(bias2, 3) + "\t" + Math.Round(SEP2, 3) + "\t" + Math.Round(Math.Max(0, Rpd), 2) + "\t\t";
+						window.woutput = window.woutput + "\r\n\t\t" + Math.Round(analysis.para.Sigma, 5) + "\t 2/2 \t" + window.spc.const_name[transformLoop.ii] + "\t" + Math.Round(error1, 3) + "\t" + Math.Round(Math.Max(0, determination), 2) + "\t" + Math.Round(error31, 3) + "\t" + Math.Round(bias2, 3) + "\t" + Math.Round(SEP2, 3) + "\t" + Math.Round(Math.Max(0, heldOutDetermination), 2) + "\t\t";
 					else if (analysis.algorithm == "ANN")
 					{
-						window.wwwoutput = window.wwwoutput + "\r\n\t\t\t 2/2 \t" + window.spc.const_name[transformLoop.ii] + "\t" + Math.Round(error1, 3) + "\t" + Math.Round(Math.Max(0, determination), 2) + "\t" + Math.Round(error31, 3) + "\t" + Math.Round(bias2, 3) + "\t" + Math.Round(SEP2, 3) + "\t" + Math.Round(Math.Max(0, Rpd), 2) + "\t\t";
+						window.wwwoutput = window.wwwoutput + "\r\n\t\t\t 2/2 \t" + window.spc.const_name[transformLoop.ii] + "\t" + Math.Round(error1, 3) + "\t" + Math.Round(Math.Max(0, determination), 2) + "\t" + Math.Round(error31, 3) + "\t" + Math.Round(bias2, 3) + "\t" + Math.Round(SEP2, 3) + "\t" + Math.Round(Math.Max(0, heldOutDetermination), 2) + "\t\t";
 						window.woutput = window.wwwoutput;
 					}
 					backgroundWorker.ReportProgress(0, 0);

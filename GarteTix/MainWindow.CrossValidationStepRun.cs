@@ -555,15 +555,15 @@ namespace GarteTix
 							svmSub.Gamma = (float)(1 / (2 * analysis.para.Sigma * analysis.para.Sigma));
 							for (var i = 0; i < model.cvsamples.Count; i++)
 							{
-								PCASample temp = new PCASample();
+								PCASample submodelSample = new PCASample();
 
-								temp.Position = i + 1;
-								temp.Name = model.cvsamples.ElementAt(i).Name;
-								temp.Pre = 0;
-								temp.Lab = 0;
-								temp.Diff = 0;
-								temp.t = 0;
-								svmSub.samples.Add(temp);
+								submodelSample.Position = i + 1;
+								submodelSample.Name = model.cvsamples.ElementAt(i).Name;
+								submodelSample.Pre = 0;
+								submodelSample.Lab = 0;
+								submodelSample.Diff = 0;
+								submodelSample.t = 0;
+								svmSub.samples.Add(submodelSample);
 							}
 							model.NewSVMModel.submodels.Add(svmSub);
 						}
@@ -584,17 +584,17 @@ namespace GarteTix
 							svmSub.R2c = (float)Math.Round(Math.Max(0, 1 - error / (float)model.sd * error / (float)model.sd), 3);
 							for (var i = 0; i < model.cvsamples.Count; i++)
 							{
-								PCASample temp = new PCASample();
+								PCASample submodelSample = new PCASample();
 
-								temp.Position = i + 1;
-								temp.Name = model.cvsamples.ElementAt(i).Name;
-								temp.Pre = predicted[i] + model.mean;
-								temp.Lab = model.outputs[i] + model.mean;
-								temp.Diff = temp.Lab - temp.Pre;
-								temp.t = (temp.Lab - temp.Pre) / svmSub.Rmsecv;
+								submodelSample.Position = i + 1;
+								submodelSample.Name = model.cvsamples.ElementAt(i).Name;
+								submodelSample.Pre = predicted[i] + model.mean;
+								submodelSample.Lab = model.outputs[i] + model.mean;
+								submodelSample.Diff = submodelSample.Lab - submodelSample.Pre;
+								submodelSample.t = (submodelSample.Lab - submodelSample.Pre) / svmSub.Rmsecv;
 								// CV_Pre is read from row i, but stages 1 and 2 wrote the
 								// interleaved rows 2*i and 2*i + 1.
-								temp.CV_Pre = analysis.CV_predictions[i, iterationNumber - (transformLoop.ii * model.C * model.K) - 1] + model.mean;
+								submodelSample.CV_Pre = analysis.CV_predictions[i, iterationNumber - (transformLoop.ii * model.C * model.K) - 1] + model.mean;
 								bool SV = false;
 								// A sample is marked with Hvalue 4 when every feature matches some
 								// support vector to within 0.0001.
@@ -610,8 +610,8 @@ namespace GarteTix
 										SV = true;
 								}
 								if (SV == true)
-									temp.Hvalue = 4;
-								svmSub.samples.Add(temp);
+									submodelSample.Hvalue = 4;
+								svmSub.samples.Add(submodelSample);
 							}
 							model.NewSVMModel.submodels.Add(svmSub);
 
@@ -677,17 +677,17 @@ namespace GarteTix
 
 						for (var i = 0; i < model.cvsamples.Count; i++)
 						{
-							PCASample temp = new PCASample();
+							PCASample submodelSample = new PCASample();
 
-							temp.Position = i + 1;
-							temp.Name = model.cvsamples.ElementAt(i).Name;
-							temp.Pre = predicted[i];
-							temp.Lab = model.outputs[i];
-							temp.Diff = temp.Lab - temp.Pre;
-							temp.t = (temp.Lab - temp.Pre) / model.NewANNModel.Rmsecv;
+							submodelSample.Position = i + 1;
+							submodelSample.Name = model.cvsamples.ElementAt(i).Name;
+							submodelSample.Pre = predicted[i];
+							submodelSample.Lab = model.outputs[i];
+							submodelSample.Diff = submodelSample.Lab - submodelSample.Pre;
+							submodelSample.t = (submodelSample.Lab - submodelSample.Pre) / model.NewANNModel.Rmsecv;
 							// CV_Pre always reads column 0, whatever the grid point.
-							temp.CV_Pre = analysis.CV_predictions[i, 0];
-							model.NewANNModel.samples.Add(temp);
+							submodelSample.CV_Pre = analysis.CV_predictions[i, 0];
+							model.NewANNModel.samples.Add(submodelSample);
 						}
 						if (gammaLoop.k == 0 && gammaLoop.costLoop.c == 0)
 						{

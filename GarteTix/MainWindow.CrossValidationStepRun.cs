@@ -655,11 +655,11 @@ namespace GarteTix
 								svmSub.R2v = (float)Statistics.Tools.Determination(predicted, model.toutputs);
 								// SquareLoss gives the mean squared error here, so its square root
 								// below is RMSEP.
-								double rmsepp = new SquareLoss(model.toutputs).Loss(predicted);
+								double testMeanSquaredError = new SquareLoss(model.toutputs).Loss(predicted);
 								double BiasP = model.toutputs.Average() - predicted.Average();
 								if (model.tcount > 1)
-									svmSub.Sep = (float)Math.Sqrt((rmsepp - BiasP * BiasP) * (float)model.tcount / (model.tcount - 1));
-								svmSub.Rmsep = (float)Math.Sqrt((rmsepp));
+									svmSub.Sep = (float)Math.Sqrt((testMeanSquaredError - BiasP * BiasP) * (float)model.tcount / (model.tcount - 1));
+								svmSub.Rmsep = (float)Math.Sqrt((testMeanSquaredError));
 							}
 						}
 					}
@@ -726,11 +726,11 @@ namespace GarteTix
 								Console.Out.WriteLine((i + 1) + " \t " + Math.Round(model.toutputs[i], 3) + " \t " + Math.Round(predicted[i], 3));
 							}
 							model.NewANNModel.R2v = (float)Statistics.Tools.Determination(predicted, model.toutputs);
-							double rmsepp = new SquareLoss(model.toutputs).Loss(predicted);
+							double testMeanSquaredError = new SquareLoss(model.toutputs).Loss(predicted);
 							double BiasP = model.toutputs.Average() - predicted.Average();
 							if (model.tcount > 1)
-								model.NewANNModel.Sep = (float)Math.Sqrt((rmsepp - BiasP * BiasP) * (float)predicted.Length / (predicted.Length - 1));
-							model.NewANNModel.Rmsep = (float)Math.Sqrt((rmsepp));
+								model.NewANNModel.Sep = (float)Math.Sqrt((testMeanSquaredError - BiasP * BiasP) * (float)predicted.Length / (predicted.Length - 1));
+							model.NewANNModel.Rmsep = (float)Math.Sqrt((testMeanSquaredError));
 						}
 					}
 					// No early return is needed, since this is the end of stage 3. Only the worker

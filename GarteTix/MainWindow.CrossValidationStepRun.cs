@@ -87,17 +87,17 @@ namespace GarteTix
 						double maxerror = 100.2;
 						// teach the network
 						double[][] outputs = Matrix.ToJagged<double>(Vector.Scale(outputs2, new DoubleRange(target.miny, target.maxy), model.unit), true);
-						double[][] inputss;
-						inputss = new double[inputs2.GetLength(0)][];
+						double[][] scaledInputs;
+						scaledInputs = new double[inputs2.GetLength(0)][];
 
 						// Each input is allocated with analysis.eqa_nw slots but filled only up to
 						// the sample's own length. Any extra slots stay 0.
 						for (var i = 0; i < outputs2.Length; i++)
 						{
-							inputss[i] = new double[analysis.eqa_nw];
+							scaledInputs[i] = new double[analysis.eqa_nw];
 							for (var j = 0; j < inputs2[i].Length; j++)
 							{
-								inputss[i][j] = Vector.Scale(inputs2[i][j], new DoubleRange(model.minx[j], model.maxx[j]), model.unit);
+								scaledInputs[i][j] = Vector.Scale(inputs2[i][j], new DoubleRange(model.minx[j], model.maxx[j]), model.unit);
 							}
 						}
 						// Training ends at max_iteration epochs or once the epoch error drops to
@@ -115,11 +115,11 @@ namespace GarteTix
 							}
 							iterationANN++;
 							if (analysis.ANNalgorithm == 0)
-								maxerror = model.teacherANN0.RunEpoch(inputss, outputs);
+								maxerror = model.teacherANN0.RunEpoch(scaledInputs, outputs);
 							else if (analysis.ANNalgorithm == 1)
-								maxerror = model.teacherANN1.RunEpoch(inputss, outputs);
+								maxerror = model.teacherANN1.RunEpoch(scaledInputs, outputs);
 							else if (analysis.ANNalgorithm == 2)
-								maxerror = model.teacherANN2.RunEpoch(inputss, outputs);
+								maxerror = model.teacherANN2.RunEpoch(scaledInputs, outputs);
 							// Every 100 epochs the epoch error is turned into an approximate RMSE
 							// in measured units. With a sum of 0.5 over 50 samples and a range of
 							// 10, sqrt(0.01) * 10 = 1.0.
@@ -139,14 +139,14 @@ namespace GarteTix
 
 						for (var i = 0; i < outputs2.Length; i++)
 						{
-							double[] inputsss = new double[analysis.eqa_nw];
+							double[] scaledSample = new double[analysis.eqa_nw];
 
 							for (var j = 0; j < analysis.eqa_nw; j++)
 							{
-								inputsss[j] = Vector.Scale(inputs2[i][j], new DoubleRange(model.minx[j], model.maxx[j]), model.unit);
+								scaledSample[j] = Vector.Scale(inputs2[i][j], new DoubleRange(model.minx[j], model.maxx[j]), model.unit);
 							}
 
-							double[] networkOutput = model.network.Compute(inputsss);
+							double[] networkOutput = model.network.Compute(scaledSample);
 							predicted[i] = networkOutput[0];
 						}
 						// Maps network outputs from model.unit back into [miny, maxy], so they are
@@ -155,14 +155,14 @@ namespace GarteTix
 
 						for (var i = 0; i < outputs3.Length; i++)
 						{
-							double[] inputsss = new double[analysis.eqa_nw];
+							double[] scaledSample = new double[analysis.eqa_nw];
 
 							for (var j = 0; j < analysis.eqa_nw; j++)
 							{
-								inputsss[j] = Vector.Scale(inputs3[i][j], new DoubleRange(model.minx[j], model.maxx[j]), model.unit);
+								scaledSample[j] = Vector.Scale(inputs3[i][j], new DoubleRange(model.minx[j], model.maxx[j]), model.unit);
 							}
 
-							double[] networkOutput = model.network.Compute(inputsss);
+							double[] networkOutput = model.network.Compute(scaledSample);
 							predicted3[i] = networkOutput[0];
 						}
 						predicted3 = Vector.Scale(predicted3, model.unit, new DoubleRange(target.miny, target.maxy));
@@ -184,7 +184,7 @@ namespace GarteTix
 						info += i.ToString() + ": \t" + Math.Round(predicted[i], 3).ToString("0.###") + " \t" + Math.Round(outputs2[i], 3).ToString("0.###") + " \t" + Math.Round(predicted[i] - outputs2[i], 3).ToString("0.###") + "\r\n";
 					}
 					error0 = Math.Sqrt(error0 / outputs2.Length);
-					var Rpd = Statistics.Tools.Determination(predicted3, outputs3);
+					var heldOutDetermination = Statistics.Tools.Determination(predicted3, outputs3);
 					info = "";
 					for (var i = 0; i < outputs3.Length; i++)
 					{
@@ -201,12 +201,12 @@ namespace GarteTix
 					double SEP = Math.Sqrt(error3 * error3 - bias * bias);
 
 					if (analysis.algorithm == "SVM")
-						window.woutput = window.woutput + "\r\n" + iterationNumber + "\t" + Math.Round(Math.Pow(analysis.power, analysis.numC), 4) + "\t" + Math.Round(1 / (2 * analysis.para.Sigma * analysis.para.Sigma), 6) + "\t 1/2 \t" + window.spc.const_name[transformLoop.ii] + "\t" + Math.Round(error0, 3) + "\t" + Math.Round(Math.Max(0, determination), 2) + "\t" + Math.Round(error3, 3) + "\t" + Math.Round(bias, 3) + "\t" + Math.Round(SEP, 3) + "\t" + Math.Round(Math.Max(0, Rpd), 2) + "\t";
+						window.woutput = window.woutput + "\r\n" + iterationNumber + "\t" + Math.Round(Math.Pow(analysis.power, analysis.numC), 4) + "\t" + Math.Round(1 / (2 * analysis.para.Sigma * analysis.para.Sigma), 6) + "\t 1/2 \t" + window.spc.const_name[transformLoop.ii] + "\t" + Math.Round(error0, 3) + "\t" + Math.Round(Math.Max(0, determination), 2) + "\t" + Math.Round(error3, 3) + "\t" + Math.Round(bias, 3) + "\t" + Math.Round(SEP, 3) + "\t" + Math.Round(Math.Max(0, heldOutDetermination), 2) + "\t";
 					else if (analysis.algorithm == "ANN")
 					{
 						// For ANN, finished rows are appended to wwwoutput, and woutput is reset
 						// to it, which drops the temporary epoch-progress line.
-						window.wwwoutput = window.wwwoutput + "\r\n" + iterationNumber + "\t\t\t 1/2 \t" + window.spc.const_name[transformLoop.ii] + "\t" + Math.Round(error0, 3) + "\t" + Math.Round(Math.Max(0, determination), 2) + "\t" + Math.Round(error3, 3) + "\t" + Math.Round(bias, 3) + "\t" + Math.Round(SEP, 3) + "\t" + Math.Round(Math.Max(0, Rpd), 2) + "\t";
+						window.wwwoutput = window.wwwoutput + "\r\n" + iterationNumber + "\t\t\t 1/2 \t" + window.spc.const_name[transformLoop.ii] + "\t" + Math.Round(error0, 3) + "\t" + Math.Round(Math.Max(0, determination), 2) + "\t" + Math.Round(error3, 3) + "\t" + Math.Round(bias, 3) + "\t" + Math.Round(SEP, 3) + "\t" + Math.Round(Math.Max(0, heldOutDetermination), 2) + "\t";
 						window.woutput = window.wwwoutput;
 					}
 					backgroundWorker.ReportProgress(0, 0);
@@ -253,15 +253,15 @@ namespace GarteTix
 						double maxerror = 100.2;
 						// teach the network
 						double[][] outputs = Matrix.ToJagged<double>(Vector.Scale(outputs3, new DoubleRange(target.miny, target.maxy), model.unit), true);
-						double[][] inputss;
-						inputss = new double[inputs3.GetLength(0)][];
+						double[][] scaledInputs;
+						scaledInputs = new double[inputs3.GetLength(0)][];
 
 						for (var i = 0; i < outputs3.Length; i++)
 						{
-							inputss[i] = new double[analysis.eqa_nw];
+							scaledInputs[i] = new double[analysis.eqa_nw];
 							for (var j = 0; j < inputs3[i].Length; j++)
 							{
-								inputss[i][j] = Vector.Scale(inputs3[i][j], new DoubleRange(model.minx[j], model.maxx[j]), model.unit);
+								scaledInputs[i][j] = Vector.Scale(inputs3[i][j], new DoubleRange(model.minx[j], model.maxx[j]), model.unit);
 							}
 						}
 						while (iterationANN < model.max_iteration && maxerror > model.max_error)
@@ -273,11 +273,11 @@ namespace GarteTix
 							}
 							iterationANN++;
 							if (analysis.ANNalgorithm == 0)
-								maxerror = model.teacherANN0.RunEpoch(inputss, outputs);
+								maxerror = model.teacherANN0.RunEpoch(scaledInputs, outputs);
 							else if (analysis.ANNalgorithm == 1)
-								maxerror = model.teacherANN1.RunEpoch(inputss, outputs);
+								maxerror = model.teacherANN1.RunEpoch(scaledInputs, outputs);
 							else if (analysis.ANNalgorithm == 2)
-								maxerror = model.teacherANN2.RunEpoch(inputss, outputs);
+								maxerror = model.teacherANN2.RunEpoch(scaledInputs, outputs);
 							if (iterationANN % 100 == 0)
 							{
 								window.woutput = window.wwwoutput + "\r\n\t\t\t2/2\t" + iterationANN + " \t " + Math.Round(Math.Sqrt(maxerror / analysis.count) * (target.maxy - target.miny), 2) + "\t\t\t\t\t\t";
@@ -293,27 +293,27 @@ namespace GarteTix
 
 						for (var i = 0; i < outputs3.Length; i++)
 						{
-							double[] inputsss = new double[analysis.eqa_nw];
+							double[] scaledSample = new double[analysis.eqa_nw];
 
 							for (var j = 0; j < analysis.eqa_nw; j++)
 							{
-								inputsss[j] = Vector.Scale(inputs3[i][j], new DoubleRange(model.minx[j], model.maxx[j]), model.unit);
+								scaledSample[j] = Vector.Scale(inputs3[i][j], new DoubleRange(model.minx[j], model.maxx[j]), model.unit);
 							}
 
-							double[] networkOutput = model.network.Compute(inputsss);
+							double[] networkOutput = model.network.Compute(scaledSample);
 							predicted[i] = networkOutput[0];
 						}
 						predicted = Vector.Scale(predicted, model.unit, new DoubleRange(target.miny, target.maxy));
 						for (var i = 0; i < outputs2.Length; i++)
 						{
-							double[] inputsss = new double[analysis.eqa_nw];
+							double[] scaledSample = new double[analysis.eqa_nw];
 
 							for (var j = 0; j < analysis.eqa_nw; j++)
 							{
-								inputsss[j] = Vector.Scale(inputs2[i][j], new DoubleRange(model.minx[j], model.maxx[j]), model.unit);
+								scaledSample[j] = Vector.Scale(inputs2[i][j], new DoubleRange(model.minx[j], model.maxx[j]), model.unit);
 							}
 
-							double[] networkOutput = model.network.Compute(inputsss);
+							double[] networkOutput = model.network.Compute(scaledSample);
 
 							SVMnum[i] = networkOutput[0];
 						}
@@ -341,7 +341,7 @@ namespace GarteTix
 						info += (i + 100).ToString() + ": \t" + Math.Round(predicted[i], 3).ToString("0.###") + " \t" + Math.Round(outputs3[i], 3).ToString("0.###") + " \t" + Math.Round(predicted[i] - outputs3[i], 3).ToString("0.###") + "\r\n";
 					}
 					error1 = Math.Sqrt(error1 / outputs3.Length);
-					var Rpd = Statistics.Tools.Determination(SVMnum, outputs2);
+					var heldOutDetermination = Statistics.Tools.Determination(SVMnum, outputs2);
 					error31 = 0;
 					info = "";
 					for (var i = 0; i < outputs2.Length; i++)
@@ -354,10 +354,10 @@ namespace GarteTix
 					// SEP2 is bias-corrected in the same way as SEP.
 					var SEP2 = Math.Sqrt(error31 * error31 - bias2 * bias2);
 					if (analysis.algorithm == "SVM")
-						window.woutput = window.woutput + "\r\n\t\t" + Math.Round(analysis.para.Sigma, 5) + "\t 2/2 \t" + window.spc.const_name[transformLoop.ii] + "\t" + Math.Round(error1, 3) + "\t" + Math.Round(Math.Max(0, determination), 2) + "\t" + Math.Round(error31, 3) + "\t" + Math.Round(bias2, 3) + "\t" + Math.Round(SEP2, 3) + "\t" + Math.Round(Math.Max(0, Rpd), 2) + "\t\t";
+						window.woutput = window.woutput + "\r\n\t\t" + Math.Round(analysis.para.Sigma, 5) + "\t 2/2 \t" + window.spc.const_name[transformLoop.ii] + "\t" + Math.Round(error1, 3) + "\t" + Math.Round(Math.Max(0, determination), 2) + "\t" + Math.Round(error31, 3) + "\t" + Math.Round(bias2, 3) + "\t" + Math.Round(SEP2, 3) + "\t" + Math.Round(Math.Max(0, heldOutDetermination), 2) + "\t\t";
 					else if (analysis.algorithm == "ANN")
 					{
-						window.wwwoutput = window.wwwoutput + "\r\n\t\t\t 2/2 \t" + window.spc.const_name[transformLoop.ii] + "\t" + Math.Round(error1, 3) + "\t" + Math.Round(Math.Max(0, determination), 2) + "\t" + Math.Round(error31, 3) + "\t" + Math.Round(bias2, 3) + "\t" + Math.Round(SEP2, 3) + "\t" + Math.Round(Math.Max(0, Rpd), 2) + "\t\t";
+						window.wwwoutput = window.wwwoutput + "\r\n\t\t\t 2/2 \t" + window.spc.const_name[transformLoop.ii] + "\t" + Math.Round(error1, 3) + "\t" + Math.Round(Math.Max(0, determination), 2) + "\t" + Math.Round(error31, 3) + "\t" + Math.Round(bias2, 3) + "\t" + Math.Round(SEP2, 3) + "\t" + Math.Round(Math.Max(0, heldOutDetermination), 2) + "\t\t";
 						window.woutput = window.wwwoutput;
 					}
 					backgroundWorker.ReportProgress(0, 0);
@@ -401,15 +401,15 @@ namespace GarteTix
 						double maxerror = 100.2;
 						// teach the network
 						double[][] outputs = Matrix.ToJagged<double>(Vector.Scale(model.outputs, new DoubleRange(target.miny, target.maxy), model.unit), true);
-						double[][] inputss;
-						inputss = new double[model.inputs.GetLength(0)][];
+						double[][] scaledInputs;
+						scaledInputs = new double[model.inputs.GetLength(0)][];
 
 						for (var i = 0; i < model.outputs.Length; i++)
 						{
-							inputss[i] = new double[analysis.eqa_nw];
+							scaledInputs[i] = new double[analysis.eqa_nw];
 							for (var j = 0; j < model.inputs[i].Length; j++)
 							{
-								inputss[i][j] = Vector.Scale(model.inputs[i][j], new DoubleRange(model.minx[j], model.maxx[j]), model.unit);
+								scaledInputs[i][j] = Vector.Scale(model.inputs[i][j], new DoubleRange(model.minx[j], model.maxx[j]), model.unit);
 							}
 						}
 						while (iterationANN < model.max_iteration && maxerror > model.max_error)
@@ -421,11 +421,11 @@ namespace GarteTix
 							}
 							iterationANN++;
 							if (analysis.ANNalgorithm == 0)
-								maxerror = model.teacherANN0.RunEpoch(inputss, outputs);
+								maxerror = model.teacherANN0.RunEpoch(scaledInputs, outputs);
 							else if (analysis.ANNalgorithm == 1)
-								maxerror = model.teacherANN1.RunEpoch(inputss, outputs);
+								maxerror = model.teacherANN1.RunEpoch(scaledInputs, outputs);
 							else if (analysis.ANNalgorithm == 2)
-								maxerror = model.teacherANN2.RunEpoch(inputss, outputs);
+								maxerror = model.teacherANN2.RunEpoch(scaledInputs, outputs);
 							if (iterationANN % 100 == 0)
 							{
 								window.woutput = window.wwwoutput + "\r\n\t\t\t\t" + iterationANN + " \t " + Math.Round(Math.Sqrt(maxerror / model.outputs.Length) * (target.maxy - target.miny), 2) + "\t\t\t\t\t\t";
@@ -440,14 +440,14 @@ namespace GarteTix
 
 						for (var i = 0; i < model.outputs.Length; i++)
 						{
-							var inputsss = new double[analysis.eqa_nw];
+							var scaledSample = new double[analysis.eqa_nw];
 
 							for (var j = 0; j < analysis.eqa_nw; j++)
 							{
-								inputsss[j] = Vector.Scale(model.inputs[i][j], new DoubleRange(model.minx[j], model.maxx[j]), model.unit);
+								scaledSample[j] = Vector.Scale(model.inputs[i][j], new DoubleRange(model.minx[j], model.maxx[j]), model.unit);
 							}
 
-							double[] networkOutput = model.network.Compute(inputsss);
+							double[] networkOutput = model.network.Compute(scaledSample);
 							predicted[i] = networkOutput[0];
 						}
 						predicted = Vector.Scale(predicted, model.unit, new DoubleRange(target.miny, target.maxy));
@@ -485,14 +485,14 @@ namespace GarteTix
 						{
 							for (var i = 0; i < model.tcount; i++)
 							{
-								var inputsss = new double[analysis.eqa_nw];
+								var scaledSample = new double[analysis.eqa_nw];
 
 								for (var j = 0; j < analysis.eqa_nw; j++)
 								{
-									inputsss[j] = Vector.Scale(model.tinputs[i][j], new DoubleRange(model.minx[j], model.maxx[j]), model.unit);
+									scaledSample[j] = Vector.Scale(model.tinputs[i][j], new DoubleRange(model.minx[j], model.maxx[j]), model.unit);
 								}
 
-								double[] networkOutput = model.network.Compute(inputsss);
+								double[] networkOutput = model.network.Compute(scaledSample);
 								predictedtest[i] = networkOutput[0];
 							}
 							predictedtest = Vector.Scale(predictedtest, model.unit, new DoubleRange(target.miny, target.maxy));
@@ -555,15 +555,15 @@ namespace GarteTix
 							svmSub.Gamma = (float)(1 / (2 * analysis.para.Sigma * analysis.para.Sigma));
 							for (var i = 0; i < model.cvsamples.Count; i++)
 							{
-								PCASample temp = new PCASample();
+								PCASample submodelSample = new PCASample();
 
-								temp.Position = i + 1;
-								temp.Name = model.cvsamples.ElementAt(i).Name;
-								temp.Pre = 0;
-								temp.Lab = 0;
-								temp.Diff = 0;
-								temp.t = 0;
-								svmSub.samples.Add(temp);
+								submodelSample.Position = i + 1;
+								submodelSample.Name = model.cvsamples.ElementAt(i).Name;
+								submodelSample.Pre = 0;
+								submodelSample.Lab = 0;
+								submodelSample.Diff = 0;
+								submodelSample.t = 0;
+								svmSub.samples.Add(submodelSample);
 							}
 							model.NewSVMModel.submodels.Add(svmSub);
 						}
@@ -584,17 +584,17 @@ namespace GarteTix
 							svmSub.R2c = (float)Math.Round(Math.Max(0, 1 - error / (float)model.sd * error / (float)model.sd), 3);
 							for (var i = 0; i < model.cvsamples.Count; i++)
 							{
-								PCASample temp = new PCASample();
+								PCASample submodelSample = new PCASample();
 
-								temp.Position = i + 1;
-								temp.Name = model.cvsamples.ElementAt(i).Name;
-								temp.Pre = predicted[i] + model.mean;
-								temp.Lab = model.outputs[i] + model.mean;
-								temp.Diff = temp.Lab - temp.Pre;
-								temp.t = (temp.Lab - temp.Pre) / svmSub.Rmsecv;
+								submodelSample.Position = i + 1;
+								submodelSample.Name = model.cvsamples.ElementAt(i).Name;
+								submodelSample.Pre = predicted[i] + model.mean;
+								submodelSample.Lab = model.outputs[i] + model.mean;
+								submodelSample.Diff = submodelSample.Lab - submodelSample.Pre;
+								submodelSample.t = (submodelSample.Lab - submodelSample.Pre) / svmSub.Rmsecv;
 								// CV_Pre is read from row i, but stages 1 and 2 wrote the
 								// interleaved rows 2*i and 2*i + 1.
-								temp.CV_Pre = analysis.CV_predictions[i, iterationNumber - (transformLoop.ii * model.C * model.K) - 1] + model.mean;
+								submodelSample.CV_Pre = analysis.CV_predictions[i, iterationNumber - (transformLoop.ii * model.C * model.K) - 1] + model.mean;
 								bool SV = false;
 								// A sample is marked with Hvalue 4 when every feature matches some
 								// support vector to within 0.0001.
@@ -610,8 +610,8 @@ namespace GarteTix
 										SV = true;
 								}
 								if (SV == true)
-									temp.Hvalue = 4;
-								svmSub.samples.Add(temp);
+									submodelSample.Hvalue = 4;
+								svmSub.samples.Add(submodelSample);
 							}
 							model.NewSVMModel.submodels.Add(svmSub);
 
@@ -655,11 +655,11 @@ namespace GarteTix
 								svmSub.R2v = (float)Statistics.Tools.Determination(predicted, model.toutputs);
 								// SquareLoss gives the mean squared error here, so its square root
 								// below is RMSEP.
-								double rmsepp = new SquareLoss(model.toutputs).Loss(predicted);
+								double testMeanSquaredError = new SquareLoss(model.toutputs).Loss(predicted);
 								double BiasP = model.toutputs.Average() - predicted.Average();
 								if (model.tcount > 1)
-									svmSub.Sep = (float)Math.Sqrt((rmsepp - BiasP * BiasP) * (float)model.tcount / (model.tcount - 1));
-								svmSub.Rmsep = (float)Math.Sqrt((rmsepp));
+									svmSub.Sep = (float)Math.Sqrt((testMeanSquaredError - BiasP * BiasP) * (float)model.tcount / (model.tcount - 1));
+								svmSub.Rmsep = (float)Math.Sqrt((testMeanSquaredError));
 							}
 						}
 					}
@@ -677,17 +677,17 @@ namespace GarteTix
 
 						for (var i = 0; i < model.cvsamples.Count; i++)
 						{
-							PCASample temp = new PCASample();
+							PCASample submodelSample = new PCASample();
 
-							temp.Position = i + 1;
-							temp.Name = model.cvsamples.ElementAt(i).Name;
-							temp.Pre = predicted[i];
-							temp.Lab = model.outputs[i];
-							temp.Diff = temp.Lab - temp.Pre;
-							temp.t = (temp.Lab - temp.Pre) / model.NewANNModel.Rmsecv;
+							submodelSample.Position = i + 1;
+							submodelSample.Name = model.cvsamples.ElementAt(i).Name;
+							submodelSample.Pre = predicted[i];
+							submodelSample.Lab = model.outputs[i];
+							submodelSample.Diff = submodelSample.Lab - submodelSample.Pre;
+							submodelSample.t = (submodelSample.Lab - submodelSample.Pre) / model.NewANNModel.Rmsecv;
 							// CV_Pre always reads column 0, whatever the grid point.
-							temp.CV_Pre = analysis.CV_predictions[i, 0];
-							model.NewANNModel.samples.Add(temp);
+							submodelSample.CV_Pre = analysis.CV_predictions[i, 0];
+							model.NewANNModel.samples.Add(submodelSample);
 						}
 						if (gammaLoop.k == 0 && gammaLoop.costLoop.c == 0)
 						{
@@ -710,14 +710,14 @@ namespace GarteTix
 							predicted = new double[model.tinputs.Length];
 							for (var i = 0; i < model.toutputs.Length; i++)
 							{
-								double[] inputss = new double[analysis.eqa_nw];
+								double[] scaledSample = new double[analysis.eqa_nw];
 
 								for (var j = 0; j < analysis.eqa_nw; j++)
 								{
-									inputss[j] = Vector.Scale(model.tinputs[i][j], new DoubleRange(model.minx[j], model.maxx[j]), model.unit);
+									scaledSample[j] = Vector.Scale(model.tinputs[i][j], new DoubleRange(model.minx[j], model.maxx[j]), model.unit);
 								}
 
-								double[] networkOutput = model.network.Compute(inputss);
+								double[] networkOutput = model.network.Compute(scaledSample);
 								predicted[i] = networkOutput[0];
 							}
 							predicted = Vector.Scale(predicted, model.unit, new DoubleRange(target.miny, target.maxy));
@@ -726,11 +726,11 @@ namespace GarteTix
 								Console.Out.WriteLine((i + 1) + " \t " + Math.Round(model.toutputs[i], 3) + " \t " + Math.Round(predicted[i], 3));
 							}
 							model.NewANNModel.R2v = (float)Statistics.Tools.Determination(predicted, model.toutputs);
-							double rmsepp = new SquareLoss(model.toutputs).Loss(predicted);
+							double testMeanSquaredError = new SquareLoss(model.toutputs).Loss(predicted);
 							double BiasP = model.toutputs.Average() - predicted.Average();
 							if (model.tcount > 1)
-								model.NewANNModel.Sep = (float)Math.Sqrt((rmsepp - BiasP * BiasP) * (float)predicted.Length / (predicted.Length - 1));
-							model.NewANNModel.Rmsep = (float)Math.Sqrt((rmsepp));
+								model.NewANNModel.Sep = (float)Math.Sqrt((testMeanSquaredError - BiasP * BiasP) * (float)predicted.Length / (predicted.Length - 1));
+							model.NewANNModel.Rmsep = (float)Math.Sqrt((testMeanSquaredError));
 						}
 					}
 					// No early return is needed, since this is the end of stage 3. Only the worker

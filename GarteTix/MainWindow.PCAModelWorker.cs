@@ -44,7 +44,7 @@ namespace GarteTix
                 if (window.nmdl == null) window.nmdl = new PredictionNew();
                 window.mscmean = null;
 
-                bool nnn = false;
+                bool negativeValueFound = false;
                 // Auto-scale (scatt 8) needs the column mean and the sample standard deviation
                 // (divisor ns - 1) of the raw spectra before pretreatment. With a single spectrum
                 // the divisor is zero.
@@ -70,7 +70,7 @@ namespace GarteTix
                     }
                 }
 
-                // Every value is raised to PCASquare. A negative value only sets nnn and leaves
+                // Every value is raised to PCASquare. A negative value only sets negativeValueFound and leaves
                 // that cell at 0, and the whole power transform is later thrown away.
                 for (int i = 0; i < window.spc.ns; i++)
                 {
@@ -78,7 +78,7 @@ namespace GarteTix
                     {
                         if (window.spc.l_spect[i, j] < 0)
                         {
-                            nnn = true;
+                            negativeValueFound = true;
                         }
                         else R1[i, j] = (float)Math.Pow(window.spc.l_spect[i, j], PCASquare);
                     }
@@ -98,7 +98,7 @@ namespace GarteTix
                 // A negative value anywhere means the power transform is skipped for all spectra.
                 // The raw l_spect is pretreated again, so R1 and the offsets are rebuilt
                 // consistently.
-                if (nnn)
+                if (negativeValueFound)
                 {
                     R1 = new float[window.spc.ns, window.spc.nw];
                     System.Windows.MessageBox.Show("Negative spectrum value.\r\nNo transformation of x data possible.");
@@ -109,7 +109,7 @@ namespace GarteTix
                     window.nmdl.ppostoffset = window.nmdl.postoffset;
                     if (scatt == 4 || scatt == 5) window.mscmean1 = window.mscmean;
                     nw = window.spc.nw;
-                    nnn = false;
+                    negativeValueFound = false;
                 }
 
                 float[,] R1_A = new float[window.spc.ns, eqa_nw];
@@ -163,17 +163,17 @@ namespace GarteTix
                 byte[] oi = new byte[nw];
                 string[] sn = new string[window.spc.ns];
                 List<CVSample> e = new List<CVSample>();
-                string[] rrr = null;
+                string[] variableNames = null;
 
                 // When the series has no spectral points, the lab constituents take the place of
-                // the variables. Their names are kept in rrr and stored as model.Variables at the
+                // the variables. Their names are kept in variableNames and stored as model.Variables at the
                 // end.
                 if (nw == 0)
                 {
                     window.spc.nw = window.spc.nc - 1;
                     eqa_nw = window.spc.nw;
                     R1 = new float[window.spc.ns, window.spc.nw];
-                    rrr = new string[window.spc.nw];
+                    variableNames = new string[window.spc.nw];
                     int u = 0;
                     for (int j = 0; j < window.spc.nc; j++)
                     {
@@ -181,7 +181,7 @@ namespace GarteTix
                         {
                             R1[i, u] = (float)window.spc.l_lab[i, j];
                         }
-                        rrr[u] = window.spc.const_name[j];
+                        variableNames[u] = window.spc.const_name[j];
                         u++;
                     }
                 }
@@ -218,57 +218,57 @@ namespace GarteTix
                 }
                 // nd is the sample count before outlier removal and is stored as model.All.
                 int nd = k;
-                double[][] rres1 = null, rres2 = null;
+                double[][] referenceResiduals = null, rres2 = null;
                 // Reference spectra are taken at the same points as the calibration columns, the
                 // indices kept in selIdx. Each replicate is then centred on the mean of all replicates
                 // that share its name, so only the within-sample variation remains.
                 if (rserie != null)
                 {
-                    rres1 = new double[rserie.Ns][];
+                    referenceResiduals = new double[rserie.Ns][];
                     rres2 = new double[rserie.Ns][];
                     for (int i = 0; i < rserie.Ns; i++)
                     {
-                        rres1[i] = new double[eqa_nw];
+                        referenceResiduals[i] = new double[eqa_nw];
                         rres2[i] = new double[1];
 
                         for (int j = 0; j < eqa_nw; j++)
                         {
-                            rres1[i][j] = l_rspec[i, selIdx[j]];
+                            referenceResiduals[i][j] = l_rspec[i, selIdx[j]];
                         }
                         rres2[i][0] = 0;
                     }
 
-                    HashSet<string> sss = new HashSet<string>();
+                    HashSet<string> replicateNames = new HashSet<string>();
                     for (int j = 0; j < rserie.samples.Count; j++)
                     {
-                        sss.Add(rserie.samples.ElementAt(j).Name);
+                        replicateNames.Add(rserie.samples.ElementAt(j).Name);
                     }
-                    for (int u = 0; u < sss.Count; u++)
+                    for (int u = 0; u < replicateNames.Count; u++)
                     {
                         double[] means = new double[eqa_nw];
-                        int hm = 0;
-                        for (int i = 0; i < rres1.GetLength(0); i++)
+                        int replicateCount = 0;
+                        for (int i = 0; i < referenceResiduals.GetLength(0); i++)
                         {
-                            if ((sss.ElementAt(u) == rserie.samples.ElementAt(i).Name))
+                            if ((replicateNames.ElementAt(u) == rserie.samples.ElementAt(i).Name))
                             {
                                 for (int j = 0; j < eqa_nw; j++)
                                 {
-                                    means[j] += rres1[i][j];
+                                    means[j] += referenceResiduals[i][j];
                                 }
-                                hm++;
+                                replicateCount++;
                             }
                         }
                         for (int j = 0; j < eqa_nw; j++)
                         {
-                            means[j] /= hm;
+                            means[j] /= replicateCount;
                         }
-                        for (int i = 0; i < rres1.GetLength(0); i++)
+                        for (int i = 0; i < referenceResiduals.GetLength(0); i++)
                         {
-                            if ((sss.ElementAt(u) == rserie.samples.ElementAt(i).Name))
+                            if ((replicateNames.ElementAt(u) == rserie.samples.ElementAt(i).Name))
                             {
                                 for (int j = 0; j < eqa_nw; j++)
                                 {
-                                    rres1[i][j] -= means[j];
+                                    referenceResiduals[i][j] -= means[j];
                                 }
                             }
                         }
@@ -285,7 +285,7 @@ namespace GarteTix
 
                 for (int u = 0; u < outlpasses + 1; u++)
                 {
-                    bool YT = false;
+                    bool outlierFound = false;
 
                     // Cross-validation types 2 and 4 order samples by Out; type 5 orders them by a
                     // fraction taken from the first variable. getCVGroups receives the samples in
@@ -304,7 +304,7 @@ namespace GarteTix
                     
                     
 
-                    List<int> outlierss = new List<int>();
+                    List<int> outlierPositions = new List<int>();
       
                     // The number of factors tried is capped by sample count and by maxFactor.
                     // Example: 120 samples give min(max, 15); 40 samples give min(max, 5).
@@ -455,7 +455,7 @@ namespace GarteTix
 
                             // Reference replicate residuals are added as extra training rows, so
                             // the model also spans the repeatability variation.
-                            double[][] rtri = new double[rres1.GetLength(0) + inputs3.GetLength(0)][];
+                            double[][] rtri = new double[referenceResiduals.GetLength(0) + inputs3.GetLength(0)][];
                             for (int q = 0; q < inputs3.GetLength(0); q++)
                             {
                                 rtri[q] = new double[eqa_nw];
@@ -464,7 +464,7 @@ namespace GarteTix
                                     rtri[q][w] = inputs3[q][w];
                                 }
                             }
-                            for (int q = 0; q < rres1.GetLength(0); q++)
+                            for (int q = 0; q < referenceResiduals.GetLength(0); q++)
                             {
                                 rtri[q + inputs3.GetLength(0)] = new double[eqa_nw];
                                 for (int w = 0; w < eqa_nw; w++)
@@ -474,7 +474,7 @@ namespace GarteTix
                                     // number of replicates. Example: n = 51 and m = 5 give sqrt(40
                                     // / 4) = 3.16. n must exceed 11 or the root is taken of a
                                     // negative number.
-                                    rtri[q + inputs3.GetLength(0)][w] = (rres1[q][w]* PCARfactor) * Math.Sqrt((float)(inputs3.GetLength(0) - 10 - 1) / (float)(rres1.GetLength(0) - 1));
+                                    rtri[q + inputs3.GetLength(0)][w] = (referenceResiduals[q][w]* PCARfactor) * Math.Sqrt((float)(inputs3.GetLength(0) - 10 - 1) / (float)(referenceResiduals.GetLength(0) - 1));
                                 }
                             }
                                 
@@ -496,15 +496,15 @@ namespace GarteTix
                         if (PCAMethod == 1) pca.Method = PrincipalComponentMethod.Standardize;
                         pca.Learn(inputs3);
                         res2 = pca.Transform(inputs2);
-                        // totaa is the total centred sum of squares of the test rows and is the
+                        // testSumOfSquares is the total centred sum of squares of the test rows and is the
                         // denominator of Q2.
-                        double totaa = 0;
+                        double testSumOfSquares = 0;
                         for (int ch = 0; ch < inputs2.GetLength(0); ch++)
                         {
                             for (int r = 0; r < eqa_nw; r++)
                             {
-                                if (PCAMethod == 1) totaa += (inputs2[ch][r] - pca.Means[r]) / pca.StandardDeviations[r] * ((inputs2[ch][r] - pca.Means[r]) / pca.StandardDeviations[r]);
-                                else totaa += (inputs2[ch][r] - pca.Means[r]) * (inputs2[ch][r] - pca.Means[r]);
+                                if (PCAMethod == 1) testSumOfSquares += (inputs2[ch][r] - pca.Means[r]) / pca.StandardDeviations[r] * ((inputs2[ch][r] - pca.Means[r]) / pca.StandardDeviations[r]);
+                                else testSumOfSquares += (inputs2[ch][r] - pca.Means[r]) * (inputs2[ch][r] - pca.Means[r]);
                             }
                         }
                         double[][] ff1 = new double[inputs2.GetLength(0)][];
@@ -532,8 +532,8 @@ namespace GarteTix
                                 }
                             }
                             
-                            double lkl = pca.Components.ElementAt(p).CumulativeProportion;
-                            Q2[p, j + 1] = pres / totaa * 100;
+                            double cumulativeProportion = pca.Components.ElementAt(p).CumulativeProportion;
+                            Q2[p, j + 1] = pres / testSumOfSquares * 100;
                         }
 
                         window.wait = true;
@@ -704,7 +704,7 @@ namespace GarteTix
                             }
                         }
                     }
-                    string ga = "\r\n";
+                    string q2Report = "\r\n";
                     // Column 0 of Q2 is the mean over all groups and drives the global choice
                     // below. The report line also shows each factor's Q2 ratio to the previous
                     // factor.
@@ -717,9 +717,9 @@ namespace GarteTix
                         Q2[w, 0] = Q2[w, 0] / groups;
 
                         if (w > 0)
-                            ga += w + 1 + "\t" + Math.Round(Q2[w, 0], 3) + "\t" + Math.Round(Q2[w, 0] / Q2[w - 1, 0], 2) + "\r\n";
+                            q2Report += w + 1 + "\t" + Math.Round(Q2[w, 0], 3) + "\t" + Math.Round(Q2[w, 0] / Q2[w - 1, 0], 2) + "\r\n";
                         else
-                            ga += w + 1 + "\t" + Math.Round(Q2[w, 0], 3) + "\t\r\n";
+                            q2Report += w + 1 + "\t" + Math.Round(Q2[w, 0], 3) + "\t\r\n";
                     }
 
                     window.wait = true;
@@ -836,7 +836,7 @@ namespace GarteTix
                         bw.ReportProgress(-100 - chosenFactor - 1);
                         while (window.wait) System.Threading.Thread.Sleep(300);
                     }
-                    ga += "choosen: " + (chosenFactor + 1);
+                    q2Report += "choosen: " + (chosenFactor + 1);
                     if (window.stopped)
                             {
                                 args1.Cancel = true;
@@ -859,32 +859,32 @@ namespace GarteTix
                             if ((outlType % 2) >= 1 && e.ElementAt(p).gH > outlH)
                             {
                                 outliers += (u + 1) + "/" + outlpasses + "\t" + e.ElementAt(p).Name + "\t" + Math.Round(e.ElementAt(p).gH, 2) + "**\t" + Math.Round(e.ElementAt(p).gH * (chosenFactor + 1), 2) + "\n";
-                                outlierss.Add(e.ElementAt(p).Position);
-                                YT = true;
+                                outlierPositions.Add(e.ElementAt(p).Position);
+                                outlierFound = true;
                             }
                             if ((outlType % 4) >= 2 && e.ElementAt(p).gH * (chosenFactor + 1) > T2limit)
                             {
                                     outliers += (u + 1) + "/" + outlpasses + "\t" + e.ElementAt(p).Name + "\t" + Math.Round(e.ElementAt(p).gH, 2) + "\t" + Math.Round(e.ElementAt(p).gH * (chosenFactor + 1), 2)  + "**\n";
 
-                                outlierss.Add(e.ElementAt(p).Position);
-                                YT = true;
+                                outlierPositions.Add(e.ElementAt(p).Position);
+                                outlierFound = true;
                             }
                         }
 
                         // Positions are handled from highest to lowest. Every sample with a
                         // matching Position is removed from e.
-                        outlierss.Sort();
-                        for (int p = outlierss.Count - 1; p > -1; p--)
+                        outlierPositions.Sort();
+                        for (int p = outlierPositions.Count - 1; p > -1; p--)
                         {
                             for (int j = 0; j < e.Count; j++)
                             {
-                                if (e.ElementAt(j).Position == outlierss.ElementAt(p)) e.RemoveAt(j);
+                                if (e.ElementAt(j).Position == outlierPositions.ElementAt(p)) e.RemoveAt(j);
                             }
                         }
                     }
                     // The pass loop ends early once a pass finds no outlier. The last of the
                     // outlpasses + 1 passes only refits and never removes samples.
-                    if (!YT)
+                    if (!outlierFound)
                     {
                         break;
                     }
@@ -900,26 +900,26 @@ namespace GarteTix
 
                 // The final model is fitted on all remaining samples, with no reference rows
                 // added.
-                double[][] rgh = new double[e.Count][];
+                double[][] finalInputs = new double[e.Count][];
                 sn = new string[e.Count];
                 for (int i = 0; i < e.Count; i++)
                 {
-                    rgh[i] = new double[eqa_nw];
+                    finalInputs[i] = new double[eqa_nw];
                     for (int j = 0; j < eqa_nw; j++)
                     {
-                        rgh[i][j] = e.ElementAt(i).Inn[j];
+                        finalInputs[i][j] = e.ElementAt(i).Inn[j];
                     }
                 }
 
                 //Build the PCA
-                pca = new PrincipalComponentAnalysis(rgh, AnalysisMethod.Center);
+                pca = new PrincipalComponentAnalysis(finalInputs, AnalysisMethod.Center);
 
                 pca.NumberOfOutputs = factorsused;
                 pca.Method = PrincipalComponentMethod.Center;
 
                 if (PCAMethod == 1) pca.Method = PrincipalComponentMethod.Standardize;
 
-                pca.Learn(rgh);
+                pca.Learn(finalInputs);
 
                 window.wait = true;
                 bw.ReportProgress(1);
@@ -950,19 +950,19 @@ namespace GarteTix
                 scores2 = new double[factorsused][]; //factor / sample
                 for (int h = 0; h < factorsused; h++)
                 {
-                    scores2[h] = new double[rgh.GetLength(0)];
-                    for (int j = 0; j < rgh.GetLength(0); j++)
+                    scores2[h] = new double[finalInputs.GetLength(0)];
+                    for (int j = 0; j < finalInputs.GetLength(0); j++)
                     {
                         for (int p = 0; p < eqa_nw; p++)
                         {
-                            if (PCAMethod == 1) scores2[h][j] += (rgh[j][p] - pca.Means[p]) / pca.StandardDeviations[p] * pca.ComponentVectors[h][p];
-                            else scores2[h][j] += (rgh[j][p] - pca.Means[p]) * pca.ComponentVectors[h][p];
+                            if (PCAMethod == 1) scores2[h][j] += (finalInputs[j][p] - pca.Means[p]) / pca.StandardDeviations[p] * pca.ComponentVectors[h][p];
+                            else scores2[h][j] += (finalInputs[j][p] - pca.Means[p]) * pca.ComponentVectors[h][p];
                         }
                         scores2[h][j] = scores2[h][j];
                     }
                 }
 
-                double[] zs = new double[rgh.GetLength(0)];
+                double[] meanLeverage = new double[finalInputs.GetLength(0)];
 
                 // The final gH uses only the selected chosenFactor + 1 factors, the same definition as in
                 // the outlier passes.
@@ -970,11 +970,11 @@ namespace GarteTix
                 {
                     for (int h1 = 0; h1 < chosenFactor + 1; h1++)
                     {
-                        zs[h] += scores2[h1][h] * scores2[h1][h] / pca.Eigenvalues.ElementAt(h1);
+                        meanLeverage[h] += scores2[h1][h] * scores2[h1][h] / pca.Eigenvalues.ElementAt(h1);
 
                     }
-                    zs[h] = zs[h] / (chosenFactor + 1);
-                    e.ElementAt(h).gH = zs[h];
+                    meanLeverage[h] = meanLeverage[h] / (chosenFactor + 1);
+                    e.ElementAt(h).gH = meanLeverage[h];
                 }
 
                 window.woutput = "";
@@ -1100,40 +1100,40 @@ namespace GarteTix
                     if (i == chosenFactor) f.Selected = true;
                     f.Scores = scores2[i];
 
-                    for (int j = 0; j < rgh[0].Length; j++)
+                    for (int j = 0; j < finalInputs[0].Length; j++)
                     {
-                        double[] inp = new double[rgh.GetLength(0)];
-                        for (int h = 0; h < rgh.GetLength(0); h++)
+                        double[] variableValues = new double[finalInputs.GetLength(0)];
+                        for (int h = 0; h < finalInputs.GetLength(0); h++)
                         {
-                            inp[h] = rgh[h][j];
+                            variableValues[h] = finalInputs[h][j];
                         }
                         // CorrelNw holds the correlation of this factor's scores with each
                         // selected variable.
-                        f.CorrelNw[j] = window.Correlation1(scores2[i], inp);
+                        f.CorrelNw[j] = window.Correlation1(scores2[i], variableValues);
                     }
                     for (int j = 0; j < window.aktiveserie.constituents.Count(); j++)
                     {
                         int counter = 0;
-                        for (int k5 = 0; k5 < rgh.GetLength(0); k5++)
+                        for (int k5 = 0; k5 < finalInputs.GetLength(0); k5++)
                         {
                             // Lab values within 0.001 of window.miss count as missing and are left
                             // out. A correlation is only computed from at least two valid pairs.
                             if (Math.Abs(e[k5].Lab[j] - window.miss) > 0.001) counter++;
                         }
-                        double[][] FF = new double[2][];
-                        FF[0] = new double[counter];
-                        FF[1] = new double[counter];
+                        double[][] scoreLabPairs = new double[2][];
+                        scoreLabPairs[0] = new double[counter];
+                        scoreLabPairs[1] = new double[counter];
                         counter = 0;
-                        for (int k5 = 0; k5 < rgh.GetLength(0); k5++)
+                        for (int k5 = 0; k5 < finalInputs.GetLength(0); k5++)
                         {
                             if (Math.Abs(e[k5].Lab[j] - window.miss) > 0.001)
                             {
-                                FF[0][counter] = scores2[i][k5];
-                                FF[1][counter] = e[k5].Lab[j];
+                                scoreLabPairs[0][counter] = scores2[i][k5];
+                                scoreLabPairs[1][counter] = e[k5].Lab[j];
                                 counter++;
                             }
                         }
-                        if (counter > 1) f.CorrelLab[j] = window.Correlation1(FF[0], FF[1]);
+                        if (counter > 1) f.CorrelLab[j] = window.Correlation1(scoreLabPairs[0], scoreLabPairs[1]);
 
                     }
                     f.RMSEPX = 0;
@@ -1142,42 +1142,42 @@ namespace GarteTix
                     // Each row is reconstructed from the first i + 1 factors. The remaining
                     // residual gives RMSEPX with degrees of freedom samples * (variables - (i +
                     // 1)), and a per-variable Xres with samples - (i + 1).
-                    double[][] we = new double[rgh.Length][];
-                    for (int d = 0; d < rgh.Length; d++)
+                    double[][] reconstructed = new double[finalInputs.Length][];
+                    for (int d = 0; d < finalInputs.Length; d++)
                     {
-                        we[d] = new double[rgh[0].Length];
-                        for (int j = 0; j < rgh[0].Length; j++)
+                        reconstructed[d] = new double[finalInputs[0].Length];
+                        for (int j = 0; j < finalInputs[0].Length; j++)
                         {
-                            we[d][j] = 0;
+                            reconstructed[d][j] = 0;
                         }
-                        for (int j = 0; j < rgh[0].Length; j++)
+                        for (int j = 0; j < finalInputs[0].Length; j++)
                         {
                             for (int j2 = 0; j2 < i + 1; j2++)
                             {
-                                we[d][j] += scores2[j2][d] * pca.ComponentVectors[j2][j];
+                                reconstructed[d][j] += scores2[j2][d] * pca.ComponentVectors[j2][j];
                             }
-                            if (PCAMethod == 1) we[d][j] *= pca.StandardDeviations[j];
+                            if (PCAMethod == 1) reconstructed[d][j] *= pca.StandardDeviations[j];
                         }
                     }
                     double rmsep = 0;
-                    double[] rmsep1 = new double[rgh[0].Length];
-                    for (int d = 0; d < rgh.Length; d++)
+                    double[] rmsep1 = new double[finalInputs[0].Length];
+                    for (int d = 0; d < finalInputs.Length; d++)
                     {
-                        double me = 0;
-                        for (int j = 0; j < rgh[0].Length; j++)
+                        double rowSquaredError = 0;
+                        for (int j = 0; j < finalInputs[0].Length; j++)
                         {
-                            me += ((rgh[d][j] - pca.Means[j] - we[d][j]) * (rgh[d][j] - pca.Means[j] - we[d][j]));
-                            rmsep1[j] += ((rgh[d][j] - pca.Means[j] - we[d][j]) * (rgh[d][j] - pca.Means[j] - we[d][j]));
+                            rowSquaredError += ((finalInputs[d][j] - pca.Means[j] - reconstructed[d][j]) * (finalInputs[d][j] - pca.Means[j] - reconstructed[d][j]));
+                            rmsep1[j] += ((finalInputs[d][j] - pca.Means[j] - reconstructed[d][j]) * (finalInputs[d][j] - pca.Means[j] - reconstructed[d][j]));
 
                         }
-                        rmsep += me;
+                        rmsep += rowSquaredError;
                     }
-                    if ((rgh[0].Length - (i + 1)) > 0)
+                    if ((finalInputs[0].Length - (i + 1)) > 0)
                     {
-                        model.factors.ElementAt(i).RMSEPX = Math.Sqrt(rmsep / (rgh.Length * (rgh[0].Length - (i + 1))));
-                        for (int j = 0; j < rgh[0].Length; j++)
+                        model.factors.ElementAt(i).RMSEPX = Math.Sqrt(rmsep / (finalInputs.Length * (finalInputs[0].Length - (i + 1))));
+                        for (int j = 0; j < finalInputs[0].Length; j++)
                         {
-                            model.factors[i].Xres[j] = Math.Sqrt(rmsep1[j] / ((rgh.Length - (i + 1))));
+                            model.factors[i].Xres[j] = Math.Sqrt(rmsep1[j] / ((finalInputs.Length - (i + 1))));
                         }
                     }
                     else model.factors.ElementAt(i).RMSEPX = -1;
@@ -1187,7 +1187,7 @@ namespace GarteTix
                 model.Source = window.aktiveserie.Name;
                 if (nw == 0)
                 {
-                    model.Variables = rrr;
+                    model.Variables = variableNames;
                 }
                 model.Alligator_version = "Created with Alligator version: " + version;
                 window.newPCAModels.Add(model);

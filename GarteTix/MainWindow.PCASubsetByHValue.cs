@@ -84,7 +84,7 @@ namespace GarteTix
 
                 for (int i = 0; i < sampleSnapshot.Count; i++)
                 {
-                    List<double> temp = new List<double>();
+                    List<double> distanceRow = new List<double>();
 
                     PCASample pCASample = sampleSnapshot.ElementAt(i);
                     pCASample.t = 0;
@@ -119,7 +119,7 @@ namespace GarteTix
 
                         // Stores the mean distance per factor for every pair, the self pair
                         // included. For example, a sum of 3 over 3 factors stores 1.
-                        temp.Add(neighbourDistance / selectedFactor.Factor);
+                        distanceRow.Add(neighbourDistance / selectedFactor.Factor);
                     }
 
                     pCASample.nHvalue = min_dist / selectedFactor.Factor;
@@ -139,7 +139,7 @@ namespace GarteTix
                     newPCASamples.Add(pCASample);
                     // Row i of neighbourDistances must line up with newPCASamples[i]; both are filled in this
                     // same loop and in the same order.
-                    neighbourDistances.Add(temp);
+                    neighbourDistances.Add(distanceRow);
                 }
                 bool candidatesLeft = true;
                 // Each pass either drops candidates near a chosen sample or chooses the highest
@@ -242,25 +242,25 @@ namespace GarteTix
                         // origPosition is 1-based, while file rows here are 0-based.
                         if (sampleSnapshot.ElementAt(y).origPosition == i + 1 && sampleSnapshot.ElementAt(y).Select)
                         {
-                            Sample temp = new Sample();
+                            Sample subsetSample = new Sample();
 
                             // Positions in the new series are 1-based and follow the order of the
                             // file rows.
-                            temp.Position = selected.Ns + 1;
-                            temp.Name = spc.l_samplename[i];
-                            temp.Id = spc.l_sampleid[i];
-                            temp.Code = spc.l_pcode[i].ToString();
-                            temp.Datetime = FromUnixTime(spc.ll_dates[i]);
+                            subsetSample.Position = selected.Ns + 1;
+                            subsetSample.Name = spc.l_samplename[i];
+                            subsetSample.Id = spc.l_sampleid[i];
+                            subsetSample.Code = spc.l_pcode[i].ToString();
+                            subsetSample.Datetime = FromUnixTime(spc.ll_dates[i]);
 
                             for (int q = 0; q < spc.nc; q++)
                             {
-                                temp.Lab[q] = spc.l_lab[i, q];
+                                subsetSample.Lab[q] = spc.l_lab[i, q];
                             }
                             for (int q = 0; q < spc.nw; q++)
                             {
-                                temp.Spect[q] = spc.l_spect[i, q];
+                                subsetSample.Spect[q] = spc.l_spect[i, q];
                             }
-                            selected.samples.Add(temp);
+                            selected.samples.Add(subsetSample);
                         }
                     }
                 }
@@ -337,7 +337,7 @@ namespace GarteTix
         {
             // Needs a chosen factor row, because the number of factors sets the T2 limit.
             if (myNewPCAModelData.SelectedIndex < 0) return;
-            PCAFactor sd = (PCAFactor)myNewPCAModelData.SelectedItem;
+            PCAFactor selectedFactor = (PCAFactor)myNewPCAModelData.SelectedItem;
 
             myNewPCAModelList.UnselectAll();
 
@@ -352,12 +352,12 @@ namespace GarteTix
             }
 
             // F test with the factor count and samples minus factors as degrees of freedom.
-            Accord.Statistics.Testing.FTest yl = new Accord.Statistics.Testing.FTest(0, sd.Factor, newPCAModels.ElementAt(0).Ns - sd.Factor, Accord.Statistics.Testing.TwoSampleHypothesis.FirstValueIsGreaterThanSecond);
+            Accord.Statistics.Testing.FTest fTest = new Accord.Statistics.Testing.FTest(0, selectedFactor.Factor, newPCAModels.ElementAt(0).Ns - selectedFactor.Factor, Accord.Statistics.Testing.TwoSampleHypothesis.FirstValueIsGreaterThanSecond);
             // T2 limit = F critical value × A(N² − 1) / (N(N − A)). For example, N = 20 and A = 2
             // give 2 × 399 / 360 ≈ 2.22 times F.
-            T2limit = yl.CriticalValue * ((float)sd.Factor * (float)(newPCAModels.ElementAt(0).Ns * newPCAModels.ElementAt(0).Ns - 1)) / (newPCAModels.ElementAt(0).Ns * (newPCAModels.ElementAt(0).Ns - sd.Factor));
+            T2limit = fTest.CriticalValue * ((float)selectedFactor.Factor * (float)(newPCAModels.ElementAt(0).Ns * newPCAModels.ElementAt(0).Ns - 1)) / (newPCAModels.ElementAt(0).Ns * (newPCAModels.ElementAt(0).Ns - selectedFactor.Factor));
 
-            int lp = 0;
+            int outlierCount = 0;
             // With neither statistic ticked, only a warning is shown and no sample is flagged.
             if (T2OutlPCACh.IsChecked == false && HOutlPCACh.IsChecked == false)
             {
@@ -373,34 +373,34 @@ namespace GarteTix
                         spc.l_delete[(myNewPCAModelList.Items[i] as PCASample).origPosition - 1] = 0;
                         // A sample over both limits is counted once for each, so the outlier count
                         // can exceed the number of flagged samples.
-                        lp++;
+                        outlierCount++;
                     }
                     if (T2OutlPCACh.IsChecked == true && (myNewPCAModelList.Items[i] as PCASample).T2 > T2limit)
                     {
                         (myNewPCAModelList.Items[i] as PCASample).Select = true;
                         spc.l_delete[(myNewPCAModelList.Items[i] as PCASample).origPosition - 1] = 0;
-                        lp++;
+                        outlierCount++;
                     }
                 }
 
             }
 
             PCAstat.Text = "Samples \nin model: " + newPCASamples.Count
-                + "\noutlier: " + lp;
+                + "\noutlier: " + outlierCount;
             myNewPCAModelList.Focus();
 
         }
 
         private void OnPCAModelUnselect(object sender, RoutedEventArgs e)
         {
-            PlotModel copimodel = myNMPCA2D.Model;
+            PlotModel plotModel = myNMPCA2D.Model;
 
             // Keeps only the first plot series and removes the overlays added on top of it.
-            while (copimodel.Series.Count > 1)
+            while (plotModel.Series.Count > 1)
             {
-                copimodel.Series.RemoveAt(copimodel.Series.Count - 1);
+                plotModel.Series.RemoveAt(plotModel.Series.Count - 1);
             }
-            copimodel.InvalidatePlot(true); myNMPCA2D.InvalidatePlot(true);
+            plotModel.InvalidatePlot(true); myNMPCA2D.InvalidatePlot(true);
 
             for (int i = newPCASamples.Count; i > 0; i--)
             {
@@ -422,15 +422,15 @@ namespace GarteTix
 
         private void OnPCAReverseSelect(object sender, RoutedEventArgs e)
         {
-            PlotModel copimodel = myNMPCA2D.Model;
+            PlotModel plotModel = myNMPCA2D.Model;
 
-            while (copimodel.Series.Count > 1)
+            while (plotModel.Series.Count > 1)
             {
-                copimodel.Series.RemoveAt(copimodel.Series.Count - 1);
+                plotModel.Series.RemoveAt(plotModel.Series.Count - 1);
             }
-            copimodel.InvalidatePlot(true); myNMPCA2D.InvalidatePlot(true);
+            plotModel.InvalidatePlot(true); myNMPCA2D.InvalidatePlot(true);
 
-            int cp = 0;
+            int selectedCount = 0;
             // Flips each sample's flag and keeps l_delete in step: newly selected samples get 0,
             // deselected ones 1.
             for (int i = 0; i < myNewPCAModelList.Items.Count; i++)
@@ -439,7 +439,7 @@ namespace GarteTix
                 {
                     (myNewPCAModelList.Items[i] as PCASample).Select = true;
                     spc.l_delete[(myNewPCAModelList.Items[i] as PCASample).origPosition - 1] = 0;
-                    cp++;
+                    selectedCount++;
                 }
                 else if ((myNewPCAModelList.Items[i] as PCASample).Select == true)
                 {
@@ -450,7 +450,7 @@ namespace GarteTix
             }
             myNewPCAModelList.Focus();
             PCAstat.Text = "Samples \nin model: " + newPCASamples.Count
-                + "\nselected: " + cp;
+                + "\nselected: " + selectedCount;
         }
 
         private void OnPCASampleList(object sender, RoutedEventArgs e)

@@ -3,10 +3,10 @@ using System;
 namespace Alligator
 {
     // The legacy model and data types of the encrypted export/import archives
-    // (MainWindow.SerializeWithEncryption.cs, MainWindow.DataIO.cs): the GarteTix classes of the same names
-    // under the old namespace, with the constructors those files call. The number arguments give
-    // the size of the arrays where the class has one array of that size; the copy by property
-    // name that follows every construction sets all the rest.
+    // (MainWindow.SerializeWithEncryption.cs, MainWindow.DataIO.cs): the GarteTix classes of the
+    // same names under the old namespace, with the constructors those files call. The number
+    // arguments give the size of the arrays where the class has one array of that size; the copy by
+    // property name that follows every construction sets all the rest.
 
     [Serializable]
     public class PLSModel : GarteTix.PLSModel

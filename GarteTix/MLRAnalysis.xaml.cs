@@ -35,10 +35,10 @@ namespace GarteTix
   public partial class MainWindow : MetroWindow, IComponentConnector
   {
     /// <summary>
-    /// Gathers the pretreatment, wavelength-range and regression settings into one MLRCalibrationRun state object,
-    /// pretreats the calibration, test and repeatability spectra, writes the report header, and
-    /// starts the model search on a BackgroundWorker. Any failed check returns before the worker
-    /// starts, so no search runs on partial settings.
+    /// Gathers the pretreatment, wavelength-range and regression settings into one
+    /// MLRCalibrationRun state object, pretreats the calibration, test and repeatability spectra,
+    /// writes the report header, and starts the model search on a BackgroundWorker. Any failed
+    /// check returns before the worker starts, so no search runs on partial settings.
     /// </summary>
     private void OnNewMLRModelStart(bool fast, bool scripted)
     {

@@ -11,8 +11,9 @@ namespace GarteTix
 	public partial class MainWindow
 	{
 		/// <summary>
-		/// State of one SVM/ANN cross-validation step (MainWindow.CrossValidationStepRun.cs): the two halves of the
-		/// samples, their predictions and the fold errors that stage 3 reads back.
+		/// State of one SVM/ANN cross-validation step (MainWindow.CrossValidationStepRun.cs): the
+		/// two halves of the samples, their predictions and the fold errors that stage 3 reads
+		/// back.
 		/// </summary>
 		private sealed partial class CrossValidationStep
 		{

@@ -396,8 +396,9 @@ namespace GarteTix
             Valseries.ItemsSource = project.series;
         }
 
-        // ---- state of a PLS cross validation as pls_cv_group (MainWindow.PLSCVGroup.cs) reads it; the
-        // same values are locals of workerPLS_DoWork, and nothing in the program sets these ----
+        // ---- state of a PLS cross validation as pls_cv_group (MainWindow.PLSCVGroup.cs) reads it;
+        // the same values are locals of workerPLS_DoWork, and nothing in the program sets
+        // these ----
 
         /// <summary>Settings of the calibration run; handed back as the worker result.</summary>
         private Parameter para;
@@ -441,8 +442,9 @@ namespace GarteTix
             Interlocked.Increment(ref counterturns);
         }
 
-        // ---- the PLS export run of MainWindow.ManualPLSCalibration.cs (pls_worker from the btnPLS_Click menu;
-        // calibrate_manually and refresh_PLS_factors_cb are called by nothing) ----
+        // ---- the PLS export run of MainWindow.ManualPLSCalibration.cs (pls_worker from the
+        // btnPLS_Click menu; calibrate_manually and refresh_PLS_factors_cb are called by
+        // nothing) ----
 
         private string rundesc, datapath;
         /// <summary>Math treatment of the manual run (scatter line, derivative settings, 2nd treatment) and PLS mode (EN_Mode).</summary>

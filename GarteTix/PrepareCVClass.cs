@@ -5,10 +5,10 @@ using System.Diagnostics;
 namespace GarteTix
 {
     /// <summary>
-    /// One cross-validation group of a PLS calibration (MainWindow.PLSModelWorker.cs runs Run once per group,
-    /// in parallel). Group gg of the samples in their current order is held out as a contiguous
-    /// block (the last group also takes the remainder), a PLS model (PLShome with the given mode)
-    /// is fitted on the other samples after mean-centring, and the held-out samples are
+    /// One cross-validation group of a PLS calibration (MainWindow.PLSModelWorker.cs runs Run once
+    /// per group, in parallel). Group gg of the samples in their current order is held out as a
+    /// contiguous block (the last group also takes the remainder), a PLS model (PLShome with the
+    /// given mode) is fitted on the other samples after mean-centring, and the held-out samples are
     /// predicted. With groups == 1 the model is fitted and tested on the same samples.
     ///
     /// Written for the caller, each group into its own slice:

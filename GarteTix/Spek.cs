@@ -4,9 +4,9 @@ using MathNet.Numerics.LinearAlgebra;
 namespace GarteTix
 {
     /// <summary>
-    /// Spectra of the PLS export run (MainWindow.ManualPLSCalibration.cs, pls_worker): the x axis of each spectrum,
-    /// the constituent names and count, the number of channels, and the unit and page texts of the
-    /// export.
+    /// Spectra of the PLS export run (MainWindow.ManualPLSCalibration.cs, pls_worker): the x axis
+    /// of each spectrum, the constituent names and count, the number of channels, and the unit and
+    /// page texts of the export.
     /// </summary>
     public class Spek
     {

@@ -1,7 +1,8 @@
 namespace GarteTix
 {
     /// <summary>
-    /// Settings of one PLS calibration run (MainWindow.ManualPLSCalibration.cs, MainWindow.PLSCVGroup.cs).
+    /// Settings of one PLS calibration run (MainWindow.ManualPLSCalibration.cs,
+    /// MainWindow.PLSCVGroup.cs).
     /// </summary>
     public class para
     {

@@ -12,9 +12,9 @@ namespace GarteTix.Tests
     public class ModellingRunTests
     {
         // 80 made samples of y = 3·x0 − 2·x1 + 0.5·x2 with centred inputs (the worker centres and
-        // scales each input), learned as MainWindow.CrossValidationStepRun.cs sets the learner up: complexity 2^5,
-        // tolerance and ε 0.001, a Gaussian (kernel 0, σ 1) or linear (kernel 1, degree 1) kernel.
-        // The fit is checked on 30 new samples.
+        // scales each input), learned as MainWindow.CrossValidationStepRun.cs sets the learner up:
+        // complexity 2^5, tolerance and ε 0.001, a Gaussian (kernel 0, σ 1) or linear (kernel 1,
+        // degree 1) kernel. The fit is checked on 30 new samples.
         [Theory]
         [InlineData(0)]
         [InlineData(1)]

@@ -104,6 +104,7 @@ namespace GarteTix
             defaults.ElementAt(0).DecimalsOutlier = (int)myDecimalsOutliers.Value.Value;
 
             if (myZeroing.IsChecked == true) defaults.ElementAt(0).Zeroing = true;
+            else defaults.ElementAt(0).Zeroing = false;
             if (myGrouping.IsChecked == true) defaults.ElementAt(0).Grouping = true;
             else defaults.ElementAt(0).Grouping = false;
             // The field RedGreen is always kept as the opposite of the stored ReplRedGreen.

@@ -322,7 +322,7 @@ namespace GarteTix
                 {
                     // Membership is a substring test on the group's ';'-joined code string.
                     // Clients with an empty code never count as members.
-                    if (usergroups.Count > j && usergroups[j] != null && i != 1 && usergroups[j].Clients.Contains(clients[i].Code) && clients[i].Code.Length>0) memberships[j] = true;
+                    if (usergroups.Count > j && usergroups[j] != null && usergroups[j].Clients.Contains(clients[i].Code) && clients[i].Code.Length>0) memberships[j] = true;
                 }
                 clientRows.Add(new Client2(clients[i].Name,clients[i].Code1, clients[i].SN, memberships));
             }

@@ -99,6 +99,11 @@ namespace GarteTix
 
                 if (aktiveserie != null)
                 {
+                    // Unless "replace" is checked, every spectrum is reselected once before the
+                    // gates, so the gates together decide selection; with replace checked,
+                    // earlier unselections are kept and the gates only narrow further.
+                    if (select == false)
+                        for (int i = 0; i < aktiveserie.Ns; i++) aktiveserie.samples[i].Selected = true;
                     // A gate that starts or ends a tunnel is not also applied as a single vertical
                     // gate; gate 1 is skipped when tunnel 1-2 is on, gate 2 when tunnel 1-2 or 2-3
                     // is on, and so on.
@@ -126,11 +131,6 @@ namespace GarteTix
                                 {
                                     for (int i = 0; i < aktiveserie.Ns; i++)
                                     {
-                                        // Unless "replace" is checked, every spectrum is first
-                                        // reselected, so this gate alone decides selection; with
-                                        // replace checked, earlier unselections are kept and the
-                                        // gates only narrow further.
-                                        if (select == false) aktiveserie.samples[i].Selected = true;
                                         if (aktiveserie.samples[i].Spect[J] > max)
                                         {
                                             // A failing spectrum is either marked Deleted or only
@@ -150,7 +150,6 @@ namespace GarteTix
                                 {
                                     for (int i = 0; i < aktiveserie.Ns; i++)
                                     {
-                                        if (select == false) aktiveserie.samples[i].Selected = true;
                                         if (aktiveserie.samples[i].Spect[J] > max)
                                         {
                                             if (delete == true) aktiveserie.samples[i].Deleted = true;
@@ -198,7 +197,6 @@ namespace GarteTix
                                 {
                                     for (int i = 0; i < aktiveserie.Ns; i++)
                                     {
-                                        if (select == false) aktiveserie.samples[i].Selected = true;
                                         if (aktiveserie.samples[i].Spect[J] > max2)
                                         {
                                             if (delete == true) aktiveserie.samples[i].Deleted = true;
@@ -215,7 +213,6 @@ namespace GarteTix
                                 {
                                     for (int i = 0; i < aktiveserie.Ns; i++)
                                     {
-                                        if (select == false) aktiveserie.samples[i].Selected = true;
                                         if (aktiveserie.samples[i].Spect[J] > max2)
                                         {
                                             if (delete == true) aktiveserie.samples[i].Deleted = true;
@@ -263,7 +260,6 @@ namespace GarteTix
                                 {
                                     for (int i = 0; i < aktiveserie.Ns; i++)
                                     {
-                                        if (select == false) aktiveserie.samples[i].Selected = true;
                                         if (aktiveserie.samples[i].Spect[J] > max3)
                                         {
                                             if (delete == true) aktiveserie.samples[i].Deleted = true;
@@ -280,7 +276,6 @@ namespace GarteTix
                                 {
                                     for (int i = 0; i < aktiveserie.Ns; i++)
                                     {
-                                        if (select == false) aktiveserie.samples[i].Selected = true;
                                         if (aktiveserie.samples[i].Spect[J] > max3)
                                         {
                                             if (delete == true) aktiveserie.samples[i].Deleted = true;
@@ -328,7 +323,6 @@ namespace GarteTix
                                 {
                                     for (int i = 0; i < aktiveserie.Ns; i++)
                                     {
-                                        if (select == false) aktiveserie.samples[i].Selected = true;
                                         if (aktiveserie.samples[i].Spect[J] > max4)
                                         {
                                             if (delete == true) aktiveserie.samples[i].Deleted = true;
@@ -345,7 +339,6 @@ namespace GarteTix
                                 {
                                     for (int i = 0; i < aktiveserie.Ns; i++)
                                     {
-                                        if (select == false) aktiveserie.samples[i].Selected = true;
                                         if (aktiveserie.samples[i].Spect[J] > max4)
                                         {
                                             if (delete == true) aktiveserie.samples[i].Deleted = true;
@@ -422,7 +415,6 @@ namespace GarteTix
                         }
                         for (int i = 0; i < aktiveserie.Ns; i++)
                         {
-                            if (select == false) aktiveserie.samples[i].Selected = true;
                             for (int j = 0; j < aktiveserie.Nw; j++)
                             {
                                 // Example: I1=10, I2=20, max=2, max2=4 gives an upper limit of 3
@@ -445,8 +437,7 @@ namespace GarteTix
                         }
                     }
                     // Tunnels are applied one after another on the same samples, so a spectrum
-                    // passing one can still be removed by the next; only the first tunnel's
-                    // reselection step clears earlier results.
+                    // passing one can still be removed by the next.
                     if (tunnel2 == true)
                     {
                         if (wl2 == 0) wl2 = aktiveserie.Ew;
@@ -474,7 +465,6 @@ namespace GarteTix
 
                         for (int i = 0; i < aktiveserie.Ns; i++)
                         {
-                            if (select == false) aktiveserie.samples[i].Selected = true;
                             for (int j = 0; j < aktiveserie.Nw; j++)
                             {
                                 if (j >= I1 && j <= I2)
@@ -518,7 +508,6 @@ namespace GarteTix
 
                         for (int i = 0; i < aktiveserie.Ns; i++)
                         {
-                            if (select == false) aktiveserie.samples[i].Selected = true;
                             for (int j = 0; j < aktiveserie.Nw; j++)
                             {
                                 if (j >= I1 && j <= I2)

@@ -247,11 +247,11 @@ namespace GarteTix
 
         /// <summary>
         /// A project with no series and no models of any listed kind saves only the configuration,
-        /// with no question. LOCAL models are not part of this check.
+        /// with no question.
         /// </summary>
         private void myWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            if ((project.series.Count == 0 && project.plsmodels.Count == 0 && project.mlrmodels.Count == 0 && project.svmmodels.Count == 0 && project.annmodels.Count == 0 && project.pcamodels.Count == 0 && project.damodels.Count == 0))
+            if ((project.series.Count == 0 && project.plsmodels.Count == 0 && project.mlrmodels.Count == 0 && project.svmmodels.Count == 0 && project.annmodels.Count == 0 && project.pcamodels.Count == 0 && project.damodels.Count == 0 && project.localmodels.Count == 0))
             {
                 SaveConfig();
             }

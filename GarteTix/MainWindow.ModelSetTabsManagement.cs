@@ -606,11 +606,11 @@ namespace GarteTix
 
                         if (position > -1)
                         {
-                            TabControl_ModelSets.Items.RemoveAt(position);
                             // l_ms must stay index-aligned with the tabs, because the selection
-                            // handler reads l_ms[SelectedIndex]; removing from one list without
-                            // the other shifts every later tab onto the wrong set.
+                            // handler reads l_ms[SelectedIndex]; it is shortened first because
+                            // removing the selected tab selects another one and runs that handler.
                             l_ms.RemoveAt(position);
+                            TabControl_ModelSets.Items.RemoveAt(position);
                         }
 
                         // Select the tab that now sits where the removed one was, or the new first

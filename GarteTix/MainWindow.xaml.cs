@@ -384,8 +384,8 @@ namespace GarteTix
                             i_sel = (i - 1);
                         }
                     }
-                    TabControl_ModelSets.Items.RemoveAt(i_sel);
                     l_ms.RemoveAt(i_sel);
+                    TabControl_ModelSets.Items.RemoveAt(i_sel);
                     if (i_sel > 0) ((TabItem)TabControl_ModelSets.Items.GetItemAt(i_sel - 1)).IsSelected = true;
                     else ((TabItem)TabControl_ModelSets.Items.GetItemAt(i_sel)).IsSelected = true;
                 }

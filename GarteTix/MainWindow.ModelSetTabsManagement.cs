@@ -341,6 +341,15 @@ namespace GarteTix
             q.myListSC2.Visibility = Visibility.Visible;
             q.List2LbL.Visibility = Visibility.Visible;
             q.c2.Width = GridLength.Auto;
+            // A set's model list of any type may be null, as CreateMSTab allows, so a missing one
+            // is created before it is read or added to below.
+            if (aktivemodelset.models == null) aktivemodelset.models = new ObservableCollection<PLSModel>();
+            if (aktivemodelset.mlrmodels == null) aktivemodelset.mlrmodels = new ObservableCollection<MLRModel>();
+            if (aktivemodelset.localmodels == null) aktivemodelset.localmodels = new ObservableCollection<LOCALModel>();
+            if (aktivemodelset.svmmodels == null) aktivemodelset.svmmodels = new ObservableCollection<SVMModel>();
+            if (aktivemodelset.annmodels == null) aktivemodelset.annmodels = new ObservableCollection<ANNModel>();
+            if (aktivemodelset.calcmodels == null) aktivemodelset.calcmodels = new ObservableCollection<CalcModel>();
+            if (aktivemodelset.pcamodels == null) aktivemodelset.pcamodels = new ObservableCollection<PCAModel>();
             for (int i = 0; i < plsmodels.Count; i++)
             {
                 bool alr = false;

@@ -257,10 +257,10 @@ namespace GarteTix
                         // origPosition and Position are 1-based, hence the minus one when they are
                         // used as indices into aktiveserie.samples.
                         int origIndex = (myNewPCAModelList.Items[j] as PCASample).origPosition;
-                        tserie.samples.Add(aktiveserie.samples.ElementAt(origIndex - 1));
-                        // Each added sample is given its 1-based place in the new series, e.g. the
-                        // third selected sample gets Position 3, whatever its place in the source
-                        // series.
+                        tserie.samples.Add(Accord.IO.Serializer.DeepClone(aktiveserie.samples.ElementAt(origIndex - 1)));
+                        // Each added sample is a copy, given its 1-based place in the new series,
+                        // e.g. the third selected sample gets Position 3, while the source sample
+                        // keeps its own Position.
                         tserie.samples.ElementAt(tserie.Ns - 1).Position = tserie.Ns;
                     }
                 }
@@ -272,7 +272,7 @@ namespace GarteTix
                     if ((myNewMLRModelList.Items[j] as PCASample).Select)
                     {
                         int oindex = (myNewMLRModelList.Items[j] as PCASample).Position;
-                        tserie.samples.Add(aktiveserie.samples.ElementAt(oindex - 1));
+                        tserie.samples.Add(Accord.IO.Serializer.DeepClone(aktiveserie.samples.ElementAt(oindex - 1)));
                         tserie.samples.ElementAt(tserie.Ns - 1).Position = tserie.Ns;
                     }
                 }
@@ -331,7 +331,7 @@ namespace GarteTix
                     if ((myNewPLSModelList.Items[j] as PCASample).Select)
                     {
                         int oindex = (myNewPLSModelList.Items[j] as PCASample).Position;
-                        tserie.samples.Add(aktiveserie.samples.ElementAt(oindex - 1));
+                        tserie.samples.Add(Accord.IO.Serializer.DeepClone(aktiveserie.samples.ElementAt(oindex - 1)));
                         tserie.samples.ElementAt(tserie.Ns - 1).Position = tserie.Ns;
                     }
                 }

@@ -330,7 +330,7 @@ namespace GarteTix
                 {
                     if ((myNewPLSModelList.Items[j] as PCASample).Select)
                     {
-                        int oindex = (myNewPLSModelList.Items[j] as PCASample).Position;
+                        int oindex = (myNewPLSModelList.Items[j] as PCASample).origPosition;
                         tserie.samples.Add(Accord.IO.Serializer.DeepClone(aktiveserie.samples.ElementAt(oindex - 1)));
                         tserie.samples.ElementAt(tserie.Ns - 1).Position = tserie.Ns;
                     }

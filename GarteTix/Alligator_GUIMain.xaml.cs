@@ -28,6 +28,16 @@ namespace GarteTix
 	{
       private void worker20_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // The progress bar and taskbar are reset before the error check, so they also clear
+            // when the run failed.
+            pb.Value = 0;
+            this.TaskbarItemInfo.ProgressValue = 0;
+
+            if (e.Error != null)
+            {
+                OnError(e.Error.Message);
+                throw new Exception("Operation failed", e.Error);
+            }
 		#region local variables
             // Each count is the number of models of one kind in the run. Together they fix the
             // order used in every array and table row below: PLS, local, MLR, SVM, ANN, calc, then
@@ -40,16 +50,6 @@ namespace GarteTix
             int pcamodelsscount = ((LOCA)e.Result).pcamodelsscount;
             int calcmodelsscount = ((LOCA)e.Result).calcmodelsscount;
         #endregion
-            // The progress bar and taskbar are reset before the error check, so they also clear
-            // when the run failed.
-            pb.Value = 0;
-            this.TaskbarItemInfo.ProgressValue = 0;
-
-            if (e.Error != null)
-            {
-                OnError(e.Error.Message);
-                throw new Exception("Operation failed", e.Error);
-            }
             // A stop can be signalled three ways: the worker result, the model object's flag, or
             // the window's own flag. Any one of them skips building the table.
             if (e.Result.ToString() == "stopped" || nmdl3.stopped == true || stopped == true)
@@ -504,9 +504,6 @@ namespace GarteTix
 
         private void worker21_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // For this worker the result is the model collection that was passed in as the
-            // argument.
-            ObservableCollection<LOCALModel> aktmodlist = (ObservableCollection<LOCALModel>)e.Result;
             pb.Value = 0;
             this.TaskbarItemInfo.ProgressValue = 0;
 
@@ -515,6 +512,9 @@ namespace GarteTix
                 OnError(e.Error.Message);
                 throw new Exception("Operation failed", e.Error);
             }
+            // For this worker the result is the model collection that was passed in as the
+            // argument.
+            ObservableCollection<LOCALModel> aktmodlist = (ObservableCollection<LOCALModel>)e.Result;
             // The result's string form is compared with "stopped" because the worker may return
             // that string instead of the collection.
             if (e.Result.ToString() == "stopped" || nmdl3.stopped == true||stopped==true)

@@ -137,9 +137,6 @@ namespace GarteTix
         /// </summary>
         private void worker22_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
-            // The cast comes before the error check. If the worker failed, e.Result throws
-            // instead, so the error branch below is not reached.
-            var ns = (ObservableCollection<LOCALModel>) e.Result;
             pb.Value = 0;
             TaskbarItemInfo.ProgressValue = 0;
 
@@ -165,6 +162,7 @@ namespace GarteTix
             }
             else
             {
+                var ns = (ObservableCollection<LOCALModel>) e.Result;
                 if (EmailNotification.IsChecked.GetValueOrDefault())
                 {
                     DialogManager.ShowMessageAsync(this, "Information",

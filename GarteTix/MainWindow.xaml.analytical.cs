@@ -195,9 +195,9 @@ namespace GarteTix
                 if (e.Error != null)
                 {
                     OnError(e.Error.Message);
-                    // The message is shown first; the rethrow then carries the original error as
-                    // the inner exception.
-                    throw new Exception("Operation failed", e.Error);
+                    // After the message the view goes back to the model setup, as on a stop.
+                    OnNewLOCALModelBack(null, null);
+                    return;
                 }
                 if (EmailNotification.IsChecked == true)
                 {

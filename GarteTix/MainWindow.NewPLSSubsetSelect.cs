@@ -61,7 +61,7 @@ namespace GarteTix
         {
             WaitGrid.Visibility = Visibility.Visible;
             giftext.Text = "Processing request ...";
-            if (myNewPLSModelData.SelectedIndex < 0) return;
+            if (myNewPLSModelData.SelectedIndex < 0) { WaitGrid.Visibility = Visibility.Hidden; return; }
             int currentRowIndex = myNewPLSModelData.SelectedIndex;
             string sourceSerie = "";
             string sourceGroup = "";

@@ -16,12 +16,13 @@ namespace GarteTix
         public string folder = "";
         public string file = "";
         private bool selecting = false;
+        private bool searchAgain = false;
         private BackgroundWorker bw = new BackgroundWorker();
 
         public Question2()
         {
-            // Cancelling and disposing a worker that never started only sets flags. The same
-            // instance is used again for every search.
+            // Cancelling and disposing a worker that never started only sets flags. Each search
+            // replaces it with a new instance.
             bw.WorkerSupportsCancellation = true;
             bw.CancelAsync();
             bw.Dispose();
@@ -110,16 +111,18 @@ namespace GarteTix
                 myPattern.IsReadOnly = true;
                 myMessage.Text = "";
                 bw.CancelAsync();
+                // A running search is only cancelled here; its completion starts this search.
+                if (bw.IsBusy) { searchAgain = true; return; }
                 // The results list is captured by the handlers below and replaced by the worker
                 // thread, then read on the UI thread once the worker completes.
                 List<string[]> files2 = new List<string[]>();
                 folder = myFolder.Text;
                 string pattern = myPattern.Text;
 
+                bw = new BackgroundWorker();
                 bw.WorkerReportsProgress = true;
                 bw.WorkerSupportsCancellation = true;
-                // Handlers are added on every search and never removed, so each run calls every
-                // handler attached by earlier searches.
+                // Each search has its own worker, so only this search's handlers run.
                 bw.DoWork += new DoWorkEventHandler(
                 delegate (object o, DoWorkEventArgs args1) {
                     try
@@ -145,9 +148,9 @@ namespace GarteTix
                     myFolder.IsReadOnly = false;
                     myPattern.IsReadOnly = false;
                     if (files2.Count == 0) myMessage.Text = "0 projects found."; else if (files2.Count == 1) myMessage.Text = "1 project found."; else myMessage.Text = files2.Count.ToString() + " projects found.";
+                    if (searchAgain && IsVisible) { searchAgain = false; NewSearch_Click(null, null); }
                 });
-                // When a search is already running, this one does not start. Only the cancel
-                // request is raised, and results come from the running search.
+                // The worker is idle here: a running search returned above.
                 if (!bw.IsBusy) bw.RunWorkerAsync();
             }
             else

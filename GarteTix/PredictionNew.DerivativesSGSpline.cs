@@ -905,10 +905,8 @@ namespace GarteTix
         }
 
         /// <summary>
-        /// Returns the x of the peak of the resampled spline. maxspe is the last index where the
-        /// curve rises, so on a curve with one maximum that is the peak, but on a curve with
-        /// several rises it is the last rising point, not the highest one. With fewer than 2 points
-        /// the result is 0.
+        /// Returns the x of the peak of the resampled spline. maxspe is the index of the highest
+        /// point; on a tie the first one wins. With fewer than 2 points the result is 0.
         /// </summary>
         public float SpLinePeakPos(float[] xCoords, float[] yCoords, float tsw, float tew, int tnw)
         {
@@ -981,7 +979,7 @@ namespace GarteTix
                 maxspe = 0;
                 for (int j1 = 1; j1 < tnw; j1++)
                 {
-                    if (spline[j1] > spline[j1 - 1])
+                    if (spline[j1] > spline[maxspe])
                         maxspe = j1;
                 }
                 return splinexaxis[maxspe];

@@ -147,6 +147,15 @@ namespace GarteTix.Tests
         }
 
         [Fact]
+        public void SplinePeakIsTheHighestPoint()
+        {
+            // The curve peaks at 2 and rises once more, from 3 to 4, on its falling side.
+            float pos = new PredictionNew().SpLinePeakPos(new float[] { 1, 2, 3, 4, 5 }, new float[] { 0, 10, 2, 3, 0 }, 1, 5, 401);
+
+            Assert.InRange(pos, 1.8f, 2.2f);
+        }
+
+        [Fact]
         public void MissingCalibrationFileIsReported()
         {
             Assert.Equal(-1, new PredictionNew().ReadCal(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".cal")));

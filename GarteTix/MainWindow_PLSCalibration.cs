@@ -398,11 +398,17 @@ public partial class MainWindow
                 summaryLine = summaryLine + samples.constituent.settings.worker.window.spc.const_name[samples.constituent.ii] + "\tfinal \tfinal \t" + (factor + 1) + "\t" + samples.allsamples + "\t" + Math.Round(plsfactor.Sec, MainWindow.project.defaults[0].DecimalsResults).ToString("N" + MainWindow.project.defaults[0].DecimalsResults) + " \t" + Math.Round(plsfactor.Rmsecv, MainWindow.project.defaults[0].DecimalsResults).ToString("N" + MainWindow.project.defaults[0].DecimalsResults) + " \t" + Math.Round(plsfactor.R2, 3).ToString("N3");
             }
             // This blocks until every earlier factor has been added, so the list stays in factor
-            // order and the RMSEP comparison below sees all earlier factors.
+            // order and the RMSEP comparison below sees all earlier factors. A stopped run adds no
+            // more factors, so this factor then returns like the stop check above.
             if (factor != 0)
             {
                 while (NewPLSModel.factors.Count < factor)
                 {
+                    if (samples.constituent.settings.worker.window.stopped)
+                    {
+                        samples.constituent.settings.worker.e.Result = samples.constituent.settings.worker.para;
+                        return;
+                    }
                     Thread.Sleep(100);
                 }
             }

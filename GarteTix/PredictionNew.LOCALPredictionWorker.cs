@@ -1096,7 +1096,7 @@ namespace GarteTix
                     }
                 }
                 Console.Out.WriteLine(timer);
-                worksheet = (workbook.Worksheets).ElementAt(1);
+                worksheet = (workbook.Worksheets).ElementAt(0);
                 worksheet.Cell(3, 2).Value = "Database set";
                 worksheet.Cell(4, 2).Value = "Test set";
                 worksheet.Cell(3, 4).Value = "";
@@ -1132,7 +1132,7 @@ namespace GarteTix
                 }
                 for (int l = 0; l < nc; l++)
                 {
-                    worksheet = (workbook.Worksheets).ElementAt(2);
+                    worksheet = (workbook.Worksheets).ElementAt(1);
                     float predSum = 0;
                     // This is only a starting value for the minimum. NaN results are ignored for
                     // min and max but still enter predSum.
@@ -1159,7 +1159,7 @@ namespace GarteTix
                         hSum += (float)l_H[i][l][0] * (float)l_H[i][l][0];
                         nhSum += (float)l_nH[i][l][0] * (float)l_nH[i][l][0];
                     }
-                    worksheet = (workbook.Worksheets).ElementAt(1);
+                    worksheet = (workbook.Worksheets).ElementAt(0);
                     worksheet.Cell(8 + l + 1, 2).Value = labspekt.ns;
 
 

@@ -103,7 +103,7 @@ namespace GarteTix
                         if (subtype[k] == "mPLS") pItype = 2;
                         dt1 = DateTime.Now;
                         timer += "Start Merkmal " + (k + 1) + ":             " + string.Format("{0:mm:ss.fff}", dt1) + " select from db only with lab data\n";
-                        if (workbook.Worksheets.Count < k + 3) worksheet = workbook.Worksheets.Add((k + 1) + " " + nameeqa[k]); else worksheet = (workbook.Worksheets).ElementAt(k + 3);
+                        if (workbook.Worksheets.Count < k + 3) worksheet = workbook.Worksheets.Add((k + 1) + " " + nameeqa[k]); else worksheet = (workbook.Worksheets).ElementAt(k + 2);
                         // Per-sample detail is written only for the first 100 samples, with five
                         // columns per sample (sample i starts at column i*5+1).
                         if (i < 100)

@@ -832,7 +832,7 @@ namespace GarteTix
                                     {
                                         for (int npn = 0; npn < n; npn++)
                                         {
-                                            meanDistance = meanDistance + (testScores[0][npn] - spec_mean3b[0][npn]) * (testScores[0][npn] - spec_mean3b[0][npn]) * r[0][npn];
+                                            meanDistance = meanDistance + (testScores[0][npn] - spec_mean3b[0][npn]) * (testScores[0][npn] - spec_mean3b[0][npn]) * r[k][npn];
                                         }
                                         for (int npn = 0; npn < trainingin3.GetLength(0); npn++)
                                         {

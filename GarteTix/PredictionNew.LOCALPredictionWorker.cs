@@ -103,7 +103,7 @@ namespace GarteTix
                         if (subtype[k] == "mPLS") pItype = 2;
                         dt1 = DateTime.Now;
                         timer += "Start Merkmal " + (k + 1) + ":             " + string.Format("{0:mm:ss.fff}", dt1) + " select from db only with lab data\n";
-                        if (workbook.Worksheets.Count < k + 3) worksheet = workbook.Worksheets.Add((k + 1) + " " + nameeqa[k]); else worksheet = (workbook.Worksheets).ElementAt(k + 3);
+                        if (workbook.Worksheets.Count < k + 3) worksheet = workbook.Worksheets.Add((k + 1) + " " + nameeqa[k]); else worksheet = (workbook.Worksheets).ElementAt(k + 2);
                         // Per-sample detail is written only for the first 100 samples, with five
                         // columns per sample (sample i starts at column i*5+1).
                         if (i < 100)
@@ -832,7 +832,7 @@ namespace GarteTix
                                     {
                                         for (int npn = 0; npn < n; npn++)
                                         {
-                                            meanDistance = meanDistance + (testScores[0][npn] - spec_mean3b[0][npn]) * (testScores[0][npn] - spec_mean3b[0][npn]) * r[0][npn];
+                                            meanDistance = meanDistance + (testScores[0][npn] - spec_mean3b[0][npn]) * (testScores[0][npn] - spec_mean3b[0][npn]) * r[k][npn];
                                         }
                                         for (int npn = 0; npn < trainingin3.GetLength(0); npn++)
                                         {
@@ -1096,7 +1096,7 @@ namespace GarteTix
                     }
                 }
                 Console.Out.WriteLine(timer);
-                worksheet = (workbook.Worksheets).ElementAt(1);
+                worksheet = (workbook.Worksheets).ElementAt(0);
                 worksheet.Cell(3, 2).Value = "Database set";
                 worksheet.Cell(4, 2).Value = "Test set";
                 worksheet.Cell(3, 4).Value = "";
@@ -1132,7 +1132,7 @@ namespace GarteTix
                 }
                 for (int l = 0; l < nc; l++)
                 {
-                    worksheet = (workbook.Worksheets).ElementAt(2);
+                    worksheet = (workbook.Worksheets).ElementAt(1);
                     float predSum = 0;
                     // This is only a starting value for the minimum. NaN results are ignored for
                     // min and max but still enter predSum.
@@ -1159,7 +1159,7 @@ namespace GarteTix
                         hSum += (float)l_H[i][l][0] * (float)l_H[i][l][0];
                         nhSum += (float)l_nH[i][l][0] * (float)l_nH[i][l][0];
                     }
-                    worksheet = (workbook.Worksheets).ElementAt(1);
+                    worksheet = (workbook.Worksheets).ElementAt(0);
                     worksheet.Cell(8 + l + 1, 2).Value = labspekt.ns;
 
 

@@ -138,9 +138,13 @@ namespace GarteTix
         // skip of 2 uses every third point (rf = 3).
         this.rf = (int) (this.myMLRSkip.Value.Value + 1.0);
         mlrRun.scatt = this.myMLRScatterCorrection.SelectedIndex;
-        // double.Parse throws on text that is not a number in the current culture, and nothing
-        // here catches it.
-        mlrRun.missingValue = double.Parse(this.myMLRMissingValue.Text);
+        // Empty text or text that is not a number in the current culture stops the start with a
+        // warning.
+        if (!double.TryParse(this.myMLRMissingValue.Text, out mlrRun.missingValue))
+        {
+          this.OnWarning("Missing value is not a valid number.");
+          return;
+        }
         mlrRun.logValue = this.myMLRLog.IsChecked.Value;
         // The spectra buffer is allocated ns by nw and filled later by the power transform, except
         // for Norris regression, which swaps it for the raw spectra.

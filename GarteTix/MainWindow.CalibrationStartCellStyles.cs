@@ -276,7 +276,11 @@ namespace GarteTix
             para.selectionrule = mylSelectionRule.SelectedIndex;
             // Index 1 of the PLS type is mPLS (mode 2), as the report of worker3 writes it.
             para.mode = mylPLStype.SelectedIndex == 1 ? 2 : 0;
-            para.missingValue = double.Parse(mylMissingValue.Text);
+            if (!double.TryParse(mylMissingValue.Text, out para.missingValue))
+            {
+                OnWarning("Missing value is not a valid number.");
+                return;
+            }
             para.swll = myLOCALswll.Value ?? myLOCALswll.Minimum;
             para.swlu = myLOCALswlu.Value ?? myLOCALswlu.Maximum;
             para.swell = myLOCALswell.Value ?? myLOCALswell.Minimum;
@@ -334,7 +338,11 @@ namespace GarteTix
             para.der3 = (int)mysSmooth2.Value;
             para.rf = (int)mysSkip.Value + 1;
             para.OutlierPasses = (int)mysOutl.Value;
-            para.missingValue = double.Parse(mysMissingValue.Text);
+            if (!double.TryParse(mysMissingValue.Text, out para.missingValue))
+            {
+                OnWarning("Missing value is not a valid number.");
+                return;
+            }
             para.numC = (double)mysC.Value;
             para.Csteps = (int)mysCsteps.Value;
             para.numT = (double)mysG.Value;
@@ -377,7 +385,11 @@ namespace GarteTix
             para.der3 = (int)myANNSmooth2.Value;
             para.rf = (int)myANNSkip.Value + 1;
             para.OutlierPasses = (int)myANNOutl.Value;
-            para.missingValue = double.Parse(myANNMissingValue.Text);
+            if (!double.TryParse(myANNMissingValue.Text, out para.missingValue))
+            {
+                OnWarning("Missing value is not a valid number.");
+                return;
+            }
             para.hidden = (int)myANNHidden2.Value > 0 ? new int[] { (int)myANNHidden.Value, (int)myANNHidden2.Value, 1 } : new int[] { (int)myANNHidden.Value, 1 };
             para.max_iter = (int)myANNMaxIterations.Value;
             para.function = myANNFunction.SelectedIndex;

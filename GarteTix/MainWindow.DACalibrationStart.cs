@@ -185,9 +185,12 @@ namespace GarteTix {
             para.swelu = ((!myDAswelu.Value.HasValue) ? myDAswelu.Minimum : ((double)myDAswelu.Value));
             para.swe2ll = ((!myDAswe2ll.Value.HasValue) ? myDAswe2ll.Minimum : ((double)myDAswe2ll.Value));
             para.swe2lu = ((!myDAswe2lu.Value.HasValue) ? myDAswe2lu.Minimum : ((double)myDAswe2lu.Value));
-            // double.Parse throws on text that cannot be read as a number under the current
-            // culture, and this happens before any work starts.
-            para.missingValue = double.Parse(myDAMissingValue.Text);
+            // Empty text or text that is not a number in the current culture stops the start with
+            // a warning before any work starts.
+            if (!double.TryParse(myDAMissingValue.Text, out para.missingValue)) {
+                OnWarning("Missing value is not a valid number.");
+                return;
+            }
             mscmean = null;
             mscmean1 = null;
             mscmean2 = null;

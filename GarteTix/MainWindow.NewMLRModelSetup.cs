@@ -210,12 +210,14 @@ namespace GarteTix
             // marker is above zero. Values within 0.0001 of the marker are skipped. The marker
             // text is parsed with the current culture and read before the mode defaults below
             // overwrite it, so the value left from the previous screen is the one that applies.
+            // Text that is not a number is read as 0.
             bool log = true;
+            double.TryParse(myMLRMissingValue.Text, out double missingMarker);
             for (int k = 0; k < spc.ns; k++)
             {
                 for (int o = 0; o < spc.nc; o++)
                 {
-                    if (Math.Abs(spc.l_lab[k, o] - double.Parse(myMLRMissingValue.Text)) > 0.0001 && spc.l_lab[k, o] <= 0)
+                    if (Math.Abs(spc.l_lab[k, o] - missingMarker) > 0.0001 && spc.l_lab[k, o] <= 0)
                         log = false;
                 }
             }

@@ -260,9 +260,9 @@ namespace GarteTix
         // search limits.
         if (mlrRun.MLRMethod == 5)
         {
-          // mlrRun.spect now refers to spc.l_spect itself, so the zeroing of excluded wavelengths
-          // below writes into the calibration spectra.
-          mlrRun.spect = this.spc.l_spect;
+          // mlrRun.spect is a copy of spc.l_spect, so the zeroing of excluded wavelengths below
+          // leaves the calibration spectra untouched.
+          mlrRun.spect = (float[,]) this.spc.l_spect.Clone();
           this.rf = 1;
           this.MLRRFileList.SelectedIndex = -1;
           this.nmdl.preoffset = 0;

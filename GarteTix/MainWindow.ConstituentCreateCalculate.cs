@@ -273,7 +273,7 @@ namespace GarteTix
                             else if (categoryDialog.mode == 6)
                             {
                                 if (categories.ElementAt(categoryIndex) == aktiveserie.samples.ElementAt(ii).Datetime.Year.ToString())
-                                    LabList.Add(aktiveserie.samples.ElementAt(ii).Datetime.Year);
+                                    LabList.Add(categoryIndex + 1);
                             }
                             else if (categoryDialog.mode == 8)
                             {

@@ -203,10 +203,9 @@ namespace GarteTix
 
                 PredictionNew nmdl = new PredictionNew();
 
-                // OrderBy returns a new sequence that is discarded here, so categories keeps the
-                // HashSet's own enumeration order; category numbers follow that order, not
-                // alphabetical order.
-                categories.OrderBy(ef => ef);
+                // The categories are put in sorted order, so category numbers follow that order and
+                // not the order the samples come in.
+                categories = new HashSet<string>(categories.OrderBy(ef => ef));
 
                 // Builds the legend stored with the constituent, one line per category, numbered
                 // from 1 in the same order used below, e.g. "A -> 1\nB -> 2\n".

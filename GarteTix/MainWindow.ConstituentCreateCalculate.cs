@@ -101,7 +101,9 @@ namespace GarteTix
                     }
                 }
 
-                HashSet<string> categories = new HashSet<string>();
+                // A sorted set, so category numbers follow the sorted order of the categories and
+                // not the order the samples come in.
+                SortedSet<string> categories = new SortedSet<string>();
 
                 if (categoryDialog.mode == 3) //Samplename
                 {
@@ -203,9 +205,8 @@ namespace GarteTix
 
                 PredictionNew nmdl = new PredictionNew();
 
-                // The categories are put in sorted order, so category numbers follow that order and
-                // not the order the samples come in.
-                categories = new HashSet<string>(categories.OrderBy(ef => ef));
+                // The set already keeps its categories sorted; this OrderBy result is not used.
+                categories.OrderBy(ef => ef);
 
                 // Builds the legend stored with the constituent, one line per category, numbered
                 // from 1 in the same order used below, e.g. "A -> 1\nB -> 2\n".

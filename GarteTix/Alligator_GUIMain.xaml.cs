@@ -246,7 +246,7 @@ namespace GarteTix
                             outersl[io * 2 + 4 + plsmodelsscount * 4 + localmodelsscount * 4] = " ";
                             erg[io + plsmodelsscount + localmodelsscount][i] = nmlrpre.l_erg[i][io][nmlrpre.factor[io] - 1];
                             ll_erg[io +plsmodelsscount+ localmodelsscount][i][j] = nmlrpre.l_erg[i][io][nmlrpre.factor[io] - 1];
-                            if (nmlrpre.l_erg[i][io][0] > nmlrpre.YMax[io]) outersl[io * 2 + 4 + plsmodelsscount * 4 + localmodelsscount * 4] += "E"; else if (nmlrpre.l_erg[i][io][0] < nmlrpre.YMin[io]) outersl[io * 2 + 4 + plsmodelsscount * 4 + localmodelsscount * 4] += "E";
+                            if (nmlrpre.l_erg[i][io][nmlrpre.factor[io] - 1] > nmlrpre.YMax[io]) outersl[io * 2 + 4 + plsmodelsscount * 4 + localmodelsscount * 4] += "E"; else if (nmlrpre.l_erg[i][io][nmlrpre.factor[io] - 1] < nmlrpre.YMin[io]) outersl[io * 2 + 4 + plsmodelsscount * 4 + localmodelsscount * 4] += "E";
                         }
                         for (int io = 0; io < svmmodelsscount; io++)
                         {

@@ -348,12 +348,15 @@ namespace GarteTix
                         url = url.Substring(0, url.LastIndexOf("/")) + "/Application files/Alligator - the Calibrator_" + thatversion.Replace('.', '_') + "/Alligator - the Calibrator.exe";
                         if (!File.Exists(AppDomain.CurrentDomain.BaseDirectory + @"Tools\Updater.exe"))
                         {
-                            FileDownloader w = new FileDownloader(url.Substring(0, url.LastIndexOf("/")));
-                            w.running = true;
-                            w.thisverison = thisverison;
-                            w.thatversion = thatversion;
-                            w.Start();
-                            w.ShowDialog();
+                            Dispatcher.Invoke(new Action(() =>
+                            {
+                                FileDownloader w = new FileDownloader(url.Substring(0, url.LastIndexOf("/")));
+                                w.running = true;
+                                w.thisverison = thisverison;
+                                w.thatversion = thatversion;
+                                w.Start();
+                                w.ShowDialog();
+                            }));
                         }
                         else
                         {
@@ -478,12 +481,15 @@ namespace GarteTix
                         url = url.Substring(0, url.LastIndexOf("/")) + "/Application files/Alligator - the Calibrator_" + thatversion.Replace('.', '_') + "/Alligator - the Calibrator.exe";
                         if (!File.Exists(AppDomain.CurrentDomain.BaseDirectory + @"Tools\Updater.exe"))
                         {
-                            FileDownloader w = new FileDownloader(url.Substring(0, url.LastIndexOf("/")));
-                            w.running = true;
-                            w.thisverison = thisverison;
-                            w.thatversion = thatversion;
-                            w.Start();
-                            w.ShowDialog();
+                            Dispatcher.Invoke(new Action(() =>
+                            {
+                                FileDownloader w = new FileDownloader(url.Substring(0, url.LastIndexOf("/")));
+                                w.running = true;
+                                w.thisverison = thisverison;
+                                w.thatversion = thatversion;
+                                w.Start();
+                                w.ShowDialog();
+                            }));
                         }
                         else
                         {
@@ -605,12 +611,15 @@ namespace GarteTix
                         url = url.Substring(0, url.LastIndexOf("/")) + "/Application files/Alligator - the Calibrator_" + thatversion.Replace('.', '_') + "/Alligator - the Calibrator.exe";
                         if (!File.Exists(AppDomain.CurrentDomain.BaseDirectory + @"Tools\Updater.exe"))
                         {
-                            FileDownloader w = new FileDownloader(url.Substring(0, url.LastIndexOf("/")));
-                            w.running = true;
-                            w.thisverison = thisverison;
-                            w.thatversion = thatversion;
-                            w.Start();
-                            w.ShowDialog();
+                            Dispatcher.Invoke(new Action(() =>
+                            {
+                                FileDownloader w = new FileDownloader(url.Substring(0, url.LastIndexOf("/")));
+                                w.running = true;
+                                w.thisverison = thisverison;
+                                w.thatversion = thatversion;
+                                w.Start();
+                                w.ShowDialog();
+                            }));
                         }
                         else
                         {

@@ -744,8 +744,9 @@ namespace GarteTix
                         test2 = false;
                     if (data.yUnit != (NetSeries.SelectedItems[0] as Serie).yUnit)
                         test3 = false;
-                    // The standardisation here matches models against spc, the set last loaded by
-                    // a plot, and not against the current data.
+                    // spc is loaded from the current set, so the standardisation matches models
+                    // against its instrument, as the plot does.
+                    spc = Serie2spc(data);
                     if (NetGraphSTD)
                     {
                         List<TModel> tmods = new List<TModel>();

@@ -804,8 +804,8 @@ namespace GarteTix
                     {
                         Sample n_data = new Sample();
                         n_data.Name = data.samples[i].Name;
-                        // Values are read from the stored sample spectra, so a standardisation or
-                        // treatment applied to spc is not used for the scatter values.
+                        // Values are read from row i of spc below, not from this stored spectrum,
+                        // so a standardisation or treatment applied to spc is used for the scatter.
                         n_data.Spect = data.samples[i].Spect;
                         for (int j = 0; j < uids.Count; j++)
                         {
@@ -816,7 +816,7 @@ namespace GarteTix
                                 if (position < 0)
                                     lint[j, h] = 0;
                                 else
-                                    lint[j, h] = n_data.Spect[Math.Max(0, position)];
+                                    lint[j, h] = spc.l_spect[i, Math.Max(0, position)];
                             }
                         }
                     }

@@ -811,9 +811,9 @@ namespace GarteTix
                         {
                             if (uids.ElementAt(j) == n_data.Name)
                             {
-                                // A wavelength below the set's start gives 0 instead of an index
-                                // error.
-                                if (position < 0)
+                                // A wavelength below the set's start or past its end gives 0
+                                // instead of an index error.
+                                if (position < 0 || position >= data.Nw)
                                     lint[j, h] = 0;
                                 else
                                     lint[j, h] = spc.l_spect[i, Math.Max(0, position)];
@@ -845,8 +845,8 @@ namespace GarteTix
             }
             catch (Exception ex)
             {
-                // Errors, including an index past the end of a shorter set, are written to the log
-                // and make the method return null without a message.
+                // Errors are written to the log and make the method return null without a
+                // message.
                 string ParsedError = ex.Message + "\n\n" + ex.StackTrace.ToString();
                 WriteErrorLog(ParsedError);
                 return null;

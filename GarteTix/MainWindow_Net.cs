@@ -659,9 +659,18 @@ namespace GarteTix
             if ((bool)inputdialog.ShowDialog())
             {
                 // The group and its grid column are removed at the same index. The + 3 skips the
-                // fixed columns.
-                usergroups.RemoveAt(inputdialog.myNames.SelectedIndex);
-                Netdg2.Columns.RemoveAt(inputdialog.myNames.SelectedIndex + 3);
+                // fixed columns. Each row drops the group's flag and the later columns are bound
+                // one index lower, so group j keeps column j + 3 and Memships[j].
+                int r = inputdialog.myNames.SelectedIndex;
+                usergroups.RemoveAt(r);
+                Netdg2.Columns.RemoveAt(r + 3);
+                foreach (Client2 row in Netdg2.Items.OfType<Client2>())
+                    row.Memships = row.Memships.Where((m, j) => j != r).ToArray();
+                for (int j = r; j < usergroups.Count; j++)
+                    (Netdg2.Columns[j + 3] as DataGridCheckBoxColumn).Binding = new System.Windows.Data.Binding("Memships[" + j + "]");
+                var rows = Netdg2.ItemsSource;
+                Netdg2.ItemsSource = null;
+                Netdg2.ItemsSource = rows;
             }
         }
         private void OnChangeUserGroup(object sender, RoutedEventArgs e)

@@ -451,7 +451,7 @@ namespace GarteTix
         }
         private async void OnRemoveClient(object sender, RoutedEventArgs e)
         {
-            if (Netdg2.SelectedItems == null)
+            if (!(Netdg2.SelectedItem is Client2))
                 return;
             if (Netdg2.SelectedItems.Count > 1)
             {
@@ -485,7 +485,7 @@ namespace GarteTix
         }
         private void OnChangeClient(object sender, RoutedEventArgs e)
         {
-            if (Netdg2.SelectedItems == null)
+            if (!(Netdg2.SelectedItem is Client2))
                 return;
             if (Netdg2.SelectedItems.Count > 1)
             {

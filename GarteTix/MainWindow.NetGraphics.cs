@@ -747,6 +747,7 @@ namespace GarteTix
                     // spc is loaded from the current set, so the standardisation matches models
                     // against its instrument, as the plot does.
                     spc = Serie2spc(data);
+                    if (nmdl == null) nmdl = new PredictionNew();
                     if (NetGraphSTD)
                     {
                         List<TModel> tmods = new List<TModel>();

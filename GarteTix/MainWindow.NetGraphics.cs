@@ -744,8 +744,10 @@ namespace GarteTix
                         test2 = false;
                     if (data.yUnit != (NetSeries.SelectedItems[0] as Serie).yUnit)
                         test3 = false;
-                    // The standardisation here matches models against spc, the set last loaded by
-                    // a plot, and not against the current data.
+                    // spc is loaded from the current set, so the standardisation matches models
+                    // against its instrument, as the plot does.
+                    spc = Serie2spc(data);
+                    if (nmdl == null) nmdl = new PredictionNew();
                     if (NetGraphSTD)
                     {
                         List<TModel> tmods = new List<TModel>();
@@ -803,19 +805,19 @@ namespace GarteTix
                     {
                         Sample n_data = new Sample();
                         n_data.Name = data.samples[i].Name;
-                        // Values are read from the stored sample spectra, so a standardisation or
-                        // treatment applied to spc is not used for the scatter values.
+                        // Values are read from row i of spc below, not from this stored spectrum,
+                        // so a standardisation or treatment applied to spc is used for the scatter.
                         n_data.Spect = data.samples[i].Spect;
                         for (int j = 0; j < uids.Count; j++)
                         {
                             if (uids.ElementAt(j) == n_data.Name)
                             {
-                                // A wavelength below the set's start gives 0 instead of an index
-                                // error.
-                                if (position < 0)
+                                // A wavelength below the set's start or past its end gives 0
+                                // instead of an index error.
+                                if (position < 0 || position >= data.Nw)
                                     lint[j, h] = 0;
                                 else
-                                    lint[j, h] = n_data.Spect[Math.Max(0, position)];
+                                    lint[j, h] = spc.l_spect[i, Math.Max(0, position)];
                             }
                         }
                     }
@@ -844,8 +846,8 @@ namespace GarteTix
             }
             catch (Exception ex)
             {
-                // Errors, including an index past the end of a shorter set, are written to the log
-                // and make the method return null without a message.
+                // Errors are written to the log and make the method return null without a
+                // message.
                 string ParsedError = ex.Message + "\n\n" + ex.StackTrace.ToString();
                 WriteErrorLog(ParsedError);
                 return null;

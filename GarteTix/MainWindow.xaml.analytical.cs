@@ -341,7 +341,7 @@ namespace GarteTix
                         pp = 0;
                         for (int j = newLOCALModels.ElementAt(i).StartFactor - 1; j < newLOCALModels.ElementAt(i).StopFactor; j++)
                         {
-                            pp = pp + (results2[k, ii + jj, 0, j] - sum) * (results2[k, ii + jj, 0, j] - sum);
+                            pp = pp + (results2[k, ii + jj, sample_index, j] - sum) * (results2[k, ii + jj, sample_index, j] - sum);
                         }
                         // Spread of the predictions across the factor range. A range of one factor
                         // gives m - 1 = 0.

@@ -188,12 +188,12 @@ namespace GarteTix
 						Submod.Pos = ns++ + 1;
 						Submod.Startfactor = fl + 1;
 						Submod.Stopfactor = j1;
-						// RMSEP = sqrt(mean squared error). Bias = mean error. SEP removes the
-						// bias term scaled by no/(no-1).
+						// RMSEP = sqrt(mean squared error). Bias = mean error. SEP =
+						// sqrt((sum of squared errors - no*bias²)/(no-1)).
 						Submod.Rmsep = (float)Math.Sqrt(ScHt / no);
 						Submod.Bias = sHt / no;
 						// SEP needs at least two samples. Otherwise it is left at its default.
-						if (no > 1) Submod.Sep = (float)Math.Sqrt(ScHt / no - Submod.Bias * Submod.Bias * no / (no - 1));
+						if (no > 1) Submod.Sep = (float)Math.Sqrt(ScHt / (no - 1) - Submod.Bias * Submod.Bias * no / (no - 1));
 						Submod.R2 = (float)smpl.CoefficientOfDetermination(data, data2);
 						Submod.NoSamples = (int)mylNoSamples.Value * (int)Math.Pow(2, level);
 						if (level % 2 == 0) Submod.NoSamples = (int)((int)mylNoSamples.Value * Math.Pow(Math.Sqrt(2), level));

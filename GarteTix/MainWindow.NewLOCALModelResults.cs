@@ -364,11 +364,12 @@ namespace GarteTix
 			{
 				for (int i = 0; i < myNewLOCALModelList.Items.Count; i++)
 				{
-					// A sample can count up to three times if it fails several tests.
+					// A sample counts once, however many tests it fails.
+					bool isOutlier = false;
 					if (lTOutlCh.IsChecked == true && Math.Abs((myNewLOCALModelList.Items[i] as ValSample).t) > mylTOutl.Value) // Outlier samples
-					{ outlier++; }
+					{ isOutlier = true; }
 					if (lHOutlCh.IsChecked == true && (myNewLOCALModelList.Items[i] as ValSample).H > GHlimit)
-					{ outlier++; }
+					{ isOutlier = true; }
 					if (lCDOutlCh.IsChecked == true)
 					{
 						// Leverage is recomputed from H with staf+1 factors and the current list
@@ -378,8 +379,9 @@ namespace GarteTix
 							((myNewLOCALModelList.Items[i] as ValSample).NIRS - (myNewLOCALModelList.Items[i] as ValSample).Lab) / 
 							(pLM.StartFactor * pLM.Rmsep) * L / ((1.0 - L) * (1.0 - L));
 						if (Cd > pLM.CDOutlier) // Outlier samples
-						{ outlier++; }
+						{ isOutlier = true; }
 					}
+					if (isOutlier) outlier++;
 				}
 			}
 			LOCALstat.Text = "Samples \nin model: " + myNewLOCALModelList.Items.Count.ToString() + "\noutlier: " + outlier.ToString();

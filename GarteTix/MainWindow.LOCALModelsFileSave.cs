@@ -93,7 +93,9 @@ namespace GarteTix
 
                     if (db2)
                     {
-                        MessageBox.Show("Database '" + lmodels.ElementAt(i).Source + "' for LOCAL model  '" + lmodels.ElementAt(i).Name + "' not found or not identical to original database. \r\n\r\nContinue with database '" + series.ElementAt(dbp).Name + "'?");
+                        if (MessageBox.Show("Database '" + lmodels.ElementAt(i).Source + "' for LOCAL model  '" + lmodels.ElementAt(i).Name + "' not found or not identical to original database. \r\n\r\nContinue with database '" + series.ElementAt(dbp).Name + "'?", "Question", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                        { os[5] = series.ElementAt(dbp).Name; if (!dblist.Contains(dbp)) dblist.Add(dbp); }
+                        else { os[5] = lmodels.ElementAt(i).Source + " (missing)"; exerror = true; }
                     }
                     else
                     {
@@ -137,7 +139,9 @@ namespace GarteTix
 
                         if (rs2)
                         {
-                            MessageBox.Show("Repeatability samples '" + lmodels.ElementAt(i).RepeatSet + "' for LOCAL model  '" + lmodels.ElementAt(i).Name + "' not found or not identical to original sample set. \r\n\r\nContinue with sample set '" + series.ElementAt(rsp).Name + "'?");
+                            if (MessageBox.Show("Repeatability samples '" + lmodels.ElementAt(i).RepeatSet + "' for LOCAL model  '" + lmodels.ElementAt(i).Name + "' not found or not identical to original sample set. \r\n\r\nContinue with sample set '" + series.ElementAt(rsp).Name + "'?", "Question", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                            { if (!rdlist.Contains(rsp)) rdlist.Add(rsp); }
+                            else { os[5] = lmodels.ElementAt(i).RepeatSet + " (missing)"; exerror = true; }
                         }
                         else
                         {
@@ -287,7 +291,8 @@ namespace GarteTix
 
                             if (db2)
                             {
-                                MessageBox.Show("Database '" + lmodels.ElementAt(i).Source + "' for LOCAL model  '" + lmodels.ElementAt(i).Name + "' not found or not identical to original database. \r\n\r\nContinue with database '" + series.ElementAt(dbp) + "'?");
+                                if (MessageBox.Show("Database '" + lmodels.ElementAt(i).Source + "' for LOCAL model  '" + lmodels.ElementAt(i).Name + "' not found or not identical to original database. \r\n\r\nContinue with database '" + series.ElementAt(dbp).Name + "'?", "Question", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                                { if (!dblist.Contains(dbp)) dblist.Add(dbp); }
                             }
                             else OnWarning("Database '" + lmodels.ElementAt(i).Source + "' for LOCAL model  '" + lmodels.ElementAt(i).Name + "' not found or not identical to original database.");
                         }
@@ -311,7 +316,8 @@ namespace GarteTix
 
                                 if (db3)
                                 {
-                                    MessageBox.Show("Repeatability samples '" + lmodels.ElementAt(i).RepeatSet + "' for LOCAL model  '" + lmodels.ElementAt(i).Name + "' not found or not identical to original database. \r\n\r\nContinue with database '" + series.ElementAt(rsp) + "'?");
+                                    if (MessageBox.Show("Repeatability samples '" + lmodels.ElementAt(i).RepeatSet + "' for LOCAL model  '" + lmodels.ElementAt(i).Name + "' not found or not identical to original database. \r\n\r\nContinue with database '" + series.ElementAt(rsp).Name + "'?", "Question", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                                    { if (!rdlist.Contains(rsp)) rdlist.Add(rsp); }
                                 }
                                 else OnWarning("Database '" + lmodels.ElementAt(i).RepeatSet + "' for LOCAL model  '" + lmodels.ElementAt(i).Name + "' not found or not identical to original sample set.");
                             }

@@ -333,15 +333,12 @@ namespace GarteTix
                         if (Math.Abs(val.Lab[i1] - miss) > 0.001)
                             if (Math.Abs(val.Pre[i1] - val.Lab[i1]) / (float)val.SEP > Tlimit) val.Annotations[i1] += "t ";
                         // DisplayOutlier is a bit set. Bit 0 enables G, bit 1 enables N and bit 2
-                        // enables T2. For example, 5 enables G and T2.
+                        // enables T2. For example, 5 enables G and T2. The T2 test follows in the
+                        // PLS branch, where lT2 and T2limit are computed.
                         if (defaults.ElementAt(0).DisplayOutlier % 2 >= 1)
                             if (val.lH[i1] > GHlimit) val.Annotations[i1] += "G ";
                         if (defaults.ElementAt(0).DisplayOutlier % 4 >= 2)
                             if (val.lnH[i1] > NHlimit) val.Annotations[i1] += "N ";
-                        // lT2 and T2limit are assigned further down in the PLS branch, so this
-                        // test uses the values val holds when it runs.
-                        if (defaults.ElementAt(0).DisplayOutlier % 8 >= 4)
-                            if (val.lT2[i1] > val.T2limit) val.Annotations[i1] += "T2 ";
                         }
                     // Statistic √Ns·|bias|/SEP with Ns degrees of freedom.
                     val.t_bias = new TTest(Math.Sqrt(val.Ns) * Math.Abs(val.bias) / val.SEP, val.Ns);
@@ -404,6 +401,8 @@ namespace GarteTix
                             for (int i1 = 0; i1 < val.Ns; i1++)
                             {
                                 val.lT2[i1] = val.lH[i1] * m.Factor;
+                                if (defaults.ElementAt(0).DisplayOutlier % 8 >= 4)
+                                    if (val.lT2[i1] > val.T2limit) val.Annotations[i1] += "T2 ";
                                 if (pmdl != null)
                                 {
                                     // Leverage = h·A/(N − 1) + 1/N. For example, h = 2, A = 5 and

@@ -188,12 +188,12 @@ namespace GarteTix
 						Submod.Pos = ns++ + 1;
 						Submod.Startfactor = fl + 1;
 						Submod.Stopfactor = j1;
-						// RMSEP = sqrt(mean squared error). Bias = mean error. SEP removes the
-						// bias term scaled by no/(no-1).
+						// RMSEP = sqrt(mean squared error). Bias = mean error. SEP =
+						// sqrt((sum of squared errors - no*bias²)/(no-1)).
 						Submod.Rmsep = (float)Math.Sqrt(ScHt / no);
 						Submod.Bias = sHt / no;
 						// SEP needs at least two samples. Otherwise it is left at its default.
-						if (no > 1) Submod.Sep = (float)Math.Sqrt(ScHt / no - Submod.Bias * Submod.Bias * no / (no - 1));
+						if (no > 1) Submod.Sep = (float)Math.Sqrt(ScHt / (no - 1) - Submod.Bias * Submod.Bias * no / (no - 1));
 						Submod.R2 = (float)smpl.CoefficientOfDetermination(data, data2);
 						Submod.NoSamples = (int)mylNoSamples.Value * (int)Math.Pow(2, level);
 						if (level % 2 == 0) Submod.NoSamples = (int)((int)mylNoSamples.Value * Math.Pow(Math.Sqrt(2), level));
@@ -364,11 +364,12 @@ namespace GarteTix
 			{
 				for (int i = 0; i < myNewLOCALModelList.Items.Count; i++)
 				{
-					// A sample can count up to three times if it fails several tests.
+					// A sample counts once, however many tests it fails.
+					bool isOutlier = false;
 					if (lTOutlCh.IsChecked == true && Math.Abs((myNewLOCALModelList.Items[i] as ValSample).t) > mylTOutl.Value) // Outlier samples
-					{ outlier++; }
+					{ isOutlier = true; }
 					if (lHOutlCh.IsChecked == true && (myNewLOCALModelList.Items[i] as ValSample).H > GHlimit)
-					{ outlier++; }
+					{ isOutlier = true; }
 					if (lCDOutlCh.IsChecked == true)
 					{
 						// Leverage is recomputed from H with staf+1 factors and the current list
@@ -378,8 +379,9 @@ namespace GarteTix
 							((myNewLOCALModelList.Items[i] as ValSample).NIRS - (myNewLOCALModelList.Items[i] as ValSample).Lab) / 
 							(pLM.StartFactor * pLM.Rmsep) * L / ((1.0 - L) * (1.0 - L));
 						if (Cd > pLM.CDOutlier) // Outlier samples
-						{ outlier++; }
+						{ isOutlier = true; }
 					}
+					if (isOutlier) outlier++;
 				}
 			}
 			LOCALstat.Text = "Samples \nin model: " + myNewLOCALModelList.Items.Count.ToString() + "\noutlier: " + outlier.ToString();

@@ -446,11 +446,10 @@ namespace GarteTix
                   }
                 }
                 // For every method except Norris, the test set goes through both stages using the
-                // calibration mean and EMSC vectors. Resetting negativeValueFound here means a negative test
-                // value only stops the run under Norris.
+                // calibration mean and EMSC vectors. A negative test value stops the run under every
+                // method.
                 if (mlrRun.MLRMethod != 5)
                 {
-                  negativeValueFound = false;
                   this.nmdl.ppreoffset = 0;
                   this.nmdl.ppostoffset = 0;
                   mlrRun.l_tspec = this.pretreat(mlrRun.l_tspec, mlrRun.tserie.samples.Count, this.spc.nw, mlrRun.scatt, mlrRun.der, mlrRun.der0, mlrRun.der1, mlrRun.der2, mlrRun.der3, 0, this.mscmean1, this.emsc_vector, mlrRun.tserie.Dc);

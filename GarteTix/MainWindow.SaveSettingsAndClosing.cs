@@ -18,6 +18,14 @@ namespace GarteTix
 
         private void OnSaveSettings(object sender, RoutedEventArgs e)
         {
+            // The missing-value text is read first, so that empty text or text that is not a
+            // number in the current culture stops the save with a warning before any setting
+            // has changed.
+            if (!float.TryParse(myMissingValue.Text, out float missingValue))
+            {
+                OnWarning("Missing value is not a valid number.");
+                return;
+            }
             // Every setting below is written to the first entry, so one is created when the list
             // is empty.
             if (defaults.Count == 0) defaults.Add(new Defaults());
@@ -111,10 +119,7 @@ namespace GarteTix
             if (myRedGreen.IsChecked == true) { defaults.ElementAt(0).ReplRedGreen = true; RedGreen = false; }
             else { defaults.ElementAt(0).ReplRedGreen = false; RedGreen = true; }
             
-            // float.Parse uses the current culture and throws on text it cannot read. Every field
-            // assigned above has already changed by that point, but nothing after this line runs,
-            // so the project is not saved.
-            defaults.ElementAt(0).MissingValue = float.Parse(myMissingValue.Text);
+            defaults.ElementAt(0).MissingValue = missingValue;
             // An empty box, the two characters \t, or the word tab in any letter case are all
             // turned into a real tab character. The box is updated too, so it shows what was
             // stored.

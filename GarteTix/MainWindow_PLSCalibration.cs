@@ -16,6 +16,9 @@ public partial class MainWindow
     
     private sealed partial class PLSCalibrationPass
     {
+        // Set once the mode 10 validation arrays have been centred in place.
+        private bool validationCentred;
+
         /// <summary>
         /// Computes the statistics for one zero-based factor index and appends them to
         /// NewPLSModel.factors. Index 0 means a one-factor model. Runs may overlap, so the appends
@@ -63,18 +66,22 @@ public partial class MainWindow
                 }
                 if (samples.constituent.settings.tserie != null && vCount > 0)
                 {
-                    // The validation arrays are centred in place once, on the first factor only.
-                    // Later calls reuse the already-centred arrays, so running this block again
-                    // would shift the data twice.
-                    if (factor == 0)
+                    // The validation arrays are centred in place once, by whichever factor gets
+                    // here first. Factors may run at the same time, so the lock keeps the others
+                    // from reading the arrays before they are centred or shifting them twice.
+                    lock (inputsv)
                     {
-                        for (var k = 0; k < inputsv.GetLength(0); k++)
+                        if (!validationCentred)
                         {
-                            for (var l = 0; l < inputsv[k].GetLength(0); l++)
+                            for (var k = 0; k < inputsv.GetLength(0); k++)
                             {
-                                inputsv[k][l] -= spec_mean[l];
+                                for (var l = 0; l < inputsv[k].GetLength(0); l++)
+                                {
+                                    inputsv[k][l] -= spec_mean[l];
+                                }
+                                outputsv[k][0] -= lab_mean;
                             }
-                            outputsv[k][0] -= lab_mean;
+                            validationCentred = true;
                         }
                     }
                     valPredictions = multipleLinearRegression.Transform(inputsv);

@@ -577,6 +577,10 @@ namespace GarteTix
                         // returns, so no second tab is appended.
                         TabControl_ModelSets.Items.RemoveAt(i);
                         TabControl_ModelSets.Items.Insert(i, CreateMSTab(ms));
+                        // CreateMSTab appended ms to l_ms; it takes the replaced entry's place i
+                        // instead, so l_ms stays aligned with the tabs for the selection handler.
+                        l_ms[i] = ms;
+                        l_ms.RemoveAt(l_ms.Count - 1);
 
                         aktivemodelset = ms;
 
@@ -590,8 +594,9 @@ namespace GarteTix
                     }
                     else
                     {
-                        // With redraw every matching tab is removed, and the loop carries on; one
-                        // fresh tab is then added at the end.
+                        // With redraw every matching tab is removed with its l_ms entry, and the
+                        // loop carries on; one fresh tab is then added at the end.
+                        l_ms.RemoveAt(i);
                         TabControl_ModelSets.Items.RemoveAt(i);
                     }
                 }

@@ -275,7 +275,9 @@ namespace GarteTix
                             }
                             if (databaseFoundByName)
                             {
-                                MessageBox.Show("Database '" + aktivemodelset.localmodels.ElementAt(i).Source + "' for LOCAL model  '" + aktivemodelset.localmodels.ElementAt(i).Name + "' not found or not identical to original database. \r\n\r\nContinue with database '" + series.ElementAt(whichDB).Name + "'?");
+                                if (MessageBox.Show("Database '" + aktivemodelset.localmodels.ElementAt(i).Source + "' for LOCAL model  '" + aktivemodelset.localmodels.ElementAt(i).Name + "' not found or not identical to original database. \r\n\r\nContinue with database '" + series.ElementAt(whichDB).Name + "'?", "Question", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                                { temp[5] = series.ElementAt(whichDB).Name; if (!copieddb.Contains(whichDB)) copieddb.Add(whichDB); }
+                                else { temp[5] = aktivemodelset.localmodels.ElementAt(i).Source + " (missing)"; exerror = true; }
                             }
                             else
                             {
@@ -314,7 +316,9 @@ namespace GarteTix
                                 }
                                 if (repeatSetFoundIgnoringCase)
                                 {
-                                    MessageBox.Show("Repeatability samples '" + aktivemodelset.localmodels.ElementAt(i).RepeatSet + "' for LOCAL model  '" + aktivemodelset.localmodels.ElementAt(i).Name + "' not found or not identical to original sample set. \r\n\r\nContinue with sample set '" + series.ElementAt(whichSet).Name + "'?");
+                                    if (MessageBox.Show("Repeatability samples '" + aktivemodelset.localmodels.ElementAt(i).RepeatSet + "' for LOCAL model  '" + aktivemodelset.localmodels.ElementAt(i).Name + "' not found or not identical to original sample set. \r\n\r\nContinue with sample set '" + series.ElementAt(whichSet).Name + "'?", "Question", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                                    { if (!copiedsset.Contains(whichSet)) copiedsset.Add(whichSet); }
+                                    else { temp[5] = aktivemodelset.localmodels.ElementAt(i).RepeatSet + " (missing)"; exerror = true; }
                                 }
                                 else
                                 {
@@ -801,7 +805,8 @@ namespace GarteTix
                                 }
                                 if (databaseFoundIgnoringCase)
                                 {
-                                    MessageBox.Show("Database '" + neuesaktmodelset.localmodels.ElementAt(i).Source + "' for LOCAL model  '" + neuesaktmodelset.localmodels.ElementAt(i).Name + "' not found or not identical to original database. \r\n\r\nContinue with database '" + series.ElementAt(whichDB) + "'?");
+                                    if (MessageBox.Show("Database '" + neuesaktmodelset.localmodels.ElementAt(i).Source + "' for LOCAL model  '" + neuesaktmodelset.localmodels.ElementAt(i).Name + "' not found or not identical to original database. \r\n\r\nContinue with database '" + series.ElementAt(whichDB).Name + "'?", "Question", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                                    { if (!copieddb.Contains(whichDB)) copieddb.Add(whichDB); }
                                 }
                                 else OnWarning("Database '" + neuesaktmodelset.localmodels.ElementAt(i).Source + "' for LOCAL model  '" + neuesaktmodelset.localmodels.ElementAt(i).Name + "' not found or not identical to original database.");
                             }
@@ -824,7 +829,8 @@ namespace GarteTix
                                     }
                                     if (repeatSetFoundIgnoringCase)
                                     {
-                                        MessageBox.Show("Repeatability samples '" + neuesaktmodelset.localmodels.ElementAt(i).RepeatSet + "' for LOCAL model  '" + neuesaktmodelset.localmodels.ElementAt(i).Name + "' not found or not identical to original database. \r\n\r\nContinue with database '" + series.ElementAt(whichSet) + "'?");
+                                        if (MessageBox.Show("Repeatability samples '" + neuesaktmodelset.localmodels.ElementAt(i).RepeatSet + "' for LOCAL model  '" + neuesaktmodelset.localmodels.ElementAt(i).Name + "' not found or not identical to original database. \r\n\r\nContinue with database '" + series.ElementAt(whichSet).Name + "'?", "Question", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                                        { if (!copiedsset.Contains(whichSet)) copiedsset.Add(whichSet); }
                                     }
                                     else OnWarning("Database '" + neuesaktmodelset.localmodels.ElementAt(i).RepeatSet + "' for LOCAL model  '" + neuesaktmodelset.localmodels.ElementAt(i).Name + "' not found or not identical to original sample set.");
                                 }

@@ -475,8 +475,8 @@ namespace GarteTix
                 {
                     for (int i = 0; i < myNewPLSModelList.Items.Count; i++)
                     {
-                        // Each enabled test can mark the same sample. selcount adds one per test
-                        // that is met, so a sample flagged twice counts twice.
+                        // Each enabled test can mark the same sample. selcount is counted from the
+                        // selected samples after the loop, so a sample flagged twice counts once.
                         if ((TOutlCh.IsChecked == true) && (Math.Abs((myNewPLSModelList.Items[i] as PCASample).t) > (double)myPLSTOutl.Value))
                         {
                             (myNewPLSModelList.Items[i] as PCASample).Select = true;
@@ -505,6 +505,7 @@ namespace GarteTix
                             selcount++;
                         }
                     }
+                    selcount = myNewPLSModelList.Items.OfType<PCASample>().Count(s => s.Select);
                 }
             }
             PLSstat.Text = "Samples \nin model: " + newPCASamples.Count.ToString() + "\noutlier: " + selcount.ToString();

@@ -273,8 +273,8 @@ namespace GarteTix
 
         /// <summary>
         /// Parses the binary model into slot 0 of every array. It returns -1 if the file is
-        /// missing, -10 if it cannot be opened, -2 for a bad signature or implausible counts, -3
-        /// for a CAL2 model, and 0 otherwise.
+        /// missing, -10 if it cannot be opened, -2 for a bad signature, implausible counts or
+        /// regression vectors that cannot be built, -3 for a CAL2 model, and 0 otherwise.
         /// </summary>
         public int ReadCal(string filename)
         {
@@ -789,8 +789,7 @@ namespace GarteTix
                 }
             }
             // Any failure here (PLSCAL or PLSFACT absent, so pqv or loadings are null, or PᵀW is
-            // singular) is caught and swallowed. ReadCal still returns 0, and bs and b0 stay
-            // filled only for the factors computed before the failure.
+            // singular) is reported as a bad file with -2.
             try
             {
                 bs = new float[1][][];
@@ -828,6 +827,8 @@ namespace GarteTix
             catch (Exception ex)
             {
                 string tx = ex.Message;
+                SrcStream.Close();
+                return (-2);
             }
 
             SrcStream.Close();

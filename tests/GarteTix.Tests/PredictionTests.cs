@@ -182,6 +182,30 @@ namespace GarteTix.Tests
         }
 
         [Fact]
+        public void CalibrationFileWithoutPlsCalIsReported()
+        {
+            // The signature, then a PLSFACT block of one factor and no PLSCAL block, so the
+            // regression vectors cannot be built.
+            byte[] bytes = new byte[256];
+            bytes[0] = 0xd0; bytes[1] = 0xcf;
+            bytes[64] = 0xff;
+            System.Text.Encoding.Unicode.GetBytes("PLSFACT").CopyTo(bytes, 128);
+            bytes[248] = 7;
+            bytes[192] = 7;
+            bytes[210] = 1;
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".cal");
+            File.WriteAllBytes(file, bytes);
+            try
+            {
+                Assert.Equal(-2, new PredictionNew().ReadCal(file));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void IsiExportReadsBack()
         {
             // The EQA, PCA and LIB files as the ISI export writes them, read back as the import does.

@@ -328,7 +328,7 @@ namespace GarteTix
                         cSpekt1 = pretreatment(cSpekt1, wave, k, dj);
                         if (rs != null)
                         {
-                            rserie_sp = pretreatment(rserie_sp, dp, cdbspekt.nw, k, dj);
+                            rserie_sp = pretreatment(rserie_sp, rs.Ns, cdbspekt.nw, k, dj);
                         }
 
                         int factors = 0;

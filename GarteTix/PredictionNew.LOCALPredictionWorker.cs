@@ -935,7 +935,7 @@ namespace GarteTix
                                     pred = pls1.Transform(validationin, n);
                                     for (int npn = 0; npn < validationin.GetLength(0); npn++) predict22[npn][n] = pred[npn][0];
                                     double squaredError = new SquareLoss(validationout).Loss(pred);
-                                    if (n >= StartFactor[k] - 1 && n < StopFactor[k]) SEC = SEC + squaredError;
+                                    if (n >= FStartFactor[k] - 1 && n < FStopFactor[k]) SEC = SEC + squaredError;
                                     double[][] pred2 = pls1.Transform(testInput, n);
                                     l_erg[i][k][n] = (float)(pred2[0][0] + lab_mean3);
                                 }

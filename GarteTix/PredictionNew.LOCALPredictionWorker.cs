@@ -126,9 +126,10 @@ namespace GarteTix
                             // cdbspekt and pdbspekt carry over between constituents and samples.
                             // After the last constituent of the previous sample, pdbspekt holds
                             // that constituent's pretreatment. It is therefore rebuilt on the
-                            // first sample, or when this constituent's scatter or derivative
-                            // settings differ from the last constituent's.
-                            if (i == 0 || (scatt[k] != scatt[nc - 1] || der[k, 0] != der[nc - 1, 0] || der[k, 1] != der[nc - 1, 1] || der[k, 2] != der[nc - 1, 2] || der[k, 3] != der[nc - 1, 3] || der[k, 4] != der[nc - 1, 4]))
+                            // first sample, when this constituent's database is not the one
+                            // carried over, or when its scatter or derivative settings differ
+                            // from the last constituent's.
+                            if (i == 0 || cdbspekt != l_db[k] || (scatt[k] != scatt[nc - 1] || der[k, 0] != der[nc - 1, 0] || der[k, 1] != der[nc - 1, 1] || der[k, 2] != der[nc - 1, 2] || der[k, 3] != der[nc - 1, 3] || der[k, 4] != der[nc - 1, 4]))
                             {
                                 cdbspekt = l_db[k];
                                 pdbspekt = pretreatment(cdbspekt.l_spect, cdbspekt.ns, cdbspekt.nw, k, cdbspekt.nw1);

@@ -126,9 +126,10 @@ namespace GarteTix
                             // cdbspekt and pdbspekt carry over between constituents and samples.
                             // After the last constituent of the previous sample, pdbspekt holds
                             // that constituent's pretreatment. It is therefore rebuilt on the
-                            // first sample, or when this constituent's scatter or derivative
-                            // settings differ from the last constituent's.
-                            if (i == 0 || (scatt[k] != scatt[nc - 1] || der[k, 0] != der[nc - 1, 0] || der[k, 1] != der[nc - 1, 1] || der[k, 2] != der[nc - 1, 2] || der[k, 3] != der[nc - 1, 3] || der[k, 4] != der[nc - 1, 4]))
+                            // first sample, when this constituent's database is not the one
+                            // carried over, or when its scatter or derivative settings differ
+                            // from the last constituent's.
+                            if (i == 0 || cdbspekt != l_db[k] || (scatt[k] != scatt[nc - 1] || der[k, 0] != der[nc - 1, 0] || der[k, 1] != der[nc - 1, 1] || der[k, 2] != der[nc - 1, 2] || der[k, 3] != der[nc - 1, 3] || der[k, 4] != der[nc - 1, 4]))
                             {
                                 cdbspekt = l_db[k];
                                 pdbspekt = pretreatment(cdbspekt.l_spect, cdbspekt.ns, cdbspekt.nw, k, cdbspekt.nw1);
@@ -328,7 +329,7 @@ namespace GarteTix
                         cSpekt1 = pretreatment(cSpekt1, wave, k, dj);
                         if (rs != null)
                         {
-                            rserie_sp = pretreatment(rserie_sp, dp, cdbspekt.nw, k, dj);
+                            rserie_sp = pretreatment(rserie_sp, rs.Ns, cdbspekt.nw, k, dj);
                         }
 
                         int factors = 0;
@@ -935,7 +936,7 @@ namespace GarteTix
                                     pred = pls1.Transform(validationin, n);
                                     for (int npn = 0; npn < validationin.GetLength(0); npn++) predict22[npn][n] = pred[npn][0];
                                     double squaredError = new SquareLoss(validationout).Loss(pred);
-                                    if (n >= StartFactor[k] - 1 && n < StopFactor[k]) SEC = SEC + squaredError;
+                                    if (n >= FStartFactor[k] - 1 && n < FStopFactor[k]) SEC = SEC + squaredError;
                                     double[][] pred2 = pls1.Transform(testInput, n);
                                     l_erg[i][k][n] = (float)(pred2[0][0] + lab_mean3);
                                 }

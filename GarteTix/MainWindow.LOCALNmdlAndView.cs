@@ -344,11 +344,11 @@ namespace GarteTix
                     if (localmodels.ElementAt(l).RepUID != null &&
                         series.ElementAt(s).UID == localmodels.ElementAt(l).RepUID)
                     {
-                        // The same de-duplication is applied to repeat sets. The RFactor is still
-                        // recorded for every model.
+                        // A model sharing the previous model's repeat set gets the same series, so
+                        // only a model without one has null. The RFactor is recorded for every model.
                         if (l > 0 &&
                             localmodels.ElementAt(l).RepeatSet == localmodels.ElementAt(l - 1).RepeatSet)
-                            bundle.rserie[l] = null;
+                            bundle.rserie[l] = bundle.rserie[l - 1];
                         else
                             bundle.rserie[l] = series.ElementAt(s);
                         bundle.rfactor[l] = localmodels.ElementAt(l).RFactor;

@@ -141,9 +141,10 @@ namespace GarteTix
                         {
                             pdbspekt = pretreatment(cdbspekt.l_spect, cdbspekt.ns, cdbspekt.nw, k, cdbspekt.nw1);
                         }
-                        if (rserie[k] != null)
+                        // Each constituent takes its own repeat series, or none.
+                        rs = rserie[k];
+                        if (rs != null)
                         {
-                            rs = rserie[k];
                             rserie_sp = new float[rs.Ns, rs.Nw];
                         }
                         // A database with no spectral points is used as a table of lab values. The

@@ -483,26 +483,22 @@ namespace GarteTix
                             // origPosition is 1-based, so 1 is subtracted to get the spc row
                             // index.
                             spc.l_delete[(myNewPLSModelList.Items[i] as PCASample).origPosition - 1] = 0;
-                            selcount++;
                         }
                         if ((HOutlCh.IsChecked == true) && ((myNewPLSModelList.Items[i] as PCASample).Hvalue > (double)myPLSHOutl.Value))
                         {
                             (myNewPLSModelList.Items[i] as PCASample).Select = true;
                             spc.l_delete[(myNewPLSModelList.Items[i] as PCASample).origPosition - 1] = 0;
-                            selcount++;
                         }
                         if ((T2OutlCh.IsChecked == true) && ((myNewPLSModelList.Items[i] as PCASample).T2 > T2limit))
                         {
                             (myNewPLSModelList.Items[i] as PCASample).Select = true;
                             spc.l_delete[(myNewPLSModelList.Items[i] as PCASample).origPosition - 1] = 0;
-                            selcount++;
                         }
                         // CDlimit is read as it stands. It is not computed in this method.
                         if ((CDOutlCh.IsChecked == true) && ((myNewPLSModelList.Items[i] as PCASample).CD > CDlimit))
                         {
                             (myNewPLSModelList.Items[i] as PCASample).Select = true;
                             spc.l_delete[(myNewPLSModelList.Items[i] as PCASample).origPosition - 1] = 0;
-                            selcount++;
                         }
                     }
                     selcount = myNewPLSModelList.Items.OfType<PCASample>().Count(s => s.Select);

@@ -231,9 +231,9 @@ namespace GarteTix
                             }
 
                             bundle.Eigenvalues = new float[pcaModel.factors.Count];
-                            // This replaces the whole weights array. Its shape is
-                            // [factor][wavelength][1], with one value per innermost array.
-                            bundle.weights = new float[pcaModel.factors.Count][][];
+                            // This model's weights, shaped [factor][wavelength] like the PLS
+                            // weights, so other models' weights are kept.
+                            bundle.weights[l] = new float[pcaModel.factors.Count][];
                             bundle.rmsepx = new float[pcaModel.factors.Count];
                             for (int pc1 = 0; pc1 < pcaModel.XMean.Length; pc1++)
                             {
@@ -246,7 +246,7 @@ namespace GarteTix
 
                             for (int f = 0; f < pcaModel.factors.Count; f++)
                             {
-                                bundle.weights[f] = new float[pcaModel.factors.ElementAt(f).Weights.Length][];
+                                bundle.weights[l][f] = new float[pcaModel.factors.ElementAt(f).Weights.Length];
                                 // pcafactor is set to the model's Factor if any factor is flagged
                                 // Selected. It is not set to the index of that factor.
                                 if (pcaModel.factors.ElementAt(f).Selected) bundle.pcafactor = pcaModel.Factor;
@@ -254,8 +254,7 @@ namespace GarteTix
                                 bundle.Eigenvalues[f] = (float)pcaModel.factors.ElementAt(f).Eigenvalue;
                                 for (int b = 0; b < pcaModel.factors.ElementAt(f).Weights.Length; b++)
                                 {
-                                    bundle.weights[f][b] = new float[1];
-                                    bundle.weights[f][b][0] = (float)pcaModel.factors.ElementAt(f).Weights[b];
+                                    bundle.weights[l][f][b] = (float)pcaModel.factors.ElementAt(f).Weights[b];
                                 }
                             }
                             // Oi is turned into '0'/'1' characters, where any nonzero entry

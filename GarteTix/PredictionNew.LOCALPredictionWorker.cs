@@ -408,9 +408,9 @@ namespace GarteTix
                                     // A near-zero standard deviation is left unscaled so that the
                                     // division cannot blow up.
                                     if (Math.Abs(pcasd[m]) > 0.0000001)
-                                        pcascore[j] += ((spec[n] - pcamean[m]) / pcasd[m]) * weights[j][m][0];
+                                        pcascore[j] += ((spec[n] - pcamean[m]) / pcasd[m]) * weights[k][j][m];
                                     else
-                                        pcascore[j] += ((spec[n] - pcamean[m])) * weights[j][m][0];
+                                        pcascore[j] += ((spec[n] - pcamean[m])) * weights[k][j][m];
                                     m += 1;
                                 }
                             }

@@ -152,7 +152,7 @@ namespace GarteTix
                         // ew = nw).
                         if (cdbspekt.nw == 0)
                         {
-                            cdbspekt.nw = cdbspekt.nc - 1;
+                            cdbspekt.nw = variables[k].Length;
                             cdbspekt.l_spect = new float[cdbspekt.ns, cdbspekt.nw];
                             cdbspekt.ew = cdbspekt.nw;
                             cdbspekt.wi = 1;

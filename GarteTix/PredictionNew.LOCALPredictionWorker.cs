@@ -190,6 +190,9 @@ namespace GarteTix
 
                                 return;
                             }
+                            // The pretreated matrix was built before this conversion, with no
+                            // columns, so it is built again from the lab values.
+                            pdbspekt = pretreatment(cdbspekt.l_spect, cdbspekt.ns, cdbspekt.nw, k, cdbspekt.nw1);
                             // A model cannot use more factors than there are input variables.
                             maxFactor = Math.Min(maxFactor, cdbspekt.nw);
                         }

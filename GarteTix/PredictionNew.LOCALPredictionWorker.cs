@@ -178,8 +178,8 @@ namespace GarteTix
                                 }
                             }
                             // found.Min() is false if any requested variable was not matched. The
-                            // whole worker then returns without saving the workbook or setting
-                            // e.Result.
+                            // list of found flags is then shown, and the whole worker returns
+                            // without saving the workbook or setting e.Result.
                             if (!found.Min())
                             {
                                 string ans = "Pos.\tfound\tVariable\n";
@@ -187,7 +187,7 @@ namespace GarteTix
                                 {
                                     ans += (n + 1) + "\t" + found[n] + "\t" + variables[k][n] + "\n";
                                 }
-
+                                System.Windows.MessageBox.Show(ans);
                                 return;
                             }
                             // The pretreated matrix was built before this conversion, with no
